@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AddresableGuidContainer : MonoBehaviour
+{
+    public string Value { get; set; }
+
+}

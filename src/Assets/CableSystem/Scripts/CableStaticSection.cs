@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CableStaticSection : CableSection
+{
+    private void OnEnable()
+    {
+        ToggleFreeze(true);
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace JalroRen.ComponentTags
+{
+    public abstract class ComponentTag : MonoBehaviour
+    {
+    }
+}

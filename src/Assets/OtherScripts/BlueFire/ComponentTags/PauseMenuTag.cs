@@ -1,0 +1,6 @@
+namespace JalroRen.ComponentTags
+{
+    public class PauseMenuTag : ComponentTag
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace JalroRen.Conditions
+{
+	public class Condition_GameObjectIsActive : Condition
+	{
+		[SerializeField]
+		private GameObject obj;
+
+		public override bool Check()
+		{
+			return obj.activeSelf;
+		}
+	}
+}

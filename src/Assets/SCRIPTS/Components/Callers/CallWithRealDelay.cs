@@ -1,0 +1,25 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace JalroRen.Callers
+{
+    public class CallWithRealDelay : MonoBehaviour
+    {
+        [SerializeField] private float delay;
+
+        [SerializeField] private UnityEvent toDo;
+
+        public void Execute()
+        {
+            StartCoroutine(DelayExecutes());
+        }
+
+        private IEnumerator DelayExecutes()
+        {
+            yield return new WaitForSecondsRealtime(delay);
+
+            toDo.Invoke();
+        }
+    }
+}

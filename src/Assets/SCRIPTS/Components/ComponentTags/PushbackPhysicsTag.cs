@@ -1,0 +1,7 @@
+using JalroRen.ComponentTags;
+using UnityEngine;
+
+namespace JalroRen.ComponentTags
+{
+    public class PushbackPhysicsTag : ComponentTag { }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using static JalroRen.Graphics.GraphicsUtilities;
+
+
+namespace JalroRen.Graphics
+{
+    public class LightInstanceDynamic : LightInstance
+    {
+        private void OnEnable()
+        {
+            Initialize();
+        }
+ 
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ClearNetworkRegister : MonoBehaviour
+{
+    private void Awake()
+    {
+        
+    }
+}

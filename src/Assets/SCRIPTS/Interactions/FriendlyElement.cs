@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FriendlyElement : MonoBehaviour
+{
+    public string ID;
+}

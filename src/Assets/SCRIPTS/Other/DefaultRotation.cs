@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DefaultRotation : MonoBehaviour
+{
+    [field: SerializeField] public Vector3 Rotation { get; private set; }
+}

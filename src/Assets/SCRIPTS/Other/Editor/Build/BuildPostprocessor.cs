@@ -1,0 +1,4 @@
+public class BuildPostprocessor
+{
+    private const string scenariosPath = "Scenarios";
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class FloatValue : MonoBehaviour
+{
+    public float Value { get; private set; } = 1;
+
+    public void SetValue(float v)
+    {
+        Value = v;
+    }
+}

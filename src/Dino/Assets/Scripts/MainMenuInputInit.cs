@@ -1,0 +1,18 @@
+using Cinemachine;
+using LocalizationSystem;
+using JalroRen.Player;
+using PlayerController;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.InputSystem.Users;
+using MoreMountains.Tools;
+
+public class MainMenuInputInit : MonoBehaviour
+{
+    private void Awake()
+    {
+        new List<Pair<string, string>>();
+    }
+}

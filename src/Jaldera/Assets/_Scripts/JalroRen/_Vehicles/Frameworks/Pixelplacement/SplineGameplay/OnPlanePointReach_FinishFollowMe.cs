@@ -1,0 +1,10 @@
+namespace JalroRen.Vehicles
+{
+    public class OnPlanePointReach_FinishFollowMe : IOnPlanePointReach
+    {
+        public void OnPointReach(Plane plane)
+        {
+            plane.FinishFollowMe();
+        }
+    }
+}

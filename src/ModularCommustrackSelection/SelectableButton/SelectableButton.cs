@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace JalroRen.SelectableButton
+{
+    public abstract class SelectableButton : MonoBehaviour
+    {
+        protected bool isActive;
+    
+        public abstract void OnSelection();
+
+    }
+}

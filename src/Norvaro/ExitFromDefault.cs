@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ExitFromDefault : MonoBehaviour
+{
+    public void Exit()
+    {
+        Application.Quit();
+    }
+}

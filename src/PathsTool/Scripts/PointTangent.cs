@@ -1,0 +1,7 @@
+using JalroRen.PathsTool;
+using UnityEngine;
+
+
+public class PointTangent : MonoBehaviour
+{
+}

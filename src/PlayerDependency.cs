@@ -1,0 +1,6 @@
+using System;
+
+public static class PlayerDependency
+{
+    public static Action OnMouseUp { get; set; }
+}

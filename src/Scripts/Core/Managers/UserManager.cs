@@ -1,0 +1,4 @@
+public class UserManager
+{
+    public UserManager() { }
+}

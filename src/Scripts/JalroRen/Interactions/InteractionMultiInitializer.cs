@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace JalroRen.Interactions
+{
+    public class InteractionMultiInitializer : MonoBehaviour
+    {
+
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+
+public class XboxLiveLogic : MonoBehaviour
+{
+}

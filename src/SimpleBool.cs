@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SimpleBool : MonoBehaviour, IBoolable
+{
+    public bool _Value = false;
+
+    public bool Value()
+    {
+        return _Value;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DeleteAllPrefs : MonoBehaviour
+{
+    void Awake()
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class StringValue : MonoBehaviour
+{
+    public ObservableValue<string> ObservableValue = new ObservableValue<string>("");
+}
