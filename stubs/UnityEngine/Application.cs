@@ -16,7 +16,7 @@ namespace UnityEngine
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
-    public static class Application
+    public static partial class Application
     {
         static string persistent;
         /// <summary>Under a folder of the run: UNITY_PERSISTENT_DATA_PATH if set, else "persistent" beside the build.</summary>
@@ -83,7 +83,7 @@ namespace UnityEngine
         }
     }
 
-    public static class Debug
+    public static partial class Debug
     {
         public static bool isDebugBuild => true;
         public static bool Quiet;
@@ -117,7 +117,7 @@ namespace UnityEngine
         public static void Break() { }
     }
 
-    public static class SystemInfo
+    public static partial class SystemInfo
     {
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / 1024 / 1024);
         public static string processorType => System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString();
@@ -163,7 +163,7 @@ namespace UnityEngine
         public static void Reload() => values = null;
     }
 
-    public class TextAsset : Object
+    public partial class TextAsset : Object
     {
         readonly byte[] data;
         public TextAsset() : this("") { }
@@ -175,7 +175,7 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    public static class Resources
+    public static partial class Resources
     {
         /// <summary>The folder that Resources.Load reads (src/Resources copied beside the build).</summary>
         public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -253,7 +253,7 @@ namespace UnityEngine
     }
 
     /// <summary>Serializes the public and [SerializeField] fields of an object to JSON and back, as Unity does.</summary>
-    public static class JsonUtility
+    public static partial class JsonUtility
     {
         static IEnumerable<FieldInfo> Fields(Type t)
         {

@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public static class Engine
+    public static partial class Engine
     {
         public static float FrameTime = 0.02f;
         /// <summary>Raised at each fixed step after FixedUpdate (the physics stand-in hooks here).</summary>
@@ -465,7 +465,7 @@ namespace UnityEngine
         public event Action<AsyncOperation> completed;
     }
 
-    public static class Time
+    public static partial class Time
     {
         public static float time { get; private set; }
         public static double timeAsDouble => time;

@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public partial struct Quaternion : IEquatable<Quaternion>
     {
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
@@ -165,7 +165,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Matrix4x4
+    public partial struct Matrix4x4
     {
         public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
         public float this[int row, int column]
@@ -238,7 +238,7 @@ namespace UnityEngine
         public Matrix4x4 transpose { get { var m = new Matrix4x4(); for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) m[i, j] = this[j, i]; return m; } }
     }
 
-    public static class Mathf
+    public static partial class Mathf
     {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
@@ -330,7 +330,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Color : IEquatable<Color>
+    public partial struct Color : IEquatable<Color>
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
@@ -393,7 +393,7 @@ namespace UnityEngine
         public static implicit operator Color32(Color c) => new Color32((byte)Mathf.RoundToInt(Mathf.Clamp01(c.r) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.g) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.b) * 255), (byte)Mathf.RoundToInt(Mathf.Clamp01(c.a) * 255));
     }
 
-    public static class ColorUtility
+    public static partial class ColorUtility
     {
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
@@ -411,7 +411,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Bounds
+    public partial struct Bounds
     {
         public Vector3 center;
         public Vector3 extents;
@@ -459,7 +459,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct Rect
+    public partial struct Rect
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
@@ -479,7 +479,7 @@ namespace UnityEngine
         public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
     }
 
-    public static class Random
+    public static partial class Random
     {
         static System.Random rng = new System.Random(0);
         public static void InitState(int seed) { rng = new System.Random(seed); }
@@ -495,7 +495,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public struct LayerMask
+    public partial struct LayerMask
     {
         int mask;
         public int value { get => mask; set => mask = value; }

@@ -13,7 +13,7 @@ namespace UnityEngine
     public enum FindObjectsInactive { Exclude, Include }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
-    public class Object
+    public partial class Object
     {
         static int nextId = 1;
         readonly int instanceId = nextId++;
@@ -77,7 +77,7 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
     }
 
-    public class GameObject : Object
+    public partial class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
@@ -185,7 +185,7 @@ namespace UnityEngine
 
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
-    public class Component : Object
+    public partial class Component : Object
     {
         internal GameObject gameObjectValue;
         public GameObject gameObject => gameObjectValue;
@@ -225,7 +225,7 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(methodName, parameter, options);
     }
 
-    public class Behaviour : Component
+    public partial class Behaviour : Component
     {
         internal bool enabledValue = true;
         public bool enabled
@@ -241,7 +241,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled => enabledValue && gameObject != null && gameObject.activeInHierarchy && !destroyed;
     }
 
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         public bool useGUILayout { get; set; } = true;
         public static void print(object message) => Debug.Log(message);
@@ -276,7 +276,7 @@ namespace UnityEngine
         public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 
-    public class ScriptableObject : Object
+    public partial class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type)

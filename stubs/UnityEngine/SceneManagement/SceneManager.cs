@@ -28,7 +28,7 @@ namespace UnityEngine.SceneManagement
         public override int GetHashCode() => handleValue;
     }
 
-    public static class SceneManager
+    public static partial class SceneManager
     {
         static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         static readonly Dictionary<int, string> loaded = new Dictionary<int, string> { { 1, "Main" } };
