@@ -1,0 +1,348 @@
+// Stand-in for the Unity engine's physics: Rigidbody, colliders, CharacterController, RaycastHit, Collision and
+// Physics queries. No solver: bodies keep the velocity set on them; queries and OnTriggerEnter/Stay/Exit are
+// worked out from the colliders' world bounds (each fixed step, through Engine.FixedStep).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
+        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+    }
+    public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
+    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
+
+    public partial class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public float mass { get; set; } = 1f;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool freezeRotation { get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
+        public RigidbodyConstraints constraints { get; set; }
+        public Vector3 centerOfMass { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+
+        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
+        public void AddForce(Vector3 force, ForceMode mode)
+        {
+            if (isKinematic) return;
+            switch (mode)
+            {
+                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
+                case ForceMode.Impulse: velocity += force / mass; break;
+                case ForceMode.VelocityChange: velocity += force; break;
+                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
+            }
+        }
+    }
+
+    public partial class Collider : Component
+    {
+        static Collider() { Engine.FixedStep += Physics.Step; }
+        bool enabledValue = true;
+        public bool enabled { get => enabledValue; set => enabledValue = value; }
+        public bool isTrigger { get; set; }
+        public PhysicMaterial sharedMaterial { get; set; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        /// <summary>The collider's shape in its own space, before the transform.</summary>
+        internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.one);
+        public Bounds bounds
+        {
+            get
+            {
+                var local = LocalBounds;
+                var b = new Bounds(transform.TransformPoint(local.center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                    b.Encapsulate(transform.TransformPoint(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1))));
+                return b;
+            }
+        }
+        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
+        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
+        internal bool Live => enabledValue && !destroyed && gameObject != null && gameObject.activeInHierarchy;
+    }
+
+    public partial class PhysicMaterial : Object { }
+
+    public partial class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+        /// <summary>No solver runs, so no force acts through a joint.</summary>
+        public Vector3 currentForce => Vector3.zero;
+    }
+
+    public partial class ConfigurableJoint : Joint { }
+
+    public partial class Cloth : Component
+    {
+        public CapsuleCollider[] capsuleColliders { get; set; }
+    }
+
+    public partial struct ArticulationDrive
+    {
+        public float lowerLimit;
+        public float upperLimit;
+        public float target;
+    }
+
+    /// <summary>Holds its drives and joint state; no solver moves it.</summary>
+    public partial class ArticulationBody : Behaviour
+    {
+        readonly List<float> positions = new List<float>(), velocities = new List<float>();
+        public ArticulationDrive xDrive { get; set; }
+        public ArticulationDrive yDrive { get; set; }
+        public ArticulationDrive zDrive { get; set; }
+        public void GetJointPositions(List<float> list) { list.Clear(); list.AddRange(positions); }
+        public void GetJointVelocities(List<float> list) { list.Clear(); list.AddRange(velocities); }
+        public void SetJointPositions(List<float> list) { positions.Clear(); positions.AddRange(list); }
+        public void SetJointVelocities(List<float> list) { velocities.Clear(); velocities.AddRange(list); }
+    }
+
+    public partial class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        internal override Bounds LocalBounds => new Bounds(center, size);
+    }
+
+    public partial class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        internal override Bounds LocalBounds => new Bounds(center, Vector3.one * radius * 2f);
+    }
+
+    public partial class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        /// <summary>The axis the capsule runs along: 0 x, 1 y, 2 z.</summary>
+        public int direction { get; set; } = 1;
+        internal override Bounds LocalBounds
+        {
+            get
+            {
+                var size = Vector3.one * radius * 2f;
+                size[direction] = Mathf.Max(height, radius * 2f);
+                return new Bounds(center, size);
+            }
+        }
+    }
+
+    public partial class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+        internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : base.LocalBounds;
+    }
+
+    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+
+    public partial class CharacterController : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public Vector3 velocity { get; private set; }
+        public bool isGrounded { get; private set; }
+        internal override Bounds LocalBounds => new Bounds(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
+
+        /// <summary>Moves by the given offset; it is grounded when the move ends on or in another solid collider's top.</summary>
+        public CollisionFlags Move(Vector3 motion)
+        {
+            transform.position += motion;
+            velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
+            var b = bounds;
+            var feet = new Bounds(new Vector3(b.center.x, b.min.y, b.center.z), new Vector3(b.size.x, 0.02f, b.size.z));
+            isGrounded = Physics.All().Any(c => c != this && !c.isTrigger && c.bounds.Intersects(feet) && !Physics.Ignored(this, c));
+            return isGrounded ? CollisionFlags.Below : CollisionFlags.None;
+        }
+        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime); return isGrounded; }
+    }
+
+    public partial struct RaycastHit
+    {
+        public Collider collider { get; internal set; }
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+    }
+
+    public partial class Collision
+    {
+        public Collider collider { get; internal set; }
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Vector3 relativeVelocity { get; internal set; }
+    }
+
+    public static partial class Physics
+    {
+        public const int IgnoreRaycastLayer = 4;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = ~0;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static bool queriesHitTriggers { get; set; } = true;
+
+        static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        static readonly HashSet<(Collider trigger, Collider other)> touching = new HashSet<(Collider, Collider)>();
+
+        internal static IEnumerable<Collider> All() => Object.FindObjectsOfType<Collider>().Where(c => c.Live);
+        internal static bool Ignored(Collider a, Collider b) => ignored.Contains((a, b)) || ignored.Contains((b, a));
+
+        static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
+        {
+            bool triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            return All().Where(c => ((1 << c.gameObject.layer) & layerMask) != 0 && (triggers || !c.isTrigger));
+        }
+
+        public static void IgnoreCollision(Collider collider1, Collider collider2) => IgnoreCollision(collider1, collider2, true);
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
+        {
+            if (ignore) ignored.Add((collider1, collider2));
+            else { ignored.Remove((collider1, collider2)); ignored.Remove((collider2, collider1)); }
+        }
+
+        // ---- ray queries: a ray (or a ray swept by a sphere or box) against each collider's world bounds ----
+        static IEnumerable<RaycastHit> Cast(Vector3 origin, Vector3 direction, Vector3 grow, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        {
+            var dir = direction.normalized;
+            var ray = new Ray(origin, dir);
+            foreach (var c in Candidates(layerMask, q))
+            {
+                var b = c.bounds;
+                b.Expand(grow * 2f);
+                float d;
+                if (b.Contains(origin)) d = 0f;
+                else if (!b.IntersectRay(ray, out d)) continue;
+                if (d > maxDistance) continue;
+                var p = origin + dir * d;
+                yield return new RaycastHit { collider = c, point = p, distance = d, normal = Normal(b, p, dir) };
+            }
+        }
+
+        static Vector3 Normal(Bounds b, Vector3 p, Vector3 dir)
+        {
+            var local = p - b.center;
+            var n = Vector3.zero;
+            float best = -1f;
+            for (int i = 0; i < 3; i++)
+            {
+                float e = b.extents[i] == 0f ? 1f : Mathf.Abs(local[i]) / b.extents[i];
+                if (e > best) { best = e; n = Vector3.zero; n[i] = local[i] != 0f ? Mathf.Sign(local[i]) : -Mathf.Sign(dir[i]); }
+            }
+            return n;
+        }
+
+        static bool First(IEnumerable<RaycastHit> hits, out RaycastHit hitInfo)
+        {
+            hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
+            return hitInfo.collider != null;
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => First(Cast(origin, direction, Vector3.zero, maxDistance, layerMask, queryTriggerInteraction), out _);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => First(Cast(origin, direction, Vector3.zero, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Cast(ray.origin, ray.direction, Vector3.zero, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            int n = 0;
+            foreach (var h in Cast(origin, direction, Vector3.zero, maxDistance, layerMask, queryTriggerInteraction).OrderBy(h => h.distance))
+            {
+                if (n == results.Length) break;
+                results[n++] = h;
+            }
+            return n;
+        }
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, queryTriggerInteraction);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => First(Cast(origin, direction, Vector3.one * radius, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => First(Cast(center, direction, BoxBounds(Vector3.zero, halfExtents, orientation).extents, maxDistance, layerMask, queryTriggerInteraction), out _);
+
+        // ---- overlap queries ----
+        static Bounds BoxBounds(Vector3 center, Vector3 halfExtents, Quaternion orientation)
+        {
+            var b = new Bounds(center, Vector3.zero);
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(center + orientation * Vector3.Scale(halfExtents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
+            return b;
+        }
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            var box = BoxBounds(center, halfExtents, orientation == default ? Quaternion.identity : orientation);
+            return Candidates(layerMask, queryTriggerInteraction).Where(c => c.bounds.Intersects(box)).ToArray();
+        }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => Candidates(layerMask, queryTriggerInteraction).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
+
+        // ---- triggers: each fixed step, a trigger overlapping another collider (one of them with a body) ----
+        static bool HasBody(Collider c) => c is CharacterController || c.attachedRigidbody != null;
+
+        internal static void Step()
+        {
+            var all = All().ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            foreach (var t in all.Where(c => c.isTrigger))
+                foreach (var o in all)
+                    if (o != t && (HasBody(t) || HasBody(o)) && !Ignored(t, o) && !(o.isTrigger && now.Contains((o, t))) && t.bounds.Intersects(o.bounds))
+                        now.Add((t, o));
+            foreach (var pair in touching.ToArray())
+                if (!now.Contains(pair))
+                {
+                    touching.Remove(pair);
+                    if (pair.trigger.Live && pair.other.Live) Tell(pair, "OnTriggerExit");
+                }
+            foreach (var pair in now)
+                Tell(pair, touching.Add(pair) ? "OnTriggerEnter" : "OnTriggerStay");
+        }
+
+        static void Tell((Collider trigger, Collider other) pair, string message)
+        {
+            Send(pair.trigger, pair.other, message);
+            Send(pair.other, pair.trigger, message);
+        }
+
+        static void Send(Collider self, Collider other, string message)
+        {
+            if (!self.Live || !other.Live) return;
+            var targets = new List<GameObject> { self.gameObject };
+            var body = self.attachedRigidbody;
+            if (body != null && body.gameObject != self.gameObject) targets.Add(body.gameObject);
+            foreach (var go in targets)
+                foreach (var b in go.GetComponents<MonoBehaviour>())
+                    if (b.isActiveAndEnabled) Engine.Deliver(b, message, other);
+        }
+    }
+
+    public static partial class Engine
+    {
+        /// <summary>Sends a message with one argument (OnTriggerEnter(other), ...), logging what it throws as the frame loop does.</summary>
+        internal static void Deliver(Component target, string message, object arg)
+        {
+            try { SendMessage(target, message, arg); }
+            catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+        }
+    }
+}
