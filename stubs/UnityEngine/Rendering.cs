@@ -47,7 +47,7 @@ namespace UnityEngine
         }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) { if (colors.Length == pixels.Length) colors.CopyTo(pixels, 0); }
-        public void Apply() { }
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
         public void Compress(bool highQuality) { }
         public byte[] GetRawTextureData() => raw ?? new byte[0];
         public void LoadRawTextureData(byte[] data) { raw = data; }
@@ -240,8 +240,18 @@ namespace UnityEngine
         bool own;
         public Material material { get => materials.FirstOrDefault(); set => sharedMaterial = value; }
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        readonly Dictionary<int, MaterialPropertyBlock> blocks = new Dictionary<int, MaterialPropertyBlock>();
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block.CopyFrom(properties);
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(block);
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
+        {
+            if (!blocks.TryGetValue(materialIndex, out var b)) blocks[materialIndex] = b = new MaterialPropertyBlock();
+            b.CopyFrom(properties);
+        }
+        public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
+        {
+            if (blocks.TryGetValue(materialIndex, out var b)) properties.CopyFrom(b); else properties.Clear();
+        }
     }
 
     public partial class MeshRenderer : Renderer { }
@@ -343,9 +353,21 @@ namespace UnityEngine
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
+        public struct MinMaxGradient
+        {
+            public Gradient gradient { get; set; }
+        }
+
+        public struct ColorOverLifetimeModule
+        {
+            internal ParticleSystem owner;
+            public MinMaxGradient color { get => owner.colors; set => owner.colors = value; }
+        }
+
         public struct MainModule
         {
             internal ParticleSystem owner;
+            public int maxParticles { get => owner.max; set => owner.max = value; }
             public MinMaxCurve startLifetime { get => owner.lifetime; set => owner.lifetime = value; }
             public MinMaxCurve startSpeed { get => owner.speed; set => owner.speed = value; }
         }
@@ -359,6 +381,10 @@ namespace UnityEngine
 
         MinMaxCurve lifetime = 5f, speed = 5f, rate = 10f;
         bool emitting = true;
+        int max = 1000;
+        MinMaxGradient colors = new MinMaxGradient { gradient = new Gradient() };
+        public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule { owner = this };
+        public void Clear() { }
         public MainModule main => new MainModule { owner = this };
         public EmissionModule emission => new EmissionModule { owner = this };
         public float emissionRate { get => rate.constant; set => rate = value; }
@@ -379,7 +405,7 @@ namespace UnityEngine
     public static partial class Graphics
     {
         public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }
+        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices) { }
         public static void SetRenderTarget(RenderTexture rt, int mipLevel) { }
     }
 
@@ -426,6 +452,31 @@ namespace UnityEngine
         {
             Screen.width = width; Screen.height = height; fullScreen = fullscreen;
         }
+    }
+
+    public struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+    }
+
+    public partial class Gradient
+    {
+        public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+    }
+
+    /// <summary>Editor drawing: nothing is drawn; the colour and matrix are held.</summary>
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
+        public static void DrawWireMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
     }
 
     public partial struct BoundingSphere
