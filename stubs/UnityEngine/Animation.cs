@@ -126,6 +126,27 @@ namespace UnityEngine.Animations.Rigging
         public float tipRotationWeight { get; set; }
     }
 
+    public partial class Rig : MonoBehaviour
+    {
+        public float weight { get; set; } = 1f;
+    }
+
+    public partial class RigLayer
+    {
+        public RigLayer(Rig rig, bool active = true) { this.rig = rig; this.active = active; }
+        public Rig rig { get; }
+        public bool active { get; set; }
+    }
+
+    /// <summary>Holds its rig layers; building the rig graph is counted, no pose is solved.</summary>
+    public partial class RigBuilder : MonoBehaviour
+    {
+        public List<RigLayer> layers { get; set; } = new List<RigLayer>();
+        public bool Build() { built = true; return true; }
+        public void Clear() => built = false;
+        internal bool built;
+    }
+
     public partial class ChainIKConstraint : MonoBehaviour
     {
         ChainIKConstraintData dataValue;

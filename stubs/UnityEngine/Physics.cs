@@ -31,6 +31,8 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get; set; }
         public Vector3 centerOfMass { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public void MovePosition(Vector3 position) => transform.position = position;
 
         public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
         public void AddForce(Vector3 force, ForceMode mode)
@@ -278,6 +280,8 @@ namespace UnityEngine
             => Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, queryTriggerInteraction);
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => First(Cast(origin, direction, Vector3.one * radius, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            => First(Cast(center, direction, BoxBounds(Vector3.zero, halfExtents, orientation).extents, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => First(Cast(center, direction, BoxBounds(Vector3.zero, halfExtents, orientation).extents, maxDistance, layerMask, queryTriggerInteraction), out _);
 

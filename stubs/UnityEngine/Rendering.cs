@@ -73,6 +73,11 @@ namespace UnityEngine
     {
         public RenderTexture(int width, int height, int depth, Experimental.Rendering.GraphicsFormat format) { this.width = width; this.height = height; graphicsFormat = format; }
         public Experimental.Rendering.GraphicsFormat graphicsFormat { get; set; }
+        public Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
+        public bool useDynamicScale { get; set; }
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; } = true;
+        public bool enableRandomWrite { get; set; }
         public bool IsCreated() => created;
         bool created;
         public bool Create() => created = true;
@@ -197,6 +202,7 @@ namespace UnityEngine
     {
         readonly List<int[]> subMeshes = new List<int[]> { new int[0] };
         public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int vertexCount => vertices.Length;
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
@@ -558,6 +564,25 @@ namespace UnityEngine
         public static uint GetLatestTimings(uint numFrames, FrameTiming[] timings) => 0;
     }
 
+    public partial class OcclusionPortal : Component
+    {
+        public bool open { get; set; } = true;
+    }
+
+    public static class GL
+    {
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
+    }
+
+    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        internal static Texture2D texture;
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => Cursor.texture = texture;
+    }
+
     public partial class Terrain : Behaviour
     {
         public TerrainData terrainData { get; set; }
@@ -577,6 +602,8 @@ namespace UnityEngine
     public partial class LightProbes : Object
     {
         public Rendering.SphericalHarmonicsL2[] bakedProbes { get; set; } = new Rendering.SphericalHarmonicsL2[0];
+        public Vector3[] positions { get; set; } = new Vector3[0];
+        public int count => positions.Length;
     }
 
     public static class LightmapSettings
@@ -590,7 +617,9 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
     public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
     public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
+    public enum TextureDimension { Unknown = -1, None = 0, Any = 1, Tex2D = 2, Tex3D = 3, Cube = 4, Tex2DArray = 5, CubeArray = 6 }
     public enum ReflectionProbeRefreshMode { OnAwake = 0, EveryFrame = 1, ViaScripting = 2 }
+    public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
 
     public partial class CommandBuffer { }
     public partial class RTHandle { }
@@ -617,6 +646,13 @@ namespace UnityEngine.Experimental.Rendering
 {
     public enum DefaultFormat { LDR = 0, HDR = 1 }
     [Flags] public enum TextureCreationFlags { None = 0, MipChain = 1, Crunch = 64 }
+    public struct ShaderWarmupSetup { }
+
+    public static class ShaderWarmup
+    {
+        public static void WarmupShader(Shader shader, ShaderWarmupSetup setup) { }
+    }
+
     public enum GraphicsFormat { None = 0, R8G8B8A8_UNorm = 8, R8G8B8A8_SRGB = 4, R16G16B16A16_SFloat = 48, B10G11R11_UFloatPack32 = 74 }
 }
 
