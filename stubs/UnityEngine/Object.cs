@@ -123,6 +123,7 @@ namespace UnityEngine
                 foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(componentType, true);
+            if (c is Transform t) return UseTransform(t);
             c.gameObjectValue = this;
             components.Add(c);
             Engine.ComponentAdded(c);

@@ -1,0 +1,117 @@
+// Stand-in for TextMesh Pro (namespace TMPro): TMP_Text and its UI and world forms hold the text set on them;
+// TMP_Dropdown holds its options and value, TMP_InputField its text; both fire their events on a change.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, Strikethrough = 64 }
+
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        [SerializeField] protected string m_text = "";
+        public virtual string text { get => m_text; set => m_text = value ?? ""; }
+        public FontStyles fontStyle { get; set; }
+        public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
+
+        public void SetText(string sourceText) => text = sourceText;
+        /// <summary>Puts arg0 in place of {0} in the text.</summary>
+        public void SetText(string sourceText, float arg0) => text = sourceText.Replace("{0}", arg0.ToString());
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+    public class TextMeshPro : TMP_Text { }
+
+    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class OptionData
+        {
+            public OptionData() { }
+            public OptionData(string text) { this.text = text; }
+            public string text { get; set; }
+        }
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+
+        [SerializeField] private TMP_Text m_CaptionText;
+        [SerializeField] private List<OptionData> m_Options;
+        [SerializeField] private int m_Value;
+        [SerializeField] private DropdownEvent m_OnValueChanged;
+
+        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
+        public List<OptionData> options { get => Own(ref m_Options); set { m_Options = value; RefreshShownValue(); } }
+        public DropdownEvent onValueChanged { get => Own(ref m_OnValueChanged); set => m_OnValueChanged = value; }
+        public int value { get => m_Value; set => Set(value, true); }
+        public void SetValueWithoutNotify(int input) => Set(input, false);
+        public bool IsExpanded { get; private set; }
+
+        void Set(int input, bool sendCallback)
+        {
+            input = Mathf.Clamp(input, 0, options.Count - 1);
+            if (m_Value == input) return;
+            m_Value = input;
+            RefreshShownValue();
+            if (sendCallback) onValueChanged.Invoke(m_Value);
+        }
+
+        public void RefreshShownValue()
+        {
+            if (m_CaptionText != null) m_CaptionText.text = m_Value < options.Count ? options[m_Value].text : "";
+        }
+        public void AddOptions(List<OptionData> newOptions) { options.AddRange(newOptions); RefreshShownValue(); }
+        public void AddOptions(List<string> newOptions) { foreach (var o in newOptions) options.Add(new OptionData(o)); RefreshShownValue(); }
+        public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
+
+        /// <summary>Opens the list; the player then picks an option by setting value.</summary>
+        public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
+        public void Hide() { IsExpanded = false; }
+        public virtual void OnPointerClick(PointerEventData eventData) => Show();
+        public virtual void OnSubmit(BaseEventData eventData) => Show();
+    }
+
+    public class TMP_InputField : Selectable, ISubmitHandler
+    {
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [SerializeField] private string m_Text = "";
+        [SerializeField] private OnChangeEvent m_OnValueChanged;
+        [SerializeField] private SubmitEvent m_OnEndEdit;
+        [SerializeField] private SubmitEvent m_OnSubmit;
+
+        public OnChangeEvent onValueChanged { get => Own(ref m_OnValueChanged); set => m_OnValueChanged = value; }
+        public SubmitEvent onEndEdit { get => Own(ref m_OnEndEdit); set => m_OnEndEdit = value; }
+        public SubmitEvent onSubmit { get => Own(ref m_OnSubmit); set => m_OnSubmit = value; }
+        public bool isFocused { get; private set; }
+        public string text { get => m_Text; set => SetText(value, true); }
+        public void SetTextWithoutNotify(string input) => SetText(input, false);
+
+        void SetText(string input, bool sendCallback)
+        {
+            input = input ?? "";
+            if (m_Text == input) return;
+            m_Text = input;
+            if (sendCallback) onValueChanged.Invoke(m_Text);
+        }
+
+        public void ActivateInputField() { if (IsActive() && IsInteractable()) isFocused = true; }
+        /// <summary>Leaving the field ends the edit.</summary>
+        public void DeactivateInputField(bool clearSelection = false)
+        {
+            if (!isFocused) return;
+            isFocused = false;
+            onEndEdit.Invoke(m_Text);
+        }
+        /// <summary>The player pressed Enter in the field.</summary>
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            onSubmit.Invoke(m_Text);
+            if (isFocused) DeactivateInputField();
+            else onEndEdit.Invoke(m_Text);
+        }
+    }
+}
