@@ -4,7 +4,6 @@ using NWH.VehiclePhysics2;
 using NWH.VehiclePhysics2.Input;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Interactions;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 using Input = Enums.Input;
@@ -13,8 +12,6 @@ using System.Linq;
 using System.Text;
 using JalroRen.UI;
 using JalroRen.Vehicles;
-using UnityEngine.InputSystem.LowLevel;
-using UnityEngine.InputSystem.Switch;
 using Logger = JalroRen.Utility.Logger;
 
 public class InputManager : MonoBehaviour
