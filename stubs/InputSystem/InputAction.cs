@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -247,13 +248,13 @@ namespace UnityEngine.InputSystem
             foreach (var action in actions)
                 foreach (var binding in action.bindingList.Where(b => b.overridePath != null))
                     list.Add(new JsonObject { ["action"] = action.actionMap.name + "/" + action.name, ["id"] = binding.id.ToString(), ["path"] = binding.overridePath });
-            return new JsonObject { ["bindings"] = list }.ToJsonString();
+            return new JsonObject { ["bindings"] = list }.ToJsonString(new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
         }
 
         public static void LoadBindingOverridesFromJson(this IInputActionCollection2 actions, string json, bool removeExisting = true)
         {
             if (removeExisting) actions.RemoveAllBindingOverrides();
-            var overrides = (JsonNode.Parse(json)?["bindings"]?.AsArray() ?? new JsonArray()).ToDictionary(o => (string)o["id"], o => (string)o["path"]);
+            var overrides = (JsonNode.Parse(json)?["bindings"]?.AsArray() ?? new JsonArray()).GroupBy(o => (string)o["id"]).ToDictionary(g => g.Key, g => (string)g.Last()["path"]);
             foreach (var action in actions)
                 for (int i = 0; i < action.bindingList.Count; i++)
                     if (overrides.TryGetValue(action.bindingList[i].id.ToString(), out var path))
