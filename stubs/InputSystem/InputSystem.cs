@@ -15,7 +15,7 @@ namespace UnityEngine.InputSystem
         public bool enabled { get; internal set; } = true;
         public override InputDevice device => this;
 
-        public InputDevice(string layout) : base("<" + layout + ">") { displayName = layout; }
+        public InputDevice(string layout) : base("/" + layout) { }
     }
 
     public static class InputSystem
