@@ -12,7 +12,6 @@ using System.Linq;
 using System.Text;
 using JalroRen.UI;
 using JalroRen.Vehicles;
-using Logger = JalroRen.Utility.Logger;
 
 public class InputManager : MonoBehaviour
 {
