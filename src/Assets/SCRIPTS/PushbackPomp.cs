@@ -1,4 +1,3 @@
-using ObreVio.Ride;
 using UnityEngine;
 
 public class PushbackPomp : MonoBehaviour, IBoolable, IIntiger

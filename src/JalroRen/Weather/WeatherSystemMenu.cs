@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 
-using VisualDesignCafe.Rendering.Nature;
 
 namespace JalroRen.Weather
 {

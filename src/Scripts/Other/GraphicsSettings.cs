@@ -7,7 +7,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using VisualDesignCafe.Rendering.Nature;
 
 namespace JalroRen.Graphics.Common
 {

@@ -1,4 +1,3 @@
-using Fragsurf.Movement;
 using FishNet.Object;
 using System.Collections.Generic;
 using UnityEngine;

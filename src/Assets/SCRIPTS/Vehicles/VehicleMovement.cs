@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Dreamteck.Splines;
 using FishNet;
 using JalroRen.PathsTool;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Cinemachine;
-using LocalizationSystem;
 using JalroRen.Player;
 using PlayerController;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.InputSystem.Users;
-using MoreMountains.Tools;
 
 public class MainMenuInputInit : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using Dreamteck.Splines;
 using FishNet.Object;
 using UnityEngine;
 

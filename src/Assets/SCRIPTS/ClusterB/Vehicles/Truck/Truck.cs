@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using FMODUnity;
-using MS.Vehicles;
 using JalroRen.Ropes;
 using JalroRen.Vehicles;
 using NWH.VehiclePhysics2.Modules.Trailer;

@@ -1,4 +1,3 @@
-using DevionGames.InventorySystem;
 using FishNet;
 using FishNet.Managing;
 using FishNet.Object;
