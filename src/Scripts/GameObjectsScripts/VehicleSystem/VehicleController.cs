@@ -9,7 +9,6 @@ using JalroRen.Gameplay.GameplayMechanics;
 using NWH.VehiclePhysics2;
 using NWH.WheelController3D;
 using FishNet.Connection;
-using NWH.Common.Vehicles;
 using JalroRen.Gameplay.Audio;
 using NWH;
 using JalroRen.Common.AssetManagement;

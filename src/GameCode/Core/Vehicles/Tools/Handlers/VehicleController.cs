@@ -1,4 +1,3 @@
-using NWH.NRigidbody;
 using FMODUnity;
 using FishNet.Connection;
 using FishNet.Object;
