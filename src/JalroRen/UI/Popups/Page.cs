@@ -1,0 +1,7 @@
+namespace JalroRen.UI
+{
+    /// <summary>A page of text shown in the left panel.</summary>
+    public class Page : Popup
+    {
+    }
+}
