@@ -3,6 +3,7 @@ using JalroRen.UI;
 using System.IO;
 using Enums;
 using UnityEngine;
+using ToggleState = BasicToggle.ToggleState;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;

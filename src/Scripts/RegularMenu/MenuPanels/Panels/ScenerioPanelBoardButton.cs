@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using ToggleState = BasicToggle.ToggleState;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

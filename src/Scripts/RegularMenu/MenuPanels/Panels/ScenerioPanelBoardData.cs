@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using ToggleState = BasicToggle.ToggleState;
 using UnityEngine.UI;
 
 public class ScenerioPanelBoardData : MonoBehaviour

@@ -1,0 +1,8 @@
+/// <summary>The controls on a vehicle's dashboard.</summary>
+public enum DashboardControl
+{
+    Null,
+    Lights,
+    Doors,
+    Supports
+}
