@@ -2,7 +2,7 @@ using UnityEngine;
 using FishNet.Object;
 using FishNet;
 using JalroRen.UI;
-using Enums = JalroRen.Enums;
+using Enums = global::Enums;
 
 namespace JalroRen.Scenarios
 {

@@ -32,7 +32,6 @@ public class Switch : MonoBehaviour , IBoolable
 #nullable enable
 public interface IBoolable
 {
-    public void Toggle();
     public bool Value();
 }
 #nullable disable

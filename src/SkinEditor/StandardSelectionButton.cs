@@ -2,7 +2,7 @@ using JalroRen.SelectableButton;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class StandardSelectionButton : SelectableButton
+public class StandardSelectionButton : JalroRen.SelectableButton.SelectableButton
 {
 	[SerializeField] private Image imageReference;
 	[SerializeField] private Color enabledColor;

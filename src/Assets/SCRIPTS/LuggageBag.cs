@@ -8,7 +8,7 @@ using JalroRen.Interactions;
 using UnityEngine;
 using TMPro;
 using System;
-using Enums;
+using static Enums;
 using JalroRen.EvleZa;
 using JalroRen.Perk;
 using JalroRen.Scenarios;

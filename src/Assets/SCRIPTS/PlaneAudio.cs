@@ -1,5 +1,5 @@
 using System.Collections;
-using JalroRen.Enums;
+using static Enums;
 using JalroRen.Player;
 using JalroRen.Planes;
 using JalroRen.Scenarios;

@@ -7,7 +7,7 @@ using JalroRen.Conditions;
 using JalroRen.UI;
 using JalroRen.Scenarios;
 using JalroRen.Player;
-using Enums;
+using static Enums;
 
 namespace JalroRen.Tutorials
 {

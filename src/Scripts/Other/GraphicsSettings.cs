@@ -532,7 +532,7 @@ namespace JalroRen.Graphics.Common
                     case (GraphicsSettingsData.QualityLevel.Low):
                         preset = low;
                         break;
-                    case (GraphicsSettingsData.QualityLevel.Medium):
+                    case (GraphicsSettingsData.QualityLevel.Normal):
                         preset = normal;
                         break;
                     case (GraphicsSettingsData.QualityLevel.High):

@@ -391,67 +391,6 @@ namespace JalroRen.Vehicles
             }
         }
 
-        [ObserversRpc(ExcludeOwner = true)]
-        private void ObserverRpcShowDriver()
-        {
-            // The driver should be seen by all clients other than driver themselves (they are added to scene by default)
-            GameObject driverAvatar = LocalNetworkManager.GetInstance().GetAvatarResource();
-
-            GameObject networkAvatar =
-                driverAvatarItem.VehicleCustomAvatar != null ? driverAvatarItem.VehicleCustomAvatar : driverAvatar;
-            GameObject driver = CreateObjectInScene(networkAvatar);
-
-            // Place and rotate the player so it sits in the driver seat
-            driver.transform.position = driverOrigin.position;
-            driver.transform.rotation = driverOrigin.rotation;
-
-            driver.transform.SetParent(transform);
-
-            driverNetworkObject = driver.GetComponent<NetworkObject>();
-        }
-
-        [TargetRpc]
-        private void TargetRpcShowPassenger(NetworkConnection connection)
-        {
-            // On target client instantiate of the fake player
-            GameObject passengerAvatar = LocalNetworkManager.GetInstance().GetAvatarResource();
-
-            GameObject networkAvatar = passengerAvatarItem.VehicleCustomAvatar != null
-                ? passengerAvatarItem.VehicleCustomAvatar
-                : passengerAvatar;
-            GameObject passenger = CreateObjectInScene(networkAvatar);
-
-            // Place and rotate the player so it sits in the passenger seat
-            passenger.transform.position = passengerOrigin.position;
-            passenger.transform.rotation = passengerOrigin.rotation;
-
-            passenger.transform.SetParent(transform);
-        }
-
-        [ServerRpc(RequireOwnership = false)]
-        private void ServerRpcEnterVehicle(NetworkConnection connection, bool asPassenger)
-        {
-            if (asPassenger)
-            {
-                passengerClientId = connection.ClientId;
-
-                // Show passenger to the user, the passenger seat will be occupied.
-                ObserverRpcShowDriver();
-                TargetRpcShowPassenger(connection);
-            }
-            else
-            {
-                driverClientId = connection.ClientId;
-
-                // Show driver to the user, the driver seat will be occupied.
-                ObserverRpcShowDriver();
-            }
-
-            // Increase the number of players inside the vehicle.
-            numberOfPlayersInside++;
-            ServerPlayVehicleEnterExitAudio(true);
-        }
-
         [Server]
         private void ServerPlayVehicleEnterExitAudio(bool enter)
         {
@@ -465,20 +404,6 @@ namespace JalroRen.Vehicles
             }
 
             ObserverRpcPlayVehicleEnterExitAudio(enter);
-        }
-
-        [ObserversRpc(ExcludeServer = true)]
-        private void ObserverRpcPlayVehicleEnterExitAudio(bool enter)
-        {
-            // Play enter audio for client if they are not the ones who already played it
-            if (enter)
-            {
-                vehicleAudio.EnterVehicle();
-            }
-            else
-            {
-                vehicleAudio.ExitVehicle();
-            }
         }
 
         #endregion
@@ -502,33 +427,6 @@ namespace JalroRen.Vehicles
                 // latency.
                 vc.SetHasDriver(false);
             }
-        }
-
-        [ObserversRpc(ExcludeOwner = true)]
-        private void ObserverRpcHideDriver()
-        {
-            // Driver can be hidden by all other clients but the owner (only owner has no network object).
-            Destroy(driverNetworkObject.gameObject);
-            driverNetworkObject = null;
-        }
-
-        [ObserversRpc]
-        private void ObserverRpcHidePassenger()
-        {
-            // Passenger can be hidden by everyone.
-            Destroy(passengerTracker.gameObject);
-        }
-
-        [ServerRpc(RequireOwnership = false)]
-        private void ServerRpcExitVehicle(NetworkConnection connection, bool asPassenger, Vector3 position,
-            Quaternion rotation)
-        {
-            // Exit vehicle on server.
-            ServerExitVehicle(connection, asPassenger);
-
-            // Enable player's avatar in server.
-            LocalNetworkManager.GetInstance().GetOwnedPlayer().GetNetworkAvatar()
-                .ServerToggleAvatar(connection, true, position, rotation);
         }
 
         [Server]
@@ -632,51 +530,6 @@ namespace JalroRen.Vehicles
             }
         }
 
-        [ServerRpc]
-        private void ServerRpcPassFloatInput(Enums.VehicleInputName inputName, float value)
-        {
-            // Pass the input to other clients but exclude the client sending the input & the current host (if not dedicated)
-            // Passing it to the sending client is unnecessary (they have clientsided prediction)
-            // Passing to host (listen server acts both as client and server) is unnecessary as host already has this info... locally
-            ObserverRpcPassFloatInput(inputName, value);
-        }
-
-        [ServerRpc]
-        private void ServerRpcPassIntInput(Enums.VehicleInputName inputName, int value)
-        {
-            // Pass the input to other clients but exclude the client sending the input & the current host (if not dedicated)
-            // Passing it to the sending client is unnecessary (they have clientsided prediction)
-            // Passing to host (listen server acts both as client and server) is unnecessary as host already has this info... locally
-            ObserverRpcPassIntInput(inputName, value);
-        }
-
-        [ServerRpc]
-        private void ServerRpcPassBoolInput(Enums.VehicleInputName inputName, bool value)
-        {
-            // Pass the input to other clients but exclude the client sending the input & the current host (if not dedicated)
-            // Passing it to the sending client is unnecessary (they have clientsided prediction)
-            // Passing to host (listen server acts both as client and server) is unnecessary as host already has this info... locally
-            ObserverRpcPassBoolInput(inputName, value);
-        }
-
-        [ObserversRpc(ExcludeOwner = true)]
-        private void ObserverRpcPassFloatInput(Enums.VehicleInputName inputName, float value)
-        {
-            vc.input.SetValue(inputName, value);
-        }
-
-        [ObserversRpc(ExcludeOwner = true)]
-        private void ObserverRpcPassIntInput(Enums.VehicleInputName inputName, int value)
-        {
-            vc.input.SetValue(inputName, value);
-        }
-
-        [ObserversRpc(ExcludeOwner = true)]
-        private void ObserverRpcPassBoolInput(Enums.VehicleInputName inputName, bool value)
-        {
-            vc.input.SetValue(inputName, value);
-        }
-
         #endregion
         
         #region MultiplayerDoorConditions
@@ -707,111 +560,13 @@ namespace JalroRen.Vehicles
         
         #region MultiplayerStairInteractions
         
-        [ServerRpc]
-        private void ServerRpcDisableStairs()
-        {
-            ObserverRpcDisableStairs();
-        }
-
-        [ObserversRpc(ExcludeServer = true)]
-        private void ObserverRpcDisableStairs()
-        {
-            ShuttleBus.DisableCurrentStairs();
-        }
-
-        [ObserversRpc(ExcludeServer = true)]
-        private void ObserverRpcToggleStairsDirection(bool up)
-        {
-            ShuttleBus.ToggleStairs(up);
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleStairsDirection(bool up)
-        {
-            ShuttleBus.ToggleStairs(up);
-            ObserverRpcToggleStairsDirection(up);
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleStairsConnectionToPlane()
-        {
-            ShuttleBus.ToggleStairsConnectionToPlane();
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleStopPipesStairs()
-        {
-            ShuttleBus.ToggleStopPipesStairs();
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleStopPipesCatering()
-        {
-            ShuttleBus.ToggleStopPipesCatering();
-        }
-
         #endregion
 
         #region MultiplayerCateringInteractions
         
-        [ServerRpc]
-        private void ServerRpcDisableCatering()
-        {
-            ObserverRpcDisableCatering();
-        }
-
-        [ObserversRpc(ExcludeServer = true)]
-        private void ObserverRpcDisableCatering()
-        {
-            ShuttleBus.DisableCatering();
-        }
-
-        [ObserversRpc(ExcludeServer = true)]
-        private void ObserverRpcToggleCateringDirection()
-        {
-            ShuttleBus.ToggleCateringDirection();
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleCateringDirection(bool up)
-        {
-            ShuttleBus.ToggleCateringDirection(up);
-            ObserverRpcToggleCateringDirection();
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleCateringConnectionToPlane()
-        {
-            ShuttleBus.ToggleCateringConnectionToPlane();
-        }
-
         #endregion
         
         #region MultiplayerConveyorConditions
-        
-        [ServerRpc]
-        private void ServerRpcDisableConveyor()
-        {
-            ObserverRpcDisableConveyor();
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleConveyorDirection(Enums.VerticalDirection verticalDirection)
-        {
-            ObserverRpcToggleConveyorDirection(verticalDirection);
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleConveyorBelt()
-        {
-            ObserverRpcToggleConveyorBelt();
-        }
-
-        [ServerRpc]
-        private void ServerRpcToggleConveyorBeltDirection()
-        {
-            ObserverRpcToggleConveyorBeltDirection();
-        }
         
         #endregion
     }

@@ -3,7 +3,7 @@ using FishNet.Object.Synchronizing;
 using UnityEngine;
 using JalroRen;
 using NWH.VehiclePhysics2;
-using Enums;
+using static Enums;
 
 namespace JalroRen.Vehicles
 {

@@ -9,7 +9,7 @@ using StarterAssets;
 using System.Collections;
 using TMPro;
 using UnityEngine;
-using Enums;
+using static Enums;
 
 /// <summary>
 /// Main class for character in "Guide" role (Player).

@@ -1,4 +1,4 @@
-using Enums;
+using static Enums;
 using UnityEngine;
 
 namespace JalroRen.UI

@@ -1,6 +1,6 @@
 using System.Collections;
 using Cinemachine;
-using JalroRen.Enums;
+using static Enums;
 using JalroRen.Interactions;
 using JalroRen.Player;
 using JalroRen.UI;
@@ -791,12 +791,12 @@ namespace JalroRen.Vehicles
                     }
                     else
                     {
-                        InteractionPopupsManager.Instance.ShowPopup("TURN_ON_ENGINE", 1.5f, CateringCar, 0, JalroRen.Enums.InteractionType.Generic);
+                        InteractionPopupsManager.Instance.ShowPopup("TURN_ON_ENGINE", 1.5f, CateringCar, 0, Enums.InteractionType.Generic);
                     }
                 }
                 else
                 {
-                    InteractionPopupsManager.Instance.ShowPopup("CANNOT_MOVE_SUPPORTS_DURING_DRIVING", 1.5f, CateringCar, 0, JalroRen.Enums.InteractionType.Generic);
+                    InteractionPopupsManager.Instance.ShowPopup("CANNOT_MOVE_SUPPORTS_DURING_DRIVING", 1.5f, CateringCar, 0, Enums.InteractionType.Generic);
                 }
             }
             else if (StairsCar != null)
@@ -816,12 +816,12 @@ namespace JalroRen.Vehicles
                     }
                     else
                     {
-                        InteractionPopupsManager.Instance.ShowPopup("TURN_ON_ENGINE", 1.5f, StairsCar, 0, JalroRen.Enums.InteractionType.Generic);
+                        InteractionPopupsManager.Instance.ShowPopup("TURN_ON_ENGINE", 1.5f, StairsCar, 0, Enums.InteractionType.Generic);
                     }
                 }
                 else
                 {
-                    InteractionPopupsManager.Instance.ShowPopup("CANNOT_MOVE_SUPPORTS_DURING_DRIVING", 1.5f, StairsCar, 0, JalroRen.Enums.InteractionType.Generic);
+                    InteractionPopupsManager.Instance.ShowPopup("CANNOT_MOVE_SUPPORTS_DURING_DRIVING", 1.5f, StairsCar, 0, Enums.InteractionType.Generic);
                 }
             }
         }

@@ -68,49 +68,5 @@ namespace JalroRen.Vehicles
             body.isKinematic = false;
         }
 
-        [ServerRpc(RequireOwnership = false)] void ServerRpcToggleAnimatorsInternal(bool state)
-        {
-            ToggleAnimatorsInternal(state);
-        }
-
-        [ObserversRpc(ExcludeServer = true)] void ObserverRpcToggleAnimators(bool state)
-        {
-            ToggleAnimatorsInternal(state);
-        }
-
-        [ServerRpc] void ServerRpcToggleFollowMeLights()
-        {
-            ToggleFollowMeLightsInternal();
-        }
-
-        [ObserversRpc(ExcludeServer = true)] void ObserverRpcToggleFollowMeLights()
-        {
-            ToggleFollowMeLightsInternal();
-        }
-
-        [ServerRpc] void ServerRpcToggleFollowMeStopLights()
-        {
-            ToggleFollowMeStopLightsInternal();
-        }
-
-        [ObserversRpc(ExcludeServer = true)] void ObserverRpcToggleFollowMeStopLights()
-        {
-            ToggleFollowMeStopLightsInternal();
-        }
-
-        [ServerRpc] void ServerRpcToggleOperationLights()
-        {
-            ToggleOperationLightsInternal();
-        }
-
-        [ObserversRpc(ExcludeServer = true)] void ObserverRpcToggleOperationLights()
-        {
-            ToggleOperationLightsInternal();
-        }
-
-        [ServerRpc] void ServerRpcTurnOnEngine()
-        {
-            TurnOnEngineInternal();
-        }
     }
 }

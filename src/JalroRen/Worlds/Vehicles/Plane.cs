@@ -1429,7 +1429,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
             StopCoroutine(APUCoroutine);
         }
         APUCoroutine = StartCoroutine(
-            PerformAPUCoroutine(planeAudio.StartAPUEvent(ignoreStartingAudio, owner: this)));
+            PerformAPUCoroutine(planeAudio.StartAPUEvent(ignoreStartingAudio, plane: this)));
         isAPUEnabled = true;
         Debug.Log("StartAPU");
     }
@@ -2342,7 +2342,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
     {
         switch (events)
         {
-            case Enums.Event.Luggage_BagIsDestroyed:
+            case Enums.Event.BagsUnloaded:
                 LuggageBag luggageBag = ob as LuggageBag;
                 if (luggageBag.GetDuringCoroutine())
                 {

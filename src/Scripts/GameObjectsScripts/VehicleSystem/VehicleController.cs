@@ -21,60 +21,6 @@ namespace JalroRen.Vehicles
 {
     public partial class VehicleController : NetworkBehaviour, IVehicle, IAnimationReceiver, IPhysicalObject
     {
-        [ObserversRpc]
-        public void ObserverRpcTurnOnEngine()
-        {
-            TurnOnEngineInternal();
-        }
-
-        [ServerRpc(RequireOwnership = true)]
-        public void ServerRpcTurnOffEngine()
-        {
-            TurnOffEngineInternal();
-        }
-
-        [ObserversRpc]
-        public void ObserverRpcTurnOffEngine()
-        {
-            TurnOffEngineInternal();
-        }
-
-        [ServerRpc(RequireOwnership = true)]
-        public void ServerRpcToggleShuttleBusLeftDoors()
-        {
-            ToggleShuttleBusLeftDoorsInternal();
-        }
-
-        [ObserversRpc]
-        public void ObserverRpcToggleShuttleBusLeftDoors()
-        {
-            ToggleShuttleBusLeftDoorsInternal();
-        }
-
-        [ServerRpc(RequireOwnership = true)]
-        public void ServerRpcToggleShuttleBusRightDoors()
-        {
-            ToggleShuttleBusRightDoorsInternal();
-        }
-
-        [ObserversRpc]
-        public void ObserverRpcToggleShuttleBusRightDoors()
-        {
-            ToggleShuttleBusRightDoorsInternal();
-        }
-
-        [ServerRpc(RequireOwnership = true)]
-        public void ServerRpcToggleShuttleBusDoor(int value)
-        {
-            ToggleShuttleBusDoorInternal(value);
-        }
-
-        [ObserversRpc]
-        public void ObserverRpcToggleShuttleBusDoor(int value)
-        {
-            ToggleShuttleBusDoorInternal(value);
-        }
-
         [ObserversRpc(IncludeOwner = false, ExcludeServer = true)]
         public void ObserverRpcShowDriver()
         {

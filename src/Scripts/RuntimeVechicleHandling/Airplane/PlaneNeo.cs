@@ -1,5 +1,5 @@
 using System;
-using Enums;
+using static Enums;
 using FishNet.Managing;
 using JalroRen.Scenarios;
 using JalroRen.UI;
@@ -191,7 +191,7 @@ public class PlaneNeo : Plane
     protected override void UsePanelClose(InputAction.CallbackContext context)
     {
         base.UsePanelClose(context);
-        JalroRen.Graphics.VolumeController.ResetExposure();
+        JalroRen.Graphics.VolumeController.ResetExposure(0);
     }
 
     public override void ReceiveAnimationEvent(Enums.AnimationEvent eventName)

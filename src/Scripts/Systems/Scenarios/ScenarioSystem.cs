@@ -69,8 +69,8 @@ namespace JalroRen.Scenarios
         private Dictionary<string, LandingRunway> landingRunways;
         private Dictionary<string, DepartureRunway> departureRunways;
 
-        private static JalroRen.Enums.Tutorial tutorialType;
-        private static JalroRen.Enums.Difficulty difficulty;
+        private static Enums.Tutorial tutorialType;
+        private static Enums.Difficulty difficulty;
 
         private DepartureRunway currentDepartureRunway;
         private LandingRunway currentLandingRunway;
@@ -546,7 +546,7 @@ namespace JalroRen.Scenarios
             }
         }
 
-        public static void StartTutorialScenario(JalroRen.Enums.Tutorial type)
+        public static void StartTutorialScenario(Enums.Tutorial type)
         {
             LogCreator.Log("Started Tutorial Scenario: " + type.ToString());
             FlagsManager.SetFlag(FlagName.Tutorial, true);

@@ -1,4 +1,4 @@
-using JalroRen.Enums;
+using static Enums;
 using JalroRen.Scenarios;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Enums;
+using static Enums;
 using FMODUnity;
 using FishNet;
 using JalroRen.Pillow.Managers;

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Rendering.HighDefinition;
 
 using JalroRen.Graphics.Common;
-using static JalroRen.Graphics.GraphicsUtilities;
+using static GraphicsUtilities;
 
 namespace JalroRen.Graphics
 {

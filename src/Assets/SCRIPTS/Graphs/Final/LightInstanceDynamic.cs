@@ -1,5 +1,5 @@
 using UnityEngine;
-using static JalroRen.Graphics.GraphicsUtilities;
+using static GraphicsUtilities;
 
 
 namespace JalroRen.Graphics

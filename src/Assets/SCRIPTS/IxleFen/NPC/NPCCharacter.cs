@@ -1,5 +1,5 @@
 using Delegates;
-using Enums;
+using static Enums;
 using FishNet;
 using FishNet.Component.Animating;
 using FishNet.Connection;

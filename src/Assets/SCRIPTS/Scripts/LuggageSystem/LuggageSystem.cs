@@ -152,7 +152,7 @@ public class LuggageSystem : MonoBehaviour
         bag.transform.localEulerAngles = cart.BagSpawnPoint.localEulerAngles;
         cart.BagRigidbody = bag.GetComponent<Rigidbody>();
         cart.BagRigidbody.isKinematic = true;
-        cart.BagFollowPosition = bag.gameObject.AddComponent<FollowPosition>();
+        cart.BagFollowPosition = bag.gameObject.AddComponent<JalroRen.Luggage.FollowPosition>();
         cart.BagFollowPosition.target = cart.BagSpawnPoint;
         
         bag.GetComponent<LuggageObject>().IsOnLuggageRoomCartSavedState = true;

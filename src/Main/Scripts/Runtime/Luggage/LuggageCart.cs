@@ -20,7 +20,7 @@ public class LuggageCart : NetworkBehaviour
     public float RotateDirection { get; set; }
     
     [field:SerializeField] public Rigidbody BagRigidbody { get; set; }
-    [field:SerializeField] public FollowPosition BagFollowPosition { get; set; }
+    [field:SerializeField] public JalroRen.Luggage.FollowPosition BagFollowPosition { get; set; }
 
     public void Initialize(PathElement pathElement, int pathElementIndex, float distance)
     {

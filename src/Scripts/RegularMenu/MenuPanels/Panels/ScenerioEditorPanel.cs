@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using JalroRen.UI;
 using System.IO;
-using Enums;
+using static Enums;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

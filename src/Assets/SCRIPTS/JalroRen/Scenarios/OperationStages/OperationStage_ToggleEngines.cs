@@ -9,7 +9,7 @@ namespace JalroRen.Scenarios
     {
         bool shouldBeTurnedOn;
         bool waitForComplete;
-        public OperationStage_ToggleEngines(string name, Operation operation, bool shouldBeTurnedOn, bool waitForComplete) : base(name, operation)
+        public OperationStage_ToggleEngines(string name, Operation operation, bool shouldBeTurnedOn, bool waitForComplete = false) : base(name, operation)
         {
             this.shouldBeTurnedOn = shouldBeTurnedOn;
             this.waitForComplete = waitForComplete;

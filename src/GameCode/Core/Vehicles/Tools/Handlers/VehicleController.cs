@@ -14,12 +14,6 @@ namespace JalroRen.Vehicles
 {
     public partial class VehicleController : NetworkBehaviour, IVehicle, IAnimationReceiver, IPhysicalObject
     {
-        [ServerRpc]
-        private void ServerRpcDisableCatering()
-        {
-            ObserverRpcDisableCatering();
-        }
-        
         [ObserversRpc]
         private void ObserverRpcDisableCatering()
         {

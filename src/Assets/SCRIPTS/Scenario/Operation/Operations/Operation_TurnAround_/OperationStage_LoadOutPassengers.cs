@@ -2,6 +2,7 @@ using FishNet;
 using FishNet.Object;
 using JalroRen.Airport;
 using JalroRen.Scenarios;
+using static JalroRen.Scenarios.OperationStageMultiplayerSyncManager;
 using JalroRen.UI;
 using System.Collections.Generic;
 using UnityEngine;
