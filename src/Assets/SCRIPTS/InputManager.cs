@@ -15,7 +15,6 @@ using JalroRen.UI;
 using JalroRen.Vehicles;
 using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.InputSystem.Switch;
-using Logger = JalroRen.Utility.Logger;
 
 public class InputManager : MonoBehaviour
 {

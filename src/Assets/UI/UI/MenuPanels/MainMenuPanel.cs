@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using ME.Utilities;
 using UnityEngine.EventSystems;
-using Events;
 using UnityEngine.InputSystem;
 
 public class MainMenuPanel : MonoBehaviour

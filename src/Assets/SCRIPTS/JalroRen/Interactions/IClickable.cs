@@ -1,0 +1,7 @@
+namespace JalroRen.Interactions
+{
+    public interface IClickable
+    {
+        public void Click();
+    }
+}

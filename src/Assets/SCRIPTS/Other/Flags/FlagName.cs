@@ -1,0 +1,13 @@
+public enum FlagName
+{
+    PlayerInPilotNonVisibleArea,
+    PlayerTooFarFromPlane,
+    PlayerInMarhallModeEnterZone,
+    PlayerInMarhallMode,
+    PlayerIsCarringObject,
+    PlayerInVehicle,
+    Multiplayer,
+    IsHost,
+    Tutorial,
+    InteractionsInactive
+}

@@ -1,0 +1,5 @@
+/// <summary>Receives the animation events that an AnimationSender passes on.</summary>
+public interface IAnimationReceiver
+{
+    public void ReceiveAnimationEvent(Enums.AnimationEvent eventName);
+}

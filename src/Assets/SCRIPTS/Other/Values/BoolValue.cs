@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BoolValue : MonoBehaviour
+{
+    public ObservableValue<bool> ObservableValue = new ObservableValue<bool>(false);
+}

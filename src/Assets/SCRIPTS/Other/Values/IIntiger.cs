@@ -1,0 +1,4 @@
+public interface IIntiger
+{
+    public int GeInt();
+}

@@ -1,0 +1,36 @@
+using System;
+
+[Serializable]
+public class ObservableValue<T>
+{
+    private T value;
+    private Action<T> onChange = (v) => { };
+
+    public ObservableValue(T value)
+    {
+        this.value = value;
+    }
+
+    public T Value
+    {
+        get { return value; }
+        set
+        {
+            if (Equals(this.value, value))
+                return;
+            this.value = value;
+            onChange(value);
+        }
+    }
+
+    public void AddObserver(Action<T> action)
+    {
+        onChange -= action;
+        onChange += action;
+    }
+
+    public void RemoveObserver(Action<T> action)
+    {
+        onChange -= action;
+    }
+}

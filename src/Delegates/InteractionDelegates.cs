@@ -1,0 +1,5 @@
+namespace Delegates
+{
+    public delegate void ActionCallback(Character character, Interactable.ForceInteractionData forceInteractionData);
+    public delegate bool Condition(Character character);
+}

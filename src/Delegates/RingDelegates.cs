@@ -1,0 +1,7 @@
+using JalroRen.UI;
+
+namespace Delegates
+{
+    public delegate void RingAction(Ring ring);
+    public delegate bool RingCondition();
+}

@@ -1,0 +1,12 @@
+namespace JalroRen.MathSpace
+{
+    public enum CompareOperation
+    {
+        Equal,
+        NotEqual,
+        GreaterThan,
+        GreaterThanOrEqual,
+        LessThan,
+        LessThanOrEqual
+    }
+}

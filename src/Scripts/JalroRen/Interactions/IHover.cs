@@ -1,0 +1,8 @@
+namespace JalroRen.Interactions
+{
+    public interface IHover
+    {
+        public void Over();
+        public void Exit();
+    }
+}
