@@ -1,5 +1,4 @@
 using UnityEngine;
-using JalroRen.Authentication;
 using TMPro;
 
 public class TextSetter : MonoBehaviour

@@ -10,7 +10,6 @@ using TMPro;
 using System;
 using static Enums;
 using JalroRen.EvleZa;
-using JalroRen.Perk;
 using JalroRen.Scenarios;
 using JalroRen.Weather;
 

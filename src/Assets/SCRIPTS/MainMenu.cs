@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using JalroRen;
-using JalroRen.Multiplayer;
 using JalroRen.Scenarios;
 using JalroRen.Settings;
 using JalroRen.SteamWorkshop;

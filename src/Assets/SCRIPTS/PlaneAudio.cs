@@ -1,7 +1,6 @@
 using System.Collections;
 using static Enums;
 using JalroRen.Player;
-using JalroRen.Planes;
 using JalroRen.Scenarios;
 using UnityEngine;
 

@@ -5,9 +5,7 @@ using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
 using System.Collections.Generic;
 using System;
-using JalroRen.Graphics.LOD;
 using JalroRen.Graphics.Optimization;
-using JalroRen.Graphics.Refraction;
 using System.Collections;
 using UnityEngine.SceneManagement;
 

@@ -1,6 +1,5 @@
 using FishNet;
 using JalroRen.Graphics;
-using JalroRen.Inventory;
 using JalroRen.Player;
 using UnityEngine;
 using VehiclePhysics;

@@ -1,5 +1,4 @@
 using JalroRen.Conditions;
-using JalroRen.Managers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using FishNet;
 using FishNet.Object;
-using JalroRen.LevelPreloader;
 using JalroRen.Scenarios;
 using UnityEngine;
 

@@ -4,18 +4,11 @@ using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using FMODUnity;
 using UnityEngine.Animations.Rigging;
-using JalroRen.Common;
-using JalroRen.Gameplay.GameplayMechanics;
 using NWH.VehiclePhysics2;
 using NWH.WheelController3D;
 using FishNet.Connection;
 using NWH.Common.Vehicles;
-using JalroRen.Gameplay.Audio;
 using NWH;
-using JalroRen.Common.AssetManagement;
-using JalroRen.Controllers;
-using JalroRen.Common.Save_ExposedSO;
-using JalroRen.InteractionSystem;
 
 namespace JalroRen.Vehicles
 {

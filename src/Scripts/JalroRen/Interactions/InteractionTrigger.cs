@@ -2,7 +2,6 @@ using JalroRen.Conditions;
 using UnityEngine;
 using JalroRen.UI;
 using JalroRen.Player;
-using JalroRen.CarringSystem;
 
 namespace JalroRen.Interactions
 {

@@ -1,7 +1,6 @@
 using static Enums;
 using FMODUnity;
 using FishNet;
-using JalroRen.Pillow.Managers;
 using JalroRen.UI;
 using NWH.VehiclePhysics2;
 using System;

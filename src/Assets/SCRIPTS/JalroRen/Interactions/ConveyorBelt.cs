@@ -1,5 +1,4 @@
 using JalroRen.Scenarios;
-using JalroRen.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

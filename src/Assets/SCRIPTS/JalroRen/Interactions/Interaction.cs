@@ -4,7 +4,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
 using JalroRen.Player;
-using JalroRen.CarringSystem;
 using JalroRen.Graphics;
 
 namespace JalroRen.Interactions

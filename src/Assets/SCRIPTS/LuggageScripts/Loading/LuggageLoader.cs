@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using FishNet.Object;
-using JalroRen.StateMachine.VehicleMechanica.Checks;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using JalroRen.UI;
 using JalroRen.Vehicles;
 using JalroRen.Player;
-using JalroRen.StateMachine.VehicleMechanica;
 using Utilities.Algorithms;
 
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JalroRen.Interactions;
 using JalroRen.Luggage;
-using JalroRen.MSPhysics;
 using JalroRen.PathsTool;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,4 +1,3 @@
-using JalroRen.Audio;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -2,13 +2,11 @@ namespace JalroRen.UI
 {
   using System;
   using System.Collections.Generic;
-  using JalroRen.UI.Delegates;
-  using Rendering.AtmosphereSystem;
   using TMPro;
   using UnityEngine;
   using UnityEngine.EventSystems;
   using UnityEngine.UI;
-  using JalroRen.UI.Enums;
+  using static Enums;
 
   [RequireComponent(typeof(CanvasGroup))]
   public class CustomButton : Fade, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler

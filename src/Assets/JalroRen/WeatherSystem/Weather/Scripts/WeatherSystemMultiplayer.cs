@@ -1,7 +1,4 @@
 using FishNet.Object;
-using JalroRen.Controls;
-using JalroRen.Environment;
-using JalroRen.Extensions;
 using UnityEngine;
 
 namespace JalroRen.Weather

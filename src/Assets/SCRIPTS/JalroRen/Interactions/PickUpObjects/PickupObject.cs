@@ -4,8 +4,6 @@ using FishNet.Connection;
 using FishNet.Managing;
 using FishNet.Object;
 using FishNet.Transporting;
-using JalroRen.Audio;
-using JalroRen.AudioManagement;
 using JalroRen.Player;
 using JalroRen.Vehicles;
 using PlayerController;

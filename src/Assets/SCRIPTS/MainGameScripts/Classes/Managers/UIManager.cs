@@ -2,7 +2,6 @@ using FMODUnity;
 using UnityEngine;
 using JalroRen.Scenarios;
 using System.Collections.Generic;
-using JalroRen.General.Interactable;
 using UnityEngine.InputSystem;
 using TMPro;
 using UnityEngine.UI;

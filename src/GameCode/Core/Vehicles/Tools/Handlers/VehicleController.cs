@@ -4,7 +4,6 @@ using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using FishNet.Serializing;
-using JalroRen.Vehicles.V2;
 using NWH.VehiclePhysics2;
 using NWH.VehiclePhysics2.Input;
 using UnityEngine;

@@ -3,7 +3,7 @@ namespace JalroRen.UI
   using System;
   using System.Collections.Generic;
   using System.Globalization;
-  using JalroRen.EvleZa.TimeSystem;
+  using static JalroRen.EvleZa.TimeSystem;
   using TMPro;
   using UnityEngine;
   using UnityEngine.EventSystems;

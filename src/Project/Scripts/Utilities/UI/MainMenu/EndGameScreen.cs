@@ -1,6 +1,5 @@
 namespace JalroRen.UI
 {
-  using JalroRen.Achievements;
   using JalroRen.Scenarios;
   using System;
   using FishNet;

@@ -1,5 +1,4 @@
 using JalroRen.UI;
-using JalroRen.UI.InputModule;
 using System;
 using System.Collections.Generic;
 using TMPro;

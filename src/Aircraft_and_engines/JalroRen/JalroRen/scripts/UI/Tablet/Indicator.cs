@@ -1,7 +1,6 @@
 using System;
 using FMOD.Studio;
 using FMODUnity;
-using JalroRen.Audio;
 using JalroRen.Player;
 using TMPro;
 using UnityEngine;

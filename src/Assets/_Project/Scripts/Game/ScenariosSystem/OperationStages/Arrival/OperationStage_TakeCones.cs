@@ -4,8 +4,6 @@ using FishNet.Object;
 using FishNet.Transporting;
 using FMODUnity;
 using JalroRen.Airport;
-using JalroRen.Multiplayer;
-using JalroRen.Quests;
 using System.Collections.Generic;
 using JalroRen.TutorialSystem;
 using JalroRen.UI;
