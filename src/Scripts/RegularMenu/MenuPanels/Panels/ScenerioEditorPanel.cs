@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using JalroRen.UI;
 using System.IO;
-using Enums;
+using static Enums;
 using UnityEngine;
+using ToggleState = BasicToggle.ToggleState;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;

@@ -1,10 +1,8 @@
-using NWH.NRigidbody;
 using FMODUnity;
 using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using FishNet.Serializing;
-using JalroRen.Vehicles.V2;
 using NWH.VehiclePhysics2;
 using NWH.VehiclePhysics2.Input;
 using UnityEngine;
@@ -14,12 +12,6 @@ namespace JalroRen.Vehicles
 {
     public partial class VehicleController : NetworkBehaviour, IVehicle, IAnimationReceiver, IPhysicalObject
     {
-        [ServerRpc]
-        private void ServerRpcDisableCatering()
-        {
-            ObserverRpcDisableCatering();
-        }
-        
         [ObserversRpc]
         private void ObserverRpcDisableCatering()
         {
