@@ -622,7 +622,11 @@ namespace UnityEngine.Rendering
     public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
 
     public partial class CommandBuffer { }
-    public partial class RTHandle { }
+    public partial class RTHandle
+    {
+        public RenderTexture rt { get; internal set; }
+        public static implicit operator Texture(RTHandle handle) => handle?.rt;
+    }
 
     public partial struct GlobalKeyword
     {
