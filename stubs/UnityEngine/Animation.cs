@@ -78,21 +78,24 @@ namespace UnityEngine
         public void Rewind() { if (isPlaying) startedAt = Time.time; }
     }
 
+    /// <summary>A key of a curve; its fields carry the names Unity serializes them under, so curves load from data.</summary>
+    [Serializable]
     public partial struct Keyframe
     {
+        [SerializeField] float m_Time, m_Value, m_InSlope, m_OutSlope;
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
-        public float time { get; set; }
-        public float value { get; set; }
-        public float inTangent { get; set; }
-        public float outTangent { get; set; }
+        public Keyframe(float time, float value, float inTangent, float outTangent) { m_Time = time; m_Value = value; m_InSlope = inTangent; m_OutSlope = outTangent; }
+        public float time { get => m_Time; set => m_Time = value; }
+        public float value { get => m_Value; set => m_Value = value; }
+        public float inTangent { get => m_InSlope; set => m_InSlope = value; }
+        public float outTangent { get => m_OutSlope; set => m_OutSlope = value; }
     }
 
     [Serializable]
     public partial class AnimationCurve
     {
-        public Keyframe[] keys;
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; Array.Sort(this.keys, (a, b) => a.time.CompareTo(b.time)); }
+        [SerializeField] Keyframe[] m_Curve;
+        public AnimationCurve(params Keyframe[] keys) { m_Curve = keys ?? new Keyframe[0]; Array.Sort(m_Curve, (a, b) => a.time.CompareTo(b.time)); }
         public AnimationCurve() : this(new Keyframe[0]) { }
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -104,6 +107,7 @@ namespace UnityEngine
         /// <summary>Cubic Hermite between the two keys around the time, with their tangents; clamped outside the keys.</summary>
         public float Evaluate(float time)
         {
+            var keys = m_Curve ?? new Keyframe[0];
             if (keys.Length == 0) return 0f;
             if (time <= keys[0].time) return keys[0].value;
             var last = keys[keys.Length - 1];
