@@ -86,7 +86,7 @@ public class DropdownListScroll : MonoBehaviour
 
     private void ScrollbarOnEndDrag()
     {
-        scrollbar.SetAllNavigation(selectedObject.GetComponent<Selectable>());
+        scrollbar.SetAllNavigation(selectedObject.GetComponent<UnityEngine.UI.Selectable>());
     }
 
     private void Scrolling(InputAction.CallbackContext context)

@@ -1,5 +1,6 @@
 // Stand-in for TextMesh Pro (namespace TMPro): TMP_Text and its UI and world forms hold the text set on them;
-// TMP_Dropdown holds its options and value, TMP_InputField its text; both fire their events on a change.
+// TMP_Dropdown holds its options and value and fires onValueChanged on a change; TMP_InputField holds its text
+// and ends the edit (onEndEdit) when the player submits or leaves it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,7 +10,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, Strikethrough = 64 }
+    [Flags] public enum FontStyles { Normal = 0, Bold = 1, Strikethrough = 64 }
 
     public abstract class TMP_Text : MaskableGraphic
     {
@@ -24,14 +25,13 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
+    public class TextMeshPro : TMP_Text { public bool tintAllSprites { get; set; } }
 
-    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_Dropdown : Selectable
     {
         [Serializable]
         public class OptionData
         {
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
             public string text { get; set; }
         }
@@ -42,12 +42,12 @@ namespace TMPro
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged;
 
-        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
+        public TMP_Text captionText { get => m_CaptionText; set => m_CaptionText = value; }
         public List<OptionData> options { get => Own(ref m_Options); set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => Own(ref m_OnValueChanged); set => m_OnValueChanged = value; }
+        /// <summary>The chosen option; the player picks one by setting it.</summary>
         public int value { get => m_Value; set => Set(value, true); }
         public void SetValueWithoutNotify(int input) => Set(input, false);
-        public bool IsExpanded { get; private set; }
 
         void Set(int input, bool sendCallback)
         {
@@ -66,51 +66,34 @@ namespace TMPro
         public void AddOptions(List<string> newOptions) { foreach (var o in newOptions) options.Add(new OptionData(o)); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 
-        /// <summary>Opens the list; the player then picks an option by setting value.</summary>
-        public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
-        public void Hide() { IsExpanded = false; }
-        public virtual void OnPointerClick(PointerEventData eventData) => Show();
-        public virtual void OnSubmit(BaseEventData eventData) => Show();
+        /// <summary>Closes the option list (the list itself is not drawn here).</summary>
+        public void Hide() { }
     }
 
     public class TMP_InputField : Selectable, ISubmitHandler
     {
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [SerializeField] private string m_Text = "";
-        [SerializeField] private OnChangeEvent m_OnValueChanged;
         [SerializeField] private SubmitEvent m_OnEndEdit;
-        [SerializeField] private SubmitEvent m_OnSubmit;
+        bool focused;
 
-        public OnChangeEvent onValueChanged { get => Own(ref m_OnValueChanged); set => m_OnValueChanged = value; }
         public SubmitEvent onEndEdit { get => Own(ref m_OnEndEdit); set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => Own(ref m_OnSubmit); set => m_OnSubmit = value; }
-        public bool isFocused { get; private set; }
-        public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
+        /// <summary>What the player typed.</summary>
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
 
-        void SetText(string input, bool sendCallback)
-        {
-            input = input ?? "";
-            if (m_Text == input) return;
-            m_Text = input;
-            if (sendCallback) onValueChanged.Invoke(m_Text);
-        }
-
-        public void ActivateInputField() { if (IsActive() && IsInteractable()) isFocused = true; }
+        public void ActivateInputField() { if (IsActive() && IsInteractable()) focused = true; }
         /// <summary>Leaving the field ends the edit.</summary>
         public void DeactivateInputField(bool clearSelection = false)
         {
-            if (!isFocused) return;
-            isFocused = false;
+            if (!focused) return;
+            focused = false;
             onEndEdit.Invoke(m_Text);
         }
         /// <summary>The player pressed Enter in the field.</summary>
         public virtual void OnSubmit(BaseEventData eventData)
         {
             if (!IsActive() || !IsInteractable()) return;
-            onSubmit.Invoke(m_Text);
-            if (isFocused) DeactivateInputField();
+            if (focused) DeactivateInputField();
             else onEndEdit.Invoke(m_Text);
         }
     }

@@ -8,28 +8,19 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Color m_Color = Color.white;
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => (RectTransform)transform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
         /// <summary>The alpha a CrossFadeAlpha last asked for (the canvas renderer's alpha in Unity).</summary>
         public float crossFadeAlpha { get; private set; } = 1f;
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { crossFadeAlpha = alpha; }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         [SerializeField] private Sprite m_Sprite;
         float fill = 1f;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public Sprite overrideSprite { get; set; }
-        public Type type { get; set; }
-        public bool preserveAspect { get; set; }
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
     }
 
@@ -42,11 +33,9 @@ namespace UnityEngine.UI
     {
         [SerializeField] private string m_Text = "";
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
-        public int fontSize { get; set; } = 14;
     }
 
-    public class RectMask2D : UIBehaviour { }
-
+    public class RectMask2D : UIBehaviour { public Vector2Int softness { get; set; } }
     public abstract class LayoutGroup : UIBehaviour { }
     public class GridLayoutGroup : LayoutGroup { }
 
@@ -59,6 +48,7 @@ namespace UnityEngine.UI
     {
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public float matchWidthOrHeight { get; set; }
+        public float referencePixelsPerUnit { get; set; } = 100f;
     }
     public class GraphicRaycaster : UIBehaviour { }
 }

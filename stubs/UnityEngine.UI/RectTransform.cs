@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine's UI-side types in namespace UnityEngine: RectTransform (a Transform with anchors,
 // pivot and size; it takes the Transform's place on its GameObject), RectTransformUtility, Canvas, CanvasGroup.
-using System.Linq;
-
 namespace UnityEngine
 {
     public partial class GameObject
@@ -51,11 +49,6 @@ namespace UnityEngine
             get => (Vector2)localPosition - AnchorReference();
             set { var r = AnchorReference(); localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get => new Vector3(anchoredPosition.x, anchoredPosition.y, localPosition.z);
-            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
     }
 
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
@@ -63,8 +56,7 @@ namespace UnityEngine
     public partial class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public int sortingOrder { get; set; }
+        public bool pixelPerfect { get; set; }
     }
 
     public partial class CanvasGroup : Behaviour
@@ -73,6 +65,5 @@ namespace UnityEngine
         public float alpha { get => alphaValue; set => alphaValue = Mathf.Clamp01(value); }
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 }

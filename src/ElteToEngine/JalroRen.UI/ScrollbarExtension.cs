@@ -24,7 +24,7 @@ public class ScrollbarExtension : Scrollbar, IEndDragHandler, IScrollHandler
         onScroll = action;
     }
 
-    public void SetAllNavigation(Selectable sel)
+    public void SetAllNavigation(UnityEngine.UI.Selectable sel)
     {
         Navigation nav = navigation;
         nav.selectOnUp = sel;

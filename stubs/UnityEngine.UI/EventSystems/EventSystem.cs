@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.EventSystems: the EventSystem (the selected object, select/deselect messages),
 // the event data, the handler interfaces and ExecuteEvents, which sends an event to a GameObject's handlers
 // as the input module does when the player points, clicks, scrolls or submits.
-using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -49,8 +48,6 @@ namespace UnityEngine.EventSystems
         readonly EventSystem eventSystem;
         public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
         public GameObject selectedObject { get => eventSystem?.currentSelectedGameObject; set => eventSystem?.SetSelectedGameObject(value, this); }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
     }
 
     public class PointerEventData : BaseEventData
@@ -58,10 +55,8 @@ namespace UnityEngine.EventSystems
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public InputButton button { get; set; }
-        public Vector2 position { get; set; }
         public Vector2 pressPosition { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public int clickCount { get; set; }
     }
 
     public interface IEventSystemHandler { }
@@ -69,13 +64,11 @@ namespace UnityEngine.EventSystems
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
     public static class ExecuteEvents
@@ -85,7 +78,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerEnterHandler> pointerEnterHandler => (h, d) => h.OnPointerEnter((PointerEventData)d);
         public static EventFunction<IPointerExitHandler> pointerExitHandler => (h, d) => h.OnPointerExit((PointerEventData)d);
         public static EventFunction<IPointerDownHandler> pointerDownHandler => (h, d) => h.OnPointerDown((PointerEventData)d);
-        public static EventFunction<IPointerUpHandler> pointerUpHandler => (h, d) => h.OnPointerUp((PointerEventData)d);
         public static EventFunction<ISelectHandler> selectHandler => (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler => (h, d) => h.OnDeselect(d);
         public static EventFunction<ISubmitHandler> submitHandler => (h, d) => h.OnSubmit(d);

@@ -177,7 +177,7 @@ public class SkinManagerPanel : InstantiatedPanel
             return;
         }
 
-        List<Selectable> selectables = new List<Selectable>();
+        List<UnityEngine.UI.Selectable> selectables = new List<UnityEngine.UI.Selectable>();
         if(officialSkinsToggle.gameObject.activeSelf)
             selectables.Add(officialSkinsToggle);
         

@@ -2,7 +2,6 @@ using JalroRen.Graphics.Common;
 using UnityEngine;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SocialPlatforms;
-using UnityEngine.TextCore.LowLevel;
 using UnityEngine.UIElements;
 
 namespace JalroRen.Graphics

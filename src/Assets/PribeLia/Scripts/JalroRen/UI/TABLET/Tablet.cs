@@ -20,6 +20,7 @@ using Object = UnityEngine.Object;
 
 namespace JalroRen.UI
 {
+    using Selectable = UnityEngine.UI.Selectable;
     public class Tablet : MonoBehaviour
     {
         [SerializeField]
