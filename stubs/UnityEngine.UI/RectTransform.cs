@@ -53,6 +53,7 @@ namespace UnityEngine
 
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
+    [RequireComponent(typeof(RectTransform))]
     public partial class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
