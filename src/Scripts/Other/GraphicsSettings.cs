@@ -7,7 +7,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using VisualDesignCafe.Rendering.Nature;
 
 namespace JalroRen.Graphics.Common
 {
@@ -532,7 +531,7 @@ namespace JalroRen.Graphics.Common
                     case (GraphicsSettingsData.QualityLevel.Low):
                         preset = low;
                         break;
-                    case (GraphicsSettingsData.QualityLevel.Medium):
+                    case (GraphicsSettingsData.QualityLevel.Normal):
                         preset = normal;
                         break;
                     case (GraphicsSettingsData.QualityLevel.High):
