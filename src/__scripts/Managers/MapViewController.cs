@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using FishNet.Demo.AdditiveScenes;
 using JalroRen.Graphics.Simulation;
 using JalroRen.Player;
 using JalroRen.UI;

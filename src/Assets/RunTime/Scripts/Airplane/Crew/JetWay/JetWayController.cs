@@ -4,7 +4,6 @@ using FishNet.Connection;
 using FishNet.Managing;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
-using FishNet.Serializing.Helping;
 using FishNet.Transporting;
 using JalroRen.Graphics.Common;
 using JalroRen.Interactions;

@@ -1,0 +1,162 @@
+// Stand-in for FishNet's NetworkBehaviour and its attributes (FishNet.Object). One process is host, server and client:
+// IsServer/IsClient answer from the NetworkManager stand-in's started state; a [ServerRpc]/[ObserversRpc]/[TargetRpc]
+// method called by the game simply runs. The members the already-generated code overrides and calls
+// (NetworkInitialize___Early, Awake___UserLogic, Register*/Send*_Internal) pass the written RPC from the writer to the
+// registered reader in this process.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using FishNet.Connection;
+using FishNet.Managing;
+using FishNet.Managing.Client;
+using FishNet.Managing.Logging;
+using FishNet.Managing.Server;
+using FishNet.Object.Delegating;
+using FishNet.Object.Synchronizing;
+using FishNet.Serializing;
+using FishNet.Transporting;
+using UnityEngine;
+
+namespace FishNet.Object
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ServerRpcAttribute : Attribute { public bool RequireOwnership = true; public bool RunLocally; }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ObserversRpcAttribute : Attribute { public bool ExcludeOwner; public bool ExcludeServer; public bool IncludeOwner = true; public bool BufferLast; public bool RunLocally; }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class TargetRpcAttribute : Attribute { public bool RunLocally; }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ServerAttribute : Attribute { public LoggingType Logging = LoggingType.Warning; }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ClientAttribute : Attribute { public LoggingType Logging = LoggingType.Warning; public bool RequireOwnership; }
+
+    public enum DespawnType : byte { Destroy = 0, Pool = 1 }
+
+    public abstract class NetworkBehaviour : MonoBehaviour
+    {
+        static readonly HashSet<Type> awakeChecked = new HashSet<Type>();
+        readonly Dictionary<uint, ServerRpcDelegate> serverRpcs = new Dictionary<uint, ServerRpcDelegate>();
+        readonly Dictionary<uint, ClientRpcDelegate> observersRpcs = new Dictionary<uint, ClientRpcDelegate>();
+        List<(FieldInfo field, MethodInfo onChange, object last)> watchedSyncVars;
+        NetworkObject networkObject;
+
+        protected NetworkBehaviour()
+        {
+            // FishNet's code generator renames a user Awake to Awake___UserLogic and writes an Awake that runs
+            // NetworkInitialize___Early, Awake___UserLogic, NetworkInitialize__Late. Where a class carries that
+            // generated code, the engine stand-in's Awake message goes to that sequence.
+            var type = GetType();
+            if (!awakeChecked.Add(type)) return;
+            var userLogic = type.GetMethod(nameof(Awake___UserLogic)).DeclaringType;
+            var awake = Engine.FindMethod(type, "Awake")?.DeclaringType ?? typeof(NetworkBehaviour);
+            if (userLogic != typeof(NetworkBehaviour) && (userLogic == awake || userLogic.IsSubclassOf(awake)))
+                Engine.UseMessageMethod(type, "Awake", typeof(NetworkBehaviour).GetMethod(nameof(GeneratedAwake), BindingFlags.Instance | BindingFlags.NonPublic));
+        }
+
+        void GeneratedAwake()
+        {
+            NetworkInitialize___Early();
+            Awake___UserLogic();
+            NetworkInitialize__Late();
+        }
+
+        public virtual void Awake() { }
+        public virtual void Awake___UserLogic() { }
+        public virtual void NetworkInitialize___Early() { }
+        public virtual void NetworkInitialize__Late() { }
+        public virtual void NetworkInitializeIfDisabled()
+        {
+            NetworkInitialize___Early();
+            NetworkInitialize__Late();
+        }
+        public virtual bool ReadSyncVar(PooledReader reader, uint index, bool asServer) => false;
+
+        public NetworkObject NetworkObject
+        {
+            get
+            {
+                if (networkObject == null) networkObject = GetComponentInParent<NetworkObject>() ?? gameObject.AddComponent<NetworkObject>();
+                return networkObject;
+            }
+        }
+        public NetworkManager NetworkManager => InstanceFinder.NetworkManager;
+        public ServerManager ServerManager => InstanceFinder.ServerManager;
+        public ClientManager ClientManager => InstanceFinder.ClientManager;
+
+        public bool IsServer => NetworkObject.IsNetworked && InstanceFinder.IsServer;
+        public bool IsClient => NetworkObject.IsNetworked && InstanceFinder.IsClient;
+        public bool IsHost => IsServer && IsClient;
+        public bool IsClientOnly => IsClient && !IsServer;
+        public bool IsServerOnly => IsServer && !IsClient;
+        public bool IsOwner => NetworkObject.IsOwner;
+        public NetworkConnection Owner => NetworkObject.Owner;
+        public int OwnerId => Owner.ClientId;
+
+        public virtual void OnStartServer() { }
+        public virtual void OnStopServer() { }
+        public virtual void OnStartClient() { }
+        public virtual void OnStopClient() { }
+        public virtual void OnOwnershipServer(NetworkConnection prevOwner) { }
+        public virtual void OnOwnershipClient(NetworkConnection prevOwner) { }
+
+        public void GiveOwnership(NetworkConnection newOwner) => NetworkObject.GiveOwnership(newOwner);
+        public void RemoveOwnership() => NetworkObject.RemoveOwnership();
+        public void Spawn(GameObject go, NetworkConnection ownerConnection = null) => ServerManager.Spawn(go, ownerConnection);
+        public void Despawn(DespawnType? despawnType = null) => ServerManager.Despawn(gameObject, despawnType);
+
+        protected internal void RegisterServerRpc_Internal(uint hash, ServerRpcDelegate del) => serverRpcs[hash] = del;
+        protected internal void RegisterObserversRpc_Internal(uint hash, ClientRpcDelegate del) => observersRpcs[hash] = del;
+
+        /// <summary>The client sends a written [ServerRpc]: the server half of this process reads and runs it.</summary>
+        protected internal void SendServerRpc_Internal(uint hash, PooledWriter methodWriter, Channel channel)
+        {
+            if (!IsServer || !serverRpcs.TryGetValue(hash, out var reader)) return;
+            reader(new PooledReader(methodWriter.GetBytes()), channel, ClientManager.Connection);
+        }
+
+        /// <summary>The server sends a written [ObserversRpc] to the observers: the client half of this process.</summary>
+        protected internal void SendObserversRpc_Internal(uint hash, PooledWriter methodWriter, Channel channel, bool bufferLast, bool excludeServer, bool excludeOwner)
+        {
+            if (!IsClient || excludeServer || (excludeOwner && IsOwner) || !observersRpcs.TryGetValue(hash, out var reader)) return;
+            reader(new PooledReader(methodWriter.GetBytes()), channel);
+        }
+
+        /// <summary>Calls the OnChange method of each [SyncVar] field whose value changed since the last look.</summary>
+        internal void CheckSyncVars(bool asServer, bool asClient)
+        {
+            if (watchedSyncVars == null)
+            {
+                watchedSyncVars = new List<(FieldInfo, MethodInfo, object)>();
+                for (var t = GetType(); t != typeof(NetworkBehaviour); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        var sv = f.GetCustomAttribute<SyncVarAttribute>();
+                        var m = sv?.OnChange == null ? null : t.GetMethod(sv.OnChange, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        if (m != null) watchedSyncVars.Add((f, m, f.GetValue(this)));
+                    }
+            }
+            for (int i = 0; i < watchedSyncVars.Count; i++)
+            {
+                var (field, onChange, last) = watchedSyncVars[i];
+                var next = field.GetValue(this);
+                if (Equals(last, next)) continue;
+                watchedSyncVars[i] = (field, onChange, next);
+                if (asServer) onChange.Invoke(this, new[] { last, next, true });
+                if (asClient) onChange.Invoke(this, new[] { last, next, false });
+            }
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public static partial class Engine
+    {
+        /// <summary>Makes the named message go to the given method for objects of this type (FishNet's generated Awake).</summary>
+        internal static void UseMessageMethod(Type type, string name, MethodInfo method) => methods[(type, name)] = method;
+    }
+}
