@@ -1,5 +1,5 @@
-// Stand-in for FishNet's NetworkTransform (FishNet.Component.Transforming). In one process the transform is already
-// where every side sees it; the component holds which properties it would synchronize.
+// Stand-in for FishNet's NetworkTransform (FishNet.Component.Transforming) and NetworkAnimator (FishNet.Component.Animating).
+// In one process a transform is already where every side sees it; NetworkTransform holds which properties it would synchronize.
 using System;
 using FishNet.Object;
 
@@ -13,5 +13,20 @@ namespace FishNet.Component.Transforming
         public SynchronizedProperty SynchronizedProperties { get; private set; } = SynchronizedProperty.Position | SynchronizedProperty.Rotation;
 
         public void SetSynchronizedProperties(SynchronizedProperty value) => SynchronizedProperties = value;
+    }
+}
+
+namespace FishNet.Component.Animating
+{
+    using UnityEngine;
+
+    /// <summary>Stand-in for FishNet's NetworkAnimator: a trigger set through it is set on its Animator, which every
+    /// side of this process shares.</summary>
+    public class NetworkAnimator : FishNet.Object.NetworkBehaviour
+    {
+        Animator animator;
+
+        public void SetAnimator(Animator animator) => this.animator = animator;
+        public void SetTrigger(string name) => (animator != null ? animator : GetComponent<Animator>())?.SetTrigger(name);
     }
 }
