@@ -107,6 +107,7 @@ namespace FishNet.Object
         public void RemoveOwnership() => NetworkObject.RemoveOwnership();
         public void Spawn(GameObject go, NetworkConnection ownerConnection = null) => ServerManager.Spawn(go, ownerConnection);
         public void Despawn(DespawnType? despawnType = null) => ServerManager.Despawn(gameObject, despawnType);
+        public void Despawn(GameObject go, DespawnType? despawnType = null) => ServerManager.Despawn(go, despawnType);
 
         protected internal void RegisterServerRpc_Internal(uint hash, ServerRpcDelegate del) => serverRpcs[hash] = del;
         protected internal void RegisterObserversRpc_Internal(uint hash, ClientRpcDelegate del) => observersRpcs[hash] = del;

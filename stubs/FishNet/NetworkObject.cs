@@ -17,6 +17,7 @@ namespace FishNet.Object
         public bool IsOwner => InstanceFinder.IsClient && Owner.IsValid && Owner == InstanceFinder.ClientManager.Connection;
 
         public void SetIsNetworked(bool value) => IsNetworked = value;
+        public void SetParent(NetworkObject parent) => transform.SetParent(parent != null ? parent.transform : null);
 
         /// <summary>The NetworkBehaviours this object carries (on itself and children without their own NetworkObject).</summary>
         internal List<NetworkBehaviour> Behaviours =>
