@@ -6,12 +6,12 @@ using UnityEngine;
 
 public class VehiclePlayableAreaController : MonoBehaviour, IBoolable
 {
-    [SerializeField] VehicleController vehicleController;
+    [SerializeField] JalroRen.Vehicles.VehicleController vehicleController;
     [SerializeField] NWH.VehiclePhysics2.VehicleController vehicleControllerPhysics;
    
     public event Action<bool, Action> AreaChanged;
     
-    private VehicleController.SavedTransform savedTransform;
+    private JalroRen.Vehicles.VehicleController.SavedTransform savedTransform;
     
     private bool isOutOfPlayableArea;
     
@@ -35,7 +35,7 @@ public class VehiclePlayableAreaController : MonoBehaviour, IBoolable
             }
             else
             {
-                savedTransform = new VehicleController.SavedTransform()
+                savedTransform = new JalroRen.Vehicles.VehicleController.SavedTransform()
                 {
                     pos = vehicleControllerPhysics.transform.position, 
                     rotation = vehicleControllerPhysics.transform.rotation

@@ -87,7 +87,7 @@ public class Connector : MonoBehaviour, JalroRen.Vehicles.IVehicle
         }
         
         GrabVehicle();
-        vehicleControllerAddon.UnfreezeVehicle(VehicleController.VehicleFreezingType.TiresAndTowAndTrailer);
+        vehicleControllerAddon.UnfreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.TiresAndTowAndTrailer);
         character.SetHoldingInteraction(true);
         DragDown(dragInteraction.GetComponent<BoxCollider>());
         PopupsManager.GetInstance().TryAddPopup(popupData);
@@ -107,7 +107,7 @@ public class Connector : MonoBehaviour, JalroRen.Vehicles.IVehicle
         {
             return;
         }
-        vehicleControllerAddon.FreezeVehicle(VehicleController.VehicleFreezingType.TiresAndTowAndTrailer);
+        vehicleControllerAddon.FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.TiresAndTowAndTrailer);
         character.SetHoldingInteraction(false);
         DragUp(dragInteraction.GetComponent<BoxCollider>());
     }

@@ -65,9 +65,9 @@ namespace JalroRen.Vehicles
 
         private Vector3 rotationBox;
 
-        private VehicleController vc;
-        private VehicleController planeVC;
-        private VehicleController attachedToVehicle;
+        private NWH.VehiclePhysics2.VehicleController vc;
+        private NWH.VehiclePhysics2.VehicleController planeVC;
+        private NWH.VehiclePhysics2.VehicleController attachedToVehicle;
         private Rigidbody rb;
 
         private Plane connectedPlane;
@@ -136,7 +136,7 @@ namespace JalroRen.Vehicles
             newRotationBox.z *= 6;
             rotationBoxUsingSize = newRotationBox;
 
-            vc = GetComponent<VehicleController>();
+            vc = GetComponent<NWH.VehiclePhysics2.VehicleController>();
             rb = GetComponent<Rigidbody>();
             vehicleControllerAddon = GetComponent<NWH_VehicleControllerAddon>();
 
@@ -203,7 +203,7 @@ namespace JalroRen.Vehicles
         {
             pushbackPhysics = connectedPlane.GetPlanePushbackPhysics();
             pushbackPhysics.ConnectToTowbar(this);
-            planeVC = pushbackPhysics.GetComponent<VehicleController>();
+            planeVC = pushbackPhysics.GetComponent<NWH.VehiclePhysics2.VehicleController>();
             planeVC.revertedTrailerConnectionWay = true;
 
             OnFullConnection();
@@ -256,7 +256,7 @@ namespace JalroRen.Vehicles
             }
         }
 
-        private void AttachToVehicleAction(VehicleController vc)
+        private void AttachToVehicleAction(NWH.VehiclePhysics2.VehicleController vc)
         {
             attachedToVehicle = vc;
 
@@ -271,7 +271,7 @@ namespace JalroRen.Vehicles
 
         }
 
-        private void DetachToVehicleAction(VehicleController vc)
+        private void DetachToVehicleAction(NWH.VehiclePhysics2.VehicleController vc)
         {
             attachedToVehicle.GetComponent<SpeedLimiterModuleWrapper>().module.speedLimit = vehiclePreviousSpeedLimit;
             attachedToVehicle = null;
@@ -290,12 +290,12 @@ namespace JalroRen.Vehicles
 
         public void FreezeVehicle()
         {
-            attachedToVehicle.GetComponent<NWH_VehicleControllerAddon>().FreezeVehicle(VehicleController.VehicleFreezingType.Towbar);
+            attachedToVehicle.GetComponent<NWH_VehicleControllerAddon>().FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.Towbar);
         }
 
         public void UnFreezeVehicle()
         {
-            attachedToVehicle.GetComponent<NWH_VehicleControllerAddon>().UnfreezeVehicle(VehicleController.VehicleFreezingType.Towbar);
+            attachedToVehicle.GetComponent<NWH_VehicleControllerAddon>().UnfreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.Towbar);
         }
 
         public void PlaneConnectionEvent(Transform t)

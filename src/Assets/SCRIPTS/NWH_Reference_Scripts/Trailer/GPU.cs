@@ -82,7 +82,7 @@ public class GPU : MonoBehaviour, IVehicle, IAnimationReceiver, IRopeContainer
 
 	private static readonly int CloseHash = Animator.StringToHash("Close");
 
-	private VehicleController nwhVehicleController;
+	private NWH.VehiclePhysics2.VehicleController nwhVehicleController;
 	private JalroRen.Vehicles.NWH_VehicleControllerAddon nwhVehicleControllerAddon;
 
 	public bool GetDCOutput()
@@ -114,7 +114,7 @@ public class GPU : MonoBehaviour, IVehicle, IAnimationReceiver, IRopeContainer
 
 	private void Awake()
 	{
-		nwhVehicleController = GetComponent<VehicleController>();
+		nwhVehicleController = GetComponent<NWH.VehiclePhysics2.VehicleController>();
 		nwhVehicleControllerAddon = GetComponent<NWH_VehicleControllerAddon>();
 		panelInteraction?.SetOpenAction(PanelOpen);
 		panelInteraction?.SetCloseAction(PanelClose);
@@ -152,10 +152,10 @@ public class GPU : MonoBehaviour, IVehicle, IAnimationReceiver, IRopeContainer
 	}
 
 	private void FreezeVehicle()
-		=> nwhVehicleControllerAddon.FreezeVehicle(VehicleController.VehicleFreezingType.PlayerNearGPUPlug);
+		=> nwhVehicleControllerAddon.FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.PlayerNearGPUPlug);
 	
 	private void UnfreezeVehicle()
-		=> nwhVehicleControllerAddon.UnfreezeVehicle(VehicleController.VehicleFreezingType.PlayerNearGPUPlug);
+		=> nwhVehicleControllerAddon.UnfreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.PlayerNearGPUPlug);
 
 	private void Start()
 	{

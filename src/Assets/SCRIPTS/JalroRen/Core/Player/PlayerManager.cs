@@ -104,8 +104,8 @@ namespace JalroRen.Player
 			return instance;
 		}
 
-		private VehicleController currentVehicleController { get; set; }
-		private VehicleController passengerCurrentVehicleController { get; set; }
+		private Vehicles.VehicleController currentVehicleController { get; set; }
+		private Vehicles.VehicleController passengerCurrentVehicleController { get; set; }
 
 		public CinemachineBrain.UpdateMethod DefaultCameraUpdateMethod => defaultUpdateMethod;
 
@@ -141,12 +141,12 @@ namespace JalroRen.Player
 			return currentVehicleController != null;
 		}
 
-		public VehicleController GetVehicleController()
+		public Vehicles.VehicleController GetVehicleController()
 		{
 			return currentVehicleController;
 		}
 
-		public VehicleController GetPassengerVehicleController()
+		public Vehicles.VehicleController GetPassengerVehicleController()
 		{
 			return passengerCurrentVehicleController;
 		}
@@ -1088,7 +1088,7 @@ namespace JalroRen.Player
 			currentVehicleController.EnableSteeringWheel();
 		}
 
-		public void SetPassengerCurrentVehicleController(VehicleController vehicleController)
+		public void SetPassengerCurrentVehicleController(Vehicles.VehicleController vehicleController)
 		{
 			passengerCurrentVehicleController = vehicleController;
 			tablet.transform.SetParent(passengerCurrentVehicleController.TabletTransform);

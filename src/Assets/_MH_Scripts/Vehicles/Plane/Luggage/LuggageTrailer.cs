@@ -32,12 +32,12 @@ public class LuggageTrailer : MonoBehaviour, IVehicle
     [SerializeField] private GameObject tarpaulinLeftCollider;
     [SerializeField] private Animator tarpaulinLeftAnimator;
 
-    private VehicleController HWH_VehicleController;
+    private NWH.VehiclePhysics2.VehicleController HWH_VehicleController;
 
     
     private void Awake()
     {
-        HWH_VehicleController = GetComponent<VehicleController>();
+        HWH_VehicleController = GetComponent<NWH.VehiclePhysics2.VehicleController>();
 
         leftInteraction.SetOpenAction(LeftOpen);
         leftInteraction.SetCloseAction(LeftClose);

@@ -16,9 +16,9 @@ namespace JalroRen.Vehicles
         [SyncObject]
         private readonly SyncList<NWH_VehicleControllerAddon> attachedVehicleAddons = new SyncList<NWH_VehicleControllerAddon>();
 
-        private VehicleController NWH_VehicleController;
+        private NWH.VehiclePhysics2.VehicleController NWH_VehicleController;
 
-        public void FreezeVehicle(VehicleController.VehicleFreezingType vehicleFreezingType)
+        public void FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
         {
             if (!LocalNetworkManager.GetInstance().MultiplayerEnabled || IsServer)
                 FreezeVehicleInternal(vehicleFreezingType);
@@ -39,7 +39,7 @@ namespace JalroRen.Vehicles
             }
         }
 
-        private void FreezeVehicleInternal(VehicleController.VehicleFreezingType vehicleFreezingType)
+        private void FreezeVehicleInternal(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
         {
             NWH_VehicleController.FreezeVehicle(vehicleFreezingType);
 
@@ -47,7 +47,7 @@ namespace JalroRen.Vehicles
                 ObserverRpcFreezeVehicle(vehicleFreezingType);
         }
 
-        public void UnfreezeVehicle(VehicleController.VehicleFreezingType vehicleFreezingType)
+        public void UnfreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
         {
             if (!LocalNetworkManager.GetInstance().MultiplayerEnabled || IsServer)
                 UnfreezeVehicleInternal(vehicleFreezingType);
@@ -55,7 +55,7 @@ namespace JalroRen.Vehicles
                 ServerRpcUnfreezeVehicle(vehicleFreezingType);
         }
 
-        private void UnfreezeVehicleInternal(VehicleController.VehicleFreezingType vehicleFreezingType)
+        private void UnfreezeVehicleInternal(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
         {
             NWH_VehicleController.UnfreezeVehicle(vehicleFreezingType);
 
@@ -90,13 +90,13 @@ namespace JalroRen.Vehicles
         }
 
         [ServerRpc(RequireOwnership = false)]
-        private void ServerRpcFreezeVehicle(VehicleController.VehicleFreezingType vehicleFreezingType)
+        private void ServerRpcFreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
         {
             FreezeVehicleInternal(vehicleFreezingType);
         }
 
         [ServerRpc(RequireOwnership = false)]
-        private void ServerRpcUnfreezeVehicle(VehicleController.VehicleFreezingType vehicleFreezingType)
+        private void ServerRpcUnfreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
         {
             UnfreezeVehicleInternal(vehicleFreezingType);
         }
@@ -154,19 +154,19 @@ namespace JalroRen.Vehicles
         }
 
         [ObserversRpc(ExcludeServer = true)]
-        private void ObserverRpcFreezeVehicle(VehicleController.VehicleFreezingType vehicleFreezingType)
+        private void ObserverRpcFreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
         {
             NWH_VehicleController.FreezeVehicle(vehicleFreezingType);
         }
         
         [ObserversRpc(ExcludeServer = true)]
-        private void ObserverRpcUnfreezeVehicle(VehicleController.VehicleFreezingType vehicleFreezingType)
+        private void ObserverRpcUnfreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
         {
             NWH_VehicleController.UnfreezeVehicle(vehicleFreezingType);
         }
 
         [Client]
-        private void AddAttachedVehicleAddon(VehicleController vehicleController)
+        private void AddAttachedVehicleAddon(NWH.VehiclePhysics2.VehicleController vehicleController)
         {
             NWH_VehicleControllerAddon addon = vehicleController.GetComponent<NWH_VehicleControllerAddon>();
             if (addon == null)
@@ -179,7 +179,7 @@ namespace JalroRen.Vehicles
         }
 
         [Client]
-        private void RemoveAttachedVehicleAddon(VehicleController vehicleController)
+        private void RemoveAttachedVehicleAddon(NWH.VehiclePhysics2.VehicleController vehicleController)
         {
             NWH_VehicleControllerAddon addon = vehicleController.GetComponent<NWH_VehicleControllerAddon>();
             if (addon == null)
@@ -199,7 +199,7 @@ namespace JalroRen.Vehicles
                 attachComponent.Init(vehicleAudio);
             }
 
-            NWH_VehicleController = GetComponent<VehicleController>();
+            NWH_VehicleController = GetComponent<NWH.VehiclePhysics2.VehicleController>();
 
             if (LocalNetworkManager.GetInstance().MultiplayerEnabled)
             {
