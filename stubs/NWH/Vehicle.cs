@@ -67,16 +67,19 @@ namespace NWH.VehiclePhysics2
         private Action<VehicleController> attachAction;
         private Action<VehicleController> detachAction;
         public NRigidbody vehicleNRigidbody => GetComponent<NRigidbody>();
+        public Rigidbody vehicleRigidbody { get; private set; }
+        private readonly List<Action<Collider>> onDamagingCollision = new List<Action<Collider>>();
 
         private void Awake()
         {
             moduleManager.vehicle = this;
+            vehicleRigidbody = GetComponent<Rigidbody>();
             powertrain.wheels = GetComponentsInChildren<WheelController>(true).Select(w => new WheelComponent { wheelController = w }).ToList();
         }
 
         private void FixedUpdate()
         {
-            if (multiplayerInstanceType == MultiplayerInstanceType.Remote)
+            if (multiplayerInstanceType == MultiplayerInstanceType.Remote || (vehicleRigidbody != null && vehicleRigidbody.isKinematic))
                 return;
             float dt = Time.fixedDeltaTime;
             EngineComponent engine = powertrain.engine;
@@ -111,6 +114,8 @@ namespace NWH.VehiclePhysics2
                 brakeLights.On = brakes > 0f;
             if (vehicleNRigidbody != null)
                 vehicleNRigidbody.velocity = Velocity;
+            if (vehicleRigidbody != null)
+                vehicleRigidbody.velocity = Velocity;
             foreach (TrailerHitchModuleWrapper hitch in GetComponents<TrailerHitchModuleWrapper>())
                 hitch.module.Follow();
         }
@@ -138,7 +143,20 @@ namespace NWH.VehiclePhysics2
 
         public void ToggleActiveLightsManager(bool value) => effectsManager.lightsManager.active = value;
 
-        public void ResetVelocity() => SpeedSigned = 0f;
+        public void ResetVelocity()
+        {
+            SpeedSigned = 0f;
+            if (vehicleRigidbody != null)
+                vehicleRigidbody.velocity = Vector3.zero;
+        }
+
+        public void AddOnDamagingCollision(Action<Collider> action) => onDamagingCollision.Add(action);
+
+        private void OnCollisionEnter(Collision collision)
+        {
+            foreach (Action<Collider> action in onDamagingCollision)
+                action(collision.collider);
+        }
 
         public bool IsMoving() => Speed > 0.1f;
 
