@@ -28,6 +28,7 @@ namespace Steamworks
         }
 
         internal static void Post<T>(T value) => pending.Enqueue(() => Callback<T>.Dispatch(value));
+        internal static void PostAction(Action action) => pending.Enqueue(action);
 
         internal static void Check()
         {
