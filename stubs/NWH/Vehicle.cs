@@ -62,7 +62,7 @@ namespace NWH.VehiclePhysics2
         public float SpeedSigned { get; private set; }
         public float Speed => Mathf.Abs(SpeedSigned);
         public Vector3 Velocity => transform.forward * SpeedSigned;
-        /// <summary>Set on a trailer that is pushed nose first (a plane on a tug) rather than towed.</summary>
+        /// <summary>Set on a trailer pushed nose first (a plane on a tug); the hitch holds a trailer at its attach-time pose either way.</summary>
         public bool revertedTrailerConnectionWay;
         private Action<VehicleController> attachAction;
         private Action<VehicleController> detachAction;
