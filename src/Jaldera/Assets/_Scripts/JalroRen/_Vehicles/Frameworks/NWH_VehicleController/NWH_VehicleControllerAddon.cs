@@ -18,7 +18,7 @@ namespace JalroRen.Vehicles
 
         private NWH.VehiclePhysics2.VehicleController NWH_VehicleController;
 
-        public void FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
+        public void FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType = NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.ByCode)
         {
             if (!LocalNetworkManager.GetInstance().MultiplayerEnabled || IsServer)
                 FreezeVehicleInternal(vehicleFreezingType);
@@ -47,7 +47,7 @@ namespace JalroRen.Vehicles
                 ObserverRpcFreezeVehicle(vehicleFreezingType);
         }
 
-        public void UnfreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType)
+        public void UnfreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType vehicleFreezingType = NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.ByCode)
         {
             if (!LocalNetworkManager.GetInstance().MultiplayerEnabled || IsServer)
                 UnfreezeVehicleInternal(vehicleFreezingType);
