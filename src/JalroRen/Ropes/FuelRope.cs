@@ -3,11 +3,18 @@ using UnityEngine;
 
 namespace JalroRen.Ropes
 {
-    /// <summary>The fuel pistol of a fuel truck, leading to the truck's cistern.</summary>
+    /// <summary>The fuel hose of a tanker: a rope that belongs to the tanker's cistern.</summary>
     public class FuelRope : RopeBase
     {
         [SerializeField] private Cistern cistern;
 
-        public Cistern GetCistern() => cistern;
+        public Cistern GetCistern()
+        {
+            if (cistern == null)
+            {
+                cistern = GetComponentInParent<Cistern>();
+            }
+            return cistern;
+        }
     }
 }

@@ -1,6 +1,6 @@
 namespace JalroRen.Ropes
 {
-    /// <summary>The grounding clamp of a fuel truck.</summary>
+    /// <summary>The grounding cable that a tanker connects to the plane before fuelling.</summary>
     public class GroundingRope : RopeBase
     {
     }

@@ -3,75 +3,72 @@ using UnityEngine;
 namespace JalroRen.Ropes
 {
     /// <summary>
-    /// The head of a rope hanging from a vehicle (fuel pistol, grounding clamp, GPU plug): it rests on the vehicle,
-    /// the player picks it up, drops it, attaches it to a point of a plane, or puts it back.
+    /// The head of a cable (fuel hose, grounding cable, GPU cable) hanging from its container. It rests at its start
+    /// point, is carried at a snap point of the player who picked it up, lies where it is dropped, and is connected
+    /// when attached to a point on a plane.
     /// </summary>
     public class RopeBase : MonoBehaviour
     {
         [SerializeField] private Transform headStartPoint;
         [SerializeField] private float maxRopeLength = 15f;
 
-        private Transform restParent;
-        private Vector3 restLocalPosition;
-        private Quaternion restLocalRotation;
+        private bool isConnected;
+        private bool isCarried;
 
-        private bool pickAble = true;
-        private bool atRest = true;
-        private bool connected;
-
-        protected virtual void Awake()
+        private void Awake()
         {
-            restParent = transform.parent;
-            restLocalPosition = transform.localPosition;
-            restLocalRotation = transform.localRotation;
-        }
-
-        public bool GetPickAble() => pickAble;
-        public bool IsAtRest() => atRest;
-        public bool GetConnected() => connected;
-        public void SetConnected(bool value) => connected = value;
-        public float GetMaxRopeLength() => maxRopeLength;
-        public Transform GetHeadStartPoint() => headStartPoint != null ? headStartPoint : restParent;
-
-        /// <summary>Held at the snap point (the hand); with reset it sits exactly on it, else it keeps where it is.</summary>
-        public void PickUp(Transform snapPoint, bool reset)
-        {
-            pickAble = false;
-            atRest = false;
-            connected = false;
-            transform.SetParent(snapPoint, !reset);
-            if (reset)
+            if (headStartPoint == null)
             {
-                transform.localPosition = Vector3.zero;
-                transform.localRotation = Quaternion.identity;
+                headStartPoint = new GameObject(name + "_StartPoint").transform;
+                headStartPoint.SetParent(transform.parent, false);
+                headStartPoint.SetPositionAndRotation(transform.position, transform.rotation);
             }
         }
 
-        /// <summary>Left lying where it is.</summary>
+        public Transform GetHeadStartPoint() => headStartPoint;
+
+        public float GetMaxRopeLength() => maxRopeLength;
+
+        public bool GetConnected() => isConnected;
+
+        public void SetConnected(bool connected)
+        {
+            isConnected = connected;
+        }
+
+        public bool GetPickAble() => !isCarried && !isConnected;
+
+        public bool IsAtRest() => !isCarried && !isConnected && transform.parent == headStartPoint.parent &&
+                                  Vector3.Distance(transform.position, headStartPoint.position) < 0.01f;
+
+        public void PickUp(Transform snapPoint, bool reset)
+        {
+            isCarried = true;
+            transform.SetParent(snapPoint, false);
+            transform.localPosition = Vector3.zero;
+            transform.localRotation = Quaternion.identity;
+        }
+
         public void Drop()
         {
-            transform.SetParent(null, true);
-            pickAble = true;
+            isCarried = false;
+            transform.SetParent(headStartPoint.parent, true);
         }
 
-        /// <summary>Back in its place on the vehicle.</summary>
         public void PutBack()
         {
-            transform.SetParent(restParent, false);
-            transform.localPosition = restLocalPosition;
-            transform.localRotation = restLocalRotation;
-            pickAble = true;
-            atRest = true;
-            connected = false;
+            isCarried = false;
+            isConnected = false;
+            transform.SetParent(headStartPoint.parent, false);
+            transform.SetPositionAndRotation(headStartPoint.position, headStartPoint.rotation);
         }
 
-        /// <summary>Hung on a point (a plane's fuel inlet, grounding point, GPU socket) until picked up again.</summary>
         public void AttachRopeToSpacePoint(Transform point, bool generateCollision = false)
         {
+            isCarried = false;
             transform.SetParent(point, false);
             transform.localPosition = Vector3.zero;
             transform.localRotation = Quaternion.identity;
-            pickAble = true;
         }
     }
 }

@@ -1,5 +1,5 @@
-/// <summary>A vehicle holding a rope (fuel truck, GPU): the plane its rope is serving.</summary>
+/// <summary>A vehicle that carries cables (tanker, GPU): tells which plane its cables serve.</summary>
 public interface IRopeContainer
 {
-    public Plane GetPlane();
+    Plane GetPlane();
 }

@@ -7,7 +7,6 @@ using UnityEngine.Animations.Rigging;
 using NWH.VehiclePhysics2;
 using NWH.WheelController3D;
 using FishNet.Connection;
-using NWH.Common.Vehicles;
 using NWH;
 
 namespace JalroRen.Vehicles

@@ -6,20 +6,24 @@ using UnityEngine;
 
 namespace JalroRen.UI
 {
-    /// <summary>A popup shown by the PopupsManager: the title and description of its PopupData, closed by its close type.</summary>
+    /// <summary>
+    /// A popup on the player's screen (hint, notification, page, broadcast, overview): shows the texts of its
+    /// PopupData, and closes by itself after the data's timeout when its close type is Timeout.
+    /// </summary>
     public class Popup : MonoBehaviour
     {
-        [SerializeField] protected TextMeshProUGUI titleText;
-        [SerializeField] protected TextMeshProUGUI descriptionText;
+        [SerializeField] protected TMP_Text titleText;
+        [SerializeField] protected TMP_Text descriptionText;
 
-        public event Action onClose;
-
-        public PopupData Data { get; private set; }
-        public bool IsActive { get; private set; }
+        public Action onClose;
 
         private bool canClose = true;
 
-        public void Initialize(PopupData data, DataOverrides overrides)
+        public PopupData Data { get; private set; }
+
+        public bool IsActive { get; private set; }
+
+        public virtual void Initialize(PopupData data, DataOverrides overrides)
         {
             Data = data;
             string titleTag = overrides != null && !string.IsNullOrEmpty(overrides.TitleTag) ? overrides.TitleTag : data.TitleTag;
@@ -34,31 +38,30 @@ namespace JalroRen.UI
                 descriptionText.text = TextManager.GetStaticText(descriptionTag);
         }
 
-        public void SetCanClose(bool value)
-        {
-            canClose = value;
-        }
-
         public virtual void Open()
         {
             IsActive = true;
             gameObject.SetActive(true);
             if (Data != null && Data.CloseType == Enums.PopupCloseType.Timeout)
-                StartCoroutine(CloseAfter(Data.timeout));
+                StartCoroutine(CloseAfterTimeout(Data.timeout));
         }
 
-        private IEnumerator CloseAfter(float time)
+        private IEnumerator CloseAfterTimeout(float timeout)
         {
-            yield return new WaitForSeconds(time);
-            while (!canClose)
-                yield return null;
+            yield return new WaitForSeconds(timeout);
+            yield return new WaitUntil(() => canClose);
             PopupsManager.GetInstance()?.DeregisterPopup(this);
             Close();
         }
 
+        public void SetCanClose(bool canClose)
+        {
+            this.canClose = canClose;
+        }
+
         public virtual void Close()
         {
-            if (!IsActive || !canClose)
+            if (!IsActive)
                 return;
             IsActive = false;
             onClose?.Invoke();

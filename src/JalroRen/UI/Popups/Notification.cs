@@ -1,6 +1,6 @@
 namespace JalroRen.UI
 {
-    /// <summary>A popup in the middle of the screen.</summary>
+    /// <summary>A notification shown in the centre panel.</summary>
     public class Notification : Popup
     {
     }

@@ -1,6 +1,6 @@
 namespace JalroRen.UI
 {
-    /// <summary>A popup in the middle of the screen giving an overview; it can be opened with tags of its own.</summary>
+    /// <summary>The overview of the current goal, shown in the centre panel until it is replaced.</summary>
     public class Overview : Popup
     {
         public void Open(string headerTag, string descriptionTag)
