@@ -2,7 +2,6 @@ using UnityEngine;
 using FishNet.Object;
 using FishNet;
 using JalroRen.UI;
-using Enums = global::Enums;
 
 namespace JalroRen.Scenarios
 {

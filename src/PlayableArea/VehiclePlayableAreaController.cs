@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using JalroRen.Vehicles;
 using NWH.VehiclePhysics2;
+using VehicleController = JalroRen.Vehicles.VehicleController;
 using UnityEngine;
 
 public class VehiclePlayableAreaController : MonoBehaviour, IBoolable

@@ -5,7 +5,7 @@ using FishNet.Object;
 using JalroRen.Scenarios;
 using System;
 using System.Collections.Generic;
-using Delegates;
+using static Delegates;
 using JalroRen.Player;
 using JalroRen.UI;
 using UnityEngine;

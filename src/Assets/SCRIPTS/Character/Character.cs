@@ -10,6 +10,7 @@ using System.Collections;
 using TMPro;
 using UnityEngine;
 using static Enums;
+using Interaction = Enums.Interaction;
 
 /// <summary>
 /// Main class for character in "Guide" role (Player).

@@ -12,6 +12,7 @@ using JalroRen.Tutorials;
 using JalroRen.UI;
 using JalroRen.Vehicles;
 using NWH.VehiclePhysics2;
+using VehicleController = JalroRen.Vehicles.VehicleController;
 using StarterAssets;
 using System;
 using System.Collections.Generic;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JalroRen.Vehicles;
 using NWH.VehiclePhysics2;
+using VehicleController = NWH.VehiclePhysics2.VehicleController;
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
 using UnityEngine.Rendering;

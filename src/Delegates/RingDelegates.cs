@@ -1,7 +1,0 @@
-using JalroRen.UI;
-
-namespace Delegates
-{
-    public delegate void RingAction(Ring ring);
-    public delegate bool RingCondition();
-}

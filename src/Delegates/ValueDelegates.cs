@@ -1,4 +1,0 @@
-namespace Delegates
-{
-    public delegate void ValueChanged(int value);
-}
