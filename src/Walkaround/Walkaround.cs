@@ -1,4 +1,4 @@
-using Enums;
+using static Enums;
 using FishNet;
 using FishNet.Connection;
 using FishNet.Object;

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System;
 using JalroRen.Graphics.LOD;
 using JalroRen.Graphics.Optimization;
-using JalroRen.Graphics.Refraction;
+using static JalroRen.Graphics.Refraction;
 using System.Collections;
 using UnityEngine.SceneManagement;
 

@@ -20,6 +20,12 @@ namespace JalroRen.Weather
         const string MetarDataURL = "https://aviationweather.gov/adds/dataserver_current/httpparam?dataSource=metars&requestType=retrieve&format=xml&hoursBeforeNow=12&mostRecent=true&stationString={icao}";
         const string MetarDataURLNew = "https://aviationweather.gov/cgi-bin/data/dataserver.php?dataSource=metars&requestType=retrieve&format=xml&hoursBeforeNow=12&mostRecent=true&stationString={icao}";
 
+        /// <summary>
+        /// Addresses live METAR weather is downloaded from ({icao} is replaced by the airport's code), first the one then the fallback.
+        /// </summary>
+        public static string MetarDataAddress { get; set; } = MetarDataURLNew;
+        public static string MetarDataFallbackAddress { get; set; } = MetarDataURL;
+
 
         public static WeatherData WeatherData { get; private set; }
 
@@ -83,13 +89,13 @@ namespace JalroRen.Weather
         {
             try
             {
-                return TryGetWeather(MetarDataURLNew);
+                return TryGetWeather(MetarDataAddress);
             }
             catch (Exception)
             {
                 try
                 {
-                    return TryGetWeather(MetarDataURL);
+                    return TryGetWeather(MetarDataFallbackAddress);
                 }
                 catch (Exception ex)
                 {

@@ -2,12 +2,14 @@ using JalroRen.PathsTool;
 using System.Collections.Generic;
 using UnityEngine;
 
+namespace JalroRen;
+
 public class EditPath_AddVirtualPoint : IEditPath
 {
     Vector3 virtualPointPos;
     float speedMod;
     VirtualPointConnectionType virtualPointConnectionType;
-    public EditPath_AddVirtualPoint(Vector3 virtualPointPos, float speedMod, VirtualPointConnectionType virtualPointConnectionType)
+    public EditPath_AddVirtualPoint(Vector3 virtualPointPos, float speedMod = 1f, VirtualPointConnectionType virtualPointConnectionType = VirtualPointConnectionType.Rounded)
     {
         this.virtualPointPos = virtualPointPos;
         this.speedMod = speedMod;

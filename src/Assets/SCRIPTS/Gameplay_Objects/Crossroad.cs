@@ -1,4 +1,4 @@
-using Enums;
+using static Enums;
 using JalroRen.PathsTool;
 using System.Collections.Generic;
 using UnityEngine;

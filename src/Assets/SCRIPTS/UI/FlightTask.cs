@@ -1,4 +1,4 @@
-using Enums;
+using static Enums;
 using FishNet;
 using FishNet.Object;
 using UnityEngine;

@@ -7,9 +7,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using JalroRen.Player;
 using JalroRen.Scenarios;
-using NPCCharacter;
+using static NPCCharacter;
 using UnityEngine.InputSystem;
-using Delegates;
+using static Delegates;
 
 namespace JalroRen.Vehicles
 {

@@ -1,5 +1,4 @@
-using Airport;
-using Enums;
+using static Enums;
 using JalroRen.PathsTool;
 using JalroRen.UI;
 using System;

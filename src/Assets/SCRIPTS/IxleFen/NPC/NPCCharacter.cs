@@ -1,5 +1,5 @@
-using Delegates;
-using Enums;
+using static Delegates;
+using static Enums;
 using FishNet;
 using FishNet.Component.Animating;
 using FishNet.Connection;
@@ -845,7 +845,7 @@ public class NPCCharacter : NetworkBehaviour, IAnimationReceiver
 
     public void SetAudioArea(AudioAreas audioArea)
     {
-        if (audioArea == AudioAreas.Undefined) return;
+        if (audioArea == AudioAreas.None) return;
 
         audioAreas[audioArea]++;
 
@@ -854,7 +854,7 @@ public class NPCCharacter : NetworkBehaviour, IAnimationReceiver
     }
     public void RemoveAudioArea(AudioAreas audioArea)
     {
-        if (audioArea == AudioAreas.Undefined) return;
+        if (audioArea == AudioAreas.None) return;
 
         audioAreas[audioArea]--;
 

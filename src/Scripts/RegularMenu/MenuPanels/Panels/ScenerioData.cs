@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Enums;
+using static Enums;
 using UnityEngine;
 
 public class ScenerioData

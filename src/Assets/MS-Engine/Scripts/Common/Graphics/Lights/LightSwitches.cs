@@ -1,5 +1,4 @@
 using JalroRen.Graphics.Common;
-using JalroRen.Graphics.Performance;
 using System.Collections;
 using UnityEngine;
 

@@ -1,0 +1,8 @@
+namespace JalroRen.Graphics.Optimization
+{
+    public enum OcclussionPortalState
+    {
+        Opened,
+        Closed
+    }
+}
