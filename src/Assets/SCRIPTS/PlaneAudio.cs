@@ -1,7 +1,6 @@
 using System.Collections;
-using JalroRen.Enums;
+using static Enums;
 using JalroRen.Player;
-using JalroRen.Planes;
 using JalroRen.Scenarios;
 using UnityEngine;
 

@@ -4,77 +4,15 @@ using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using FMODUnity;
 using UnityEngine.Animations.Rigging;
-using JalroRen.Common;
-using JalroRen.Gameplay.GameplayMechanics;
 using NWH.VehiclePhysics2;
 using NWH.WheelController3D;
 using FishNet.Connection;
-using NWH.Common.Vehicles;
-using JalroRen.Gameplay.Audio;
 using NWH;
-using JalroRen.Common.AssetManagement;
-using JalroRen.Controllers;
-using JalroRen.Common.Save_ExposedSO;
-using JalroRen.InteractionSystem;
 
 namespace JalroRen.Vehicles
 {
     public partial class VehicleController : NetworkBehaviour, IVehicle, IAnimationReceiver, IPhysicalObject
     {
-        [ObserversRpc]
-        public void ObserverRpcTurnOnEngine()
-        {
-            TurnOnEngineInternal();
-        }
-
-        [ServerRpc(RequireOwnership = true)]
-        public void ServerRpcTurnOffEngine()
-        {
-            TurnOffEngineInternal();
-        }
-
-        [ObserversRpc]
-        public void ObserverRpcTurnOffEngine()
-        {
-            TurnOffEngineInternal();
-        }
-
-        [ServerRpc(RequireOwnership = true)]
-        public void ServerRpcToggleShuttleBusLeftDoors()
-        {
-            ToggleShuttleBusLeftDoorsInternal();
-        }
-
-        [ObserversRpc]
-        public void ObserverRpcToggleShuttleBusLeftDoors()
-        {
-            ToggleShuttleBusLeftDoorsInternal();
-        }
-
-        [ServerRpc(RequireOwnership = true)]
-        public void ServerRpcToggleShuttleBusRightDoors()
-        {
-            ToggleShuttleBusRightDoorsInternal();
-        }
-
-        [ObserversRpc]
-        public void ObserverRpcToggleShuttleBusRightDoors()
-        {
-            ToggleShuttleBusRightDoorsInternal();
-        }
-
-        [ServerRpc(RequireOwnership = true)]
-        public void ServerRpcToggleShuttleBusDoor(int value)
-        {
-            ToggleShuttleBusDoorInternal(value);
-        }
-
-        [ObserversRpc]
-        public void ObserverRpcToggleShuttleBusDoor(int value)
-        {
-            ToggleShuttleBusDoorInternal(value);
-        }
-
         [ObserversRpc(IncludeOwner = false, ExcludeServer = true)]
         public void ObserverRpcShowDriver()
         {

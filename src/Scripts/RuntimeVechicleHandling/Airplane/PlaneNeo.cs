@@ -191,7 +191,7 @@ public class PlaneNeo : Plane
     protected override void UsePanelClose(InputAction.CallbackContext context)
     {
         base.UsePanelClose(context);
-        JalroRen.Graphics.VolumeController.ResetExposure();
+        JalroRen.Graphics.VolumeController.ResetExposure(0);
     }
 
     public override void ReceiveAnimationEvent(Enums.AnimationEvent eventName)

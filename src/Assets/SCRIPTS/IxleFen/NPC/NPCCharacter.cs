@@ -1,4 +1,4 @@
-using static Delegates;
+using Delegates;
 using static Enums;
 using FishNet;
 using FishNet.Component.Animating;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JalroRen.Interactions;
 using JalroRen.Luggage;
-using JalroRen.MSPhysics;
 using JalroRen.PathsTool;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -152,7 +151,7 @@ public class LuggageSystem : MonoBehaviour
         bag.transform.localEulerAngles = cart.BagSpawnPoint.localEulerAngles;
         cart.BagRigidbody = bag.GetComponent<Rigidbody>();
         cart.BagRigidbody.isKinematic = true;
-        cart.BagFollowPosition = bag.gameObject.AddComponent<FollowPosition>();
+        cart.BagFollowPosition = bag.gameObject.AddComponent<JalroRen.Luggage.FollowPosition>();
         cart.BagFollowPosition.target = cart.BagSpawnPoint;
         
         bag.GetComponent<LuggageObject>().IsOnLuggageRoomCartSavedState = true;

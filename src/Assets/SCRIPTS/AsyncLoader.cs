@@ -1,4 +1,4 @@
-namespace JalroRen.Graphics.LOD
+namespace JalroRen.Graphics
 {
     /// <summary>
     /// Scene graphics loading started by SceneGraphicsManager when the scene wakes and ended when it is destroyed.
