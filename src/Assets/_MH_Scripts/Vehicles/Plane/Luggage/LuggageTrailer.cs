@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JalroRen.Vehicles;
 using NWH.VehiclePhysics2;
+using VehicleController = NWH.VehiclePhysics2.VehicleController;
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
 using UnityEngine.Rendering;
@@ -32,12 +33,12 @@ public class LuggageTrailer : MonoBehaviour, IVehicle
     [SerializeField] private GameObject tarpaulinLeftCollider;
     [SerializeField] private Animator tarpaulinLeftAnimator;
 
-    private VehicleController HWH_VehicleController;
+    private NWH.VehiclePhysics2.VehicleController HWH_VehicleController;
 
     
     private void Awake()
     {
-        HWH_VehicleController = GetComponent<VehicleController>();
+        HWH_VehicleController = GetComponent<NWH.VehiclePhysics2.VehicleController>();
 
         leftInteraction.SetOpenAction(LeftOpen);
         leftInteraction.SetCloseAction(LeftClose);

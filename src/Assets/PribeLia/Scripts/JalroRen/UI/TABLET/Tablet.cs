@@ -18,6 +18,7 @@ using Object = UnityEngine.Object;
 
 namespace JalroRen.UI
 {
+    using Selectable = UnityEngine.UI.Selectable;
     public class Tablet : MonoBehaviour
     {
         [SerializeField]
