@@ -38,11 +38,9 @@ namespace UnityEngine
         public void SetInteger(int id, int value) => parameters[id] = value;
         public int GetInteger(string name) => GetInteger(StringToHash(name));
         public int GetInteger(int id) => Get<int>(id);
-        /// <summary>A trigger stays set until a state consumes it; with no state graph here it stays until reset.</summary>
+        /// <summary>A trigger stays set until a state consumes it; no state graph runs here, so it stays set.</summary>
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => parameters[id] = true;
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => parameters[id] = false;
 
         /// <summary>No state graph runs here, so the current state is the nameless entry state.</summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = "" };
@@ -98,11 +96,6 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) { m_Curve = keys ?? new Keyframe[0]; Array.Sort(m_Curve, (a, b) => a.time.CompareTo(b.time)); }
         public AnimationCurve() : this(new Keyframe[0]) { }
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            float s = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
-        }
 
         /// <summary>Cubic Hermite between the two keys around the time, with their tangents; clamped outside the keys.</summary>
         public float Evaluate(float time)

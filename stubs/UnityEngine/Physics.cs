@@ -16,7 +16,6 @@ namespace UnityEngine
         FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
     }
     public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
-    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
 
     public partial class Rigidbody : Component
     {
@@ -70,7 +69,6 @@ namespace UnityEngine
             }
         }
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
         internal bool Live => enabledValue && !destroyed && gameObject != null && gameObject.activeInHierarchy;
     }
 
@@ -145,32 +143,15 @@ namespace UnityEngine
     public partial class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : base.LocalBounds;
     }
-
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public partial class CharacterController : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public Vector3 velocity { get; private set; }
-        public bool isGrounded { get; private set; }
         internal override Bounds LocalBounds => new Bounds(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
-
-        /// <summary>Moves by the given offset; it is grounded when the move ends on or in another solid collider's top.</summary>
-        public CollisionFlags Move(Vector3 motion)
-        {
-            transform.position += motion;
-            velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
-            var b = bounds;
-            var feet = new Bounds(new Vector3(b.center.x, b.min.y, b.center.z), new Vector3(b.size.x, 0.02f, b.size.z));
-            isGrounded = Physics.All().Any(c => c != this && !c.isTrigger && c.bounds.Intersects(feet) && !Physics.Ignored(this, c));
-            return isGrounded ? CollisionFlags.Below : CollisionFlags.None;
-        }
-        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime); return isGrounded; }
     }
 
     public partial struct RaycastHit
@@ -197,7 +178,6 @@ namespace UnityEngine
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
 
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();

@@ -78,7 +78,6 @@ namespace UnityEngine
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; } = true;
         public bool enableRandomWrite { get; set; }
-        public bool IsCreated() => created;
         bool created;
         public bool Create() => created = true;
         public void Release() => created = false;
@@ -88,10 +87,8 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-            => new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+            => new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
     }
 
     /// <summary>A shader is its name; global keywords and values are kept for everyone to read back.</summary>
@@ -141,8 +138,6 @@ namespace UnityEngine
         public Color GetColor(int nameID) => values.TryGetValue(nameID, out var v) ? v is Vector4 w ? (Color)w : v is Color c ? c : default : default;
         public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => values[nameID] = value;
-        public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID);
     }
 
     public partial class Material : Object
@@ -155,7 +150,6 @@ namespace UnityEngine
         public Material(Material source) { name = source.name; CopyPropertiesFromMaterial(source); }
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         /// <summary>Whether the material holds a value for the property (its shader is not known here).</summary>
         public bool HasProperty(string name) => held.values.ContainsKey(Shader.PropertyToID(name));
@@ -178,8 +172,6 @@ namespace UnityEngine
         public Color GetColor(int nameID) => held.GetColor(nameID);
         public void SetTexture(string name, Texture value) => held.SetTexture(name, value);
         public void SetTexture(int nameID, Texture value) => held.SetTexture(nameID, value);
-        public Texture GetTexture(string name) => held.GetTexture(name);
-        public Texture GetTexture(int nameID) => held.GetTexture(nameID);
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
@@ -223,7 +215,6 @@ namespace UnityEngine
             foreach (var v in vertices) b.Encapsulate(v);
             bounds = b;
         }
-        public void RecalculateNormals() { }
         public void RecalculateTangents() { }
     }
 
@@ -234,7 +225,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
         public Rendering.LightProbeUsage lightProbeUsage { get; set; } = Rendering.LightProbeUsage.BlendProbes;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material[] sharedMaterials { get => (Material[])shared.Clone(); set => shared = value ?? new Material[0]; }
         public Material sharedMaterial { get => shared.Length > 0 ? shared[0] : null; set { if (shared.Length == 0) shared = new Material[1]; shared[0] = value; } }
         /// <summary>The first time it is read, each material becomes this renderer's own copy, as in Unity.</summary>
@@ -245,7 +235,6 @@ namespace UnityEngine
         }
         bool own;
         public Material material { get => materials.FirstOrDefault(); set => sharedMaterial = value; }
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
         readonly Dictionary<int, MaterialPropertyBlock> blocks = new Dictionary<int, MaterialPropertyBlock>();
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block.CopyFrom(properties);
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(block);
@@ -281,7 +270,6 @@ namespace UnityEngine
         Vector3[] positions = new Vector3[0];
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
         public Vector3 GetPosition(int index) => positions[index];
-        public void SetPosition(int index, Vector3 position) => positions[index] = position;
         public void SetPositions(Vector3[] positions) { for (int i = 0; i < Math.Min(positions.Length, this.positions.Length); i++) this.positions[i] = positions[i]; }
     }
 
@@ -292,14 +280,10 @@ namespace UnityEngine
         public Mesh mesh { get => meshValue ?? (meshValue = new Mesh()); set => meshValue = value; }
     }
 
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
 
     public partial class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
     }
@@ -315,7 +299,6 @@ namespace UnityEngine
         public float depth { get; set; }
         public float[] layerCullDistances { get; set; } = new float[32];
         public RenderTexture targetTexture { get; set; }
-        public float aspect => (float)pixelWidth / pixelHeight;
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
@@ -417,7 +400,6 @@ namespace UnityEngine
 
     public static partial class QualitySettings
     {
-        public static int GetQualityLevel() => level;
         static int level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
         public static int vSyncCount { get; set; } = 1;
@@ -439,8 +421,6 @@ namespace UnityEngine
         public int height;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-
     /// <summary>One 1920x1080 display (set by the host if it wants another).</summary>
     public static partial class Screen
     {
@@ -453,7 +433,6 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
         public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { width = resolutions[resolutions.Length - 1].width, height = resolutions[resolutions.Length - 1].height };
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0)
         {
             Screen.width = width; Screen.height = height; fullScreen = fullscreen;
@@ -497,7 +476,6 @@ namespace UnityEngine
         public int index { get; internal set; }
         public bool isVisible { get; internal set; }
         public int currentDistance { get; internal set; }
-        public int previousDistance { get; internal set; }
     }
 
     /// <summary>Each frame works out each sphere's band among the bounding distances from the reference point and
@@ -537,7 +515,7 @@ namespace UnityEngine
                 int band = 0;
                 while (band < distances.Length && d > distances[band]) band++;
                 if (band == bands[i]) continue;
-                var evt = new CullingGroupEvent { index = i, currentDistance = band, previousDistance = Math.Max(0, bands[i]), isVisible = Visible(spheres[i]) };
+                var evt = new CullingGroupEvent { index = i, currentDistance = band, isVisible = Visible(spheres[i]) };
                 bands[i] = band;
                 onStateChanged(evt);
             }
@@ -551,18 +529,7 @@ namespace UnityEngine
         }
     }
 
-    public partial struct FrameTiming
-    {
-        public double cpuFrameTime;
-        public double gpuFrameTime;
-    }
-
-    public static class FrameTimingManager
-    {
-        public static void CaptureFrameTimings() { }
-        /// <summary>No frame timings are measured here.</summary>
-        public static uint GetLatestTimings(uint numFrames, FrameTiming[] timings) => 0;
-    }
+    public partial struct FrameTiming { }
 
     public partial class OcclusionPortal : Component
     {

@@ -45,7 +45,6 @@ namespace UnityEngine.AI
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
         public float baseOffset { get; set; }
-        public float stoppingDistance { get; set; }
         public bool isStopped { get; set; }
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
@@ -56,7 +55,6 @@ namespace UnityEngine.AI
         public OffMeshLinkData currentOffMeshLinkData => default;
         public Vector3 nextPosition { get => simulated ?? transform.position; set => simulated = value; }
         public NavMeshPath path => new NavMeshPath { corners = hasPathValue ? new[] { nextPosition, destinationValue } : new Vector3[0] };
-        public float remainingDistance => hasPathValue ? Vector3.Distance(nextPosition, destinationValue) : 0f;
         public Vector3 destination { get => hasPathValue ? destinationValue : nextPosition; set => SetDestination(value); }
 
         public bool SetDestination(Vector3 target)
@@ -80,7 +78,7 @@ namespace UnityEngine.AI
             if (!isActiveAndEnabled) return;
             if (updatePosition) simulated = null;
             var from = nextPosition;
-            if (!hasPathValue || isStopped || dt <= 0f || Vector3.Distance(from, destinationValue) <= stoppingDistance) { velocity = Vector3.zero; return; }
+            if (!hasPathValue || isStopped || dt <= 0f) { velocity = Vector3.zero; return; }
             var to = Vector3.MoveTowards(from, destinationValue, speed * dt);
             velocity = (to - from) / dt;
             if (updatePosition) transform.position = to; else simulated = to;

@@ -23,7 +23,6 @@ namespace Unity.Collections
         T[] items;
         public NativeArray(int length, Allocator allocator) { items = new T[length]; }
         public int Length => items?.Length ?? 0;
-        public bool IsCreated => items != null;
         public T this[int index] { get => items[index]; set => items[index] = value; }
         public void Dispose() { items = null; }
     }

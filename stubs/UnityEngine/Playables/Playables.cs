@@ -19,7 +19,6 @@ namespace UnityEngine.Playables
         public virtual void OnGraphStart(Playable playable) { }
         public virtual void OnGraphStop(Playable playable) { }
         public virtual void OnBehaviourPlay(Playable playable, FrameData info) { }
-        public virtual void OnBehaviourPause(Playable playable, FrameData info) { }
         public virtual void ProcessFrame(Playable playable, FrameData info, object playerData) { }
     }
 
@@ -48,12 +47,8 @@ namespace UnityEngine.Playables
         public int GetInputCount() => node?.inputs.Count ?? 0;
         public Playable GetInput(int inputPort) => node.inputs[inputPort].input;
         public float GetInputWeight(int inputIndex) => node.inputs[inputIndex].weight;
-        public void SetInputWeight(int inputIndex, float weight) => node.inputs[inputIndex] = (node.inputs[inputIndex].input, weight);
-        public void ConnectInput(int inputIndex, Playable source, float weight) => node.inputs[inputIndex] = (source, weight);
         public double GetTime() => node?.time ?? 0;
-        public void SetTime(double value) => node.time = value;
         public double GetDuration() => node?.duration ?? 0;
-        public void SetDuration(double value) => node.duration = value;
     }
 
     public partial struct ScriptPlayable<T> where T : class, IPlayableBehaviour, new()
