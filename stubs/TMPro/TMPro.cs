@@ -25,7 +25,27 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { public bool tintAllSprites { get; set; } }
+    public class TextMeshPro : TMP_Text
+    {
+        public bool tintAllSprites { get; set; }
+        /// <summary>The child object drawing the text's sub-mesh at index (e.g. the sprites), made when first asked for.</summary>
+        public TMP_SubMesh GetSubmeshObject(int index)
+        {
+            var subs = GetComponentsInChildren<TMP_SubMesh>(true);
+            foreach (var s in subs) if (s.index == index) return s;
+            var go = new GameObject("TMP SubMesh [" + index + "]", typeof(MeshRenderer));
+            go.transform.SetParent(transform, false);
+            var sub = go.AddComponent<TMP_SubMesh>();
+            sub.index = index;
+            return sub;
+        }
+    }
+
+    public class TMP_SubMesh : MonoBehaviour
+    {
+        internal int index;
+        public Renderer renderer => GetComponent<Renderer>();
+    }
 
     public class TMP_Dropdown : Selectable
     {

@@ -9,12 +9,19 @@ namespace UnityEngine.UI
         [SerializeField] private Color m_Color = Color.white;
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public RectTransform rectTransform => (RectTransform)transform;
+        Material m_Material;
+        /// <summary>This graphic's own blank material (the canvas's default UI material in Unity).</summary>
+        public virtual Material materialForRendering => m_Material ??= new Material((Shader)null);
         /// <summary>The alpha a CrossFadeAlpha last asked for (the canvas renderer's alpha in Unity).</summary>
         public float crossFadeAlpha { get; private set; } = 1f;
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { crossFadeAlpha = alpha; }
     }
 
-    public abstract class MaskableGraphic : Graphic { }
+    public abstract class MaskableGraphic : Graphic
+    {
+        /// <summary>No mask changes the material here: the base material is the one drawn with.</summary>
+        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
+    }
 
     public class Image : MaskableGraphic
     {

@@ -51,6 +51,29 @@ namespace UnityEngine
         }
     }
 
+    public static class RectTransformUtility
+    {
+        /// <summary>The screen point in rect's local space: directly for an overlay canvas (no camera), else where the
+        /// camera's ray through the point meets the rect's plane; false when the ray never meets it.</summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            var world = (Vector3)screenPoint;
+            if (cam != null)
+            {
+                var ray = cam.ScreenPointToRay(screenPoint);
+                var normal = rect.forward;
+                float along = Vector3.Dot(ray.direction, normal);
+                if (Mathf.Abs(along) < 1e-6f) return false;
+                float d = Vector3.Dot(rect.position - ray.origin, normal) / along;
+                if (d < 0f) return false;
+                world = ray.GetPoint(d);
+            }
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+    }
+
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
     [RequireComponent(typeof(RectTransform))]

@@ -57,6 +57,8 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         public Vector2 pressPosition { get; set; }
         public Vector2 scrollDelta { get; set; }
+        /// <summary>The camera of the canvas pressed (null for a screen-overlay canvas).</summary>
+        public Camera pressEventCamera { get; set; }
     }
 
     public interface IEventSystemHandler { }
