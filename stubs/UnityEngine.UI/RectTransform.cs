@@ -8,7 +8,7 @@ namespace UnityEngine
         internal Component UseTransform(Transform t)
         {
             var old = transform;
-            if (old.GetType() == t.GetType()) return old;
+            if (!(t is RectTransform) || old is RectTransform) return old;
             t.gameObjectValue = this;
             t.parentValue = old.parentValue;
             if (old.parentValue != null) old.parentValue.children[old.parentValue.children.IndexOf(old)] = t;

@@ -41,8 +41,7 @@ namespace UnityEngine.UI
 
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+        public Image image => m_TargetGraphic as Image;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 
         /// <summary>Interactable, and no enclosing CanvasGroup forbids it.</summary>
@@ -51,9 +50,7 @@ namespace UnityEngine.UI
             if (!m_Interactable) return false;
             for (var t = transform; t != null; t = t.parent)
                 foreach (var g in t.GetComponents<CanvasGroup>())
-                {
                     if (g.enabled && !g.interactable) return false;
-                }
             return true;
         }
 
@@ -157,8 +154,8 @@ namespace UnityEngine.UI
         [SerializeField] private Scrollbar m_VerticalScrollbar;
         float position = 1f;
 
-        public RectTransform content { get => m_Content; set => m_Content = value; }
-        public Scrollbar verticalScrollbar { get => m_VerticalScrollbar; set => m_VerticalScrollbar = value; }
+        public RectTransform content => m_Content;
+        public Scrollbar verticalScrollbar => m_VerticalScrollbar;
 
         float Hidden => m_Content == null ? 0f : Mathf.Max(0f, m_Content.rect.height - (m_Viewport != null ? m_Viewport : (RectTransform)transform).rect.height);
 
