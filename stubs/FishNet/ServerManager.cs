@@ -146,6 +146,11 @@ namespace FishNet.Managing.Server
             if (connection == networkManager.ClientManager.Connection) networkManager.ClientManager.Receive(message);
         }
 
+        public void Broadcast<T>(HashSet<NetworkConnection> connections, T message, bool requireAuthenticated = true, Channel channel = Channel.Reliable) where T : struct, IBroadcast
+        {
+            foreach (var conn in connections) Broadcast(conn, message, requireAuthenticated, channel);
+        }
+
         public void BroadcastExcept<T>(NetworkConnection connection, T message, bool requireAuthenticated = true, Channel channel = Channel.Reliable) where T : struct, IBroadcast
         {
             foreach (var conn in Clients.Values.ToArray()) if (conn != connection) Broadcast(conn, message, requireAuthenticated, channel);
