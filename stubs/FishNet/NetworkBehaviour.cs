@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using FishNet.Connection;
 using FishNet.Managing;
 using FishNet.Managing.Client;
@@ -39,9 +40,15 @@ namespace FishNet.Object
     public abstract class NetworkBehaviour : MonoBehaviour
     {
         static readonly HashSet<Type> awakeChecked = new HashSet<Type>();
-        readonly Dictionary<uint, ServerRpcDelegate> serverRpcs = new Dictionary<uint, ServerRpcDelegate>();
-        readonly Dictionary<uint, ClientRpcDelegate> observersRpcs = new Dictionary<uint, ClientRpcDelegate>();
-        List<(FieldInfo field, MethodInfo onChange, object last)> watchedSyncVars;
+        // Runtime state kept per instance (not copied when Instantiate copies the component's fields).
+        class State
+        {
+            public readonly Dictionary<uint, ServerRpcDelegate> ServerRpcs = new Dictionary<uint, ServerRpcDelegate>();
+            public readonly Dictionary<uint, ClientRpcDelegate> ObserversRpcs = new Dictionary<uint, ClientRpcDelegate>();
+            public List<(FieldInfo field, MethodInfo onChange, object last)> WatchedSyncVars;
+        }
+        static readonly ConditionalWeakTable<NetworkBehaviour, State> states = new ConditionalWeakTable<NetworkBehaviour, State>();
+        State state => states.GetOrCreateValue(this);
         NetworkObject networkObject;
 
         protected NetworkBehaviour()
@@ -79,7 +86,7 @@ namespace FishNet.Object
         {
             get
             {
-                if (networkObject == null) networkObject = GetComponentInParent<NetworkObject>() ?? gameObject.AddComponent<NetworkObject>();
+                if (networkObject == null) networkObject = GetComponentInParent<NetworkObject>(true) ?? gameObject.AddComponent<NetworkObject>();
                 return networkObject;
             }
         }
@@ -109,29 +116,30 @@ namespace FishNet.Object
         public void Despawn(DespawnType? despawnType = null) => ServerManager.Despawn(gameObject, despawnType);
         public void Despawn(GameObject go, DespawnType? despawnType = null) => ServerManager.Despawn(go, despawnType);
 
-        protected internal void RegisterServerRpc_Internal(uint hash, ServerRpcDelegate del) => serverRpcs[hash] = del;
-        protected internal void RegisterObserversRpc_Internal(uint hash, ClientRpcDelegate del) => observersRpcs[hash] = del;
+        protected internal void RegisterServerRpc_Internal(uint hash, ServerRpcDelegate del) => state.ServerRpcs[hash] = del;
+        protected internal void RegisterObserversRpc_Internal(uint hash, ClientRpcDelegate del) => state.ObserversRpcs[hash] = del;
 
         /// <summary>The client sends a written [ServerRpc]: the server half of this process reads and runs it.</summary>
         protected internal void SendServerRpc_Internal(uint hash, PooledWriter methodWriter, Channel channel)
         {
-            if (!IsServer || !serverRpcs.TryGetValue(hash, out var reader)) return;
+            if (!IsServer || !state.ServerRpcs.TryGetValue(hash, out var reader)) return;
             reader(new PooledReader(methodWriter.GetBytes()), channel, ClientManager.Connection);
         }
 
         /// <summary>The server sends a written [ObserversRpc] to the observers: the client half of this process.</summary>
         protected internal void SendObserversRpc_Internal(uint hash, PooledWriter methodWriter, Channel channel, bool bufferLast, bool excludeServer, bool excludeOwner)
         {
-            if (!IsClient || excludeServer || (excludeOwner && IsOwner) || !observersRpcs.TryGetValue(hash, out var reader)) return;
+            if (!IsClient || excludeServer || (excludeOwner && IsOwner) || !state.ObserversRpcs.TryGetValue(hash, out var reader)) return;
             reader(new PooledReader(methodWriter.GetBytes()), channel);
         }
 
         /// <summary>Calls the OnChange method of each [SyncVar] field whose value changed since the last look.</summary>
         internal void CheckSyncVars(bool asServer, bool asClient)
         {
+            var watchedSyncVars = state.WatchedSyncVars;
             if (watchedSyncVars == null)
             {
-                watchedSyncVars = new List<(FieldInfo, MethodInfo, object)>();
+                watchedSyncVars = state.WatchedSyncVars = new List<(FieldInfo, MethodInfo, object)>();
                 for (var t = GetType(); t != typeof(NetworkBehaviour); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {

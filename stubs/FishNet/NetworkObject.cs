@@ -11,8 +11,7 @@ namespace FishNet.Object
     public class NetworkObject : MonoBehaviour
     {
         public bool IsNetworked { get; private set; } = true;
-        public bool IsSpawned { get; internal set; }
-        internal bool IsSceneObject;
+        public bool IsSpawned => InstanceFinder.ServerManager != null && InstanceFinder.ServerManager.Spawned.Contains(this);
         public NetworkConnection Owner { get; private set; } = NetworkManager.EmptyConnection;
         public bool IsOwner => InstanceFinder.IsClient && Owner.IsValid && Owner == InstanceFinder.ClientManager.Connection;
 
@@ -21,7 +20,7 @@ namespace FishNet.Object
 
         /// <summary>The NetworkBehaviours this object carries (on itself and children without their own NetworkObject).</summary>
         internal List<NetworkBehaviour> Behaviours =>
-            GetComponentsInChildren<NetworkBehaviour>(true).Where(b => b.GetComponentInParent<NetworkObject>() == this).ToList();
+            GetComponentsInChildren<NetworkBehaviour>(true).Where(b => b.GetComponentInParent<NetworkObject>(true) == this).ToList();
 
         public void GiveOwnership(NetworkConnection newOwner) => SetOwner(newOwner ?? NetworkManager.EmptyConnection);
         public void RemoveOwnership() => SetOwner(NetworkManager.EmptyConnection);

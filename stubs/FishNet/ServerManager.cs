@@ -17,6 +17,7 @@ namespace FishNet.Managing.Server
         readonly NetworkManager networkManager;
         readonly Dictionary<Type, List<Delegate>> handlers = new Dictionary<Type, List<Delegate>>();
         internal readonly List<NetworkObject> Spawned = new List<NetworkObject>();
+        readonly List<NetworkObject> sceneObjects = new List<NetworkObject>();
         internal bool Started;
 
         public Dictionary<int, NetworkConnection> Clients { get; } = new Dictionary<int, NetworkConnection>();
@@ -41,8 +42,8 @@ namespace FishNet.Managing.Server
             OnServerConnectionState?.Invoke(new ServerConnectionStateArgs(LocalConnectionState.Stopping));
             networkManager.ClientManager.StopConnection();
             foreach (var nob in Spawned.ToArray()) if (nob) foreach (var b in nob.Behaviours) b.OnStopServer();
-            foreach (var nob in Spawned) if (nob) nob.IsSpawned = false;
             Spawned.Clear();
+            sceneObjects.Clear();
             Started = false;
             OnServerConnectionState?.Invoke(new ServerConnectionStateArgs(LocalConnectionState.Stopped));
             return true;
@@ -70,7 +71,7 @@ namespace FishNet.Managing.Server
             foreach (var b in UnityEngine.Object.FindObjectsOfType<NetworkBehaviour>())
                 if (b.NetworkObject.IsNetworked && !b.NetworkObject.IsSpawned)
                 {
-                    b.NetworkObject.IsSceneObject = true;
+                    sceneObjects.Add(b.NetworkObject);
                     Spawn(b.NetworkObject.gameObject);
                 }
         }
@@ -86,7 +87,6 @@ namespace FishNet.Managing.Server
             if (nob.IsSpawned) return;
             var owner = ownerConnection ?? NetworkManager.EmptyConnection;
             nob.GiveOwnership(owner);
-            nob.IsSpawned = true;
             Spawned.Add(nob);
             var behaviours = nob.Behaviours;
             foreach (var b in behaviours) { b.NetworkInitializeIfDisabled(); b.CheckSyncVars(false, false); }
@@ -107,9 +107,8 @@ namespace FishNet.Managing.Server
             var behaviours = nob.Behaviours;
             if (networkManager.ClientManager.Started) foreach (var b in behaviours) b.OnStopClient();
             foreach (var b in behaviours) b.OnStopServer();
-            nob.IsSpawned = false;
             Spawned.Remove(nob);
-            if (nob.IsSceneObject || despawnType == DespawnType.Pool) nob.gameObject.SetActive(false);
+            if (sceneObjects.Remove(nob) || despawnType == DespawnType.Pool) nob.gameObject.SetActive(false);
             else UnityEngine.Object.Destroy(nob.gameObject);
         }
 
