@@ -122,6 +122,7 @@ namespace FishNet.Object
         /// <summary>The client sends a written [ServerRpc]: the server half of this process reads and runs it.</summary>
         protected internal void SendServerRpc_Internal(uint hash, PooledWriter methodWriter, Channel channel)
         {
+            if (!state.ServerRpcs.ContainsKey(hash)) NetworkInitializeIfDisabled();
             if (!IsServer || !state.ServerRpcs.TryGetValue(hash, out var reader)) return;
             reader(new PooledReader(methodWriter.GetBytes()), channel, ClientManager.Connection);
         }
@@ -129,6 +130,7 @@ namespace FishNet.Object
         /// <summary>The server sends a written [ObserversRpc] to the observers: the client half of this process.</summary>
         protected internal void SendObserversRpc_Internal(uint hash, PooledWriter methodWriter, Channel channel, bool bufferLast, bool excludeServer, bool excludeOwner)
         {
+            if (!state.ObserversRpcs.ContainsKey(hash)) NetworkInitializeIfDisabled();
             if (!IsClient || excludeServer || (excludeOwner && IsOwner) || !state.ObserversRpcs.TryGetValue(hash, out var reader)) return;
             reader(new PooledReader(methodWriter.GetBytes()), channel);
         }
