@@ -1,11 +1,11 @@
-using Enums;
+using static Enums;
 using FishNet;
 using FishNet.Connection;
 using FishNet.Object;
 using JalroRen.Scenarios;
 using System;
 using System.Collections.Generic;
-using Delegates;
+using static Delegates;
 using JalroRen.Player;
 using JalroRen.UI;
 using UnityEngine;

@@ -8,9 +8,8 @@ using JalroRen.Interactions;
 using UnityEngine;
 using TMPro;
 using System;
-using Enums;
+using static Enums;
 using JalroRen.EvleZa;
-using JalroRen.Perk;
 using JalroRen.Scenarios;
 using JalroRen.Weather;
 

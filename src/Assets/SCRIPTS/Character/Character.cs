@@ -9,7 +9,8 @@ using StarterAssets;
 using System.Collections;
 using TMPro;
 using UnityEngine;
-using Enums;
+using static Enums;
+using Interaction = Enums.Interaction;
 
 /// <summary>
 /// Main class for character in "Guide" role (Player).

@@ -6,14 +6,13 @@ using FishNet.Managing;
 using FishNet.Object;
 using FishNet.Transporting;
 using JalroRen.Airport;
-using JalroRen.Camera;
 using JalroRen.Graphics.Common;
-using JalroRen.ScenarioSystems;
 using JalroRen.Scenarios;
 using JalroRen.Tutorials;
 using JalroRen.UI;
 using JalroRen.Vehicles;
 using NWH.VehiclePhysics2;
+using VehicleController = JalroRen.Vehicles.VehicleController;
 using StarterAssets;
 using System;
 using System.Collections.Generic;
@@ -104,8 +103,8 @@ namespace JalroRen.Player
 			return instance;
 		}
 
-		private VehicleController currentVehicleController { get; set; }
-		private VehicleController passengerCurrentVehicleController { get; set; }
+		private Vehicles.VehicleController currentVehicleController { get; set; }
+		private Vehicles.VehicleController passengerCurrentVehicleController { get; set; }
 
 		public CinemachineBrain.UpdateMethod DefaultCameraUpdateMethod => defaultUpdateMethod;
 
@@ -141,12 +140,12 @@ namespace JalroRen.Player
 			return currentVehicleController != null;
 		}
 
-		public VehicleController GetVehicleController()
+		public Vehicles.VehicleController GetVehicleController()
 		{
 			return currentVehicleController;
 		}
 
-		public VehicleController GetPassengerVehicleController()
+		public Vehicles.VehicleController GetPassengerVehicleController()
 		{
 			return passengerCurrentVehicleController;
 		}
@@ -1088,7 +1087,7 @@ namespace JalroRen.Player
 			currentVehicleController.EnableSteeringWheel();
 		}
 
-		public void SetPassengerCurrentVehicleController(VehicleController vehicleController)
+		public void SetPassengerCurrentVehicleController(Vehicles.VehicleController vehicleController)
 		{
 			passengerCurrentVehicleController = vehicleController;
 			tablet.transform.SetParent(passengerCurrentVehicleController.TabletTransform);

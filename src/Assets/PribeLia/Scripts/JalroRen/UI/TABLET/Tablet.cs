@@ -8,9 +8,7 @@ using FishNet.Object;
 using JalroRen.EvleZa;
 using JalroRen.Player;
 using JalroRen.Scenarios;
-using JalroRen.Scenarios.Airplanes;
 using JalroRen.Vehicles;
-using JalroRen.Vehicles.PlayerInteractable;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -20,6 +18,7 @@ using Object = UnityEngine.Object;
 
 namespace JalroRen.UI
 {
+    using Selectable = UnityEngine.UI.Selectable;
     public class Tablet : MonoBehaviour
     {
         [SerializeField]
