@@ -2,7 +2,6 @@ using FishNet;
 using JalroRen.Graphics;
 using JalroRen.Player;
 using UnityEngine;
-using VehiclePhysics;
 
 /// <summary>
 /// Optimized effect that checks if it's raining in the airport scene and it applies effect to shader if its true.
