@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using JalroRen.Player;
 using JalroRen.Scenarios;
-using NPCCharacter;
+using static NPCCharacter;
 using UnityEngine.InputSystem;
 using static Delegates;
 

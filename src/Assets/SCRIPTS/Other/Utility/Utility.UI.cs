@@ -4,11 +4,6 @@ using UnityEngine.UI;
 
 public static partial class Utility
 {
-    public static bool IsCursorInsideRectViewport(RectTransform rectTransform)
-    {
-        return RectTransformUtility.RectangleContainsScreenPoint(rectTransform, Input.mousePosition);
-    }
-
     /// <summary>The part of the screen (width, height) that the rect covers.</summary>
     public static Vector2 CalcRectScreenProportion(RectTransform rectTransform)
     {

@@ -1,6 +1,6 @@
 using FishNet.Managing;
 using FishNet.Object;
-using Pathfinding;
+using static Pathfinding;
 using JalroRen.Tutorials;
 using UnityEngine;
 using UnityEngine.Events;
