@@ -8,6 +8,7 @@ using FishNet.Managing.Scened;
 using FishNet.Object;
 using JalroRen.Scenarios;
 using NWH.VehiclePhysics2;
+using VehicleController = JalroRen.Vehicles.VehicleController;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
