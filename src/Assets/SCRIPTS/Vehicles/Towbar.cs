@@ -9,7 +9,7 @@ using JalroRen.Player;
 using JalroRen.Scenarios;
 using static NPCCharacter;
 using UnityEngine.InputSystem;
-using Delegates;
+using static Delegates;
 
 namespace JalroRen.Vehicles
 {

@@ -1,4 +1,4 @@
-using Delegates;
+using static Delegates;
 using static Enums;
 using FishNet;
 using FishNet.Component.Animating;
