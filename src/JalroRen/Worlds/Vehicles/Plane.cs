@@ -16,6 +16,7 @@ using NWH.VehiclePhysics2.Modules.Trailer;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using PlaneEngineState = Enums.PlaneEngineState;
+using PathsTool = JalroRen.PathsTool;
 
 public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
 {

@@ -5,7 +5,6 @@ using FishNet.Object;
 using FMODUnity;
 using JalroRen.Airport;
 using JalroRen.PathsTool;
-using JalroRen.TutorialSystem;
 using JalroRen.UI;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using FishNet;
 using FishNet.Managing;
 using FishNet.Object;
-using JalroRen.TutorialSystem;
 using UnityEngine;
 
 namespace JalroRen.Scenarios

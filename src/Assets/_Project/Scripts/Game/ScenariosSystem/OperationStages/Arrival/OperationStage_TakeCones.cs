@@ -5,7 +5,6 @@ using FishNet.Transporting;
 using FMODUnity;
 using JalroRen.Airport;
 using System.Collections.Generic;
-using JalroRen.TutorialSystem;
 using JalroRen.UI;
 using UnityEngine;
 namespace JalroRen.Scenarios

@@ -1,4 +1,3 @@
-using JalroRen.TutorialSystem;
 using UnityEngine;
 
 namespace JalroRen.Scenarios
