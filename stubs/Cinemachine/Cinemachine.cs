@@ -1,6 +1,6 @@
 // Stand-in for Cinemachine 2 (namespace Cinemachine): virtual cameras, the free-look and orbital rigs, extensions,
 // the brain. Priority decides the live camera (the later enabled wins a tie); each frame the brain updates it
-// (axes, position, aim, then the extensions' stage callbacks) and moves the main camera to its state. Cuts only.
+// (axes, position, aim, then the extensions' stage callbacks) and moves the main camera to its state and lens. Cuts only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -205,6 +205,11 @@ namespace Cinemachine
             live.UpdateCameraState(m_IgnoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime);
             transform.position = live.State.FinalPosition;
             transform.rotation = live.State.FinalOrientation;
+            var camera = GetComponent<Camera>();
+            if (camera == null) return;
+            camera.fieldOfView = live.State.Lens.FieldOfView;
+            camera.nearClipPlane = live.State.Lens.NearClipPlane;
+            camera.farClipPlane = live.State.Lens.FarClipPlane;
         }
     }
 }
