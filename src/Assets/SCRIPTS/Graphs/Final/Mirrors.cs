@@ -5,7 +5,6 @@ using UnityEngine.Serialization;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.Experimental.Rendering;
-using UnityEngine.Rendering.UI;
 
 namespace JalroRen.Graphics
 {

@@ -1,4 +1,3 @@
-using Graphics.Common;
 using JalroRen.Graphics.Common;
 using System.Collections.Generic;
 using System.Linq;
