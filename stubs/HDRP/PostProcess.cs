@@ -1,12 +1,10 @@
 // Stand-in for HDRP's custom post-processing and custom passes (UnityEngine.Rendering.HighDefinition) and the SRP
 // core parts that need the engine's rendering holders: CustomPostProcessVolumeComponent, DrawRenderersCustomPass,
-// HDUtils, the clouds' density curve, CompareFunction. Holders of the values set; nothing is drawn.
+// HDUtils, the clouds' density curve. Holders of the values set; nothing is drawn.
 using System;
 
 namespace UnityEngine.Rendering
 {
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-
     [Serializable] public class AnimationCurveParameter : VolumeParameter<AnimationCurve> { public AnimationCurveParameter(AnimationCurve value, bool overrideState = false) : base(value, overrideState) { } }
 }
 
