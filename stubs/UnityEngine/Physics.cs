@@ -275,7 +275,7 @@ namespace UnityEngine
         }
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            var box = BoxBounds(center, halfExtents, orientation == default ? Quaternion.identity : orientation);
+            var box = BoxBounds(center, halfExtents, orientation.Equals(default(Quaternion)) ? Quaternion.identity : orientation);
             return Candidates(layerMask, queryTriggerInteraction).Where(c => c.bounds.Intersects(box)).ToArray();
         }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
