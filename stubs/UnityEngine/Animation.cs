@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's animation: Animator (parameters, current state), StateMachineBehaviour,
+// Stand-in for the Unity engine's animation: Animator (parameters, a state graph with its behaviours),
 // Animation and AnimationClip (playing for the clip's length), AnimationCurve (real Hermite evaluation);
 // no poses are computed. Also UnityEngine.Animations.Rigging's ChainIKConstraint (its weights and targets held).
 using System;
@@ -6,10 +6,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    /// <summary>Holds its parameters and runs its controller's state graph each frame: it enters the first state, moves
+    /// along a transition whose bool or trigger is set (a trigger is used up) or, with exit time, once the state has
+    /// played its length, and calls the states' behaviours (OnStateEnter/Update/Exit) as it goes.</summary>
     public partial class Animator : Behaviour
     {
-        static readonly Dictionary<int, string> names = new Dictionary<int, string>();
+        static Animator() { Engine.FixedStep += () => { foreach (var a in FindObjectsOfType<Animator>()) a.Step(Time.deltaTime); }; }
+
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        readonly HashSet<int> triggers = new HashSet<int>();
+        AnimatorState state;
+        float stateTime;
 
         public bool keepAnimatorStateOnDisable { get; set; }
         public bool applyRootMotion { get; set; }
@@ -21,13 +28,12 @@ namespace UnityEngine
         {
             uint h = 2166136261;
             foreach (char c in name) h = (h ^ c) * 16777619;
-            names[(int)h] = name;
             return (int)h;
         }
 
         T Get<T>(int id) => parameters.TryGetValue(id, out var v) && v is T t ? t : default;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
-        public void SetBool(int id, bool value) => parameters[id] = value;
+        public void SetBool(int id, bool value) { parameters[id] = value; triggers.Remove(id); }
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => Get<bool>(id);
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
@@ -38,17 +44,52 @@ namespace UnityEngine
         public void SetInteger(int id, int value) => parameters[id] = value;
         public int GetInteger(string name) => GetInteger(StringToHash(name));
         public int GetInteger(int id) => Get<int>(id);
-        /// <summary>A trigger stays set until a state consumes it; no state graph runs here, so it stays set.</summary>
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => parameters[id] = true;
+        public void SetTrigger(int id) { parameters[id] = true; triggers.Add(id); }
 
-        /// <summary>No state graph runs here, so the current state is the nameless entry state.</summary>
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = "" };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+            => state == null ? new AnimatorStateInfo { name = "" } : new AnimatorStateInfo { name = state.name, normalizedTime = state.length > 0f ? stateTime / state.length : 1f };
+
+        void OnDisable()
+        {
+            if (keepAnimatorStateOnDisable) return;
+            state = null;
+            parameters.Clear();
+            triggers.Clear();
+        }
+
+        void Step(float dt)
+        {
+            var graph = runtimeAnimatorController?.states;
+            if (graph == null || graph.Count == 0) return;
+            if (state == null) { Enter(graph[0]); return; }
+            stateTime += dt * speed;
+            foreach (var b in state.behaviours.ToArray()) b.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
+            foreach (var t in state.transitions)
+            {
+                int id = t.parameter == null ? 0 : StringToHash(t.parameter);
+                if (t.parameter != null && !GetBool(id) || t.hasExitTime && stateTime < state.length) continue;
+                if (triggers.Remove(id)) parameters[id] = false;
+                var next = graph.Find(s => s.name == t.destinationState);
+                if (next == null) continue;
+                foreach (var b in state.behaviours.ToArray()) b.OnStateExit(this, GetCurrentAnimatorStateInfo(0), 0);
+                Enter(next);
+                return;
+            }
+        }
+
+        void Enter(AnimatorState next)
+        {
+            state = next;
+            stateTime = 0f;
+            foreach (var b in state.behaviours.ToArray()) b.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+        }
     }
 
     public partial struct AnimatorStateInfo
     {
         internal string name;
+        public float normalizedTime { get; internal set; }
         public bool IsName(string name) => this.name == name;
     }
 
@@ -59,7 +100,29 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
-    public partial class RuntimeAnimatorController : Object { }
+    /// <summary>An animator's state graph. The game's controllers are art assets that are not here, so the start (or a
+    /// test) builds the states a job needs: the first state is the entry.</summary>
+    public partial class RuntimeAnimatorController : Object
+    {
+        public readonly List<AnimatorState> states = new List<AnimatorState>();
+    }
+
+    public class AnimatorState
+    {
+        public string name;
+        /// <summary>Seconds the state's motion lasts (its exit time).</summary>
+        public float length = 1f;
+        public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+        public readonly List<AnimatorStateTransition> transitions = new List<AnimatorStateTransition>();
+    }
+
+    public class AnimatorStateTransition
+    {
+        public string destinationState;
+        /// <summary>The bool or trigger that must be set; none for a transition on exit time alone.</summary>
+        public string parameter;
+        public bool hasExitTime;
+    }
 
     public partial class AnimationClip : Object
     {
