@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's animation: Animator (parameters, a state graph with its behaviours),
-// Animation and AnimationClip (playing for the clip's length), AnimationCurve (real Hermite evaluation);
+// Animation and AnimationClip (playing for the clip's length, firing its AnimationEvents), AnimationCurve (real Hermite evaluation);
 // no poses are computed. Also UnityEngine.Animations.Rigging's ChainIKConstraint (its weights and targets held).
 using System;
 using System.Collections.Generic;
@@ -63,7 +63,9 @@ namespace UnityEngine
             var graph = runtimeAnimatorController?.states;
             if (graph == null || graph.Count == 0) return;
             if (state == null) { Enter(graph[0]); return; }
+            float was = stateTime;
             stateTime += dt * speed;
+            state.motion?.FireEvents(gameObject, was, Mathf.Min(stateTime, state.length));
             foreach (var b in state.behaviours.ToArray()) b.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
             foreach (var t in state.transitions)
             {
@@ -83,6 +85,7 @@ namespace UnityEngine
             state = next;
             stateTime = 0f;
             foreach (var b in state.behaviours.ToArray()) b.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+            state.motion?.FireEvents(gameObject, -1f, 0f);
         }
     }
 
@@ -110,8 +113,9 @@ namespace UnityEngine
     public class AnimatorState
     {
         public string name;
-        /// <summary>Seconds the state's motion lasts (its exit time).</summary>
-        public float length = 1f;
+        /// <summary>The clip the state plays: its length is the state's exit time and its events fire as it plays.</summary>
+        public AnimationClip motion;
+        public float length => motion != null ? motion.length : 1f;
         public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
         public readonly List<AnimatorStateTransition> transitions = new List<AnimatorStateTransition>();
     }
@@ -124,19 +128,67 @@ namespace UnityEngine
         public bool hasExitTime;
     }
 
-    public partial class AnimationClip : Object
+    /// <summary>A call a clip makes to its object when its time passes: the method by name, given the parameter its
+    /// type asks for (int or enum, float, string, object, or the event itself).</summary>
+    public partial class AnimationEvent
     {
-        public float length { get; set; }
+        public float time { get; set; }
+        public string functionName { get; set; }
+        public int intParameter { get; set; }
+        public float floatParameter { get; set; }
+        public string stringParameter { get; set; }
+        public Object objectReferenceParameter { get; set; }
+
+        internal void Fire(GameObject target)
+        {
+            foreach (var b in target.GetComponents<MonoBehaviour>())
+            {
+                var m = Engine.FindMethod(b.GetType(), functionName);
+                if (m == null) continue;
+                var ps = m.GetParameters();
+                var t = ps.Length == 0 ? null : ps[0].ParameterType;
+                object arg = t == null ? null : t == typeof(int) ? intParameter : t.IsEnum ? Enum.ToObject(t, intParameter) : t == typeof(float) ? floatParameter
+                    : t == typeof(string) ? stringParameter : t == typeof(AnimationEvent) ? this : (object)objectReferenceParameter;
+                try { m.Invoke(b, t == null ? null : new[] { arg }); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+        }
     }
 
-    /// <summary>The legacy Animation component: plays its clip for the clip's length.</summary>
+    public partial class AnimationClip : Object
+    {
+        readonly List<AnimationEvent> eventList = new List<AnimationEvent>();
+        public float length { get; set; }
+        public AnimationEvent[] events => eventList.ToArray();
+        public void AddEvent(AnimationEvent evt) => eventList.Add(evt);
+
+        /// <summary>Fires the events whose time lies in (from, to]; from is below 0 when the clip has just started.</summary>
+        internal void FireEvents(GameObject target, float from, float to)
+        {
+            foreach (var e in eventList.ToArray())
+                if (e.time > from && e.time <= to) e.Fire(target);
+        }
+    }
+
+    /// <summary>The legacy Animation component: plays its clip for the clip's length, firing the clip's events.</summary>
     public partial class Animation : Behaviour
     {
-        float startedAt = float.NegativeInfinity;
+        static Animation() { Engine.FixedStep += () => { foreach (var a in FindObjectsOfType<Animation>()) a.Step(); }; }
+
+        float startedAt = float.NegativeInfinity, played = -1f;
         public AnimationClip clip { get; set; }
         public bool isPlaying => clip != null && Time.time - startedAt < clip.length;
-        public bool Play() { if (clip == null) return false; startedAt = Time.time; return true; }
-        public void Rewind() { if (isPlaying) startedAt = Time.time; }
+        public bool Play() { if (clip == null) return false; startedAt = Time.time; played = -1f; return true; }
+        public void Rewind() { if (isPlaying) { startedAt = Time.time; played = -1f; } }
+
+        void Step()
+        {
+            if (clip == null || played >= clip.length) return;
+            float now = Mathf.Min(Time.time - startedAt, clip.length);
+            if (now < 0f) return;
+            clip.FireEvents(gameObject, played, now);
+            played = now;
+        }
     }
 
     /// <summary>A key of a curve; its fields carry the names Unity serializes them under, so curves load from data.</summary>
