@@ -72,6 +72,9 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(world);
             return true;
         }
+        /// <summary>Whether the screen point falls inside rect (on a screen-overlay canvas).</summary>
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
+            => ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out var local) && rect.rect.Contains(local);
     }
 
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }

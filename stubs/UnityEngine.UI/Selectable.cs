@@ -155,9 +155,10 @@ namespace UnityEngine.UI
         float position = 1f;
 
         public RectTransform content => m_Content;
+        public RectTransform viewport => m_Viewport;
         public Scrollbar verticalScrollbar => m_VerticalScrollbar;
 
-        float Hidden => m_Content == null ? 0f : Mathf.Max(0f, m_Content.rect.height - (m_Viewport != null ? m_Viewport : (RectTransform)transform).rect.height);
+        float Hidden => m_Content == null ? 0f : Mathf.Max(0f, m_Content.rect.height - (viewport != null ? viewport : (RectTransform)transform).rect.height);
 
         /// <summary>1 is the top, 0 the bottom; setting it moves the content.</summary>
         public float verticalNormalizedPosition
