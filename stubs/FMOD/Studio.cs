@@ -60,7 +60,8 @@ namespace FMOD.Studio
 
         public RESULT start() => Do(h => h.state = PLAYBACK_STATE.PLAYING);
         public RESULT stop(STOP_MODE mode) => Do(h => h.state = PLAYBACK_STATE.STOPPED);
-        public RESULT release() { var s = system; return Do(h => { h.released = true; if (h.state == PLAYBACK_STATE.STOPPED) s.instances.Remove(h); }); }
+        /// <summary>Frees the instance: here no sound has a length, so a released instance ends at once.</summary>
+        public RESULT release() { var s = system; return Do(h => { h.released = true; h.state = PLAYBACK_STATE.STOPPED; s.instances.Remove(h); }); }
         public RESULT setPaused(bool paused) => Do(h => h.paused = paused);
         public RESULT getPlaybackState(out PLAYBACK_STATE state) { state = isValid() ? handle.state : PLAYBACK_STATE.STOPPED; return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE; }
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => isValid() ? handle.setParameterByName(name, value) : RESULT.ERR_INVALID_HANDLE;
@@ -84,7 +85,6 @@ namespace FMOD.Studio
             if (handle == null) return RESULT.ERR_INVALID_HANDLE;
             if (handle.path.TrimEnd('/').Equals("bus:", StringComparison.OrdinalIgnoreCase))
                 foreach (var e in system.instances) e.state = PLAYBACK_STATE.STOPPED;
-            system.instances.RemoveAll(e => e.released);
             return RESULT.OK;
         }
     }
