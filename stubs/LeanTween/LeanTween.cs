@@ -74,6 +74,9 @@ public class LeanTween : MonoBehaviour
         }
     }
 
+    /// <summary>The runner goes with everything else when the whole world is cleared: its tweens go with it.</summary>
+    void OnDestroy() { if (runner == this) tweens.Clear(); }
+
     static LTDescr Add(GameObject target, float time, Action begin, Action<float> apply)
     {
         if (runner == null)
