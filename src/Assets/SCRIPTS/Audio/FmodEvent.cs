@@ -29,9 +29,12 @@ public class FmodEvent
 
     private EventInstance eventInstance;
     private Transform attachedTransform;
+    private Vector3 position;
 
     public EventReference EventReference => eventReference;
     public Transform AttachedTransform => attachedTransform;
+    /// <summary>Where the event sounds: on the transform it follows, else at the position last set.</summary>
+    public Vector3 Position => attachedTransform != null ? attachedTransform.position : position;
 
     public bool IsNull()
     {
@@ -49,6 +52,17 @@ public class FmodEvent
     public void AttachToTransfrom(Transform transform)
     {
         attachedTransform = transform;
+    }
+
+    public void Set3DAttributes(Vector3 position)
+    {
+        attachedTransform = null;
+        this.position = position;
+    }
+
+    public void Set3DAttributes(Transform transform)
+    {
+        AttachToTransfrom(transform);
     }
 
     public void Play()

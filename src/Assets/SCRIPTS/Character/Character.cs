@@ -993,7 +993,7 @@ public class Character : MonoBehaviour
         SetCurrentRope(null);
     }
 
-    public void PickUpRope(RopeBase rope, bool reset)
+    public void PickUpRope(RopeBase rope, bool reset = false)
     {
         if (!rope.GetPickAble())
         {

@@ -134,7 +134,7 @@ public class PlayerNetworkAvatar : NetworkBehaviour
     }
     
     [Client]
-    public void ClientPickUpRope(JalroRen.Ropes.RopeBase rope, bool reset)
+    public void ClientPickUpRope(JalroRen.Ropes.RopeBase rope, bool reset = false)
     {
         if (!rope.GetPickAble()) return;
 

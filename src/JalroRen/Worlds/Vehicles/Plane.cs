@@ -142,9 +142,9 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
     private BoxCast[] backwardBoxCasts;
     private MarshallController marshallController;
     
-    public PathsTool.Point CurrentPoint { get; set; }
+    public JalroRen.PathsTool.Point CurrentPoint { get; set; }
 
-    public PathsTool.Point LastNonVirtualPoint
+    public JalroRen.PathsTool.Point LastNonVirtualPoint
     {
         get => vehicleMovement.LastNonVirtualPoint;
         set => vehicleMovement.LastNonVirtualPoint = value;
@@ -509,7 +509,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
         }
     }
 
-    public virtual void Initialize(PathsTool.Point currentPoint, PlaneEngineState planeEngineState)
+    public virtual void Initialize(JalroRen.PathsTool.Point currentPoint, PlaneEngineState planeEngineState)
     {
         centralTanker?.SetStorageSize(planeData.centralTankerSize);
         foreach (var side in wingsTankers)

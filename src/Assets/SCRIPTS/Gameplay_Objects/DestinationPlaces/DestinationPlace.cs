@@ -78,7 +78,7 @@ public abstract class DestinationPlace : MonoBehaviour
         if (LocalNetworkManager.GetInstance().MultiplayerEnabled == false || 
             (LocalNetworkManager.GetInstance().MultiplayerEnabled == true && shuttleBus.IsOwner == true))
         {
-            JalroRen.UI.InteractionPopupsManager.Instance.ShowPopup(Enums.PopUpText.OPEN_COBUS_DOORS.ToString(), duration: 2f);
+            JalroRen.UI.InteractionPopupsManager.Instance.ShowPopup(Enums.PopUpText.OPEN_COBUS_DOORS.ToString(), 2f, this);
         }       
         return false;
     }

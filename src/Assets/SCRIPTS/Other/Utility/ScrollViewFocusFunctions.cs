@@ -9,7 +9,7 @@ public static class ScrollViewFocusFunctions
     public static float GetFocusPosition(ScrollRect scrollRect, RectTransform item)
     {
         RectTransform content = scrollRect.content;
-        RectTransform viewport = scrollRect.viewport != null ? scrollRect.viewport : (RectTransform)scrollRect.transform;
+        RectTransform viewport = (RectTransform)scrollRect.transform;
         float scrollableHeight = content.rect.height - viewport.rect.height;
         if (scrollableHeight <= 0f)
             return 1f;

@@ -23,6 +23,12 @@ public class ObservableValue<T>
         }
     }
 
+    /// <summary>Tells the observers again, for a value changed inside (a list that got an item).</summary>
+    public void NotifyObservers()
+    {
+        onChange(value);
+    }
+
     public void AddObserver(Action<T> action)
     {
         onChange -= action;

@@ -49,7 +49,7 @@ public class PlaceItemInteraction : Interactable
                     }
                     else
                     {
-                        InteractionPopupsManager.Instance.ShowPopup(missItem.ToString());
+                        InteractionPopupsManager.Instance.ShowPopup(missItem.ToString(), this);
                     }
                     return true;
                 }
