@@ -208,9 +208,8 @@ namespace UnityEngine
             {
                 var b = c.bounds;
                 b.Expand(grow * 2f);
-                float d;
-                if (b.Contains(origin)) d = 0f;
-                else if (!b.IntersectRay(ray, out d)) continue;
+                // as in Unity, a cast does not see a collider it starts inside
+                if (b.Contains(origin) || !b.IntersectRay(ray, out float d)) continue;
                 if (d > maxDistance) continue;
                 var p = origin + dir * d;
                 yield return new RaycastHit { collider = c, point = p, distance = d, normal = Normal(b, p, dir) };
