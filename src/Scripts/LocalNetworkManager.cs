@@ -21,6 +21,8 @@ public class LocalNetworkManager : MonoBehaviour
     private bool multiplayerEnabled;
 
     private static LocalNetworkManager instance;
+
+    public const string LOG_NETWORK_COMP_INACTIVE = "Cannot complete action because the server is not active on this instance.";
     
     public OperationStageMultiplayerSyncManager OperationStageMultiplayerSyncManager { get; set; }
 

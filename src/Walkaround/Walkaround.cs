@@ -1,4 +1,5 @@
 using static Enums;
+using OperationStage = Enums.OperationStage;
 using FishNet;
 using FishNet.Connection;
 using FishNet.Object;

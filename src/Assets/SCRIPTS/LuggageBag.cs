@@ -9,6 +9,7 @@ using UnityEngine;
 using TMPro;
 using System;
 using static Enums;
+using OperationStage = Enums.OperationStage;
 using JalroRen.EvleZa;
 using JalroRen.Scenarios;
 using JalroRen.Weather;

@@ -1,5 +1,6 @@
 using System.Collections;
 using static Enums;
+using OperationStage = Enums.OperationStage;
 using JalroRen.Player;
 using JalroRen.Scenarios;
 using UnityEngine;

@@ -156,7 +156,7 @@ namespace JalroRen.Vehicles
 
         private void CreateFollowMeMenu(Ring ring)
         {
-            Ring followMeRing = UIManager.Instance.CreateRing();
+            Ring followMeRing = UIManager.Instance.CreateRing(null);
 
             if (FollowMeVehicle.FollowMeLights)
             {

@@ -681,7 +681,7 @@ namespace JalroRen.Vehicles
             var animator = driverObj.GetComponent<Animator>();
             animator.SetInteger(ANIM_DRIVERVARIANT, animationVariant);
 
-            StartCoroutine(InitDriverAnimatorCoroutine(animator));
+            StartCoroutine(SetDriver(animator));
         }
 
         private void EnableDriverCollider(bool isActive)
@@ -723,7 +723,7 @@ namespace JalroRen.Vehicles
             if (cameraBlendCoroutine != null)
                 StopCoroutine(cameraBlendCoroutine);
             
-            cameraBlendCoroutine = StartCoroutine(AvatarTransitionCoroutine(avatarObj, activeState, ditherValue));
+            cameraBlendCoroutine = StartCoroutine(BlendCameraToggleAvatar(avatarObj, activeState, ditherValue));
         }
 
         public void TeleportVehicleAttachmentsServerRpc()
@@ -740,7 +740,7 @@ namespace JalroRen.Vehicles
                 item.Key.transform.rotation = item.Value.rotation;
                 item.Key.ResetVelocity();
                 item.Key.vehicleRigidbody.isKinematic = true;
-                StartCoroutine(RestoreRigidbodyCoroutine(item.Key.vehicleRigidbody));
+                StartCoroutine(EnablePhysicsDelayed(item.Key.vehicleRigidbody));
             }
             
             vehiclesAttachmentsLuggagesSavedTransform.Clear();
@@ -884,11 +884,11 @@ namespace JalroRen.Vehicles
         {
             switch (eventName)
             {
-                case Enums.AnimationEvent.Wipers:
-                case Enums.AnimationEvent.Air1:
-                case Enums.AnimationEvent.Static:
-                case Enums.AnimationEvent.Grind:
-                case Enums.AnimationEvent.WindowClose:
+                case Enums.AnimationEvent.StairsWipers:
+                case Enums.AnimationEvent.LuggageCarWipers:
+                case Enums.AnimationEvent.FollowMeWipers:
+                case Enums.AnimationEvent.TruckWipers:
+                case Enums.AnimationEvent.CobusWipers:
                     vehicleAudio.PlayWiperEvent(wipers.transform.position);
                     break;
             }

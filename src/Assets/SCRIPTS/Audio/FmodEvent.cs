@@ -101,7 +101,7 @@ public class FmodEvent
     }
 
     /// <summary>Plays the event once more at the position with the given parameters, apart from the held instance; false when no event is set.</summary>
-    public bool PlayOneShotWithParameters(Vector3 position, (string name, float value)[] parameters)
+    public bool PlayOneShotWithParameters(Vector3 position, params (string name, float value)[] parameters)
     {
         if (IsNull())
             return false;

@@ -987,7 +987,7 @@ public class Character : MonoBehaviour
         SetHasRope(rope != null);
     }
 
-    public void ConnectRopeToPoint(Transform snapPoint, bool generateCollision)
+    public void ConnectRopeToPoint(Transform snapPoint, bool generateCollision = false)
     {
         currentRope.AttachRopeToSpacePoint(snapPoint, generateCollision);
         SetCurrentRope(null);

@@ -164,7 +164,7 @@ public class PlayerNetworkAvatar : NetworkBehaviour
     }
 
     [Client]
-    public void ClientConnectRopeToPoint(Transform connectPoint, bool generateCollision)
+    public void ClientConnectRopeToPoint(Transform connectPoint, bool generateCollision = false)
     {
         currentRope.AttachRopeToSpacePoint(connectPoint, generateCollision);
         currentRope = null;

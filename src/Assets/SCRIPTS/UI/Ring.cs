@@ -109,7 +109,7 @@ namespace JalroRen.UI
 			}
 		}
 
-		public void ShowRing(Action action, bool instant)
+		public void ShowRing(Action action = null, bool instant = false)
 		{
 			CheckElement();
 

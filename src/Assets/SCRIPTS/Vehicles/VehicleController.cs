@@ -127,7 +127,7 @@ namespace JalroRen.Vehicles
         private float lastCollisionTime;
         public bool EngineState { get; private set; } = false;
         public bool OperationLights { get; set; } = false;
-        private Enums.Direction _direction = Enums.Direction.Unspecified;
+        private Enums.Direction _direction = Enums.Direction.None;
 
         private bool isUsedAsPassenger;
         private GameObject driverObj;
@@ -456,7 +456,7 @@ namespace JalroRen.Vehicles
             {
                 if (!string.IsNullOrEmpty(condition.OnFalsePopupText))
                 {
-                    UI.InteractionPopupsManager.Instance.ShowPopup(condition.OnFalsePopupText);
+                    UI.InteractionPopupsManager.Instance.ShowPopup(condition.OnFalsePopupText, 1.5f);
                 }
                 return false;
             }
@@ -474,7 +474,7 @@ namespace JalroRen.Vehicles
             ret = condition.Check();
             if (!ret && !string.IsNullOrEmpty(condition.OnFalsePopupText))
             {
-                UI.InteractionPopupsManager.Instance.ShowPopup(condition.OnFalsePopupText);
+                UI.InteractionPopupsManager.Instance.ShowPopup(condition.OnFalsePopupText, 1.5f);
             }
             return ret;
         }
@@ -490,7 +490,7 @@ namespace JalroRen.Vehicles
             ret = condition.Check();
             if (!ret && !string.IsNullOrEmpty(condition.OnFalsePopupText))
             {
-                UI.InteractionPopupsManager.Instance.ShowPopup(condition.OnFalsePopupText);
+                UI.InteractionPopupsManager.Instance.ShowPopup(condition.OnFalsePopupText, 1.5f);
             }
             return ret;
 

@@ -4,6 +4,7 @@ using UnityEngine;
 using JalroRen.Player;
 using JalroRen.Scenarios;
 using static Enums;
+using OperationStage = Enums.OperationStage;
 
 namespace JalroRen.Airport
 {

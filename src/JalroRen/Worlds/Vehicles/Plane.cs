@@ -788,7 +788,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
         {
             foreach (var cargo in cargos)
             {
-                luggageBagsCount += cargo.CalculateLuggageCount();
+                luggageBagsCount += cargo.CalculateLuggageCount(true);
                 cargo.SpawnLuggages();
                 cargo.SetUnloadingScenarioEnabled(true);
             }
@@ -1220,7 +1220,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
     public void ResetWheelPosInLastFrame()
     {
         targetFrontWheelRotation = vehicleMovement.GetFrontWheel().eulerAngles.y;
-        targetFrontWheelRotation = MathSpace.Math.StandardizeRotationAngle(targetFrontWheelRotation);
+        targetFrontWheelRotation = JalroRen.MathSpace.Math.StandardizeRotationAngle(targetFrontWheelRotation);
     }
 
     public void SetFlaskFirstStageClientRpc()
@@ -1626,7 +1626,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
             }
             else
             {
-                prev.AddStackedForce(bollard, inverse: true);
+                prev.AddStackedForce(bollard, moveUp: true);
                 stackCounter++;
                 if (stackCounter >= 4)
                 {
@@ -2170,7 +2170,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
     private void APURingAction()
     {
         Ring lastRing = UIManager.Instance.GetRing();
-        Ring ring = UIManager.Instance.CreateRing();
+        Ring ring = UIManager.Instance.CreateRing(null);
         ring.SetCondition(UIManager.Instance.PlaneCondition);
         ring.AddRingPiece(APUCreateTurnOnRingPiece());
         ring.AddRingPiece(APUCreateTurnOffRingPiece());
@@ -2265,7 +2265,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
     private void WalkaroundRingAction()
     {
         Ring lastRing = UIManager.Instance.GetRing();
-        Ring ring = UIManager.Instance.CreateRing();
+        Ring ring = UIManager.Instance.CreateRing(null);
         ring.SetCondition(UIManager.Instance.PlaneCondition);
         ring.AddRingPiece(walkaround.GetRingPiece(Enums.UIRingAction.ConfirmWalkaround));
         ring.InitElements();
@@ -2277,7 +2277,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
     private void FuelRingAction()
     {
         var lastRing = UIManager.Instance.GetRing();
-        var ring = UIManager.Instance.CreateRing();
+        var ring = UIManager.Instance.CreateRing(null);
         ring.SetCondition(UIManager.Instance.PlaneCondition);
 
         RingPiece pis = new RingPiece(ConfirmFuelTaskAction, ConfirmFuelTaskCondition,
@@ -2293,7 +2293,7 @@ public class Plane : NetworkBehaviour, IVehicle, IMoving, IAnimationReceiver
     private void EngineRingAction()
     {
         Ring lastRing = UIManager.Instance.GetRing();
-        Ring ring = UIManager.Instance.CreateRing();
+        Ring ring = UIManager.Instance.CreateRing(null);
         ring.SetCondition(UIManager.Instance.PlaneCondition);
 
         

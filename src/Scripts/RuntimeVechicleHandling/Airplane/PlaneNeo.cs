@@ -1,5 +1,6 @@
 using System;
 using static Enums;
+using OperationStage = Enums.OperationStage;
 using FishNet.Managing;
 using JalroRen.Scenarios;
 using JalroRen.UI;
@@ -94,7 +95,7 @@ public class PlaneNeo : Plane
             return false;
         }
 
-        if (SyncAccessor_isUsePanelInUse)
+        if (isUsePanelInUse)
         {
             return false;
         }

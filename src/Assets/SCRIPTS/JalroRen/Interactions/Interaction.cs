@@ -164,7 +164,7 @@ namespace JalroRen.Interactions
         }
         public void TeleportPlayer(Transform pos)
         {
-            PlayerManager.GetInstance().TeleportPlayer(pos, true);
+            PlayerManager.GetInstance().TeleportPlayer(pos, true, true);
         }
         public void TeleportPlayerWithRotation(Transform pos)
         {

@@ -112,7 +112,7 @@ public class SingleInteraction : Interactable
     {
         if (character != null)
         {
-            if (SyncAccessor_inUse)
+            if (inUse)
             {
                 return false;
             }
@@ -165,7 +165,7 @@ public class SingleInteraction : Interactable
 
     public override void ShowInteract(Character character)
     {
-        if (SyncAccessor_inUse)
+        if (inUse)
         {
             return;
         }

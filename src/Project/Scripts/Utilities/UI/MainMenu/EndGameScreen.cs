@@ -121,7 +121,7 @@ namespace JalroRen.UI
 
     private void GoScenarioPanel()
     {
-      ScenesManager.Instance.SetPanelToLoadOnStart(JalroRen.UI.Enums.MenuPanelInstance.ScenarioSelection);
+      ScenesManager.Instance.SetPanelToLoadOnStart(Enums.MenuPanelInstance.ScenarioSelection);
       PauseMenu.ExitToMainMenu();
     }
 

@@ -41,7 +41,7 @@ namespace JalroRen.UI
 
     private void GoToTutorialsMenu()
     {
-      ScenesManager.Instance.SetPanelToLoadOnStart(JalroRen.UI.Enums.MenuPanelInstance.Tutorials);
+      ScenesManager.Instance.SetPanelToLoadOnStart(Enums.MenuPanelInstance.Tutorials);
       PauseMenu.ExitToMainMenu();
     }
 

@@ -111,7 +111,7 @@ namespace JalroRen.UI
             UIManager.Instance.ToggleCrosshair(true);
         }
 
-        public void ShowPopup(string textKey, float time, Object context, int prio = 0, Enums.InteractionType type = Enums.InteractionType.Generic)
+        public void ShowPopup(string textKey, float time, Object context = null, int prio = 0, Enums.InteractionType type = Enums.InteractionType.Generic)
         {
             if (prio < currentPrio)
                 return;

@@ -8,6 +8,7 @@ using JalroRen.Scenarios;
 using UnityEngine;
 using UnityEngine.Events;
 using static Enums;
+using OperationStage = Enums.OperationStage;
 
 public abstract class Cargo : NetworkBehaviour, IBoolable, IAnimationReceiver
 {
