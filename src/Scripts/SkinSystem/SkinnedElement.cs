@@ -1,4 +1,3 @@
-using AssemblyConnector;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.HighDefinition;

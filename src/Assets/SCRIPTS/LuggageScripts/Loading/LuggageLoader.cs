@@ -5,7 +5,6 @@ using UnityEngine.InputSystem;
 using JalroRen.UI;
 using JalroRen.Vehicles;
 using JalroRen.Player;
-using Utilities.Algorithms;
 
 
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using ME.Utilities;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 

@@ -8,7 +8,6 @@ using UnityEngine;
 using FishNet.Connection;
 using FishNet.Managing.Logging;
 using JalroRen.Ropes;
-using Utilities.Tags;
 
 public abstract class Interactable : NetworkBehaviour, IInteractable
 {

@@ -1,4 +1,3 @@
-using AssemblyConnector;
 using Cinemachine;
 using FishNet;
 using FishNet.Connection;

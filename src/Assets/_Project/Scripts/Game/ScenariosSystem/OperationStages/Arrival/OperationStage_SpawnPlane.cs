@@ -9,7 +9,6 @@ using JalroRen.UI;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using static AssemblyConnector.Connector;
 
 namespace JalroRen.Scenarios
 {
