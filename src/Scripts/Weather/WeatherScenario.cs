@@ -19,7 +19,7 @@ public enum WeatherScenario
 }
 
 /// <summary>
-/// Precipitation shown on the scene: the weather menu names it Clear/Rainy/Snowy, the graphics None/Rain/Snow.
+/// Precipitation shown on the scene: the weather menu names it Clear/Rainy/Snowy, the graphics None/Rain/Snow (RainStorm: any rain).
 /// </summary>
 public enum WeatherType
 {
@@ -29,5 +29,6 @@ public enum WeatherType
 
     Clear = None,
     Rainy = Rain,
+    RainStorm = Rain,
     Snowy = Snow
 }
