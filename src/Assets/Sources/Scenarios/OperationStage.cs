@@ -1,4 +1,3 @@
-using Airport;
 using static Enums;
 using JalroRen.PathsTool;
 using JalroRen.UI;

@@ -12,6 +12,7 @@ using JalroRen.Tutorials;
 using JalroRen.UI;
 using JalroRen.Vehicles;
 using NWH.VehiclePhysics2;
+using VehicleController = JalroRen.Vehicles.VehicleController;
 using StarterAssets;
 using System;
 using System.Collections.Generic;
@@ -102,8 +103,8 @@ namespace JalroRen.Player
 			return instance;
 		}
 
-		private VehicleController currentVehicleController { get; set; }
-		private VehicleController passengerCurrentVehicleController { get; set; }
+		private Vehicles.VehicleController currentVehicleController { get; set; }
+		private Vehicles.VehicleController passengerCurrentVehicleController { get; set; }
 
 		public CinemachineBrain.UpdateMethod DefaultCameraUpdateMethod => defaultUpdateMethod;
 
@@ -139,12 +140,12 @@ namespace JalroRen.Player
 			return currentVehicleController != null;
 		}
 
-		public VehicleController GetVehicleController()
+		public Vehicles.VehicleController GetVehicleController()
 		{
 			return currentVehicleController;
 		}
 
-		public VehicleController GetPassengerVehicleController()
+		public Vehicles.VehicleController GetPassengerVehicleController()
 		{
 			return passengerCurrentVehicleController;
 		}
@@ -1086,7 +1087,7 @@ namespace JalroRen.Player
 			currentVehicleController.EnableSteeringWheel();
 		}
 
-		public void SetPassengerCurrentVehicleController(VehicleController vehicleController)
+		public void SetPassengerCurrentVehicleController(Vehicles.VehicleController vehicleController)
 		{
 			passengerCurrentVehicleController = vehicleController;
 			tablet.transform.SetParent(passengerCurrentVehicleController.TabletTransform);
