@@ -1,9 +1,13 @@
 // The start: does the Unity player's part at launch. It calls the game's [RuntimeInitializeOnLoadMethod]
-// methods, creates the objects of the game's first scene from the game's own classes, runs the stand-in
-// engine's frame loop, and quits through Application.Quit() so that Application.quitting fires.
+// methods, starts Steam as the platform does, loads the game's first scene (built from the game's own classes,
+// see Scenes), runs the stand-in engine's frame loop, and quits through Application.Quit() so that
+// Application.quitting fires. Given a scenario name, it picks that scenario in the menu as the player would
+// and runs the level.
 using System;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public static class Program
 {
@@ -17,9 +21,20 @@ public static class Program
 
     public static void Run(string[] args)
     {
+        Engine.Clear(true);
         var game = Assembly.Load("Game");
         Application.RunInitializeOnLoadMethods(game);
+        Steamworks.SteamAPI.Init();
+        Scenes.Register();
+        SceneManager.LoadScene("MainMenu");
         Engine.RunFrames(FramesToRun);
+        if (args.Length > 0)
+        {
+            Scenes.Play(args[0]);
+            Engine.RunFrames(FramesToRun);
+        }
         Application.Quit();
+        if (args.Length > 0 && File.Exists(LogCreator.LogPath))
+            Console.WriteLine(File.ReadAllText(LogCreator.LogPath));
     }
 }

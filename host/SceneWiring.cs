@@ -2,6 +2,7 @@
 // serialized fields set. The start builds those objects from the game's own classes and sets the fields here.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -22,6 +23,15 @@ public static class SceneWiring
     /// <summary>Adds a component of the type to a new inactive object of that name.</summary>
     public static T Make<T>(string name, Transform parent = null) where T : Component => Make(name, parent).AddComponent<T>();
 
+    /// <summary>Adds the game's component of that class name; a class still out of the build is named in the log and skipped.</summary>
+    public static Component Add(this GameObject go, string type)
+    {
+        var t = Assembly.Load("Game").GetType(type);
+        if (t != null) return go.AddComponent(t);
+        Debug.LogWarning("Not in the build: " + type);
+        return null;
+    }
+
     static FieldInfo Find(Type type, string name)
     {
         for (var t = type; t != null; t = t.BaseType)
@@ -35,6 +45,7 @@ public static class SceneWiring
     /// <summary>Sets a serialized field (or a [field: SerializeField] property) as the scene would.</summary>
     public static T Set<T>(T target, string field, object value)
     {
+        if (target == null) return target;
         var f = Find(target.GetType(), field);
         if (value != null && !f.FieldType.IsInstanceOfType(value) && f.FieldType.IsArray && value is IList list)
         {
@@ -49,28 +60,39 @@ public static class SceneWiring
     public static object Get(object target, string field) => Find(target.GetType(), field).GetValue(target);
 
     /// <summary>
-    /// Gives every serialized engine or UI reference of the component that the scene left empty a blank object of
-    /// its own (a label, an image, a button, a transform ...), as a scene's art and widgets would be.
+    /// Gives every serialized engine, UI or game component reference of the component that the scene left empty
+    /// what a scene would hold: the object's own component of that type, else the owner above it holding one
+    /// (game classes only), else a blank child of its own (a label, an image, a button, a widget ...), filled in turn.
     /// </summary>
-    public static T Fill<T>(T component) where T : Component
+    public static T Fill<T>(T component, int depth = 3) where T : Component
     {
+        if (component == null || depth == 0) return component;
         var stubs = typeof(GameObject).Assembly;
         for (var t = component.GetType(); t != null && t.Assembly != stubs; t = t.BaseType)
             foreach (var f in t.GetFields(Fields))
             {
                 if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)) continue;
-                if (f.FieldType.Assembly != stubs || f.GetValue(component) is UnityEngine.Object o && o) continue;
-                if (f.FieldType == typeof(GameObject))
+                var type = f.FieldType;
+                if (f.GetValue(component) is UnityEngine.Object o && o) continue;
+                if (f.GetValue(component) == null && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+                    f.SetValue(component, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type)); // as a scene holds them: empty, never null
+                if (type == typeof(GameObject))
                     f.SetValue(component, Make(f.Name, component.transform).ChildActive());
-                else if (f.FieldType == typeof(Transform))
+                else if (type == typeof(Transform))
                     f.SetValue(component, Make(f.Name, component.transform).ChildActive().transform);
-                else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                    f.SetValue(component, Make(f.Name, component.transform).ChildActive().AddComponent(f.FieldType));
-                else if (typeof(ScriptableObject).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                    f.SetValue(component, ScriptableObject.CreateInstance(f.FieldType));
+                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                {
+                    var found = (typeof(Transform).IsAssignableFrom(type) ? null : component.GetComponent(type)) ?? (type.Assembly == stubs ? null : Owner(component.transform, type));
+                    if (found == null) found = Fill(Make(f.Name, component.transform).ChildActive().AddComponent(type), depth - 1);
+                    f.SetValue(component, found);
+                }
+                else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly == stubs)
+                    f.SetValue(component, ScriptableObject.CreateInstance(type));
             }
         return component;
     }
 
-    static GameObject ChildActive(this GameObject go) { go.SetActive(true); return go; }
+    static Component Owner(Transform t, Type type) => t == null ? null : t.GetComponent(type) ?? Owner(t.parent, type);
+
+    public static GameObject ChildActive(this GameObject go) { go.SetActive(true); return go; }
 }

@@ -187,7 +187,7 @@ namespace UnityEngine
             var dir = Path.Combine(Root, Path.GetDirectoryName(path) ?? "");
             if (!Directory.Exists(dir)) return null;
             var name = Path.GetFileName(path);
-            return Directory.GetFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == name || Path.GetFileName(f) == name).OrderBy(f => f.Length).FirstOrDefault();
+            return Directory.GetFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == name || Path.GetFileName(f) == name || Path.GetFileName(f) == name + ".asset.json").OrderBy(f => f.Length).FirstOrDefault();
         }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
@@ -326,7 +326,7 @@ namespace UnityEngine
                 foreach (var e in arr) l.Add(FromNode(e, et, null));
                 return l;
             }
-            var target = existing ?? (typeof(ScriptableObject).IsAssignableFrom(t) ? ScriptableObject.CreateInstance(t) : Activator.CreateInstance(t, true));
+            var target = existing ?? (typeof(ScriptableObject).IsAssignableFrom(t) ? ScriptableObject.CreateInstance(t) : t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t));
             if (n is JsonObject jo) Fill(jo, target);
             return target;
         }

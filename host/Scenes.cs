@@ -1,0 +1,146 @@
+// The scenes the game loads, as the start builds them from the game's own classes (the editor's part: the objects
+// a scene holds and the fields it sets). Classes still out of the build are named in the log and left out.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using static SceneWiring;
+
+public static class Scenes
+{
+    static AirportSceneReferences airport;
+    static AirportSO airportSO;
+
+    public static void Register()
+    {
+        airport = Resources.Load<AirportSceneReferences>("Airports/Keflavik");
+        airportSO = ScriptableObject.CreateInstance<AirportSO>();
+        Set(airportSO, "AirportName", "Keflavik");
+        Set(airportSO, "AirportType", airport.GetAirportType());
+        Set(airportSO, "descriptionTag", "KEFLAVIK_DESCRIPTION");
+        Set(airportSO, "airportSceneReferences", airport);
+
+        SceneManager.RegisterBuilder("MainMenu", MainMenu);
+        SceneManager.RegisterBuilder("NewMainMenu", MainMenu);
+        SceneManager.RegisterBuilder("MapLoader", MapLoader);
+        SceneManager.RegisterBuilder("GlobalLogic", GlobalLogic);
+        SceneManager.RegisterBuilder(airport.AirportEnviroScene, AirportEnviro);
+        SceneManager.RegisterBuilder(airport.AirportLogicScene, AirportLogic);
+    }
+
+    /// <summary>The player's clicks: Play, scenario mode, the airport, the scenario, Play.</summary>
+    public static void Play(string scenario)
+    {
+        Click(GameObject.Find("PlayButton"));
+        Click(Get(Find("GameModePanel"), "scenarioModeButton"));
+        Click(Find("AirportButton"));
+        dynamic panel = Find("ScenerioPanel");
+        foreach (dynamic toggle in panel.GetComponentsInChildren(Game("ScenarioToggle")))
+            if (toggle.Data.ScenarioName == scenario) Click(toggle.BasicToggle.GetToggle());
+        Click(Get(panel, "playButton"));
+    }
+
+    static System.Type Game(string type) => System.Reflection.Assembly.Load("Game").GetType(type);
+
+    static Component Find(string type) => Object.FindObjectsOfType(Game(type)).Cast<Component>().FirstOrDefault();
+
+    static void Click(object ui)
+    {
+        ((UnityEngine.EventSystems.ISubmitHandler)((Component)ui).GetComponent<Selectable>()).OnSubmit(null);
+        Engine.RunFrames(2);
+    }
+
+    // ---- MainMenu: the managers kept for the whole game, and the menu with its panels ----
+    static void MainMenu()
+    {
+        var managers = Make("Managers");
+        Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
+        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio" })
+            Fill(Make(type, managers.transform).ChildActive().Add(type));
+        managers.SetActive(true);
+
+        var canvas = Make("Canvas");
+        Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
+        Fill(Make("Hangar", canvas.transform).ChildActive().Add("JalroRen.UI.HangarManager"));
+        Fill(Make("MenuPanels", canvas.transform).ChildActive().Add("MenuPanelManager"));
+        var menu = Make("MainMenu", canvas.transform).ChildActive().Add("MainMenu");
+        if (menu != null)
+        {
+            var topBar = Make("TopBar", menu.transform).Add("MainMenuTopBar");
+            var crumbs = Make("Crumbs", topBar.transform).ChildActive();
+            for (int i = 0; i < 4; i++)
+            {
+                Make("Crumb", crumbs.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+                Make("Arrow", crumbs.transform).ChildActive().AddComponent<Image>();
+            }
+            var main = Panel(menu, "MainButtons", "MainMenuPanel");
+            var gameMode = Panel(menu, "GameMode", "GameModePanel");
+            var play = Make("PlayButton", main.transform).ChildActive().AddComponent<Button>();
+            play.onClick.AddListener(() => gameMode.SendMessage("Init"));
+            var scenario = Panel(menu, "Scenario", "ScenerioPanel");
+            var challenge = Set(Panel(menu, "Challenge", "ScenerioPanel"), "challenge", true);
+            var selection = Set(Panel(menu, "ScenarioSelection", "ScenerioSelectionPanel"), "scenerioPanel", scenario);
+            var challengeSelection = Set(Panel(menu, "ChallengeSelection", "ScenerioSelectionPanel"), "scenerioPanel", challenge);
+            foreach (var s in new[] { selection, challengeSelection }) Set(s, "airportsData", new[] { airportSO });
+            var freePlay = Set(Panel(menu, "FreePlaySelection", "FreePlayAirportSelectionPanel"), "airportsData", new[] { airportSO });
+            Set(freePlay, "airportSceneReferences", new System.Collections.Generic.List<AirportSceneReferences> { airport });
+            Set(menu, "topBar", topBar);
+            Set(menu, "firstPanel", main);
+            Set(menu, "mainButtonsPanel", main);
+            Set(menu, "tutorialsPanel", Panel(menu, "Tutorials", "MainMenuPanel"));
+            Set(menu, "devicePanel", Panel(menu, "Devices", "MainMenuPanel"));
+            Set(menu, "gameModePanel", gameMode);
+            Set(menu, "scenarioSelectionPanel", selection);
+            Set(menu, "challengeScenarioSelectionPanel", challengeSelection);
+            Set(menu, "freePlayScenarioSelectionPanel", freePlay);
+            Set(menu, "scenarioPanel", scenario);
+            Set(menu, "challengeScenarioPanel", challenge);
+            Set(menu, "airportsSO", new System.Collections.Generic.List<AirportSO> { airportSO });
+            JsonUtility.FromJsonOverwrite("{\"airportsCode\":[{\"Type\":\"" + airport.GetAirportType() + "\",\"Code\":\"" + airport.AirportICAO + "\"}]}", menu);
+            Fill(menu);
+        }
+        canvas.SetActive(true);
+    }
+
+    /// <summary>A menu panel: inactive until the menu opens it, with its widgets; the airport lists get one button.</summary>
+    static Component Panel(Component menu, string name, string type)
+    {
+        var panel = Make(name, menu.transform).Add(type);
+        if (panel != null && type.EndsWith("SelectionPanel"))
+            Fill(Make("AirportButton", panel.transform).Add("AirportButton"));
+        if (panel != null && type == "ScenerioPanel")
+        {
+            var scroll = Make("Scroll", panel.transform).ChildActive().AddComponent<ScrollRectExtension>();
+            scroll.content = Make("Content", scroll.transform).ChildActive().AddComponent<RectTransform>();
+            Set(panel, "scenarioSelectButtonsParent", scroll.content.gameObject);
+        }
+        return Fill(panel);
+    }
+
+    // ---- the level: the loading screen, the airport's scenes and the global logic ----
+    static void MapLoader()
+    {
+        var loader = Fill(Make("MapLoader").Add("MapLoader"));
+        if (loader != null)
+            ((Button)Get(loader, "playButton")).onClick.AddListener(() => loader.SendMessage("FinishLoading"));
+        loader?.gameObject.SetActive(true);
+    }
+
+    static void AirportEnviro()
+    {
+        Make("Environment").SetActive(true);
+    }
+
+    static void AirportLogic()
+    {
+        var logic = Make("AirportLogic");
+        logic.SetActive(true);
+    }
+
+    static void GlobalLogic()
+    {
+        var global = Make("GlobalLogic");
+        Fill(Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem"));
+        global.SetActive(true);
+    }
+}
