@@ -30,7 +30,8 @@ public static class Program
         Engine.RunFrames(FramesToRun);
         if (args.Length > 0)
         {
-            Scenes.Play(args[0]);
+            try { Scenes.Play(args[0]); }
+            catch (Exception e) { Debug.LogError("The scenario could not be picked in the menu: " + e); }
             Engine.RunFrames(FramesToRun);
         }
         Application.Quit();

@@ -55,7 +55,7 @@ public static class Scenes
     {
         var managers = Make("Managers");
         Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
-        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio" })
+        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         managers.SetActive(true);
 
@@ -131,16 +131,30 @@ public static class Scenes
         Make("Environment").SetActive(true);
     }
 
+    /// <summary>The airport's markers: the player's spawn point, stand 1, runway 01 for landing and 19 for departure.</summary>
     static void AirportLogic()
     {
         var logic = Make("AirportLogic");
+        var spawn = Make("Stand1", logic.transform).ChildActive();
+        Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
+        var stand = Make("Stand1", logic.transform).ChildActive();
+        stand.Add("PathsTool.Point");
+        stand.Add("JalroRen.Airport.PlaneSpawnPoint");
+        Fill(stand.Add("JalroRen.Airport.ParkingSpot"));
+        Fill(Set(Make("Runway01", logic.transform).ChildActive().Add("JalroRen.Airport.LandingRunway"), "runwayName", "01"));
+        Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
         logic.SetActive(true);
     }
 
+    /// <summary>The systems every airport shares: scenario, time, weather, location, score, UI, planes, vehicles, the player.</summary>
     static void GlobalLogic()
     {
         var global = Make("GlobalLogic");
-        Fill(Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem"));
+        foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
+            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "JalroRen.Player.PlayerManager", "JalroRen.UI.Tablet" })
+            Fill(Make(type, global.transform).ChildActive().Add(type));
+        var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
+        Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
         global.SetActive(true);
     }
 }
