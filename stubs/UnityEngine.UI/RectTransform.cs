@@ -8,7 +8,7 @@ namespace UnityEngine
         internal Component UseTransform(Transform t)
         {
             var old = transform;
-            if (old.GetType() == t.GetType()) return old;
+            if (!(t is RectTransform) || old is RectTransform) return old;
             t.gameObjectValue = this;
             t.parentValue = old.parentValue;
             if (old.parentValue != null) old.parentValue.children[old.parentValue.children.IndexOf(old)] = t;
@@ -49,6 +49,32 @@ namespace UnityEngine
             get => (Vector2)localPosition - AnchorReference();
             set { var r = AnchorReference(); localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
         }
+    }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>The screen point in rect's local space: directly for an overlay canvas (no camera), else where the
+        /// camera's ray through the point meets the rect's plane; false when the ray never meets it.</summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            var world = (Vector3)screenPoint;
+            if (cam != null)
+            {
+                var ray = cam.ScreenPointToRay(screenPoint);
+                var normal = rect.forward;
+                float along = Vector3.Dot(ray.direction, normal);
+                if (Mathf.Abs(along) < 1e-6f) return false;
+                float d = Vector3.Dot(rect.position - ray.origin, normal) / along;
+                if (d < 0f) return false;
+                world = ray.GetPoint(d);
+            }
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+        /// <summary>Whether the screen point falls inside rect (on a screen-overlay canvas).</summary>
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
+            => ScreenPointToLocalPointInRectangle(rect, screenPoint, null, out var local) && rect.rect.Contains(local);
     }
 
     public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }

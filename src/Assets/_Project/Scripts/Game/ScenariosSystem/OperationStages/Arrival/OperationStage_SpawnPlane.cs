@@ -5,12 +5,10 @@ using FishNet.Object;
 using FMODUnity;
 using JalroRen.Airport;
 using JalroRen.PathsTool;
-using JalroRen.TutorialSystem;
 using JalroRen.UI;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using static AssemblyConnector.Connector;
 
 namespace JalroRen.Scenarios
 {
