@@ -36,7 +36,7 @@ public static class Scenes
         Click(Find("AirportButton"));
         dynamic panel = Find("ScenerioPanel");
         foreach (dynamic toggle in panel.GetComponentsInChildren(Game("ScenarioToggle")))
-            if (toggle.Data.ScenarioName == scenario) Click(toggle.BasicToggle.GetToggle());
+            if (toggle.Data.ScenarioName == scenario && toggle != panel.SelectedScenerio) Click(toggle.BasicToggle.GetToggle());
         Click(Get(panel, "playButton"));
     }
 
@@ -107,12 +107,18 @@ public static class Scenes
     {
         var panel = Make(name, menu.transform).Add(type);
         if (panel != null && type.EndsWith("SelectionPanel"))
-            Fill(Make("AirportButton", panel.transform).Add("AirportButton"));
+        {
+            var button = Make("AirportButton", panel.transform);
+            button.AddComponent<Button>();
+            Fill(button.Add("AirportButton"));
+        }
         if (panel != null && type == "ScenerioPanel")
         {
             var scroll = Make("Scroll", panel.transform).ChildActive().AddComponent<ScrollRectExtension>();
-            scroll.content = Make("Content", scroll.transform).ChildActive().AddComponent<RectTransform>();
+            Set(scroll, "m_Content", Make("Content", scroll.transform).ChildActive().AddComponent<RectTransform>());
             Set(panel, "scenarioSelectButtonsParent", scroll.content.gameObject);
+            Set(panel, "scenarioSelectButtonPrefab", Fill(Make("ScenarioToggle").Add("ScenarioToggle")));
+            ((Toggle)Get(Fill(panel), "standarToggle")).SetIsOnWithoutNotify(true);
         }
         return Fill(panel);
     }
