@@ -38,6 +38,8 @@ public static class Scenes
         foreach (dynamic toggle in panel.GetComponentsInChildren(Game("ScenarioToggle")))
             if (toggle.Data.ScenarioName == scenario && toggle != panel.SelectedScenerio) Click(toggle.BasicToggle.GetToggle());
         Click(Get(panel, "playButton"));
+        Engine.RunUntil(() => Find("MapLoader") is Component loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600);
+        Click(Get(Find("MapLoader"), "playButton"));
     }
 
     static System.Type Game(string type) => System.Reflection.Assembly.Load("Game").GetType(type);
@@ -55,6 +57,7 @@ public static class Scenes
     {
         var managers = Make("Managers");
         Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
+        Make<SteamManager>("SteamManager", managers.transform).gameObject.ChildActive();
         foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         managers.SetActive(true);

@@ -458,11 +458,13 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         bool done;
-        public bool isDone { get => done; internal set { done = value; if (value) completed?.Invoke(this); } }
+        public bool isDone { get => done; internal set { done = value; if (value) onCompleted?.Invoke(this); } }
         public float progress => done ? 1f : 0.9f;
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
+        Action<AsyncOperation> onCompleted;
+        /// <summary>As in Unity, a handler added after the operation is done is called at once.</summary>
+        public event Action<AsyncOperation> completed { add { if (done) value(this); else onCompleted += value; } remove => onCompleted -= value; }
     }
 
     public static partial class Time
