@@ -36,6 +36,9 @@ public static class Program
         }
         Application.Quit();
         if (args.Length > 0 && File.Exists(LogCreator.LogPath))
-            Console.WriteLine(File.ReadAllText(LogCreator.LogPath));
+        {
+            var log = File.ReadAllText(LogCreator.LogPath);
+            Console.WriteLine(log.Substring(log.LastIndexOf("--NEW PLAY SESSION--")));
+        }
     }
 }

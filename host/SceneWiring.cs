@@ -60,36 +60,39 @@ public static class SceneWiring
     public static object Get(object target, string field) => Find(target.GetType(), field).GetValue(target);
 
     /// <summary>
-    /// Gives every serialized engine, UI or game component reference of the component that the scene left empty
-    /// what a scene would hold: the object's own component of that type, else the owner above it holding one
-    /// (game classes only), else a blank child of its own (a label, an image, a button, a widget ...), filled in turn.
+    /// Gives every serialized reference of a component or asset that the scene left empty what a scene would hold:
+    /// lists empty, never null; an asset a blank one of its class; a component the object's own of that type, else the
+    /// owner above it holding one (game classes only), else a blank child of its own (a label, a button, a widget ...),
+    /// filled in turn.
     /// </summary>
-    public static T Fill<T>(T component, int depth = 3) where T : Component
+    public static T Fill<T>(T target, int depth = 3) where T : UnityEngine.Object
     {
-        if (component == null || depth == 0) return component;
+        if (target == null || depth == 0) return target;
         var stubs = typeof(GameObject).Assembly;
-        for (var t = component.GetType(); t != null && t.Assembly != stubs; t = t.BaseType)
+        var at = (target as Component)?.transform;
+        for (var t = target.GetType(); t != null && t.Assembly != stubs; t = t.BaseType)
             foreach (var f in t.GetFields(Fields))
             {
                 if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)) continue;
                 var type = f.FieldType;
-                if (f.GetValue(component) is UnityEngine.Object o && o) continue;
-                if (f.GetValue(component) == null && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
-                    f.SetValue(component, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type)); // as a scene holds them: empty, never null
-                if (type == typeof(GameObject))
-                    f.SetValue(component, Make(f.Name, component.transform).ChildActive());
+                var value = f.GetValue(target);
+                if (value is UnityEngine.Object o && o) continue;
+                if (value == null && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+                    f.SetValue(target, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+                else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+                    f.SetValue(target, Fill(ScriptableObject.CreateInstance(type), depth - 1));
+                else if (at == null) continue;
+                else if (type == typeof(GameObject))
+                    f.SetValue(target, Make(f.Name, at).ChildActive());
                 else if (type == typeof(Transform))
-                    f.SetValue(component, Make(f.Name, component.transform).ChildActive().transform);
+                    f.SetValue(target, Make(f.Name, at).ChildActive().transform);
                 else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
                 {
-                    var found = (typeof(Transform).IsAssignableFrom(type) ? null : component.GetComponent(type)) ?? (type.Assembly == stubs ? null : Owner(component.transform, type));
-                    if (found == null) found = Fill(Make(f.Name, component.transform).ChildActive().AddComponent(type), depth - 1);
-                    f.SetValue(component, found);
+                    var found = (typeof(Transform).IsAssignableFrom(type) ? null : at.GetComponent(type)) ?? (type.Assembly == stubs ? null : Owner(at, type));
+                    f.SetValue(target, found ?? Fill(Make(f.Name, at).ChildActive().AddComponent(type), depth - 1));
                 }
-                else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly == stubs)
-                    f.SetValue(component, ScriptableObject.CreateInstance(type));
             }
-        return component;
+        return target;
     }
 
     static Component Owner(Transform t, Type type) => t == null ? null : t.GetComponent(type) ?? Owner(t.parent, type);

@@ -160,8 +160,20 @@ public static class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "JalroRen.Player.PlayerManager", "JalroRen.UI.Tablet" })
+            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
+        var tablet = Make("Tablet", global.transform).ChildActive();
+        tablet.AddComponent<RectTransform>();
+        Fill(tablet.Add("JalroRen.UI.Tablet"));
+        var camera = Make("MainCamera", global.transform).ChildActive();
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<Cinemachine.CinemachineBrain>();
+        var player = Make("Player", global.transform).ChildActive();
+        Make("PlayerCameraRoot", player.transform).ChildActive();
+        player.AddComponent<CharacterController>();
+        foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
+            Fill(player.Add(type));
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
         Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
         global.SetActive(true);
