@@ -58,6 +58,7 @@ public static class Scenes
         var managers = Make("Managers");
         Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
         Make<SteamManager>("SteamManager", managers.transform).gameObject.ChildActive();
+        Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
         foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         managers.SetActive(true);
@@ -117,9 +118,10 @@ public static class Scenes
         }
         if (panel != null && type == "ScenerioPanel")
         {
-            var scroll = Make("Scroll", panel.transform).ChildActive().AddComponent<ScrollRectExtension>();
-            Set(scroll, "m_Content", Make("Content", scroll.transform).ChildActive().AddComponent<RectTransform>());
-            Set(panel, "scenarioSelectButtonsParent", scroll.content.gameObject);
+            var scroll = Make("Scroll", panel.transform).ChildActive();
+            var content = Make("Content", scroll.transform).ChildActive().AddComponent<RectTransform>();
+            Set(scroll.Add("ScrollRectExtension"), "m_Content", content);
+            Set(panel, "scenarioSelectButtonsParent", content.gameObject);
             Set(panel, "scenarioSelectButtonPrefab", Fill(Make("ScenarioToggle").Add("ScenarioToggle")));
             ((Toggle)Get(Fill(panel), "standarToggle")).SetIsOnWithoutNotify(true);
         }
