@@ -147,7 +147,7 @@ public class MapLoader : MonoBehaviour
         SceneManager.sceneLoaded -= HandleLogicSceneLoadedEvent;
     }
 
-    public static void LoadMaps(string[] maps)
+    public static void LoadMaps(params string[] maps)
     {
         Cursor.visible = false;
         Time.timeScale = 1f;

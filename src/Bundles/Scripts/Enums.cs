@@ -1054,7 +1054,7 @@ public class Enums : MonoBehaviour
     {
         Disable,
         Enable,
-        Selected
+        Selected, Despawned
     }
     public enum VerticalDirection
     {

@@ -326,7 +326,7 @@ public class MapViewController : MonoBehaviour, IPointerClickHandler
         }
     }
 
-    private void FillPositions(List<Node> path, Vector3 startPos, Vector3 endPos, bool smoothen = false)
+    private void FillPositions(List<JalroRen.Graphics.Simulation.Node> path, Vector3 startPos, Vector3 endPos, bool smoothen = false)
     {
         Vector3[] nodes = new Vector3[2];
         int positionCount = 0;

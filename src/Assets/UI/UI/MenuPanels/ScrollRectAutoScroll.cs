@@ -11,6 +11,7 @@ public class ScrollRectAutoScroll : MonoBehaviour
     private ScrollRect scrollRect;
     private float targetPosition = 1f;
     private bool scrolling;
+    private bool stopScrolling;
 
     private void Awake()
     {
@@ -19,7 +20,7 @@ public class ScrollRectAutoScroll : MonoBehaviour
 
     private void Update()
     {
-        if (!scrolling)
+        if (!scrolling || stopScrolling)
             return;
 
         scrollRect.verticalNormalizedPosition = Mathf.Lerp(scrollRect.verticalNormalizedPosition, targetPosition, scrollSpeed * Time.unscaledDeltaTime);
@@ -30,7 +31,7 @@ public class ScrollRectAutoScroll : MonoBehaviour
     public void ScrollToSelected(bool quickScroll)
     {
         GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
-        if (selected == null || scrollRect == null || scrollRect.content == null || !selected.transform.IsChildOf(scrollRect.content))
+        if (stopScrolling || selected == null || scrollRect == null || scrollRect.content == null || !selected.transform.IsChildOf(scrollRect.content))
             return;
 
         Transform item = selected.transform;
@@ -49,5 +50,11 @@ public class ScrollRectAutoScroll : MonoBehaviour
         {
             scrolling = true;
         }
+    }
+
+    /// <summary>Holds the list still (e.g. while a confirmation panel over it takes the selection).</summary>
+    public void SetStopScrolling(bool value)
+    {
+        stopScrolling = value;
     }
 }

@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
+using ToggleState = BasicToggle.ToggleState;
 
 public class ScenarioCreatorPanel : InstantiatedPanel, ICustomPanel
 {
