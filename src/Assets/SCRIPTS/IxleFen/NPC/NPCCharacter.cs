@@ -196,7 +196,7 @@ public class NPCCharacter : NetworkBehaviour, IAnimationReceiver
         RebuildIK(lHand, rHand);
     }
 
-    public void SetIKTarget(PushbackTargetTransform lHand, PushbackTargetTransform rHand, bool state, float time, bool controlledByAnimation = false)
+    public void SetIKTarget(PushbackTargetTransform lHand, PushbackTargetTransform rHand, bool state, float time = 0.5f, bool controlledByAnimation = false)
     {
         if (LocalNetworkManager.GetInstance().MultiplayerEnabled)
         {
