@@ -55,7 +55,7 @@ namespace UnityEngine.Rendering.HighDefinition
         public BoolParameter reflectSky = new BoolParameter(true);
     }
 
-    public class GlobalIllumination : VolumeComponent
+    public partial class GlobalIllumination : VolumeComponent
     {
         public BoolParameter enable = new BoolParameter(false);
         public ScalableSettingLevelParameter quality = new ScalableSettingLevelParameter(1);

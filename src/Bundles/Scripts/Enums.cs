@@ -740,7 +740,13 @@ public class Enums : MonoBehaviour
         PlayerNetworkAvatarAfroFemale,
         OperationOverview,
         ExpandableTask,
-        InputPanel
+        InputPanel,
+        MP_Pax_1,
+        MP_Pax_White_F,
+        MP_Pax_Black_M,
+        MP_Pax_Black_F,
+        MP_Pax_Asian_M,
+        MP_Pax_Asian_F
     }
     public enum PushbackState
     {
