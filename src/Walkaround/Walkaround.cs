@@ -111,7 +111,7 @@ public class Walkaround
        singleInteraction.SetAction(TakePickableItem);
        singleInteraction.SetResetAfterInteractionEnabled(true);
        
-       ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Walkaround_RandomEventOccured);
+       ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Walkaround_RandomEventOccured);
     }
     
     private void SpawnPickableItemsInternal(float randomValue)
@@ -127,7 +127,7 @@ public class Walkaround
                 createdItem.SetAction(TakePickableItem);
                 createdItem.SetResetAfterInteractionEnabled(true);
 
-                ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Walkaround_RandomEventOccured);
+                ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Walkaround_RandomEventOccured);
             }
         }
     }
@@ -157,7 +157,7 @@ public class Walkaround
             if(randomValue < randomAction.GetLikelihood())
             {
                 randomAction.Initialize(plane, cargoIndex);        
-                ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Walkaround_RandomEventOccured);
+                ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Walkaround_RandomEventOccured);
             }
         }
     }
@@ -165,7 +165,7 @@ public class Walkaround
     private void TakePickableItem(Character character, Interactable.ForceInteractionData forceInteractionData)
     {
         NetworkBehaviour networkBehaviour = character != null ? character.InteractionHit.transform.GetComponent<NetworkBehaviour>() : forceInteractionData.NetworkBehaviour;
-        ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Walkaround_PickableItemTaken, networkBehaviour);
+        ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Walkaround_PickableItemTaken, networkBehaviour);
     }
 
     private RingPiece CreateConfirmAction()
@@ -175,7 +175,7 @@ public class Walkaround
 
     private void ConfirmWalkaroundAction(Ring ring)
     {
-        ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Walkaround_Finish);
+        ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Walkaround_Finish);
         UIManager.Instance.DestroyRing(true);
     }
     
@@ -263,7 +263,7 @@ public class Walkaround
             cargo.OnDoorClosing -= HandleCargoDoorClosing;
             cargo.SetCanOpen(false);
             
-            ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Walkaround_EventManaged);
+            ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Walkaround_EventManaged);
         }
         
         private void FuelPanelOpen()
@@ -278,7 +278,7 @@ public class Walkaround
             plane.OnFuelPanelClosing -= HandleFuelPanelClosing;
             plane.ToggleFuelPanelInteraction(false);
             
-            ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Walkaround_EventManaged);
+            ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Walkaround_EventManaged);
         }
     }
 }

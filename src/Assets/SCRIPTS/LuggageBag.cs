@@ -473,7 +473,7 @@ public class LuggageBag : PickupObject
 
         callback?.Invoke(this);
 
-        ScenarioSystem.GetInstance().SendEvent(planeCode, Enums.OperationStage.Luggage_BagsLoadedToTerminal, this);
+        ScenarioSystem.GetInstance().SendEvent(planeCode, OperationStage.Luggage_BagsLoadedToTerminal, this);
     }
 
     public void DestroyBag(object obj)

@@ -225,7 +225,7 @@ public class PlaneAudio : MonoBehaviour
         while (!ignoreStartingAudio && currentAPUActivationTime < APUActivationTime)
         {
             currentAPUActivationTime += Time.deltaTime;
-            ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.APU_Enabling, CalculateAPUActivationPercent(currentAPUActivationTime));
+            ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.APU_Enabling, CalculateAPUActivationPercent(currentAPUActivationTime));
 
             yield return new WaitForEndOfFrame();
         }

@@ -319,7 +319,7 @@ namespace JalroRen.Airport
                     break;
                 case PushbackState.Despawn:
                     supervisor.SetDestinationTransform(parkingSpot.GetSupervisroDespawn());
-                    ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.PushbackSupervisorFinish);
+                    ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.PushbackSupervisorFinish);
                     break;
                 case PushbackState.PinTakingOut:
                     LookAt(plane.GetGpuPanelInteraction().transform, supervisor.transform);

@@ -73,7 +73,7 @@ public class PlaneNeo : Plane
         connectFuelInteraction.gameObject.SetActive(false);
         PlaneFuelPanelNeoWing.Close();
         
-        ScenarioSystem.GetInstance().SendEvent(this, Enums.OperationStage.Fuel_PanelClose, null);
+        ScenarioSystem.GetInstance().SendEvent(this, OperationStage.Fuel_PanelClose, null);
 
         fuelPanelNeoWingAnimation.clip = fuelPanelNeoWingCloseAnimation;
         fuelPanelNeoWingAnimation.Play();
@@ -161,7 +161,7 @@ public class PlaneNeo : Plane
         
         fuelPanelLight.SwitchLightManual(false);
 
-        ScenarioSystem.GetInstance().SendEvent(this, Enums.OperationStage.Fuel_PanelClose, null);
+        ScenarioSystem.GetInstance().SendEvent(this, OperationStage.Fuel_PanelClose, null);
 
         fuelPanelAnimation.clip = fuelPanelCloseAnimation;
 

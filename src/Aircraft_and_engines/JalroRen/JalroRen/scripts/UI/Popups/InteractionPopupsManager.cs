@@ -75,7 +75,7 @@ namespace JalroRen.UI
             UIManager.Instance.ToggleCrosshair(false);
         }
 
-        public void ShowPopup(Enums.PopUpText textKey, float time, Object context = null, int prio = 0, Enums.InteractionType type = Enums.InteractionType.Generic)
+        public void ShowPopup(Enums.PopUpText textKey, float time, Object context, int prio = 0, Enums.InteractionType type = Enums.InteractionType.Generic)
         {
             ShowPopup(textKey, context, prio, type);
             popupCoroutine = StartCoroutine(HidePopupAfterTime(time));

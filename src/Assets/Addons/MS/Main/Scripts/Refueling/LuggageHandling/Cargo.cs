@@ -196,7 +196,7 @@ public abstract class Cargo : NetworkBehaviour, IBoolable, IAnimationReceiver
 
     protected virtual void OpenCargoDoor(Character character, Interactable.ForceInteractionData forceInteractionData)
     {
-        ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Luggage_CargoDoorOpened, new LuggageEventData
+        ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Luggage_CargoDoorOpened, new LuggageEventData
         {
             CargoPlace = cargoPlace
         });
@@ -248,7 +248,7 @@ public abstract class Cargo : NetworkBehaviour, IBoolable, IAnimationReceiver
             InteractionPopupsManager.Instance.ShowPopup(PopUpText.CARGO_OVERFLOWED, this);
         }
 
-        ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Luggage_BagLoaded, new LuggageEventData
+        ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Luggage_BagLoaded, new LuggageEventData
         {
             LuggageBag = luggageBag,
             CargoPlace = cargoPlace
@@ -277,7 +277,7 @@ public abstract class Cargo : NetworkBehaviour, IBoolable, IAnimationReceiver
             InteractionPopupsManager.Instance.HidePopup(this);
         }
 
-        ScenarioSystem.GetInstance().SendEvent(plane, Enums.OperationStage.Luggage_BagUnloaded, new LuggageEventData
+        ScenarioSystem.GetInstance().SendEvent(plane, OperationStage.Luggage_BagUnloaded, new LuggageEventData
         {
             LuggageBag = luggageBag,
             CargoPlace = cargoPlace
