@@ -115,7 +115,7 @@ namespace JalroRen.Universal
             Tablet.IsMoving = true;
             PlayerManager.GetInstance().GetCharacter().GetPlayerTabletCamera().enabled = true;
             PlayerManager.GetInstance().GetTabletTransform().gameObject.SetActive(true);
-            Tablet.OpenTablet();
+            Tablet.OpenTablet("Player");
 
             LeanTween.moveLocalY(PlayerManager.GetInstance().GetTabletTransform().gameObject, 0f, 0.5f)
                 .setOnComplete(() =>

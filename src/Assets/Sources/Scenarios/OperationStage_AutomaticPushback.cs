@@ -80,7 +80,7 @@ namespace JalroRen.Scenarios
                 return;
             }
             editPath.Edit(path);
-            Operation.Plane.SetNewDestination(path, @event: CompleteSynced);
+            Operation.Plane.SetNewDestination(path, true, CompleteSynced);
 
             if (FlightTask != null)
             {

@@ -310,7 +310,7 @@ namespace JalroRen.Scenarios
             {
                 task.Activate(Enums.SubtaskType.TakeLuggage);
             }
-            if (subTasks_unloadBags.State == FlightTask.TaskState.Inactive)
+            if (subTasks_unloadBags.State == FlightTask.TaskState.NotActive)
             {
                 subTasks_unloadBags.Active();
                 MapViewController.SetPathTarget(LuggageSystem.Instance.GetMapPathTargetArrival(), FlightTask.Flight);
@@ -346,7 +346,7 @@ namespace JalroRen.Scenarios
             {
                 if (LocalNetworkManager.GetInstance().MultiplayerEnabled == true)
                 {
-                    var serializedData = new OperationStageMultiplayerSyncManager.SyncData() { IntFirstValue = (int)task.GetSpecifiedSubtaskType(specifiedSubtaskType), IntSecondValue = (int)FlightTask.TaskState.Warning };
+                    var serializedData = new OperationStageMultiplayerSyncManager.SyncData() { IntFirstValue = (int)task.GetSpecifiedSubtaskType(specifiedSubtaskType), IntSecondValue = (int)FlightTask.TaskState.InWarning };
                     ServerSyncProgress(Enums.MultiplayerStageCheckpoint.Checkpoint5, serializedData);
                 }
                 else

@@ -187,7 +187,7 @@ namespace JalroRen.Scenarios
                 {
                     if (LocalNetworkManager.GetInstance().MultiplayerEnabled == true)
                     {
-                        ServerSyncProgress(MultiplayerStageCheckpoint.Checkpoint5, new OperationStageMultiplayerSyncManager.SyncData { IntFirstValue = ((int)subtask_takeLuggage.GetSubtaskType()), IntSecondValue = ((int)FlightTask.TaskState.Warning) });
+                        ServerSyncProgress(MultiplayerStageCheckpoint.Checkpoint5, new OperationStageMultiplayerSyncManager.SyncData { IntFirstValue = ((int)subtask_takeLuggage.GetSubtaskType()), IntSecondValue = ((int)FlightTask.TaskState.InWarning) });
                     }
                     else
                     {
