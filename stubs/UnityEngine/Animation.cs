@@ -1,15 +1,22 @@
-// Stand-in for the Unity engine's animation: Animator (parameters, current state), StateMachineBehaviour,
-// Animation and AnimationClip (playing for the clip's length), AnimationCurve (real Hermite evaluation);
+// Stand-in for the Unity engine's animation: Animator (parameters, a state graph with its behaviours),
+// Animation and AnimationClip (playing for the clip's length, firing its AnimationEvents), AnimationCurve (real Hermite evaluation);
 // no poses are computed. Also UnityEngine.Animations.Rigging's ChainIKConstraint (its weights and targets held).
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    /// <summary>Holds its parameters and runs its controller's state graph each frame: it enters the first state, moves
+    /// along a transition whose bool or trigger is set (a trigger is used up) or, with exit time, once the state has
+    /// played its length, and calls the states' behaviours (OnStateEnter/Update/Exit) as it goes.</summary>
     public partial class Animator : Behaviour
     {
-        static readonly Dictionary<int, string> names = new Dictionary<int, string>();
+        static Animator() { Engine.FixedStep += () => { foreach (var a in FindObjectsOfType<Animator>()) a.Step(Time.deltaTime); }; }
+
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        readonly HashSet<int> triggers = new HashSet<int>();
+        AnimatorState state;
+        float stateTime;
 
         public bool keepAnimatorStateOnDisable { get; set; }
         public bool applyRootMotion { get; set; }
@@ -21,13 +28,12 @@ namespace UnityEngine
         {
             uint h = 2166136261;
             foreach (char c in name) h = (h ^ c) * 16777619;
-            names[(int)h] = name;
             return (int)h;
         }
 
         T Get<T>(int id) => parameters.TryGetValue(id, out var v) && v is T t ? t : default;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
-        public void SetBool(int id, bool value) => parameters[id] = value;
+        public void SetBool(int id, bool value) { parameters[id] = value; triggers.Remove(id); }
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => Get<bool>(id);
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
@@ -38,17 +44,55 @@ namespace UnityEngine
         public void SetInteger(int id, int value) => parameters[id] = value;
         public int GetInteger(string name) => GetInteger(StringToHash(name));
         public int GetInteger(int id) => Get<int>(id);
-        /// <summary>A trigger stays set until a state consumes it; no state graph runs here, so it stays set.</summary>
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => parameters[id] = true;
+        public void SetTrigger(int id) { parameters[id] = true; triggers.Add(id); }
 
-        /// <summary>No state graph runs here, so the current state is the nameless entry state.</summary>
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { name = "" };
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+            => state == null ? new AnimatorStateInfo { name = "" } : new AnimatorStateInfo { name = state.name, normalizedTime = state.length > 0f ? stateTime / state.length : 1f };
+
+        void OnDisable()
+        {
+            if (keepAnimatorStateOnDisable) return;
+            state = null;
+            parameters.Clear();
+            triggers.Clear();
+        }
+
+        void Step(float dt)
+        {
+            var graph = runtimeAnimatorController?.states;
+            if (graph == null || graph.Count == 0) return;
+            if (state == null) { Enter(graph[0]); return; }
+            float was = stateTime;
+            stateTime += dt * speed;
+            state.motion?.FireEvents(gameObject, was, Mathf.Min(stateTime, state.length));
+            foreach (var b in state.behaviours.ToArray()) b.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
+            foreach (var t in state.transitions)
+            {
+                int id = t.parameter == null ? 0 : StringToHash(t.parameter);
+                if (t.parameter != null && !GetBool(id) || t.hasExitTime && stateTime < state.length) continue;
+                if (triggers.Remove(id)) parameters[id] = false;
+                var next = graph.Find(s => s.name == t.destinationState);
+                if (next == null) continue;
+                foreach (var b in state.behaviours.ToArray()) b.OnStateExit(this, GetCurrentAnimatorStateInfo(0), 0);
+                Enter(next);
+                return;
+            }
+        }
+
+        void Enter(AnimatorState next)
+        {
+            state = next;
+            stateTime = 0f;
+            foreach (var b in state.behaviours.ToArray()) b.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+            state.motion?.FireEvents(gameObject, -1f, 0f);
+        }
     }
 
     public partial struct AnimatorStateInfo
     {
         internal string name;
+        public float normalizedTime { get; internal set; }
         public bool IsName(string name) => this.name == name;
     }
 
@@ -59,21 +103,92 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
-    public partial class RuntimeAnimatorController : Object { }
+    /// <summary>An animator's state graph. The game's controllers are art assets that are not here, so the start (or a
+    /// test) builds the states a job needs: the first state is the entry.</summary>
+    public partial class RuntimeAnimatorController : Object
+    {
+        public readonly List<AnimatorState> states = new List<AnimatorState>();
+    }
+
+    public class AnimatorState
+    {
+        public string name;
+        /// <summary>The clip the state plays: its length is the state's exit time and its events fire as it plays.</summary>
+        public AnimationClip motion;
+        public float length => motion != null ? motion.length : 1f;
+        public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
+        public readonly List<AnimatorStateTransition> transitions = new List<AnimatorStateTransition>();
+    }
+
+    public class AnimatorStateTransition
+    {
+        public string destinationState;
+        /// <summary>The bool or trigger that must be set; none for a transition on exit time alone.</summary>
+        public string parameter;
+        public bool hasExitTime;
+    }
+
+    /// <summary>A call a clip makes to its object when its time passes: the method by name, given the parameter its
+    /// type asks for (int or enum, float, string, object, or the event itself).</summary>
+    public partial class AnimationEvent
+    {
+        public float time { get; set; }
+        public string functionName { get; set; }
+        public int intParameter { get; set; }
+        public float floatParameter { get; set; }
+        public string stringParameter { get; set; }
+        public Object objectReferenceParameter { get; set; }
+
+        internal void Fire(GameObject target)
+        {
+            foreach (var b in target.GetComponents<MonoBehaviour>())
+            {
+                var m = Engine.FindMethod(b.GetType(), functionName);
+                if (m == null) continue;
+                var ps = m.GetParameters();
+                var t = ps.Length == 0 ? null : ps[0].ParameterType;
+                object arg = t == null ? null : t == typeof(int) ? intParameter : t.IsEnum ? Enum.ToObject(t, intParameter) : t == typeof(float) ? floatParameter
+                    : t == typeof(string) ? stringParameter : t == typeof(AnimationEvent) ? this : (object)objectReferenceParameter;
+                try { m.Invoke(b, t == null ? null : new[] { arg }); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            }
+        }
+    }
 
     public partial class AnimationClip : Object
     {
+        readonly List<AnimationEvent> eventList = new List<AnimationEvent>();
         public float length { get; set; }
+        public AnimationEvent[] events => eventList.ToArray();
+        public void AddEvent(AnimationEvent evt) => eventList.Add(evt);
+
+        /// <summary>Fires the events whose time lies in (from, to]; from is below 0 when the clip has just started.</summary>
+        internal void FireEvents(GameObject target, float from, float to)
+        {
+            foreach (var e in eventList.ToArray())
+                if (e.time > from && e.time <= to) e.Fire(target);
+        }
     }
 
-    /// <summary>The legacy Animation component: plays its clip for the clip's length.</summary>
+    /// <summary>The legacy Animation component: plays its clip for the clip's length, firing the clip's events.</summary>
     public partial class Animation : Behaviour
     {
-        float startedAt = float.NegativeInfinity;
+        static Animation() { Engine.FixedStep += () => { foreach (var a in FindObjectsOfType<Animation>()) a.Step(); }; }
+
+        float startedAt = float.NegativeInfinity, played = -1f;
         public AnimationClip clip { get; set; }
         public bool isPlaying => clip != null && Time.time - startedAt < clip.length;
-        public bool Play() { if (clip == null) return false; startedAt = Time.time; return true; }
-        public void Rewind() { if (isPlaying) startedAt = Time.time; }
+        public bool Play() { if (clip == null) return false; startedAt = Time.time; played = -1f; return true; }
+        public void Rewind() { if (isPlaying) { startedAt = Time.time; played = -1f; } }
+
+        void Step()
+        {
+            if (clip == null || played >= clip.length) return;
+            float now = Mathf.Min(Time.time - startedAt, clip.length);
+            if (now < 0f) return;
+            clip.FireEvents(gameObject, played, now);
+            played = now;
+        }
     }
 
     /// <summary>A key of a curve; its fields carry the names Unity serializes them under, so curves load from data.</summary>

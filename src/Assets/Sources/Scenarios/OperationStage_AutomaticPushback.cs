@@ -80,7 +80,11 @@ namespace JalroRen.Scenarios
                 return;
             }
             editPath.Edit(path);
+<<<<<<< HEAD
             Operation.Plane.SetNewDestination(path, true, CompleteSynced);
+=======
+            Operation.Plane.SetNewDestination(path, false, CompleteSynced);
+>>>>>>> main
 
             if (FlightTask != null)
             {

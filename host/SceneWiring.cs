@@ -1,0 +1,101 @@
+// Does the Unity editor's part for the start: a scene saved in the editor holds objects with their
+// serialized fields set. The start builds those objects from the game's own classes and sets the fields here.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class SceneWiring
+{
+    const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+    /// <summary>A new inactive object (so that Awake waits until the scene is complete), under the parent if given.</summary>
+    public static GameObject Make(string name, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    /// <summary>Adds a component of the type to a new inactive object of that name.</summary>
+    public static T Make<T>(string name, Transform parent = null) where T : Component => Make(name, parent).AddComponent<T>();
+
+    /// <summary>Adds the game's component of that class name; a class still out of the build is named in the log and skipped.</summary>
+    public static Component Add(this GameObject go, string type)
+    {
+        var t = Assembly.Load("Game").GetType(type);
+        if (t != null) return go.AddComponent(t);
+        Debug.LogWarning("Not in the build: " + type);
+        return null;
+    }
+
+    static FieldInfo Find(Type type, string name)
+    {
+        for (var t = type; t != null; t = t.BaseType)
+        {
+            var f = t.GetField(name, Fields) ?? t.GetField("<" + name + ">k__BackingField", Fields);
+            if (f != null) return f;
+        }
+        throw new MissingFieldException(type.Name, name);
+    }
+
+    /// <summary>Sets a serialized field (or a [field: SerializeField] property) as the scene would.</summary>
+    public static T Set<T>(T target, string field, object value)
+    {
+        if (target == null) return target;
+        var f = Find(target.GetType(), field);
+        if (value != null && !f.FieldType.IsInstanceOfType(value) && f.FieldType.IsArray && value is IList list)
+        {
+            var arr = Array.CreateInstance(f.FieldType.GetElementType(), list.Count);
+            for (int i = 0; i < list.Count; i++) arr.SetValue(list[i], i);
+            value = arr;
+        }
+        f.SetValue(target, value);
+        return target;
+    }
+
+    public static object Get(object target, string field) => Find(target.GetType(), field).GetValue(target);
+
+    /// <summary>
+    /// Gives every serialized reference of a component or asset that the scene left empty what a scene would hold:
+    /// lists empty, never null; an asset a blank one of its class; a component the object's own of that type, else the
+    /// owner above it holding one (game classes only), else a blank child of its own (a label, a button, a widget ...),
+    /// filled in turn.
+    /// </summary>
+    public static T Fill<T>(T target, int depth = 3) where T : UnityEngine.Object
+    {
+        if (target == null || depth == 0) return target;
+        var stubs = typeof(GameObject).Assembly;
+        var at = (target as Component)?.transform;
+        for (var t = target.GetType(); t != null && t.Assembly != stubs; t = t.BaseType)
+            foreach (var f in t.GetFields(Fields))
+            {
+                if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)) continue;
+                var type = f.FieldType;
+                var value = f.GetValue(target);
+                if (value is UnityEngine.Object o && o) continue;
+                if (value == null && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+                    f.SetValue(target, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+                else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+                    f.SetValue(target, Fill(ScriptableObject.CreateInstance(type), depth - 1));
+                else if (at == null) continue;
+                else if (type == typeof(GameObject))
+                    f.SetValue(target, Make(f.Name, at).ChildActive());
+                else if (type == typeof(Transform))
+                    f.SetValue(target, Make(f.Name, at).ChildActive().transform);
+                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                {
+                    var found = (typeof(Transform).IsAssignableFrom(type) ? null : at.GetComponent(type)) ?? (type.Assembly == stubs ? null : Owner(at, type));
+                    f.SetValue(target, found ?? Fill(Make(f.Name, at).ChildActive().AddComponent(type), depth - 1));
+                }
+            }
+        return target;
+    }
+
+    static Component Owner(Transform t, Type type) => t == null ? null : t.GetComponent(type) ?? Owner(t.parent, type);
+
+    public static GameObject ChildActive(this GameObject go) { go.SetActive(true); return go; }
+}

@@ -1,0 +1,183 @@
+// The scenes the game loads, as the start builds them from the game's own classes (the editor's part: the objects
+// a scene holds and the fields it sets). Classes still out of the build are named in the log and left out.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using static SceneWiring;
+
+public static class Scenes
+{
+    static AirportSceneReferences airport;
+    static AirportSO airportSO;
+
+    public static void Register()
+    {
+        airport = Resources.Load<AirportSceneReferences>("Airports/Keflavik");
+        airportSO = ScriptableObject.CreateInstance<AirportSO>();
+        Set(airportSO, "AirportName", "Keflavik");
+        Set(airportSO, "AirportType", airport.GetAirportType());
+        Set(airportSO, "descriptionTag", "KEFLAVIK_DESCRIPTION");
+        Set(airportSO, "airportSceneReferences", airport);
+
+        SceneManager.RegisterBuilder("MainMenu", MainMenu);
+        SceneManager.RegisterBuilder("NewMainMenu", MainMenu);
+        SceneManager.RegisterBuilder("MapLoader", MapLoader);
+        SceneManager.RegisterBuilder("GlobalLogic", GlobalLogic);
+        SceneManager.RegisterBuilder(airport.AirportEnviroScene, AirportEnviro);
+        SceneManager.RegisterBuilder(airport.AirportLogicScene, AirportLogic);
+    }
+
+    /// <summary>The player's clicks: Play, scenario mode, the airport, the scenario, Play.</summary>
+    public static void Play(string scenario)
+    {
+        Click(GameObject.Find("PlayButton"));
+        Click(Get(Find("GameModePanel"), "scenarioModeButton"));
+        Click(Find("AirportButton"));
+        dynamic panel = Find("ScenerioPanel");
+        foreach (dynamic toggle in panel.GetComponentsInChildren(Game("ScenarioToggle")))
+            if (toggle.Data.ScenarioName == scenario && toggle != panel.SelectedScenerio) Click(toggle.BasicToggle.GetToggle());
+        Click(Get(panel, "playButton"));
+        Engine.RunUntil(() => Find("MapLoader") is Component loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600);
+        Click(Get(Find("MapLoader"), "playButton"));
+    }
+
+    static System.Type Game(string type) => System.Reflection.Assembly.Load("Game").GetType(type);
+
+    static Component Find(string type) => Object.FindObjectsOfType(Game(type)).Cast<Component>().FirstOrDefault();
+
+    static void Click(object ui)
+    {
+        ((UnityEngine.EventSystems.ISubmitHandler)((Component)ui).GetComponent<Selectable>()).OnSubmit(null);
+        Engine.RunFrames(2);
+    }
+
+    // ---- MainMenu: the managers kept for the whole game, and the menu with its panels ----
+    static void MainMenu()
+    {
+        var managers = Make("Managers");
+        Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
+        Make<SteamManager>("SteamManager", managers.transform).gameObject.ChildActive();
+        Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
+        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
+            Fill(Make(type, managers.transform).ChildActive().Add(type));
+        managers.SetActive(true);
+
+        var canvas = Make("Canvas");
+        Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
+        Fill(Make("Hangar", canvas.transform).ChildActive().Add("JalroRen.UI.HangarManager"));
+        Fill(Make("MenuPanels", canvas.transform).ChildActive().Add("MenuPanelManager"));
+        var menu = Make("MainMenu", canvas.transform).ChildActive().Add("MainMenu");
+        if (menu != null)
+        {
+            var topBar = Make("TopBar", menu.transform).Add("MainMenuTopBar");
+            var crumbs = Make("Crumbs", topBar.transform).ChildActive();
+            for (int i = 0; i < 4; i++)
+            {
+                Make("Crumb", crumbs.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+                Make("Arrow", crumbs.transform).ChildActive().AddComponent<Image>();
+            }
+            var main = Panel(menu, "MainButtons", "MainMenuPanel");
+            var gameMode = Panel(menu, "GameMode", "GameModePanel");
+            var play = Make("PlayButton", main.transform).ChildActive().AddComponent<Button>();
+            play.onClick.AddListener(() => gameMode.SendMessage("Init"));
+            var scenario = Panel(menu, "Scenario", "ScenerioPanel");
+            var challenge = Set(Panel(menu, "Challenge", "ScenerioPanel"), "challenge", true);
+            var selection = Set(Panel(menu, "ScenarioSelection", "ScenerioSelectionPanel"), "scenerioPanel", scenario);
+            var challengeSelection = Set(Panel(menu, "ChallengeSelection", "ScenerioSelectionPanel"), "scenerioPanel", challenge);
+            foreach (var s in new[] { selection, challengeSelection }) Set(s, "airportsData", new[] { airportSO });
+            var freePlay = Set(Panel(menu, "FreePlaySelection", "FreePlayAirportSelectionPanel"), "airportsData", new[] { airportSO });
+            Set(freePlay, "airportSceneReferences", new System.Collections.Generic.List<AirportSceneReferences> { airport });
+            Set(menu, "topBar", topBar);
+            Set(menu, "firstPanel", main);
+            Set(menu, "mainButtonsPanel", main);
+            Set(menu, "tutorialsPanel", Panel(menu, "Tutorials", "MainMenuPanel"));
+            Set(menu, "devicePanel", Panel(menu, "Devices", "MainMenuPanel"));
+            Set(menu, "gameModePanel", gameMode);
+            Set(menu, "scenarioSelectionPanel", selection);
+            Set(menu, "challengeScenarioSelectionPanel", challengeSelection);
+            Set(menu, "freePlayScenarioSelectionPanel", freePlay);
+            Set(menu, "scenarioPanel", scenario);
+            Set(menu, "challengeScenarioPanel", challenge);
+            Set(menu, "airportsSO", new System.Collections.Generic.List<AirportSO> { airportSO });
+            JsonUtility.FromJsonOverwrite("{\"airportsCode\":[{\"Type\":\"" + airport.GetAirportType() + "\",\"Code\":\"" + airport.AirportICAO + "\"}]}", menu);
+            Fill(menu);
+        }
+        canvas.SetActive(true);
+    }
+
+    /// <summary>A menu panel: inactive until the menu opens it, with its widgets; the airport lists get one button.</summary>
+    static Component Panel(Component menu, string name, string type)
+    {
+        var panel = Make(name, menu.transform).Add(type);
+        if (panel != null && type.EndsWith("SelectionPanel"))
+        {
+            var button = Make("AirportButton", panel.transform);
+            button.AddComponent<Button>();
+            Fill(button.Add("AirportButton"));
+        }
+        if (panel != null && type == "ScenerioPanel")
+        {
+            var scroll = Make("Scroll", panel.transform).ChildActive();
+            var content = Make("Content", scroll.transform).ChildActive().AddComponent<RectTransform>();
+            Set(scroll.Add("ScrollRectExtension"), "m_Content", content);
+            Set(panel, "scenarioSelectButtonsParent", content.gameObject);
+            Set(panel, "scenarioSelectButtonPrefab", Fill(Make("ScenarioToggle").Add("ScenarioToggle")));
+            ((Toggle)Get(Fill(panel), "standarToggle")).SetIsOnWithoutNotify(true);
+        }
+        return Fill(panel);
+    }
+
+    // ---- the level: the loading screen, the airport's scenes and the global logic ----
+    static void MapLoader()
+    {
+        var loader = Fill(Make("MapLoader").Add("MapLoader"));
+        if (loader != null)
+            ((Button)Get(loader, "playButton")).onClick.AddListener(() => loader.SendMessage("FinishLoading"));
+        loader?.gameObject.SetActive(true);
+    }
+
+    static void AirportEnviro()
+    {
+        Make("Environment").SetActive(true);
+    }
+
+    /// <summary>The airport's markers: the player's spawn point, stand 1, runway 01 for landing and 19 for departure.</summary>
+    static void AirportLogic()
+    {
+        var logic = Make("AirportLogic");
+        var spawn = Make("Stand1", logic.transform).ChildActive();
+        Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
+        var stand = Make("Stand1", logic.transform).ChildActive();
+        stand.Add("PathsTool.Point");
+        stand.Add("JalroRen.Airport.PlaneSpawnPoint");
+        Fill(stand.Add("JalroRen.Airport.ParkingSpot"));
+        Fill(Set(Make("Runway01", logic.transform).ChildActive().Add("JalroRen.Airport.LandingRunway"), "runwayName", "01"));
+        Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
+        logic.SetActive(true);
+    }
+
+    /// <summary>The systems every airport shares: scenario, time, weather, location, score, UI, planes, vehicles, the player.</summary>
+    static void GlobalLogic()
+    {
+        var global = Make("GlobalLogic");
+        foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
+            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager" })
+            Fill(Make(type, global.transform).ChildActive().Add(type));
+        var tablet = Make("Tablet", global.transform).ChildActive();
+        tablet.AddComponent<RectTransform>();
+        Fill(tablet.Add("JalroRen.UI.Tablet"));
+        var camera = Make("MainCamera", global.transform).ChildActive();
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<Cinemachine.CinemachineBrain>();
+        var player = Make("Player", global.transform).ChildActive();
+        Make("PlayerCameraRoot", player.transform).ChildActive();
+        player.AddComponent<CharacterController>();
+        foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
+            Fill(player.Add(type));
+        var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
+        Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
+        global.SetActive(true);
+    }
+}
