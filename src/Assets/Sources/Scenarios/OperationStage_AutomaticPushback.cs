@@ -80,11 +80,7 @@ namespace JalroRen.Scenarios
                 return;
             }
             editPath.Edit(path);
-<<<<<<< HEAD
-            Operation.Plane.SetNewDestination(path, true, CompleteSynced);
-=======
             Operation.Plane.SetNewDestination(path, false, CompleteSynced);
->>>>>>> main
 
             if (FlightTask != null)
             {
