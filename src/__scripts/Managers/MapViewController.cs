@@ -478,7 +478,7 @@ public class MapViewController : MonoBehaviour, IPointerClickHandler
         var spawnedPoints = new List<TeleportPoint>();
         foreach (var point in teleports)
         {
-            if (point.GetState() != Enums.VehicleTeleportState.Disable)
+            if (point.GetState() != Enums.VehicleTeleportState.Despawned)
             {
                 spawnedPoints.Add(point);
             }
