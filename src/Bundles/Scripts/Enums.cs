@@ -162,7 +162,7 @@ public class Enums : MonoBehaviour
     public enum CursorImage
     {
         Default,
-        Drag
+        Drag, None
     }
     public enum Difficulty
     {

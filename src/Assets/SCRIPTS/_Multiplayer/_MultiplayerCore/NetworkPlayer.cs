@@ -110,13 +110,13 @@ public class NetworkPlayer : NetworkBehaviour
         switch (characterRace)
         {
             case Enums.CharacterRace.Afro:
-                prefab = gender == 0 ? Enums.Prefab.MP_Pax_Black_M : Enums.Prefab.MP_Pax_Black_F;
+                prefab = gender == 0 ? Enums.Prefab.PlayerNetworkAvatarAfroMale : Enums.Prefab.PlayerNetworkAvatarAfroFemale;
                 break;
             case Enums.CharacterRace.Asian:
-                prefab = gender == 0 ? Enums.Prefab.MP_Pax_Asian_M : Enums.Prefab.MP_Pax_Asian_F;
+                prefab = gender == 0 ? Enums.Prefab.PlayerNetworkAvatarAsianMale : Enums.Prefab.PlayerNetworkAvatarAsianFemale;
                 break;
             default:
-                prefab = gender == 0 ? Enums.Prefab.MP_Pax_1 : Enums.Prefab.MP_Pax_White_F;
+                prefab = gender == 0 ? Enums.Prefab.PlayerNetworkAvatarCaucasianMale : Enums.Prefab.PlayerNetworkAvatarCaucasianFemale;
                 break;
         }
         

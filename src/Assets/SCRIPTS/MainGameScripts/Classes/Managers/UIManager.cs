@@ -442,7 +442,7 @@ namespace JalroRen.UI
 
         internal void Replay()
         {
-            if (ScenarioSystem.GetInstance().GetTutorialType() == Enums.TutorialType.None)
+            if (ScenarioSystem.GetInstance().GetTutorialType() == Enums.Tutorial.None)
             {
                 return;
             }
