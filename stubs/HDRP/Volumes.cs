@@ -102,7 +102,7 @@ namespace UnityEngine.Rendering
         public VolumeProfile profile { get => sharedProfile; set => sharedProfile = value; }
     }
 
-    public static class CoreUtils
+    public static partial class CoreUtils
     {
         public static void Destroy(Object obj) { if (obj != null) Object.Destroy(obj); }
     }

@@ -162,7 +162,8 @@ public class Enums : MonoBehaviour
     public enum CursorImage
     {
         Default,
-        Drag, None
+        Drag,
+        None
     }
     public enum Difficulty
     {

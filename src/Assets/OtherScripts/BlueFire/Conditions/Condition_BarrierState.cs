@@ -13,7 +13,7 @@ namespace JalroRen.Conditions
 
         public override bool Check()
         {
-            return stairsCar.GetBarriers().TrueForAll(barrier => barrier.barrierPositionState == positionState);            
+            return System.Array.TrueForAll(stairsCar.GetBarriers(), barrier => barrier.barrierPositionState == positionState);            
         }
     }
 }

@@ -135,7 +135,7 @@ namespace JalroRen.Graphics
                 cameraData.allowDynamicResolution = PlayerPrefs.GetInt("SETTINGS_DYNAMICRESOLUTION") == 1;
 
                 // Create and attach a dynamic resolution solver to the camera.
-                dynRes = new DynamicResolutionSolver(time: 0.1f, targetFPS: TargetFPS.FPS_60);
+                dynRes = new DynamicResolutionSolver(0.1f, 60);
                 DynamicResolutionHandler.SetDynamicResScaler(new PerformDynamicRes(dynRes.SetDynamicResolutionScale), DynamicResScalePolicyType.ReturnsMinMaxLerpFactor);
             }
 
