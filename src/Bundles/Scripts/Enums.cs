@@ -1055,7 +1055,7 @@ public class Enums : MonoBehaviour
     {
         Disable,
         Enable,
-        Selected
+        Selected, Despawned
     }
     public enum VerticalDirection
     {

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// A button whose state colours go to every image of its MultiImageTargetGraphics.
+/// A button whose state colours go to every graphic of its MultiImageTargetGraphics instead of one.
 /// </summary>
 [RequireComponent(typeof(MultiImageTargetGraphics))]
 public class MultiImageButton : Button
