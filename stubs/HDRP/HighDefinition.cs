@@ -60,6 +60,7 @@ namespace UnityEngine.Rendering.HighDefinition
         public BoolParameter enable = new BoolParameter(false);
         public ScalableSettingLevelParameter quality = new ScalableSettingLevelParameter(1);
         public BoolParameter fullResolutionSS = new BoolParameter(true);
+        public bool fullResolution;
         public RayCastingModeParameter tracing = new RayCastingModeParameter(RayCastingMode.RayMarching);
     }
 

@@ -82,6 +82,9 @@ namespace UnityEngine.Rendering
 
         public bool Has<T>() where T : VolumeComponent => TryGet<T>(out _);
 
+        /// <summary>Marks the profile changed (the stand-in keeps nothing to refresh).</summary>
+        public void SetDirty() { }
+
         public T Add<T>(bool overrides = false) where T : VolumeComponent
         {
             var c = ScriptableObject.CreateInstance<T>();
@@ -105,5 +108,8 @@ namespace UnityEngine.Rendering
     public static class CoreUtils
     {
         public static void Destroy(Object obj) { if (obj != null) Object.Destroy(obj); }
+
+        public static string GetRenderTargetAutoName(int width, int height, int depth, Experimental.Rendering.GraphicsFormat format, string name)
+            => $"{name}_{format}_{width}x{height}" + (depth > 1 ? $"x{depth}" : "");
     }
 }

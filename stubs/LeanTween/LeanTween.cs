@@ -22,12 +22,15 @@ public class LTDescr
     internal float valueFrom, valueTo;
     Action<float> onUpdate;
     Action onComplete;
+    bool destroyOnComplete;
 
     public LTDescr setOnUpdate(Action<float> onUpdate) { this.onUpdate = onUpdate; return this; }
     public LTDescr setOnComplete(Action onComplete) { this.onComplete = onComplete; return this; }
     public LTDescr setDelay(float delay) { this.delay = delay; return this; }
     public LTDescr setEase(LeanTweenType ease) { this.ease = ease; return this; }
     public LTDescr setEaseOutExpo() => setEase(LeanTweenType.easeOutExpo);
+    /// <summary>When finished, the tween's object is destroyed too.</summary>
+    public LTDescr setDestroyOnComplete(bool doesDestroy) { destroyOnComplete = doesDestroy; return this; }
 
     /// <summary>Stops the tween where it is, without calling onComplete.</summary>
     public void reset() => LeanTween.tweens.Remove(this);
@@ -45,6 +48,7 @@ public class LTDescr
         onUpdate?.Invoke(isValue ? Mathf.LerpUnclamped(valueFrom, valueTo, eased) : eased);
         if (ratio < 1f) return false;
         onComplete?.Invoke();
+        if (destroyOnComplete && target != null) UnityEngine.Object.Destroy(target);
         return true;
     }
 }

@@ -150,6 +150,8 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
 
         public bool IsLocked { get => module.IsLocked; set => module.IsLocked = value; }
         public bool IsTrailerInRange => module.TrailerInRange() != null;
+        /// <summary>The nearest trailer in reach (its vehicle), or null.</summary>
+        public VehicleController NearestTrailer => module.TrailerInRange()?.VehicleController;
 
         public void AttachTrailer() => module.AttachTrailer();
         public void DetachTrailer() => module.DetachTrailer();
