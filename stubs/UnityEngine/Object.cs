@@ -124,6 +124,7 @@ namespace UnityEngine
                     if (rt != null && !rt.IsAbstract && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(componentType, true);
             if (c is Transform t) return UseTransform(t);
+            Engine.FillSerializedFields(c);
             c.gameObjectValue = this;
             components.Add(c);
             Engine.ComponentAdded(c);
@@ -283,6 +284,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Engine.FillSerializedFields(so);
             so.name = "";
             Engine.SendMessage(so, "Awake", null);
             Engine.SendMessage(so, "OnEnable", null);

@@ -36,7 +36,7 @@ namespace JalroRen.Ropes
             isConnected = connected;
         }
 
-        public bool GetPickAble() => !isCarried && !isConnected;
+        public bool GetPickAble() => !isCarried;
 
         public bool IsAtRest() => !isCarried && !isConnected && transform.parent == headStartPoint.parent &&
                                   Vector3.Distance(transform.position, headStartPoint.position) < 0.01f;
