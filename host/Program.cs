@@ -25,6 +25,9 @@ public static class Program
         var game = Assembly.Load("Game");
         Application.RunInitializeOnLoadMethods(game);
         Steamworks.SteamAPI.Init();
+        // the folders a player build ships: custom scenarios, and the community's plane skins two folders up (as the game puts it)
+        Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "Scenarios"));
+        Directory.CreateDirectory(Path.Combine(Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, @"..\..\")), "Community", "PlaneSkins"));
         Scenes.Register();
         SceneManager.LoadScene("MainMenu");
         Engine.RunFrames(FramesToRun);

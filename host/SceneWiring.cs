@@ -75,6 +75,7 @@ public static class SceneWiring
             {
                 if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)) continue;
                 var type = f.FieldType;
+                var name = f.Name.Trim('<').Split('>')[0];
                 var value = f.GetValue(target);
                 if (value is UnityEngine.Object o && o) continue;
                 if (value == null && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
@@ -83,16 +84,23 @@ public static class SceneWiring
                     f.SetValue(target, Fill(ScriptableObject.CreateInstance(type), depth - 1));
                 else if (at == null) continue;
                 else if (type == typeof(GameObject))
-                    f.SetValue(target, Make(f.Name, at).ChildActive());
+                    f.SetValue(target, Make(name, at).ChildActive());
                 else if (type == typeof(Transform))
-                    f.SetValue(target, Make(f.Name, at).ChildActive().transform);
+                    f.SetValue(target, Make(name, at).ChildActive().transform);
                 else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
                 {
                     var found = (typeof(Transform).IsAssignableFrom(type) ? null : at.GetComponent(type)) ?? (type.Assembly == stubs ? null : Owner(at, type));
-                    f.SetValue(target, found ?? Fill(Make(f.Name, at).ChildActive().AddComponent(type), depth - 1));
+                    f.SetValue(target, found ?? Fill(Make(name, at).ChildActive().AddComponent(type), depth - 1));
                 }
             }
         return target;
+    }
+
+    /// <summary>Gives every scroll view under the root that has no content a content child, as a scene's scroll views have.</summary>
+    public static void ScrollViews(GameObject root)
+    {
+        foreach (var view in root.GetComponentsInChildren<UnityEngine.UI.ScrollRect>(true))
+            if (view.content == null) Set(view, "m_Content", Make("Content", view.transform).ChildActive().AddComponent<RectTransform>());
     }
 
     static Component Owner(Transform t, Type type) => t == null ? null : t.GetComponent(type) ?? Owner(t.parent, type);

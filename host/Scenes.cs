@@ -28,9 +28,11 @@ public static class Scenes
         SceneManager.RegisterBuilder(airport.AirportLogicScene, AirportLogic);
     }
 
-    /// <summary>The player's clicks: Play, scenario mode, the airport, the scenario, Play.</summary>
+    /// <summary>The player's clicks: back from the devices panel of the first launch, Play, scenario mode, the airport,
+    /// the scenario, Play, and Play again when the level has loaded.</summary>
     public static void Play(string scenario)
     {
+        if (Find("DevicePanel") is Component devices) Click(Get(devices, "backButton"));
         Click(GameObject.Find("PlayButton"));
         Click(Get(Find("GameModePanel"), "scenarioModeButton"));
         Click(Find("AirportButton"));
@@ -48,7 +50,8 @@ public static class Scenes
 
     static void Click(object ui)
     {
-        ((UnityEngine.EventSystems.ISubmitHandler)((Component)ui).GetComponent<Selectable>()).OnSubmit(null);
+        var go = ui as GameObject ?? ((Component)ui).gameObject;
+        go.GetComponents<Component>().OfType<UnityEngine.EventSystems.ISubmitHandler>().First().OnSubmit(null);
         Engine.RunFrames(2);
     }
 
@@ -65,7 +68,11 @@ public static class Scenes
 
         var canvas = Make("Canvas");
         Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
-        Fill(Make("Hangar", canvas.transform).ChildActive().Add("JalroRen.UI.HangarManager"));
+        if (Game("DropdownListScroll") is System.Type listScroll)
+            foreach (var list in canvas.GetComponentsInChildren(listScroll, true)) list.gameObject.AddComponent<ScrollRect>();
+        var hangar = Make("Hangar", canvas.transform).ChildActive();
+        Set(hangar.Add("JalroRen.UI.Fade"), "initializeOnAwake", true);
+        Fill(hangar.Add("JalroRen.UI.HangarManager"));
         Fill(Make("MenuPanels", canvas.transform).ChildActive().Add("MenuPanelManager"));
         var menu = Make("MainMenu", canvas.transform).ChildActive().Add("MainMenu");
         if (menu != null)
@@ -80,7 +87,7 @@ public static class Scenes
             var main = Panel(menu, "MainButtons", "MainMenuPanel");
             var gameMode = Panel(menu, "GameMode", "GameModePanel");
             var play = Make("PlayButton", main.transform).ChildActive().AddComponent<Button>();
-            play.onClick.AddListener(() => gameMode.SendMessage("Init"));
+            play.onClick.AddListener(() => ((dynamic)gameMode).Init());
             var scenario = Panel(menu, "Scenario", "ScenerioPanel");
             var challenge = Set(Panel(menu, "Challenge", "ScenerioPanel"), "challenge", true);
             var selection = Set(Panel(menu, "ScenarioSelection", "ScenerioSelectionPanel"), "scenerioPanel", scenario);
@@ -92,7 +99,7 @@ public static class Scenes
             Set(menu, "firstPanel", main);
             Set(menu, "mainButtonsPanel", main);
             Set(menu, "tutorialsPanel", Panel(menu, "Tutorials", "MainMenuPanel"));
-            Set(menu, "devicePanel", Panel(menu, "Devices", "MainMenuPanel"));
+            Set(menu, "devicePanel", Panel(menu, "Devices", "DevicePanel"));
             Set(menu, "gameModePanel", gameMode);
             Set(menu, "scenarioSelectionPanel", selection);
             Set(menu, "challengeScenarioSelectionPanel", challengeSelection);
@@ -102,11 +109,14 @@ public static class Scenes
             Set(menu, "airportsSO", new System.Collections.Generic.List<AirportSO> { airportSO });
             JsonUtility.FromJsonOverwrite("{\"airportsCode\":[{\"Type\":\"" + airport.GetAirportType() + "\",\"Code\":\"" + airport.AirportICAO + "\"}]}", menu);
             Fill(menu);
+            foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel);
+            foreach (var panel in new[] { scenario, challenge }) ((Toggle)Get(panel, "standarToggle")).SetIsOnWithoutNotify(true);
         }
+        ScrollViews(canvas);
         canvas.SetActive(true);
     }
 
-    /// <summary>A menu panel: inactive until the menu opens it, with its widgets; the airport lists get one button.</summary>
+    /// <summary>A menu panel, inactive until the menu opens it; the airport lists get one button, the scenario list a scroll view.</summary>
     static Component Panel(Component menu, string name, string type)
     {
         var panel = Make(name, menu.transform).Add(type);
@@ -114,7 +124,7 @@ public static class Scenes
         {
             var button = Make("AirportButton", panel.transform);
             button.AddComponent<Button>();
-            Fill(button.Add("AirportButton"));
+            Set(panel, "airportButtonPrefab", Fill(button.Add("AirportButton")));
         }
         if (panel != null && type == "ScenerioPanel")
         {
@@ -123,9 +133,8 @@ public static class Scenes
             Set(scroll.Add("ScrollRectExtension"), "m_Content", content);
             Set(panel, "scenarioSelectButtonsParent", content.gameObject);
             Set(panel, "scenarioSelectButtonPrefab", Fill(Make("ScenarioToggle").Add("ScenarioToggle")));
-            ((Toggle)Get(Fill(panel), "standarToggle")).SetIsOnWithoutNotify(true);
         }
-        return Fill(panel);
+        return panel;
     }
 
     // ---- the level: the loading screen, the airport's scenes and the global logic ----
@@ -133,7 +142,7 @@ public static class Scenes
     {
         var loader = Fill(Make("MapLoader").Add("MapLoader"));
         if (loader != null)
-            ((Button)Get(loader, "playButton")).onClick.AddListener(() => loader.SendMessage("FinishLoading"));
+            ((Button)Get(loader, "playButton")).onClick.AddListener(() => ((dynamic)loader).FinishLoading());
         loader?.gameObject.SetActive(true);
     }
 
