@@ -740,13 +740,7 @@ public class Enums : MonoBehaviour
         PlayerNetworkAvatarAfroFemale,
         OperationOverview,
         ExpandableTask,
-        InputPanel,
-        MP_Pax_1,
-        MP_Pax_White_F,
-        MP_Pax_Black_M,
-        MP_Pax_Black_F,
-        MP_Pax_Asian_M,
-        MP_Pax_Asian_F
+        InputPanel
     }
     public enum PushbackState
     {
