@@ -61,6 +61,9 @@ namespace Game.Tests
             check.gameObject.AddComponent<BoxCollider>();
             check.SetAreaObject(Enums.AreaObject.Luggage);
             Set(bag, "checkObject", check);
+            Set(bag, "luggageType", Enums.LuggageType.Suitcase);
+            Set(bag, "mainCollider", bag.gameObject.AddComponent<BoxCollider>());
+            Set(bag, "stackCollider", Make("Stack", bag.transform).AddComponent<BoxCollider>()); // shown only while bags are stacked
             Fill(bag);
             check.gameObject.SetActive(true);
             bag.gameObject.SetActive(true);
@@ -75,20 +78,29 @@ namespace Game.Tests
             return spawner;
         }
 
+        /// <summary>A plane with its front and back holds, each with two luggage slots; the front hold is returned.</summary>
         static (Plane plane, CargoBoeing cargo) PlaneWithCargo(string code)
         {
             var plane = Make<Plane>("Plane");
-            var cargo = Make<CargoBoeing>("FrontCargo", plane.transform);
-            cargo.gameObject.AddComponent<MeshCollider>();
-            Set(cargo, "luggageDropArea", Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
-            Fill(cargo);
-            Set(plane, "cargos", new Cargo[] { cargo });
+            var holds = new List<Cargo>();
+            foreach (var place in new[] { Enums.CargoPlace.Front, Enums.CargoPlace.Back })
+            {
+                var cargo = Make<CargoBoeing>(place + "Cargo", plane.transform);
+                cargo.transform.localPosition = new Vector3(0, 0, place == Enums.CargoPlace.Front ? 0 : -20);
+                cargo.gameObject.AddComponent<MeshCollider>();
+                Set(cargo, "cargoPlace", place);
+                Set(cargo, "luggageDropArea", Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
+                Set(cargo, "luggageSpawnSlots", new List<LuggagePreview> { new LuggagePreview(Make("Slot1", cargo.transform).transform), new LuggagePreview(Make("Slot2", cargo.transform).transform) });
+                Fill(cargo).gameObject.SetActive(true);
+                holds.Add(cargo);
+            }
+            Set(plane, "cargos", holds.ToArray());
             Fill(plane);
             plane.SetPlaneCode(code);
-            cargo.gameObject.SetActive(true);
+            plane.SetArrivalTime("12:30");
             plane.gameObject.SetActive(true);
             Engine.RunFrames(1);
-            return (plane, cargo);
+            return (plane, (CargoBoeing)holds[0]);
         }
 
         [Fact]
@@ -115,6 +127,32 @@ namespace Game.Tests
 
             Assert.Equal(1, cargo.GetCurrentLuggageCount());
             Assert.Equal(1, toLoad);
+        }
+    
+        [Fact]
+        public void BagsUnloadedFromTheHoldLeaveAtTheTerminalDropZone()
+        {
+            Engine.Clear(true);
+            Managers();
+            Spawner(BagPrefab());
+            var (plane, cargo) = PlaneWithCargo("UN456");
+            var dropZone = Make("DropZone");
+            dropZone.tag = "LuggageDropZone";
+            dropZone.transform.position = new Vector3(50, 0, 0);
+            dropZone.AddComponent<BoxCollider>().isTrigger = true;
+            dropZone.SetActive(true);
+
+            Assert.Equal(2, plane.StartLuggageUnloading(2));
+            var bags = Object.FindObjectsOfType<LuggageBag>();
+            Assert.Equal(2, bags.Length);
+            Assert.All(bags, b => Assert.Equal("UN456", b.GetPlaneCode()));
+            Assert.Equal(0, cargo.GetLuggageToUnload() + plane.GetCargos()[1].GetLuggageToUnload());
+
+            bags[0].transform.position = dropZone.transform.position; // carried to the terminal
+            Engine.RunUntil(() => bags[0] == null, 300);
+
+            Assert.True(bags[0] == null);
+            Assert.False(bags[1] == null);
         }
     }
 }
