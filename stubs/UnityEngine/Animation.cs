@@ -66,6 +66,7 @@ namespace UnityEngine
             float was = stateTime;
             stateTime += dt * speed;
             state.motion?.FireEvents(gameObject, was, Mathf.Min(stateTime, state.length));
+            if (state == null) return; // an event disabled the animator
             foreach (var b in state.behaviours.ToArray()) b.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
             foreach (var t in state.transitions)
             {

@@ -14,8 +14,9 @@ namespace Game.Tests
         /// <summary>The managers the luggage and jetway jobs call, as the level holds them.</summary>
         static void Managers()
         {
+            Steamworks.SteamAPI.Init();
             var managers = Make("Managers");
-            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PhysicalObjectManager", "PopupsManager", "JalroRen.UI.UIManager" })
+            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PhysicalObjectManager", "PopupsManager", "JalroRen.UI.UIManager", "ScoreSystem", "PlatformManager" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
             var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", managers.transform);
             Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
@@ -153,6 +154,93 @@ namespace Game.Tests
 
             Assert.True(bags[0] == null);
             Assert.False(bags[1] == null);
+        }
+    
+        static AnimationClip Clip(float length, params string[] calledAtEnd)
+        {
+            var clip = new AnimationClip { length = length };
+            foreach (var call in calledAtEnd) clip.AddEvent(new AnimationEvent { time = length, functionName = call });
+            return clip;
+        }
+
+        /// <summary>A jetway with its hood: the hood's animator extends it (then calls back) or, with Backwards set, retracts it.</summary>
+        static JalroRen.Vehicles.JetWayController Jetway(Vector3 at)
+        {
+            var jetway = Make<JalroRen.Vehicles.JetWayController>("JetWay");
+            jetway.transform.position = at;
+            var hood = Make<JalroRen.Vehicles.JetWayHoodController>("Hood", jetway.transform);
+            var hoodAnimator = hood.gameObject.AddComponent<Animator>();
+            var graph = new RuntimeAnimatorController();
+            var entry = new AnimatorState { name = "Entry" };
+            entry.transitions.Add(new AnimatorStateTransition { destinationState = "Retract", parameter = "Backwards" });
+            entry.transitions.Add(new AnimatorStateTransition { destinationState = "Extend" });
+            graph.states.Add(entry);
+            graph.states.Add(new AnimatorState { name = "Extend", motion = Clip(1, "FinalizeAnimation", "NotifyHoodFinished") });
+            graph.states.Add(new AnimatorState { name = "Retract", motion = Clip(1, "FinalizeAnimation", "NotifyHoodFinishedBackwards") });
+            hoodAnimator.runtimeAnimatorController = graph;
+            hoodAnimator.enabled = false;
+            Set(hood, "hoodAnimator", hoodAnimator);
+            Fill(hood).gameObject.SetActive(true);
+            Set(jetway, "hoodController", hood);
+
+            var connection = Make<CheckObject>("ConnectionPoint", jetway.transform);
+            connection.gameObject.layer = CheckLayer;
+            connection.gameObject.AddComponent<BoxCollider>();
+            connection.SetAreaObject(Enums.AreaObject.JetWayPlaneConnection);
+            connection.SetOwner(jetway);
+            connection.gameObject.SetActive(true);
+            Set(jetway, "connectionPoint", connection);
+
+            var movement = (JalroRen.Vehicles.JetWayMovementModule)Get(jetway, "movementModule");
+            foreach (var part in new[] { "root", "horizontalRotator", "verticalRotator", "control", "stairs" })
+            {
+                var body = Make(part, jetway.transform).ChildActive().AddComponent<ArticulationBody>();
+                Set(body.gameObject.AddComponent<ArticulationBodyPreserve>(), "body", body);
+                Set(movement, part, body);
+            }
+            var lamps = Get(jetway, "connectionLamps");
+            Set(lamps, "redLamp", Make("RedLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+            Set(lamps, "greenLamp", Make("GreenLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+            Fill(jetway).gameObject.SetActive(true);
+            jetway.Initialize(); // as the scenario system initializes the level's elements
+            return jetway;
+        }
+
+        [Fact]
+        public void JetwayDocksToThePlanesFrontDoorAndBack()
+        {
+            Engine.Clear(true);
+            Managers();
+            var (plane, _) = PlaneWithCargo("JW789");
+            var door = Make<PlaneDoor>("LeftFrontDoor", plane.transform);
+            Set(door, "doorPlace", Enums.DoorPlace.LeftFront);
+            Fill(door).gameObject.SetActive(true);
+            Set(plane, "planeDoors", new List<PlaneDoor> { door });
+            var area = Area("JetWayConnectionArea", plane.transform, new Vector3(6, 6, 6), Enums.AreaObject.JetWayPlaneConnection);
+            Set(plane, "jetWayConnectionArea", area);
+            plane.Initialize(null, Enums.PlaneEngineState.Idle);
+            var jetway = Jetway(new Vector3(0, 0, 40));
+
+            plane.StartJetWayCheck();
+            jetway.JetWayConnect(default); // the player asks to dock while the jetway is still away
+            Engine.RunFrames(2);
+            Assert.False(jetway.ConnectedToPlane);
+
+            jetway.transform.position = area.transform.position; // driven up to the door
+            Engine.RunFrames(2);
+            Assert.True(jetway.InRangeToConnect.Value);
+            jetway.JetWayConnect(default);
+            Assert.True(jetway.ConnectedToPlane);
+            Assert.True(jetway.IsLocked);
+            Engine.RunUntil(() => jetway.FullConnectedToPlane.Value, 1000);
+            Assert.True(jetway.FullConnectedToPlane.Value);
+            Assert.False(jetway.IsLocked);
+            Assert.True(((ToggleInteraction)Get(door, "interaction")).IsActive()); // the plane's door opened
+
+            jetway.JetWayConnect(default); // undock
+            Engine.RunUntil(() => !jetway.ConnectedToPlane, 1000);
+            Assert.False(jetway.FullConnectedToPlane.Value);
+            Assert.False(((ToggleInteraction)Get(door, "interaction")).IsActive());
         }
     }
 }
