@@ -17,6 +17,7 @@ public static class SceneWiring
         var go = new GameObject(name);
         go.SetActive(false);
         if (parent != null) go.transform.SetParent(parent, false);
+        if (parent is RectTransform) go.AddComponent<RectTransform>(); // a UI object's children are UI objects
         return go;
     }
 
@@ -65,7 +66,7 @@ public static class SceneWiring
     /// owner above it holding one (game classes only), else a blank child of its own (a label, a button, a widget ...),
     /// filled in turn.
     /// </summary>
-    public static T Fill<T>(T target, int depth = 3) where T : UnityEngine.Object
+    public static T Fill<T>(T target, int depth = 3, params string[] leftEmpty) where T : UnityEngine.Object
     {
         if (target == null || depth == 0) return target;
         var stubs = typeof(GameObject).Assembly;
@@ -77,16 +78,17 @@ public static class SceneWiring
                 var type = f.FieldType;
                 var name = f.Name.Trim('<').Split('>')[0];
                 var value = f.GetValue(target);
-                if (value is UnityEngine.Object o && o) continue;
+                if (value is UnityEngine.Object o && o || leftEmpty.Contains(name)) continue;
                 if (value == null && (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
                     f.SetValue(target, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
                 else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
                     f.SetValue(target, Fill(ScriptableObject.CreateInstance(type), depth - 1));
                 else if (at == null) continue;
-                else if (type == typeof(GameObject))
-                    f.SetValue(target, Make(name, at).ChildActive());
-                else if (type == typeof(Transform))
-                    f.SetValue(target, Make(name, at).ChildActive().transform);
+                else if (type == typeof(GameObject) || type == typeof(Transform))
+                {
+                    var child = Make(name, at).ChildActive();
+                    f.SetValue(target, type == typeof(GameObject) ? child : child.transform);
+                }
                 else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
                 {
                     var found = (typeof(Transform).IsAssignableFrom(type) ? null : at.GetComponent(type)) ?? (type.Assembly == stubs ? null : Owner(at, type));
@@ -96,11 +98,13 @@ public static class SceneWiring
         return target;
     }
 
-    /// <summary>Gives every scroll view under the root that has no content a content child, as a scene's scroll views have.</summary>
-    public static void ScrollViews(GameObject root)
+    /// <summary>What a scene's engine objects hold under the root: scroll views a content, renderers a (blank) material.</summary>
+    public static void Complete(GameObject root)
     {
         foreach (var view in root.GetComponentsInChildren<UnityEngine.UI.ScrollRect>(true))
             if (view.content == null) Set(view, "m_Content", Make("Content", view.transform).ChildActive().AddComponent<RectTransform>());
+        foreach (var renderer in root.GetComponentsInChildren<Renderer>(true))
+            if (renderer.sharedMaterial == null) renderer.sharedMaterial = new Material((Shader)null) { name = renderer.name };
     }
 
     static Component Owner(Transform t, Type type) => t == null ? null : t.GetComponent(type) ?? Owner(t.parent, type);

@@ -112,7 +112,7 @@ public static class Scenes
             foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel);
             foreach (var panel in new[] { scenario, challenge }) ((Toggle)Get(panel, "standarToggle")).SetIsOnWithoutNotify(true);
         }
-        ScrollViews(canvas);
+        Complete(canvas);
         canvas.SetActive(true);
     }
 
@@ -146,9 +146,20 @@ public static class Scenes
         loader?.gameObject.SetActive(true);
     }
 
+    /// <summary>The airport's environment: its sun and moon lights, its graphics.</summary>
     static void AirportEnviro()
     {
-        Make("Environment").SetActive(true);
+        var enviro = Make("Environment");
+        foreach (var type in new[] { "JalroRen.EvleZa.SunController", "JalroRen.EvleZa.MoonController" })
+        {
+            var light = Make(type, enviro.transform).ChildActive();
+            light.AddComponent<Light>();
+            light.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+            Fill(light.Add(type));
+        }
+        Fill(Make("SceneGraphics", enviro.transform).ChildActive().Add("JalroRen.Graphics.SceneGraphicsManager"));
+        Complete(enviro);
+        enviro.SetActive(true);
     }
 
     /// <summary>The airport's markers: the player's spawn point, stand 1, runway 01 for landing and 19 for departure.</summary>
@@ -158,11 +169,12 @@ public static class Scenes
         var spawn = Make("Stand1", logic.transform).ChildActive();
         Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
         var stand = Make("Stand1", logic.transform).ChildActive();
-        stand.Add("PathsTool.Point");
+        stand.Add("JalroRen.PathsTool.Point");
         stand.Add("JalroRen.Airport.PlaneSpawnPoint");
-        Fill(stand.Add("JalroRen.Airport.ParkingSpot"));
+        Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // a stand without a jetway
         Fill(Set(Make("Runway01", logic.transform).ChildActive().Add("JalroRen.Airport.LandingRunway"), "runwayName", "01"));
         Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
+        Complete(logic);
         logic.SetActive(true);
     }
 
@@ -175,7 +187,17 @@ public static class Scenes
             Fill(Make(type, global.transform).ChildActive().Add(type));
         var tablet = Make("Tablet", global.transform).ChildActive();
         tablet.AddComponent<RectTransform>();
-        Fill(tablet.Add("JalroRen.UI.Tablet"));
+        tablet.AddComponent<CanvasGroup>();
+        tablet.Add("JalroRen.UI.UIPanel");
+        var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<Image>();
+        Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
+        var weatherTab = Make("WeatherTab", tablet.transform).ChildActive();
+        weatherTab.AddComponent<CanvasGroup>();
+        weatherTab.AddComponent<Image>();
+        Fill(Set(Set(tablet.Add("JalroRen.UI.Tablet"), "tabletTransition", transition), "weatherTab", weatherTab));
+        Fill(Make("TimeMenu", tablet.transform).ChildActive().Add("JalroRen.EvleZa.TimeSystemMenu"));
+        foreach (var calendar in tablet.GetComponentsInChildren(Game("JalroRen.UI.CalendarController"), true))
+            Set(calendar, "dayPrefab", Fill(Make("Day", tablet.transform).Add("JalroRen.UI.CalendarDateItem")).gameObject);
         var camera = Make("MainCamera", global.transform).ChildActive();
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
@@ -187,6 +209,7 @@ public static class Scenes
             Fill(player.Add(type));
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
         Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
+        Complete(global);
         global.SetActive(true);
     }
 }
