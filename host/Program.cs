@@ -12,6 +12,7 @@ using UnityEngine.SceneManagement;
 public static class Program
 {
     public static int FramesToRun = 300;
+    static MetarServer metar;
 
     public static int Main(string[] args)
     {
@@ -28,6 +29,10 @@ public static class Program
         // the folders a player build ships: custom scenarios, and the community's plane skins two folders up (as the game puts it)
         Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "Scenarios"));
         Directory.CreateDirectory(Path.Combine(Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, @"..\..\")), "Community", "PlaneSkins"));
+        // live weather comes from the METAR stand-in on this machine, never from aviationweather.gov
+        metar ??= MetarServer.Start(Path.Combine(AppContext.BaseDirectory, "metar-sample.xml"));
+        foreach (var address in new[] { "MetarDataAddress", "MetarDataFallbackAddress" })
+            game.GetType("JalroRen.Weather.WeatherSystem")?.GetProperty(address).SetValue(null, metar.Address);
         Scenes.Register();
         SceneManager.LoadScene("MainMenu");
         Engine.RunFrames(FramesToRun);

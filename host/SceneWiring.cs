@@ -48,6 +48,7 @@ public static class SceneWiring
     {
         if (target == null) return target;
         var f = Find(target.GetType(), field);
+        if (value is string name && f.FieldType.IsEnum) value = Enum.Parse(f.FieldType, name);
         if (value != null && !f.FieldType.IsInstanceOfType(value) && f.FieldType.IsArray && value is IList list)
         {
             var arr = Array.CreateInstance(f.FieldType.GetElementType(), list.Count);
@@ -56,6 +57,14 @@ public static class SceneWiring
         }
         f.SetValue(target, value);
         return target;
+    }
+
+    /// <summary>A new object of a serializable class with the given fields set (name, value, name, value ...).</summary>
+    public static object New(Type type, params object[] fields)
+    {
+        var o = Activator.CreateInstance(type, true);
+        for (int i = 0; i < fields.Length; i += 2) Set(o, (string)fields[i], fields[i + 1]);
+        return o;
     }
 
     public static object Get(object target, string field) => Find(target.GetType(), field).GetValue(target);

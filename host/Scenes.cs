@@ -183,8 +183,10 @@ public static class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager" })
+            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
+        Set(global.GetComponentInChildren(Game("WeatherAudio"), true), "airportWeathers",
+            new[] { New(Game("WeatherAudio+AirportWeather"), "AirportICAOShortcut", airport.AirportICAO) });
         var tablet = Make("Tablet", global.transform).ChildActive();
         tablet.AddComponent<RectTransform>();
         tablet.AddComponent<CanvasGroup>();
@@ -196,6 +198,7 @@ public static class Scenes
         weatherTab.AddComponent<Image>();
         Fill(Set(Set(tablet.Add("JalroRen.UI.Tablet"), "tabletTransition", transition), "weatherTab", weatherTab));
         Fill(Make("TimeMenu", tablet.transform).ChildActive().Add("JalroRen.EvleZa.TimeSystemMenu"));
+        Fill(Make("WeatherMenu", tablet.transform).ChildActive().Add("JalroRen.Weather.WeatherSystemMenu"));
         foreach (var calendar in tablet.GetComponentsInChildren(Game("JalroRen.UI.CalendarController"), true))
             Set(calendar, "dayPrefab", Fill(Make("Day", tablet.transform).Add("JalroRen.UI.CalendarDateItem")).gameObject);
         var camera = Make("MainCamera", global.transform).ChildActive();
