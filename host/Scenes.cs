@@ -183,7 +183,7 @@ public static class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio" })
+            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
         Set(global.GetComponentInChildren(Game("WeatherAudio"), true), "airportWeathers",
             new[] { New(Game("WeatherAudio+AirportWeather"), "AirportICAOShortcut", airport.AirportICAO) });
@@ -196,7 +196,9 @@ public static class Scenes
         var weatherTab = Make("WeatherTab", tablet.transform).ChildActive();
         weatherTab.AddComponent<CanvasGroup>();
         weatherTab.AddComponent<Image>();
-        Fill(Set(Set(tablet.Add("JalroRen.UI.Tablet"), "tabletTransition", transition), "weatherTab", weatherTab));
+        var tabletUI = Fill(Set(Set(tablet.Add("JalroRen.UI.Tablet"), "tabletTransition", transition), "weatherTab", weatherTab));
+        foreach (var row in new[] { "flightTableRawPrefab", "flightTaskRawPrefab", "classicSubTaskPrefab", "counterSubTaskPrefab" })
+            ((Component)Get(tabletUI, row))?.gameObject.AddComponent<Button>(); // the flights' and tasks' rows are buttons
         Fill(Make("TimeMenu", tablet.transform).ChildActive().Add("JalroRen.EvleZa.TimeSystemMenu"));
         Fill(Make("WeatherMenu", tablet.transform).ChildActive().Add("JalroRen.Weather.WeatherSystemMenu"));
         foreach (var calendar in tablet.GetComponentsInChildren(Game("JalroRen.UI.CalendarController"), true))
@@ -208,6 +210,9 @@ public static class Scenes
         var player = Make("Player", global.transform).ChildActive();
         Make("PlayerCameraRoot", player.transform).ChildActive();
         player.AddComponent<CharacterController>();
+        var input = player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
+        input.actions = ((dynamic)System.Activator.CreateInstance(Game("PlayerControls"))).asset;
+        input.defaultActionMap = "Player";
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
