@@ -55,11 +55,12 @@ namespace UnityEngine.Rendering.HighDefinition
         public BoolParameter reflectSky = new BoolParameter(true);
     }
 
-    public class GlobalIllumination : VolumeComponent
+    public partial class GlobalIllumination : VolumeComponent
     {
         public BoolParameter enable = new BoolParameter(false);
         public ScalableSettingLevelParameter quality = new ScalableSettingLevelParameter(1);
         public BoolParameter fullResolutionSS = new BoolParameter(true);
+        public bool fullResolution;
         public RayCastingModeParameter tracing = new RayCastingModeParameter(RayCastingMode.RayMarching);
     }
 
