@@ -107,9 +107,12 @@ public static class SceneWiring
         return target;
     }
 
-    /// <summary>What a scene's engine objects hold under the root: scroll views a content, renderers a (blank) material.</summary>
+    /// <summary>What a scene's engine objects hold under the root: scroll views a content, dropdowns a caption,
+    /// renderers a (blank) material.</summary>
     public static void Complete(GameObject root)
     {
+        foreach (var dropdown in root.GetComponentsInChildren<TMPro.TMP_Dropdown>(true))
+            if (dropdown.captionText == null) dropdown.captionText = Make("Caption", dropdown.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
         foreach (var view in root.GetComponentsInChildren<UnityEngine.UI.ScrollRect>(true))
             if (view.content == null) Set(view, "m_Content", Make("Content", view.transform).ChildActive().AddComponent<RectTransform>());
         foreach (var renderer in root.GetComponentsInChildren<Renderer>(true))

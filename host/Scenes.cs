@@ -146,13 +146,15 @@ public static class Scenes
         loader?.gameObject.SetActive(true);
     }
 
-    /// <summary>The airport's environment: its sun and moon lights, its graphics.</summary>
+    /// <summary>The airport's environment: its terrain, sun and moon, its graphics.</summary>
     static void AirportEnviro()
     {
         var enviro = Make("Environment");
+        Make("Terrain", enviro.transform).ChildActive().AddComponent<Terrain>().materialTemplate = new Material((Shader)null);
         foreach (var type in new[] { "JalroRen.EvleZa.SunController", "JalroRen.EvleZa.MoonController" })
         {
             var light = Make(type, enviro.transform).ChildActive();
+            light.AddComponent<MeshFilter>().mesh = new Mesh();
             light.AddComponent<Light>();
             light.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
             Fill(light.Add(type));

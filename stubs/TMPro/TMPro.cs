@@ -80,7 +80,7 @@ namespace TMPro
 
         public void RefreshShownValue()
         {
-            if (m_CaptionText != null) m_CaptionText.text = m_Value < options.Count ? options[m_Value].text : "";
+            if (m_CaptionText != null) m_CaptionText.text = m_Value >= 0 && m_Value < options.Count ? options[m_Value].text : "";
         }
         public void AddOptions(List<OptionData> newOptions) { options.AddRange(newOptions); RefreshShownValue(); }
         public void AddOptions(List<string> newOptions) { foreach (var o in newOptions) options.Add(new OptionData(o)); RefreshShownValue(); }
