@@ -39,6 +39,7 @@ public static class Scenes
         dynamic panel = Find("ScenerioPanel");
         foreach (dynamic toggle in panel.GetComponentsInChildren(Game("ScenarioToggle")))
             if (toggle.Data.ScenarioName == scenario && toggle != panel.SelectedScenerio) Click(toggle.BasicToggle.GetToggle());
+        if (panel.SelectedScenerio?.Data.ScenarioName != scenario) throw new System.ArgumentException("No scenario of that name: " + scenario);
         Click(Get(panel, "playButton"));
         Engine.RunUntil(() => Find("MapLoader") is Component loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600);
         Click(Get(Find("MapLoader"), "playButton"));
