@@ -64,6 +64,9 @@ public static class Scenes
         Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
         foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
+        // the input assets the InputManager's rebinds are saved from: the ones its generated classes wrap
+        var input = managers.GetComponentInChildren<InputManager>(true);
+        Set(Set(input, "playerControlsAsset", new PlayerControls().asset), "vehicleControlsAsset", new VehicleInputActions().asset);
         managers.SetActive(true);
 
         var canvas = Make("Canvas");
@@ -183,6 +186,9 @@ public static class Scenes
         var player = Make("Player", global.transform).ChildActive();
         Make("PlayerCameraRoot", player.transform).ChildActive();
         player.AddComponent<CharacterController>();
+        var playerInput = player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
+        playerInput.actions = new PlayerControls().asset;
+        playerInput.defaultActionMap = "Player";
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
