@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using JalroRen.Ropes;
+using JalroRen.Scenarios;
+using JalroRen.Vehicles;
+using UnityEngine;
+using Xunit;
+using static SceneWiring;
+
+namespace Game.Tests
+{
+    /// <summary>The ground handling of a parked plane: refuelling, the GPU, chocks, pushback, stairs and catering.</summary>
+    public class GroundOperationsTests
+    {
+        /// <summary>The managers the airport's scenes hold, and a scenario with no operations running yet.</summary>
+        static void Managers()
+        {
+            Engine.Clear(true);
+            var managers = Make("Managers");
+            Steamworks.SteamAPI.Init();
+            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager" })
+                Fill(Make(type, managers.transform).ChildActive().Add(type));
+            var popups = Make("InteractionPopups", managers.transform).ChildActive();
+            var popup = Make("Popup", popups.transform).ChildActive();
+            Make<TMPro.TextMeshProUGUI>("Text", popup.transform).gameObject.SetActive(true);
+            Fill(Set(popups.AddComponent<JalroRen.UI.InteractionPopupsManager>(), "popup", popup));
+            Make("ScenarioSystem", managers.transform).ChildActive().AddComponent<ScenarioSystem>().enabled = false;
+            managers.SetActive(true);
+            typeof(ScenarioSystem).GetProperty("operations").SetValue(null, new List<Operation>());
+        }
+
+        /// <summary>The player: a first-person character with its rope snap point.</summary>
+        static Character Player()
+        {
+            var go = Make("Player");
+            go.AddComponent<StarterAssets.FirstPersonController>();
+            var character = Fill(go.AddComponent<Character>());
+            go.SetActive(true);
+            return character;
+        }
+
+        /// <summary>A parked Boeing: two wing tanks and a central one, initialized as the spawn stage does.</summary>
+        static Plane MakePlane()
+        {
+            var plane = Make<Plane>("Plane");
+            var data = ScriptableObject.CreateInstance<PlaneData>();
+            data.centralTankerSize = 8000;
+            data.sideTankerSize = 4000;
+            Set(plane, "planeData", data);
+            Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
+            Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
+            Fill(plane);
+            ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+            plane.gameObject.SetActive(true);
+            plane.Initialize(null, Enums.PlaneEngineState.Idle);
+            Engine.RunFrames(1);
+            return plane;
+        }
+
+        /// <summary>A fuel tank with its knob and open/closed switch (the knob's events as the scene wires them).</summary>
+        static PlaneTanker Tanker(Plane plane, string name)
+        {
+            var tanker = Fill(Make<PlaneTanker>(name, plane.transform));
+            var knob = Fill(tanker.gameObject.AddComponent<TriStateSwitch>());
+            ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => tanker.StartChangingWantedValue(100));
+            ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(tanker.StopAllCoroutines);
+            tanker.gameObject.SetActive(true);
+            return tanker;
+        }
+
+        /// <summary>A fuel tanker truck: its cistern and pump, the side panel, the fuel hose and the grounding cable.</summary>
+        static Truck FuelTruck()
+        {
+            var go = Make("FuelTruck");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+            go.AddComponent<NWH_VehicleControllerAddon>();
+            var cistern = Fill(go.AddComponent<Cistern>());
+            cistern.enabled = false;
+            var truck = Fill(go.AddComponent<Truck>());
+            ((Component)Get(truck, "panelInteraction")).gameObject.AddComponent<BoxCollider>();
+            Set(Get(truck, "carDashboard"), "dashboardControl", DashboardControl.Doors);
+            Fill(go.AddComponent<JalroRen.Vehicles.VehicleController>());
+            go.SetActive(true);
+            return truck;
+        }
+
+        static bool Use(Interactable interactable, Character player, Enums.Interaction interaction = Enums.Interaction.First)
+            => interactable.InteractSingleplayer(player, interaction);
+
+        [Fact]
+        public void RefuellingFillsTheOpenTankToTheWantedAmount()
+        {
+            Managers();
+            var plane = MakePlane();
+            var truck = FuelTruck();
+            var player = Player();
+            var cistern = (Cistern)Get(truck, "cistern");
+            Engine.RunFrames(1);
+
+            Assert.True(Use((Interactable)Get(truck, "panelInteraction"), player));
+            Assert.True(Use((Interactable)Get(truck, "groundingRopeInteraction"), player));
+            Assert.True(Use((Interactable)Get(plane, "groundingInteraction"), player));
+            Assert.True(Use((Interactable)Get(truck, "ropeInteraction"), player));
+            plane.ToggleFuelPanelInteraction(true);
+            Assert.True(Use((Interactable)Get(plane, "fuelPanelInteraction"), player));
+            Assert.True(Use((Interactable)Get(plane, "connectFuelInteraction"), player));
+            Assert.Equal(plane, cistern.GetConnectedPlane());
+
+            var knob = plane.GetCentralTanker().GetComponent<TriStateSwitch>();
+            Assert.True(Use((Interactable)Get(knob, "rightInteraction"), player, Enums.Interaction.Click));
+            Engine.RunFrames(20);
+            Assert.True(Use((Interactable)Get(knob, "leftInteraction"), player, Enums.Interaction.Click));
+            Assert.True(Use((Interactable)Get(knob, "openClosedSwitch"), player, Enums.Interaction.Click));
+            cistern.StartPomp();
+            Engine.RunFrames(50);
+
+            Assert.Equal(100f, plane.Fuel.Value);
+            Assert.Equal(0f, plane.GetFuelingWithOutGroundingTime());
+        }
+    }
+}
