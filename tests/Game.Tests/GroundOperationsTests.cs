@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using JalroRen.Ropes;
 using JalroRen.Scenarios;
 using JalroRen.Vehicles;
@@ -19,6 +20,8 @@ namespace Game.Tests
             Steamworks.SteamAPI.Init();
             foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
+            var sounds = string.Join(",", System.Enum.GetValues(typeof(Enums.Audio)).Cast<int>().Select(a => "{\"audio\":" + a + ",\"fmodEvent\":{}}"));
+            JsonUtility.FromJsonOverwrite("{\"audioObjects\":[" + sounds + "]}", managers.GetComponentInChildren<AudioManager>(true));
             var popups = Make("InteractionPopups", managers.transform).ChildActive();
             var popup = Make("Popup", popups.transform).ChildActive();
             Make<TMPro.TextMeshProUGUI>("Text", popup.transform).gameObject.SetActive(true);
@@ -49,6 +52,7 @@ namespace Game.Tests
             Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
             Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
             Fill(plane);
+            Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
             ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
             plane.gameObject.SetActive(true);
             plane.Initialize(null, Enums.PlaneEngineState.Idle);
@@ -116,6 +120,39 @@ namespace Game.Tests
 
             Assert.Equal(100f, plane.Fuel.Value);
             Assert.Equal(0f, plane.GetFuelingWithOutGroundingTime());
+        }
+
+        [Fact]
+        public void GpuCablePowersThePlaneOnceTheEngineRunsAndDcOutputIsOn()
+        {
+            Managers();
+            var plane = MakePlane();
+            var go = Make("GPU");
+            go.transform.position = new Vector3(5, 0, 0);
+            go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+            go.AddComponent<NWH_VehicleControllerAddon>();
+            go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>();
+            var gpu = Fill(go.AddComponent<GPU>());
+            go.SetActive(true);
+            Make<VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<VehiclesRegister>().Initialize();
+            var player = Player();
+            Engine.RunFrames(1);
+
+            Assert.True(Use((Interactable)Get(gpu, "panelInteraction"), player));
+            Assert.True(Use((Interactable)Get(gpu, "startBatteryButton"), player, Enums.Interaction.Click));
+            var startEngine = (Interactable)Get(gpu, "startEngineButton");
+            startEngine.InteractDownSingleplayer(player, Enums.Interaction.Click);
+            Engine.RunFrames(160);
+            startEngine.InteractUpSingleplayer(player, Enums.Interaction.Click);
+            Assert.True(Use((Interactable)Get(gpu, "runEngineButton"), player, Enums.Interaction.Click));
+            Assert.True(Use((Interactable)Get(gpu, "dCOutputStartButton"), player, Enums.Interaction.Click));
+            Assert.True(Use((Interactable)Get(gpu, "leftRopeInteraction"), player));
+            Assert.True(Use(plane.GetGpuPanelInteraction(), player));
+            Assert.True(Use((Interactable)Get(plane, "gpuPanelCableInteraction"), player));
+
+            Assert.True(plane.GPUConnected.Value);
+            Assert.True(plane.IsChargedByGPU());
+            Assert.Equal(plane, gpu.GetPlane());
         }
     }
 }
