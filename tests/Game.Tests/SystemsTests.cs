@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using JalroRen.Location;
+using JalroRen.Weather;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class WeatherTests
+    {
+        static string SampleMetars()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs/MetarServer/metar-sample.xml"))) dir = dir.Parent;
+            return Path.Combine(dir.FullName, "stubs/MetarServer/metar-sample.xml");
+        }
+
+        // The level's weather objects as the scene holds them, at Keflavik (BIKF), given the scenario's weather with live mode on.
+        static WeatherSystemMenu StartLevelWeather()
+        {
+            Engine.Clear(true);
+            LocationSystem.LocationData = new LocationData("BIKF", 63.985, -22.605, 0, 0);
+            var audio = SceneWiring.Make<WeatherAudio>("WeatherAudio");
+            var airport = Activator.CreateInstance(typeof(WeatherAudio).GetNestedType("AirportWeather", System.Reflection.BindingFlags.NonPublic));
+            SceneWiring.Set(audio, "airportWeathers", new List<object> { airport });
+            var menu = SceneWiring.Fill(SceneWiring.Make<WeatherSystemMenu>("WeatherMenu"));
+            var system = SceneWiring.Fill(SceneWiring.Make<WeatherSystem>("WeatherSystem"));
+            var connector = SceneWiring.Make<UnityAsyncConnector>("UnityAsyncConnector");
+            foreach (var c in new Component[] { audio, menu, system, connector }) c.gameObject.SetActive(true);
+            Engine.RunFrames(1);
+            system.Initialize(new WeatherData(WeatherScenario.JustSky, new[] { 20000, 40000 }, 30, 0, 0, 0, 0), true);
+            return menu;
+        }
+
+        static bool Wait(Func<bool> done) => Engine.RunUntil(() => { Thread.Sleep(5); return done(); }, 1000);
+
+        static Slider MinHeight(WeatherSystemMenu menu) => (Slider)SceneWiring.Get(menu, "minHeightSlider");
+
+        [Fact]
+        public void LiveWeatherAppliesTheAirportsMetar()
+        {
+            using var server = MetarServer.Start(SampleMetars());
+            WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = server.Address;
+
+            var menu = StartLevelWeather();
+
+            Assert.True(Wait(() => WeatherSystem.WeatherData.WeatherScenario == WeatherScenario.Rain));
+            // BIKF: "-RA BR", BKN at 1200 ft
+            Assert.Equal(15, WeatherSystem.WeatherData.RainIntensity);
+            Assert.Equal(75, WeatherSystem.WeatherData.CloudCoverage);
+            Assert.Equal(1200, WeatherSystem.WeatherData.CloudLevelRange[0]);
+            Assert.False(MinHeight(menu).interactable);
+        }
+
+        [Fact]
+        public void UnreachableWeatherServerTurnsLiveModeOffAndLogsTheError()
+        {
+            string unreachable = "http://127.0.0.1:9/metar?stationString={icao}";
+            WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = unreachable;
+            var errors = new List<string>();
+            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error) lock (errors) errors.Add(message); };
+            Application.logMessageReceived += log;
+            try
+            {
+                var menu = StartLevelWeather();
+
+                var liveToggle = (Toggle)SceneWiring.Get(menu, "liveModeToggle");
+                Assert.True(Wait(() => ((TextMeshProUGUI)SceneWiring.Get(menu, "liveModeToggleText")).text == "Offline"));
+                Assert.False(liveToggle.interactable);
+                lock (errors) Assert.Contains(errors, e => e.Contains("pobierania pogody live"));
+                Assert.Equal(WeatherScenario.JustSky, WeatherSystem.WeatherData.WeatherScenario);
+            }
+            finally { Application.logMessageReceived -= log; }
+        }
+    }
+}
