@@ -9,6 +9,7 @@ using UnityEngine;
 
 public static class SceneWiring
 {
+    static readonly Assembly Game = Assembly.Load("Game");
     const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
     /// <summary>A new inactive object (so that Awake waits until the scene is complete), under the parent if given.</summary>
@@ -27,7 +28,7 @@ public static class SceneWiring
     /// <summary>Adds the game's component of that class name; a class still out of the build is named in the log and skipped.</summary>
     public static Component Add(this GameObject go, string type)
     {
-        var t = Assembly.Load("Game").GetType(type);
+        var t = Game.GetType(type);
         if (t != null) return go.AddComponent(t);
         Debug.LogWarning("Not in the build: " + type);
         return null;
@@ -77,10 +78,15 @@ public static class SceneWiring
     /// </summary>
     public static T Fill<T>(T target, int depth = 3, params string[] leftEmpty) where T : UnityEngine.Object
     {
-        if (target == null || depth == 0) return target;
+        if (target != null) Fill(target, (target as Component)?.transform, depth, leftEmpty);
+        return target;
+    }
+
+    static void Fill(object target, Transform at, int depth, string[] leftEmpty)
+    {
+        if (depth == 0) return;
         var stubs = typeof(GameObject).Assembly;
-        var at = (target as Component)?.transform;
-        for (var t = target.GetType(); t != null && t.Assembly != stubs; t = t.BaseType)
+        for (var t = target.GetType(); t != null && t.Assembly != stubs && t != typeof(object); t = t.BaseType)
             foreach (var f in t.GetFields(Fields))
             {
                 if (f.IsStatic || f.IsInitOnly || !(f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)) continue;
@@ -92,6 +98,12 @@ public static class SceneWiring
                     f.SetValue(target, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
                 else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
                     f.SetValue(target, Fill(ScriptableObject.CreateInstance(type), depth - 1));
+                else if (type.IsClass && !type.IsAbstract && type.Assembly == Game && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && !typeof(UnityEngine.Object).IsAssignableFrom(type))
+                {
+                    // a serializable class of the game's is never null in a scene, and its references are filled in turn
+                    if (value == null) f.SetValue(target, value = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
+                    Fill(value, at, depth - 1, leftEmpty);
+                }
                 else if (at == null) continue;
                 else if (type == typeof(GameObject) || type == typeof(Transform))
                 {
@@ -104,7 +116,6 @@ public static class SceneWiring
                     f.SetValue(target, found ?? Fill(Make(name, at).ChildActive().AddComponent(type), depth - 1));
                 }
             }
-        return target;
     }
 
     /// <summary>What a scene's engine objects hold under the root: scroll views a content, dropdowns a caption,

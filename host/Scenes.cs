@@ -188,6 +188,9 @@ public static class Scenes
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
             "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
+        var register = Make("VehiclesRegister", global.transform).ChildActive();
+        register.Add("JalroRen.ComponentTags.InitializableElementTag");
+        register.Add("JalroRen.Vehicles.VehiclesRegister");
         Set(global.GetComponentInChildren(Game("WeatherAudio"), true), "airportWeathers",
             new[] { New(Game("WeatherAudio+AirportWeather"), "AirportICAOShortcut", airport.AirportICAO) });
         var tablet = Make("Tablet", global.transform).ChildActive();
@@ -218,9 +221,35 @@ public static class Scenes
         input.defaultActionMap = "Player";
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
+        var assets = Make("Assets", global.transform); // stays inactive: what it holds are the build's assets, not scene objects
+        if (PlanePrefab(assets.transform) is Component plane) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
         Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
         Complete(global);
         global.SetActive(true);
+    }
+
+    /// <summary>The plane the planes list names, as its prefab holds it: its data, two wing tanks and a central one
+    /// (each with its knob as the prefab wires it), its wheels and fuel panel light.</summary>
+    static Component PlanePrefab(Transform assets)
+    {
+        var plane = Make("B 737 MAX 8", assets).ChildActive().Add("Plane");
+        if (plane == null) return null;
+        Set(plane, "planeData", Resources.Load<ScriptableObject>("Planes/B737MAX8"));
+        Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
+        Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
+        Fill(plane);
+        Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
+        ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+        return plane;
+    }
+
+    static Component Tanker(Component plane, string name)
+    {
+        var tanker = Fill(Make(name, plane.transform).ChildActive().Add("PlaneTanker"));
+        var knob = Fill(tanker.gameObject.Add("TriStateSwitch"));
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => ((dynamic)tanker).StartChangingWantedValue(100));
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(((MonoBehaviour)tanker).StopAllCoroutines);
+        return tanker;
     }
 }
