@@ -56,6 +56,12 @@ public static class SceneWiring
             for (int i = 0; i < list.Count; i++) arr.SetValue(list[i], i);
             value = arr;
         }
+        else if (value != null && !f.FieldType.IsInstanceOfType(value) && value is IList items && typeof(IList).IsAssignableFrom(f.FieldType))
+        {
+            var typed = (IList)Activator.CreateInstance(f.FieldType);
+            foreach (var item in items) typed.Add(item);
+            value = typed;
+        }
         f.SetValue(target, value);
         return target;
     }

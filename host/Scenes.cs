@@ -65,6 +65,21 @@ public static class Scenes
         Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
         foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
+        // every sound the audio manager plays, each with its FMOD event
+        var sounds = new System.Collections.Generic.List<object>();
+        foreach (var audio in System.Enum.GetValues(typeof(Enums.Audio)))
+            sounds.Add(New(Game("AudioManager+AudioObject"), "audio", audio, "fmodEvent",
+                New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = "event:/" + audio })));
+        Set(managers.GetComponentInChildren(Game("AudioManager"), true), "audioObjects", sounds);
+        // the default livery the scene's skin manager holds for the one plane, with its set of cones (a prefab)
+        var skins = managers.GetComponentInChildren(Game("SkinManager"), true);
+        var cones = Make("Cones", Make("Assets", skins.transform).transform).ChildActive();
+        Set(skins, "defaultSkinsDatas", new[] { New(Game("SkinManager+DefaultSkinData"), "planeName", "B 737 MAX 8", "defaultSkinName", "Default",
+            "textures2D", new System.Collections.Generic.List<Texture2D>(), "bollardPrefabs", new System.Collections.Generic.List<GameObject> { cones }) });
+        Set(skins, "planeSkins", new[] { New(Game("PlaneSkin"), "skinName", "Default",
+            "planeName", "B 737 MAX 8", "airlineName", "Icelandair", "airlinePrefix", "FI", "skinType", "Default", "selected", true,
+            "textures2D", new System.Collections.Generic.List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
+            "airports", new System.Collections.Generic.List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
 
         var canvas = Make("Canvas");
@@ -239,6 +254,7 @@ public static class Scenes
         Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
         Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
         Fill(plane);
+        Set(Get(plane, "skinGraphics"), "planeName", "B 737 MAX 8");
         Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
         ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
         return plane;
