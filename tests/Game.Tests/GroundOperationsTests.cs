@@ -154,5 +154,37 @@ namespace Game.Tests
             Assert.True(plane.IsChargedByGPU());
             Assert.Equal(plane, gpu.GetPlane());
         }
+
+        [Fact]
+        public void ChocksTakenFromTheBoxArePlacedAtTheWheelsAndNoneWithoutThem()
+        {
+            Managers();
+            var plane = MakePlane();
+            var player = Player();
+            var box = Make<ChoksBox>("ChocksBox");
+            var collectables = new List<Collectable>();
+            foreach (var item in new[] { Enums.InventoryItem.Chocks, Enums.InventoryItem.Chocks, Enums.InventoryItem.ChocksSmall })
+                collectables.Add(Set(Make<Collectable>("Chock", box.transform), "inventoryItem", item));
+            collectables.ForEach(c => c.gameObject.SetActive(true));
+            Set(box, "collectables", collectables);
+            Fill(box).gameObject.SetActive(true);
+            var wheels = plane.GetAllChocksInteractions();
+            for (int i = 0; i < wheels.Length; i++)
+            {
+                Set(wheels[i], "inventoryItem", i == 0 ? Enums.InventoryItem.ChocksSmall : Enums.InventoryItem.Chocks);
+                Set(((GameObject)Get(wheels[i], "graphics")).AddComponent<Chock>(), "plane", plane);
+            }
+            Engine.RunFrames(1);
+
+            Assert.True(Use(wheels[0], player));
+            Assert.Empty(plane.PlacedChocks.Value);
+
+            Assert.True(Use((Interactable)Get(box, "chocksInteraction"), player));
+            foreach (var wheel in wheels) Assert.True(Use(wheel, player));
+
+            Assert.Equal(3, plane.PlacedChocks.Value.Count);
+            Assert.All(wheels, w => Assert.True(w.GetGraphics().activeSelf));
+            Assert.False(player.HasInventoryItem(Enums.InventoryItem.Chocks));
+        }
     }
 }
