@@ -1,7 +1,9 @@
-// Stand-in for FishNet's ClientManager (FishNet.Managing.Client): the client half of this process. It connects only
-// to the server half of the same process (the host); broadcasts go to the handlers the server half registered.
+// Stand-in for FishNet's ClientManager (FishNet.Managing.Client): the client half of this process. It connects to the
+// server half of the same process (the host), else to a server another NetworkManager of this process has started (a
+// host reached through the transport); broadcasts go to the handlers the server registered.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using FishNet.Broadcast;
 using FishNet.Connection;
 using FishNet.Object;
@@ -14,11 +16,12 @@ namespace FishNet.Managing.Client
         readonly NetworkManager networkManager;
         readonly Dictionary<Type, List<Delegate>> handlers = new Dictionary<Type, List<Delegate>>();
         internal bool Started;
+        Server.ServerManager server;
 
         /// <summary>This client's connection; the empty connection while not connected.</summary>
         public NetworkConnection Connection { get; private set; } = NetworkManager.EmptyConnection;
         /// <summary>The connections this client knows of, by ClientId.</summary>
-        public Dictionary<int, NetworkConnection> Clients => networkManager.ServerManager.Clients;
+        public Dictionary<int, NetworkConnection> Clients => (server ?? networkManager.ServerManager).Clients;
         public event Action<ClientConnectionStateArgs> OnClientConnectionState;
         public event Action OnAuthenticated;
 
@@ -28,18 +31,20 @@ namespace FishNet.Managing.Client
         {
             if (Started) return false;
             OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(LocalConnectionState.Starting));
-            var server = networkManager.ServerManager;
-            if (!server.Started)
+            server = networkManager.ServerManager.Started ? networkManager.ServerManager
+                : UnityEngine.Object.FindObjectsOfType<NetworkManager>().Select(m => m.ServerManager).FirstOrDefault(s => s.Started);
+            if (server == null)
             {
-                // Nothing but this process's own server can be reached.
+                // Nothing but a server of this process can be reached.
                 OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(LocalConnectionState.Stopped));
                 return false;
             }
-            Connection = server.ClientConnected();
+            Connection = server.ClientConnected(this);
             Started = true;
             OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(LocalConnectionState.Started));
             OnAuthenticated?.Invoke();
-            foreach (var nob in server.Spawned.ToArray()) if (nob) StartObject(nob);
+            // the objects are this process's own: another manager's client does not start them again
+            if (server == networkManager.ServerManager) foreach (var nob in server.Spawned.ToArray()) if (nob) StartObject(nob);
             return true;
         }
 
@@ -47,11 +52,13 @@ namespace FishNet.Managing.Client
         {
             if (!Started) return false;
             OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(LocalConnectionState.Stopping));
-            foreach (var nob in networkManager.ServerManager.Spawned.ToArray()) if (nob) foreach (var b in nob.Behaviours) b.OnStopClient();
+            if (server == networkManager.ServerManager)
+                foreach (var nob in server.Spawned.ToArray()) if (nob) foreach (var b in nob.Behaviours) b.OnStopClient();
             Started = false;
             var conn = Connection;
             Connection = NetworkManager.EmptyConnection;
-            networkManager.ServerManager.ClientDisconnected(conn);
+            server.ClientDisconnected(conn);
+            server = null;
             OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(LocalConnectionState.Stopped));
             return true;
         }
@@ -89,7 +96,7 @@ namespace FishNet.Managing.Client
                 networkManager.LogWarning("Cannot send broadcast to server because client is not active.");
                 return;
             }
-            networkManager.ServerManager.Receive(Connection, message);
+            server.Receive(Connection, message);
         }
     }
 }

@@ -1,11 +1,12 @@
 // Stand-in for FishNet's ServerManager (FishNet.Managing.Server): the server half of this process. It holds the
-// connected clients (this process's own client is the only one), spawns and despawns objects, and hands broadcasts
+// connected clients (this process's own client, and the client of another NetworkManager in this process), spawns and despawns objects, and hands broadcasts
 // to the handlers the client half registered.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using FishNet.Broadcast;
 using FishNet.Connection;
+using FishNet.Managing.Client;
 using FishNet.Object;
 using FishNet.Transporting;
 using UnityEngine;
@@ -19,6 +20,7 @@ namespace FishNet.Managing.Server
         internal readonly List<NetworkObject> Spawned = new List<NetworkObject>();
         readonly List<NetworkObject> sceneObjects = new List<NetworkObject>();
         internal bool Started;
+        readonly Dictionary<NetworkConnection, ClientManager> connected = new Dictionary<NetworkConnection, ClientManager>();
 
         public Dictionary<int, NetworkConnection> Clients { get; } = new Dictionary<int, NetworkConnection>();
         public event Action<ServerConnectionStateArgs> OnServerConnectionState;
@@ -40,7 +42,7 @@ namespace FishNet.Managing.Server
         {
             if (!Started) return false;
             OnServerConnectionState?.Invoke(new ServerConnectionStateArgs(LocalConnectionState.Stopping));
-            networkManager.ClientManager.StopConnection();
+            foreach (var client in connected.Values.ToArray()) client.StopConnection();
             foreach (var nob in Spawned.ToArray()) if (nob) foreach (var b in nob.Behaviours) b.OnStopServer();
             Spawned.Clear();
             sceneObjects.Clear();
@@ -50,10 +52,11 @@ namespace FishNet.Managing.Server
         }
 
         /// <summary>A client connected: it gets a connection and sees the spawned objects start.</summary>
-        internal NetworkConnection ClientConnected()
+        internal NetworkConnection ClientConnected(ClientManager client)
         {
             var conn = new NetworkConnection(Enumerable.Range(0, Clients.Count + 1).First(id => !Clients.ContainsKey(id)));
             Clients[conn.ClientId] = conn;
+            connected[conn] = client;
             OnRemoteConnectionState?.Invoke(conn, new RemoteConnectionStateArgs(RemoteConnectionState.Started, conn.ClientId));
             return conn;
         }
@@ -61,6 +64,7 @@ namespace FishNet.Managing.Server
         internal void ClientDisconnected(NetworkConnection conn)
         {
             Clients.Remove(conn.ClientId);
+            connected.Remove(conn);
             foreach (var nob in Spawned.ToArray()) if (nob && nob.Owner == conn) nob.RemoveOwnership();
             OnRemoteConnectionState?.Invoke(conn, new RemoteConnectionStateArgs(RemoteConnectionState.Stopped, conn.ClientId));
         }
@@ -142,7 +146,7 @@ namespace FishNet.Managing.Server
                 networkManager.LogWarning("Cannot send broadcast to client because server is not active.");
                 return;
             }
-            if (connection == networkManager.ClientManager.Connection) networkManager.ClientManager.Receive(message);
+            if (connected.TryGetValue(connection, out var client)) client.Receive(message);
         }
 
         public void Broadcast<T>(HashSet<NetworkConnection> connections, T message, bool requireAuthenticated = true, Channel channel = Channel.Reliable) where T : struct, IBroadcast

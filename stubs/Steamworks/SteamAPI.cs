@@ -1,6 +1,6 @@
 // Stand-in for Steamworks.NET's core: SteamAPI (start and the callback pump), CSteamID, Callback<T> and
 // the result enums. Steam runs in this process with one local user once SteamAPI.Init() has been called
-// (by the start or a test); before that every Steam call answers "not initialised".
+// (by the start or a test); before that, and after SteamAPI.Shutdown(), every Steam call answers "not initialised".
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +20,16 @@ namespace Steamworks
             IsInitialized = true;
             return true;
         }
+
+        /// <summary>Ends Steam here: its lobbies, waiting callbacks and callback handlers go with it.</summary>
+        public static void Shutdown()
+        {
+            IsInitialized = false;
+            pending.Clear();
+            ShutDown?.Invoke();
+        }
+
+        internal static event Action ShutDown;
 
         public static void RunCallbacks()
         {
@@ -54,6 +64,7 @@ namespace Steamworks
     public sealed class Callback<T>
     {
         static readonly List<Callback<T>> registered = new List<Callback<T>>();
+        static Callback() { SteamAPI.ShutDown += registered.Clear; }
         readonly Action<T> func;
 
         Callback(Action<T> func) { this.func = func; }

@@ -41,6 +41,8 @@ namespace Steamworks
         static int resultCount = 50;
         static List<CSteamID> lastList = new List<CSteamID>();
 
+        static SteamMatchmaking() { SteamAPI.ShutDown += lobbies.Clear; }
+
         public static void CreateLobby(ELobbyType type, int maxMembers)
         {
             SteamAPI.Check();

@@ -183,6 +183,7 @@ namespace UnityEngine
         /// <summary>Destroys every object (not those kept with DontDestroyOnLoad unless all is true); used by scene loads and tests.</summary>
         public static void Clear(bool all)
         {
+            UnitySynchronizationContext.Install();
             foreach (var go in objects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && (all || !go.dontDestroyOnLoad)) DestroyNow(go);
             if (all) { coroutines.Clear(); invokes.Clear(); scheduled.Clear(); toDestroy.Clear(); toStart.Clear(); }
@@ -401,6 +402,7 @@ namespace UnityEngine
             FixedStep?.Invoke();
             Time.inFixedTimeStep = false;
             Broadcast("Update");
+            UnitySynchronizationContext.Run();
             RunCoroutines(false);
             RunInvokes();
             Broadcast("LateUpdate");

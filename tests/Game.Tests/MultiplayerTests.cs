@@ -1,0 +1,182 @@
+using System.Collections.Generic;
+using System.Linq;
+using FishNet;
+using FishNet.Managing.Scened;
+using FishNet.Object;
+using Steamworks;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static SceneWiring;
+using NetworkManager = FishNet.Managing.NetworkManager;
+
+namespace Game.Tests
+{
+    public class MultiplayerTests
+    {
+        static GameObject prefabs;
+        static CSteamID remoteLobby;
+        static NetworkManager remote;
+
+        /// <summary>The main menu with what its scene adds for multiplayer: the lobby manager, the transport on the network
+        /// manager, the multiplayer panels and the input and information panels. Given a password, another player's host
+        /// stands in this process first: its server started and its Steam lobby (password-protected unless "").</summary>
+        static void Menu(bool steam = true, string remotePassword = null)
+        {
+            Engine.Clear(true);
+            SteamAPI.Shutdown();
+            if (steam) SteamAPI.Init();
+            if (remotePassword != null)
+            {
+                SteamMatchmaking.CreateLobby(ELobbyType.k_ELobbyTypePublic, 4);
+                SteamMatchmaking.RequestLobbyList();
+                SteamAPI.RunCallbacks();
+                remoteLobby = SteamMatchmaking.GetLobbyByIndex(0);
+                SteamMatchmaking.SetLobbyData(remoteLobby, "name", "Remote's game");
+                SteamMatchmaking.SetLobbyData(remoteLobby, "version", Application.version);
+                SteamMatchmaking.SetLobbyData(remoteLobby, "password", remotePassword == "" ? "" : PasswordHasher.Hash(remotePassword));
+                SteamAPI.RunCallbacks();
+            }
+            Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+            var network = Object.FindObjectOfType<NetworkManager>();
+            network.gameObject.AddComponent<FishySteamworks.FishySteamworks>();
+            Make<LobbyManager>("LobbyManager", network.transform.parent).gameObject.SetActive(true);
+            remote = new GameObject("OtherPlayersNetworkManager").AddComponent<NetworkManager>();
+            if (remotePassword != null) remote.ServerManager.StartConnection();
+
+            prefabs = Make("Prefabs");
+            var entities = Make("EntityManager");
+            var input = Make("InputPanel", prefabs.transform).ChildActive();
+            input.AddComponent<CanvasGroup>();
+            Make("Label", ((Button)Get(Fill(input.AddComponent<InputPanel>()), "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
+            var info = Make("ConfirmationPanel", prefabs.transform).ChildActive();
+            info.AddComponent<CanvasGroup>();
+            Make("Label", ((Button)Get(Fill(info.AddComponent<ConfirmationPanel>()), "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
+            var manager = entities.AddComponent<EntityManager>();
+            var entries = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic)));
+            foreach (var (name, go) in new[] { (Enums.Prefab.InputPanel, input), (Enums.Prefab.ConfirmationPanel, info) })
+            {
+                var entry = System.Activator.CreateInstance(entries.GetType().GetGenericArguments()[0]);
+                entry = Set(Set(entry, "gameObj", go), "name", name);
+                entries.Add(entry);
+            }
+            Set(manager, "entityObjects", entries);
+            entities.SetActive(true);
+
+            var panels = (Dictionary<Enums.MenuPanelPrefab, InstantiatedPanel>)Get(MenuPanelManager.GetInstance(), "prefabs");
+            panels[Enums.MenuPanelPrefab.MultiplayerMenu] = Panel<MultiplayerCanvas>();
+            var item = Make("LobbyListItem", prefabs.transform).ChildActive();
+            panels[Enums.MenuPanelPrefab.LobbyListPanel] = Panel<LobbyListPanel>(("itemPrefab", Fill(item.AddComponent<LobbyListItem>())));
+            var lobby = Panel<MultiplayerLobby>();
+            Set(lobby, "playerButtons", Enumerable.Range(0, 4).Select(i => Fill(Make("Player" + i, lobby.transform).ChildActive().AddComponent<PlayerButton>())).ToArray());
+            var scroll = (ScrollRect)Get(lobby, "briefingScrollRect");
+            Set(scroll, "m_VerticalScrollbar", Make("Scrollbar", scroll.transform).ChildActive().AddComponent<Scrollbar>());
+            panels[Enums.MenuPanelPrefab.MultiplayerLobby] = lobby;
+            Engine.RunFrames(2);
+        }
+
+        static T Panel<T>(params (string field, object value)[] fields) where T : InstantiatedPanel
+        {
+            var panel = Make(typeof(T).Name, prefabs.transform);
+            panel.AddComponent<CanvasGroup>();
+            var p = panel.AddComponent<T>();
+            foreach (var (field, value) in fields) Set(p, field, value);
+            Fill(p);
+            ScrollViews(panel);
+            panel.SetActive(true);
+            return p;
+        }
+
+        static T Open<T>() where T : Component => Object.FindObjectsOfType<T>().FirstOrDefault(p => p.gameObject.activeInHierarchy);
+
+        static void Click(object button)
+        {
+            ((Button)button).onClick.Invoke();
+            Engine.RunFrames(2);
+        }
+
+        static void Host()
+        {
+            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(Get(Open<MultiplayerCanvas>(), "hostButton"));
+        }
+
+        /// <summary>The player spawned for a connection, as the scene's PlayerSpawner does.</summary>
+        static NetworkPlayer Spawn(FishNet.Connection.NetworkConnection connection)
+        {
+            var go = new GameObject("NetworkPlayer");
+            go.AddComponent<NetworkObject>();
+            var player = go.AddComponent<NetworkPlayer>();
+            InstanceFinder.ServerManager.Spawn(go, connection);
+            Engine.RunFrames(2);
+            return player;
+        }
+
+        [Fact]
+        public void HostingCreatesASteamLobbyAndStartsTheHost()
+        {
+            Menu();
+            Host();
+
+            Assert.True(InstanceFinder.IsHost);
+            var lobbyId = new CSteamID(LobbyManager.Instance.Current_lobbyID);
+            Assert.Equal(SteamFriends.GetPersonaName() + "'s game", SteamMatchmaking.GetLobbyData(lobbyId, LobbyManager.KeyName));
+            Assert.NotNull(Open<MultiplayerLobby>());
+        }
+
+        [Fact]
+        public void HostingWithoutSteamStartsNothing()
+        {
+            Menu(steam: false);
+            var errors = new List<string>();
+            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message); };
+            Application.logMessageReceived += log;
+            Host();
+            Application.logMessageReceived -= log;
+
+            Assert.False(InstanceFinder.IsServer);
+            Assert.Contains(errors, e => e.Contains("not initialized"));
+            Assert.NotNull(Open<MultiplayerCanvas>());
+            Assert.Null(Open<MultiplayerLobby>());
+        }
+
+        [Fact]
+        public void LobbyListShowsTheLobbiesCreated()
+        {
+            Menu(remotePassword: "");
+            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
+
+            var items = Open<LobbyListPanel>().GetComponentsInChildren<LobbyListItem>();
+            Assert.Equal("Remote's game", Assert.Single(items).GetComponentInChildren<TextMeshProUGUI>().text);
+        }
+
+        [Fact]
+        public void PasswordProtectedLobbyJoinsOnlyWithTheRightPassword()
+        {
+            Menu(remotePassword: "secret");
+            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
+
+            foreach (var password in new[] { "wrong", "secret" })
+            {
+                Click(Open<LobbyListPanel>().GetComponentInChildren<LobbyListItem>().GetButton());
+                var input = Open<InputPanel>();
+                ((TMP_InputField)Get(input, "inputField")).text = password;
+                Click(Get(input, "yesButton"));
+                if (password == "wrong")
+                {
+                    Assert.False(InstanceFinder.IsClient);
+                    Assert.Equal(TextManager.GetStaticText("PASSWORD_MISMATCH"), ((TextMeshProUGUI)Get(Open<ConfirmationPanel>(), "text")).text);
+                    Click(Get(Open<ConfirmationPanel>(), "yesButton"));
+                }
+            }
+
+            Assert.True(InstanceFinder.IsClientOnly);
+            Assert.Equal(remoteLobby.m_SteamID, LobbyManager.Instance.Current_lobbyID);
+            Assert.NotNull(Open<MultiplayerLobby>());
+        }
+    }
+}
