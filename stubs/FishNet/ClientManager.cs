@@ -16,6 +16,7 @@ namespace FishNet.Managing.Client
         readonly NetworkManager networkManager;
         readonly Dictionary<Type, List<Delegate>> handlers = new Dictionary<Type, List<Delegate>>();
         internal bool Started;
+        bool stopping;
         Server.ServerManager server;
 
         /// <summary>This client's connection; the empty connection while not connected.</summary>
@@ -50,7 +51,9 @@ namespace FishNet.Managing.Client
 
         public bool StopConnection()
         {
-            if (!Started) return false;
+            // a stop asked for while stopping (by a handler of Stopping) finds the connection already going
+            if (!Started || stopping) return false;
+            stopping = true;
             OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(LocalConnectionState.Stopping));
             if (server == networkManager.ServerManager)
                 foreach (var nob in server.Spawned.ToArray()) if (nob) foreach (var b in nob.Behaviours) b.OnStopClient();
@@ -59,6 +62,7 @@ namespace FishNet.Managing.Client
             Connection = NetworkManager.EmptyConnection;
             server.ClientDisconnected(conn);
             server = null;
+            stopping = false;
             OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(LocalConnectionState.Stopped));
             return true;
         }

@@ -54,9 +54,14 @@ namespace Game.Tests
             var info = Make("ConfirmationPanel", prefabs.transform).ChildActive();
             info.AddComponent<CanvasGroup>();
             Make("Label", ((Button)Get(Fill(info.AddComponent<ConfirmationPanel>()), "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
+            var overview = Make("OperationOverview", prefabs.transform).ChildActive();
+            overview.AddComponent<Button>();
+            Fill(overview.AddComponent<JalroRen.UI.OperationOverview>());
+            var task = Make("ExpandableTask", prefabs.transform).ChildActive();
+            Fill(task.AddComponent<TextSetter>());
             var manager = entities.AddComponent<EntityManager>();
             var entries = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic)));
-            foreach (var (name, go) in new[] { (Enums.Prefab.InputPanel, input), (Enums.Prefab.ConfirmationPanel, info) })
+            foreach (var (name, go) in new[] { (Enums.Prefab.InputPanel, input), (Enums.Prefab.ConfirmationPanel, info), (Enums.Prefab.OperationOverview, overview), (Enums.Prefab.ExpandableTask, task) })
             {
                 var entry = System.Activator.CreateInstance(entries.GetType().GetGenericArguments()[0]);
                 entry = Set(Set(entry, "gameObj", go), "name", name);
@@ -177,6 +182,85 @@ namespace Game.Tests
             Assert.True(InstanceFinder.IsClientOnly);
             Assert.Equal(remoteLobby.m_SteamID, LobbyManager.Instance.Current_lobbyID);
             Assert.NotNull(Open<MultiplayerLobby>());
+        }
+
+        [Fact]
+        public void ChosenGameModeAndAirportReachTheClients()
+        {
+            Menu();
+            Host();
+            var received = new List<string>();
+            remote.ClientManager.StartConnection();
+            remote.ClientManager.RegisterBroadcast<LobbyManager.NetworkGameModeData>(d => received.Add(d.gameMode.ToString()));
+            remote.ClientManager.RegisterBroadcast<LobbyManager.NetworkEAirportData>(d => received.Add(d.airportType.ToString()));
+            remote.ClientManager.RegisterBroadcast<LobbyManager.NetworkScenarioData>(d => received.Add(d.scenarioName));
+
+            Click(Get(Open<MultiplayerLobby>(), "gameModeChoiceButton"));
+            Click(Get(Open<GameModePanel>(), "freePlayModeButton"));
+            LobbyManager.Instance.SetAirport(EAirportType.Keflavik);
+
+            var scenario = MainMenu.GetInstance().GetFirstScenario(EAirportType.Keflavik).ScenarioName;
+            Assert.Equal(new[] { "FreePlay", "Keflavik", scenario }, received);
+            Assert.Equal("FreePlay", ((TextMeshProUGUI)Get(Open<MultiplayerLobby>(), "gameModeChoiceButtonTextDesc")).text);
+        }
+
+        [Fact]
+        public void JoinedClientTakesTheHostsSettingsAndLeavesWhenKicked()
+        {
+            Menu(remotePassword: "");
+            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
+            Click(Open<LobbyListPanel>().GetComponentInChildren<LobbyListItem>().GetButton());
+            Assert.True(InstanceFinder.IsClientOnly);
+
+            remote.ServerManager.Broadcast(new LobbyManager.NetworkGameModeData { gameMode = Enums.GameMode.FreePlay });
+            remote.ServerManager.Broadcast(new LobbyManager.NetworkPasswordData { PasswordProtected = true });
+            Assert.Equal(Enums.GameMode.FreePlay, LobbyManager.Instance.GetGameMode());
+            Assert.Equal("FreePlay", ((TextMeshProUGUI)Get(Open<MultiplayerLobby>(), "gameModeChoiceButtonTextDesc")).text);
+            Assert.Equal(TextManager.GetStaticText("YES"), ((TextMeshProUGUI)Get(Open<MultiplayerLobby>(), "setPasswordButtonTextDesc")).text);
+
+            remote.ServerManager.Broadcast(remote.ServerManager.Clients.Values.Single(), new NetworkKickPlayer());
+            Engine.RunFrames(60);
+            Assert.False(InstanceFinder.IsClient);
+            Assert.Equal(0UL, LobbyManager.Instance.Current_lobbyID);
+        }
+
+        [Fact]
+        public void HostKicksAnotherPlayer()
+        {
+            Menu();
+            Host();
+            int kicked = 0;
+            remote.ClientManager.StartConnection();
+            remote.ClientManager.RegisterBroadcast<NetworkKickPlayer>(k => kicked++);
+            Spawn(InstanceFinder.ClientManager.Connection);
+            var other = Spawn(remote.ClientManager.Connection);
+            other.accountId = 76561197960265730UL;
+
+            LobbyManager.Instance.KickPlayer(other);
+
+            Assert.Equal(1, kicked);
+        }
+
+        [Fact]
+        public void LocalNetworkManagerFindsTheOwnedPlayerAndLoadsMapsForThePlayers()
+        {
+            Menu();
+            Host();
+            var player = Spawn(InstanceFinder.ClientManager.Connection);
+
+            var network = LocalNetworkManager.GetInstance();
+            Assert.True(network.MultiplayerEnabled);
+            Assert.Same(player, network.GetOwnedPlayer());
+            Assert.True(player.GetIsRoomOwner());
+            Assert.Equal(SteamFriends.GetPersonaName(), player.GetAccountName());
+
+            var airport = Resources.Load<AirportSceneReferences>("Airports/Keflavik").AirportEnviroScene;
+            network.MultiplayerLoadMaps(new List<string> { airport }, ReplaceOption.None, 0);
+            Engine.RunFrames(2);
+            Assert.Equal(airport, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.NotNull(GameObject.Find("Environment"));
+            Assert.Same(player, network.GetOwnedPlayer());
         }
     }
 }
