@@ -60,13 +60,10 @@ namespace Game.Tests
             var task = Make("ExpandableTask", prefabs.transform).ChildActive();
             Fill(task.AddComponent<TextSetter>());
             var manager = entities.AddComponent<EntityManager>();
-            var entries = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic)));
+            var entry = typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic);
+            var entries = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(entry));
             foreach (var (name, go) in new[] { (Enums.Prefab.InputPanel, input), (Enums.Prefab.ConfirmationPanel, info), (Enums.Prefab.OperationOverview, overview), (Enums.Prefab.ExpandableTask, task) })
-            {
-                var entry = System.Activator.CreateInstance(entries.GetType().GetGenericArguments()[0]);
-                entry = Set(Set(entry, "gameObj", go), "name", name);
-                entries.Add(entry);
-            }
+                entries.Add(New(entry, "gameObj", go, "name", name));
             Set(manager, "entityObjects", entries);
             entities.SetActive(true);
 
@@ -89,7 +86,7 @@ namespace Game.Tests
             var p = panel.AddComponent<T>();
             foreach (var (field, value) in fields) Set(p, field, value);
             Fill(p);
-            ScrollViews(panel);
+            Complete(panel);
             panel.SetActive(true);
             return p;
         }
