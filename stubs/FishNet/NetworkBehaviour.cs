@@ -58,6 +58,7 @@ namespace FishNet.Object
             // generated code, the engine stand-in's Awake message goes to that sequence.
             var type = GetType();
             if (!awakeChecked.Add(type)) return;
+            MethodGuards.Apply(type);
             var userLogic = type.GetMethod(nameof(Awake___UserLogic)).DeclaringType;
             var awake = Engine.FindMethod(type, "Awake")?.DeclaringType ?? typeof(NetworkBehaviour);
             if (userLogic != typeof(NetworkBehaviour) && (userLogic == awake || userLogic.IsSubclassOf(awake)))

@@ -1,5 +1,5 @@
 // Stand-in for NWH's smaller parts the game calls: WheelController3D (WheelController, WheelGroundLayer),
-// NPhysics (NRigidbody), VehiclePhysics2.Input (steering wheel and Input System providers) and
+// NPhysics (NRigidbody), VehiclePhysics2.Input (steering wheel and Input System providers: the driving keys) and
 // Common.Utility (UnitConverter).
 using System;
 using UnityEngine;
@@ -51,6 +51,9 @@ namespace NWH.NPhysics
 
 namespace NWH.VehiclePhysics2.Input
 {
+    using System.Collections.Generic;
+    using UnityEngine.InputSystem;
+
     /// <summary>Steering wheel device input; no device is connected here, so it only holds its vehicle.</summary>
     public class SteeringWheelInputProvider : MonoBehaviour
     {
@@ -59,10 +62,52 @@ namespace NWH.VehiclePhysics2.Input
         public void SetVehicle(VehicleController vehicle) => Vehicle = vehicle;
     }
 
+    /// <summary>
+    /// Reads the driving actions (throttle, brakes, steering, handbrake) from the Input System; each fixed step a vehicle
+    /// with a driver takes its input from the providers in the scene.
+    /// </summary>
     public class InputSystemVehicleInputProvider : MonoBehaviour
     {
-        /// <summary>Reloads the player's rebinds; the vehicle's input is set by the game here, so there are none to load.</summary>
-        public static void UpdateRebinds() { }
+        internal static readonly List<InputSystemVehicleInputProvider> Instances = new List<InputSystemVehicleInputProvider>();
+        private InputActionAsset actions;
+
+        private void Awake()
+        {
+            actions = InputActionAsset.FromJson(@"{""name"": ""VehicleInputActions"", ""maps"": [{""name"": ""VehicleControls"",
+                ""actions"": [{""name"": ""Throttle""}, {""name"": ""Brakes""}, {""name"": ""Steering""}, {""name"": ""Handbrake""}],
+                ""bindings"": [{""path"": ""<Keyboard>/w"", ""action"": ""Throttle""}, {""path"": ""<Gamepad>/rightTrigger"", ""action"": ""Throttle""},
+                    {""path"": ""<Keyboard>/s"", ""action"": ""Brakes""}, {""path"": ""<Gamepad>/leftTrigger"", ""action"": ""Brakes""},
+                    {""name"": ""1D Axis"", ""action"": ""Steering"", ""isComposite"": true},
+                    {""name"": ""negative"", ""path"": ""<Keyboard>/a"", ""action"": ""Steering"", ""isPartOfComposite"": true},
+                    {""name"": ""positive"", ""path"": ""<Keyboard>/d"", ""action"": ""Steering"", ""isPartOfComposite"": true},
+                    {""path"": ""<Keyboard>/space"", ""action"": ""Handbrake""}]}]}");
+            UpdateRebinds(this);
+        }
+
+        private void OnEnable() { Instances.Add(this); actions.Enable(); }
+        private void OnDisable() { Instances.Remove(this); actions.Disable(); }
+
+        internal void SetInput(VehicleInputHandler input)
+        {
+            input.Throttle = actions.FindAction("Throttle").ReadValue<float>();
+            input.Brakes = actions.FindAction("Brakes").ReadValue<float>();
+            input.Steering = actions.FindAction("Steering").ReadValue<float>();
+            input.Handbrake = actions.FindAction("Handbrake").ReadValue<float>();
+        }
+
+        /// <summary>Reloads the player's vehicle rebinds (saved under "vehicleRebinds").</summary>
+        public static void UpdateRebinds()
+        {
+            foreach (InputSystemVehicleInputProvider provider in Instances)
+                UpdateRebinds(provider);
+        }
+
+        private static void UpdateRebinds(InputSystemVehicleInputProvider provider)
+        {
+            string rebinds = PlayerPrefs.GetString("vehicleRebinds", "");
+            if (!string.IsNullOrEmpty(rebinds))
+                provider.actions.LoadBindingOverridesFromJson(rebinds);
+        }
     }
 }
 

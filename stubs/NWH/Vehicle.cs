@@ -89,6 +89,9 @@ namespace NWH.VehiclePhysics2
                 if (engine.IsRunning) engine.Stop(); else engine.Start();
             }
 
+            if (hasDriver)
+                foreach (Input.InputSystemVehicleInputProvider provider in Input.InputSystemVehicleInputProvider.Instances)
+                    provider.SetInput(input);
             bool active = input.Active && hasDriver;
             float throttle = active && engine.IsRunning && !IsFrozen() ? Mathf.Clamp01(Mathf.Abs(input.Throttle)) : 0f;
             float brakes = active ? Mathf.Clamp01(input.Brakes) : 0f;
