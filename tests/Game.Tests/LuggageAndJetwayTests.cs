@@ -242,5 +242,50 @@ namespace Game.Tests
             Assert.False(jetway.FullConnectedToPlane.Value);
             Assert.False(((ToggleInteraction)Get(door, "interaction")).IsActive());
         }
+    
+        [Fact]
+        public void LoaderBeltCarriesABagOnlyWhileSwitchedOn()
+        {
+            Engine.Clear(true);
+            Managers();
+            var player = Player();
+            var bag = Object.Instantiate(BagPrefab());
+            var loaderGo = Make("BeltLoader");
+            loaderGo.AddComponent<Rigidbody>();
+            Fill(loaderGo.AddComponent<NWH.VehiclePhysics2.VehicleController>());
+            var vehicle = Fill(loaderGo.AddComponent<JalroRen.Vehicles.VehicleController>());
+            var loader = loaderGo.AddComponent<LuggageLoader>();
+            var direction = Make("Direction", loaderGo.transform).ChildActive().AddComponent<FloatValue>();
+            var belt = Make<ConveyorBelt>("Belt", loaderGo.transform);
+            belt.tag = "ConveyorBelt";
+            var beltCollider = belt.gameObject.AddComponent<BoxCollider>();
+            beltCollider.isTrigger = true;
+            beltCollider.size = new Vector3(2, 1, 8);
+            Set(belt, "speed", 0.05f);
+            Set(belt, "direction", direction);
+            Set(belt, "active", true);
+            Fill(belt).enabled = false; // the loader switches its belt on
+            belt.gameObject.SetActive(true);
+            Set(loader, "conveyorBelt", belt);
+            Set(loader, "direction", direction);
+            Fill(loader);
+            loaderGo.SetActive(true);
+            Engine.RunFrames(1);
+            var startStop = (SingleInteraction)Get(loader, "btnInteractionStartStopConveyor");
+
+            Assert.False(startStop.InteractInternal(player, Enums.Interaction.Click)); // the engine is off
+            vehicle.TurnOnEngine();
+            Assert.True(startStop.InteractInternal(player, Enums.Interaction.Click));
+            Assert.True(loader.GetConveyorBeltEnabled());
+            bag.transform.position = belt.transform.position;
+            Engine.RunFrames(10);
+            var moved = bag.transform.position;
+            Assert.True(moved.z < -0.1f); // carried along the belt
+
+            startStop.InteractInternal(player, Enums.Interaction.Click);
+            Engine.RunFrames(10);
+            Assert.False(loader.GetConveyorBeltEnabled());
+            Assert.Equal(moved, bag.transform.position);
+        }
     }
 }
