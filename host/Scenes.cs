@@ -113,6 +113,8 @@ public static class Scenes
             foreach (var panel in new[] { scenario, challenge }) ((Toggle)Get(panel, "standarToggle")).SetIsOnWithoutNotify(true);
         }
         ScrollViews(canvas);
+        foreach (var dropdown in canvas.GetComponentsInChildren<TMPro.TMP_Dropdown>(true))
+            if (dropdown.captionText == null) dropdown.captionText = Make("Label", dropdown.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
         canvas.SetActive(true);
     }
 

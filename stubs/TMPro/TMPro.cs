@@ -71,6 +71,7 @@ namespace TMPro
 
         void Set(int input, bool sendCallback)
         {
+            if (options.Count == 0) return;
             input = Mathf.Clamp(input, 0, options.Count - 1);
             if (m_Value == input) return;
             m_Value = input;

@@ -78,4 +78,65 @@ namespace Game.Tests
             finally { Application.logMessageReceived -= log; }
         }
     }
+
+    public class TextsTests
+    {
+        [Fact]
+        public void DropdownShowsTheTextsOfItsTagsAndAnUnknownTagAsItIs()
+        {
+            Engine.Clear(true);
+            var go = SceneWiring.Make("Dropdown");
+            var dropdown = go.AddComponent<TMP_Dropdown>();
+            SceneWiring.Set(go.AddComponent<JalroRen.UI.CustomDropdown>(), "options", new[] { "OFF_S", "ON_S", "NO_SUCH_TAG" });
+            go.SetActive(true);
+
+            Assert.Equal(new[] { "Off", "On", "NO_SUCH_TAG" }, dropdown.options.ConvertAll(o => o.text));
+        }
+    }
+
+    public class SettingsTests
+    {
+        static string GraphicsFile => Application.persistentDataPath + "/GraphicsSettings.dat";
+
+        [Fact]
+        public void ApplySavesEveryPageAndRevertBringsBackTheSavedValues()
+        {
+            Engine.Clear(true);
+            PlayerPrefs.DeleteAll();
+            File.Delete(GraphicsFile);
+            Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+            var ui = UnityEngine.Object.FindObjectOfType<JalroRen.Settings.SettingsUI>();
+            var graphics = (JalroRen.Graphics.Common.GraphicsSettings)SceneWiring.Get(ui, "graphicsSettings");
+            var vca = (JalroRen.Settings.VCA)SceneWiring.Get(ui, "vca");
+            // the sliders' events as the scene wires them
+            var master = (Slider)SceneWiring.Get(vca, "masterSlider");
+            master.onValueChanged.AddListener(vca.SetMasterVolume);
+            var fov = (Slider)SceneWiring.Get(graphics, "fovElement");
+            fov.onValueChanged.AddListener(graphics.SetFOV);
+            var sensitivity = (Slider)SceneWiring.Get(SceneWiring.Get(ui, "controlsSettings"), "mouseSensitivitySlider");
+            var wobble = (Slider)SceneWiring.Get(SceneWiring.Get(ui, "gameplaySettingsUI"), "cameraWobbleSlider");
+            // and their ranges
+            foreach (var (slider, min, max) in new[] { (master, 0f, 100f), (sensitivity, 0f, 100f), (fov, 40f, 65f) })
+                SceneWiring.Set(SceneWiring.Set(slider, "m_MinValue", min), "m_MaxValue", max);
+            Engine.RunFrames(1);
+
+            master.value = 40; fov.value = 60; sensitivity.value = 80; wobble.value = 0.5f;
+            Assert.True(ui.HasChanges());
+            ui.Apply();
+
+            Assert.Equal(40, PlayerPrefs.GetFloat("MasterVolume"));
+            Assert.Equal(80, PlayerPrefs.GetFloat("SETTINGS_MOUSE_SENSITIVITY"));
+            Assert.Equal(0.5f, PlayerPrefs.GetFloat("CameraWobble"));
+            Assert.Equal(60, SerializeData.LoadFile<JalroRen.Graphics.Common.GraphicsSettingsData>(GraphicsFile).fov);
+            Assert.False(ui.HasChanges());
+
+            master.value = 10; fov.value = 45; sensitivity.value = 20; wobble.value = 1;
+            ui.Revert();
+
+            Assert.Equal(new[] { 40f, 60f, 80f, 0.5f }, new[] { master.value, fov.value, sensitivity.value, wobble.value });
+            Assert.Equal(40, PlayerPrefs.GetFloat("MasterVolume"));
+            Assert.Equal(60, SerializeData.LoadFile<JalroRen.Graphics.Common.GraphicsSettingsData>(GraphicsFile).fov);
+        }
+    }
 }
