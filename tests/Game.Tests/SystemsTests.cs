@@ -139,4 +139,42 @@ namespace Game.Tests
             Assert.Equal(60, SerializeData.LoadFile<JalroRen.Graphics.Common.GraphicsSettingsData>(GraphicsFile).fov);
         }
     }
+
+    public class InputTests
+    {
+        // The managers' InputManager as the main menu holds it, its assets the game's input actions.
+        static InputManager StartInput()
+        {
+            Engine.Clear(true);
+            var managers = SceneWiring.Make("Managers");
+            var input = SceneWiring.Make<InputManager>("InputManager", managers.transform);
+            SceneWiring.Set(input, "thirdInput", new PlayerControls().asset);
+            SceneWiring.Set(input, "playerControlsAsset", new PlayerControls().asset);
+            SceneWiring.Set(input, "vehicleControlsAsset", new VehicleInputActions().asset);
+            input.gameObject.SetActive(true);
+            managers.SetActive(true);
+            return input;
+        }
+
+        [Fact]
+        public void AReboundKeyIsSavedAndDrivesTheActionAfterARestart()
+        {
+            PlayerPrefs.DeleteAll();
+            var input = StartInput();
+            var asset = (UnityEngine.InputSystem.InputActionAsset)SceneWiring.Get(input, "playerControlsAsset");
+            // the player's interactive rebind of Jump ends on K
+            UnityEngine.InputSystem.InputActionRebindingExtensions.ApplyBindingOverride(asset.FindAction("Player/Jump"), 0, "<Keyboard>/k");
+            input.SaveRebindInput();
+
+            Assert.Contains("<Keyboard>/k", PlayerPrefs.GetString("rebinds"));
+
+            input = StartInput();
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space");
+            Assert.Equal(0f, input.ReadActionValue<float>(Enums.Input.PlayerJump));
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/k");
+            Assert.Equal(1f, input.ReadActionValue<float>(Enums.Input.PlayerJump));
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/k");
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
+        }
+    }
 }
