@@ -112,9 +112,7 @@ public static class Scenes
             foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel);
             foreach (var panel in new[] { scenario, challenge }) ((Toggle)Get(panel, "standarToggle")).SetIsOnWithoutNotify(true);
         }
-        ScrollViews(canvas);
-        foreach (var dropdown in canvas.GetComponentsInChildren<TMPro.TMP_Dropdown>(true))
-            if (dropdown.captionText == null) dropdown.captionText = Make("Label", dropdown.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+        Complete(canvas);
         canvas.SetActive(true);
     }
 
@@ -148,9 +146,20 @@ public static class Scenes
         loader?.gameObject.SetActive(true);
     }
 
+    /// <summary>The airport's environment: its sun and moon lights, its graphics.</summary>
     static void AirportEnviro()
     {
-        Make("Environment").SetActive(true);
+        var enviro = Make("Environment");
+        foreach (var type in new[] { "JalroRen.EvleZa.SunController", "JalroRen.EvleZa.MoonController" })
+        {
+            var light = Make(type, enviro.transform).ChildActive();
+            light.AddComponent<Light>();
+            light.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+            Fill(light.Add(type));
+        }
+        Fill(Make("SceneGraphics", enviro.transform).ChildActive().Add("JalroRen.Graphics.SceneGraphicsManager"));
+        Complete(enviro);
+        enviro.SetActive(true);
     }
 
     /// <summary>The airport's markers: the player's spawn point, stand 1, runway 01 for landing and 19 for departure.</summary>
@@ -160,11 +169,12 @@ public static class Scenes
         var spawn = Make("Stand1", logic.transform).ChildActive();
         Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
         var stand = Make("Stand1", logic.transform).ChildActive();
-        stand.Add("PathsTool.Point");
+        stand.Add("JalroRen.PathsTool.Point");
         stand.Add("JalroRen.Airport.PlaneSpawnPoint");
-        Fill(stand.Add("JalroRen.Airport.ParkingSpot"));
+        Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // a stand without a jetway
         Fill(Set(Make("Runway01", logic.transform).ChildActive().Add("JalroRen.Airport.LandingRunway"), "runwayName", "01"));
         Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
+        Complete(logic);
         logic.SetActive(true);
     }
 
@@ -173,11 +183,26 @@ public static class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager" })
+            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
+        Set(global.GetComponentInChildren(Game("WeatherAudio"), true), "airportWeathers",
+            new[] { New(Game("WeatherAudio+AirportWeather"), "AirportICAOShortcut", airport.AirportICAO) });
         var tablet = Make("Tablet", global.transform).ChildActive();
         tablet.AddComponent<RectTransform>();
-        Fill(tablet.Add("JalroRen.UI.Tablet"));
+        tablet.AddComponent<CanvasGroup>();
+        tablet.Add("JalroRen.UI.UIPanel");
+        var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<Image>();
+        Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
+        var weatherTab = Make("WeatherTab", tablet.transform).ChildActive();
+        weatherTab.AddComponent<CanvasGroup>();
+        weatherTab.AddComponent<Image>();
+        var tabletUI = Fill(Set(Set(tablet.Add("JalroRen.UI.Tablet"), "tabletTransition", transition), "weatherTab", weatherTab));
+        foreach (var row in new[] { "flightTableRawPrefab", "flightTaskRawPrefab", "classicSubTaskPrefab", "counterSubTaskPrefab" })
+            ((Component)Get(tabletUI, row))?.gameObject.AddComponent<Button>(); // the flights' and tasks' rows are buttons
+        Fill(Make("TimeMenu", tablet.transform).ChildActive().Add("JalroRen.EvleZa.TimeSystemMenu"));
+        Fill(Make("WeatherMenu", tablet.transform).ChildActive().Add("JalroRen.Weather.WeatherSystemMenu"));
+        foreach (var calendar in tablet.GetComponentsInChildren(Game("JalroRen.UI.CalendarController"), true))
+            Set(calendar, "dayPrefab", Fill(Make("Day", tablet.transform).Add("JalroRen.UI.CalendarDateItem")).gameObject);
         var camera = Make("MainCamera", global.transform).ChildActive();
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
@@ -185,10 +210,14 @@ public static class Scenes
         var player = Make("Player", global.transform).ChildActive();
         Make("PlayerCameraRoot", player.transform).ChildActive();
         player.AddComponent<CharacterController>();
+        var input = player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
+        input.actions = ((dynamic)System.Activator.CreateInstance(Game("PlayerControls"))).asset;
+        input.defaultActionMap = "Player";
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
         Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
+        Complete(global);
         global.SetActive(true);
     }
 }
