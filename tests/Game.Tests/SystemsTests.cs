@@ -102,7 +102,6 @@ namespace Game.Tests
         public void ApplySavesEveryPageAndRevertBringsBackTheSavedValues()
         {
             Engine.Clear(true);
-            PlayerPrefs.DeleteAll();
             File.Delete(GraphicsFile);
             Scenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
@@ -159,7 +158,7 @@ namespace Game.Tests
         [Fact]
         public void AReboundKeyIsSavedAndDrivesTheActionAfterARestart()
         {
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.DeleteKey("rebinds");
             var input = StartInput();
             var asset = (UnityEngine.InputSystem.InputActionAsset)SceneWiring.Get(input, "playerControlsAsset");
             // the player's interactive rebind of Jump ends on K
@@ -168,13 +167,20 @@ namespace Game.Tests
 
             Assert.Contains("<Keyboard>/k", PlayerPrefs.GetString("rebinds"));
 
-            input = StartInput();
-            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space");
-            Assert.Equal(0f, input.ReadActionValue<float>(Enums.Input.PlayerJump));
-            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/k");
-            Assert.Equal(1f, input.ReadActionValue<float>(Enums.Input.PlayerJump));
-            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/k");
-            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
+            try
+            {
+                input = StartInput();
+                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space");
+                Assert.Equal(0f, input.ReadActionValue<float>(Enums.Input.PlayerJump));
+                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/k");
+                Assert.Equal(1f, input.ReadActionValue<float>(Enums.Input.PlayerJump));
+            }
+            finally
+            {
+                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/k");
+                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
+                PlayerPrefs.DeleteKey("rebinds");
+            }
         }
     }
 }
