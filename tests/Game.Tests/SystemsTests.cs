@@ -183,4 +183,55 @@ namespace Game.Tests
             }
         }
     }
+
+    public class TimeTests
+    {
+        // The level's sky at Keflavik as the scene holds it (sun and moon lights, graphics, the tablet's time menu), started at the given UTC time.
+        static Transform StartLevelTime(int year, int month, int day, int hour)
+        {
+            Engine.Clear(true);
+            LocationSystem.LocationData = new LocationData("BIKF", 63.985, -22.605, 0, 0);
+            var objects = new List<GameObject>();
+            foreach (var type in new[] { typeof(JalroRen.EvleZa.SunController), typeof(JalroRen.EvleZa.MoonController) })
+            {
+                var light = SceneWiring.Make(type.Name);
+                light.AddComponent<Light>();
+                light.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+                SceneWiring.Fill(light.AddComponent(type));
+                SceneWiring.Complete(light);
+                objects.Add(light);
+            }
+            objects.Add(SceneWiring.Fill(SceneWiring.Make<JalroRen.Graphics.SceneGraphicsManager>("SceneGraphics")).gameObject);
+            var menu = SceneWiring.Fill(SceneWiring.Make<JalroRen.EvleZa.TimeSystemMenu>("TimeMenu"));
+            var calendar = (Component)SceneWiring.Get(menu, "calendarController");
+            var dayItem = SceneWiring.Make("Day", menu.transform);
+            dayItem.AddComponent<RectTransform>();
+            SceneWiring.Set(calendar, "dayPrefab", SceneWiring.Fill(dayItem.AddComponent<JalroRen.UI.CalendarDateItem>()).gameObject);
+            objects.Add(menu.gameObject);
+            objects.Add(SceneWiring.Make<CoroutineCaller>("CoroutineCaller").gameObject);
+            var time = SceneWiring.Make<JalroRen.EvleZa.TimeSystem>("TimeSystem");
+            objects.Add(time.gameObject);
+            objects.ForEach(o => o.SetActive(true));
+            Engine.RunFrames(1);
+            time.Initialize(new JalroRen.EvleZa.TimeData(year, month, day, hour, 0));
+            Engine.RunFrames(10);
+            return objects[0].transform;
+        }
+
+        [Fact]
+        public void TheSunStandsWhereItDoesAtTheAirportsTimeAndTheLightsFollowDayAndNight()
+        {
+            var sun = StartLevelTime(2026, 3, 20, 13);
+            // equinox at 64.0 N 22.6 W: the sun culminates at 90 - 64 = 26 degrees at 13:38 UTC; 38 minutes before,
+            // sin(altitude) = cos(64.0) cos(9.5) -> 25.6 degrees, 10.5 degrees east of south
+            Assert.InRange(Mathf.DeltaAngle(0, sun.localEulerAngles.x), 25.2f, 26f);
+            Assert.InRange(Mathf.DeltaAngle(0, sun.localEulerAngles.y), -11.5f, -9.5f);
+            Assert.False(JalroRen.Graphics.SceneGraphicsManager.LightsEnabled);
+
+            // midwinter night: near the lower culmination, 64 - 23.4 - 90 = -49.4 degrees
+            sun = StartLevelTime(2026, 12, 21, 1);
+            Assert.InRange(Mathf.DeltaAngle(0, sun.localEulerAngles.x), -50f, -47f);
+            Assert.True(JalroRen.Graphics.SceneGraphicsManager.LightsEnabled);
+        }
+    }
 }
