@@ -60,8 +60,9 @@ namespace Game.Tests
         [Fact]
         public void UnreachableWeatherServerTurnsLiveModeOffAndLogsTheError()
         {
-            string unreachable = "http://127.0.0.1:9/metar?stationString={icao}";
-            WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = unreachable;
+            var stopped = MetarServer.Start(SampleMetars());
+            stopped.Dispose();
+            WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = stopped.Address;
             var errors = new List<string>();
             Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error) lock (errors) errors.Add(message); };
             Application.logMessageReceived += log;
