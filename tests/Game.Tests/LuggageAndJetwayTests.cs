@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using JalroRen.Interactions;
 using JalroRen.Scenarios;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 using static SceneWiring;
 
@@ -16,7 +17,7 @@ namespace Game.Tests
         {
             Steamworks.SteamAPI.Init();
             var managers = Make("Managers");
-            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PhysicalObjectManager", "PopupsManager", "JalroRen.UI.UIManager", "ScoreSystem", "PlatformManager" })
+            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PhysicalObjectManager", "PopupsManager", "JalroRen.UI.UIManager", "ScoreSystem", "PlatformManager", "InputManager" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
             var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", managers.transform);
             Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
@@ -38,6 +39,12 @@ namespace Game.Tests
             go.AddComponent<StarterAssets.FirstPersonController>();
             var character = Fill(go.AddComponent<Character>());
             character.enabled = false;
+            var check = Make<CheckObject>("Check", go.transform);
+            check.gameObject.layer = CheckLayer;
+            check.gameObject.AddComponent<BoxCollider>();
+            check.SetAreaObject(Enums.AreaObject.Player);
+            check.SetOwner(character);
+            check.gameObject.SetActive(true);
             go.SetActive(true);
             return character;
         }
@@ -286,6 +293,40 @@ namespace Game.Tests
             Engine.RunFrames(10);
             Assert.False(loader.GetConveyorBeltEnabled());
             Assert.Equal(moved, bag.transform.position);
+        }
+    
+        [Fact]
+        public void NeoHoldDoorRisesWhileTheRaiseKeyIsHeld()
+        {
+            Engine.Clear(true);
+            Managers();
+            var player = Player();
+            var plane = Make<Plane>("PlaneNeo");
+            var cargo = Make<CargoNeo>("FrontCargo", plane.transform);
+            Set(cargo, "luggageDropArea", Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
+            Set(cargo, "doorMovingArea", Area("DoorMovingArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Player));
+            Set(cargo, "timeToOpen", 0.5f);
+            Fill(cargo).gameObject.SetActive(true);
+            Set(plane, "cargos", new Cargo[] { cargo });
+            Fill(plane).gameObject.SetActive(true);
+            cargo.SetCanOpen(true);
+            var door = (ToggleInteraction)Get(cargo, "cargoDoor");
+            var flap = (ToggleInteraction)Get(cargo, "bottomInteraction");
+
+            Assert.True(flap.InteractInternal(player, Enums.Interaction.First)); // the panel under the hold
+            Assert.True(door.InteractInternal(player, Enums.Interaction.First)); // the door's latch
+            Engine.RunFrames(2); // the player stands at the panel
+            InputSystem.Press("Player/RiseCargoDoorDown");
+            Engine.RunFrames(10);
+            InputSystem.Press("Player/RiseCargoDoorUp"); // let go halfway
+            Engine.RunFrames(10);
+            Assert.False(cargo.IsOpen.Value);
+            InputSystem.Press("Player/RiseCargoDoorDown");
+            Engine.RunUntil(() => cargo.IsOpen.Value, 200);
+            InputSystem.Press("Player/RiseCargoDoorUp");
+
+            Assert.True(cargo.IsOpen.Value);
+            Assert.True(cargo.cargoTimeAnimation >= 0.95f);
         }
     }
 }
