@@ -328,5 +328,26 @@ namespace Game.Tests
             Assert.True(cargo.IsOpen.Value);
             Assert.True(cargo.cargoTimeAnimation >= 0.95f);
         }
+    
+        [Fact]
+        public void HostedGameSpawnsTheUnloadedBagsOnTheNetworkWithTheirLabels()
+        {
+            Engine.Clear(true);
+            Managers();
+            Make<FishNet.Managing.NetworkManager>("NetworkManager").gameObject.SetActive(true);
+            FishNet.InstanceFinder.ServerManager.StartConnection();
+            FishNet.InstanceFinder.ClientManager.StartConnection();
+            LocalNetworkManager.GetInstance().MultiplayerEnabled = true;
+            Spawner(BagPrefab());
+            var (plane, _) = PlaneWithCargo("MP321");
+
+            plane.StartLuggageUnloading(2);
+
+            var bags = Object.FindObjectsOfType<LuggageBag>();
+            Assert.Equal(2, bags.Length);
+            Assert.All(bags, b => Assert.True(b.NetworkObject.IsSpawned));
+            Assert.All(bags, b => Assert.Equal("MP321", b.GetPlaneCode())); // set through the bag's server and observers RPCs
+            Assert.All(bags, b => Assert.Equal("MP321", ((TMPro.TextMeshProUGUI)Get(b, "planeCodeLabel")).text));
+        }
     }
 }
