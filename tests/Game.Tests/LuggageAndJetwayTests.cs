@@ -64,6 +64,7 @@ namespace Game.Tests
             var holder = Make("Prefabs");
             var bag = Make<LuggageBag>("Bag", holder.transform);
             bag.gameObject.AddComponent<Rigidbody>();
+            bag.gameObject.AddComponent<LuggageObject>();
             var check = Make<CheckObject>("Check", bag.transform);
             check.gameObject.layer = CheckLayer;
             check.gameObject.AddComponent<BoxCollider>();
@@ -348,6 +349,43 @@ namespace Game.Tests
             Assert.All(bags, b => Assert.True(b.NetworkObject.IsSpawned));
             Assert.All(bags, b => Assert.Equal("MP321", b.GetPlaneCode())); // set through the bag's server and observers RPCs
             Assert.All(bags, b => Assert.Equal("MP321", ((TMPro.TextMeshProUGUI)Get(b, "planeCodeLabel")).text));
+        }
+    
+        static PathElement Line(Vector3 from, Vector3 to) => new PathElement(new JalroRen.PathsTool.BezierCurve(from, from, to, to), 1, null);
+
+        [Fact]
+        public void LuggageRoomCartCarriesANewBagRoundAndDropsItAtTheSlide()
+        {
+            Engine.Clear(true);
+            Managers();
+            Spawner(BagPrefab());
+            var room = Make<LuggageSystem>("LuggageSystem");
+            var path = new List<PathElement> { Line(Vector3.zero, new Vector3(10, 0, 0)), Line(new Vector3(10, 0, 0), Vector3.zero) };
+            var cart = Fill(Make<LuggageCart>("Cart", room.transform));
+            cart.Initialize(path[0], 0, 0);
+            cart.gameObject.SetActive(true);
+            var slide = Make<LuggageSlide>("Slide7", room.transform);
+            slide.Initialize(5, 5);
+            Set(slide, "SlideCode", "7");
+            Fill(slide).gameObject.SetActive(true);
+            Set(room, "cartsSpeed", 10f);
+            Set(room, "path", path);
+            Set(room, "carts", new List<LuggageCart> { cart });
+            Set(room, "slidesList", new List<LuggageSlide> { slide });
+            Fill(room).gameObject.SetActive(true);
+            GameObject spawned = null;
+
+            Assert.Same(slide, room.AddSpawnTaskCart(1, "LS111", b => spawned = b));
+            Engine.RunUntil(() => spawned != null, 300); // the cart goes round once before it is loaded
+            var bag = spawned.GetComponent<LuggageBag>();
+            Assert.True(bag.Rb.isKinematic);
+            Engine.RunFrames(5);
+            Assert.Equal(cart.BagSpawnPoint.position, bag.transform.position); // rides on the cart
+            Engine.RunUntil(() => !bag.Rb.isKinematic, 300);
+
+            Assert.False(bag.Rb.isKinematic); // dropped onto the slide
+            Assert.Equal(5, cart.TotalDistance, 0); // where the slide asked
+            Assert.Null(bag.GetComponent<JalroRen.Luggage.FollowPosition>());
         }
     }
 }
