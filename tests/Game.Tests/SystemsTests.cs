@@ -50,7 +50,7 @@ namespace Game.Tests
             var menu = StartLevelWeather();
 
             Assert.True(Wait(() => WeatherSystem.WeatherData.WeatherScenario == WeatherScenario.Rain));
-            // BIKF: "-RA BR", BKN at 1200 ft
+            // BIKF: "-RA", BKN at 1200 ft
             Assert.Equal(15, WeatherSystem.WeatherData.RainIntensity);
             Assert.Equal(75, WeatherSystem.WeatherData.CloudCoverage);
             Assert.Equal(1200, WeatherSystem.WeatherData.CloudLevelRange[0]);

@@ -138,7 +138,7 @@ namespace JalroRen.Weather
             if (weatherStringList.Count > 0)
             {
                 string value = weatherStringList[0].InnerText;
-                if (value.Contains("BR") || value.Contains("GR") || value.Contains("GS") || value.Contains("PL") || value.Contains("PL"))
+                if (value.Contains("BR") || value.Contains("GR") || value.Contains("GS") || value.Contains("PL") || value.Contains("RA"))
                 {
                     WeatherData.RainIntensity = GetAtmosphericPhenomenonIntensity(value);
                     if (value.Contains("TS"))
