@@ -227,7 +227,7 @@ namespace UnityEngine
             map[original] = copy;
             foreach (var c in original.components)
             {
-                var cc = (Component)MemberwiseCloneOf(c);
+                var cc = CloneComponent(c);
                 cc.gameObjectValue = copy;
                 copy.components.Add(cc);
                 map[c] = cc;
@@ -252,6 +252,9 @@ namespace UnityEngine
                     if (f.IsInitOnly && f.DeclaringType.Assembly == typeof(Engine).Assembly) continue;
                     var v = f.GetValue(comp);
                     if (v != null && map.TryGetValue(v, out var nv)) f.SetValue(comp, nv);
+                    else if (v is IList list && f.DeclaringType.Assembly != typeof(Engine).Assembly && !(v is Array a && a.Rank > 1))
+                        for (int i = 0; i < list.Count; i++)
+                            if (list[i] != null && map.TryGetValue(list[i], out var ni)) list[i] = ni;
                 }
         }
 
