@@ -113,13 +113,13 @@ public static class SceneWiring
                 else if (at == null) continue;
                 else if (type == typeof(GameObject) || type == typeof(Transform))
                 {
-                    var child = Make(name, at).ChildActive();
+                    var child = Make(name, Parent(at, name)).ChildActive();
                     f.SetValue(target, type == typeof(GameObject) ? child : child.transform);
                 }
                 else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
                 {
                     var found = (typeof(Transform).IsAssignableFrom(type) ? null : at.GetComponent(type)) ?? (type.Assembly == stubs ? null : Owner(at, type));
-                    f.SetValue(target, found ?? Fill(Make(name, at).ChildActive().AddComponent(type), depth - 1));
+                    f.SetValue(target, found ?? Fill(Make(name, Parent(at, name)).ChildActive().AddComponent(type), depth - 1));
                 }
             }
     }
@@ -134,6 +134,14 @@ public static class SceneWiring
             if (view.content == null) Set(view, "m_Content", Make("Content", view.transform).ChildActive().AddComponent<RectTransform>());
         foreach (var renderer in root.GetComponentsInChildren<Renderer>(true))
             if (renderer.sharedMaterial == null) renderer.sharedMaterial = new Material((Shader)null) { name = renderer.name };
+    }
+
+    /// <summary>Where a blank child goes: a prefab under an inactive "Prefabs" holder, so that it does not run
+    /// while its copies (Instantiate) do, as a prefab asset is not in the scene; anything else under its owner.</summary>
+    static Transform Parent(Transform at, string field)
+    {
+        if (field.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) < 0) return at;
+        return at.Find("Prefabs") ?? Make("Prefabs", at).transform;
     }
 
     static Component Owner(Transform t, Type type) => t == null ? null : t.GetComponent(type) ?? Owner(t.parent, type);
