@@ -86,6 +86,16 @@ public static class Scenes
         Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
         if (Game("DropdownListScroll") is System.Type listScroll)
             foreach (var list in canvas.GetComponentsInChildren(listScroll, true)) list.gameObject.AddComponent<ScrollRect>();
+        // the hangar's showcase (Resources/MainMenuData) refers to prefabs: the plane on show and the season's decorations
+        if (Resources.Load("MainMenuData", Game("ShowcaseData")) is Object showcase)
+        {
+            var prefabs = Make("Prefabs", canvas.transform);
+            var onShow = Make("B 737 MAX 8", prefabs.transform).ChildActive().Add("PlaneSkinGraphics"); // its model, without cones
+            Fill(Set(onShow, "planeName", "B 737 MAX 8"), 2, "plane", "bollardPointsContainer");
+            Set(showcase, "data", new[] { New(Game("ShowcaseData+AssetData"), "vehicleName", "B 737 MAX 8", "descriptionTag", "", "vehicle", onShow.gameObject, "scaleOverride", 1f) });
+            Set(showcase, "templates", System.Enum.GetValues(typeof(Enums.ExclusiveEvent)).Cast<object>()
+                .Select(e => New(Game("ShowcaseData+HangarTemplate"), "templatePrefab", Make(e.ToString(), prefabs.transform).ChildActive(), "type", e)).ToList());
+        }
         var hangar = Make("Hangar", canvas.transform).ChildActive();
         Set(hangar.Add("JalroRen.UI.Fade"), "initializeOnAwake", true);
         Fill(hangar.Add("JalroRen.UI.HangarManager"));
@@ -244,12 +254,13 @@ public static class Scenes
         global.SetActive(true);
     }
 
-    /// <summary>The plane the planes list names, as its prefab holds it: its data, two wing tanks and a central one
-    /// (each with its knob as the prefab wires it), its wheels and fuel panel light.</summary>
+    /// <summary>The plane the planes list names, as its prefab holds it: its livery, its data, two wing tanks and a central
+    /// one (each with its knob as the prefab wires it), its wheels and fuel panel light.</summary>
     static Component PlanePrefab(Transform assets)
     {
         var plane = Make("B 737 MAX 8", assets).ChildActive().Add("Plane");
         if (plane == null) return null;
+        plane.gameObject.Add("PlaneSkinGraphics");
         Set(plane, "planeData", Resources.Load<ScriptableObject>("Planes/B737MAX8"));
         Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
         Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
