@@ -1,5 +1,6 @@
 // The scenes the game loads, as the start builds them from the game's own classes (the editor's part: the objects
 // a scene holds and the fields it sets). Classes still out of the build are named in the log and left out.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -66,7 +67,7 @@ public static class Scenes
         foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         // every sound the audio manager plays, each with its FMOD event
-        var sounds = new System.Collections.Generic.List<object>();
+        var sounds = new List<object>();
         foreach (var audio in System.Enum.GetValues(typeof(Enums.Audio)))
             sounds.Add(New(Game("AudioManager+AudioObject"), "audio", audio, "fmodEvent",
                 New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = "event:/" + audio })));
@@ -75,11 +76,11 @@ public static class Scenes
         var skins = managers.GetComponentInChildren(Game("SkinManager"), true);
         var cones = Make("Cones", Make("Assets", skins.transform).transform).ChildActive();
         Set(skins, "defaultSkinsDatas", new[] { New(Game("SkinManager+DefaultSkinData"), "planeName", "B 737 MAX 8", "defaultSkinName", "Default",
-            "textures2D", new System.Collections.Generic.List<Texture2D>(), "bollardPrefabs", new System.Collections.Generic.List<GameObject> { cones }) });
+            "textures2D", new List<Texture2D>(), "bollardPrefabs", new List<GameObject> { cones }) });
         Set(skins, "planeSkins", new[] { New(Game("PlaneSkin"), "skinName", "Default",
             "planeName", "B 737 MAX 8", "airlineName", "Icelandair", "airlinePrefix", "FI", "skinType", "Default", "selected", true,
-            "textures2D", new System.Collections.Generic.List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
-            "airports", new System.Collections.Generic.List<EAirportType> { airport.GetAirportType() }) });
+            "textures2D", new List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
+            "airports", new List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
 
         var canvas = Make("Canvas");
@@ -120,7 +121,7 @@ public static class Scenes
             var challengeSelection = Set(Panel(menu, "ChallengeSelection", "ScenerioSelectionPanel"), "scenerioPanel", challenge);
             foreach (var s in new[] { selection, challengeSelection }) Set(s, "airportsData", new[] { airportSO });
             var freePlay = Set(Panel(menu, "FreePlaySelection", "FreePlayAirportSelectionPanel"), "airportsData", new[] { airportSO });
-            Set(freePlay, "airportSceneReferences", new System.Collections.Generic.List<AirportSceneReferences> { airport });
+            Set(freePlay, "airportSceneReferences", new List<AirportSceneReferences> { airport });
             Set(menu, "topBar", topBar);
             Set(menu, "firstPanel", main);
             Set(menu, "mainButtonsPanel", main);
@@ -132,7 +133,7 @@ public static class Scenes
             Set(menu, "freePlayScenarioSelectionPanel", freePlay);
             Set(menu, "scenarioPanel", scenario);
             Set(menu, "challengeScenarioPanel", challenge);
-            Set(menu, "airportsSO", new System.Collections.Generic.List<AirportSO> { airportSO });
+            Set(menu, "airportsSO", new List<AirportSO> { airportSO });
             JsonUtility.FromJsonOverwrite("{\"airportsCode\":[{\"Type\":\"" + airport.GetAirportType() + "\",\"Code\":\"" + airport.AirportICAO + "\"}]}", menu);
             Fill(menu);
             foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel);
