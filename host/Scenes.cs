@@ -201,7 +201,12 @@ public static class Scenes
         stand.Add("JalroRen.PathsTool.Point");
         stand.Add("JalroRen.Airport.PlaneSpawnPoint");
         Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // a stand without a jetway
-        Fill(Set(Make("Runway01", logic.transform).ChildActive().Add("JalroRen.Airport.LandingRunway"), "runwayName", "01"));
+        var landing = Make("Runway01", logic.transform).ChildActive();
+        landing.Add("JalroRen.ComponentTags.InitializableElementTag");
+        var approach = Make("PlaneSpawnPoint", landing.transform).ChildActive();
+        approach.Add("JalroRen.PathsTool.Point");
+        Set(landing.Add("JalroRen.Airport.LandingRunway"), "runwayName", "01");
+        Fill(Set(landing.GetComponent(Game("JalroRen.Airport.LandingRunway")), "planeSpawnPoint", approach.Add("JalroRen.Airport.PlaneSpawnPoint")));
         Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
         Complete(logic);
         logic.SetActive(true);
