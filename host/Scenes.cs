@@ -1,5 +1,6 @@
 // The scenes the game loads, as the start builds them from the game's own classes (the editor's part: the objects
 // a scene holds and the fields it sets). Classes still out of the build are named in the log and left out.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -66,7 +67,7 @@ public static class Scenes
         foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         // every sound the audio manager plays, each with its FMOD event
-        var sounds = new System.Collections.Generic.List<object>();
+        var sounds = new List<object>();
         foreach (var audio in System.Enum.GetValues(typeof(Enums.Audio)))
             sounds.Add(New(Game("AudioManager+AudioObject"), "audio", audio, "fmodEvent",
                 New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = "event:/" + audio })));
@@ -75,17 +76,27 @@ public static class Scenes
         var skins = managers.GetComponentInChildren(Game("SkinManager"), true);
         var cones = Make("Cones", Make("Assets", skins.transform).transform).ChildActive();
         Set(skins, "defaultSkinsDatas", new[] { New(Game("SkinManager+DefaultSkinData"), "planeName", "B 737 MAX 8", "defaultSkinName", "Default",
-            "textures2D", new System.Collections.Generic.List<Texture2D>(), "bollardPrefabs", new System.Collections.Generic.List<GameObject> { cones }) });
+            "textures2D", new List<Texture2D>(), "bollardPrefabs", new List<GameObject> { cones }) });
         Set(skins, "planeSkins", new[] { New(Game("PlaneSkin"), "skinName", "Default",
             "planeName", "B 737 MAX 8", "airlineName", "Icelandair", "airlinePrefix", "FI", "skinType", "Default", "selected", true,
-            "textures2D", new System.Collections.Generic.List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
-            "airports", new System.Collections.Generic.List<EAirportType> { airport.GetAirportType() }) });
+            "textures2D", new List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
+            "airports", new List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
 
         var canvas = Make("Canvas");
         Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
         if (Game("DropdownListScroll") is System.Type listScroll)
             foreach (var list in canvas.GetComponentsInChildren(listScroll, true)) list.gameObject.AddComponent<ScrollRect>();
+        // the hangar's showcase (Resources/MainMenuData) refers to prefabs: the plane on show and the season's decorations
+        if (Resources.Load("MainMenuData", Game("ShowcaseData")) is Object showcase)
+        {
+            var prefabs = Make("Prefabs", canvas.transform);
+            var onShow = Make("B 737 MAX 8", prefabs.transform).ChildActive().Add("PlaneSkinGraphics"); // its model, without cones
+            Fill(Set(onShow, "planeName", "B 737 MAX 8"), 2, "plane", "bollardPointsContainer");
+            Set(showcase, "data", new[] { New(Game("ShowcaseData+AssetData"), "vehicleName", "B 737 MAX 8", "descriptionTag", "", "vehicle", onShow.gameObject, "scaleOverride", 1f) });
+            Set(showcase, "templates", System.Enum.GetValues(typeof(Enums.ExclusiveEvent)).Cast<object>()
+                .Select(e => New(Game("ShowcaseData+HangarTemplate"), "templatePrefab", Make(e.ToString(), prefabs.transform).ChildActive(), "type", e)).ToList());
+        }
         var hangar = Make("Hangar", canvas.transform).ChildActive();
         Set(hangar.Add("JalroRen.UI.Fade"), "initializeOnAwake", true);
         Fill(hangar.Add("JalroRen.UI.HangarManager"));
@@ -110,7 +121,7 @@ public static class Scenes
             var challengeSelection = Set(Panel(menu, "ChallengeSelection", "ScenerioSelectionPanel"), "scenerioPanel", challenge);
             foreach (var s in new[] { selection, challengeSelection }) Set(s, "airportsData", new[] { airportSO });
             var freePlay = Set(Panel(menu, "FreePlaySelection", "FreePlayAirportSelectionPanel"), "airportsData", new[] { airportSO });
-            Set(freePlay, "airportSceneReferences", new System.Collections.Generic.List<AirportSceneReferences> { airport });
+            Set(freePlay, "airportSceneReferences", new List<AirportSceneReferences> { airport });
             Set(menu, "topBar", topBar);
             Set(menu, "firstPanel", main);
             Set(menu, "mainButtonsPanel", main);
@@ -122,7 +133,7 @@ public static class Scenes
             Set(menu, "freePlayScenarioSelectionPanel", freePlay);
             Set(menu, "scenarioPanel", scenario);
             Set(menu, "challengeScenarioPanel", challenge);
-            Set(menu, "airportsSO", new System.Collections.Generic.List<AirportSO> { airportSO });
+            Set(menu, "airportsSO", new List<AirportSO> { airportSO });
             JsonUtility.FromJsonOverwrite("{\"airportsCode\":[{\"Type\":\"" + airport.GetAirportType() + "\",\"Code\":\"" + airport.AirportICAO + "\"}]}", menu);
             Fill(menu);
             foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel);
@@ -190,7 +201,12 @@ public static class Scenes
         stand.Add("JalroRen.PathsTool.Point");
         stand.Add("JalroRen.Airport.PlaneSpawnPoint");
         Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // a stand without a jetway
-        Fill(Set(Make("Runway01", logic.transform).ChildActive().Add("JalroRen.Airport.LandingRunway"), "runwayName", "01"));
+        var landing = Make("Runway01", logic.transform).ChildActive();
+        landing.Add("JalroRen.ComponentTags.InitializableElementTag");
+        var approach = Make("PlaneSpawnPoint", landing.transform).ChildActive();
+        approach.Add("JalroRen.PathsTool.Point");
+        Set(landing.Add("JalroRen.Airport.LandingRunway"), "runwayName", "01");
+        Fill(Set(landing.GetComponent(Game("JalroRen.Airport.LandingRunway")), "planeSpawnPoint", approach.Add("JalroRen.Airport.PlaneSpawnPoint")));
         Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
         Complete(logic);
         logic.SetActive(true);
@@ -201,8 +217,14 @@ public static class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables" })
+            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
+        // the score system lists every operation (no points set here for any action) and each difficulty at its plain time
+        var score = global.GetComponentInChildren(Game("ScoreSystem"), true);
+        Set(score, "operationScoreDatas", System.Enum.GetValues(typeof(Enums.ScoreSystemOperation)).Cast<object>()
+            .Select(o => New(Game("OperationScoreData"), "name", o, "actionScoreDatas", new List<object>())).ToList());
+        Set(score, "difficultyMultipliers", System.Enum.GetValues(typeof(Enums.Difficulty)).Cast<object>()
+            .Select(d => New(Game("DifficultyMultiplier"), "difficulty", d, "multiplier", 1f)).ToList());
         var register = Make("VehiclesRegister", global.transform).ChildActive();
         register.Add("JalroRen.ComponentTags.InitializableElementTag");
         register.Add("JalroRen.Vehicles.VehiclesRegister");
@@ -244,12 +266,13 @@ public static class Scenes
         global.SetActive(true);
     }
 
-    /// <summary>The plane the planes list names, as its prefab holds it: its data, two wing tanks and a central one
-    /// (each with its knob as the prefab wires it), its wheels and fuel panel light.</summary>
+    /// <summary>The plane the planes list names, as its prefab holds it: its livery, its data, two wing tanks and a central
+    /// one (each with its knob as the prefab wires it), its wheels and fuel panel light.</summary>
     static Component PlanePrefab(Transform assets)
     {
         var plane = Make("B 737 MAX 8", assets).ChildActive().Add("Plane");
         if (plane == null) return null;
+        plane.gameObject.Add("PlaneSkinGraphics");
         Set(plane, "planeData", Resources.Load<ScriptableObject>("Planes/B737MAX8"));
         Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
         Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
