@@ -387,5 +387,48 @@ namespace Game.Tests
             Assert.Equal(5, cart.TotalDistance, 0); // where the slide asked
             Assert.Null(bag.GetComponent<JalroRen.Luggage.FollowPosition>());
         }
+    
+        [Fact]
+        public void BagOnTheOpenedTrailerRidesThereWithoutDamage()
+        {
+            Engine.Clear(true);
+            Managers();
+            var player = Player();
+            var bag = Object.Instantiate(BagPrefab(), new Vector3(30, 0, 0), Quaternion.identity);
+            var trailerGo = Make("LuggageTrailer");
+            trailerGo.AddComponent<Rigidbody>();
+            var load = Make("LoadSpace", trailerGo.transform);
+            load.tag = "LuggageCart";
+            var space = load.AddComponent<BoxCollider>();
+            space.isTrigger = true;
+            space.size = new Vector3(2, 2, 4);
+            load.SetActive(true);
+            var side = Make<ToggleInteraction>("LeftSide", trailerGo.transform);
+            side.gameObject.AddComponent<BoxCollider>();
+            side.gameObject.SetActive(true);
+            var trailer = trailerGo.AddComponent<LuggageTrailer>();
+            Set(trailer, "leftInteraction", side);
+            Fill(trailer);
+            trailerGo.SetActive(true);
+            Engine.RunFrames(1);
+
+            Assert.True(side.InteractInternal(player, Enums.Interaction.First)); // the player lowers the side
+            Assert.False(side.GetComponent<BoxCollider>().enabled); // no walls while it swings
+            Engine.RunFrames(150);
+            Assert.True(side.GetComponent<BoxCollider>().enabled);
+            Assert.Equal(140, side.transform.localEulerAngles.z, 0);
+
+            bag.transform.position = trailerGo.transform.position;
+            Engine.RunFrames(2);
+            Assert.True(bag.GetInTrailer());
+            bag.ReceiveDamage(5);
+            Assert.Equal(10, bag.GetHealth());
+
+            bag.transform.position = new Vector3(30, 0, 0); // taken off again
+            Engine.RunFrames(2);
+            Assert.False(bag.GetInTrailer());
+            bag.ReceiveDamage(5);
+            Assert.Equal(5, bag.GetHealth());
+        }
     }
 }
