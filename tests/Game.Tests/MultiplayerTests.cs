@@ -232,7 +232,7 @@ namespace Game.Tests
             remote.ClientManager.RegisterBroadcast<NetworkKickPlayer>(k => kicked++);
             Spawn(InstanceFinder.ClientManager.Connection);
             var other = Spawn(remote.ClientManager.Connection);
-            other.accountId = 76561197960265730UL;
+            other.accountId = 76561197960265730UL; // set by the other player's own client in its process
 
             LobbyManager.Instance.KickPlayer(other);
 
@@ -251,6 +251,8 @@ namespace Game.Tests
             Assert.Same(player, network.GetOwnedPlayer());
             Assert.True(player.GetIsRoomOwner());
             Assert.Equal(SteamFriends.GetPersonaName(), player.GetAccountName());
+            var first = ((PlayerButton[])Get(Open<MultiplayerLobby>(), "playerButtons"))[0];
+            Assert.Equal(SteamFriends.GetPersonaName(), ((TextMeshProUGUI)Get(first, "playerEntryLabel")).text);
 
             var airport = Resources.Load<AirportSceneReferences>("Airports/Keflavik").AirportEnviroScene;
             network.MultiplayerLoadMaps(new List<string> { airport }, ReplaceOption.None, 0);
