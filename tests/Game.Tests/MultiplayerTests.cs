@@ -156,6 +156,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HostSetsTheLobbyPasswordInTheLobbyPanel()
+        {
+            Menu();
+            Host();
+            Click(Get(Open<MultiplayerLobby>(), "setPasswordButton"));
+            var input = Open<InputPanel>();
+            ((TMP_InputField)Get(input, "inputField")).text = "secret";
+            Click(Get(input, "yesButton"));
+
+            var hash = SteamMatchmaking.GetLobbyData(new CSteamID(LobbyManager.Instance.Current_lobbyID), "password");
+            Assert.True(PasswordHasher.Verify("secret", hash));
+            Assert.False(PasswordHasher.Verify("wrong", hash));
+            Assert.Equal(TextManager.GetStaticText("YES"), ((TextMeshProUGUI)Get(Open<MultiplayerLobby>(), "setPasswordButtonTextDesc")).text);
+        }
+
+        [Fact]
         public void PasswordProtectedLobbyJoinsOnlyWithTheRightPassword()
         {
             Menu(remotePassword: "secret");
