@@ -6,6 +6,7 @@ using FishNet.Object;
 using Steamworks;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static SceneWiring;
@@ -95,7 +96,8 @@ namespace Game.Tests
 
         static void Click(object button)
         {
-            ((Button)button).onClick.Invoke();
+            var go = ((Button)button).gameObject;
+            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             Engine.RunFrames(2);
         }
 
@@ -225,6 +227,7 @@ namespace Game.Tests
             Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
             Click(Open<LobbyListPanel>().GetComponentInChildren<LobbyListItem>().GetButton());
             Assert.True(InstanceFinder.IsClientOnly);
+            Assert.False(((Button)Get(Open<MultiplayerLobby>(), "gameModeChoiceButton")).interactable); // only the host chooses
 
             remote.ServerManager.Broadcast(new LobbyManager.NetworkGameModeData { gameMode = Enums.GameMode.FreePlay });
             remote.ServerManager.Broadcast(new LobbyManager.NetworkPasswordData { PasswordProtected = true });
