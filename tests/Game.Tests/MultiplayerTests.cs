@@ -139,6 +139,7 @@ namespace Game.Tests
             Application.logMessageReceived += log;
             Host();
             Application.logMessageReceived -= log;
+            SteamAPI.Init(); // back for the tests that follow
 
             Assert.False(InstanceFinder.IsServer);
             Assert.Contains(errors, e => e.Contains("not initialized"));
