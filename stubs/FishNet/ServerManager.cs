@@ -1,6 +1,6 @@
 // Stand-in for FishNet's ServerManager (FishNet.Managing.Server): the server half of this process. It holds the
-// connected clients (this process's own client, and the client of another NetworkManager in this process), spawns and despawns objects, and hands broadcasts
-// to the handlers the client half registered.
+// connected clients (this process's own client, and the client of another NetworkManager in this process), spawns and
+// despawns objects, and hands broadcasts to the handlers the client holding the connection registered.
 using System;
 using System.Collections.Generic;
 using System.Linq;
