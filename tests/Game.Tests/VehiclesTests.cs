@@ -29,6 +29,7 @@ namespace Game.Tests
             Fill(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition));
             managers.SetActive(true);
             JalroRen.Graphics.Common.GraphicsData.SetGraphicsData(JalroRen.Graphics.Common.GraphicsSettingsData.ConstructNewData(ScriptableObject.CreateInstance<JalroRen.Graphics.Common.GraphicsSettingsPreset>())); // the settings' load
+            Make<UnityEngine.EventSystems.EventSystem>("EventSystem").gameObject.SetActive(true);
             var camera = Make("MainCamera").ChildActive();
             camera.tag = "MainCamera";
             camera.AddComponent<Camera>();
@@ -67,7 +68,8 @@ namespace Game.Tests
             Set(vehicle, "CameraContainer", cameras);
             Set(vehicle, "ExitPointDriver", Make("ExitPoint", go.transform).ChildActive().transform);
             ((Transform)Get(vehicle, "ExitPointDriver")).localPosition = new Vector3(-2, 0, 0);
-            Fill(vehicle);
+            Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint"); // a tractor: no figure, wipers, mirrors or map point
+            Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
             interaction.OnInteractionStart.AddListener(vehicle.EnterVehicle);
             interaction.OnInteractionEnd.AddListener(vehicle.ExitVehicle);
             go.SetActive(true);
@@ -106,6 +108,27 @@ namespace Game.Tests
             Tap("<Keyboard>/e");
             Assert.False(vehicle.HasDriver());
             Assert.Equal(vehicle.transform.TransformPoint(new Vector3(-2, 0, 0)), player.transform.position);
+        }
+
+        [Fact]
+        public void CameraKeysAndTheSwitchKeyChangeTheVehicleCamera()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            var cabin = vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f1, false);
+            var outside = vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f2, false);
+            Assert.Same(cabin, vehicle.GetCurrentVehicleCamera());
+
+            Tap("<Keyboard>/f2");
+            Assert.Same(outside, vehicle.GetCurrentVehicleCamera());
+            Assert.True(outside.gameObject.activeSelf && !cabin.gameObject.activeSelf);
+            Assert.True(vehicle.UsingThirdPersonCam);
+
+            Tap("<Keyboard>/v");
+            Assert.Same(cabin, vehicle.GetCurrentVehicleCamera());
+            Assert.True(cabin.gameObject.activeSelf && !outside.gameObject.activeSelf);
+            Assert.False(vehicle.UsingThirdPersonCam);
         }
     }
 }
