@@ -130,5 +130,153 @@ namespace Game.Tests
             Assert.True(cabin.gameObject.activeSelf && !outside.gameObject.activeSelf);
             Assert.False(vehicle.UsingThirdPersonCam);
         }
+
+        /// <summary>The managers a plane's stand calls, and a scenario with no operations running.</summary>
+        static void Airport()
+        {
+            Engine.Clear(true);
+            var managers = Make("Managers");
+            Steamworks.SteamAPI.Init();
+            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager" })
+                Fill(Make(type, managers.transform).ChildActive().Add(type));
+            var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", managers.transform);
+            Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
+            Make("Text", ((GameObject)Get(popups, "popup")).transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+            Fill(popups).gameObject.SetActive(true);
+            Make<JalroRen.Scenarios.ScenarioSystem>("ScenarioSystem", managers.transform).enabled = false;
+            managers.transform.GetChild(managers.transform.childCount - 1).gameObject.SetActive(true);
+            managers.SetActive(true);
+            typeof(JalroRen.Scenarios.ScenarioSystem).GetProperty("operations").SetValue(null, new System.Collections.Generic.List<JalroRen.Scenarios.Operation>());
+        }
+
+        /// <summary>A plane with two engines (short spool times), two front doors and its path follower, parked in the given engine state.</summary>
+        static Plane MakePlane(Enums.PlaneEngineState state, JalroRen.PathsTool.Point parkedAt = null)
+        {
+            var plane = Make<Plane>("Plane");
+            Set(plane, "planeData", ScriptableObject.CreateInstance<JalroRen.Vehicles.PlaneData>());
+            var engines = new[] { "LeftEngine", "RightEngine" }.Select(name =>
+            {
+                var engine = Make<PlaneEngine>(name, plane.transform);
+                Set(engine, "stateMachine", Fill(engine.gameObject.AddComponent<Vehicles.PlaneEngineStateMachine>()));
+                Set(engine, "waitTimeAfterEngineActivation", 1f);
+                Set(engine, "waitTimeAfterEngineDeactivation", 1f);
+                engine.gameObject.SetActive(true);
+                return engine;
+            }).ToArray();
+            Set(plane, "engines", engines);
+            Set(plane, "planeDoors", new System.Collections.Generic.List<PlaneDoor> { Door(plane, Enums.DoorPlace.LeftFront), Door(plane, Enums.DoorPlace.RightFront) });
+            Fill(plane);
+            Set(Get(plane, "planeAudio"), "engineEvents", new[] { new FmodEvent(), new FmodEvent() });
+            var movement = Get(plane, "vehicleMovement");
+            Set(movement, "movingObject", plane.transform);
+            Set(movement, "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
+            Set(movement, "followPoint", Make("FollowPoint").ChildActive().transform);
+            Set(movement, "speed", new AnimationCurve(new Keyframe(-100, 8f), new Keyframe(100, 8f))); // taxiing at 8 m/s
+            plane.gameObject.SetActive(true);
+            plane.Initialize(parkedAt, state);
+            Engine.RunFrames(1);
+            return plane;
+        }
+
+        static PlaneDoor Door(Plane plane, Enums.DoorPlace place)
+        {
+            var door = Make<PlaneDoor>(place + "Door", plane.transform);
+            var interaction = Make<ToggleInteraction>("Handle", door.transform);
+            interaction.gameObject.AddComponent<BoxCollider>();
+            Set(door, "interaction", Fill(interaction));
+            Set(door, "doorPlace", place);
+            Fill(door).gameObject.SetActive(true);
+            interaction.gameObject.SetActive(true);
+            return door;
+        }
+
+        static Character Walker()
+        {
+            var go = Make("Player");
+            go.AddComponent<StarterAssets.FirstPersonController>();
+            var character = Fill(go.AddComponent<Character>());
+            character.enabled = false;
+            go.SetActive(true);
+            return character;
+        }
+
+        [Fact]
+        public void PlaneEnginesAndApuStartAndStop()
+        {
+            Airport();
+            var plane = MakePlane(Enums.PlaneEngineState.Idle);
+            var turbine = plane.GetComponentInChildren<Vehicles.PlaneEngineStateMachine>();
+
+            plane.StartAPU(true);
+            plane.ToggleEngine(true);
+            Engine.RunFrames(150);
+            Assert.Equal(Enums.PlaneEngineState.Neutral, plane.GetPlaneEngineState());
+            Assert.True(turbine.TurbineSpeed > 0f);
+            Assert.True(plane.IsAPUEnabled());
+
+            plane.ToggleEngine(false);
+            plane.StopAPU(true, 0f);
+            Engine.RunFrames(150);
+            Assert.Equal(Enums.PlaneEngineState.Idle, plane.GetPlaneEngineState());
+            Assert.Equal(0f, turbine.TargetTurbineSpeed);
+            Assert.False(plane.IsAPUEnabled());
+        }
+
+        [Fact]
+        public void CateringDoorOpensAndClosesButTheStairsDoorWaitsForStairs()
+        {
+            Airport();
+            var plane = MakePlane(Enums.PlaneEngineState.Idle);
+            var player = Walker();
+            var catering = plane.GetDoor(Enums.DoorPlace.RightFront);
+            var handle = (ToggleInteraction)Get(catering, "interaction");
+            var animator = (Animator)Get(catering, "doorsAnimator");
+
+            Assert.True(handle.InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.True(animator.GetBool("Open"));
+            Assert.True(((Unity.AI.Navigation.NavMeshLink)Get(catering, "link")).enabled);
+            Assert.True(handle.InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.False(animator.GetBool("Open"));
+
+            var stairsDoor = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
+            Assert.False(stairsDoor.InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.False(plane.DoorsOpen.Value);
+        }
+
+        [Fact]
+        public void PlaneTaxisAlongThePathToItsEnd()
+        {
+            Airport();
+            var points = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 40), new Vector3(30, 0, 70) }.Select((p, i) =>
+            {
+                var point = Make<JalroRen.PathsTool.Point>("Point" + i);
+                point.transform.position = p;
+                point.gameObject.SetActive(true);
+                return point;
+            }).ToArray();
+            for (int i = 0; i < 2; i++)
+            {
+                var connection = Make<JalroRen.PathsTool.PointsConnection>("Connection" + i);
+                connection.firstPoint = points[i];
+                connection.secondPoint = points[i + 1];
+                var bend = i == 0 ? new Vector3(0, 0, 10) : new Vector3(0, 0, 20); // the second leg turns right
+                connection.firstPointTangent = Make<PointTangent>("T1", connection.transform);
+                connection.firstPointTangent.transform.position = points[i].transform.position + bend;
+                connection.secondPointTangent = Make<PointTangent>("T2", connection.transform);
+                connection.secondPointTangent.transform.position = points[i + 1].transform.position - (i == 0 ? bend : new Vector3(20, 0, 0));
+                connection.gameObject.SetActive(true);
+            }
+            Pathfinding.CreatePathsGraph();
+            var plane = MakePlane(Enums.PlaneEngineState.Neutral, points[0]);
+            var path = Pathfinding.GetPath(points[0], points[2]);
+            Assert.Equal(2, path.Count);
+
+            bool reached = false;
+            plane.SetNewDestination(path, false, () => reached = true);
+            Assert.True(Engine.RunUntil(() => reached, 3000));
+            Assert.Same(points[2], plane.LastNonVirtualPoint);
+            Assert.True(Vector3.Distance(plane.GetFrontWheel().position, points[2].transform.position) < 5f);
+            Assert.True(plane.transform.eulerAngles.y > 45f); // turned towards the last leg's heading (east)
+        }
     }
 }
