@@ -39,6 +39,7 @@ public static class Scenes
         dynamic panel = Find("ScenerioPanel");
         foreach (dynamic toggle in panel.GetComponentsInChildren(Game("ScenarioToggle")))
             if (toggle.Data.ScenarioName == scenario && toggle != panel.SelectedScenerio) Click(toggle.BasicToggle.GetToggle());
+        if (panel.SelectedScenerio?.Data.ScenarioName != scenario) throw new System.ArgumentException("No scenario of that name: " + scenario);
         Click(Get(panel, "playButton"));
         Engine.RunUntil(() => Find("MapLoader") is Component loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600);
         Click(Get(Find("MapLoader"), "playButton"));
@@ -64,6 +65,21 @@ public static class Scenes
         Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
         foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
+        // every sound the audio manager plays, each with its FMOD event
+        var sounds = new System.Collections.Generic.List<object>();
+        foreach (var audio in System.Enum.GetValues(typeof(Enums.Audio)))
+            sounds.Add(New(Game("AudioManager+AudioObject"), "audio", audio, "fmodEvent",
+                New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = "event:/" + audio })));
+        Set(managers.GetComponentInChildren(Game("AudioManager"), true), "audioObjects", sounds);
+        // the default livery the scene's skin manager holds for the one plane, with its set of cones (a prefab)
+        var skins = managers.GetComponentInChildren(Game("SkinManager"), true);
+        var cones = Make("Cones", Make("Assets", skins.transform).transform).ChildActive();
+        Set(skins, "defaultSkinsDatas", new[] { New(Game("SkinManager+DefaultSkinData"), "planeName", "B 737 MAX 8", "defaultSkinName", "Default",
+            "textures2D", new System.Collections.Generic.List<Texture2D>(), "bollardPrefabs", new System.Collections.Generic.List<GameObject> { cones }) });
+        Set(skins, "planeSkins", new[] { New(Game("PlaneSkin"), "skinName", "Default",
+            "planeName", "B 737 MAX 8", "airlineName", "Icelandair", "airlinePrefix", "FI", "skinType", "Default", "selected", true,
+            "textures2D", new System.Collections.Generic.List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
+            "airports", new System.Collections.Generic.List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
 
         var canvas = Make("Canvas");
@@ -146,13 +162,15 @@ public static class Scenes
         loader?.gameObject.SetActive(true);
     }
 
-    /// <summary>The airport's environment: its sun and moon lights, its graphics.</summary>
+    /// <summary>The airport's environment: its terrain, sun and moon, its graphics.</summary>
     static void AirportEnviro()
     {
         var enviro = Make("Environment");
+        Make("Terrain", enviro.transform).ChildActive().AddComponent<Terrain>().materialTemplate = new Material((Shader)null);
         foreach (var type in new[] { "JalroRen.EvleZa.SunController", "JalroRen.EvleZa.MoonController" })
         {
             var light = Make(type, enviro.transform).ChildActive();
+            light.AddComponent<MeshFilter>().mesh = new Mesh();
             light.AddComponent<Light>();
             light.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
             Fill(light.Add(type));
@@ -185,6 +203,9 @@ public static class Scenes
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
             "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
+        var register = Make("VehiclesRegister", global.transform).ChildActive();
+        register.Add("JalroRen.ComponentTags.InitializableElementTag");
+        register.Add("JalroRen.Vehicles.VehiclesRegister");
         Set(global.GetComponentInChildren(Game("WeatherAudio"), true), "airportWeathers",
             new[] { New(Game("WeatherAudio+AirportWeather"), "AirportICAOShortcut", airport.AirportICAO) });
         var tablet = Make("Tablet", global.transform).ChildActive();
@@ -215,9 +236,36 @@ public static class Scenes
         input.defaultActionMap = "Player";
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
+        var assets = Make("Assets", global.transform); // stays inactive: what it holds are the build's assets, not scene objects
+        if (PlanePrefab(assets.transform) is Component plane) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
         Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
         Complete(global);
         global.SetActive(true);
+    }
+
+    /// <summary>The plane the planes list names, as its prefab holds it: its data, two wing tanks and a central one
+    /// (each with its knob as the prefab wires it), its wheels and fuel panel light.</summary>
+    static Component PlanePrefab(Transform assets)
+    {
+        var plane = Make("B 737 MAX 8", assets).ChildActive().Add("Plane");
+        if (plane == null) return null;
+        Set(plane, "planeData", Resources.Load<ScriptableObject>("Planes/B737MAX8"));
+        Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
+        Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
+        Fill(plane);
+        Set(Get(plane, "skinGraphics"), "planeName", "B 737 MAX 8");
+        Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
+        ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+        return plane;
+    }
+
+    static Component Tanker(Component plane, string name)
+    {
+        var tanker = Fill(Make(name, plane.transform).ChildActive().Add("PlaneTanker"));
+        var knob = Fill(tanker.gameObject.Add("TriStateSwitch"));
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => ((dynamic)tanker).StartChangingWantedValue(100));
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(((MonoBehaviour)tanker).StopAllCoroutines);
+        return tanker;
     }
 }

@@ -60,8 +60,9 @@ namespace Game.Tests
         [Fact]
         public void UnreachableWeatherServerTurnsLiveModeOffAndLogsTheError()
         {
-            string unreachable = "http://127.0.0.1:9/metar?stationString={icao}";
-            WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = unreachable;
+            var stopped = MetarServer.Start(SampleMetars());
+            stopped.Dispose();
+            WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = stopped.Address;
             var errors = new List<string>();
             Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error) lock (errors) errors.Add(message); };
             Application.logMessageReceived += log;
@@ -76,6 +77,162 @@ namespace Game.Tests
                 Assert.Equal(WeatherScenario.JustSky, WeatherSystem.WeatherData.WeatherScenario);
             }
             finally { Application.logMessageReceived -= log; }
+        }
+    }
+
+    public class TextsTests
+    {
+        [Fact]
+        public void DropdownShowsTheTextsOfItsTagsAndAnUnknownTagAsItIs()
+        {
+            Engine.Clear(true);
+            var go = SceneWiring.Make("Dropdown");
+            var dropdown = go.AddComponent<TMP_Dropdown>();
+            SceneWiring.Set(go.AddComponent<JalroRen.UI.CustomDropdown>(), "options", new[] { "OFF_S", "ON_S", "NO_SUCH_TAG" });
+            go.SetActive(true);
+
+            Assert.Equal(new[] { "Off", "On", "NO_SUCH_TAG" }, dropdown.options.ConvertAll(o => o.text));
+        }
+    }
+
+    public class SettingsTests
+    {
+        static string GraphicsFile => Application.persistentDataPath + "/GraphicsSettings.dat";
+
+        [Fact]
+        public void ApplySavesEveryPageAndRevertBringsBackTheSavedValues()
+        {
+            Engine.Clear(true);
+            File.Delete(GraphicsFile);
+            Scenes.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+            var ui = UnityEngine.Object.FindObjectOfType<JalroRen.Settings.SettingsUI>();
+            var graphics = (JalroRen.Graphics.Common.GraphicsSettings)SceneWiring.Get(ui, "graphicsSettings");
+            var vca = (JalroRen.Settings.VCA)SceneWiring.Get(ui, "vca");
+            // the sliders' events as the scene wires them
+            var master = (Slider)SceneWiring.Get(vca, "masterSlider");
+            master.onValueChanged.AddListener(vca.SetMasterVolume);
+            var fov = (Slider)SceneWiring.Get(graphics, "fovElement");
+            fov.onValueChanged.AddListener(graphics.SetFOV);
+            var sensitivity = (Slider)SceneWiring.Get(SceneWiring.Get(ui, "controlsSettings"), "mouseSensitivitySlider");
+            var wobble = (Slider)SceneWiring.Get(SceneWiring.Get(ui, "gameplaySettingsUI"), "cameraWobbleSlider");
+            // and their ranges
+            foreach (var (slider, min, max) in new[] { (master, 0f, 100f), (sensitivity, 0f, 100f), (fov, 40f, 65f) })
+                SceneWiring.Set(SceneWiring.Set(slider, "m_MinValue", min), "m_MaxValue", max);
+            Engine.RunFrames(1);
+
+            master.value = 40; fov.value = 60; sensitivity.value = 80; wobble.value = 0.5f;
+            Assert.True(ui.HasChanges());
+            ui.Apply();
+
+            Assert.Equal(40, PlayerPrefs.GetFloat("MasterVolume"));
+            Assert.Equal(80, PlayerPrefs.GetFloat("SETTINGS_MOUSE_SENSITIVITY"));
+            Assert.Equal(0.5f, PlayerPrefs.GetFloat("CameraWobble"));
+            Assert.Equal(60, SerializeData.LoadFile<JalroRen.Graphics.Common.GraphicsSettingsData>(GraphicsFile).fov);
+            Assert.False(ui.HasChanges());
+
+            master.value = 10; fov.value = 45; sensitivity.value = 20; wobble.value = 1;
+            ui.Revert();
+
+            Assert.Equal(new[] { 40f, 60f, 80f, 0.5f }, new[] { master.value, fov.value, sensitivity.value, wobble.value });
+            Assert.Equal(40, PlayerPrefs.GetFloat("MasterVolume"));
+            Assert.Equal(60, SerializeData.LoadFile<JalroRen.Graphics.Common.GraphicsSettingsData>(GraphicsFile).fov);
+        }
+    }
+
+    public class InputTests
+    {
+        // The managers' InputManager as the main menu holds it, its assets the game's input actions.
+        static InputManager StartInput()
+        {
+            Engine.Clear(true);
+            var managers = SceneWiring.Make("Managers");
+            var input = SceneWiring.Make<InputManager>("InputManager", managers.transform);
+            SceneWiring.Set(input, "thirdInput", new PlayerControls().asset);
+            SceneWiring.Set(input, "playerControlsAsset", new PlayerControls().asset);
+            SceneWiring.Set(input, "vehicleControlsAsset", new VehicleInputActions().asset);
+            input.gameObject.SetActive(true);
+            managers.SetActive(true);
+            return input;
+        }
+
+        [Fact]
+        public void AReboundKeyIsSavedAndDrivesTheActionAfterARestart()
+        {
+            PlayerPrefs.DeleteKey("rebinds");
+            var input = StartInput();
+            var asset = (UnityEngine.InputSystem.InputActionAsset)SceneWiring.Get(input, "playerControlsAsset");
+            // the player's interactive rebind of Jump ends on K
+            UnityEngine.InputSystem.InputActionRebindingExtensions.ApplyBindingOverride(asset.FindAction("Player/Jump"), 0, "<Keyboard>/k");
+            input.SaveRebindInput();
+
+            Assert.Contains("<Keyboard>/k", PlayerPrefs.GetString("rebinds"));
+
+            try
+            {
+                input = StartInput();
+                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space");
+                Assert.Equal(0f, input.ReadActionValue<float>(Enums.Input.PlayerJump));
+                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/k");
+                Assert.Equal(1f, input.ReadActionValue<float>(Enums.Input.PlayerJump));
+            }
+            finally
+            {
+                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/k");
+                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
+                PlayerPrefs.DeleteKey("rebinds");
+            }
+        }
+    }
+
+    public class TimeTests
+    {
+        // The level's sky at Keflavik as the scene holds it (sun and moon lights, graphics, the tablet's time menu), started at the given UTC time.
+        static Transform StartLevelTime(int year, int month, int day, int hour)
+        {
+            Engine.Clear(true);
+            LocationSystem.LocationData = new LocationData("BIKF", 63.985, -22.605, 0, 0);
+            var objects = new List<GameObject>();
+            foreach (var type in new[] { typeof(JalroRen.EvleZa.SunController), typeof(JalroRen.EvleZa.MoonController) })
+            {
+                var light = SceneWiring.Make(type.Name);
+                light.AddComponent<Light>();
+                light.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+                SceneWiring.Fill(light.AddComponent(type));
+                SceneWiring.Complete(light);
+                objects.Add(light);
+            }
+            objects.Add(SceneWiring.Fill(SceneWiring.Make<JalroRen.Graphics.SceneGraphicsManager>("SceneGraphics")).gameObject);
+            var menu = SceneWiring.Fill(SceneWiring.Make<JalroRen.EvleZa.TimeSystemMenu>("TimeMenu"));
+            var calendar = (Component)SceneWiring.Get(menu, "calendarController");
+            var dayItem = SceneWiring.Make("Day", menu.transform);
+            dayItem.AddComponent<RectTransform>();
+            SceneWiring.Set(calendar, "dayPrefab", SceneWiring.Fill(dayItem.AddComponent<JalroRen.UI.CalendarDateItem>()).gameObject);
+            objects.Add(menu.gameObject);
+            objects.Add(SceneWiring.Make<CoroutineCaller>("CoroutineCaller").gameObject);
+            var time = SceneWiring.Make<JalroRen.EvleZa.TimeSystem>("TimeSystem");
+            objects.Add(time.gameObject);
+            objects.ForEach(o => o.SetActive(true));
+            Engine.RunFrames(1);
+            time.Initialize(new JalroRen.EvleZa.TimeData(year, month, day, hour, 0));
+            Engine.RunFrames(10);
+            return objects[0].transform;
+        }
+
+        [Fact]
+        public void TheSunStandsWhereItDoesAtTheAirportsTimeAndTheLightsFollowDayAndNight()
+        {
+            var sun = StartLevelTime(2026, 3, 20, 13);
+            // equinox at 64.0 N 22.6 W: the sun culminates at 90 - 64 = 26 degrees at 13:38 UTC; 38 minutes before,
+            // sin(altitude) = cos(64.0) cos(9.5) -> 25.6 degrees, 10.5 degrees east of south
+            Assert.InRange(Mathf.DeltaAngle(0, sun.localEulerAngles.x), 25.2f, 26f);
+            Assert.InRange(Mathf.DeltaAngle(0, sun.localEulerAngles.y), -11.5f, -9.5f);
+            Assert.False(JalroRen.Graphics.SceneGraphicsManager.LightsEnabled);
+
+            // midwinter night: near the lower culmination, 64 - 23.4 - 90 = -49.4 degrees
+            sun = StartLevelTime(2026, 12, 21, 1);
+            Assert.InRange(Mathf.DeltaAngle(0, sun.localEulerAngles.x), -50f, -47f);
+            Assert.True(JalroRen.Graphics.SceneGraphicsManager.LightsEnabled);
         }
     }
 }
