@@ -11,13 +11,21 @@ namespace Game.Tests
     /// <summary>Driving the ground vehicles, their cameras, and the plane's engines, doors and path.</summary>
     public class VehiclesTests
     {
-        /// <summary>The managers a level holds, the player with its input and camera, and NWH's driving input.</summary>
+        /// <summary>The managers a level holds (no scenario operations running), the player with its input and camera, and NWH's driving input.</summary>
         static Character Level()
         {
             Engine.Clear(true);
             var managers = Make("Managers");
-            foreach (var type in new[] { "LocalNetworkManager", "InputManager", "VehicleManager", "PhysicalObjectManager", "PopupsManager", "AudioManager", "JalroRen.UI.UIManager" })
+            Steamworks.SteamAPI.Init();
+            foreach (var type in new[] { "LocalNetworkManager", "InputManager", "VehicleManager", "PhysicalObjectManager", "PlatformManager", "PopupsManager", "AudioManager", "JalroRen.UI.UIManager" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
+            var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", managers.transform);
+            Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
+            Make("Text", ((GameObject)Get(popups, "popup")).transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+            Fill(popups).gameObject.SetActive(true);
+            Make<JalroRen.Scenarios.ScenarioSystem>("ScenarioSystem", managers.transform).enabled = false;
+            managers.transform.Find("ScenarioSystem").gameObject.SetActive(true);
+            typeof(JalroRen.Scenarios.ScenarioSystem).GetProperty("operations").SetValue(null, new System.Collections.Generic.List<JalroRen.Scenarios.Operation>());
             managers.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>();
             managers.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
             var tablet = Make("Tablet", managers.transform).ChildActive();
@@ -43,7 +51,8 @@ namespace Game.Tests
             player.AddComponent<StarterAssets.StarterAssetsInputs>();
             Fill(player.AddComponent<StarterAssets.FirstPersonController>());
             var character = Fill(player.AddComponent<Character>());
-            Fill(player.AddComponent<JalroRen.Player.PlayerManager>());
+            var playerManager = Fill(player.AddComponent<JalroRen.Player.PlayerManager>());
+            ((GameObject)Get(playerManager, "playerThirdPersonBody")).AddComponent<Animator>(); // the body seen in marshall mode
             player.SetActive(true);
             Engine.RunFrames(1);
             return character;
@@ -131,24 +140,6 @@ namespace Game.Tests
             Assert.False(vehicle.UsingThirdPersonCam);
         }
 
-        /// <summary>The managers a plane's stand calls, and a scenario with no operations running.</summary>
-        static void Airport()
-        {
-            Engine.Clear(true);
-            var managers = Make("Managers");
-            Steamworks.SteamAPI.Init();
-            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager" })
-                Fill(Make(type, managers.transform).ChildActive().Add(type));
-            var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", managers.transform);
-            Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
-            Make("Text", ((GameObject)Get(popups, "popup")).transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
-            Fill(popups).gameObject.SetActive(true);
-            Make<JalroRen.Scenarios.ScenarioSystem>("ScenarioSystem", managers.transform).enabled = false;
-            managers.transform.GetChild(managers.transform.childCount - 1).gameObject.SetActive(true);
-            managers.SetActive(true);
-            typeof(JalroRen.Scenarios.ScenarioSystem).GetProperty("operations").SetValue(null, new System.Collections.Generic.List<JalroRen.Scenarios.Operation>());
-        }
-
         /// <summary>A plane with two engines (short spool times), two front doors and its path follower, parked in the given engine state.</summary>
         static Plane MakePlane(Enums.PlaneEngineState state, JalroRen.PathsTool.Point parkedAt = null)
         {
@@ -190,20 +181,10 @@ namespace Game.Tests
             return door;
         }
 
-        static Character Walker()
-        {
-            var go = Make("Player");
-            go.AddComponent<StarterAssets.FirstPersonController>();
-            var character = Fill(go.AddComponent<Character>());
-            character.enabled = false;
-            go.SetActive(true);
-            return character;
-        }
-
         [Fact]
         public void PlaneEnginesAndApuStartAndStop()
         {
-            Airport();
+            Level();
             var plane = MakePlane(Enums.PlaneEngineState.Idle);
             var turbine = plane.GetComponentInChildren<Vehicles.PlaneEngineStateMachine>();
 
@@ -225,9 +206,8 @@ namespace Game.Tests
         [Fact]
         public void CateringDoorOpensAndClosesButTheStairsDoorWaitsForStairs()
         {
-            Airport();
+            var player = Level();
             var plane = MakePlane(Enums.PlaneEngineState.Idle);
-            var player = Walker();
             var catering = plane.GetDoor(Enums.DoorPlace.RightFront);
             var handle = (ToggleInteraction)Get(catering, "interaction");
             var animator = (Animator)Get(catering, "doorsAnimator");
@@ -246,7 +226,7 @@ namespace Game.Tests
         [Fact]
         public void PlaneTaxisAlongThePathToItsEnd()
         {
-            Airport();
+            Level();
             var points = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 40), new Vector3(30, 0, 70) }.Select((p, i) =>
             {
                 var point = Make<JalroRen.PathsTool.Point>("Point" + i);
@@ -277,6 +257,33 @@ namespace Game.Tests
             Assert.Same(points[2], plane.LastNonVirtualPoint);
             Assert.True(Vector3.Distance(plane.GetFrontWheel().position, points[2].transform.position) < 5f);
             Assert.True(plane.transform.eulerAngles.y > 45f); // turned towards the last leg's heading (east)
+        }
+
+        [Fact]
+        public void MarshallSignalsTurnThePlaneAndCrossedArmsStopItAndItsEngines()
+        {
+            Level();
+            var plane = MakePlane(Enums.PlaneEngineState.Neutral);
+            Set(plane, "rotationSpeedInMarshall", 20f);
+            FlagsManager.SetFlag(FlagName.PlayerInMarhallModeEnterZone, true); // the player stands in the marshall's zone
+            Tap("<Keyboard>/m");
+            Assert.True(FlagsManager.GetFlag(FlagName.PlayerInMarhallMode));
+            plane.InitialiseMarshallController(); // the marshall stage, once the player is in marshall mode
+
+            InputSystem.Press("<Keyboard>/a");
+            Engine.RunFrames(100);
+            InputSystem.Release("<Keyboard>/a");
+            Assert.True(plane.transform.position.z > 0.5f); // rolls forward
+            Assert.InRange(plane.transform.eulerAngles.y, 1f, 90f); // the marshall faces the plane: their left is the plane's right
+
+            plane.MarshallEnableStopping(); // the front wheel reached the parking line
+            InputSystem.Press("<Keyboard>/a");
+            InputSystem.Press("<Keyboard>/d");
+            Engine.RunFrames(300);
+            Assert.True(plane.GetMarshallStopping());
+            Assert.Equal(0f, plane.GetCurrentSpeed());
+            Engine.RunFrames(100);
+            Assert.Equal(Enums.PlaneEngineState.Idle, plane.GetPlaneEngineState());
         }
     }
 }
