@@ -44,6 +44,20 @@ namespace Game.Tests
             kept.SetActive(true);
         }
 
+        /// <summary>The level's score table as the GlobalLogic scene sets it: refuelling's points, every difficulty at x1.</summary>
+        static void ScoreTable()
+        {
+            var score = Object.FindObjectOfType<ScoreSystem>();
+            int Action(Enums.ScoreSystemAction a) => (int)a;
+            JsonUtility.FromJsonOverwrite("{\"operationScoreDatas\":[{\"name\":" + (int)Enums.ScoreSystemOperation.Fuel + ",\"points\":0,\"pointsMin\":-100,\"pointsMax\":200,\"actionScoreDatas\":["
+                + "{\"name\":" + Action(Enums.ScoreSystemAction.Fuel_GroundingConnection) + ",\"points\":10},"
+                + "{\"name\":" + Action(Enums.ScoreSystemAction.Fuel_FuelingCorrectAmount) + ",\"points\":50},"
+                + "{\"name\":" + Action(Enums.ScoreSystemAction.Fuel_FuelingWithOutGrounding) + ",\"points\":-5},"
+                + "{\"name\":" + Action(Enums.ScoreSystemAction.Fuel_CorrectCompleate) + ",\"points\":40}]}]}", score);
+            var multipliers = (Dictionary<Enums.Difficulty, float>)Get(score, "difficultyMultipliersDictionary");
+            foreach (Enums.Difficulty difficulty in System.Enum.GetValues(typeof(Enums.Difficulty))) multipliers[difficulty] = 1;
+        }
+
         /// <summary>The start up to the main menu (host's scenes), with the level's extras.</summary>
         static void MainMenu()
         {
@@ -51,6 +65,8 @@ namespace Game.Tests
             Application.RunInitializeOnLoadMethods(typeof(ScenarioSystem).Assembly);
             Steamworks.SteamAPI.Init();
             Scenes.Register();
+            var globalLogic = (System.Action)System.Delegate.CreateDelegate(typeof(System.Action), typeof(Scenes).GetMethod("GlobalLogic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static));
+            SceneManager.RegisterBuilder("GlobalLogic", () => { globalLogic(); ScoreTable(); });
             JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
             LevelExtras();
             SceneManager.LoadScene("MainMenu");
@@ -78,6 +94,23 @@ namespace Game.Tests
             Assert.All(ScenarioSystem.OperationStages.Take(5), s => Assert.True(s.IsCompleted));
             Assert.True(Stage("Refuel plane.").Started);
             Assert.False(Stage("Enable hydraulic pump.").Started);
+
+            // refuelling's steps as the plane and the cistern report them: the cistern parked, grounding on, the tanks full, grounding off, the task confirmed
+            var plane = ScenarioSystem.operations[0].Plane;
+            var scenario = ScenarioSystem.GetInstance();
+            foreach (var step in new[] { Enums.OperationStage.Fuel_CisternInArea, Enums.OperationStage.Fuel_GroundingConnection })
+                Assert.True(scenario.SendEvent(plane, step));
+            Assert.True(scenario.SendEvent(plane, Enums.OperationStage.Fuel_UpdatingFuelLevel, 8000f));
+            foreach (var step in new[] { Enums.OperationStage.Fuel_GroundingDisconnection, Enums.OperationStage.Fuel_PanelClose, Enums.OperationStage.Fuel_TaskConfirm })
+                Assert.True(scenario.SendEvent(plane, step));
+            Assert.True(Stage("Refuel plane.").IsCompleted);
+            Assert.Equal(100, ScoreSystem.Instance.GetScore()); // 10 for the grounding, 50 for the right amount, 40 for a clean finish
+
+            // the rest runs by itself: the pump, the APU (the flight's last task), the engines, taxiing; the flight done, the end screen shows the score
+            var endScreen = Get(JalroRen.UI.UIManager.Instance, "endGameScreen");
+            Assert.True(Engine.RunUntil(() => ((TMPro.TMP_Text)Get(endScreen, "totalScoreText")).text == "100", 600));
+            Assert.True(Stage("Enable APU.").IsCompleted);
+            Assert.True(Stage("Go to departure runway start.").Started);
         }
     }
 }
