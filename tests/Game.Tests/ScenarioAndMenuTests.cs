@@ -75,6 +75,21 @@ namespace Game.Tests
                 textures2D = new List<Texture2D>(), bollardPrefabIndexes = new int[0], airports = new List<EAirportType>() });
         }
 
+        static void Click(Component ui)
+        {
+            UnityEngine.EventSystems.ExecuteEvents.Execute(ui.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current),
+                UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            Engine.RunFrames(2);
+        }
+
+        static void PressBack()
+        {
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/escape");
+            Engine.RunFrames(1);
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/escape");
+            Engine.RunFrames(1);
+        }
+
         static OperationStage Stage(string name) => ScenarioSystem.OperationStages.First(s => s.Name == name);
 
         [Fact]
@@ -111,6 +126,39 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => ((TMPro.TMP_Text)Get(endScreen, "totalScoreText")).text == "100", 600));
             Assert.True(Stage("Enable APU.").IsCompleted);
             Assert.True(Stage("Go to departure runway start.").Started);
+        }
+    
+        [Fact]
+        public void MenuPanelsStackAndBackReturnsToThePreviousOne()
+        {
+            MainMenu();
+            var stack = global::MainMenu.GetInstance().GetMainMenuPanelsStack();
+            var mainButtons = stack.Peek();
+            Assert.Equal("MainButtons", mainButtons.name);
+            if (Object.FindObjectOfType<DevicePanel>() is DevicePanel devices) Click((Component)Get(devices, "backButton")); // the first launch's devices panel
+
+            // Play: the game modes; scenario mode: the airports; the airport: its scenarios, those under Resources/Scenarios
+            Click(GameObject.Find("PlayButton").GetComponent<UnityEngine.UI.Button>());
+            var gameMode = Assert.IsType<GameModePanel>(stack.Peek());
+            Assert.False(mainButtons.gameObject.activeSelf);
+            Click((Component)Get(gameMode, "scenarioModeButton"));
+            Assert.IsType<ScenerioSelectionPanel>(stack.Peek());
+            Click(Object.FindObjectOfType<AirportButton>());
+            var scenarios = Assert.IsType<ScenerioPanel>(stack.Peek());
+            Assert.Equal(4, stack.Count);
+            var listed = scenarios.GetComponentsInChildren<ScenarioToggle>().Select(t => t.Data.ScenarioName).ToList();
+            Assert.Contains("FirstDeparture", listed);
+            Assert.Equal(Resources.LoadAll<TextAsset>("Scenarios").Select(t => t.name).OrderBy(n => n), listed.OrderBy(n => n));
+
+            // Back (Esc) closes the top panel and opens the one under it, down to the main buttons
+            PressBack();
+            Assert.IsType<ScenerioSelectionPanel>(stack.Peek());
+            Assert.False(scenarios.gameObject.activeSelf);
+            Assert.True(stack.Peek().gameObject.activeSelf);
+            PressBack();
+            PressBack();
+            Assert.Same(mainButtons, stack.Peek());
+            Assert.True(mainButtons.gameObject.activeSelf);
         }
     }
 }
