@@ -430,5 +430,64 @@ namespace Game.Tests
             bag.ReceiveDamage(5);
             Assert.Equal(5, bag.GetHealth());
         }
+    
+        /// <summary>The entity manager holding one passenger prefab (a walking NPC that the plane's areas find).</summary>
+        static void PassengerPrefab()
+        {
+            var holder = Make("Prefabs");
+            var npc = Make<NPCCharacter>("Passenger", holder.transform);
+            npc.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 5;
+            Make("Model", npc.transform).ChildActive().AddComponent<Animator>();
+            Set(npc, "charCollider", npc.gameObject.AddComponent<CapsuleCollider>());
+            var check = Make<CheckObject>("Check", npc.transform);
+            check.gameObject.layer = CheckLayer;
+            check.gameObject.AddComponent<BoxCollider>();
+            check.SetAreaObject(Enums.AreaObject.Passenger);
+            check.SetOwner(npc);
+            check.gameObject.SetActive(true);
+            Set(Fill(npc), "testTransform", null); // only the editor's test walk uses it
+            npc.gameObject.SetActive(true);
+            var entities = Make<EntityManager>("EntityManager");
+            var entryType = typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic);
+            var entry = System.Activator.CreateInstance(entryType);
+            Set(entry, "gameObj", npc.gameObject);
+            Set(entry, "name", Enums.Prefab.Passenger01);
+            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(entryType));
+            list.Add(entry);
+            Set(entities, "entityObjects", list);
+            entities.gameObject.SetActive(true);
+        }
+
+        [Fact]
+        public void PassengersWalkFromTheJetwayIntoThePlane()
+        {
+            Engine.Clear(true);
+            Managers();
+            PassengerPrefab();
+            var passengers = Make<PassengerManager>("PassengerManager");
+            Set(passengers, "npcPrefabs", new List<Enums.Prefab> { Enums.Prefab.Passenger01 });
+            Set(passengers, "spawnDelay", 0.5f);
+            Fill(passengers).gameObject.SetActive(true);
+            var (plane, _) = PlaneWithCargo("PX555");
+            var despawn = Area("PassengerDespawnArea", plane.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
+            despawn.transform.position = new Vector3(0, 0, 10);
+            Set(plane, "passengerDespawnArea", despawn);
+            Set(plane, "passengerDespawnPoint", despawn.transform);
+            plane.Initialize(null, Enums.PlaneEngineState.Idle);
+            var jetway = Jetway(new Vector3(0, 0, 30));
+            var spot = Make<JalroRen.Airport.ParkingSpot>("Stand1");
+            Set(spot, "Jetway", jetway);
+            spot.gameObject.SetActive(true);
+
+            plane.StartPassengerDespawnArea();
+            passengers.SpawnInJetWayToPlane(spot, plane, 3, plane.AddPassengerForce);
+            Engine.RunUntil(() => Object.FindObjectsOfType<NPCCharacter>().Length == 3, 200);
+            var walking = Object.FindObjectsOfType<NPCCharacter>();
+            Assert.Equal(3, walking.Length);
+            Engine.RunUntil(() => System.Array.TrueForAll(walking, n => n == null), 1500);
+
+            Assert.All(walking, n => Assert.True(n == null)); // each was taken in at the plane's door
+            Assert.False(passengers.ContainsPassenger(walking[0]));
+        }
     }
 }
