@@ -139,6 +139,42 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void HoldFlagsABagOfAnotherPlaneAndBagsBeyondItsLoad()
+        {
+            Engine.Clear(true);
+            Managers();
+            var spawner = Spawner(BagPrefab());
+            var (plane, cargo) = PlaneWithCargo("RL100");
+            cargo.SetCanOpen(true);
+            cargo.ForceOpenCargoDoor();
+            cargo.SetLuggageToLoad(1);
+            var popup = (GameObject)Get(JalroRen.UI.InteractionPopupsManager.Instance, "popup");
+            popup.SetActive(false);
+            string Shown() => popup.activeSelf ? popup.GetComponentInChildren<TMPro.TextMeshProUGUI>().text : null;
+            LuggageBag Put(string code)
+            {
+                var bag = spawner.SpawnLuggage(cargo.transform.position, code);
+                bag.Initialize(code, "12:00", false);
+                Engine.RunFrames(2);
+                return bag;
+            }
+
+            var stray = Put("XX999");
+            Assert.Equal(1, cargo.GetCurrentLuggageCount());
+            Assert.Equal(TextManager.GetStaticText("CARGO_WRONG_PLANE_CODE"), Shown());
+            stray.transform.position = new Vector3(0, 0, 50); // taken out again
+            Engine.RunFrames(2);
+            Assert.Equal(0, cargo.GetCurrentLuggageCount());
+            Assert.Null(Shown());
+
+            Put("RL100");
+            Assert.Null(Shown());
+            Put("RL100");
+            Assert.Equal(2, cargo.GetCurrentLuggageCount());
+            Assert.Equal(TextManager.GetStaticText("CARGO_OVERFLOWED"), Shown());
+        }
+
+        [Fact]
         public void BagsUnloadedFromTheHoldLeaveAtTheTerminalDropZone()
         {
             Engine.Clear(true);
