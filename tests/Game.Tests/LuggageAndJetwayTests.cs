@@ -8,6 +8,7 @@ using static SceneWiring;
 
 namespace Game.Tests
 {
+    /// <summary>Luggage into and out of the holds, the luggage room, the belt loader, the trailers, the jetway and boarding passengers.</summary>
     public class LuggageAndJetwayTests
     {
         const int CheckLayer = 25;
