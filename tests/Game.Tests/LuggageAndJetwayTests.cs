@@ -31,6 +31,7 @@ namespace Game.Tests
             managers.AddComponent<JalroRen.Location.LocationSystem>().Initialize(new JalroRen.Location.LocationData("EPWA", 52.2, 21.0, 1, 0));
             typeof(JalroRen.Weather.WeatherSystem).GetProperty("WeatherData").SetValue(null, new JalroRen.Weather.WeatherData(WeatherScenario.JustSky, new[] { 0, 0 }, 0, 0, 0, 0, 0));
             typeof(ScenarioSystem).GetProperty("operations").SetValue(null, new List<Operation>());
+            typeof(ScenarioSystem).GetProperty("OperationStages").SetValue(null, new List<OperationStage>());
             managers.SetActive(true);
         }
 
@@ -173,6 +174,32 @@ namespace Game.Tests
             Put("RL100");
             Assert.Equal(2, cargo.GetCurrentLuggageCount());
             Assert.Equal(TextManager.GetStaticText("CARGO_OVERFLOWED"), Shown());
+        }
+
+        [Fact]
+        public void DespawnStageRemovesTheBagsLeftInTheHolds()
+        {
+            Engine.Clear(true);
+            Managers();
+            var spawner = Spawner(BagPrefab());
+            var (plane, cargo) = PlaneWithCargo("DS404");
+            cargo.SetCanOpen(true);
+            cargo.ForceOpenCargoDoor();
+            var bags = new[] { spawner.SpawnLuggage(cargo.transform.position, "DS404"), spawner.SpawnLuggage(cargo.transform.position, "DS404") };
+            foreach (var bag in bags) bag.Initialize("DS404", "12:00", false);
+            Engine.RunFrames(2);
+            Assert.Equal(2, cargo.GetCurrentLuggageCount());
+            var operation = new Operation(false) { PlaneCode = "DS404" };
+            operation.SetPlane(plane);
+            ScenarioSystem.operations.Add(operation);
+            var stage = new OperationStage_DespawnLuggage("Despawn luggage", operation);
+
+            operation.SetOperationStages(new Tree<OperationStage>(stage)); // the operation starts its first stage
+            Engine.RunFrames(1);
+
+            Assert.True(stage.IsCompleted);
+            Assert.Equal(0, cargo.GetCurrentLuggageCount());
+            Assert.All(bags, b => Assert.True(b == null));
         }
 
         [Fact]
