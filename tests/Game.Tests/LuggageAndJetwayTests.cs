@@ -278,12 +278,10 @@ namespace Game.Tests
             return jetway;
         }
 
-        [Fact]
-        public void JetwayDocksToThePlanesFrontDoorAndBack()
+        /// <summary>A plane spawned at the stand, with its front left door and the area where a jetway docks.</summary>
+        static (Plane plane, PlaneDoor door, CheckArea area) PlaneForJetway(string code)
         {
-            Engine.Clear(true);
-            Managers();
-            var (plane, _) = PlaneWithCargo("JW789");
+            var (plane, _) = PlaneWithCargo(code);
             var door = Make<PlaneDoor>("LeftFrontDoor", plane.transform);
             Set(door, "doorPlace", Enums.DoorPlace.LeftFront);
             Fill(door).gameObject.SetActive(true);
@@ -291,6 +289,15 @@ namespace Game.Tests
             var area = Area("JetWayConnectionArea", plane.transform, new Vector3(6, 6, 6), Enums.AreaObject.JetWayPlaneConnection);
             Set(plane, "jetWayConnectionArea", area);
             plane.Initialize(null, Enums.PlaneEngineState.Idle);
+            return (plane, door, area);
+        }
+
+        [Fact]
+        public void JetwayDocksToThePlanesFrontDoorAndBack()
+        {
+            Engine.Clear(true);
+            Managers();
+            var (plane, door, area) = PlaneForJetway("JW789");
             var jetway = Jetway(new Vector3(0, 0, 40));
 
             plane.StartJetWayCheck();
@@ -552,6 +559,41 @@ namespace Game.Tests
 
             Assert.All(walking, n => Assert.True(n == null)); // each was taken in at the plane's door
             Assert.False(passengers.ContainsPassenger(walking[0]));
+        }
+    
+        [Fact]
+        public void ConnectJetwayStageCompletesOnceTheHoodIsOutAndLocksTheJetway()
+        {
+            Engine.Clear(true);
+            Managers();
+            var tasks = Make("Tasks");
+            foreach (var type in new[] { "FlightTasksMultiplayerSync", "JalroRen.UI.TaskTrackerUI", "UIAudio" })
+                Fill(Make(type, tasks.transform).ChildActive().Add(type));
+            tasks.SetActive(true);
+            var (plane, _, area) = PlaneForJetway("JW790");
+            var jetway = Jetway(area.transform.position); // parked at the door
+            var spot = Make<JalroRen.Airport.ParkingSpot>("Stand1");
+            Set(spot, "Jetway", jetway);
+            spot.gameObject.SetActive(true);
+            var task = new JalroRen.UI.FlightTask("CONNECT_JETWAY", new string[0], new JalroRen.UI.FlightTask[0]);
+            task.Initialize(new JalroRen.UI.Flight(true, System.DateTime.Now, "JW790", "Keflavik", "Stand1", new List<JalroRen.UI.FlightTask> { task }),
+                Fill(Make("TaskRow").ChildActive().AddComponent<JalroRen.UI.FlightTaskRaw>()));
+            var operation = new Operation(false) { PlaneCode = "JW790" };
+            operation.SetPlane(plane);
+            ScenarioSystem.operations.Add(operation);
+            var stage = new OperationStage_ConnectJetway("Connect jetway", operation, task, spot);
+
+            operation.SetOperationStages(new Tree<OperationStage>(stage)); // the stage starts: the plane looks for the jetway
+            Engine.RunFrames(2);
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.InProgress, task.State);
+            jetway.JetWayConnect(default);
+            Engine.RunUntil(() => stage.IsCompleted, 1000);
+
+            Assert.True(stage.IsCompleted);
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.State);
+            Assert.True(jetway.IsLocked); // no undocking while the passengers board
+            jetway.JetWayConnect(default);
+            Assert.True(jetway.ConnectedToPlane);
         }
     }
 }
