@@ -273,6 +273,9 @@ namespace Game.Tests
             var lamps = Get(jetway, "connectionLamps");
             Set(lamps, "redLamp", Make("RedLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
             Set(lamps, "greenLamp", Make("GreenLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+            var despawn = Area("PassengerDespawnArea", jetway.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
+            Set(jetway, "passengerDespawnArea", despawn);
+            Set(jetway, "passengerDespawnPoint", despawn.transform);
             Fill(jetway).gameObject.SetActive(true);
             jetway.Initialize(); // as the scenario system initializes the level's elements
             return jetway;
@@ -284,7 +287,11 @@ namespace Game.Tests
             var (plane, _) = PlaneWithCargo(code);
             var door = Make<PlaneDoor>("LeftFrontDoor", plane.transform);
             Set(door, "doorPlace", Enums.DoorPlace.LeftFront);
+            var handle = Make<ToggleInteraction>("Handle", door.transform);
+            handle.gameObject.AddComponent<BoxCollider>();
+            Set(door, "interaction", handle);
             Fill(door).gameObject.SetActive(true);
+            handle.gameObject.SetActive(true);
             Set(plane, "planeDoors", new List<PlaneDoor> { door });
             var area = Area("JetWayConnectionArea", plane.transform, new Vector3(6, 6, 6), Enums.AreaObject.JetWayPlaneConnection);
             Set(plane, "jetWayConnectionArea", area);
@@ -507,7 +514,7 @@ namespace Game.Tests
         {
             var holder = Make("Prefabs");
             var npc = Make<NPCCharacter>("Passenger", holder.transform);
-            npc.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 5;
+            npc.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 10;
             Make("Model", npc.transform).ChildActive().AddComponent<Animator>();
             Set(npc, "charCollider", npc.gameObject.AddComponent<CapsuleCollider>());
             var check = Make<CheckObject>("Check", npc.transform);
@@ -516,7 +523,6 @@ namespace Game.Tests
             check.SetAreaObject(Enums.AreaObject.Passenger);
             check.SetOwner(npc);
             check.gameObject.SetActive(true);
-            Set(Fill(npc), "testTransform", null); // only the editor's test walk uses it
             npc.gameObject.SetActive(true);
             var entities = Make<EntityManager>("EntityManager");
             var entryType = typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic);
@@ -529,16 +535,22 @@ namespace Game.Tests
             entities.gameObject.SetActive(true);
         }
 
+        static PassengerManager Passengers()
+        {
+            PassengerPrefab();
+            var passengers = Make<PassengerManager>("PassengerManager");
+            Set(passengers, "npcPrefabs", new List<Enums.Prefab> { Enums.Prefab.Passenger01 });
+            Set(passengers, "spawnDelay", 0.02f);
+            Fill(passengers).gameObject.SetActive(true);
+            return passengers;
+        }
+
         [Fact]
         public void PassengersWalkFromTheJetwayIntoThePlane()
         {
             Engine.Clear(true);
             Managers();
-            PassengerPrefab();
-            var passengers = Make<PassengerManager>("PassengerManager");
-            Set(passengers, "npcPrefabs", new List<Enums.Prefab> { Enums.Prefab.Passenger01 });
-            Set(passengers, "spawnDelay", 0.5f);
-            Fill(passengers).gameObject.SetActive(true);
+            var passengers = Passengers();
             var (plane, _) = PlaneWithCargo("PX555");
             var despawn = Area("PassengerDespawnArea", plane.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
             despawn.transform.position = new Vector3(0, 0, 10);
@@ -561,6 +573,9 @@ namespace Game.Tests
             Assert.False(passengers.ContainsPassenger(walking[0]));
         }
     
+        /// <summary>A task the flight has after the one under test (so the flight is not done with it).</summary>
+        static JalroRen.UI.FlightTask LaterTask() => new JalroRen.UI.FlightTask("LATER_TASK", new string[0], new JalroRen.UI.FlightTask[0]);
+
         [Fact]
         public void ConnectJetwayStageCompletesOnceTheHoodIsOutAndLocksTheJetway()
         {
@@ -576,7 +591,7 @@ namespace Game.Tests
             Set(spot, "Jetway", jetway);
             spot.gameObject.SetActive(true);
             var task = new JalroRen.UI.FlightTask("CONNECT_JETWAY", new string[0], new JalroRen.UI.FlightTask[0]);
-            task.Initialize(new JalroRen.UI.Flight(true, System.DateTime.Now, "JW790", "Keflavik", "Stand1", new List<JalroRen.UI.FlightTask> { task }),
+            task.Initialize(new JalroRen.UI.Flight(true, System.DateTime.Now, "JW790", "Keflavik", "Stand1", new List<JalroRen.UI.FlightTask> { task, LaterTask() }),
                 Fill(Make("TaskRow").ChildActive().AddComponent<JalroRen.UI.FlightTaskRaw>()));
             var operation = new Operation(false) { PlaneCode = "JW790" };
             operation.SetPlane(plane);
@@ -594,6 +609,51 @@ namespace Game.Tests
             Assert.True(jetway.IsLocked); // no undocking while the passengers board
             jetway.JetWayConnect(default);
             Assert.True(jetway.ConnectedToPlane);
+        }
+    
+        [Fact]
+        public void LoadOutStageCountsThePassengersLeavingThroughTheJetway()
+        {
+            Engine.Clear(true);
+            Managers();
+            var tasks = Make("Tasks");
+            foreach (var type in new[] { "FlightTasksMultiplayerSync", "JalroRen.UI.TaskTrackerUI", "UIAudio" })
+                Fill(Make(type, tasks.transform).ChildActive().Add(type));
+            tasks.SetActive(true);
+            var passengers = Passengers();
+            var gate = Fill(Make<PassengerGate>("Gate1"));
+            gate.gameObject.SetActive(true);
+            Set(passengers, "spawnPoints", new List<PassengerGate> { gate });
+            var (plane, door, _) = PlaneForJetway("PX600");
+            var jetway = Jetway(new Vector3(0, 0, 4));
+            var spot = Make<JalroRen.Airport.ParkingSpot>("Stand1");
+            Set(spot, "Jetway", jetway);
+            spot.gameObject.SetActive(true);
+            var amount = new JalroRen.UI.FlightTask("PASSENGERS_AMOUNT", new string[0], Enums.SubtaskType.PassengerPlaneAmount);
+            var task = new JalroRen.UI.FlightTask("LOAD_OUT_PASSENGERS", new string[0], new[] { amount });
+            foreach (var t in new[] { task, amount })
+                t.Initialize(new JalroRen.UI.Flight(true, System.DateTime.Now, "PX600", "Keflavik", "Stand1", new List<JalroRen.UI.FlightTask> { task, LaterTask() }),
+                    Fill(Make("TaskRow").ChildActive().AddComponent<JalroRen.UI.FlightTaskRaw>()));
+            var operation = new Operation(false) { PlaneCode = "PX600" };
+            operation.SetPlane(plane);
+            ScenarioSystem.operations.Add(operation);
+            // the level's score table: 20 points for passengers taken out through a jetway, at x1
+            JsonUtility.FromJsonOverwrite("{\"operationScoreDatas\":[{\"name\":" + (int)Enums.ScoreSystemOperation.LoadOutPassengers + ",\"pointsMin\":-100,\"pointsMax\":100,\"actionScoreDatas\":["
+                + "{\"name\":" + (int)Enums.ScoreSystemAction.JetWay_LoadOutPassengers + ",\"points\":20}]}]}", ScoreSystem.Instance);
+            ((Dictionary<Enums.Difficulty, float>)Get(ScoreSystem.Instance, "difficultyMultipliersDictionary"))[ScenarioSystem.GetDifficulty()] = 1;
+            var stage = new OperationStage_LoadOutPassengers("Load out passengers", operation, task, spot, gate, Enums.PassengerType.Jetway);
+
+            operation.SetOperationStages(new Tree<OperationStage>(stage)); // the passengers get up and leave
+            Engine.RunFrames(30);
+            Assert.False(stage.IsCompleted);
+            Assert.NotEmpty(Object.FindObjectsOfType<NPCCharacter>());
+            Engine.RunUntil(() => stage.IsCompleted, 3000);
+
+            Assert.True(stage.IsCompleted); // every passenger counted at the terminal's end of the jetway
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, amount.State);
+            Assert.Equal(20, ScoreSystem.Instance.GetScore());
+            Engine.RunUntil(() => Object.FindObjectsOfType<NPCCharacter>().Length == 0, 200);
+            Assert.Empty(Object.FindObjectsOfType<NPCCharacter>());
         }
     }
 }
