@@ -252,7 +252,35 @@ namespace UnityEngine
                     if (f.IsInitOnly && f.DeclaringType.Assembly == typeof(Engine).Assembly) continue;
                     var v = f.GetValue(comp);
                     if (v != null && map.TryGetValue(v, out var nv)) f.SetValue(comp, nv);
+                    else if (v != null && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized) f.SetValue(comp, CopyData(v, map, 10));
                 }
+        }
+
+        // A clone gets its own copy of the serialized data (arrays, lists, [Serializable] classes and structs), with the
+        // references in it pointed at the clone's parts, as Unity's Instantiate does.
+        static object CopyData(object v, Dictionary<object, object> map, int depth)
+        {
+            if (v == null || depth == 0) return v;
+            if (map.TryGetValue(v, out var nv)) return nv;
+            var t = v.GetType();
+            if (v is Array a && t.GetArrayRank() == 1)
+            {
+                var c = (Array)a.Clone();
+                for (int i = 0; i < c.Length; i++) c.SetValue(CopyData(a.GetValue(i), map, depth - 1), i);
+                return c;
+            }
+            if (v is System.Collections.IList l && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var c = (System.Collections.IList)Activator.CreateInstance(t);
+                foreach (var e in l) c.Add(CopyData(e, map, depth - 1));
+                return c;
+            }
+            if (v is Object || t.IsPrimitive || t.IsEnum || !t.IsSerializable || t.Assembly == typeof(Engine).Assembly || t.Assembly == typeof(object).Assembly) return v;
+            var copy = MemberwiseCloneOf(v);
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized)
+                    f.SetValue(copy, CopyData(f.GetValue(copy), map, depth - 1));
+            return copy;
         }
 
         static void Activate(GameObject go)

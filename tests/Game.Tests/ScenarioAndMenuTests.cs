@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using JalroRen.Scenarios;
+using JalroRen.Tutorials;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.SceneManagement;
@@ -12,34 +13,19 @@ namespace Game.Tests
     /// <summary>The scenario's operations stage by stage, the tutorials, and the main menu's panels.</summary>
     public class ScenarioAndMenuTests
     {
-        /// <summary>What the level's scenes hold beside host's builders: the plane prefab the planes list names,
-        /// its skin, the vehicles register, the sounds, the task tracker and the indicators.</summary>
+        /// <summary>What the level's scenes hold beside host's builders: the task tracker, the indicators, the interaction prompts.</summary>
         static void LevelExtras()
         {
-            var holder = Make("Prefabs");
-            Object.DontDestroyOnLoad(holder);
-            var plane = Make<Plane>("B737", holder.transform);
-            Set(plane, "planeData", Resources.Load<JalroRen.Vehicles.PlaneData>("Planes/B737MAX8"));
-            Fill(plane);
-            Set(Set(plane.GetPlaneSkinGraphics(), "planeName", "B737"), "bollardPointsContainer", null);
-            var movement = Get(plane, "vehicleMovement");
-            Set(movement, "movingObject", plane.transform);
-            Set(movement, "followPoint", Make("FollowPoint", plane.transform).ChildActive().transform);
-            Set(movement, "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
-            ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
-            plane.gameObject.SetActive(true);
-            Addressables.Register("B 737 MAX 8", plane.gameObject);
-
             var kept = Make("LevelExtras");
             Object.DontDestroyOnLoad(kept);
-            Make("VehiclesRegister", kept.transform).AddComponent<JalroRen.Vehicles.VehiclesRegister>().gameObject.AddComponent<JalroRen.ComponentTags.InitializableElementTag>();
-            var audio = Make<AudioManager>("AudioManager", kept.transform);
-            var sounds = string.Join(",", System.Enum.GetValues(typeof(Enums.Audio)).Cast<int>().Select(a => "{\"audio\":" + a + ",\"fmodEvent\":{}}"));
-            JsonUtility.FromJsonOverwrite("{\"audioObjects\":[" + sounds + "]}", audio);
             var tracker = Make<JalroRen.UI.TaskTrackerUI>("TaskTracker", kept.transform);
             tracker.gameObject.AddComponent<CanvasGroup>();
             Fill(tracker);
             Fill(Make<JalroRen.UI.IndicatorSpawner>("IndicatorSpawner", kept.transform));
+            var interactionPopups = Make("InteractionPopups", kept.transform);
+            var popup = Make("Popup", interactionPopups.transform).ChildActive();
+            Make<TMPro.TextMeshProUGUI>("Text", popup.transform).gameObject.SetActive(true);
+            Fill(Set(interactionPopups.AddComponent<JalroRen.UI.InteractionPopupsManager>(), "popup", popup));
             foreach (Transform child in kept.transform) child.gameObject.SetActive(true);
             kept.SetActive(true);
         }
@@ -58,6 +44,14 @@ namespace Game.Tests
             foreach (Enums.Difficulty difficulty in System.Enum.GetValues(typeof(Enums.Difficulty))) multipliers[difficulty] = 1;
         }
 
+        /// <summary>The plane prefab's objects that tutorials point at: its GPU flap.</summary>
+        static void TutorialInteractions()
+        {
+            var plane = Object.FindObjectOfType<ScenarioSystem>().transform.parent.Find("Assets/B 737 MAX 8").GetComponent<Plane>();
+            Set(plane.GetTutorialInteractions(), "interactions", new List<JalroRen.TutorialInteractions.Interaction> { new JalroRen.TutorialInteractions.Interaction
+                { type = JalroRen.TutorialInteractions.PlaneInteractionType.GPUFlap, objects = new[] { plane.GetGpuPanelInteraction().gameObject } } });
+        }
+
         /// <summary>The start up to the main menu (host's scenes), with the level's extras.</summary>
         static void MainMenu()
         {
@@ -66,13 +60,11 @@ namespace Game.Tests
             Steamworks.SteamAPI.Init();
             Scenes.Register();
             var globalLogic = (System.Action)System.Delegate.CreateDelegate(typeof(System.Action), typeof(Scenes).GetMethod("GlobalLogic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static));
-            SceneManager.RegisterBuilder("GlobalLogic", () => { globalLogic(); ScoreTable(); });
+            SceneManager.RegisterBuilder("GlobalLogic", () => { globalLogic(); ScoreTable(); TutorialInteractions(); });
             JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
             LevelExtras();
             SceneManager.LoadScene("MainMenu");
             Engine.RunFrames(5);
-            SkinManager.instance.GetPlaneSkins().Add(new PlaneSkin { skinName = "Icelandair", planeName = "B737", airlineName = "Icelandair", skinType = Enums.PlaneSkinType.Default,
-                textures2D = new List<Texture2D>(), bollardPrefabIndexes = new int[0], airports = new List<EAirportType>() });
         }
 
         static void Click(Component ui)
@@ -159,6 +151,76 @@ namespace Game.Tests
             PressBack();
             Assert.Same(mainButtons, stack.Peek());
             Assert.True(mainButtons.gameObject.activeSelf);
+        }
+    
+        /// <summary>A tutorial step's popup: a hint that closes after a second.</summary>
+        static DynamicPopup Step(TutorialQueue queue, string title)
+        {
+            var step = Make<DynamicPopup>(title, queue.transform);
+            step.Data = ScriptableObject.CreateInstance<PopupData>();
+            Set(Set(step.Data, "TitleTag", title), "CloseType", Enums.PopupCloseType.Timeout);
+            step.interactionDependencies = new Collider[0];
+            step.onBegin = new UnityEngine.Events.UnityEvent();
+            step.onClose = new UnityEngine.Events.UnityEvent();
+            step.AutoActivate = true;
+            step.gameObject.SetActive(true);
+            return step;
+        }
+
+        /// <summary>The airport's tutorials scene: the airport's markers, the popups' panel, and the GPU tutorial's steps:
+        /// a welcome hint, then a hint once the player opens the plane's GPU flap.</summary>
+        static void TutorialsScene()
+        {
+            typeof(Scenes).GetMethod("AirportLogic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+            var tutorials = Make("Tutorials");
+            var popups = Make<PopupsManager>("Popups", tutorials.transform);
+            Set(popups, "HintPrefab", Fill(Make<JalroRen.UI.Hint>("Hint", Make("Prefabs", tutorials.transform).transform)));
+            Fill(popups);
+            var queue = Make<TutorialQueue>("GPUTutorial", tutorials.transform);
+            Step(queue, "TUTORIAL_WELCOME").AutoActivate = false; // the next step waits for its own trigger
+            var gpuFlap = Step(queue, "TUTORIAL_GPU_FLAP_OPENED");
+            gpuFlap.InteractionType = TutorialCustomInteractions.CustomInteractionType.PlaneInteraction;
+            gpuFlap.PlaneInteractionType = JalroRen.TutorialInteractions.PlaneInteractionType.GPUFlap;
+            var manager = Make<TutorialManager>("TutorialManager", tutorials.transform);
+            Set(manager, "tutorialEntries", new[] { new TutorialManager.TutorialEntry { tutorialType = Enums.Tutorial.GPU, tutorialQueue = queue } });
+            foreach (Transform child in tutorials.transform) if (child.name != "Prefabs") child.gameObject.SetActive(true);
+            tutorials.SetActive(true);
+        }
+
+        [Fact]
+        public void TutorialStepsAdvanceWithThePlayersActionsToTheEnd()
+        {
+            MainMenu();
+            SceneManager.RegisterBuilder("Keflavik_Tutorials", TutorialsScene);
+            PlayerPrefs.SetInt(TutorialManager.FinishedTutorialsPlayerPrefsEntry, 0);
+            // the tutorials panel's GPU button, with the scenario the tutorial plays in
+            var tutorialsPanel = (MainMenuPanel)Get(global::MainMenu.GetInstance(), "tutorialsPanel");
+            var button = Make<UnityEngine.UI.Button>("GPUTutorialButton", tutorialsPanel.transform);
+            Set(Set(button.gameObject.AddComponent<TutorialButton>(), "scenario", Resources.Load<TextAsset>("Scenarios/FirstDeparture")), "tutorial", Enums.Tutorial.GPU);
+            button.gameObject.SetActive(true);
+            MenuPanelManager.GetInstance().OpenNewPanel(Enums.MenuPanelInstance.Tutorials);
+
+            Click(button);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader l && ((UnityEngine.UI.Button)Get(l, "playButton")).gameObject.activeInHierarchy, 600));
+            Click((Component)Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
+
+            var queue = TutorialManager.GetInstance().ActiveTutorial.tutorialQueue;
+            Assert.Equal(Enums.Tutorial.GPU, TutorialManager.GetInstance().ActiveTutorial.tutorialType);
+            Assert.True(Engine.RunUntil(() => queue.GetCurrentPopup()?.name == "TUTORIAL_WELCOME" && queue.GetCurrentPopup().IsStagePopupActive(), 300));
+            // the welcome hint closes by itself; the next step waits for the player at the plane's GPU flap
+            Assert.True(Engine.RunUntil(() => queue.GetCurrentPopup().name == "TUTORIAL_GPU_FLAP_OPENED", 300));
+            Engine.RunFrames(100);
+            Assert.False(queue.GetCurrentPopup().IsStagePopupActive());
+
+            var plane = ScenarioSystem.operations[0].Plane;
+            Assert.True(plane.GetGpuPanelInteraction().InteractSingleplayer(Object.FindObjectOfType<Character>(), Enums.Interaction.First));
+            Assert.True(queue.GetCurrentPopup().IsStagePopupActive());
+
+            // its hint closes, the queue is empty: the tutorial is recorded as finished and its end screen opens
+            bool ended = false;
+            ((Component)Get(JalroRen.UI.UIManager.Instance, "endTutorialScreen")).GetComponent<JalroRen.UI.UIPanel>().OnOpen += () => ended = true;
+            Assert.True(Engine.RunUntil(() => ended, 300));
+            Assert.Equal(TutorialManager.GetTutorialIndex(Enums.Tutorial.GPU), PlayerPrefs.GetInt(TutorialManager.FinishedTutorialsPlayerPrefsEntry));
         }
     }
 }
