@@ -227,7 +227,7 @@ namespace UnityEngine
             map[original] = copy;
             foreach (var c in original.components)
             {
-                var cc = (Component)MemberwiseCloneOf(c);
+                var cc = CloneComponent(c);
                 cc.gameObjectValue = copy;
                 copy.components.Add(cc);
                 map[c] = cc;
@@ -252,12 +252,13 @@ namespace UnityEngine
                     if (f.IsInitOnly && f.DeclaringType.Assembly == typeof(Engine).Assembly) continue;
                     var v = f.GetValue(comp);
                     if (v != null && map.TryGetValue(v, out var nv)) f.SetValue(comp, nv);
-                    else if (v != null && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized) f.SetValue(comp, CopyData(v, map, 10));
+                    else if (v != null && !f.IsInitOnly && f.DeclaringType.Assembly != typeof(Engine).Assembly && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized)
+                        f.SetValue(comp, CopyData(v, map, 10));
                 }
         }
 
-        // A clone gets its own copy of the serialized data (arrays, lists, [Serializable] classes and structs), with the
-        // references in it pointed at the clone's parts, as Unity's Instantiate does.
+        // The references in a clone's serialized data (arrays, lists, [Serializable] classes and structs, at any depth) point
+        // at the clone's own parts, as Unity's Instantiate does; what holds them is copied, so the original keeps its own.
         static object CopyData(object v, Dictionary<object, object> map, int depth)
         {
             if (v == null || depth == 0) return v;
@@ -346,7 +347,7 @@ namespace UnityEngine
                 if (co.finished) return;
                 if (!more) { co.stack.RemoveAt(co.stack.Count - 1); continue; }
                 var y = top.Current;
-                if (y is IEnumerator nested) { co.stack.Add(nested); continue; }
+                if (y is IEnumerator nested && !(y is WaitForSecondsRealtime)) { co.stack.Add(nested); continue; }
                 co.waitFor = y;
                 if (y is WaitForSeconds w) co.waitUntil = Time.time + w.seconds;
                 if (y is WaitForSecondsRealtime wr) co.waitUntil = Time.realtimeSinceStartup + wr.waitTime;

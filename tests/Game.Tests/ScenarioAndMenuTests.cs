@@ -13,15 +13,11 @@ namespace Game.Tests
     /// <summary>The scenario's operations stage by stage, the tutorials, and the main menu's panels.</summary>
     public class ScenarioAndMenuTests
     {
-        /// <summary>What the level's scenes hold beside host's builders: the task tracker, the indicators, the interaction prompts.</summary>
+        /// <summary>What the level's scenes hold beside host's builders: the interaction prompts.</summary>
         static void LevelExtras()
         {
             var kept = Make("LevelExtras");
             Object.DontDestroyOnLoad(kept);
-            var tracker = Make<JalroRen.UI.TaskTrackerUI>("TaskTracker", kept.transform);
-            tracker.gameObject.AddComponent<CanvasGroup>();
-            Fill(tracker);
-            Fill(Make<JalroRen.UI.IndicatorSpawner>("IndicatorSpawner", kept.transform));
             var interactionPopups = Make("InteractionPopups", kept.transform);
             var popup = Make("Popup", interactionPopups.transform).ChildActive();
             Make<TMPro.TextMeshProUGUI>("Text", popup.transform).gameObject.SetActive(true);
@@ -204,6 +200,7 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader l && ((UnityEngine.UI.Button)Get(l, "playButton")).gameObject.activeInHierarchy, 600));
             Click((Component)Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
 
+            Assert.True(Engine.RunUntil(() => TutorialManager.GetInstance()?.ActiveTutorial.tutorialQueue != null, 300));
             var queue = TutorialManager.GetInstance().ActiveTutorial.tutorialQueue;
             Assert.Equal(Enums.Tutorial.GPU, TutorialManager.GetInstance().ActiveTutorial.tutorialType);
             Assert.True(Engine.RunUntil(() => queue.GetCurrentPopup()?.name == "TUTORIAL_WELCOME" && queue.GetCurrentPopup().IsStagePopupActive(), 300));
