@@ -149,6 +149,44 @@ namespace Game.Tests
             Assert.True(mainButtons.gameObject.activeSelf);
         }
     
+        [Fact]
+        public void SettingsLeftWithUnsavedChangesAskToApplyOrRevert()
+        {
+            MainMenu();
+            PlayerPrefs.SetFloat("CameraWobble", 1f);
+            var settings = JalroRen.Settings.SettingsUI.GetInstance();
+            foreach (var dropdown in settings.GetComponentsInChildren<TMPro.TMP_Dropdown>(true)) // the scene's dropdowns show their choice in a caption
+                dropdown.captionText = Make<TMPro.TextMeshProUGUI>("Caption", dropdown.transform).gameObject.ChildActive().GetComponent<TMPro.TextMeshProUGUI>();
+            settings.gameObject.SetActive(false);
+            settings.gameObject.SetActive(true);
+            var panel = Fill(Set(Make<SettingsPanel>("SettingsPanel", global::MainMenu.GetInstance().transform), "settingsUI", settings));
+            var gameplay = Fill(Make<SpriteSwapToggle>("Gameplay", panel.transform)); // the panel's one category
+            gameplay.gameObject.SetActive(true);
+            Set(Get(panel, "mainCategories"), "options", new List<SpriteSwapToggle> { gameplay });
+            var wobble = (UnityEngine.UI.Slider)Get(Get(settings, "gameplaySettingsUI"), "cameraWobbleSlider");
+
+            // a change, then Back: the panel asks first; Apply saves it and closes the panel
+            panel.Init();
+            wobble.value = 0.4f;
+            Assert.True(settings.HasChanges());
+            Click((Component)Get(panel, "backButton"));
+            Assert.True(panel.IsConfirmationPanelOpened);
+            Assert.True(panel.gameObject.activeSelf);
+            Click((Component)Get(panel, "confirmPanelButtonApply"));
+            Assert.Equal(0.4f, PlayerPrefs.GetFloat("CameraWobble"));
+            Assert.False(panel.gameObject.activeSelf);
+
+            // another change, Back, and Yes (leave without saving): the saved value comes back
+            panel.Init();
+            wobble.value = 0.8f;
+            Click((Component)Get(panel, "backButton"));
+            Click((Component)Get(panel, "confirmPanelButtonYes"));
+            Assert.Equal(0.4f, wobble.value);
+            Assert.Equal(0.4f, PlayerPrefs.GetFloat("CameraWobble"));
+            Assert.False(settings.HasChanges());
+            Assert.False(panel.gameObject.activeSelf);
+        }
+
         /// <summary>A tutorial step's popup: a hint that closes after a second.</summary>
         static DynamicPopup Step(TutorialQueue queue, string title)
         {
