@@ -3,7 +3,6 @@ using System.Linq;
 using JalroRen.Scenarios;
 using JalroRen.Tutorials;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static SceneWiring;
@@ -115,7 +114,7 @@ namespace Game.Tests
             Assert.True(Stage("Enable APU.").IsCompleted);
             Assert.True(Stage("Go to departure runway start.").Started);
         }
-    
+
         [Fact]
         public void MenuPanelsStackAndBackReturnsToThePreviousOne()
         {
@@ -148,7 +147,7 @@ namespace Game.Tests
             Assert.Same(mainButtons, stack.Peek());
             Assert.True(mainButtons.gameObject.activeSelf);
         }
-    
+
         [Fact]
         public void SettingsLeftWithUnsavedChangesAskToApplyOrRevert()
         {
@@ -193,9 +192,6 @@ namespace Game.Tests
             var step = Make<DynamicPopup>(title, queue.transform);
             step.Data = ScriptableObject.CreateInstance<PopupData>();
             Set(Set(step.Data, "TitleTag", title), "CloseType", Enums.PopupCloseType.Timeout);
-            step.interactionDependencies = new Collider[0];
-            step.onBegin = new UnityEngine.Events.UnityEvent();
-            step.onClose = new UnityEngine.Events.UnityEvent();
             step.AutoActivate = true;
             step.gameObject.SetActive(true);
             return step;
