@@ -252,6 +252,13 @@ namespace Game.Tests
             ((Component)Get(JalroRen.UI.UIManager.Instance, "endTutorialScreen")).GetComponent<JalroRen.UI.UIPanel>().OnOpen += () => ended = true;
             Assert.True(Engine.RunUntil(() => ended, 300));
             Assert.Equal(TutorialManager.GetTutorialIndex(Enums.Tutorial.GPU), PlayerPrefs.GetInt(TutorialManager.FinishedTutorialsPlayerPrefsEntry));
+
+            // Replay on the end screen loads the tutorial again from its first step
+            Click((Component)Get(Get(JalroRen.UI.UIManager.Instance, "endTutorialScreen"), "replayButton"));
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader l && ((UnityEngine.UI.Button)Get(l, "playButton")).gameObject.activeInHierarchy, 600));
+            Click((Component)Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
+            Assert.True(Engine.RunUntil(() => TutorialManager.GetInstance()?.ActiveTutorial.tutorialQueue is TutorialQueue again && again != queue
+                && again.GetCurrentPopup()?.name == "TUTORIAL_WELCOME", 300));
         }
     }
 }
