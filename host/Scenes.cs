@@ -191,25 +191,49 @@ public static class Scenes
         enviro.SetActive(true);
     }
 
-    /// <summary>The airport's markers: the player's spawn point, stand 1, runway 01 for landing and 19 for departure.</summary>
+    /// <summary>The airport's markers and taxiways: the player's spawn point and stand 1 at the middle, runway 01 for
+    /// landing from the west (approach, touchdown, ground, wait for follow-me) and 19 for departure to the east, joined by
+    /// straight one-way paths: approach to stand 1, stand 1 to the departure runway's end.</summary>
     static void AirportLogic()
     {
         var logic = Make("AirportLogic");
         var spawn = Make("Stand1", logic.transform).ChildActive();
+        spawn.transform.position = new Vector3(0, 0, -30);
         Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
         var stand = Make("Stand1", logic.transform).ChildActive();
-        stand.Add("JalroRen.PathsTool.Point");
+        var standPoint = stand.Add("JalroRen.PathsTool.Point");
         stand.Add("JalroRen.Airport.PlaneSpawnPoint");
         Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // a stand without a jetway
         var landing = Make("Runway01", logic.transform).ChildActive();
         landing.Add("JalroRen.ComponentTags.InitializableElementTag");
         var approach = Make("PlaneSpawnPoint", landing.transform).ChildActive();
-        approach.Add("JalroRen.PathsTool.Point");
-        Set(landing.Add("JalroRen.Airport.LandingRunway"), "runwayName", "01");
-        Fill(Set(landing.GetComponent(Game("JalroRen.Airport.LandingRunway")), "planeSpawnPoint", approach.Add("JalroRen.Airport.PlaneSpawnPoint")));
-        Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
+        var runway01 = Set(landing.Add("JalroRen.Airport.LandingRunway"), "runwayName", "01");
+        Fill(Set(runway01, "planeSpawnPoint", approach.Add("JalroRen.Airport.PlaneSpawnPoint")));
+        var runway19 = Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
+        if (runway01 != null && runway19 != null)
+            Connect(logic.transform, At(approach.Add("JalroRen.PathsTool.Point"), -3000, 150), At(Get(runway01, "landingStartPoint"), -1500, 0),
+                At(Get(runway01, "groundPoint"), -800, 0), At(Get(runway01, "waitForFolowMePoint"), -300, 0), standPoint,
+                At(Get(runway19, "startDeparturePoint"), 300, 0), At(Get(runway19, "departureEndPoint"), 2300, 0));
         Complete(logic);
         logic.SetActive(true);
+    }
+
+    static Component At(object point, float x, float y)
+    {
+        ((Component)point).transform.position = new Vector3(x, y, 0);
+        return (Component)point;
+    }
+
+    /// <summary>One-way straight paths from each point to the next.</summary>
+    static void Connect(Transform parent, params Component[] points)
+    {
+        for (int i = 0; i + 1 < points.Length; i++)
+        {
+            var path = Make("Path", parent).ChildActive().Add("JalroRen.PathsTool.PointsConnection");
+            Set(Set(path, "firstPoint", points[i]), "secondPoint", points[i + 1]);
+            Set(path, "firstPointTangent", Make("Tangent", points[i].transform).ChildActive().Add("PointTangent"));
+            Set(path, "secondPointTangent", Make("Tangent", points[i + 1].transform).ChildActive().Add("PointTangent"));
+        }
     }
 
     /// <summary>The systems every airport shares: scenario, time, weather, location, score, UI, planes, vehicles, the player.</summary>
