@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using JalroRen.Interactions;
 using JalroRen.Scenarios;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 using static SceneWiring;
 
@@ -14,8 +15,9 @@ namespace Game.Tests
         /// <summary>The managers the luggage and jetway jobs call, as the level holds them.</summary>
         static void Managers()
         {
+            Steamworks.SteamAPI.Init();
             var managers = Make("Managers");
-            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PhysicalObjectManager", "PopupsManager", "JalroRen.UI.UIManager" })
+            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PhysicalObjectManager", "PopupsManager", "JalroRen.UI.UIManager", "ScoreSystem", "PlatformManager", "InputManager" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
             var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", managers.transform);
             Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
@@ -37,6 +39,12 @@ namespace Game.Tests
             go.AddComponent<StarterAssets.FirstPersonController>();
             var character = Fill(go.AddComponent<Character>());
             character.enabled = false;
+            var check = Make<CheckObject>("Check", go.transform);
+            check.gameObject.layer = CheckLayer;
+            check.gameObject.AddComponent<BoxCollider>();
+            check.SetAreaObject(Enums.AreaObject.Player);
+            check.SetOwner(character);
+            check.gameObject.SetActive(true);
             go.SetActive(true);
             return character;
         }
@@ -56,6 +64,7 @@ namespace Game.Tests
             var holder = Make("Prefabs");
             var bag = Make<LuggageBag>("Bag", holder.transform);
             bag.gameObject.AddComponent<Rigidbody>();
+            bag.gameObject.AddComponent<LuggageObject>();
             var check = Make<CheckObject>("Check", bag.transform);
             check.gameObject.layer = CheckLayer;
             check.gameObject.AddComponent<BoxCollider>();
@@ -153,6 +162,230 @@ namespace Game.Tests
 
             Assert.True(bags[0] == null);
             Assert.False(bags[1] == null);
+        }
+    
+        static AnimationClip Clip(float length, params string[] calledAtEnd)
+        {
+            var clip = new AnimationClip { length = length };
+            foreach (var call in calledAtEnd) clip.AddEvent(new AnimationEvent { time = length, functionName = call });
+            return clip;
+        }
+
+        /// <summary>A jetway with its hood: the hood's animator extends it (then calls back) or, with Backwards set, retracts it.</summary>
+        static JalroRen.Vehicles.JetWayController Jetway(Vector3 at)
+        {
+            var jetway = Make<JalroRen.Vehicles.JetWayController>("JetWay");
+            jetway.transform.position = at;
+            var hood = Make<JalroRen.Vehicles.JetWayHoodController>("Hood", jetway.transform);
+            var hoodAnimator = hood.gameObject.AddComponent<Animator>();
+            var graph = new RuntimeAnimatorController();
+            var entry = new AnimatorState { name = "Entry" };
+            entry.transitions.Add(new AnimatorStateTransition { destinationState = "Retract", parameter = "Backwards" });
+            entry.transitions.Add(new AnimatorStateTransition { destinationState = "Extend" });
+            graph.states.Add(entry);
+            graph.states.Add(new AnimatorState { name = "Extend", motion = Clip(1, "FinalizeAnimation", "NotifyHoodFinished") });
+            graph.states.Add(new AnimatorState { name = "Retract", motion = Clip(1, "FinalizeAnimation", "NotifyHoodFinishedBackwards") });
+            hoodAnimator.runtimeAnimatorController = graph;
+            hoodAnimator.enabled = false;
+            Set(hood, "hoodAnimator", hoodAnimator);
+            Fill(hood).gameObject.SetActive(true);
+            Set(jetway, "hoodController", hood);
+
+            var connection = Make<CheckObject>("ConnectionPoint", jetway.transform);
+            connection.gameObject.layer = CheckLayer;
+            connection.gameObject.AddComponent<BoxCollider>();
+            connection.SetAreaObject(Enums.AreaObject.JetWayPlaneConnection);
+            connection.SetOwner(jetway);
+            connection.gameObject.SetActive(true);
+            Set(jetway, "connectionPoint", connection);
+
+            var movement = (JalroRen.Vehicles.JetWayMovementModule)Get(jetway, "movementModule");
+            foreach (var part in new[] { "root", "horizontalRotator", "verticalRotator", "control", "stairs" })
+            {
+                var body = Make(part, jetway.transform).ChildActive().AddComponent<ArticulationBody>();
+                Set(body.gameObject.AddComponent<ArticulationBodyPreserve>(), "body", body);
+                Set(movement, part, body);
+            }
+            var lamps = Get(jetway, "connectionLamps");
+            Set(lamps, "redLamp", Make("RedLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+            Set(lamps, "greenLamp", Make("GreenLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+            Fill(jetway).gameObject.SetActive(true);
+            jetway.Initialize(); // as the scenario system initializes the level's elements
+            return jetway;
+        }
+
+        [Fact]
+        public void JetwayDocksToThePlanesFrontDoorAndBack()
+        {
+            Engine.Clear(true);
+            Managers();
+            var (plane, _) = PlaneWithCargo("JW789");
+            var door = Make<PlaneDoor>("LeftFrontDoor", plane.transform);
+            Set(door, "doorPlace", Enums.DoorPlace.LeftFront);
+            Fill(door).gameObject.SetActive(true);
+            Set(plane, "planeDoors", new List<PlaneDoor> { door });
+            var area = Area("JetWayConnectionArea", plane.transform, new Vector3(6, 6, 6), Enums.AreaObject.JetWayPlaneConnection);
+            Set(plane, "jetWayConnectionArea", area);
+            plane.Initialize(null, Enums.PlaneEngineState.Idle);
+            var jetway = Jetway(new Vector3(0, 0, 40));
+
+            plane.StartJetWayCheck();
+            jetway.JetWayConnect(default); // the player asks to dock while the jetway is still away
+            Engine.RunFrames(2);
+            Assert.False(jetway.ConnectedToPlane);
+
+            jetway.transform.position = area.transform.position; // driven up to the door
+            Engine.RunFrames(2);
+            Assert.True(jetway.InRangeToConnect.Value);
+            jetway.JetWayConnect(default);
+            Assert.True(jetway.ConnectedToPlane);
+            Assert.True(jetway.IsLocked);
+            Engine.RunUntil(() => jetway.FullConnectedToPlane.Value, 1000);
+            Assert.True(jetway.FullConnectedToPlane.Value);
+            Assert.False(jetway.IsLocked);
+            Assert.True(((ToggleInteraction)Get(door, "interaction")).IsActive()); // the plane's door opened
+
+            jetway.JetWayConnect(default); // undock
+            Engine.RunUntil(() => !jetway.ConnectedToPlane, 1000);
+            Assert.False(jetway.FullConnectedToPlane.Value);
+            Assert.False(((ToggleInteraction)Get(door, "interaction")).IsActive());
+        }
+    
+        [Fact]
+        public void LoaderBeltCarriesABagOnlyWhileSwitchedOn()
+        {
+            Engine.Clear(true);
+            Managers();
+            var player = Player();
+            var bag = Object.Instantiate(BagPrefab());
+            var loaderGo = Make("BeltLoader");
+            loaderGo.AddComponent<Rigidbody>();
+            Fill(loaderGo.AddComponent<NWH.VehiclePhysics2.VehicleController>());
+            var vehicle = Fill(loaderGo.AddComponent<JalroRen.Vehicles.VehicleController>());
+            var loader = loaderGo.AddComponent<LuggageLoader>();
+            var direction = Make("Direction", loaderGo.transform).ChildActive().AddComponent<FloatValue>();
+            var belt = Make<ConveyorBelt>("Belt", loaderGo.transform);
+            belt.tag = "ConveyorBelt";
+            var beltCollider = belt.gameObject.AddComponent<BoxCollider>();
+            beltCollider.isTrigger = true;
+            beltCollider.size = new Vector3(2, 1, 8);
+            Set(belt, "speed", 0.05f);
+            Set(belt, "direction", direction);
+            Set(belt, "active", true);
+            Fill(belt).enabled = false; // the loader switches its belt on
+            belt.gameObject.SetActive(true);
+            Set(loader, "conveyorBelt", belt);
+            Set(loader, "direction", direction);
+            Fill(loader);
+            loaderGo.SetActive(true);
+            Engine.RunFrames(1);
+            var startStop = (SingleInteraction)Get(loader, "btnInteractionStartStopConveyor");
+
+            Assert.False(startStop.InteractInternal(player, Enums.Interaction.Click)); // the engine is off
+            vehicle.TurnOnEngine();
+            Assert.True(startStop.InteractInternal(player, Enums.Interaction.Click));
+            Assert.True(loader.GetConveyorBeltEnabled());
+            bag.transform.position = belt.transform.position;
+            Engine.RunFrames(10);
+            var moved = bag.transform.position;
+            Assert.True(moved.z < -0.1f); // carried along the belt
+
+            startStop.InteractInternal(player, Enums.Interaction.Click);
+            Engine.RunFrames(10);
+            Assert.False(loader.GetConveyorBeltEnabled());
+            Assert.Equal(moved, bag.transform.position);
+        }
+    
+        [Fact]
+        public void NeoHoldDoorRisesWhileTheRaiseKeyIsHeld()
+        {
+            Engine.Clear(true);
+            Managers();
+            var player = Player();
+            var plane = Make<Plane>("PlaneNeo");
+            var cargo = Make<CargoNeo>("FrontCargo", plane.transform);
+            Set(cargo, "luggageDropArea", Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
+            Set(cargo, "doorMovingArea", Area("DoorMovingArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Player));
+            Set(cargo, "timeToOpen", 0.5f);
+            Fill(cargo).gameObject.SetActive(true);
+            Set(plane, "cargos", new Cargo[] { cargo });
+            Fill(plane).gameObject.SetActive(true);
+            cargo.SetCanOpen(true);
+            var door = (ToggleInteraction)Get(cargo, "cargoDoor");
+            var flap = (ToggleInteraction)Get(cargo, "bottomInteraction");
+
+            Assert.True(flap.InteractInternal(player, Enums.Interaction.First)); // the panel under the hold
+            Assert.True(door.InteractInternal(player, Enums.Interaction.First)); // the door's latch
+            Engine.RunFrames(2); // the player stands at the panel
+            InputSystem.Press("Player/RiseCargoDoorDown");
+            Engine.RunFrames(10);
+            InputSystem.Press("Player/RiseCargoDoorUp"); // let go halfway
+            Engine.RunFrames(10);
+            Assert.False(cargo.IsOpen.Value);
+            InputSystem.Press("Player/RiseCargoDoorDown");
+            Engine.RunUntil(() => cargo.IsOpen.Value, 200);
+            InputSystem.Press("Player/RiseCargoDoorUp");
+
+            Assert.True(cargo.IsOpen.Value);
+            Assert.True(cargo.cargoTimeAnimation >= 0.95f);
+        }
+    
+        [Fact]
+        public void HostedGameSpawnsTheUnloadedBagsOnTheNetworkWithTheirLabels()
+        {
+            Engine.Clear(true);
+            Managers();
+            Make<FishNet.Managing.NetworkManager>("NetworkManager").gameObject.SetActive(true);
+            FishNet.InstanceFinder.ServerManager.StartConnection();
+            FishNet.InstanceFinder.ClientManager.StartConnection();
+            LocalNetworkManager.GetInstance().MultiplayerEnabled = true;
+            Spawner(BagPrefab());
+            var (plane, _) = PlaneWithCargo("MP321");
+
+            plane.StartLuggageUnloading(2);
+
+            var bags = Object.FindObjectsOfType<LuggageBag>();
+            Assert.Equal(2, bags.Length);
+            Assert.All(bags, b => Assert.True(b.NetworkObject.IsSpawned));
+            Assert.All(bags, b => Assert.Equal("MP321", b.GetPlaneCode())); // set through the bag's server and observers RPCs
+            Assert.All(bags, b => Assert.Equal("MP321", ((TMPro.TextMeshProUGUI)Get(b, "planeCodeLabel")).text));
+        }
+    
+        static PathElement Line(Vector3 from, Vector3 to) => new PathElement(new JalroRen.PathsTool.BezierCurve(from, from, to, to), 1, null);
+
+        [Fact]
+        public void LuggageRoomCartCarriesANewBagRoundAndDropsItAtTheSlide()
+        {
+            Engine.Clear(true);
+            Managers();
+            Spawner(BagPrefab());
+            var room = Make<LuggageSystem>("LuggageSystem");
+            var path = new List<PathElement> { Line(Vector3.zero, new Vector3(10, 0, 0)), Line(new Vector3(10, 0, 0), Vector3.zero) };
+            var cart = Fill(Make<LuggageCart>("Cart", room.transform));
+            cart.Initialize(path[0], 0, 0);
+            cart.gameObject.SetActive(true);
+            var slide = Make<LuggageSlide>("Slide7", room.transform);
+            slide.Initialize(5, 5);
+            Set(slide, "SlideCode", "7");
+            Fill(slide).gameObject.SetActive(true);
+            Set(room, "cartsSpeed", 10f);
+            Set(room, "path", path);
+            Set(room, "carts", new List<LuggageCart> { cart });
+            Set(room, "slidesList", new List<LuggageSlide> { slide });
+            Fill(room).gameObject.SetActive(true);
+            GameObject spawned = null;
+
+            Assert.Same(slide, room.AddSpawnTaskCart(1, "LS111", b => spawned = b));
+            Engine.RunUntil(() => spawned != null, 300); // the cart goes round once before it is loaded
+            var bag = spawned.GetComponent<LuggageBag>();
+            Assert.True(bag.Rb.isKinematic);
+            Engine.RunFrames(5);
+            Assert.Equal(cart.BagSpawnPoint.position, bag.transform.position); // rides on the cart
+            Engine.RunUntil(() => !bag.Rb.isKinematic, 300);
+
+            Assert.False(bag.Rb.isKinematic); // dropped onto the slide
+            Assert.Equal(5, cart.TotalDistance, 0); // where the slide asked
+            Assert.Null(bag.GetComponent<JalroRen.Luggage.FollowPosition>());
         }
     }
 }
