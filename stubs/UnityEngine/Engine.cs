@@ -317,7 +317,7 @@ namespace UnityEngine
                 if (co.finished) return;
                 if (!more) { co.stack.RemoveAt(co.stack.Count - 1); continue; }
                 var y = top.Current;
-                if (y is IEnumerator nested) { co.stack.Add(nested); continue; }
+                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Add(nested); continue; }
                 co.waitFor = y;
                 if (y is WaitForSeconds w) co.waitUntil = Time.time + w.seconds;
                 if (y is WaitForSecondsRealtime wr) co.waitUntil = Time.realtimeSinceStartup + wr.waitTime;

@@ -18,7 +18,7 @@ namespace Game.Tests
             Engine.Clear(true);
             var managers = Make("Managers");
             Steamworks.SteamAPI.Init();
-            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager" })
+            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager", "ScoreSystem" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
             var sounds = string.Join(",", System.Enum.GetValues(typeof(Enums.Audio)).Cast<int>().Select(a => "{\"audio\":" + a + ",\"fmodEvent\":{}}"));
             JsonUtility.FromJsonOverwrite("{\"audioObjects\":[" + sounds + "]}", managers.GetComponentInChildren<AudioManager>(true));
@@ -51,6 +51,9 @@ namespace Game.Tests
             Set(plane, "planeData", data);
             Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
             Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
+            var door = Set(Make<PlaneDoor>("LeftFrontDoor", plane.transform), "doorPlace", Enums.DoorPlace.LeftFront);
+            Set(plane, "planeDoors", new List<PlaneDoor> { Fill(door) });
+            door.gameObject.SetActive(true);
             Fill(plane);
             Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
             ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
@@ -185,6 +188,75 @@ namespace Game.Tests
             Assert.Equal(3, plane.PlacedChocks.Value.Count);
             Assert.All(wheels, w => Assert.True(w.GetGraphics().activeSelf));
             Assert.False(player.HasInventoryItem(Enums.InventoryItem.Chocks));
+        }
+
+        /// <summary>A vehicle of the game: NWH's controller and the game's own, with the job's component.</summary>
+        static T Vehicle<T>(string name, Vector3 position) where T : Component
+        {
+            var go = Make(name);
+            go.transform.position = position;
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+            go.AddComponent<NWH_VehicleControllerAddon>();
+            Fill(go.AddComponent<JalroRen.Vehicles.VehicleController>());
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>The vehicle's marker that the plane's connection area detects (layer 25, as the areas' mask).</summary>
+        static void AreaMarker(Component owner, Enums.AreaObject areaObject)
+        {
+            var marker = Make("AreaMarker", owner.transform);
+            marker.layer = 25;
+            marker.AddComponent<BoxCollider>();
+            Set(Set(marker.AddComponent<CheckObject>(), "areaObject", areaObject), "owner", owner);
+            marker.SetActive(true);
+        }
+
+        /// <summary>Gives a serialized plain class's empty object references blank objects under the owner, as the scene holds.</summary>
+        static void Parts(object holder, Transform at)
+        {
+            foreach (var f in holder.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+            {
+                if (f.GetCustomAttributes(typeof(SerializeField), false).Length == 0 || f.GetValue(holder) is Object o && o) continue;
+                var child = Make(f.Name, at).ChildActive();
+                if (f.FieldType == typeof(GameObject)) f.SetValue(holder, child);
+                else if (f.FieldType == typeof(Transform)) f.SetValue(holder, child.transform);
+                else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(holder, Fill(child.AddComponent(f.FieldType)));
+            }
+        }
+
+        static void ConnectionArea(Plane plane, string field, Enums.AreaObject areaObject)
+        {
+            var area = (CheckArea)Get(plane, field);
+            Set(area, "colliderSize", new Vector3(6, 6, 6));
+            area.AddAllowed(areaObject);
+        }
+
+        [Fact]
+        public void StairsConnectToThePlaneInRangeOnlyWithTheStopPipesOut()
+        {
+            Managers();
+            var plane = MakePlane();
+            ConnectionArea(plane, "stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection);
+            var stairs = Vehicle<StairsCar>("StairsCar", plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection));
+            foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
+            Fill(stairs);
+            AreaMarker(stairs, Enums.AreaObject.StairsPlaneConnection);
+            stairs.gameObject.SetActive(true);
+            plane.StartStairsCheck();
+            Engine.RunFrames(2);
+            Assert.True(stairs.IsInRangeToConnect());
+
+            stairs.TryConnectToPlane();
+            Assert.False(plane.StairsConnected.Value);
+
+            stairs.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            stairs.TryConnectToPlane();
+
+            Assert.True(plane.StairsConnected.Value);
+            Assert.Equal(stairs, plane.ConnectedStairs);
+            Assert.True(stairs.IsConnectedToPlane());
         }
     }
 }
