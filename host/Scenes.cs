@@ -1,5 +1,6 @@
 // The scenes the game loads, as the start builds them from the game's own classes (the editor's part: the objects
 // a scene holds and the fields it sets). Classes still out of the build are named in the log and left out.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -39,6 +40,7 @@ public static class Scenes
         dynamic panel = Find("ScenerioPanel");
         foreach (dynamic toggle in panel.GetComponentsInChildren(Game("ScenarioToggle")))
             if (toggle.Data.ScenarioName == scenario && toggle != panel.SelectedScenerio) Click(toggle.BasicToggle.GetToggle());
+        if (panel.SelectedScenerio?.Data.ScenarioName != scenario) throw new System.ArgumentException("No scenario of that name: " + scenario);
         Click(Get(panel, "playButton"));
         Engine.RunUntil(() => Find("MapLoader") is Component loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600);
         Click(Get(Find("MapLoader"), "playButton"));
@@ -64,12 +66,37 @@ public static class Scenes
         Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
         foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
+        // every sound the audio manager plays, each with its FMOD event
+        var sounds = new List<object>();
+        foreach (var audio in System.Enum.GetValues(typeof(Enums.Audio)))
+            sounds.Add(New(Game("AudioManager+AudioObject"), "audio", audio, "fmodEvent",
+                New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = "event:/" + audio })));
+        Set(managers.GetComponentInChildren(Game("AudioManager"), true), "audioObjects", sounds);
+        // the default livery the scene's skin manager holds for the one plane, with its set of cones (a prefab)
+        var skins = managers.GetComponentInChildren(Game("SkinManager"), true);
+        var cones = Make("Cones", Make("Assets", skins.transform).transform).ChildActive();
+        Set(skins, "defaultSkinsDatas", new[] { New(Game("SkinManager+DefaultSkinData"), "planeName", "B 737 MAX 8", "defaultSkinName", "Default",
+            "textures2D", new List<Texture2D>(), "bollardPrefabs", new List<GameObject> { cones }) });
+        Set(skins, "planeSkins", new[] { New(Game("PlaneSkin"), "skinName", "Default",
+            "planeName", "B 737 MAX 8", "airlineName", "Icelandair", "airlinePrefix", "FI", "skinType", "Default", "selected", true,
+            "textures2D", new List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
+            "airports", new List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
 
         var canvas = Make("Canvas");
         Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
         if (Game("DropdownListScroll") is System.Type listScroll)
             foreach (var list in canvas.GetComponentsInChildren(listScroll, true)) list.gameObject.AddComponent<ScrollRect>();
+        // the hangar's showcase (Resources/MainMenuData) refers to prefabs: the plane on show and the season's decorations
+        if (Resources.Load("MainMenuData", Game("ShowcaseData")) is Object showcase)
+        {
+            var prefabs = Make("Prefabs", canvas.transform);
+            var onShow = Make("B 737 MAX 8", prefabs.transform).ChildActive().Add("PlaneSkinGraphics"); // its model, without cones
+            Fill(Set(onShow, "planeName", "B 737 MAX 8"), 2, "plane", "bollardPointsContainer");
+            Set(showcase, "data", new[] { New(Game("ShowcaseData+AssetData"), "vehicleName", "B 737 MAX 8", "descriptionTag", "", "vehicle", onShow.gameObject, "scaleOverride", 1f) });
+            Set(showcase, "templates", System.Enum.GetValues(typeof(Enums.ExclusiveEvent)).Cast<object>()
+                .Select(e => New(Game("ShowcaseData+HangarTemplate"), "templatePrefab", Make(e.ToString(), prefabs.transform).ChildActive(), "type", e)).ToList());
+        }
         var hangar = Make("Hangar", canvas.transform).ChildActive();
         Set(hangar.Add("JalroRen.UI.Fade"), "initializeOnAwake", true);
         Fill(hangar.Add("JalroRen.UI.HangarManager"));
@@ -94,7 +121,7 @@ public static class Scenes
             var challengeSelection = Set(Panel(menu, "ChallengeSelection", "ScenerioSelectionPanel"), "scenerioPanel", challenge);
             foreach (var s in new[] { selection, challengeSelection }) Set(s, "airportsData", new[] { airportSO });
             var freePlay = Set(Panel(menu, "FreePlaySelection", "FreePlayAirportSelectionPanel"), "airportsData", new[] { airportSO });
-            Set(freePlay, "airportSceneReferences", new System.Collections.Generic.List<AirportSceneReferences> { airport });
+            Set(freePlay, "airportSceneReferences", new List<AirportSceneReferences> { airport });
             Set(menu, "topBar", topBar);
             Set(menu, "firstPanel", main);
             Set(menu, "mainButtonsPanel", main);
@@ -106,13 +133,13 @@ public static class Scenes
             Set(menu, "freePlayScenarioSelectionPanel", freePlay);
             Set(menu, "scenarioPanel", scenario);
             Set(menu, "challengeScenarioPanel", challenge);
-            Set(menu, "airportsSO", new System.Collections.Generic.List<AirportSO> { airportSO });
+            Set(menu, "airportsSO", new List<AirportSO> { airportSO });
             JsonUtility.FromJsonOverwrite("{\"airportsCode\":[{\"Type\":\"" + airport.GetAirportType() + "\",\"Code\":\"" + airport.AirportICAO + "\"}]}", menu);
             Fill(menu);
             foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel);
             foreach (var panel in new[] { scenario, challenge }) ((Toggle)Get(panel, "standarToggle")).SetIsOnWithoutNotify(true);
         }
-        ScrollViews(canvas);
+        Complete(canvas);
         canvas.SetActive(true);
     }
 
@@ -146,9 +173,22 @@ public static class Scenes
         loader?.gameObject.SetActive(true);
     }
 
+    /// <summary>The airport's environment: its terrain, sun and moon, its graphics.</summary>
     static void AirportEnviro()
     {
-        Make("Environment").SetActive(true);
+        var enviro = Make("Environment");
+        Make("Terrain", enviro.transform).ChildActive().AddComponent<Terrain>().materialTemplate = new Material((Shader)null);
+        foreach (var type in new[] { "JalroRen.EvleZa.SunController", "JalroRen.EvleZa.MoonController" })
+        {
+            var light = Make(type, enviro.transform).ChildActive();
+            light.AddComponent<MeshFilter>().mesh = new Mesh();
+            light.AddComponent<Light>();
+            light.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+            Fill(light.Add(type));
+        }
+        Fill(Make("SceneGraphics", enviro.transform).ChildActive().Add("JalroRen.Graphics.SceneGraphicsManager"));
+        Complete(enviro);
+        enviro.SetActive(true);
     }
 
     /// <summary>The airport's markers: the player's spawn point, stand 1, runway 01 for landing and 19 for departure.</summary>
@@ -158,11 +198,17 @@ public static class Scenes
         var spawn = Make("Stand1", logic.transform).ChildActive();
         Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
         var stand = Make("Stand1", logic.transform).ChildActive();
-        stand.Add("PathsTool.Point");
+        stand.Add("JalroRen.PathsTool.Point");
         stand.Add("JalroRen.Airport.PlaneSpawnPoint");
-        Fill(stand.Add("JalroRen.Airport.ParkingSpot"));
-        Fill(Set(Make("Runway01", logic.transform).ChildActive().Add("JalroRen.Airport.LandingRunway"), "runwayName", "01"));
+        Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // a stand without a jetway
+        var landing = Make("Runway01", logic.transform).ChildActive();
+        landing.Add("JalroRen.ComponentTags.InitializableElementTag");
+        var approach = Make("PlaneSpawnPoint", landing.transform).ChildActive();
+        approach.Add("JalroRen.PathsTool.Point");
+        Set(landing.Add("JalroRen.Airport.LandingRunway"), "runwayName", "01");
+        Fill(Set(landing.GetComponent(Game("JalroRen.Airport.LandingRunway")), "planeSpawnPoint", approach.Add("JalroRen.Airport.PlaneSpawnPoint")));
         Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
+        Complete(logic);
         logic.SetActive(true);
     }
 
@@ -171,11 +217,35 @@ public static class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager" })
+            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
+        // the score system lists every operation (no points set here for any action) and each difficulty at its plain time
+        var score = global.GetComponentInChildren(Game("ScoreSystem"), true);
+        Set(score, "operationScoreDatas", System.Enum.GetValues(typeof(Enums.ScoreSystemOperation)).Cast<object>()
+            .Select(o => New(Game("OperationScoreData"), "name", o, "actionScoreDatas", new List<object>())).ToList());
+        Set(score, "difficultyMultipliers", System.Enum.GetValues(typeof(Enums.Difficulty)).Cast<object>()
+            .Select(d => New(Game("DifficultyMultiplier"), "difficulty", d, "multiplier", 1f)).ToList());
+        var register = Make("VehiclesRegister", global.transform).ChildActive();
+        register.Add("JalroRen.ComponentTags.InitializableElementTag");
+        register.Add("JalroRen.Vehicles.VehiclesRegister");
+        Set(global.GetComponentInChildren(Game("WeatherAudio"), true), "airportWeathers",
+            new[] { New(Game("WeatherAudio+AirportWeather"), "AirportICAOShortcut", airport.AirportICAO) });
         var tablet = Make("Tablet", global.transform).ChildActive();
         tablet.AddComponent<RectTransform>();
-        Fill(tablet.Add("JalroRen.UI.Tablet"));
+        tablet.AddComponent<CanvasGroup>();
+        tablet.Add("JalroRen.UI.UIPanel");
+        var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<Image>();
+        Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
+        var weatherTab = Make("WeatherTab", tablet.transform).ChildActive();
+        weatherTab.AddComponent<CanvasGroup>();
+        weatherTab.AddComponent<Image>();
+        var tabletUI = Fill(Set(Set(tablet.Add("JalroRen.UI.Tablet"), "tabletTransition", transition), "weatherTab", weatherTab));
+        foreach (var row in new[] { "flightTableRawPrefab", "flightTaskRawPrefab", "classicSubTaskPrefab", "counterSubTaskPrefab" })
+            ((Component)Get(tabletUI, row))?.gameObject.AddComponent<Button>(); // the flights' and tasks' rows are buttons
+        Fill(Make("TimeMenu", tablet.transform).ChildActive().Add("JalroRen.EvleZa.TimeSystemMenu"));
+        Fill(Make("WeatherMenu", tablet.transform).ChildActive().Add("JalroRen.Weather.WeatherSystemMenu"));
+        foreach (var calendar in tablet.GetComponentsInChildren(Game("JalroRen.UI.CalendarController"), true))
+            Set(calendar, "dayPrefab", Fill(Make("Day", tablet.transform).Add("JalroRen.UI.CalendarDateItem")).gameObject);
         var camera = Make("MainCamera", global.transform).ChildActive();
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
@@ -183,10 +253,42 @@ public static class Scenes
         var player = Make("Player", global.transform).ChildActive();
         Make("PlayerCameraRoot", player.transform).ChildActive();
         player.AddComponent<CharacterController>();
+        var input = player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
+        input.actions = ((dynamic)System.Activator.CreateInstance(Game("PlayerControls"))).asset;
+        input.defaultActionMap = "Player";
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
+        var assets = Make("Assets", global.transform); // stays inactive: what it holds are the build's assets, not scene objects
+        if (PlanePrefab(assets.transform) is Component plane) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
         Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
+        Complete(global);
         global.SetActive(true);
+    }
+
+    /// <summary>The plane the planes list names, as its prefab holds it: its livery, its data, two wing tanks and a central
+    /// one (each with its knob as the prefab wires it), its wheels and fuel panel light.</summary>
+    static Component PlanePrefab(Transform assets)
+    {
+        var plane = Make("B 737 MAX 8", assets).ChildActive().Add("Plane");
+        if (plane == null) return null;
+        plane.gameObject.Add("PlaneSkinGraphics");
+        Set(plane, "planeData", Resources.Load<ScriptableObject>("Planes/B737MAX8"));
+        Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
+        Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
+        Fill(plane);
+        Set(Get(plane, "skinGraphics"), "planeName", "B 737 MAX 8");
+        Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
+        ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+        return plane;
+    }
+
+    static Component Tanker(Component plane, string name)
+    {
+        var tanker = Fill(Make(name, plane.transform).ChildActive().Add("PlaneTanker"));
+        var knob = Fill(tanker.gameObject.Add("TriStateSwitch"));
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => ((dynamic)tanker).StartChangingWantedValue(100));
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(((MonoBehaviour)tanker).StopAllCoroutines);
+        return tanker;
     }
 }

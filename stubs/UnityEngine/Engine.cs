@@ -183,6 +183,7 @@ namespace UnityEngine
         /// <summary>Destroys every object (not those kept with DontDestroyOnLoad unless all is true); used by scene loads and tests.</summary>
         public static void Clear(bool all)
         {
+            UnitySynchronizationContext.Install();
             foreach (var go in objects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && (all || !go.dontDestroyOnLoad)) DestroyNow(go);
             if (all) { coroutines.Clear(); invokes.Clear(); scheduled.Clear(); toDestroy.Clear(); toStart.Clear(); }
@@ -226,7 +227,7 @@ namespace UnityEngine
             map[original] = copy;
             foreach (var c in original.components)
             {
-                var cc = (Component)MemberwiseCloneOf(c);
+                var cc = CloneComponent(c);
                 cc.gameObjectValue = copy;
                 copy.components.Add(cc);
                 map[c] = cc;
@@ -251,6 +252,9 @@ namespace UnityEngine
                     if (f.IsInitOnly && f.DeclaringType.Assembly == typeof(Engine).Assembly) continue;
                     var v = f.GetValue(comp);
                     if (v != null && map.TryGetValue(v, out var nv)) f.SetValue(comp, nv);
+                    else if (v is IList list && f.DeclaringType.Assembly != typeof(Engine).Assembly && !(v is Array a && a.Rank > 1))
+                        for (int i = 0; i < list.Count; i++)
+                            if (list[i] != null && map.TryGetValue(list[i], out var ni)) list[i] = ni;
                 }
         }
 
@@ -317,7 +321,7 @@ namespace UnityEngine
                 if (co.finished) return;
                 if (!more) { co.stack.RemoveAt(co.stack.Count - 1); continue; }
                 var y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Add(nested); continue; }
+                if (y is IEnumerator nested && !(y is WaitForSecondsRealtime)) { co.stack.Add(nested); continue; }
                 co.waitFor = y;
                 if (y is WaitForSeconds w) co.waitUntil = Time.time + w.seconds;
                 if (y is WaitForSecondsRealtime wr) co.waitUntil = Time.realtimeSinceStartup + wr.waitTime;
@@ -401,6 +405,7 @@ namespace UnityEngine
             FixedStep?.Invoke();
             Time.inFixedTimeStep = false;
             Broadcast("Update");
+            UnitySynchronizationContext.Run();
             RunCoroutines(false);
             RunInvokes();
             Broadcast("LateUpdate");

@@ -1,0 +1,289 @@
+using System.Linq;
+using JalroRen;
+using JalroRen.Interactions;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using static SceneWiring;
+
+namespace Game.Tests
+{
+    /// <summary>Driving the ground vehicles, their cameras, and the plane's engines, doors and path.</summary>
+    public class VehiclesTests
+    {
+        /// <summary>The managers a level holds (no scenario operations running), the player with its input and camera, and NWH's driving input.</summary>
+        static Character Level()
+        {
+            Engine.Clear(true);
+            var managers = Make("Managers");
+            Steamworks.SteamAPI.Init();
+            foreach (var type in new[] { "LocalNetworkManager", "InputManager", "VehicleManager", "PhysicalObjectManager", "PlatformManager", "PopupsManager", "AudioManager", "JalroRen.UI.UIManager" })
+                Fill(Make(type, managers.transform).ChildActive().Add(type));
+            var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", managers.transform);
+            Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
+            Make("Text", ((GameObject)Get(popups, "popup")).transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+            Fill(popups).gameObject.SetActive(true);
+            Make<JalroRen.Scenarios.ScenarioSystem>("ScenarioSystem", managers.transform).enabled = false;
+            managers.transform.Find("ScenarioSystem").gameObject.SetActive(true);
+            typeof(JalroRen.Scenarios.ScenarioSystem).GetProperty("operations").SetValue(null, new System.Collections.Generic.List<JalroRen.Scenarios.Operation>());
+            managers.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>();
+            managers.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
+            var tablet = Make("Tablet", managers.transform).ChildActive();
+            tablet.AddComponent<RectTransform>();
+            tablet.AddComponent<CanvasGroup>();
+            tablet.AddComponent<JalroRen.UI.UIPanel>();
+            var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<UnityEngine.UI.Image>();
+            Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
+            Fill(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition));
+            managers.SetActive(true);
+            JalroRen.Graphics.Common.GraphicsData.SetGraphicsData(JalroRen.Graphics.Common.GraphicsSettingsData.ConstructNewData(ScriptableObject.CreateInstance<JalroRen.Graphics.Common.GraphicsSettingsPreset>())); // the settings' load
+            Make<UnityEngine.EventSystems.EventSystem>("EventSystem").gameObject.SetActive(true);
+            var camera = Make("MainCamera").ChildActive();
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<Cinemachine.CinemachineBrain>();
+            var player = Make("Player");
+            Make("PlayerCameraRoot", player.transform).ChildActive();
+            player.AddComponent<CharacterController>();
+            var input = player.AddComponent<PlayerInput>();
+            input.actions = new PlayerControls().asset;
+            input.defaultActionMap = "Player";
+            player.AddComponent<StarterAssets.StarterAssetsInputs>();
+            Fill(player.AddComponent<StarterAssets.FirstPersonController>());
+            var character = Fill(player.AddComponent<Character>());
+            var playerManager = Fill(player.AddComponent<JalroRen.Player.PlayerManager>());
+            ((GameObject)Get(playerManager, "playerThirdPersonBody")).AddComponent<Animator>(); // the body seen in marshall mode
+            player.SetActive(true);
+            Engine.RunFrames(1);
+            return character;
+        }
+
+        /// <summary>A baggage tractor: NWH's vehicle with the game's controller, its door, exit point and two cameras.</summary>
+        static JalroRen.Vehicles.VehicleController Tractor()
+        {
+            var go = Make("Tractor");
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+            go.AddComponent<JalroRen.Vehicles.NWH_VehicleControllerAddon>();
+            var interaction = go.AddComponent<Interaction>();
+            var vehicle = go.AddComponent<JalroRen.Vehicles.VehicleController>();
+            var cameras = Make<VehicleCameraContainer>("Cameras", go.transform);
+            var cabin = Fill(Make<VehicleCamera>("Cabin", cameras.transform));
+            var outside = Fill(Set(Make<VehicleCamera>("Outside", cameras.transform), "IsThirdPersonCam", true));
+            Set(cabin, "nextCamera", outside);
+            Set(outside, "nextCamera", cabin);
+            Set(cameras, "driverCameras", new[] { cabin, outside });
+            cameras.gameObject.SetActive(true);
+            Set(vehicle, "CameraContainer", cameras);
+            Set(vehicle, "ExitPointDriver", Make("ExitPoint", go.transform).ChildActive().transform);
+            ((Transform)Get(vehicle, "ExitPointDriver")).localPosition = new Vector3(-2, 0, 0);
+            Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint"); // a tractor: no figure, wipers, mirrors or map point
+            Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
+            interaction.OnInteractionStart.AddListener(vehicle.EnterVehicle);
+            interaction.OnInteractionEnd.AddListener(vehicle.ExitVehicle);
+            go.SetActive(true);
+            Engine.RunFrames(1);
+            return vehicle;
+        }
+
+        static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
+
+        [Fact]
+        public void PlayerEntersStartsDrivesBrakesAndExitsTheTractor()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            var physics = vehicle.GetComponent<NWH.VehiclePhysics2.VehicleController>();
+
+            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.True(vehicle.HasDriver());
+            Tap("<Keyboard>/i");
+            Assert.True(vehicle.EngineState);
+            Engine.RunFrames(150); // the engine's start blocks the pedals for two seconds
+
+            InputSystem.Press("<Keyboard>/w");
+            InputSystem.Press("<Keyboard>/d");
+            Engine.RunFrames(60);
+            InputSystem.Release("<Keyboard>/w");
+            InputSystem.Release("<Keyboard>/d");
+            Assert.True(physics.Speed > 1f);
+            Assert.True(vehicle.transform.position.z > 1f && vehicle.transform.position.x > 0f); // forward, turning right
+
+            InputSystem.Press("<Keyboard>/s");
+            Engine.RunFrames(60);
+            InputSystem.Release("<Keyboard>/s");
+            Assert.Equal(0f, physics.Speed);
+
+            Tap("<Keyboard>/e");
+            Assert.False(vehicle.HasDriver());
+            Assert.Equal(vehicle.transform.TransformPoint(new Vector3(-2, 0, 0)), player.transform.position);
+        }
+
+        [Fact]
+        public void CameraKeysAndTheSwitchKeyChangeTheVehicleCamera()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            var cabin = vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f1, false);
+            var outside = vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f2, false);
+            Assert.Same(cabin, vehicle.GetCurrentVehicleCamera());
+
+            Tap("<Keyboard>/f2");
+            Assert.Same(outside, vehicle.GetCurrentVehicleCamera());
+            Assert.True(outside.gameObject.activeSelf && !cabin.gameObject.activeSelf);
+            Assert.True(vehicle.UsingThirdPersonCam);
+
+            Tap("<Keyboard>/v");
+            Assert.Same(cabin, vehicle.GetCurrentVehicleCamera());
+            Assert.True(cabin.gameObject.activeSelf && !outside.gameObject.activeSelf);
+            Assert.False(vehicle.UsingThirdPersonCam);
+        }
+
+        /// <summary>A plane with two engines (short spool times), two front doors and its path follower, parked in the given engine state.</summary>
+        static Plane MakePlane(Enums.PlaneEngineState state, JalroRen.PathsTool.Point parkedAt = null)
+        {
+            var plane = Make<Plane>("Plane");
+            Set(plane, "planeData", ScriptableObject.CreateInstance<JalroRen.Vehicles.PlaneData>());
+            var engines = new[] { "LeftEngine", "RightEngine" }.Select(name =>
+            {
+                var engine = Make<PlaneEngine>(name, plane.transform);
+                Set(engine, "stateMachine", Fill(engine.gameObject.AddComponent<Vehicles.PlaneEngineStateMachine>()));
+                Set(engine, "waitTimeAfterEngineActivation", 1f);
+                Set(engine, "waitTimeAfterEngineDeactivation", 1f);
+                engine.gameObject.SetActive(true);
+                return engine;
+            }).ToArray();
+            Set(plane, "engines", engines);
+            Set(plane, "planeDoors", new System.Collections.Generic.List<PlaneDoor> { Door(plane, Enums.DoorPlace.LeftFront), Door(plane, Enums.DoorPlace.RightFront) });
+            Fill(plane);
+            Set(Get(plane, "planeAudio"), "engineEvents", new[] { new FmodEvent(), new FmodEvent() });
+            var movement = Get(plane, "vehicleMovement");
+            Set(movement, "movingObject", plane.transform);
+            Set(movement, "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
+            Set(movement, "followPoint", Make("FollowPoint").ChildActive().transform);
+            Set(movement, "speed", new AnimationCurve(new Keyframe(-100, 8f), new Keyframe(100, 8f))); // taxiing at 8 m/s
+            plane.gameObject.SetActive(true);
+            plane.Initialize(parkedAt, state);
+            Engine.RunFrames(1);
+            return plane;
+        }
+
+        static PlaneDoor Door(Plane plane, Enums.DoorPlace place)
+        {
+            var door = Make<PlaneDoor>(place + "Door", plane.transform);
+            var interaction = Make<ToggleInteraction>("Handle", door.transform);
+            interaction.gameObject.AddComponent<BoxCollider>();
+            Set(door, "interaction", Fill(interaction));
+            Set(door, "doorPlace", place);
+            Fill(door).gameObject.SetActive(true);
+            interaction.gameObject.SetActive(true);
+            return door;
+        }
+
+        [Fact]
+        public void PlaneEnginesAndApuStartAndStop()
+        {
+            Level();
+            var plane = MakePlane(Enums.PlaneEngineState.Idle);
+            var turbine = plane.GetComponentInChildren<Vehicles.PlaneEngineStateMachine>();
+
+            plane.StartAPU(true);
+            plane.ToggleEngine(true);
+            Engine.RunFrames(150);
+            Assert.Equal(Enums.PlaneEngineState.Neutral, plane.GetPlaneEngineState());
+            Assert.True(turbine.TurbineSpeed > 0f);
+            Assert.True(plane.IsAPUEnabled());
+
+            plane.ToggleEngine(false);
+            plane.StopAPU(true, 0f);
+            Engine.RunFrames(150);
+            Assert.Equal(Enums.PlaneEngineState.Idle, plane.GetPlaneEngineState());
+            Assert.Equal(0f, turbine.TargetTurbineSpeed);
+            Assert.False(plane.IsAPUEnabled());
+        }
+
+        [Fact]
+        public void CateringDoorOpensAndClosesButTheStairsDoorWaitsForStairs()
+        {
+            var player = Level();
+            var plane = MakePlane(Enums.PlaneEngineState.Idle);
+            var catering = plane.GetDoor(Enums.DoorPlace.RightFront);
+            var handle = (ToggleInteraction)Get(catering, "interaction");
+            var animator = (Animator)Get(catering, "doorsAnimator");
+
+            Assert.True(handle.InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.True(animator.GetBool("Open"));
+            Assert.True(((Unity.AI.Navigation.NavMeshLink)Get(catering, "link")).enabled);
+            Assert.True(handle.InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.False(animator.GetBool("Open"));
+
+            var stairsDoor = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
+            Assert.False(stairsDoor.InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.False(plane.DoorsOpen.Value);
+        }
+
+        [Fact]
+        public void PlaneTaxisAlongThePathToItsEnd()
+        {
+            Level();
+            var points = new[] { new Vector3(0, 0, 0), new Vector3(0, 0, 40), new Vector3(30, 0, 70) }.Select((p, i) =>
+            {
+                var point = Make<JalroRen.PathsTool.Point>("Point" + i);
+                point.transform.position = p;
+                point.gameObject.SetActive(true);
+                return point;
+            }).ToArray();
+            for (int i = 0; i < 2; i++)
+            {
+                var connection = Make<JalroRen.PathsTool.PointsConnection>("Connection" + i);
+                connection.firstPoint = points[i];
+                connection.secondPoint = points[i + 1];
+                var bend = i == 0 ? new Vector3(0, 0, 10) : new Vector3(0, 0, 20); // the second leg turns right
+                connection.firstPointTangent = Make<PointTangent>("T1", connection.transform);
+                connection.firstPointTangent.transform.position = points[i].transform.position + bend;
+                connection.secondPointTangent = Make<PointTangent>("T2", connection.transform);
+                connection.secondPointTangent.transform.position = points[i + 1].transform.position - (i == 0 ? bend : new Vector3(20, 0, 0));
+                connection.gameObject.SetActive(true);
+            }
+            Pathfinding.CreatePathsGraph();
+            var plane = MakePlane(Enums.PlaneEngineState.Neutral, points[0]);
+            var path = Pathfinding.GetPath(points[0], points[2]);
+            Assert.Equal(2, path.Count);
+
+            bool reached = false;
+            plane.SetNewDestination(path, false, () => reached = true);
+            Assert.True(Engine.RunUntil(() => reached, 3000));
+            Assert.Same(points[2], plane.LastNonVirtualPoint);
+            Assert.True(Vector3.Distance(plane.GetFrontWheel().position, points[2].transform.position) < 5f);
+            Assert.True(plane.transform.eulerAngles.y > 45f); // turned towards the last leg's heading (east)
+        }
+
+        [Fact]
+        public void MarshallSignalsTurnThePlaneAndCrossedArmsStopItAndItsEngines()
+        {
+            Level();
+            var plane = MakePlane(Enums.PlaneEngineState.Neutral);
+            Set(plane, "rotationSpeedInMarshall", 20f);
+            FlagsManager.SetFlag(FlagName.PlayerInMarhallModeEnterZone, true); // the player stands in the marshall's zone
+            Tap("<Keyboard>/m");
+            Assert.True(FlagsManager.GetFlag(FlagName.PlayerInMarhallMode));
+            plane.InitialiseMarshallController(); // the marshall stage, once the player is in marshall mode
+
+            InputSystem.Press("<Keyboard>/a");
+            Engine.RunFrames(100);
+            InputSystem.Release("<Keyboard>/a");
+            Assert.True(plane.transform.position.z > 0.5f); // rolls forward
+            Assert.InRange(plane.transform.eulerAngles.y, 1f, 90f); // the marshall faces the plane: their left is the plane's right
+
+            plane.MarshallEnableStopping(); // the front wheel reached the parking line
+            InputSystem.Press("<Keyboard>/a");
+            InputSystem.Press("<Keyboard>/d");
+            Engine.RunFrames(300);
+            Assert.True(plane.GetMarshallStopping());
+            Assert.Equal(0f, plane.GetCurrentSpeed());
+            Engine.RunFrames(100);
+            Assert.Equal(Enums.PlaneEngineState.Idle, plane.GetPlaneEngineState());
+        }
+    }
+}
