@@ -258,5 +258,34 @@ namespace Game.Tests
             Assert.Equal(stairs, plane.ConnectedStairs);
             Assert.True(stairs.IsConnectedToPlane());
         }
+
+        [Fact]
+        public void CateringConnectsOnlyWithItsBoxRaisedToTheDoor()
+        {
+            Managers();
+            var plane = MakePlane();
+            ConnectionArea(plane, "cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection);
+            var catering = Vehicle<CateringCar>("CateringCar", plane.GetConnectionPoint(Enums.AreaObject.CateringPlaneConnection));
+            Parts(Get(catering, "connectionLamps"), catering.transform);
+            Fill(catering);
+            Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
+            AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
+            catering.gameObject.SetActive(true);
+            plane.StartCateringCheck();
+            Engine.RunFrames(2);
+            Assert.True(catering.IsInRangeToConnect());
+
+            catering.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            Assert.True(catering.IsProppedUp());
+            catering.TryConnectToPlane();
+            Assert.False(catering.IsConnectedToPlane());
+
+            for (int i = 0; i < 110; i++) { catering.RiseUp(); Engine.RunFrames(1); }
+            catering.TryConnectToPlane();
+
+            Assert.True(catering.IsConnectedToPlane());
+            Assert.Equal(catering, plane.ConnectedCateringCar.Value);
+        }
     }
 }
