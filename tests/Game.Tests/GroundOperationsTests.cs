@@ -203,13 +203,14 @@ namespace Game.Tests
         }
 
         /// <summary>The vehicle's marker that the plane's connection area detects (layer 25, as the areas' mask).</summary>
-        static void AreaMarker(Component owner, Enums.AreaObject areaObject)
+        static CheckObject AreaMarker(Component owner, Enums.AreaObject areaObject)
         {
             var marker = Make("AreaMarker", owner.transform);
             marker.layer = 25;
             marker.AddComponent<BoxCollider>();
-            Set(Set(marker.AddComponent<CheckObject>(), "areaObject", areaObject), "owner", owner);
+            var checkObject = Set(Set(marker.AddComponent<CheckObject>(), "areaObject", areaObject), "owner", owner);
             marker.SetActive(true);
+            return checkObject;
         }
 
         /// <summary>Gives a serialized plain class's empty object references blank objects under the owner, as the scene holds.</summary>
@@ -286,6 +287,67 @@ namespace Game.Tests
 
             Assert.True(catering.IsConnectedToPlane());
             Assert.Equal(catering, plane.ConnectedCateringCar.Value);
+        }
+
+        /// <summary>A point of attachment at a world position, under its vehicle.</summary>
+        static Transform Point(Component vehicle, Vector3 position)
+        {
+            var point = Make("AttachmentPoint", vehicle.transform).ChildActive().transform;
+            point.position = position;
+            return point;
+        }
+
+        [Fact]
+        public void TugPushesThePlaneBackThroughTheTowbarLockedOnItsNoseWheel()
+        {
+            var player = VehiclesTests.Level();
+            var plane = MakePlane();
+            var noseWheel = plane.GetFrontWheel();
+            noseWheel.position = new Vector3(0, 0, 10);
+            Set(Get(plane, "vehicleMovement"), "movingObject", plane.transform);
+            ((Component)Get(plane, "towbarConnect")).transform.position = noseWheel.position;
+            ConnectionArea(plane, "towbarConnect", Enums.AreaObject.TowbarConnect);
+
+            var physics = Make<JalroRen.Vehicles.PlanePushbackPhysics>("PlanePushbackPhysics");
+            physics.gameObject.AddComponent<Rigidbody>();
+            physics.gameObject.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+            physics.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Point(physics, noseWheel.position);
+            Fill(physics).gameObject.SetActive(true);
+
+            var towbar = Vehicle<Towbar>("Towbar", new Vector3(0, 0, 12));
+            towbar.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Point(towbar, new Vector3(0, 0, 14));
+            var towbarHitch = towbar.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();
+            towbarHitch.module.attachmentPoint = Point(towbar, noseWheel.position);
+            Set(towbar, "trailerHitch", towbarHitch);
+            Set(towbar, "planeConnect", AreaMarker(towbar, Enums.AreaObject.TowbarConnect));
+            Fill(towbar);
+            foreach (var handle in new[] { "frontDrag", "backDrag" }) ((Component)Get(towbar, handle)).gameObject.AddComponent<BoxCollider>();
+            towbar.gameObject.SetActive(true);
+
+            var tug = VehiclesTests.Tractor();
+            tug.transform.SetPositionAndRotation(new Vector3(0, 0, 17), Quaternion.Euler(0, 180, 0));
+            tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.SpeedLimiter.SpeedLimiterModuleWrapper>();
+            var tugHitch = tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();
+            tugHitch.module.attachmentPoint = Point(tug, new Vector3(0, 0, 14));
+            NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModule.FindSceneTrailerModules();
+            plane.PreparePushbackMode(physics);
+            plane.TowbarConnectStartChecking();
+            Engine.RunFrames(2);
+
+            tugHitch.AttachTrailer();
+            Assert.True(Use(towbar.GetLockingMechanism(), player));
+            Assert.Equal(towbar, plane.GetConnectedTowbar());
+
+            Assert.True(((SingleInteraction)Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/i");
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/i");
+            Engine.RunFrames(150);
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w");
+            Engine.RunFrames(100);
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
+
+            Assert.True(plane.transform.position.z < -1f);
+            Assert.Equal(physics.transform.position, plane.transform.position);
         }
     }
 }

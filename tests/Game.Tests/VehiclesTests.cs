@@ -12,7 +12,7 @@ namespace Game.Tests
     public class VehiclesTests
     {
         /// <summary>The managers a level holds (no scenario operations running), the player with its input and camera, and NWH's driving input.</summary>
-        static Character Level()
+        internal static Character Level()
         {
             Engine.Clear(true);
             var managers = Make("Managers");
@@ -59,7 +59,7 @@ namespace Game.Tests
         }
 
         /// <summary>A baggage tractor: NWH's vehicle with the game's controller, its door, exit point and two cameras.</summary>
-        static JalroRen.Vehicles.VehicleController Tractor()
+        internal static JalroRen.Vehicles.VehicleController Tractor()
         {
             var go = Make("Tractor");
             go.AddComponent<Rigidbody>();
