@@ -17,6 +17,9 @@ namespace Game.Tests
         {
             Engine.Clear(true);
             var managers = Make("Managers");
+            Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
+            var camera = Make<Camera>("MainCamera", managers.transform).gameObject.ChildActive();
+            camera.tag = "MainCamera";
             Steamworks.SteamAPI.Init();
             foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager", "ScoreSystem" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
@@ -91,6 +94,13 @@ namespace Game.Tests
             return truck;
         }
 
+        /// <summary>The level's start registers the vehicles the scene holds (tankers, GPUs, trailers).</summary>
+        static void Registered()
+        {
+            Make<VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<VehiclesRegister>().Initialize();
+            Engine.RunFrames(1);
+        }
+
         static bool Use(Interactable interactable, Character player, Enums.Interaction interaction = Enums.Interaction.First)
             => interactable.InteractSingleplayer(player, interaction);
 
@@ -102,7 +112,7 @@ namespace Game.Tests
             var truck = FuelTruck();
             var player = Player();
             var cistern = (Cistern)Get(truck, "cistern");
-            Engine.RunFrames(1);
+            Registered();
 
             Assert.True(Use((Interactable)Get(truck, "panelInteraction"), player));
             Assert.True(Use((Interactable)Get(truck, "groundingRopeInteraction"), player));
@@ -137,9 +147,8 @@ namespace Game.Tests
             go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>();
             var gpu = Fill(go.AddComponent<GPU>());
             go.SetActive(true);
-            Make<VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<VehiclesRegister>().Initialize();
             var player = Player();
-            Engine.RunFrames(1);
+            Registered();
 
             Assert.True(Use((Interactable)Get(gpu, "panelInteraction"), player));
             Assert.True(Use((Interactable)Get(gpu, "startBatteryButton"), player, Enums.Interaction.Click));
@@ -351,3 +360,4 @@ namespace Game.Tests
         }
     }
 }
+
