@@ -15,6 +15,7 @@ namespace Game.Tests
         static Character Level()
         {
             Engine.Clear(true);
+            FlagsManager.ClearFlags(); // a new level starts with none of the player's flags
             var managers = Make("Managers");
             Steamworks.SteamAPI.Init();
             foreach (var type in new[] { "LocalNetworkManager", "InputManager", "VehicleManager", "PhysicalObjectManager", "PlatformManager", "PopupsManager", "AudioManager", "JalroRen.UI.UIManager" })
@@ -99,10 +100,10 @@ namespace Game.Tests
             Assert.True(vehicle.HasDriver());
             Tap("<Keyboard>/i");
             Assert.True(vehicle.EngineState);
-            Engine.RunFrames(150); // the engine's start blocks the pedals for two seconds
-
             InputSystem.Press("<Keyboard>/w");
             InputSystem.Press("<Keyboard>/d");
+            Engine.RunFrames(90);
+            Assert.Equal(0f, physics.Speed); // the engine's start blocks the pedals for two seconds
             Engine.RunFrames(60);
             InputSystem.Release("<Keyboard>/w");
             InputSystem.Release("<Keyboard>/d");
@@ -117,6 +118,18 @@ namespace Game.Tests
             Tap("<Keyboard>/e");
             Assert.False(vehicle.HasDriver());
             Assert.Equal(vehicle.transform.TransformPoint(new Vector3(-2, 0, 0)), player.transform.position);
+        }
+
+        [Fact]
+        public void ThePlayerCarryingSomethingCannotGetIn()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            Set(player, "pickupObjects", Make<PickupObject>("Bag")); // a bag in the hands
+
+            Assert.False(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.False(vehicle.HasDriver());
+            Assert.False(FlagsManager.GetFlag(FlagName.PlayerInVehicle));
         }
 
         [Fact]
