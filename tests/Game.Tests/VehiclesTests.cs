@@ -115,8 +115,12 @@ namespace Game.Tests
             InputSystem.Release("<Keyboard>/s");
             Assert.Equal(0f, physics.Speed);
 
+            Tap("<Keyboard>/i");
+            Assert.False(vehicle.EngineState);
+            Assert.False(physics.powertrain.engine.IsRunning);
             Tap("<Keyboard>/e");
             Assert.False(vehicle.HasDriver());
+            Assert.True(physics.IsFrozen()); // left standing
             Assert.Equal(vehicle.transform.TransformPoint(new Vector3(-2, 0, 0)), player.transform.position);
         }
 
