@@ -125,6 +125,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InAMultiplayerGameTheHostTakesTheDriverSeatAndTheVehicle()
+        {
+            var player = Level();
+            new GameObject("NetworkManager").AddComponent<FishNet.Managing.NetworkManager>();
+            LocalNetworkManager.GetInstance().MultiplayerEnabled = true;
+            FishNet.InstanceFinder.ServerManager.StartConnection();
+            FishNet.InstanceFinder.ClientManager.StartConnection();
+            var connection = FishNet.InstanceFinder.ClientManager.Connection;
+            var networkPlayer = Make<NetworkPlayer>("NetworkPlayer");
+            networkPlayer.networkAvatarInstance = Make<PlayerNetworkAvatar>("Avatar", networkPlayer.transform);
+            LocalNetworkManager.GetInstance().AddPlayer(connection.ClientId, networkPlayer); // the player's object, spawned for the host
+            var vehicle = Tractor();
+            FishNet.InstanceFinder.ServerManager.Spawn(vehicle.gameObject);
+            Engine.RunFrames(1);
+
+            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.Equal(connection.ClientId, vehicle.driverClientId);
+            Assert.Equal(1, vehicle.numberOfPlayersInside);
+            Assert.True(vehicle.NWH_Addon.IsOwner);
+            Tap("<Keyboard>/e");
+            Assert.False(vehicle.HasDriver());
+            Assert.Equal(0, vehicle.numberOfPlayersInside);
+        }
+
+        [Fact]
         public void ThePlayerCarryingSomethingCannotGetIn()
         {
             var player = Level();
