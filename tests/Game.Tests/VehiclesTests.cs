@@ -17,6 +17,7 @@ namespace Game.Tests
             Engine.Clear(true);
             FlagsManager.ClearFlags(); // a new level starts with none of the player's flags
             var managers = Make("Managers");
+            new GameObject("NetworkManager").AddComponent<FishNet.Managing.NetworkManager>(); // not started: single player
             Steamworks.SteamAPI.Init();
             foreach (var type in new[] { "LocalNetworkManager", "InputManager", "VehicleManager", "PhysicalObjectManager", "PlatformManager", "PopupsManager", "AudioManager", "JalroRen.UI.UIManager" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
@@ -35,8 +36,12 @@ namespace Game.Tests
             tablet.AddComponent<JalroRen.UI.UIPanel>();
             var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<UnityEngine.UI.Image>();
             Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
-            Fill(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition));
+            var weatherTab = Make("WeatherTab", tablet.transform).ChildActive();
+            weatherTab.AddComponent<CanvasGroup>();
+            weatherTab.AddComponent<UnityEngine.UI.Image>();
+            Fill(Set(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition), "weatherTab", weatherTab));
             managers.SetActive(true);
+            Make<JalroRen.Vehicles.VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<JalroRen.Vehicles.VehiclesRegister>().Initialize();
             JalroRen.Graphics.Common.GraphicsData.SetGraphicsData(JalroRen.Graphics.Common.GraphicsSettingsData.ConstructNewData(ScriptableObject.CreateInstance<JalroRen.Graphics.Common.GraphicsSettingsPreset>())); // the settings' load
             Make<UnityEngine.EventSystems.EventSystem>("EventSystem").gameObject.SetActive(true);
             var camera = Make("MainCamera").ChildActive();
@@ -128,7 +133,6 @@ namespace Game.Tests
         public void InAMultiplayerGameTheHostTakesTheDriverSeatAndTheVehicle()
         {
             var player = Level();
-            new GameObject("NetworkManager").AddComponent<FishNet.Managing.NetworkManager>();
             LocalNetworkManager.GetInstance().MultiplayerEnabled = true;
             FishNet.InstanceFinder.ServerManager.StartConnection();
             FishNet.InstanceFinder.ClientManager.StartConnection();
