@@ -11,6 +11,8 @@ namespace Game.Tests
     /// <summary>Driving the ground vehicles, their cameras, and the plane's engines, doors and path.</summary>
     public class VehiclesTests
     {
+        const int ObstacleLayer = 9;
+
         /// <summary>The managers a level holds (no scenario operations running), the player with its input and camera, and NWH's driving input.</summary>
         static Character Level()
         {
@@ -81,7 +83,11 @@ namespace Game.Tests
             Set(cameras, "driverCameras", new[] { cabin, outside });
             cameras.gameObject.SetActive(true);
             Set(vehicle, "CameraContainer", cameras);
-            Set(vehicle, "ExitPointDriver", Make("ExitPoint", go.transform).ChildActive().transform);
+            var exit = Make("ExitPoint", go.transform).ChildActive();
+            Set(exit.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true); // free when nothing stands there
+            Set(exit.GetComponent<JalroRen.Conditions.Condition_SphereCast>(), "range", 0.5f);
+            Set(exit.GetComponent<JalroRen.Conditions.Condition_SphereCast>(), "layerMask", (LayerMask)(1 << ObstacleLayer));
+            Set(vehicle, "ExitPointDriver", exit.transform);
             ((Transform)Get(vehicle, "ExitPointDriver")).localPosition = new Vector3(-2, 0, 0);
             Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint"); // a tractor: no figure, wipers, mirrors or map point
             Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
@@ -151,6 +157,25 @@ namespace Game.Tests
             Tap("<Keyboard>/e");
             Assert.False(vehicle.HasDriver());
             Assert.Equal(0, vehicle.numberOfPlayersInside);
+        }
+
+        [Fact]
+        public void TheDriverCannotGetOutWhileSomethingBlocksTheDoor()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            var wall = Make<BoxCollider>("Wall");
+            wall.gameObject.layer = ObstacleLayer;
+            wall.transform.position = vehicle.transform.TransformPoint(new Vector3(-2, 0, 0));
+            wall.gameObject.SetActive(true);
+
+            Tap("<Keyboard>/e");
+            Assert.True(vehicle.HasDriver());
+            Object.Destroy(wall.gameObject);
+            Engine.RunFrames(1);
+            Tap("<Keyboard>/e");
+            Assert.False(vehicle.HasDriver());
         }
 
         [Fact]
