@@ -6,6 +6,7 @@ using FishNet.Object;
 using Steamworks;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static SceneWiring;
@@ -95,7 +96,8 @@ namespace Game.Tests
 
         static void Click(object button)
         {
-            ((Button)button).onClick.Invoke();
+            var go = ((Button)button).gameObject;
+            ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             Engine.RunFrames(2);
         }
 
@@ -137,6 +139,7 @@ namespace Game.Tests
             Application.logMessageReceived += log;
             Host();
             Application.logMessageReceived -= log;
+            SteamAPI.Init(); // back for the tests that follow
 
             Assert.False(InstanceFinder.IsServer);
             Assert.Contains(errors, e => e.Contains("not initialized"));
@@ -153,6 +156,22 @@ namespace Game.Tests
 
             var items = Open<LobbyListPanel>().GetComponentsInChildren<LobbyListItem>();
             Assert.Equal("Remote's game", Assert.Single(items).GetComponentInChildren<TextMeshProUGUI>().text);
+        }
+
+        [Fact]
+        public void HostSetsTheLobbyPasswordInTheLobbyPanel()
+        {
+            Menu();
+            Host();
+            Click(Get(Open<MultiplayerLobby>(), "setPasswordButton"));
+            var input = Open<InputPanel>();
+            ((TMP_InputField)Get(input, "inputField")).text = "secret";
+            Click(Get(input, "yesButton"));
+
+            var hash = SteamMatchmaking.GetLobbyData(new CSteamID(LobbyManager.Instance.Current_lobbyID), "password");
+            Assert.True(PasswordHasher.Verify("secret", hash));
+            Assert.False(PasswordHasher.Verify("wrong", hash));
+            Assert.Equal(TextManager.GetStaticText("YES"), ((TextMeshProUGUI)Get(Open<MultiplayerLobby>(), "setPasswordButtonTextDesc")).text);
         }
 
         [Fact]
@@ -209,6 +228,7 @@ namespace Game.Tests
             Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
             Click(Open<LobbyListPanel>().GetComponentInChildren<LobbyListItem>().GetButton());
             Assert.True(InstanceFinder.IsClientOnly);
+            Assert.False(((Button)Get(Open<MultiplayerLobby>(), "gameModeChoiceButton")).interactable); // only the host chooses
 
             remote.ServerManager.Broadcast(new LobbyManager.NetworkGameModeData { gameMode = Enums.GameMode.FreePlay });
             remote.ServerManager.Broadcast(new LobbyManager.NetworkPasswordData { PasswordProtected = true });
@@ -232,7 +252,7 @@ namespace Game.Tests
             remote.ClientManager.RegisterBroadcast<NetworkKickPlayer>(k => kicked++);
             Spawn(InstanceFinder.ClientManager.Connection);
             var other = Spawn(remote.ClientManager.Connection);
-            other.accountId = 76561197960265730UL;
+            other.accountId = 76561197960265730UL; // set by the other player's own client in its process
 
             LobbyManager.Instance.KickPlayer(other);
 
@@ -251,6 +271,8 @@ namespace Game.Tests
             Assert.Same(player, network.GetOwnedPlayer());
             Assert.True(player.GetIsRoomOwner());
             Assert.Equal(SteamFriends.GetPersonaName(), player.GetAccountName());
+            var first = ((PlayerButton[])Get(Open<MultiplayerLobby>(), "playerButtons"))[0];
+            Assert.Equal(SteamFriends.GetPersonaName(), ((TextMeshProUGUI)Get(first, "playerEntryLabel")).text);
 
             var airport = Resources.Load<AirportSceneReferences>("Airports/Keflavik").AirportEnviroScene;
             network.MultiplayerLoadMaps(new List<string> { airport }, ReplaceOption.None, 0);
