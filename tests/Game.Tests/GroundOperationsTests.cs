@@ -104,8 +104,10 @@ namespace Game.Tests
         static bool Use(Interactable interactable, Character player, Enums.Interaction interaction = Enums.Interaction.First)
             => interactable.InteractSingleplayer(player, interaction);
 
-        [Fact]
-        public void RefuellingFillsTheOpenTankToTheWantedAmount()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void RefuellingFillsTheOpenTankToTheWantedAmountAndTimesFuellingWithoutGrounding(bool grounded)
         {
             Managers();
             var plane = MakePlane();
@@ -115,8 +117,11 @@ namespace Game.Tests
             Registered();
 
             Assert.True(Use((Interactable)Get(truck, "panelInteraction"), player));
-            Assert.True(Use((Interactable)Get(truck, "groundingRopeInteraction"), player));
-            Assert.True(Use((Interactable)Get(plane, "groundingInteraction"), player));
+            if (grounded)
+            {
+                Assert.True(Use((Interactable)Get(truck, "groundingRopeInteraction"), player));
+                Assert.True(Use((Interactable)Get(plane, "groundingInteraction"), player));
+            }
             Assert.True(Use((Interactable)Get(truck, "ropeInteraction"), player));
             plane.ToggleFuelPanelInteraction(true);
             Assert.True(Use((Interactable)Get(plane, "fuelPanelInteraction"), player));
@@ -130,9 +135,10 @@ namespace Game.Tests
             Assert.True(Use((Interactable)Get(knob, "openClosedSwitch"), player, Enums.Interaction.Click));
             cistern.StartPomp();
             Engine.RunFrames(50);
+            Assert.False(Use((Interactable)Get(plane, "connectFuelInteraction"), player)); // not while the pump runs
 
             Assert.Equal(100f, plane.Fuel.Value);
-            Assert.Equal(0f, plane.GetFuelingWithOutGroundingTime());
+            Assert.Equal(grounded, plane.GetFuelingWithOutGroundingTime() == 0f);
         }
 
         [Fact]
@@ -346,6 +352,12 @@ namespace Game.Tests
             tugHitch.AttachTrailer();
             Assert.True(Use(towbar.GetLockingMechanism(), player));
             Assert.Equal(towbar, plane.GetConnectedTowbar());
+            var pump = (Interactable)Get(towbar, "pumpInteraction");
+            Assert.True(pump.InteractDownSingleplayer(player, Enums.Interaction.First));
+            Engine.FrameTime = 0.1f; // fifteen strokes of the pump take some twenty seconds
+            try { Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250)); }
+            finally { Engine.FrameTime = 0.02f; }
+            pump.InteractUpSingleplayer(player, Enums.Interaction.First);
 
             Assert.True(((SingleInteraction)Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/i");
