@@ -252,10 +252,36 @@ namespace UnityEngine
                     if (f.IsInitOnly && f.DeclaringType.Assembly == typeof(Engine).Assembly) continue;
                     var v = f.GetValue(comp);
                     if (v != null && map.TryGetValue(v, out var nv)) f.SetValue(comp, nv);
-                    else if (v is IList list && f.DeclaringType.Assembly != typeof(Engine).Assembly && !(v is Array a && a.Rank > 1))
-                        for (int i = 0; i < list.Count; i++)
-                            if (list[i] != null && map.TryGetValue(list[i], out var ni)) list[i] = ni;
+                    else if (v != null && !f.IsInitOnly && f.DeclaringType.Assembly != typeof(Engine).Assembly && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized)
+                        f.SetValue(comp, CopyData(v, map, 10));
                 }
+        }
+
+        // The references in a clone's serialized data (arrays, lists, [Serializable] classes and structs, at any depth) point
+        // at the clone's own parts, as Unity's Instantiate does; what holds them is copied, so the original keeps its own.
+        static object CopyData(object v, Dictionary<object, object> map, int depth)
+        {
+            if (v == null || depth == 0) return v;
+            if (map.TryGetValue(v, out var nv)) return nv;
+            var t = v.GetType();
+            if (v is Array a && t.GetArrayRank() == 1)
+            {
+                var c = (Array)a.Clone();
+                for (int i = 0; i < c.Length; i++) c.SetValue(CopyData(a.GetValue(i), map, depth - 1), i);
+                return c;
+            }
+            if (v is System.Collections.IList l && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var c = (System.Collections.IList)Activator.CreateInstance(t);
+                foreach (var e in l) c.Add(CopyData(e, map, depth - 1));
+                return c;
+            }
+            if (v is Object || t.IsPrimitive || t.IsEnum || !t.IsSerializable || t.Assembly == typeof(Engine).Assembly || t.Assembly == typeof(object).Assembly) return v;
+            var copy = MemberwiseCloneOf(v);
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized)
+                    f.SetValue(copy, CopyData(f.GetValue(copy), map, depth - 1));
+            return copy;
         }
 
         static void Activate(GameObject go)

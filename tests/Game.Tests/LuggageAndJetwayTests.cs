@@ -8,6 +8,7 @@ using static SceneWiring;
 
 namespace Game.Tests
 {
+    /// <summary>Luggage into and out of the holds, the luggage room, the belt loader, the trailers, the jetway and boarding passengers.</summary>
     public class LuggageAndJetwayTests
     {
         const int CheckLayer = 25;
@@ -30,6 +31,7 @@ namespace Game.Tests
             managers.AddComponent<JalroRen.Location.LocationSystem>().Initialize(new JalroRen.Location.LocationData("EPWA", 52.2, 21.0, 1, 0));
             typeof(JalroRen.Weather.WeatherSystem).GetProperty("WeatherData").SetValue(null, new JalroRen.Weather.WeatherData(WeatherScenario.JustSky, new[] { 0, 0 }, 0, 0, 0, 0, 0));
             typeof(ScenarioSystem).GetProperty("operations").SetValue(null, new List<Operation>());
+            typeof(ScenarioSystem).GetProperty("OperationStages").SetValue(null, new List<OperationStage>());
             managers.SetActive(true);
         }
 
@@ -139,6 +141,68 @@ namespace Game.Tests
         }
     
         [Fact]
+        public void HoldFlagsABagOfAnotherPlaneAndBagsBeyondItsLoad()
+        {
+            Engine.Clear(true);
+            Managers();
+            var spawner = Spawner(BagPrefab());
+            var (plane, cargo) = PlaneWithCargo("RL100");
+            cargo.SetCanOpen(true);
+            cargo.ForceOpenCargoDoor();
+            cargo.SetLuggageToLoad(1);
+            var popup = (GameObject)Get(JalroRen.UI.InteractionPopupsManager.Instance, "popup");
+            popup.SetActive(false);
+            string Shown() => popup.activeSelf ? popup.GetComponentInChildren<TMPro.TextMeshProUGUI>().text : null;
+            LuggageBag Put(string code)
+            {
+                var bag = spawner.SpawnLuggage(cargo.transform.position, code);
+                bag.Initialize(code, "12:00", false);
+                Engine.RunFrames(2);
+                return bag;
+            }
+
+            var stray = Put("XX999");
+            Assert.Equal(1, cargo.GetCurrentLuggageCount());
+            Assert.Equal(TextManager.GetStaticText("CARGO_WRONG_PLANE_CODE"), Shown());
+            stray.transform.position = new Vector3(0, 0, 50); // taken out again
+            Engine.RunFrames(2);
+            Assert.Equal(0, cargo.GetCurrentLuggageCount());
+            Assert.Null(Shown());
+
+            Put("RL100");
+            Assert.Null(Shown());
+            Put("RL100");
+            Assert.Equal(2, cargo.GetCurrentLuggageCount());
+            Assert.Equal(TextManager.GetStaticText("CARGO_OVERFLOWED"), Shown());
+        }
+
+        [Fact]
+        public void DespawnStageRemovesTheBagsLeftInTheHolds()
+        {
+            Engine.Clear(true);
+            Managers();
+            var spawner = Spawner(BagPrefab());
+            var (plane, cargo) = PlaneWithCargo("DS404");
+            cargo.SetCanOpen(true);
+            cargo.ForceOpenCargoDoor();
+            var bags = new[] { spawner.SpawnLuggage(cargo.transform.position, "DS404"), spawner.SpawnLuggage(cargo.transform.position, "DS404") };
+            foreach (var bag in bags) bag.Initialize("DS404", "12:00", false);
+            Engine.RunFrames(2);
+            Assert.Equal(2, cargo.GetCurrentLuggageCount());
+            var operation = new Operation(false) { PlaneCode = "DS404" };
+            operation.SetPlane(plane);
+            ScenarioSystem.operations.Add(operation);
+            var stage = new OperationStage_DespawnLuggage("Despawn luggage", operation);
+
+            operation.SetOperationStages(new Tree<OperationStage>(stage)); // the operation starts its first stage
+            Engine.RunFrames(1);
+
+            Assert.True(stage.IsCompleted);
+            Assert.Equal(0, cargo.GetCurrentLuggageCount());
+            Assert.All(bags, b => Assert.True(b == null));
+        }
+
+        [Fact]
         public void BagsUnloadedFromTheHoldLeaveAtTheTerminalDropZone()
         {
             Engine.Clear(true);
@@ -214,12 +278,10 @@ namespace Game.Tests
             return jetway;
         }
 
-        [Fact]
-        public void JetwayDocksToThePlanesFrontDoorAndBack()
+        /// <summary>A plane spawned at the stand, with its front left door and the area where a jetway docks.</summary>
+        static (Plane plane, PlaneDoor door, CheckArea area) PlaneForJetway(string code)
         {
-            Engine.Clear(true);
-            Managers();
-            var (plane, _) = PlaneWithCargo("JW789");
+            var (plane, _) = PlaneWithCargo(code);
             var door = Make<PlaneDoor>("LeftFrontDoor", plane.transform);
             Set(door, "doorPlace", Enums.DoorPlace.LeftFront);
             Fill(door).gameObject.SetActive(true);
@@ -227,6 +289,15 @@ namespace Game.Tests
             var area = Area("JetWayConnectionArea", plane.transform, new Vector3(6, 6, 6), Enums.AreaObject.JetWayPlaneConnection);
             Set(plane, "jetWayConnectionArea", area);
             plane.Initialize(null, Enums.PlaneEngineState.Idle);
+            return (plane, door, area);
+        }
+
+        [Fact]
+        public void JetwayDocksToThePlanesFrontDoorAndBack()
+        {
+            Engine.Clear(true);
+            Managers();
+            var (plane, door, area) = PlaneForJetway("JW789");
             var jetway = Jetway(new Vector3(0, 0, 40));
 
             plane.StartJetWayCheck();
@@ -386,6 +457,143 @@ namespace Game.Tests
             Assert.False(bag.Rb.isKinematic); // dropped onto the slide
             Assert.Equal(5, cart.TotalDistance, 0); // where the slide asked
             Assert.Null(bag.GetComponent<JalroRen.Luggage.FollowPosition>());
+        }
+    
+        [Fact]
+        public void BagOnTheOpenedTrailerRidesThereWithoutDamage()
+        {
+            Engine.Clear(true);
+            Managers();
+            var player = Player();
+            var bag = Object.Instantiate(BagPrefab(), new Vector3(30, 0, 0), Quaternion.identity);
+            var trailerGo = Make("LuggageTrailer");
+            trailerGo.AddComponent<Rigidbody>();
+            var load = Make("LoadSpace", trailerGo.transform);
+            load.tag = "LuggageCart";
+            var space = load.AddComponent<BoxCollider>();
+            space.isTrigger = true;
+            space.size = new Vector3(2, 2, 4);
+            load.SetActive(true);
+            var side = Make<ToggleInteraction>("LeftSide", trailerGo.transform);
+            side.gameObject.AddComponent<BoxCollider>();
+            side.gameObject.SetActive(true);
+            var trailer = trailerGo.AddComponent<LuggageTrailer>();
+            Set(trailer, "leftInteraction", side);
+            Fill(trailer);
+            trailerGo.SetActive(true);
+            Engine.RunFrames(1);
+
+            Assert.True(side.InteractInternal(player, Enums.Interaction.First)); // the player lowers the side
+            Assert.False(side.GetComponent<BoxCollider>().enabled); // no walls while it swings
+            Engine.RunFrames(150);
+            Assert.True(side.GetComponent<BoxCollider>().enabled);
+            Assert.Equal(140, side.transform.localEulerAngles.z, 0);
+
+            bag.transform.position = trailerGo.transform.position;
+            Engine.RunFrames(2);
+            Assert.True(bag.GetInTrailer());
+            bag.ReceiveDamage(5);
+            Assert.Equal(10, bag.GetHealth());
+
+            bag.transform.position = new Vector3(30, 0, 0); // taken off again
+            Engine.RunFrames(2);
+            Assert.False(bag.GetInTrailer());
+            bag.ReceiveDamage(5);
+            Assert.Equal(5, bag.GetHealth());
+        }
+    
+        /// <summary>The entity manager holding one passenger prefab (a walking NPC that the plane's areas find).</summary>
+        static void PassengerPrefab()
+        {
+            var holder = Make("Prefabs");
+            var npc = Make<NPCCharacter>("Passenger", holder.transform);
+            npc.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 5;
+            Make("Model", npc.transform).ChildActive().AddComponent<Animator>();
+            Set(npc, "charCollider", npc.gameObject.AddComponent<CapsuleCollider>());
+            var check = Make<CheckObject>("Check", npc.transform);
+            check.gameObject.layer = CheckLayer;
+            check.gameObject.AddComponent<BoxCollider>();
+            check.SetAreaObject(Enums.AreaObject.Passenger);
+            check.SetOwner(npc);
+            check.gameObject.SetActive(true);
+            Set(Fill(npc), "testTransform", null); // only the editor's test walk uses it
+            npc.gameObject.SetActive(true);
+            var entities = Make<EntityManager>("EntityManager");
+            var entryType = typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic);
+            var entry = System.Activator.CreateInstance(entryType);
+            Set(entry, "gameObj", npc.gameObject);
+            Set(entry, "name", Enums.Prefab.Passenger01);
+            var list = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(entryType));
+            list.Add(entry);
+            Set(entities, "entityObjects", list);
+            entities.gameObject.SetActive(true);
+        }
+
+        [Fact]
+        public void PassengersWalkFromTheJetwayIntoThePlane()
+        {
+            Engine.Clear(true);
+            Managers();
+            PassengerPrefab();
+            var passengers = Make<PassengerManager>("PassengerManager");
+            Set(passengers, "npcPrefabs", new List<Enums.Prefab> { Enums.Prefab.Passenger01 });
+            Set(passengers, "spawnDelay", 0.5f);
+            Fill(passengers).gameObject.SetActive(true);
+            var (plane, _) = PlaneWithCargo("PX555");
+            var despawn = Area("PassengerDespawnArea", plane.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
+            despawn.transform.position = new Vector3(0, 0, 10);
+            Set(plane, "passengerDespawnArea", despawn);
+            Set(plane, "passengerDespawnPoint", despawn.transform);
+            plane.Initialize(null, Enums.PlaneEngineState.Idle);
+            var jetway = Jetway(new Vector3(0, 0, 30));
+            var spot = Make<JalroRen.Airport.ParkingSpot>("Stand1");
+            Set(spot, "Jetway", jetway);
+            spot.gameObject.SetActive(true);
+
+            plane.StartPassengerDespawnArea();
+            passengers.SpawnInJetWayToPlane(spot, plane, 3, plane.AddPassengerForce);
+            Engine.RunUntil(() => Object.FindObjectsOfType<NPCCharacter>().Length == 3, 200);
+            var walking = Object.FindObjectsOfType<NPCCharacter>();
+            Assert.Equal(3, walking.Length);
+            Engine.RunUntil(() => System.Array.TrueForAll(walking, n => n == null), 1500);
+
+            Assert.All(walking, n => Assert.True(n == null)); // each was taken in at the plane's door
+            Assert.False(passengers.ContainsPassenger(walking[0]));
+        }
+    
+        [Fact]
+        public void ConnectJetwayStageCompletesOnceTheHoodIsOutAndLocksTheJetway()
+        {
+            Engine.Clear(true);
+            Managers();
+            var tasks = Make("Tasks");
+            foreach (var type in new[] { "FlightTasksMultiplayerSync", "JalroRen.UI.TaskTrackerUI", "UIAudio" })
+                Fill(Make(type, tasks.transform).ChildActive().Add(type));
+            tasks.SetActive(true);
+            var (plane, _, area) = PlaneForJetway("JW790");
+            var jetway = Jetway(area.transform.position); // parked at the door
+            var spot = Make<JalroRen.Airport.ParkingSpot>("Stand1");
+            Set(spot, "Jetway", jetway);
+            spot.gameObject.SetActive(true);
+            var task = new JalroRen.UI.FlightTask("CONNECT_JETWAY", new string[0], new JalroRen.UI.FlightTask[0]);
+            task.Initialize(new JalroRen.UI.Flight(true, System.DateTime.Now, "JW790", "Keflavik", "Stand1", new List<JalroRen.UI.FlightTask> { task }),
+                Fill(Make("TaskRow").ChildActive().AddComponent<JalroRen.UI.FlightTaskRaw>()));
+            var operation = new Operation(false) { PlaneCode = "JW790" };
+            operation.SetPlane(plane);
+            ScenarioSystem.operations.Add(operation);
+            var stage = new OperationStage_ConnectJetway("Connect jetway", operation, task, spot);
+
+            operation.SetOperationStages(new Tree<OperationStage>(stage)); // the stage starts: the plane looks for the jetway
+            Engine.RunFrames(2);
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.InProgress, task.State);
+            jetway.JetWayConnect(default);
+            Engine.RunUntil(() => stage.IsCompleted, 1000);
+
+            Assert.True(stage.IsCompleted);
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.State);
+            Assert.True(jetway.IsLocked); // no undocking while the passengers board
+            jetway.JetWayConnect(default);
+            Assert.True(jetway.ConnectedToPlane);
         }
     }
 }

@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static SceneWiring;
+
+namespace Game.Tests
+{
+    /// <summary>The scenario creator, the plane skins, the map's teleport and the paths' route finding.</summary>
+    public class CreatorSkinsAndMapTests
+    {
+        /// <summary>The community's skins folder, where the game looks for it (two folders above StreamingAssets, as it puts it).</summary>
+        static string CommunitySkins => Path.Combine(Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, @"..\..\")), "Community", "PlaneSkins");
+
+        [Fact]
+        public void CommunitySkinIsLoadedAndAppliedInTheHangar()
+        {
+            Engine.Clear(true);
+            var folder = Path.Combine(CommunitySkins, "Atlantic");
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "TextData.txt"), string.Join("\r\n", "SkinName|Atlantic", "Description|Faroese livery", "PlaneName|B737",
+                "AirlineName|Atlantic Airways", "AirlinePrefix|RC", "BollardsIndexes|1;2", "Airports|Vagar;Keflavik", ""));
+            File.WriteAllBytes(Path.Combine(folder, "Fuselage.png"), new byte[] { 137, 80, 78, 71 });
+            Directory.CreateDirectory(Path.Combine(CommunitySkins, "Empty")); // a folder without its TextData is passed over
+
+            // the skin manager of the menu scene: the plane's default livery and the textures a skin may replace
+            var skins = Make<SkinManager>("SkinManager");
+            Set(skins, "defaultSkinsDatas", new[] { New(typeof(SkinManager.DefaultSkinData), "planeName", "B737", "defaultSkinName", "Default",
+                "textures2D", new List<Texture2D> { new Texture2D(2, 2) { name = "Fuselage" } }, "bollardPrefabs", new List<GameObject>()) });
+            Set(skins, "planeSkins", new[] { new PlaneSkin { skinName = "Default", planeName = "B737", airlineName = "AirportSim", airlinePrefix = "AS",
+                skinType = Enums.PlaneSkinType.Default, textures2D = new List<Texture2D>(), bollardPrefabIndexes = new[] { 1 }, airports = new List<EAirportType>() } });
+            skins.gameObject.SetActive(true);
+            SkinManager.instance.UpdateSkins(Enums.PlaneSkinType.Player); // as the main menu does when it opens
+
+            var skin = SkinManager.instance.GetPlaneSkin("Atlantic Airways");
+            Assert.Equal(2, SkinManager.instance.GetPlaneSkins("B737").Count);
+            Assert.Equal(("Atlantic", "RC", Enums.PlaneSkinType.Player), (skin.skinName, skin.airlinePrefix, skin.skinType));
+            Assert.Equal(new[] { 1, 2 }, skin.bollardPrefabIndexes);
+            Assert.Equal(new[] { EAirportType.Keflavik, EAirportType.Vagar }, skin.airports);
+            Assert.Equal("Fuselage", skin.textures2D.Single().name);
+            Assert.True(File.Exists(Path.Combine(folder, "Fuselage.air"))); // the texture's compressed copy, read the next time
+
+            // the hangar shows the plane; the player picks the community skin and applies it
+            var prefab = Make<PlaneSkinGraphics>("B737");
+            Set(Set(prefab, "planeName", "B737"), "renderers", new Renderer[0]);
+            Make<MeshRenderer>("Body", prefab.transform).sharedMaterials = new[] { new Material((Shader)null) { name = "Fuselage" }, new Material((Shader)null) { name = "Windows" } };
+            prefab.transform.GetChild(0).gameObject.SetActive(true);
+            prefab.gameObject.SetActive(true); // an asset, as the build holds it
+            var showcase = Set(Resources.Load<ShowcaseData>("MainMenuData"), "data", new[] { new ShowcaseData.AssetData { vehicleName = "B737", vehicle = prefab.gameObject } });
+            Set(showcase, "templates", new ShowcaseData.HangarTemplate[0]); // no season's decorations
+            var hangarObject = Make("Hangar");
+            hangarObject.AddComponent<CanvasGroup>();
+            hangarObject.AddComponent<JalroRen.UI.Fade>();
+            var hangar = Fill(hangarObject.AddComponent<JalroRen.UI.HangarManager>());
+            var skinDropdown = (TMPro.TMP_Dropdown)Get(hangar, "skinSelectionDropdown");
+            skinDropdown.onValueChanged.AddListener(hangar.SelectSkin);
+            var apply = ((GameObject)Get(hangar, "applyButton")).AddComponent<Button>();
+            apply.onClick.AddListener(hangar.Apply);
+            hangarObject.SetActive(true);
+            Engine.RunFrames(1);
+            var graphics = (PlaneSkinGraphics)Get(hangar, "currentGraphics"); // the plane shown
+            Assert.Equal("Default", graphics.GetCurrentSkinName());
+            Assert.Equal(new[] { "Default", "Atlantic" }, skinDropdown.options.Select(o => o.text));
+
+            skinDropdown.value = 1;
+            Assert.True(apply.gameObject.activeSelf); // the choice differs from what is shown
+            apply.onClick.Invoke();
+            Assert.Equal("Atlantic", graphics.GetCurrentSkinName());
+            var materials = graphics.GetComponentInChildren<MeshRenderer>().sharedMaterials;
+            Assert.True(materials[0].HasProperty("_BaseColorMap"));
+            Assert.False(materials[1].HasProperty("_BaseColorMap"));
+            Assert.False(prefab.GetComponentInChildren<MeshRenderer>().sharedMaterial.HasProperty("_BaseColorMap")); // the plane's own copies, not the shared ones
+
+            Directory.Delete(folder, true);
+            Directory.Delete(Path.Combine(CommunitySkins, "Empty"));
+        }
+
+        /// <summary>The player on foot with the tablet, its map and the teleport's confirmation, and a vehicle's teleport point.</summary>
+        [Fact]
+        public void PlayerTeleportsFromTheMapToAFreeVehiclePoint()
+        {
+            Engine.Clear(true);
+            var managers = Make("Managers");
+            foreach (var type in new[] { "LocalNetworkManager", "InputManager", "AudioManager", "UIAudio", "TeleportManager", "JalroRen.UI.UIManager", "JalroRen.UI.IndicatorSpawner", "CoroutineCaller" })
+                Fill(Make(type, managers.transform).ChildActive().Add(type));
+            Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.SetActive(true);
+            Fill(Set(Set(Make<JalroRen.Graphics.Simulation.Grid>("GpsGrid", managers.transform), "gridWorldSize", new Vector2(100, 100)), "nodeRadius", 5f)).gameObject.SetActive(true);
+            managers.SetActive(true);
+            var camera = Make("MainCamera").ChildActive();
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<Cinemachine.CinemachineBrain>();
+
+            var tablet = Make("Tablet");
+            tablet.AddComponent<RectTransform>();
+            tablet.AddComponent<CanvasGroup>();
+            tablet.AddComponent<JalroRen.UI.UIPanel>();
+            tablet.AddComponent<GraphicRaycaster>();
+            var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<Image>();
+            Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
+            var buttonPrefab = Make<MapButton>("MapButton");
+            var pointButton = buttonPrefab.gameObject.AddComponent<Button>();
+            Fill(Set(buttonPrefab, "button", pointButton)).gameObject.SetActive(true); // an asset, as the build holds it
+            var map = Make<MapViewController>("Map", tablet.transform);
+            var message = Make("Message", map.transform).ChildActive();
+            message.AddComponent<CanvasGroup>().alpha = 0;
+            var messageText = Make("Text", message.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+            Set(map, "messagePanel", Set(message.AddComponent<JalroRen.UI.UIPanel>(), "texts", new[] { messageText }));
+            Fill(Set(map, "vehicleBtnPrefab", buttonPrefab)).gameObject.SetActive(true);
+            var confirm = Make("TeleportConfirm", tablet.transform).ChildActive();
+            confirm.AddComponent<CanvasGroup>().alpha = 0;
+            var tabletUI = Fill(Set(Set(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition), "mapViewController", map),
+                "teleportConfirmPanel", Fill(confirm.AddComponent<JalroRen.UI.UIPanel>())));
+
+            var player = Make("Player");
+            Make("PlayerCameraRoot", player.transform).ChildActive();
+            player.AddComponent<CharacterController>();
+            var input = player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
+            input.actions = new PlayerControls().asset;
+            input.defaultActionMap = "Player";
+            player.AddComponent<StarterAssets.StarterAssetsInputs>();
+            Fill(player.AddComponent<StarterAssets.FirstPersonController>());
+            Fill(player.AddComponent<Character>());
+            Fill(Set(player.AddComponent<JalroRen.Player.PlayerManager>(), "tablet", tabletUI));
+            tablet.SetActive(true);
+            player.SetActive(true);
+
+            // a vehicle's teleport point: free while nothing of the vehicles' layer stands in its sphere
+            var point = Make<TeleportPoint>("TractorPoint");
+            point.transform.position = new Vector3(40, 0, 25);
+            point.gameObject.AddComponent<TMPro.TextMeshPro>();
+            var cast = Set(Set(Set(point.gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "layerMask", (LayerMask)(1 << 9)), "range", 1.5f), "inverted", true);
+            Set(Set(point, "teleportPointCast", cast), "pointName", "VEHICLE_NAME_BISON");
+            Fill(point);
+            point.gameObject.SetActive(true);
+            Engine.RunFrames(2);
+
+            JalroRen.UI.Tablet.UpdateMap(); // the tablet opens on its map
+            var button = map.GetComponentsInChildren<MapButton>().Single();
+            Assert.Equal("Bison", button.GetText()); // the point's name from the texts table
+            // a vehicle stands on the point: the player is told, and stays
+            var blocking = Make<BoxCollider>("Vehicle");
+            blocking.gameObject.layer = 9;
+            blocking.transform.position = point.transform.position + new Vector3(1, 0, 0);
+            blocking.gameObject.SetActive(true);
+            button.OnClick();
+            Assert.Equal(0, confirm.GetComponent<CanvasGroup>().alpha);
+            Assert.Equal("This teleport point is blocked", messageText.text);
+            Assert.Equal(Vector3.zero, player.transform.position);
+
+            blocking.transform.position += new Vector3(5, 0, 0); // it drives away
+            button.OnClick();
+            Assert.Equal(1, confirm.GetComponent<CanvasGroup>().alpha); // asked to confirm
+            tabletUI.ApplyTeleport();
+            Assert.Equal(new Vector3(40, 0, 25), player.transform.position);
+        }
+    }
+}
