@@ -179,6 +179,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APassengerRidesButCannotStartTheEngine()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            Assert.True(((SingleInteraction)Get(vehicle, "passengerDoorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.False(vehicle.HasDriver());
+            Assert.Same(vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f1, true), vehicle.GetCurrentVehicleCamera());
+            Tap("<Keyboard>/i");
+            Assert.False(vehicle.EngineState);
+        }
+
+        [Fact]
         public void ThePlayerCarryingSomethingCannotGetIn()
         {
             var player = Level();
