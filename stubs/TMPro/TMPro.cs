@@ -96,11 +96,12 @@ namespace TMPro
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [SerializeField] private string m_Text = "";
         [SerializeField] private SubmitEvent m_OnEndEdit;
+        [SerializeField] private TMP_Text m_TextComponent;
         bool focused;
 
         public SubmitEvent onEndEdit { get => Own(ref m_OnEndEdit); set => m_OnEndEdit = value; }
-        /// <summary>What the player typed.</summary>
-        public string text { get => m_Text; set => m_Text = value ?? ""; }
+        /// <summary>What the player typed, shown by its text component.</summary>
+        public string text { get => m_Text; set { m_Text = value ?? ""; if (m_TextComponent != null) m_TextComponent.text = m_Text; } }
 
         public void ActivateInputField() { if (IsActive() && IsInteractable()) focused = true; }
         /// <summary>Leaving the field ends the edit.</summary>

@@ -42,7 +42,7 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> InChildren(GameObject go, bool includeInactive)
         {
-            if (!includeInactive && !go.activeInHierarchy) yield break;
+            if (!includeInactive && !go.activeSelf) yield break;
             yield return go;
             foreach (var child in go.transform.children.ToArray())
                 foreach (var g in InChildren(child.gameObject, includeInactive)) yield return g;

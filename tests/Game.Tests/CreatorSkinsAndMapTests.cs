@@ -1,9 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using JalroRen.UI;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using UnityEngine.SceneManagement;
 using static SceneWiring;
 
 namespace Game.Tests
@@ -11,6 +15,152 @@ namespace Game.Tests
     /// <summary>The scenario creator, the plane skins, the map's teleport and the paths' route finding.</summary>
     public class CreatorSkinsAndMapTests
     {
+        /// <summary>A menu button as the prefabs hold it: its label and image, a tick if it toggles, an input field if the player types in it.</summary>
+        static T Widget<T>(string name, Transform parent, bool toggle = false, bool input = false, bool label = true) where T : CustomButton
+        {
+            var go = Make(name, parent).ChildActive();
+            go.AddComponent<CanvasGroup>();
+            var text = label ? Make("Text", go.transform).ChildActive().AddComponent<TextMeshProUGUI>() : null;
+            Make("Image", go.transform).ChildActive().AddComponent<Image>();
+            if (toggle) Make("Check", Make("Tick", Make("Toggle", go.transform).ChildActive().transform).ChildActive().transform).ChildActive();
+            if (input) Set(Make("Input", go.transform).ChildActive().AddComponent<TMP_InputField>(), "m_TextComponent", text);
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>A dropdown button with its lists, each a title and a scroll view of option buttons; the first list's title is its label.</summary>
+        static CustomDropdowns Dropdown(string name, Transform parent, int lists)
+        {
+            var dropdown = Widget<CustomDropdowns>(name, parent, label: false);
+            var holders = new List<GameObject>();
+            for (int i = 0; i < lists; i++)
+            {
+                var holder = Make("List" + i, dropdown.transform).ChildActive();
+                Make("Title", holder.transform).ChildActive().AddComponent<TextMeshProUGUI>();
+                var scroll = Make("Scroll View", holder.transform).ChildActive();
+                scroll.AddComponent<ScrollRectExtension>();
+                Make("Scrollbar", scroll.transform).ChildActive().AddComponent<ScrollbarExtension>();
+                Make("Content", Make("Viewport", scroll.transform).ChildActive().transform).ChildActive();
+                holders.Add(holder);
+            }
+            return Set(Set(dropdown, "dropdowns", holders), "buttonPrefab", Enums.Prefab.DropdownButton);
+        }
+
+        static object Task<T>(System.Type owner, string type, string field, T value, CustomButton button) =>
+            New(owner.GetNestedType(type, BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, field, button);
+
+        /// <summary>The scenario creator as its prefab holds it, its plane row and its dialogs, opened for a new scenario at the airport.</summary>
+        static ScenarioCreatorPanel Creator(AirportSO airport)
+        {
+            var prefabs = Make("Prefabs").ChildActive(); // the build's assets
+            var option = Widget<CustomButton>("Option", prefabs.transform);
+            var dialog = Make("ConfirmationPanel", prefabs.transform).ChildActive();
+            dialog.AddComponent<CanvasGroup>();
+            var yes = Make("Yes", dialog.transform).ChildActive().AddComponent<Button>();
+            Make("Text", yes.transform).ChildActive().AddComponent<TextMeshProUGUI>();
+            Fill(Set(dialog.AddComponent<ConfirmationPanel>(), "yesButton", yes));
+            var row = Make<ScenarioCreatorPlaneButton>("PlaneRow", prefabs.transform);
+            Widget<CustomButton>("PlaneButton", row.transform);
+            var rowButtons = new List<object>();
+            foreach (Enums.ScenarioCreatorPlaneButtons b in System.Enum.GetValues(typeof(Enums.ScenarioCreatorPlaneButtons)))
+            {
+                var count = b == Enums.ScenarioCreatorPlaneButtons.Arrival || b == Enums.ScenarioCreatorPlaneButtons.Departure ? 2 : 1;
+                var button = b <= Enums.ScenarioCreatorPlaneButtons.Departure && b != Enums.ScenarioCreatorPlaneButtons.Flight ? Dropdown(b.ToString(), row.transform, count)
+                    : Widget<CustomButton>(b.ToString(), row.transform, input: b == Enums.ScenarioCreatorPlaneButtons.Flight || b.ToString().EndsWith("AP"));
+                rowButtons.Add(New(typeof(ScenarioCreatorPlaneButton).GetNestedType("PlaneButtons", BindingFlags.NonPublic), "buttonEnum", b, "planeButton", button));
+            }
+            Set(row, "planeButtons", rowButtons);
+            row.gameObject.SetActive(true);
+            var entities = Make<EntityManager>("EntityManager");
+            JsonUtility.FromJsonOverwrite("{}", entities);
+            var entity = typeof(EntityManager).GetNestedType("EntityObject", BindingFlags.NonPublic);
+            Set(entities, "entityObjects", new[] { (Enums.Prefab.DropdownButton, option.gameObject), (Enums.Prefab.ConfirmationPanel, dialog), (Enums.Prefab.ScenarioEditorPlane, row.gameObject) }
+                .Select(e => New(entity, "gameObj", e.Item2, "name", e.Item1)).ToList());
+            entities.gameObject.SetActive(true);
+
+            var panel = Make<ScenarioCreatorPanel>("ScenarioCreator");
+            panel.gameObject.AddComponent<CanvasGroup>();
+            var holder = Make("Planes", panel.transform).ChildActive().transform;
+            Set(panel, "planeCreate", Widget<CustomButton>("AddPlane", holder));
+            Set(panel, "planeHolder", holder);
+            foreach (var field in new[] { "customBack", "customUpload", "customSave", "fuelLevel", "fuelToLoad" }) Set(panel, field, Widget<CustomButton>(field, panel.transform));
+            var tasks = System.Enum.GetValues(typeof(Enums.ScenarioCreatorTasks)).Cast<Enums.ScenarioCreatorTasks>()
+                .Select(t => (t, Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", t, Widget<CustomButton>(t.ToString(), panel.transform, toggle: true)))).ToList();
+            Set(panel, "arrivalButtonList", tasks.Where(t => t.t <= Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
+            Set(panel, "departureButtonList", tasks.Where(t => t.t > Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
+            Set(panel, "parameterButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorTaskParameters)).Cast<Enums.ScenarioCreatorTaskParameters>()
+                .Select(p => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", p, Widget<CustomButton>(p.ToString(), panel.transform, input: true))).ToList());
+            var lists = new Dictionary<Enums.ScenarioCreatorConfig, int> { [Enums.ScenarioCreatorConfig.Date] = 3, [Enums.ScenarioCreatorConfig.LocalStartingTime] = 2,
+                [Enums.ScenarioCreatorConfig.Weather] = 1, [Enums.ScenarioCreatorConfig.ChallengeTimeLimit] = 2, [Enums.ScenarioCreatorConfig.Runways] = 1 };
+            Set(panel, "configButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorConfig)).Cast<Enums.ScenarioCreatorConfig>()
+                .Select(c => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", c, lists.TryGetValue(c, out var n) ? Dropdown(c.ToString(), panel.transform, n)
+                    : Widget<CustomButton>(c.ToString(), panel.transform, input: c != Enums.ScenarioCreatorConfig.PlayerSpawn))).ToList());
+            Set(panel, "topBar", Enumerable.Range(0, 3).Select(i => Make("Crumb", panel.transform).ChildActive().AddComponent<TextMeshProUGUI>()).ToList());
+            Fill(panel);
+            panel.gameObject.SetActive(true);
+            panel.Init(new List<string> { "Scenario editor", "Scenario", airport.AirportName }, airport, false, null);
+            return panel;
+        }
+
+        /// <summary>The player clicks the button, types into its field and presses Enter.</summary>
+        static void Type(CustomButton button, string text)
+        {
+            button.CallAction();
+            var input = button.GetComponentInChildren<TMP_InputField>();
+            input.text = text;
+            input.OnSubmit(null);
+        }
+
+        static CustomButton Task(ScenarioCreatorPanel panel, Enums.ScenarioCreatorTasks task) =>
+            panel.GetComponentsInChildren<CustomButton>().First(b => b.name == task.ToString());
+
+        [Fact]
+        public void CreatedScenarioIsSavedAndListedInTheMenu()
+        {
+            Engine.Clear(true);
+            Application.RunInitializeOnLoadMethods(typeof(ScenarioCreatorPanel).Assembly);
+            Steamworks.SteamAPI.Init();
+            Scenes.Register();
+            SceneManager.LoadScene("MainMenu");
+            Engine.RunFrames(2);
+            var menu = MainMenu.GetInstance();
+            var planes = Resources.Load<JalroRen.Scenarios.PlanesList>("Planes/PlanesList");
+            Set(menu, "planeList", planes);
+            SkinManager.instance.GetPlaneSkins().Add(new PlaneSkin { skinName = "Icelandair", planeName = planes.GetPlaneType("B 737 MAX 8").ToString(), airlineName = "Icelandair",
+                airlinePrefix = "FI", skinType = Enums.PlaneSkinType.Default, textures2D = new List<Texture2D>(), bollardPrefabIndexes = new int[0], airports = new List<EAirportType>() });
+            var file = Path.Combine(Application.streamingAssetsPath, "Scenarios", "Keflavik", "Scenario", "Morning turnaround.txt");
+            if (File.Exists(file)) File.Delete(file);
+            var panel = Creator(menu.GetAirportSO(EAirportType.Keflavik));
+
+            // one plane, arriving from Heathrow and leaving for Vagar, refuelled
+            ((CustomButton)Get(panel, "planeCreate")).CallAction();
+            var plane = panel.GetComponentInChildren<ScenarioCreatorPlaneButton>();
+            plane.GetPlaneSelector().CallAction();
+            Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.ArrivalAP), "EGLL");
+            Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.DepartureAP), "EKVG");
+            Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.Flight), "451");
+            Task(panel, Enums.ScenarioCreatorTasks.Fuel).CallAction();
+            Assert.Equal(new[] { Enums.ScenarioCreatorTasks.Fuel }, plane.GetSelectedTaskList());
+
+            // a name the menu already lists is refused
+            var name = panel.GetComponentsInChildren<CustomButton>().First(b => b.name == "Name");
+            Type(name, "FirstDeparture");
+            ((CustomButton)Get(panel, "customSave")).CallAction();
+            var dialog = Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null); // not the prefab
+            Assert.Equal("A scenario with this name already exists", ((TextMeshProUGUI)Get(dialog, "text")).text);
+            ((Button)Get(dialog, "yesButton")).onClick.Invoke();
+            Engine.RunFrames(1);
+            Assert.False(File.Exists(file));
+
+            Type(name, "Morning turnaround");
+            ((CustomButton)Get(panel, "customSave")).CallAction();
+            ((Button)Get(Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null), "yesButton")).onClick.Invoke();
+            var saved = File.ReadAllLines(file).Select(l => l.Split('|')).ToDictionary(l => l[0], l => l[1]);
+            File.Delete(file);
+            Assert.Equal(("1", "ArrivalAndDeparture", "FI451", "EKVG", "Fuel"), (saved["PlayerOperationsCount"], saved["PlayerOperation_0_OperationType"],
+                saved["PlayerOperation_0_ArrivalFlightCode"], saved["PlayerOperation_0_DepartureToAirport"], saved["PlayerOperation_0_OperationTask_0"]));
+            Assert.NotNull(menu.GetScenarioData(EAirportType.Keflavik, "Morning turnaround"));
+        }
+
         /// <summary>The community's skins folder, where the game looks for it (two folders above StreamingAssets, as it puts it).</summary>
         static string CommunitySkins => Path.Combine(Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, @"..\..\")), "Community", "PlaneSkins");
 
