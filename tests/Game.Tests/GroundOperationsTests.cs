@@ -17,8 +17,11 @@ namespace Game.Tests
         {
             Engine.Clear(true);
             var managers = Make("Managers");
+            Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
+            var camera = Make<Camera>("MainCamera", managers.transform).gameObject.ChildActive();
+            camera.tag = "MainCamera";
             Steamworks.SteamAPI.Init();
-            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager" })
+            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager", "ScoreSystem" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
             var sounds = string.Join(",", System.Enum.GetValues(typeof(Enums.Audio)).Cast<int>().Select(a => "{\"audio\":" + a + ",\"fmodEvent\":{}}"));
             JsonUtility.FromJsonOverwrite("{\"audioObjects\":[" + sounds + "]}", managers.GetComponentInChildren<AudioManager>(true));
@@ -51,6 +54,9 @@ namespace Game.Tests
             Set(plane, "planeData", data);
             Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
             Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
+            var door = Set(Make<PlaneDoor>("LeftFrontDoor", plane.transform), "doorPlace", Enums.DoorPlace.LeftFront);
+            Set(plane, "planeDoors", new List<PlaneDoor> { Fill(door) });
+            door.gameObject.SetActive(true);
             Fill(plane);
             Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
             ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
@@ -88,6 +94,13 @@ namespace Game.Tests
             return truck;
         }
 
+        /// <summary>The level's start registers the vehicles the scene holds (tankers, GPUs, trailers).</summary>
+        static void Registered()
+        {
+            Make<VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<VehiclesRegister>().Initialize();
+            Engine.RunFrames(1);
+        }
+
         static bool Use(Interactable interactable, Character player, Enums.Interaction interaction = Enums.Interaction.First)
             => interactable.InteractSingleplayer(player, interaction);
 
@@ -99,7 +112,7 @@ namespace Game.Tests
             var truck = FuelTruck();
             var player = Player();
             var cistern = (Cistern)Get(truck, "cistern");
-            Engine.RunFrames(1);
+            Registered();
 
             Assert.True(Use((Interactable)Get(truck, "panelInteraction"), player));
             Assert.True(Use((Interactable)Get(truck, "groundingRopeInteraction"), player));
@@ -134,9 +147,8 @@ namespace Game.Tests
             go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>();
             var gpu = Fill(go.AddComponent<GPU>());
             go.SetActive(true);
-            Make<VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<VehiclesRegister>().Initialize();
             var player = Player();
-            Engine.RunFrames(1);
+            Registered();
 
             Assert.True(Use((Interactable)Get(gpu, "panelInteraction"), player));
             Assert.True(Use((Interactable)Get(gpu, "startBatteryButton"), player, Enums.Interaction.Click));
@@ -186,5 +198,166 @@ namespace Game.Tests
             Assert.All(wheels, w => Assert.True(w.GetGraphics().activeSelf));
             Assert.False(player.HasInventoryItem(Enums.InventoryItem.Chocks));
         }
+
+        /// <summary>A vehicle of the game: NWH's controller and the game's own, with the job's component.</summary>
+        static T Vehicle<T>(string name, Vector3 position) where T : Component
+        {
+            var go = Make(name);
+            go.transform.position = position;
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+            go.AddComponent<NWH_VehicleControllerAddon>();
+            Fill(go.AddComponent<JalroRen.Vehicles.VehicleController>());
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>The vehicle's marker that the plane's connection area detects (layer 25, as the areas' mask).</summary>
+        static CheckObject AreaMarker(Component owner, Enums.AreaObject areaObject)
+        {
+            var marker = Make("AreaMarker", owner.transform);
+            marker.layer = 25;
+            marker.AddComponent<BoxCollider>();
+            var checkObject = Set(Set(marker.AddComponent<CheckObject>(), "areaObject", areaObject), "owner", owner);
+            marker.SetActive(true);
+            return checkObject;
+        }
+
+        /// <summary>Gives a serialized plain class's empty object references blank objects under the owner, as the scene holds.</summary>
+        static void Parts(object holder, Transform at)
+        {
+            foreach (var f in holder.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+            {
+                if (f.GetCustomAttributes(typeof(SerializeField), false).Length == 0 || f.GetValue(holder) is Object o && o) continue;
+                var child = Make(f.Name, at).ChildActive();
+                if (f.FieldType == typeof(GameObject)) f.SetValue(holder, child);
+                else if (f.FieldType == typeof(Transform)) f.SetValue(holder, child.transform);
+                else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(holder, Fill(child.AddComponent(f.FieldType)));
+            }
+        }
+
+        static void ConnectionArea(Plane plane, string field, Enums.AreaObject areaObject)
+        {
+            var area = (CheckArea)Get(plane, field);
+            Set(area, "colliderSize", new Vector3(6, 6, 6));
+            area.AddAllowed(areaObject);
+        }
+
+        [Fact]
+        public void StairsConnectToThePlaneInRangeOnlyWithTheStopPipesOut()
+        {
+            Managers();
+            var plane = MakePlane();
+            ConnectionArea(plane, "stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection);
+            var stairs = Vehicle<StairsCar>("StairsCar", plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection));
+            foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
+            Fill(stairs);
+            AreaMarker(stairs, Enums.AreaObject.StairsPlaneConnection);
+            stairs.gameObject.SetActive(true);
+            plane.StartStairsCheck();
+            Engine.RunFrames(2);
+            Assert.True(stairs.IsInRangeToConnect());
+
+            stairs.TryConnectToPlane();
+            Assert.False(plane.StairsConnected.Value);
+
+            stairs.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            stairs.TryConnectToPlane();
+
+            Assert.True(plane.StairsConnected.Value);
+            Assert.Equal(stairs, plane.ConnectedStairs);
+            Assert.True(stairs.IsConnectedToPlane());
+        }
+
+        [Fact]
+        public void CateringConnectsOnlyWithItsBoxRaisedToTheDoor()
+        {
+            Managers();
+            var plane = MakePlane();
+            ConnectionArea(plane, "cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection);
+            var catering = Vehicle<CateringCar>("CateringCar", plane.GetConnectionPoint(Enums.AreaObject.CateringPlaneConnection));
+            Parts(Get(catering, "connectionLamps"), catering.transform);
+            Fill(catering);
+            Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
+            AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
+            catering.gameObject.SetActive(true);
+            plane.StartCateringCheck();
+            Engine.RunFrames(2);
+            Assert.True(catering.IsInRangeToConnect());
+
+            catering.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            Assert.True(catering.IsProppedUp());
+            catering.TryConnectToPlane();
+            Assert.False(catering.IsConnectedToPlane());
+
+            for (int i = 0; i < 110; i++) { catering.RiseUp(); Engine.RunFrames(1); }
+            catering.TryConnectToPlane();
+
+            Assert.True(catering.IsConnectedToPlane());
+            Assert.Equal(catering, plane.ConnectedCateringCar.Value);
+        }
+
+        /// <summary>A point of attachment at a world position, under its vehicle.</summary>
+        static Transform Point(Component vehicle, Vector3 position)
+        {
+            var point = Make("AttachmentPoint", vehicle.transform).ChildActive().transform;
+            point.position = position;
+            return point;
+        }
+
+        [Fact]
+        public void TugPushesThePlaneBackThroughTheTowbarLockedOnItsNoseWheel()
+        {
+            var player = VehiclesTests.Level();
+            var plane = MakePlane();
+            var noseWheel = plane.GetFrontWheel();
+            noseWheel.position = new Vector3(0, 0, 10);
+            Set(Get(plane, "vehicleMovement"), "movingObject", plane.transform);
+            ((Component)Get(plane, "towbarConnect")).transform.position = noseWheel.position;
+            ConnectionArea(plane, "towbarConnect", Enums.AreaObject.TowbarConnect);
+
+            var physics = Make<JalroRen.Vehicles.PlanePushbackPhysics>("PlanePushbackPhysics");
+            physics.gameObject.AddComponent<Rigidbody>();
+            physics.gameObject.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+            physics.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Point(physics, noseWheel.position);
+            Fill(physics).gameObject.SetActive(true);
+
+            var towbar = Vehicle<Towbar>("Towbar", new Vector3(0, 0, 12));
+            towbar.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Point(towbar, new Vector3(0, 0, 14));
+            var towbarHitch = towbar.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();
+            towbarHitch.module.attachmentPoint = Point(towbar, noseWheel.position);
+            Set(towbar, "trailerHitch", towbarHitch);
+            Set(towbar, "planeConnect", AreaMarker(towbar, Enums.AreaObject.TowbarConnect));
+            Fill(towbar);
+            foreach (var handle in new[] { "frontDrag", "backDrag" }) ((Component)Get(towbar, handle)).gameObject.AddComponent<BoxCollider>();
+            towbar.gameObject.SetActive(true);
+
+            var tug = VehiclesTests.Tractor();
+            tug.transform.SetPositionAndRotation(new Vector3(0, 0, 17), Quaternion.Euler(0, 180, 0));
+            tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.SpeedLimiter.SpeedLimiterModuleWrapper>();
+            var tugHitch = tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();
+            tugHitch.module.attachmentPoint = Point(tug, new Vector3(0, 0, 14));
+            NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModule.FindSceneTrailerModules();
+            plane.PreparePushbackMode(physics);
+            plane.TowbarConnectStartChecking();
+            Engine.RunFrames(2);
+
+            tugHitch.AttachTrailer();
+            Assert.True(Use(towbar.GetLockingMechanism(), player));
+            Assert.Equal(towbar, plane.GetConnectedTowbar());
+
+            Assert.True(((SingleInteraction)Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/i");
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/i");
+            Engine.RunFrames(150);
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w");
+            Engine.RunFrames(100);
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
+
+            Assert.True(plane.transform.position.z < -1f);
+            Assert.Equal(physics.transform.position, plane.transform.position);
+        }
     }
 }
+

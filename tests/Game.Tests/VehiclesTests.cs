@@ -11,11 +11,15 @@ namespace Game.Tests
     /// <summary>Driving the ground vehicles, their cameras, and the plane's engines, doors and path.</summary>
     public class VehiclesTests
     {
+        const int ObstacleLayer = 9;
+
         /// <summary>The managers a level holds (no scenario operations running), the player with its input and camera, and NWH's driving input.</summary>
-        static Character Level()
+        internal static Character Level()
         {
             Engine.Clear(true);
+            FlagsManager.ClearFlags(); // a new level starts with none of the player's flags
             var managers = Make("Managers");
+            new GameObject("NetworkManager").AddComponent<FishNet.Managing.NetworkManager>(); // not started: single player
             Steamworks.SteamAPI.Init();
             foreach (var type in new[] { "LocalNetworkManager", "InputManager", "VehicleManager", "PhysicalObjectManager", "PlatformManager", "PopupsManager", "AudioManager", "JalroRen.UI.UIManager" })
                 Fill(Make(type, managers.transform).ChildActive().Add(type));
@@ -34,8 +38,12 @@ namespace Game.Tests
             tablet.AddComponent<JalroRen.UI.UIPanel>();
             var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<UnityEngine.UI.Image>();
             Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
-            Fill(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition));
+            var weatherTab = Make("WeatherTab", tablet.transform).ChildActive();
+            weatherTab.AddComponent<CanvasGroup>();
+            weatherTab.AddComponent<UnityEngine.UI.Image>();
+            Fill(Set(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition), "weatherTab", weatherTab));
             managers.SetActive(true);
+            Make<JalroRen.Vehicles.VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<JalroRen.Vehicles.VehiclesRegister>().Initialize();
             JalroRen.Graphics.Common.GraphicsData.SetGraphicsData(JalroRen.Graphics.Common.GraphicsSettingsData.ConstructNewData(ScriptableObject.CreateInstance<JalroRen.Graphics.Common.GraphicsSettingsPreset>())); // the settings' load
             Make<UnityEngine.EventSystems.EventSystem>("EventSystem").gameObject.SetActive(true);
             var camera = Make("MainCamera").ChildActive();
@@ -59,7 +67,7 @@ namespace Game.Tests
         }
 
         /// <summary>A baggage tractor: NWH's vehicle with the game's controller, its door, exit point and two cameras.</summary>
-        static JalroRen.Vehicles.VehicleController Tractor()
+        internal static JalroRen.Vehicles.VehicleController Tractor()
         {
             var go = Make("Tractor");
             go.AddComponent<Rigidbody>();
@@ -75,7 +83,11 @@ namespace Game.Tests
             Set(cameras, "driverCameras", new[] { cabin, outside });
             cameras.gameObject.SetActive(true);
             Set(vehicle, "CameraContainer", cameras);
-            Set(vehicle, "ExitPointDriver", Make("ExitPoint", go.transform).ChildActive().transform);
+            var exit = Make("ExitPoint", go.transform).ChildActive();
+            Set(exit.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true); // free when nothing stands there
+            Set(exit.GetComponent<JalroRen.Conditions.Condition_SphereCast>(), "range", 0.5f);
+            Set(exit.GetComponent<JalroRen.Conditions.Condition_SphereCast>(), "layerMask", (LayerMask)(1 << ObstacleLayer));
+            Set(vehicle, "ExitPointDriver", exit.transform);
             ((Transform)Get(vehicle, "ExitPointDriver")).localPosition = new Vector3(-2, 0, 0);
             Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint"); // a tractor: no figure, wipers, mirrors or map point
             Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
@@ -99,10 +111,10 @@ namespace Game.Tests
             Assert.True(vehicle.HasDriver());
             Tap("<Keyboard>/i");
             Assert.True(vehicle.EngineState);
-            Engine.RunFrames(150); // the engine's start blocks the pedals for two seconds
-
             InputSystem.Press("<Keyboard>/w");
             InputSystem.Press("<Keyboard>/d");
+            Engine.RunFrames(90);
+            Assert.Equal(0f, physics.Speed); // the engine's start blocks the pedals for two seconds
             Engine.RunFrames(60);
             InputSystem.Release("<Keyboard>/w");
             InputSystem.Release("<Keyboard>/d");
@@ -114,9 +126,68 @@ namespace Game.Tests
             InputSystem.Release("<Keyboard>/s");
             Assert.Equal(0f, physics.Speed);
 
+            Tap("<Keyboard>/i");
+            Assert.False(vehicle.EngineState);
+            Assert.False(physics.powertrain.engine.IsRunning);
             Tap("<Keyboard>/e");
             Assert.False(vehicle.HasDriver());
+            Assert.True(physics.IsFrozen()); // left standing
             Assert.Equal(vehicle.transform.TransformPoint(new Vector3(-2, 0, 0)), player.transform.position);
+        }
+
+        [Fact]
+        public void InAMultiplayerGameTheHostTakesTheDriverSeatAndTheVehicle()
+        {
+            var player = Level();
+            LocalNetworkManager.GetInstance().MultiplayerEnabled = true;
+            FishNet.InstanceFinder.ServerManager.StartConnection();
+            FishNet.InstanceFinder.ClientManager.StartConnection();
+            var connection = FishNet.InstanceFinder.ClientManager.Connection;
+            var networkPlayer = Make<NetworkPlayer>("NetworkPlayer");
+            networkPlayer.networkAvatarInstance = Make<PlayerNetworkAvatar>("Avatar", networkPlayer.transform);
+            LocalNetworkManager.GetInstance().AddPlayer(connection.ClientId, networkPlayer); // the player's object, spawned for the host
+            var vehicle = Tractor();
+            FishNet.InstanceFinder.ServerManager.Spawn(vehicle.gameObject);
+            Engine.RunFrames(1);
+
+            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.Equal(connection.ClientId, vehicle.driverClientId);
+            Assert.Equal(1, vehicle.numberOfPlayersInside);
+            Assert.True(vehicle.NWH_Addon.IsOwner);
+            Tap("<Keyboard>/e");
+            Assert.False(vehicle.HasDriver());
+            Assert.Equal(0, vehicle.numberOfPlayersInside);
+        }
+
+        [Fact]
+        public void TheDriverCannotGetOutWhileSomethingBlocksTheDoor()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            var wall = Make<BoxCollider>("Wall");
+            wall.gameObject.layer = ObstacleLayer;
+            wall.transform.position = vehicle.transform.TransformPoint(new Vector3(-2, 0, 0));
+            wall.gameObject.SetActive(true);
+
+            Tap("<Keyboard>/e");
+            Assert.True(vehicle.HasDriver());
+            Object.Destroy(wall.gameObject);
+            Engine.RunFrames(1);
+            Tap("<Keyboard>/e");
+            Assert.False(vehicle.HasDriver());
+        }
+
+        [Fact]
+        public void ThePlayerCarryingSomethingCannotGetIn()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            Set(player, "pickupObjects", Make<PickupObject>("Bag")); // a bag in the hands
+
+            Assert.False(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.False(vehicle.HasDriver());
+            Assert.False(FlagsManager.GetFlag(FlagName.PlayerInVehicle));
         }
 
         [Fact]
