@@ -1,0 +1,311 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using JalroRen.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using UnityEngine.SceneManagement;
+using static SceneWiring;
+
+namespace Game.Tests
+{
+    /// <summary>The scenario creator, the plane skins, the map's teleport and the paths' route finding.</summary>
+    public class CreatorSkinsAndMapTests
+    {
+        /// <summary>A menu button as the prefabs hold it: its label and image, a tick if it toggles, an input field if the player types in it.</summary>
+        static T Widget<T>(string name, Transform parent, bool toggle = false, bool input = false, bool label = true) where T : CustomButton
+        {
+            var go = Make(name, parent).ChildActive();
+            go.AddComponent<CanvasGroup>();
+            var text = label ? Make("Text", go.transform).ChildActive().AddComponent<TextMeshProUGUI>() : null;
+            Make("Image", go.transform).ChildActive().AddComponent<Image>();
+            if (toggle) Make("Check", Make("Tick", Make("Toggle", go.transform).ChildActive().transform).ChildActive().transform).ChildActive();
+            if (input) Set(Make("Input", go.transform).ChildActive().AddComponent<TMP_InputField>(), "m_TextComponent", text);
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>A dropdown button with its lists, each a title and a scroll view of option buttons; the first list's title is its label.</summary>
+        static CustomDropdowns Dropdown(string name, Transform parent, int lists)
+        {
+            var dropdown = Widget<CustomDropdowns>(name, parent, label: false);
+            var holders = new List<GameObject>();
+            for (int i = 0; i < lists; i++)
+            {
+                var holder = Make("List" + i, dropdown.transform).ChildActive();
+                Make("Title", holder.transform).ChildActive().AddComponent<TextMeshProUGUI>();
+                var scroll = Make("Scroll View", holder.transform).ChildActive();
+                scroll.AddComponent<ScrollRectExtension>();
+                Make("Scrollbar", scroll.transform).ChildActive().AddComponent<ScrollbarExtension>();
+                Make("Content", Make("Viewport", scroll.transform).ChildActive().transform).ChildActive();
+                holders.Add(holder);
+            }
+            return Set(Set(dropdown, "dropdowns", holders), "buttonPrefab", Enums.Prefab.DropdownButton);
+        }
+
+        static object Task<T>(System.Type owner, string type, string field, T value, CustomButton button) =>
+            New(owner.GetNestedType(type, BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, field, button);
+
+        /// <summary>The scenario creator as its prefab holds it, its plane row and its dialogs, opened for a new scenario at the airport.</summary>
+        static ScenarioCreatorPanel Creator(AirportSO airport)
+        {
+            var prefabs = Make("Prefabs").ChildActive(); // the build's assets
+            var option = Widget<CustomButton>("Option", prefabs.transform);
+            var dialog = Make("ConfirmationPanel", prefabs.transform).ChildActive();
+            dialog.AddComponent<CanvasGroup>();
+            var yes = Make("Yes", dialog.transform).ChildActive().AddComponent<Button>();
+            Make("Text", yes.transform).ChildActive().AddComponent<TextMeshProUGUI>();
+            Fill(Set(dialog.AddComponent<ConfirmationPanel>(), "yesButton", yes));
+            var row = Make<ScenarioCreatorPlaneButton>("PlaneRow", prefabs.transform);
+            Widget<CustomButton>("PlaneButton", row.transform);
+            var rowButtons = new List<object>();
+            foreach (Enums.ScenarioCreatorPlaneButtons b in System.Enum.GetValues(typeof(Enums.ScenarioCreatorPlaneButtons)))
+            {
+                var count = b == Enums.ScenarioCreatorPlaneButtons.Arrival || b == Enums.ScenarioCreatorPlaneButtons.Departure ? 2 : 1;
+                var button = b <= Enums.ScenarioCreatorPlaneButtons.Departure && b != Enums.ScenarioCreatorPlaneButtons.Flight ? Dropdown(b.ToString(), row.transform, count)
+                    : Widget<CustomButton>(b.ToString(), row.transform, input: b == Enums.ScenarioCreatorPlaneButtons.Flight || b.ToString().EndsWith("AP"));
+                rowButtons.Add(New(typeof(ScenarioCreatorPlaneButton).GetNestedType("PlaneButtons", BindingFlags.NonPublic), "buttonEnum", b, "planeButton", button));
+            }
+            Set(row, "planeButtons", rowButtons);
+            row.gameObject.SetActive(true);
+            var entities = Make<EntityManager>("EntityManager");
+            JsonUtility.FromJsonOverwrite("{}", entities);
+            var entity = typeof(EntityManager).GetNestedType("EntityObject", BindingFlags.NonPublic);
+            Set(entities, "entityObjects", new[] { (Enums.Prefab.DropdownButton, option.gameObject), (Enums.Prefab.ConfirmationPanel, dialog), (Enums.Prefab.ScenarioEditorPlane, row.gameObject) }
+                .Select(e => New(entity, "gameObj", e.Item2, "name", e.Item1)).ToList());
+            entities.gameObject.SetActive(true);
+
+            var panel = Make<ScenarioCreatorPanel>("ScenarioCreator");
+            panel.gameObject.AddComponent<CanvasGroup>();
+            var holder = Make("Planes", panel.transform).ChildActive().transform;
+            Set(panel, "planeCreate", Widget<CustomButton>("AddPlane", holder));
+            Set(panel, "planeHolder", holder);
+            foreach (var field in new[] { "customBack", "customUpload", "customSave", "fuelLevel", "fuelToLoad" }) Set(panel, field, Widget<CustomButton>(field, panel.transform));
+            var tasks = System.Enum.GetValues(typeof(Enums.ScenarioCreatorTasks)).Cast<Enums.ScenarioCreatorTasks>()
+                .Select(t => (t, Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", t, Widget<CustomButton>(t.ToString(), panel.transform, toggle: true)))).ToList();
+            Set(panel, "arrivalButtonList", tasks.Where(t => t.t <= Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
+            Set(panel, "departureButtonList", tasks.Where(t => t.t > Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
+            Set(panel, "parameterButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorTaskParameters)).Cast<Enums.ScenarioCreatorTaskParameters>()
+                .Select(p => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", p, Widget<CustomButton>(p.ToString(), panel.transform, input: true))).ToList());
+            var lists = new Dictionary<Enums.ScenarioCreatorConfig, int> { [Enums.ScenarioCreatorConfig.Date] = 3, [Enums.ScenarioCreatorConfig.LocalStartingTime] = 2,
+                [Enums.ScenarioCreatorConfig.Weather] = 1, [Enums.ScenarioCreatorConfig.ChallengeTimeLimit] = 2, [Enums.ScenarioCreatorConfig.Runways] = 1 };
+            Set(panel, "configButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorConfig)).Cast<Enums.ScenarioCreatorConfig>()
+                .Select(c => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", c, lists.TryGetValue(c, out var n) ? Dropdown(c.ToString(), panel.transform, n)
+                    : Widget<CustomButton>(c.ToString(), panel.transform, input: c != Enums.ScenarioCreatorConfig.PlayerSpawn))).ToList());
+            Set(panel, "topBar", Enumerable.Range(0, 3).Select(i => Make("Crumb", panel.transform).ChildActive().AddComponent<TextMeshProUGUI>()).ToList());
+            Fill(panel);
+            panel.gameObject.SetActive(true);
+            panel.Init(new List<string> { "Scenario editor", "Scenario", airport.AirportName }, airport, false, null);
+            return panel;
+        }
+
+        /// <summary>The player clicks the button, types into its field and presses Enter.</summary>
+        static void Type(CustomButton button, string text)
+        {
+            button.CallAction();
+            var input = button.GetComponentInChildren<TMP_InputField>();
+            input.text = text;
+            input.OnSubmit(null);
+        }
+
+        static CustomButton Task(ScenarioCreatorPanel panel, Enums.ScenarioCreatorTasks task) =>
+            panel.GetComponentsInChildren<CustomButton>().First(b => b.name == task.ToString());
+
+        [Fact]
+        public void CreatedScenarioIsSavedAndListedInTheMenu()
+        {
+            Engine.Clear(true);
+            Application.RunInitializeOnLoadMethods(typeof(ScenarioCreatorPanel).Assembly);
+            Steamworks.SteamAPI.Init();
+            Scenes.Register();
+            SceneManager.LoadScene("MainMenu");
+            Engine.RunFrames(2);
+            var menu = MainMenu.GetInstance();
+            var planes = Resources.Load<JalroRen.Scenarios.PlanesList>("Planes/PlanesList");
+            Set(menu, "planeList", planes);
+            SkinManager.instance.GetPlaneSkins().Add(new PlaneSkin { skinName = "Icelandair", planeName = planes.GetPlaneType("B 737 MAX 8").ToString(), airlineName = "Icelandair",
+                airlinePrefix = "FI", skinType = Enums.PlaneSkinType.Default, textures2D = new List<Texture2D>(), bollardPrefabIndexes = new int[0], airports = new List<EAirportType>() });
+            var file = Path.Combine(Application.streamingAssetsPath, "Scenarios", "Keflavik", "Scenario", "Morning turnaround.txt");
+            if (File.Exists(file)) File.Delete(file);
+            var panel = Creator(menu.GetAirportSO(EAirportType.Keflavik));
+
+            // one plane, arriving from Heathrow and leaving for Vagar, refuelled
+            ((CustomButton)Get(panel, "planeCreate")).CallAction();
+            var plane = panel.GetComponentInChildren<ScenarioCreatorPlaneButton>();
+            plane.GetPlaneSelector().CallAction();
+            Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.ArrivalAP), "EGLL");
+            Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.DepartureAP), "EKVG");
+            Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.Flight), "451");
+            Task(panel, Enums.ScenarioCreatorTasks.Fuel).CallAction();
+            Assert.Equal(new[] { Enums.ScenarioCreatorTasks.Fuel }, plane.GetSelectedTaskList());
+
+            // a name the menu already lists is refused
+            var name = panel.GetComponentsInChildren<CustomButton>().First(b => b.name == "Name");
+            Type(name, "FirstDeparture");
+            ((CustomButton)Get(panel, "customSave")).CallAction();
+            var dialog = Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null); // not the prefab
+            Assert.Equal("A scenario with this name already exists", ((TextMeshProUGUI)Get(dialog, "text")).text);
+            ((Button)Get(dialog, "yesButton")).onClick.Invoke();
+            Engine.RunFrames(1);
+            Assert.False(File.Exists(file));
+
+            Type(name, "Morning turnaround");
+            ((CustomButton)Get(panel, "customSave")).CallAction();
+            ((Button)Get(Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null), "yesButton")).onClick.Invoke();
+            var saved = File.ReadAllLines(file).Select(l => l.Split('|')).ToDictionary(l => l[0], l => l[1]);
+            File.Delete(file);
+            Assert.Equal(("1", "ArrivalAndDeparture", "FI451", "EKVG", "Fuel"), (saved["PlayerOperationsCount"], saved["PlayerOperation_0_OperationType"],
+                saved["PlayerOperation_0_ArrivalFlightCode"], saved["PlayerOperation_0_DepartureToAirport"], saved["PlayerOperation_0_OperationTask_0"]));
+            Assert.NotNull(menu.GetScenarioData(EAirportType.Keflavik, "Morning turnaround"));
+        }
+
+        /// <summary>The community's skins folder, where the game looks for it (two folders above StreamingAssets, as it puts it).</summary>
+        static string CommunitySkins => Path.Combine(Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, @"..\..\")), "Community", "PlaneSkins");
+
+        [Fact]
+        public void CommunitySkinIsLoadedAndAppliedInTheHangar()
+        {
+            Engine.Clear(true);
+            var folder = Path.Combine(CommunitySkins, "Atlantic");
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "TextData.txt"), string.Join("\r\n", "SkinName|Atlantic", "Description|Faroese livery", "PlaneName|B737",
+                "AirlineName|Atlantic Airways", "AirlinePrefix|RC", "BollardsIndexes|1;2", "Airports|Vagar;Keflavik", ""));
+            File.WriteAllBytes(Path.Combine(folder, "Fuselage.png"), new byte[] { 137, 80, 78, 71 });
+            Directory.CreateDirectory(Path.Combine(CommunitySkins, "Empty")); // a folder without its TextData is passed over
+
+            // the skin manager of the menu scene: the plane's default livery and the textures a skin may replace
+            var skins = Make<SkinManager>("SkinManager");
+            Set(skins, "defaultSkinsDatas", new[] { New(typeof(SkinManager.DefaultSkinData), "planeName", "B737", "defaultSkinName", "Default",
+                "textures2D", new List<Texture2D> { new Texture2D(2, 2) { name = "Fuselage" } }, "bollardPrefabs", new List<GameObject>()) });
+            Set(skins, "planeSkins", new[] { new PlaneSkin { skinName = "Default", planeName = "B737", airlineName = "AirportSim", airlinePrefix = "AS",
+                skinType = Enums.PlaneSkinType.Default, textures2D = new List<Texture2D>(), bollardPrefabIndexes = new[] { 1 }, airports = new List<EAirportType>() } });
+            skins.gameObject.SetActive(true);
+            SkinManager.instance.UpdateSkins(Enums.PlaneSkinType.Player); // as the main menu does when it opens
+
+            var skin = SkinManager.instance.GetPlaneSkin("Atlantic Airways");
+            Assert.Equal(2, SkinManager.instance.GetPlaneSkins("B737").Count);
+            Assert.Equal(("Atlantic", "RC", Enums.PlaneSkinType.Player), (skin.skinName, skin.airlinePrefix, skin.skinType));
+            Assert.Equal(new[] { 1, 2 }, skin.bollardPrefabIndexes);
+            Assert.Equal(new[] { EAirportType.Keflavik, EAirportType.Vagar }, skin.airports);
+            Assert.Equal("Fuselage", skin.textures2D.Single().name);
+            Assert.True(File.Exists(Path.Combine(folder, "Fuselage.air"))); // the texture's compressed copy, read the next time
+
+            // the hangar shows the plane; the player picks the community skin and applies it
+            var prefab = Make<PlaneSkinGraphics>("B737");
+            Set(Set(prefab, "planeName", "B737"), "renderers", new Renderer[0]);
+            Make<MeshRenderer>("Body", prefab.transform).sharedMaterials = new[] { new Material((Shader)null) { name = "Fuselage" }, new Material((Shader)null) { name = "Windows" } };
+            prefab.transform.GetChild(0).gameObject.SetActive(true);
+            prefab.gameObject.SetActive(true); // an asset, as the build holds it
+            var showcase = Set(Resources.Load<ShowcaseData>("MainMenuData"), "data", new[] { new ShowcaseData.AssetData { vehicleName = "B737", vehicle = prefab.gameObject } });
+            Set(showcase, "templates", new ShowcaseData.HangarTemplate[0]); // no season's decorations
+            var hangarObject = Make("Hangar");
+            hangarObject.AddComponent<CanvasGroup>();
+            hangarObject.AddComponent<JalroRen.UI.Fade>();
+            var hangar = Fill(hangarObject.AddComponent<JalroRen.UI.HangarManager>());
+            var skinDropdown = (TMPro.TMP_Dropdown)Get(hangar, "skinSelectionDropdown");
+            skinDropdown.onValueChanged.AddListener(hangar.SelectSkin);
+            var apply = ((GameObject)Get(hangar, "applyButton")).AddComponent<Button>();
+            apply.onClick.AddListener(hangar.Apply);
+            hangarObject.SetActive(true);
+            Engine.RunFrames(1);
+            var graphics = (PlaneSkinGraphics)Get(hangar, "currentGraphics"); // the plane shown
+            Assert.Equal("Default", graphics.GetCurrentSkinName());
+            Assert.Equal(new[] { "Default", "Atlantic" }, skinDropdown.options.Select(o => o.text));
+
+            skinDropdown.value = 1;
+            Assert.True(apply.gameObject.activeSelf); // the choice differs from what is shown
+            apply.onClick.Invoke();
+            Assert.Equal("Atlantic", graphics.GetCurrentSkinName());
+            var materials = graphics.GetComponentInChildren<MeshRenderer>().sharedMaterials;
+            Assert.True(materials[0].HasProperty("_BaseColorMap"));
+            Assert.False(materials[1].HasProperty("_BaseColorMap"));
+            Assert.False(prefab.GetComponentInChildren<MeshRenderer>().sharedMaterial.HasProperty("_BaseColorMap")); // the plane's own copies, not the shared ones
+
+            Directory.Delete(folder, true);
+            Directory.Delete(Path.Combine(CommunitySkins, "Empty"));
+        }
+
+        /// <summary>The player on foot with the tablet, its map and the teleport's confirmation, and a vehicle's teleport point.</summary>
+        [Fact]
+        public void PlayerTeleportsFromTheMapToAFreeVehiclePoint()
+        {
+            Engine.Clear(true);
+            var managers = Make("Managers");
+            foreach (var type in new[] { "LocalNetworkManager", "InputManager", "AudioManager", "UIAudio", "TeleportManager", "JalroRen.UI.UIManager", "JalroRen.UI.IndicatorSpawner", "CoroutineCaller" })
+                Fill(Make(type, managers.transform).ChildActive().Add(type));
+            Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.SetActive(true);
+            Fill(Set(Set(Make<JalroRen.Graphics.Simulation.Grid>("GpsGrid", managers.transform), "gridWorldSize", new Vector2(100, 100)), "nodeRadius", 5f)).gameObject.SetActive(true);
+            managers.SetActive(true);
+            var camera = Make("MainCamera").ChildActive();
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<Cinemachine.CinemachineBrain>();
+
+            var tablet = Make("Tablet");
+            tablet.AddComponent<RectTransform>();
+            tablet.AddComponent<CanvasGroup>();
+            tablet.AddComponent<JalroRen.UI.UIPanel>();
+            tablet.AddComponent<GraphicRaycaster>();
+            var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<Image>();
+            Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
+            var buttonPrefab = Make<MapButton>("MapButton");
+            var pointButton = buttonPrefab.gameObject.AddComponent<Button>();
+            Fill(Set(buttonPrefab, "button", pointButton)).gameObject.SetActive(true); // an asset, as the build holds it
+            var map = Make<MapViewController>("Map", tablet.transform);
+            var message = Make("Message", map.transform).ChildActive();
+            message.AddComponent<CanvasGroup>().alpha = 0;
+            var messageText = Make("Text", message.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+            Set(map, "messagePanel", Set(message.AddComponent<JalroRen.UI.UIPanel>(), "texts", new[] { messageText }));
+            Fill(Set(map, "vehicleBtnPrefab", buttonPrefab)).gameObject.SetActive(true);
+            var confirm = Make("TeleportConfirm", tablet.transform).ChildActive();
+            confirm.AddComponent<CanvasGroup>().alpha = 0;
+            var tabletUI = Fill(Set(Set(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition), "mapViewController", map),
+                "teleportConfirmPanel", Fill(confirm.AddComponent<JalroRen.UI.UIPanel>())));
+
+            var player = Make("Player");
+            Make("PlayerCameraRoot", player.transform).ChildActive();
+            player.AddComponent<CharacterController>();
+            var input = player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
+            input.actions = new PlayerControls().asset;
+            input.defaultActionMap = "Player";
+            player.AddComponent<StarterAssets.StarterAssetsInputs>();
+            Fill(player.AddComponent<StarterAssets.FirstPersonController>());
+            Fill(player.AddComponent<Character>());
+            Fill(Set(player.AddComponent<JalroRen.Player.PlayerManager>(), "tablet", tabletUI));
+            tablet.SetActive(true);
+            player.SetActive(true);
+
+            // a vehicle's teleport point: free while nothing of the vehicles' layer stands in its sphere
+            var point = Make<TeleportPoint>("TractorPoint");
+            point.transform.position = new Vector3(40, 0, 25);
+            point.gameObject.AddComponent<TMPro.TextMeshPro>();
+            var cast = Set(Set(Set(point.gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "layerMask", (LayerMask)(1 << 9)), "range", 1.5f), "inverted", true);
+            Set(Set(point, "teleportPointCast", cast), "pointName", "VEHICLE_NAME_BISON");
+            Fill(point);
+            point.gameObject.SetActive(true);
+            Engine.RunFrames(2);
+
+            JalroRen.UI.Tablet.UpdateMap(); // the tablet opens on its map
+            var button = map.GetComponentsInChildren<MapButton>().Single();
+            Assert.Equal("Bison", button.GetText()); // the point's name from the texts table
+            // a vehicle stands on the point: the player is told, and stays
+            var blocking = Make<BoxCollider>("Vehicle");
+            blocking.gameObject.layer = 9;
+            blocking.transform.position = point.transform.position + new Vector3(1, 0, 0);
+            blocking.gameObject.SetActive(true);
+            button.OnClick();
+            Assert.Equal(0, confirm.GetComponent<CanvasGroup>().alpha);
+            Assert.Equal("This teleport point is blocked", messageText.text);
+            Assert.Equal(Vector3.zero, player.transform.position);
+
+            blocking.transform.position += new Vector3(5, 0, 0); // it drives away
+            button.OnClick();
+            Assert.Equal(1, confirm.GetComponent<CanvasGroup>().alpha); // asked to confirm
+            tabletUI.ApplyTeleport();
+            Assert.Equal(new Vector3(40, 0, 25), player.transform.position);
+        }
+    }
+}
