@@ -45,15 +45,26 @@ namespace Game.Tests
         }
 
         /// <summary>A parked Boeing: two wing tanks and a central one, initialized as the spawn stage does.</summary>
-        static Plane MakePlane()
+        static Plane MakePlane() => MakePlane<Plane>(8000, 4000);
+
+        static T MakePlane<T>(float centralTank, float wingTank) where T : Plane
         {
-            var plane = Make<Plane>("Plane");
+            var plane = Make<T>("Plane");
             var data = ScriptableObject.CreateInstance<PlaneData>();
-            data.centralTankerSize = 8000;
-            data.sideTankerSize = 4000;
+            data.centralTankerSize = centralTank;
+            data.sideTankerSize = wingTank;
             Set(plane, "planeData", data);
-            Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
-            Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
+            bool knobs = !(plane is PlaneNeo); // the neo's tanks are worked from its refuel panel
+            var wings = new[] { Tanker(plane, "LeftTank", knobs), Tanker(plane, "RightTank", knobs) };
+            Set(plane, "wingsTankers", wings);
+            Set(plane, "centralTanker", Tanker(plane, "CentralTank", knobs));
+            if (!knobs)
+            {
+                var panel = Make<TankerManagerNeo>("RefuelPanel", plane.transform);
+                Set(Set(Set(panel, "wingLeftTanker", wings[0]), "wingRightTanker", wings[1]), "centralTanker", plane.GetCentralTanker());
+                Set(plane, "tankerManagerNeo", Fill(panel));
+                panel.gameObject.SetActive(true);
+            }
             var door = Set(Make<PlaneDoor>("LeftFrontDoor", plane.transform), "doorPlace", Enums.DoorPlace.LeftFront);
             Set(plane, "planeDoors", new List<PlaneDoor> { Fill(door) });
             door.gameObject.SetActive(true);
@@ -67,9 +78,10 @@ namespace Game.Tests
         }
 
         /// <summary>A fuel tank with its knob and open/closed switch (the knob's events as the scene wires them).</summary>
-        static PlaneTanker Tanker(Plane plane, string name)
+        static PlaneTanker Tanker(Plane plane, string name, bool knobs)
         {
             var tanker = Fill(Make<PlaneTanker>(name, plane.transform));
+            if (!knobs) return tanker.gameObject.ChildActive().GetComponent<PlaneTanker>();
             var knob = Fill(tanker.gameObject.AddComponent<TriStateSwitch>());
             ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => tanker.StartChangingWantedValue(100));
             ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(tanker.StopAllCoroutines);
@@ -370,6 +382,41 @@ namespace Game.Tests
             Assert.True(plane.transform.position.z < -1f);
             Assert.Equal(physics.transform.position, plane.transform.position);
         }
+
+        [Fact]
+        public void NeoRefuelPanelFillsTheWingTanksFirstAndTheRestIntoTheCentreTank()
+        {
+            Managers();
+            var plane = MakePlane<PlaneNeo>(200, 100);
+            var panel = plane.GetTankerManager();
+            var truck = FuelTruck();
+            var player = Player();
+            var cistern = (Cistern)Get(truck, "cistern");
+            Registered();
+
+            plane.ToggleFuelPanelInteraction(true);
+            Assert.True(Use((Interactable)Get(plane, "fuelPanelInteraction"), player));
+            Assert.True(Use((Interactable)Get(plane, "fuelPanelNeoWingInteraction"), player));
+            Assert.True(Use((Interactable)Get(truck, "panelInteraction"), player));
+            Assert.True(Use((Interactable)Get(truck, "ropeInteraction"), player));
+            Assert.True(Use((Interactable)Get(plane, "connectFuelInteraction"), player));
+
+            Assert.True(Use((Interactable)Get(panel, "buttonPowerInteraction"), player, Enums.Interaction.Click));
+            var preselect = (Interactable)Get(panel, "buttonDecIncItnteractionRight");
+            Assert.True(Use(preselect, player, Enums.Interaction.Click));
+            Engine.RunFrames(35); // three steps of 100 kg, one each 0.2 s
+            Assert.True(Use(preselect, player, Enums.Interaction.Click));
+            Assert.Equal(300f, panel.WantedInStorage);
+            Assert.True(Use((Interactable)Get(panel, "buttonBlockerInteraction"), player, Enums.Interaction.Click));
+            Assert.True(Use((Interactable)Get(panel, "buttonModeInteraction"), player, Enums.Interaction.Click));
+            cistern.StartPomp();
+            Engine.RunFrames(50);
+
+            Assert.Equal(new[] { 75f, 75f, 0f }, plane.GetWingTankers().Select(t => t.InStorage).Append(plane.GetCentralTanker().InStorage));
+            Engine.RunFrames(100);
+            Assert.Equal(new[] { 100f, 100f, 100f }, plane.GetWingTankers().Select(t => t.InStorage).Append(plane.GetCentralTanker().InStorage));
+            Assert.Equal(300f, plane.Fuel.Value);
+        }
+
     }
 }
-
