@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using JalroRen.Ropes;
 using JalroRen.Scenarios;
 using JalroRen.Vehicles;
 using UnityEngine;
