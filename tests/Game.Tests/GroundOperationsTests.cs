@@ -153,7 +153,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GpuCablePowersThePlaneOnceTheEngineRunsAndDcOutputIsOn()
+        public void GpuCableWithDcOutputOnPowersThePlaneAndUnplugsBackIntoTheHand()
         {
             Managers();
             var plane = MakePlane();
@@ -182,6 +182,11 @@ namespace Game.Tests
             Assert.True(plane.GPUConnected.Value);
             Assert.True(plane.IsChargedByGPU());
             Assert.Equal(plane, gpu.GetPlane());
+
+            Assert.True(Use((Interactable)Get(plane, "gpuPanelCableInteraction"), player)); // unplugged: the cable back in the hand
+            Assert.False(plane.GPUConnected.Value);
+            Assert.True(gpu.IsAvaible);
+            Assert.Equal(Get(gpu, "leftRope"), player.GetCurrentHeldRope());
         }
 
         [Fact]
