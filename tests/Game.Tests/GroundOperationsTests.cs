@@ -162,7 +162,8 @@ namespace Game.Tests
             go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
             go.AddComponent<NWH_VehicleControllerAddon>();
             go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>();
-            var gpu = Fill(go.AddComponent<GPU>());
+            var gpu = go.AddComponent<GPU>();
+            Fill(Set(gpu, "gpuActivationTimeLabel", Make<TMPro.TextMeshPro>("ActivationTime", go.transform)));
             go.SetActive(true);
             var player = Player();
             Registered();
