@@ -228,6 +228,44 @@ namespace Game.Tests
             Directory.Delete(Path.Combine(CommunitySkins, "Empty"));
         }
 
+        [Fact]
+        public void SkinUntickedInTheSkinManagerIsNoLongerGivenToPlanes()
+        {
+            Engine.Clear(true);
+            var managers = Make("Managers");
+            Fill(Make("InputManager", managers.transform).ChildActive().Add("InputManager"));
+            Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.SetActive(true);
+            var skins = Make<SkinManager>("SkinManager", managers.transform);
+            var atlantic = new PlaneSkin { skinName = "Atlantic", planeName = "B737", airlineName = "Atlantic Airways", skinType = Enums.PlaneSkinType.Player,
+                textures2D = new List<Texture2D>(), bollardPrefabIndexes = new[] { 1 }, airports = new List<EAirportType> { EAirportType.Vagar }, folderPath = "" };
+            Set(skins, "planeSkins", new[] { atlantic, new PlaneSkin { skinName = "Default", planeName = "B737", airlineName = "AirportSim", skinType = Enums.PlaneSkinType.Default,
+                textures2D = new List<Texture2D>(), bollardPrefabIndexes = new[] { 1 }, airports = new List<EAirportType> { EAirportType.Keflavik } } });
+            skins.gameObject.SetActive(true);
+            managers.SetActive(true);
+
+            // the skins panel of the main menu: official and local skins shown, a row for each
+            var row = Make<SkinEditorButton>("SkinRow");
+            Fill(Set(row, "skinTypeSprites", new Sprite[3])).gameObject.SetActive(true); // an asset, as the build holds it
+            var panel = Make<SkinManagerPanel>("SkinManagerPanel");
+            panel.gameObject.AddComponent<CanvasGroup>();
+            Set(panel, "backButton", Make("Back", panel.transform).ChildActive().AddComponent<Button>());
+            Fill(Set(panel, "skinButtonPrefab", row));
+            foreach (var filter in new[] { "officialSkinsToggle", "localSkinsToggle", "steamSkinsToggle" }) ((Toggle)Get(panel, filter)).SetIsOnWithoutNotify(true);
+            panel.gameObject.SetActive(true);
+            var rows = panel.GetComponentsInChildren<SkinEditorButton>().Where(r => r != row).ToList();
+            Assert.Equal(new[] { "Atlantic", "Default" }, rows.Select(r => r.GetSkin().skinName));
+            Assert.Equal(SkinManager.instance.GetSkin("Atlantic", "B737"), SkinManager.instance.GetRandomSelectedSkin("B737", EAirportType.Vagar));
+
+            // the first row is shown; clicking it again unticks it: planes at Vagar fall back to the default livery
+            rows[0].OnClick();
+            Assert.False(atlantic.selected);
+            Assert.Equal(0, PlayerPrefs.GetInt("AtlanticB737Atlantic AirwaysPlayerSelected", 1)); // kept for the next start
+            Assert.Equal("Default", SkinManager.instance.GetRandomSelectedSkin("B737", EAirportType.Vagar).skinName);
+            rows[0].OnClick();
+            Assert.True(atlantic.selected);
+            Assert.Equal(1, PlayerPrefs.GetInt("AtlanticB737Atlantic AirwaysPlayerSelected", 0));
+        }
+
         /// <summary>The player on foot with the tablet, its map and the teleport's confirmation, and a vehicle's teleport point.</summary>
         [Fact]
         public void PlayerTeleportsFromTheMapToAFreeVehiclePoint()
