@@ -48,8 +48,8 @@ namespace Game.Tests
         static object Task<T>(System.Type owner, string type, string field, T value, CustomButton button) =>
             New(owner.GetNestedType(type, BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, field, button);
 
-        /// <summary>The scenario creator as its prefab holds it, its plane row and its dialogs, opened for a new scenario at the airport.</summary>
-        static ScenarioCreatorPanel Creator(AirportSO airport)
+        /// <summary>The scenario creator as its prefab holds it, its plane row and its dialogs, opened at the airport for a new scenario or a saved one.</summary>
+        static ScenarioCreatorPanel Creator(AirportSO airport, string scenarioPath = null)
         {
             var prefabs = Make("Prefabs").ChildActive(); // the build's assets
             var option = Widget<CustomButton>("Option", prefabs.transform);
@@ -97,7 +97,7 @@ namespace Game.Tests
             Set(panel, "topBar", Enumerable.Range(0, 3).Select(i => Make("Crumb", panel.transform).ChildActive().AddComponent<TextMeshProUGUI>()).ToList());
             Fill(panel);
             panel.gameObject.SetActive(true);
-            panel.Init(new List<string> { "Scenario editor", "Scenario", airport.AirportName }, airport, false, null);
+            panel.Init(new List<string> { "Scenario editor", "Scenario", airport.AirportName }, airport, false, scenarioPath);
             return panel;
         }
 
@@ -155,10 +155,17 @@ namespace Game.Tests
             ((CustomButton)Get(panel, "customSave")).CallAction();
             ((Button)Get(Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null), "yesButton")).onClick.Invoke();
             var saved = File.ReadAllLines(file).Select(l => l.Split('|')).ToDictionary(l => l[0], l => l[1]);
-            File.Delete(file);
             Assert.Equal(("1", "ArrivalAndDeparture", "FI451", "EKVG", "Fuel"), (saved["PlayerOperationsCount"], saved["PlayerOperation_0_OperationType"],
                 saved["PlayerOperation_0_ArrivalFlightCode"], saved["PlayerOperation_0_DepartureToAirport"], saved["PlayerOperation_0_OperationTask_0"]));
             Assert.NotNull(menu.GetScenarioData(EAirportType.Keflavik, "Morning turnaround"));
+
+            // opened again for editing, it shows what was saved
+            var edited = Creator(menu.GetAirportSO(EAirportType.Keflavik), file);
+            File.Delete(file);
+            var row = edited.GetComponentInChildren<ScenarioCreatorPlaneButton>();
+            Assert.Equal(new[] { Enums.ScenarioCreatorTasks.Fuel }, row.GetSelectedTaskList());
+            Assert.Equal(("451", "EKVG"), (row.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.Flight).GetButtonString(), row.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.DepartureAP).GetButtonString()));
+            Assert.False(edited.HasChanges());
         }
 
         /// <summary>The community's skins folder, where the game looks for it (two folders above StreamingAssets, as it puts it).</summary>
