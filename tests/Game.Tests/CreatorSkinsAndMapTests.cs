@@ -48,17 +48,19 @@ namespace Game.Tests
         static object Task<T>(System.Type owner, string type, string field, T value, CustomButton button) =>
             New(owner.GetNestedType(type, BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, field, button);
 
-        /// <summary>The scenario creator as its prefab holds it, its plane row and its dialogs, opened at the airport for a new scenario or a saved one.</summary>
-        static ScenarioCreatorPanel Creator(AirportSO airport, string scenarioPath = null)
+        /// <summary>The scenario editor's panels as the build holds them (assets, kept under an inactive holder), opened by the menu's panel manager:
+        /// the editor's list of airports and saved scenarios, the creator with its plane rows and dropdowns, and their dialogs.</summary>
+        static void EditorPrefabs(AirportSO airport)
         {
-            var prefabs = Make("Prefabs").ChildActive(); // the build's assets
-            var option = Widget<CustomButton>("Option", prefabs.transform);
-            var dialog = Make("ConfirmationPanel", prefabs.transform).ChildActive();
+            var assets = Make("Assets").transform;
+            var entities = Make<EntityManager>("EntityManager");
+            var entity = typeof(EntityManager).GetNestedType("EntityObject", BindingFlags.NonPublic);
+            var dialog = Make("ConfirmationPanel", assets).ChildActive();
             dialog.AddComponent<CanvasGroup>();
             var yes = Make("Yes", dialog.transform).ChildActive().AddComponent<Button>();
             Make("Text", yes.transform).ChildActive().AddComponent<TextMeshProUGUI>();
             Fill(Set(dialog.AddComponent<ConfirmationPanel>(), "yesButton", yes));
-            var row = Make<ScenarioCreatorPlaneButton>("PlaneRow", prefabs.transform);
+            var row = Make<ScenarioCreatorPlaneButton>("PlaneRow", assets);
             Widget<CustomButton>("PlaneButton", row.transform);
             var rowButtons = new List<object>();
             foreach (Enums.ScenarioCreatorPlaneButtons b in System.Enum.GetValues(typeof(Enums.ScenarioCreatorPlaneButtons)))
@@ -68,16 +70,18 @@ namespace Game.Tests
                     : Widget<CustomButton>(b.ToString(), row.transform, input: b == Enums.ScenarioCreatorPlaneButtons.Flight || b.ToString().EndsWith("AP"));
                 rowButtons.Add(New(typeof(ScenarioCreatorPlaneButton).GetNestedType("PlaneButtons", BindingFlags.NonPublic), "buttonEnum", b, "planeButton", button));
             }
-            Set(row, "planeButtons", rowButtons);
-            row.gameObject.SetActive(true);
-            var entities = Make<EntityManager>("EntityManager");
-            JsonUtility.FromJsonOverwrite("{}", entities);
-            var entity = typeof(EntityManager).GetNestedType("EntityObject", BindingFlags.NonPublic);
-            Set(entities, "entityObjects", new[] { (Enums.Prefab.DropdownButton, option.gameObject), (Enums.Prefab.ConfirmationPanel, dialog), (Enums.Prefab.ScenarioEditorPlane, row.gameObject) }
-                .Select(e => New(entity, "gameObj", e.Item2, "name", e.Item1)).ToList());
+            Set(row, "planeButtons", rowButtons).gameObject.SetActive(true);
+            Set(entities, "entityObjects", new[] { (Enums.Prefab.DropdownButton, Widget<CustomButton>("Option", assets).gameObject), (Enums.Prefab.ConfirmationPanel, dialog),
+                (Enums.Prefab.ScenarioEditorPlane, row.gameObject), (Enums.Prefab.ScenarioEditorAirport, Widget<CustomButton>("Airport", assets).gameObject),
+                (Enums.Prefab.ScenarioEditorScenario, Widget<CustomButton>("SavedScenario", assets).gameObject) }.Select(e => New(entity, "gameObj", e.Item2, "name", e.Item1)).ToList());
             entities.gameObject.SetActive(true);
 
-            var panel = Make<ScenarioCreatorPanel>("ScenarioCreator");
+            var editor = Make<ScenarioEditorPanel>("ScenarioEditor", assets);
+            editor.gameObject.AddComponent<CanvasGroup>();
+            foreach (var field in new[] { "customBack", "customEdit", "customDelete", "customCreate" }) Set(editor, field, Widget<CustomButton>(field, editor.transform));
+            Fill(Set(editor, "airports", new[] { airport })).gameObject.SetActive(true);
+
+            var panel = Make<ScenarioCreatorPanel>("ScenarioCreator", assets);
             panel.gameObject.AddComponent<CanvasGroup>();
             var holder = Make("Planes", panel.transform).ChildActive().transform;
             Set(panel, "planeCreate", Widget<CustomButton>("AddPlane", holder));
@@ -95,10 +99,12 @@ namespace Game.Tests
                 .Select(c => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", c, lists.TryGetValue(c, out var n) ? Dropdown(c.ToString(), panel.transform, n)
                     : Widget<CustomButton>(c.ToString(), panel.transform, input: c != Enums.ScenarioCreatorConfig.PlayerSpawn))).ToList());
             Set(panel, "topBar", Enumerable.Range(0, 3).Select(i => Make("Crumb", panel.transform).ChildActive().AddComponent<TextMeshProUGUI>()).ToList());
-            Fill(panel);
-            panel.gameObject.SetActive(true);
-            panel.Init(new List<string> { "Scenario editor", "Scenario", airport.AirportName }, airport, false, scenarioPath);
-            return panel;
+            Fill(panel).gameObject.SetActive(true);
+
+            // the menu's panel manager holds both panels, as the scene lists them
+            var panels = (Dictionary<Enums.MenuPanelPrefab, InstantiatedPanel>)Get(MenuPanelManager.GetInstance(), "prefabs");
+            panels[Enums.MenuPanelPrefab.ScenarioEditor] = editor;
+            panels[Enums.MenuPanelPrefab.ScenarioCreator] = panel;
         }
 
         /// <summary>The player clicks the button, types into its field and presses Enter.</summary>
@@ -110,11 +116,17 @@ namespace Game.Tests
             input.OnSubmit(null);
         }
 
-        static CustomButton Task(ScenarioCreatorPanel panel, Enums.ScenarioCreatorTasks task) =>
-            panel.GetComponentsInChildren<CustomButton>().First(b => b.name == task.ToString());
+        static T Open<T>() where T : Component => Object.FindObjectsOfType<T>().Single();
+
+        /// <summary>A button of the panel by its name, or a row of its lists by its label.</summary>
+        static CustomButton Find(Component panel, string name) => panel.GetComponentsInChildren<CustomButton>().First(b => b.name == name || b.GetButtonText()?.text == name);
+
+        static void Click(Component panel, string field) { ((CustomButton)Get(panel, field)).CallAction(); Engine.RunFrames(1); }
+
+        static void Confirm() { ((Button)Get(Open<ConfirmationPanel>(), "yesButton")).onClick.Invoke(); Engine.RunFrames(1); }
 
         [Fact]
-        public void CreatedScenarioIsSavedAndListedInTheMenu()
+        public void CreatedScenarioIsSavedListedEditedAndDeleted()
         {
             Engine.Clear(true);
             Application.RunInitializeOnLoadMethods(typeof(ScenarioCreatorPanel).Assembly);
@@ -129,43 +141,55 @@ namespace Game.Tests
                 airlinePrefix = "FI", skinType = Enums.PlaneSkinType.Default, textures2D = new List<Texture2D>(), bollardPrefabIndexes = new int[0], airports = new List<EAirportType>() });
             var file = Path.Combine(Application.streamingAssetsPath, "Scenarios", "Keflavik", "Scenario", "Morning turnaround.txt");
             if (File.Exists(file)) File.Delete(file);
-            var panel = Creator(menu.GetAirportSO(EAirportType.Keflavik));
+            EditorPrefabs(menu.GetAirportSO(EAirportType.Keflavik));
 
-            // one plane, arriving from Heathrow and leaving for Vagar, refuelled
-            ((CustomButton)Get(panel, "planeCreate")).CallAction();
-            var plane = panel.GetComponentInChildren<ScenarioCreatorPlaneButton>();
+            // Extras, the scenario editor, Create: one plane, arriving from Heathrow and leaving for Vagar, refuelled
+            MenuPanelManager.GetInstance().OpenNewPanel(Enums.MenuPanelPrefab.ScenarioEditor);
+            Engine.RunFrames(1);
+            Click(Open<ScenarioEditorPanel>(), "customCreate");
+            var creator = Open<ScenarioCreatorPanel>();
+            Click(creator, "planeCreate");
+            var plane = creator.GetComponentInChildren<ScenarioCreatorPlaneButton>();
             plane.GetPlaneSelector().CallAction();
             Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.ArrivalAP), "EGLL");
             Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.DepartureAP), "EKVG");
             Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.Flight), "451");
-            Task(panel, Enums.ScenarioCreatorTasks.Fuel).CallAction();
+            Find(creator, "Fuel").CallAction();
             Assert.Equal(new[] { Enums.ScenarioCreatorTasks.Fuel }, plane.GetSelectedTaskList());
 
             // a name the menu already lists is refused
-            var name = panel.GetComponentsInChildren<CustomButton>().First(b => b.name == "Name");
-            Type(name, "FirstDeparture");
-            ((CustomButton)Get(panel, "customSave")).CallAction();
-            var dialog = Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null); // not the prefab
-            Assert.Equal("A scenario with this name already exists", ((TextMeshProUGUI)Get(dialog, "text")).text);
-            ((Button)Get(dialog, "yesButton")).onClick.Invoke();
-            Engine.RunFrames(1);
+            Type(Find(creator, "Name"), "FirstDeparture");
+            Click(creator, "customSave");
+            Assert.Equal("A scenario with this name already exists", ((TextMeshProUGUI)Get(Open<ConfirmationPanel>(), "text")).text);
+            Confirm();
             Assert.False(File.Exists(file));
 
-            Type(name, "Morning turnaround");
-            ((CustomButton)Get(panel, "customSave")).CallAction();
-            ((Button)Get(Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null), "yesButton")).onClick.Invoke();
+            Type(Find(creator, "Name"), "Morning turnaround");
+            Click(creator, "customSave");
+            Confirm();
             var saved = File.ReadAllLines(file).Select(l => l.Split('|')).ToDictionary(l => l[0], l => l[1]);
             Assert.Equal(("1", "ArrivalAndDeparture", "FI451", "EKVG", "Fuel"), (saved["PlayerOperationsCount"], saved["PlayerOperation_0_OperationType"],
                 saved["PlayerOperation_0_ArrivalFlightCode"], saved["PlayerOperation_0_DepartureToAirport"], saved["PlayerOperation_0_OperationTask_0"]));
             Assert.NotNull(menu.GetScenarioData(EAirportType.Keflavik, "Morning turnaround"));
 
-            // opened again for editing, it shows what was saved
-            var edited = Creator(menu.GetAirportSO(EAirportType.Keflavik), file);
-            File.Delete(file);
-            var row = edited.GetComponentInChildren<ScenarioCreatorPlaneButton>();
-            Assert.Equal(new[] { Enums.ScenarioCreatorTasks.Fuel }, row.GetSelectedTaskList());
-            Assert.Equal(("451", "EKVG"), (row.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.Flight).GetButtonString(), row.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.DepartureAP).GetButtonString()));
-            Assert.False(edited.HasChanges());
+            // back in the editor's list, picked and edited: it shows what was saved
+            Click(creator, "customBack");
+            var editor = Open<ScenarioEditorPanel>();
+            Find(editor, "Morning turnaround").CallAction();
+            Click(editor, "customEdit");
+            var edited = Open<ScenarioCreatorPanel>().GetComponentInChildren<ScenarioCreatorPlaneButton>();
+            Assert.Equal(new[] { Enums.ScenarioCreatorTasks.Fuel }, edited.GetSelectedTaskList());
+            Assert.Equal(("451", "EKVG"), (edited.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.Flight).GetButtonString(), edited.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.DepartureAP).GetButtonString()));
+            Assert.False(Open<ScenarioCreatorPanel>().HasChanges());
+
+            // and deleted from the editor: the file goes, and the menu lists it no more
+            Click(Open<ScenarioCreatorPanel>(), "customBack");
+            editor = Open<ScenarioEditorPanel>();
+            Find(editor, "Morning turnaround").CallAction();
+            Click(editor, "customDelete");
+            Confirm();
+            Assert.False(File.Exists(file));
+            Assert.Null(menu.GetScenarioData(EAirportType.Keflavik, "Morning turnaround"));
         }
 
         /// <summary>The community's skins folder, where the game looks for it (two folders above StreamingAssets, as it puts it).</summary>
