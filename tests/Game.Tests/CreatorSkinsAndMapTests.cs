@@ -12,7 +12,7 @@ using static SceneWiring;
 
 namespace Game.Tests
 {
-    /// <summary>The scenario creator, the plane skins, the map's teleport and the paths' route finding.</summary>
+    /// <summary>The scenario editor and creator, the plane skins and the skins panel, the map's teleport.</summary>
     public class CreatorSkinsAndMapTests
     {
         /// <summary>A menu button as the prefabs hold it: its label and image, a tick if it toggles, an input field if the player types in it.</summary>
@@ -45,8 +45,9 @@ namespace Game.Tests
             return Set(Set(dropdown, "dropdowns", holders), "buttonPrefab", Enums.Prefab.DropdownButton);
         }
 
-        static object Task<T>(System.Type owner, string type, string field, T value, CustomButton button) =>
-            New(owner.GetNestedType(type, BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, field, button);
+        /// <summary>A row of the creator's task, parameter or setting lists.</summary>
+        static object Task<T>(T value, CustomButton button) =>
+            New(typeof(ScenarioCreatorPanel).GetNestedType("ScenarioTask`1", BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, "taskButton", button);
 
         /// <summary>The scenario editor's panels as the build holds them (assets, kept under an inactive holder), opened by the menu's panel manager:
         /// the editor's list of airports and saved scenarios, the creator with its plane rows and dropdowns, and their dialogs.</summary>
@@ -88,15 +89,15 @@ namespace Game.Tests
             Set(panel, "planeHolder", holder);
             foreach (var field in new[] { "customBack", "customUpload", "customSave", "fuelLevel", "fuelToLoad" }) Set(panel, field, Widget<CustomButton>(field, panel.transform));
             var tasks = System.Enum.GetValues(typeof(Enums.ScenarioCreatorTasks)).Cast<Enums.ScenarioCreatorTasks>()
-                .Select(t => (t, Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", t, Widget<CustomButton>(t.ToString(), panel.transform, toggle: true)))).ToList();
+                .Select(t => (t, Task(t, Widget<CustomButton>(t.ToString(), panel.transform, toggle: true)))).ToList();
             Set(panel, "arrivalButtonList", tasks.Where(t => t.t <= Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
             Set(panel, "departureButtonList", tasks.Where(t => t.t > Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
             Set(panel, "parameterButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorTaskParameters)).Cast<Enums.ScenarioCreatorTaskParameters>()
-                .Select(p => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", p, Widget<CustomButton>(p.ToString(), panel.transform, input: true))).ToList());
+                .Select(p => Task(p, Widget<CustomButton>(p.ToString(), panel.transform, input: true))).ToList());
             var lists = new Dictionary<Enums.ScenarioCreatorConfig, int> { [Enums.ScenarioCreatorConfig.Date] = 3, [Enums.ScenarioCreatorConfig.LocalStartingTime] = 2,
                 [Enums.ScenarioCreatorConfig.Weather] = 1, [Enums.ScenarioCreatorConfig.ChallengeTimeLimit] = 2, [Enums.ScenarioCreatorConfig.Runways] = 1 };
             Set(panel, "configButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorConfig)).Cast<Enums.ScenarioCreatorConfig>()
-                .Select(c => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", c, lists.TryGetValue(c, out var n) ? Dropdown(c.ToString(), panel.transform, n)
+                .Select(c => Task(c, lists.TryGetValue(c, out var n) ? Dropdown(c.ToString(), panel.transform, n)
                     : Widget<CustomButton>(c.ToString(), panel.transform, input: c != Enums.ScenarioCreatorConfig.PlayerSpawn))).ToList());
             Set(panel, "topBar", Enumerable.Range(0, 3).Select(i => Make("Crumb", panel.transform).ChildActive().AddComponent<TextMeshProUGUI>()).ToList());
             Fill(panel).gameObject.SetActive(true);
