@@ -12,7 +12,7 @@ using static SceneWiring;
 
 namespace Game.Tests
 {
-    /// <summary>The scenario creator, the plane skins, the map's teleport and the paths' route finding.</summary>
+    /// <summary>The scenario editor and creator, the plane skins and the skins panel, the map's teleport.</summary>
     public class CreatorSkinsAndMapTests
     {
         /// <summary>A menu button as the prefabs hold it: its label and image, a tick if it toggles, an input field if the player types in it.</summary>
@@ -45,20 +45,23 @@ namespace Game.Tests
             return Set(Set(dropdown, "dropdowns", holders), "buttonPrefab", Enums.Prefab.DropdownButton);
         }
 
-        static object Task<T>(System.Type owner, string type, string field, T value, CustomButton button) =>
-            New(owner.GetNestedType(type, BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, field, button);
+        /// <summary>A row of the creator's task, parameter or setting lists.</summary>
+        static object Task<T>(T value, CustomButton button) =>
+            New(typeof(ScenarioCreatorPanel).GetNestedType("ScenarioTask`1", BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, "taskButton", button);
 
-        /// <summary>The scenario creator as its prefab holds it, its plane row and its dialogs, opened for a new scenario at the airport.</summary>
-        static ScenarioCreatorPanel Creator(AirportSO airport)
+        /// <summary>The scenario editor's panels as the build holds them (assets, kept under an inactive holder), opened by the menu's panel manager:
+        /// the editor's list of airports and saved scenarios, the creator with its plane rows and dropdowns, and their dialogs.</summary>
+        static void EditorPrefabs(AirportSO airport)
         {
-            var prefabs = Make("Prefabs").ChildActive(); // the build's assets
-            var option = Widget<CustomButton>("Option", prefabs.transform);
-            var dialog = Make("ConfirmationPanel", prefabs.transform).ChildActive();
+            var assets = Make("Assets").transform;
+            var entities = Make<EntityManager>("EntityManager");
+            var entity = typeof(EntityManager).GetNestedType("EntityObject", BindingFlags.NonPublic);
+            var dialog = Make("ConfirmationPanel", assets).ChildActive();
             dialog.AddComponent<CanvasGroup>();
             var yes = Make("Yes", dialog.transform).ChildActive().AddComponent<Button>();
             Make("Text", yes.transform).ChildActive().AddComponent<TextMeshProUGUI>();
             Fill(Set(dialog.AddComponent<ConfirmationPanel>(), "yesButton", yes));
-            var row = Make<ScenarioCreatorPlaneButton>("PlaneRow", prefabs.transform);
+            var row = Make<ScenarioCreatorPlaneButton>("PlaneRow", assets);
             Widget<CustomButton>("PlaneButton", row.transform);
             var rowButtons = new List<object>();
             foreach (Enums.ScenarioCreatorPlaneButtons b in System.Enum.GetValues(typeof(Enums.ScenarioCreatorPlaneButtons)))
@@ -68,37 +71,41 @@ namespace Game.Tests
                     : Widget<CustomButton>(b.ToString(), row.transform, input: b == Enums.ScenarioCreatorPlaneButtons.Flight || b.ToString().EndsWith("AP"));
                 rowButtons.Add(New(typeof(ScenarioCreatorPlaneButton).GetNestedType("PlaneButtons", BindingFlags.NonPublic), "buttonEnum", b, "planeButton", button));
             }
-            Set(row, "planeButtons", rowButtons);
-            row.gameObject.SetActive(true);
-            var entities = Make<EntityManager>("EntityManager");
-            JsonUtility.FromJsonOverwrite("{}", entities);
-            var entity = typeof(EntityManager).GetNestedType("EntityObject", BindingFlags.NonPublic);
-            Set(entities, "entityObjects", new[] { (Enums.Prefab.DropdownButton, option.gameObject), (Enums.Prefab.ConfirmationPanel, dialog), (Enums.Prefab.ScenarioEditorPlane, row.gameObject) }
-                .Select(e => New(entity, "gameObj", e.Item2, "name", e.Item1)).ToList());
+            Set(row, "planeButtons", rowButtons).gameObject.SetActive(true);
+            Set(entities, "entityObjects", new[] { (Enums.Prefab.DropdownButton, Widget<CustomButton>("Option", assets).gameObject), (Enums.Prefab.ConfirmationPanel, dialog),
+                (Enums.Prefab.ScenarioEditorPlane, row.gameObject), (Enums.Prefab.ScenarioEditorAirport, Widget<CustomButton>("Airport", assets).gameObject),
+                (Enums.Prefab.ScenarioEditorScenario, Widget<CustomButton>("SavedScenario", assets).gameObject) }.Select(e => New(entity, "gameObj", e.Item2, "name", e.Item1)).ToList());
             entities.gameObject.SetActive(true);
 
-            var panel = Make<ScenarioCreatorPanel>("ScenarioCreator");
+            var editor = Make<ScenarioEditorPanel>("ScenarioEditor", assets);
+            editor.gameObject.AddComponent<CanvasGroup>();
+            foreach (var field in new[] { "customBack", "customEdit", "customDelete", "customCreate" }) Set(editor, field, Widget<CustomButton>(field, editor.transform));
+            Fill(Set(editor, "airports", new[] { airport })).gameObject.SetActive(true);
+
+            var panel = Make<ScenarioCreatorPanel>("ScenarioCreator", assets);
             panel.gameObject.AddComponent<CanvasGroup>();
             var holder = Make("Planes", panel.transform).ChildActive().transform;
             Set(panel, "planeCreate", Widget<CustomButton>("AddPlane", holder));
             Set(panel, "planeHolder", holder);
             foreach (var field in new[] { "customBack", "customUpload", "customSave", "fuelLevel", "fuelToLoad" }) Set(panel, field, Widget<CustomButton>(field, panel.transform));
             var tasks = System.Enum.GetValues(typeof(Enums.ScenarioCreatorTasks)).Cast<Enums.ScenarioCreatorTasks>()
-                .Select(t => (t, Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", t, Widget<CustomButton>(t.ToString(), panel.transform, toggle: true)))).ToList();
+                .Select(t => (t, Task(t, Widget<CustomButton>(t.ToString(), panel.transform, toggle: true)))).ToList();
             Set(panel, "arrivalButtonList", tasks.Where(t => t.t <= Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
             Set(panel, "departureButtonList", tasks.Where(t => t.t > Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
             Set(panel, "parameterButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorTaskParameters)).Cast<Enums.ScenarioCreatorTaskParameters>()
-                .Select(p => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", p, Widget<CustomButton>(p.ToString(), panel.transform, input: true))).ToList());
+                .Select(p => Task(p, Widget<CustomButton>(p.ToString(), panel.transform, input: true))).ToList());
             var lists = new Dictionary<Enums.ScenarioCreatorConfig, int> { [Enums.ScenarioCreatorConfig.Date] = 3, [Enums.ScenarioCreatorConfig.LocalStartingTime] = 2,
                 [Enums.ScenarioCreatorConfig.Weather] = 1, [Enums.ScenarioCreatorConfig.ChallengeTimeLimit] = 2, [Enums.ScenarioCreatorConfig.Runways] = 1 };
             Set(panel, "configButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorConfig)).Cast<Enums.ScenarioCreatorConfig>()
-                .Select(c => Task(typeof(ScenarioCreatorPanel), "ScenarioTask`1", "taskButton", c, lists.TryGetValue(c, out var n) ? Dropdown(c.ToString(), panel.transform, n)
+                .Select(c => Task(c, lists.TryGetValue(c, out var n) ? Dropdown(c.ToString(), panel.transform, n)
                     : Widget<CustomButton>(c.ToString(), panel.transform, input: c != Enums.ScenarioCreatorConfig.PlayerSpawn))).ToList());
             Set(panel, "topBar", Enumerable.Range(0, 3).Select(i => Make("Crumb", panel.transform).ChildActive().AddComponent<TextMeshProUGUI>()).ToList());
-            Fill(panel);
-            panel.gameObject.SetActive(true);
-            panel.Init(new List<string> { "Scenario editor", "Scenario", airport.AirportName }, airport, false, null);
-            return panel;
+            Fill(panel).gameObject.SetActive(true);
+
+            // the menu's panel manager holds both panels, as the scene lists them
+            var panels = (Dictionary<Enums.MenuPanelPrefab, InstantiatedPanel>)Get(MenuPanelManager.GetInstance(), "prefabs");
+            panels[Enums.MenuPanelPrefab.ScenarioEditor] = editor;
+            panels[Enums.MenuPanelPrefab.ScenarioCreator] = panel;
         }
 
         /// <summary>The player clicks the button, types into its field and presses Enter.</summary>
@@ -110,11 +117,17 @@ namespace Game.Tests
             input.OnSubmit(null);
         }
 
-        static CustomButton Task(ScenarioCreatorPanel panel, Enums.ScenarioCreatorTasks task) =>
-            panel.GetComponentsInChildren<CustomButton>().First(b => b.name == task.ToString());
+        static T Open<T>() where T : Component => Object.FindObjectsOfType<T>().Single();
+
+        /// <summary>A button of the panel by its name, or a row of its lists by its label.</summary>
+        static CustomButton Find(Component panel, string name) => panel.GetComponentsInChildren<CustomButton>().First(b => b.name == name || b.GetButtonText()?.text == name);
+
+        static void Click(Component panel, string field) { ((CustomButton)Get(panel, field)).CallAction(); Engine.RunFrames(1); }
+
+        static void Confirm() { ((Button)Get(Open<ConfirmationPanel>(), "yesButton")).onClick.Invoke(); Engine.RunFrames(1); }
 
         [Fact]
-        public void CreatedScenarioIsSavedAndListedInTheMenu()
+        public void CreatedScenarioIsSavedListedEditedAndDeleted()
         {
             Engine.Clear(true);
             Application.RunInitializeOnLoadMethods(typeof(ScenarioCreatorPanel).Assembly);
@@ -129,36 +142,55 @@ namespace Game.Tests
                 airlinePrefix = "FI", skinType = Enums.PlaneSkinType.Default, textures2D = new List<Texture2D>(), bollardPrefabIndexes = new int[0], airports = new List<EAirportType>() });
             var file = Path.Combine(Application.streamingAssetsPath, "Scenarios", "Keflavik", "Scenario", "Morning turnaround.txt");
             if (File.Exists(file)) File.Delete(file);
-            var panel = Creator(menu.GetAirportSO(EAirportType.Keflavik));
+            EditorPrefabs(menu.GetAirportSO(EAirportType.Keflavik));
 
-            // one plane, arriving from Heathrow and leaving for Vagar, refuelled
-            ((CustomButton)Get(panel, "planeCreate")).CallAction();
-            var plane = panel.GetComponentInChildren<ScenarioCreatorPlaneButton>();
+            // Extras, the scenario editor, Create: one plane, arriving from Heathrow and leaving for Vagar, refuelled
+            MenuPanelManager.GetInstance().OpenNewPanel(Enums.MenuPanelPrefab.ScenarioEditor);
+            Engine.RunFrames(1);
+            Click(Open<ScenarioEditorPanel>(), "customCreate");
+            var creator = Open<ScenarioCreatorPanel>();
+            Click(creator, "planeCreate");
+            var plane = creator.GetComponentInChildren<ScenarioCreatorPlaneButton>();
             plane.GetPlaneSelector().CallAction();
             Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.ArrivalAP), "EGLL");
             Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.DepartureAP), "EKVG");
             Type(plane.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.Flight), "451");
-            Task(panel, Enums.ScenarioCreatorTasks.Fuel).CallAction();
+            Find(creator, "Fuel").CallAction();
             Assert.Equal(new[] { Enums.ScenarioCreatorTasks.Fuel }, plane.GetSelectedTaskList());
 
             // a name the menu already lists is refused
-            var name = panel.GetComponentsInChildren<CustomButton>().First(b => b.name == "Name");
-            Type(name, "FirstDeparture");
-            ((CustomButton)Get(panel, "customSave")).CallAction();
-            var dialog = Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null); // not the prefab
-            Assert.Equal("A scenario with this name already exists", ((TextMeshProUGUI)Get(dialog, "text")).text);
-            ((Button)Get(dialog, "yesButton")).onClick.Invoke();
-            Engine.RunFrames(1);
+            Type(Find(creator, "Name"), "FirstDeparture");
+            Click(creator, "customSave");
+            Assert.Equal("A scenario with this name already exists", ((TextMeshProUGUI)Get(Open<ConfirmationPanel>(), "text")).text);
+            Confirm();
             Assert.False(File.Exists(file));
 
-            Type(name, "Morning turnaround");
-            ((CustomButton)Get(panel, "customSave")).CallAction();
-            ((Button)Get(Object.FindObjectsOfType<ConfirmationPanel>().Single(d => d.transform.parent == null), "yesButton")).onClick.Invoke();
+            Type(Find(creator, "Name"), "Morning turnaround");
+            Click(creator, "customSave");
+            Confirm();
             var saved = File.ReadAllLines(file).Select(l => l.Split('|')).ToDictionary(l => l[0], l => l[1]);
-            File.Delete(file);
             Assert.Equal(("1", "ArrivalAndDeparture", "FI451", "EKVG", "Fuel"), (saved["PlayerOperationsCount"], saved["PlayerOperation_0_OperationType"],
                 saved["PlayerOperation_0_ArrivalFlightCode"], saved["PlayerOperation_0_DepartureToAirport"], saved["PlayerOperation_0_OperationTask_0"]));
             Assert.NotNull(menu.GetScenarioData(EAirportType.Keflavik, "Morning turnaround"));
+
+            // back in the editor's list, picked and edited: it shows what was saved
+            Click(creator, "customBack");
+            var editor = Open<ScenarioEditorPanel>();
+            Find(editor, "Morning turnaround").CallAction();
+            Click(editor, "customEdit");
+            var edited = Open<ScenarioCreatorPanel>().GetComponentInChildren<ScenarioCreatorPlaneButton>();
+            Assert.Equal(new[] { Enums.ScenarioCreatorTasks.Fuel }, edited.GetSelectedTaskList());
+            Assert.Equal(("451", "EKVG"), (edited.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.Flight).GetButtonString(), edited.GetPlaneButton(Enums.ScenarioCreatorPlaneButtons.DepartureAP).GetButtonString()));
+            Assert.False(Open<ScenarioCreatorPanel>().HasChanges());
+
+            // and deleted from the editor: the file goes, and the menu lists it no more
+            Click(Open<ScenarioCreatorPanel>(), "customBack");
+            editor = Open<ScenarioEditorPanel>();
+            Find(editor, "Morning turnaround").CallAction();
+            Click(editor, "customDelete");
+            Confirm();
+            Assert.False(File.Exists(file));
+            Assert.Null(menu.GetScenarioData(EAirportType.Keflavik, "Morning turnaround"));
         }
 
         /// <summary>The community's skins folder, where the game looks for it (two folders above StreamingAssets, as it puts it).</summary>
@@ -226,6 +258,44 @@ namespace Game.Tests
 
             Directory.Delete(folder, true);
             Directory.Delete(Path.Combine(CommunitySkins, "Empty"));
+        }
+
+        [Fact]
+        public void SkinUntickedInTheSkinManagerIsNoLongerGivenToPlanes()
+        {
+            Engine.Clear(true);
+            var managers = Make("Managers");
+            Fill(Make("InputManager", managers.transform).ChildActive().Add("InputManager"));
+            Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.SetActive(true);
+            var skins = Make<SkinManager>("SkinManager", managers.transform);
+            var atlantic = new PlaneSkin { skinName = "Atlantic", planeName = "B737", airlineName = "Atlantic Airways", skinType = Enums.PlaneSkinType.Player,
+                textures2D = new List<Texture2D>(), bollardPrefabIndexes = new[] { 1 }, airports = new List<EAirportType> { EAirportType.Vagar }, folderPath = "" };
+            Set(skins, "planeSkins", new[] { atlantic, new PlaneSkin { skinName = "Default", planeName = "B737", airlineName = "AirportSim", skinType = Enums.PlaneSkinType.Default,
+                textures2D = new List<Texture2D>(), bollardPrefabIndexes = new[] { 1 }, airports = new List<EAirportType> { EAirportType.Keflavik } } });
+            skins.gameObject.SetActive(true);
+            managers.SetActive(true);
+
+            // the skins panel of the main menu: official and local skins shown, a row for each
+            var row = Make<SkinEditorButton>("SkinRow");
+            Fill(Set(row, "skinTypeSprites", new Sprite[3])).gameObject.SetActive(true); // an asset, as the build holds it
+            var panel = Make<SkinManagerPanel>("SkinManagerPanel");
+            panel.gameObject.AddComponent<CanvasGroup>();
+            Set(panel, "backButton", Make("Back", panel.transform).ChildActive().AddComponent<Button>());
+            Fill(Set(panel, "skinButtonPrefab", row));
+            foreach (var filter in new[] { "officialSkinsToggle", "localSkinsToggle", "steamSkinsToggle" }) ((Toggle)Get(panel, filter)).SetIsOnWithoutNotify(true);
+            panel.gameObject.SetActive(true);
+            var rows = panel.GetComponentsInChildren<SkinEditorButton>().Where(r => r != row).ToList();
+            Assert.Equal(new[] { "Atlantic", "Default" }, rows.Select(r => r.GetSkin().skinName));
+            Assert.Equal(SkinManager.instance.GetSkin("Atlantic", "B737"), SkinManager.instance.GetRandomSelectedSkin("B737", EAirportType.Vagar));
+
+            // the first row is shown; clicking it again unticks it: planes at Vagar fall back to the default livery
+            rows[0].OnClick();
+            Assert.False(atlantic.selected);
+            Assert.Equal(0, PlayerPrefs.GetInt("AtlanticB737Atlantic AirwaysPlayerSelected", 1)); // kept for the next start
+            Assert.Equal("Default", SkinManager.instance.GetRandomSelectedSkin("B737", EAirportType.Vagar).skinName);
+            rows[0].OnClick();
+            Assert.True(atlantic.selected);
+            Assert.Equal(1, PlayerPrefs.GetInt("AtlanticB737Atlantic AirwaysPlayerSelected", 0));
         }
 
         /// <summary>The player on foot with the tablet, its map and the teleport's confirmation, and a vehicle's teleport point.</summary>
