@@ -39,6 +39,7 @@ namespace UnityEngine.InputSystem
         public string overridePath { get; set; }
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
+        public string interactions { get; set; }
         public string effectivePath => overridePath ?? path;
     }
 
@@ -117,10 +118,19 @@ namespace UnityEngine.InputSystem
             inProgress = true;
             var context = new CallbackContext(this, this.value);
             if (first) started?.Invoke(context);
-            performed?.Invoke(context);
+            // a Press(behavior=1) interaction performs on release, not on press
+            releaseOnly = bindingList.Any(b => b.effectivePath == activeControl.path && (b.interactions ?? "").Contains("behavior=1"));
+            if (!releaseOnly) performed?.Invoke(context);
         }
 
-        public void Release() => Reset();
+        private bool releaseOnly;
+
+        public void Release()
+        {
+            if (inProgress && releaseOnly) performed?.Invoke(new CallbackContext(this, value));
+            releaseOnly = false;
+            Reset();
+        }
     }
 
     public sealed class InputActionMap : IInputActionCollection2
@@ -178,7 +188,8 @@ namespace UnityEngine.InputSystem
                         action = action.name,
                         path = (string)bindingNode["path"] ?? "",
                         isComposite = (bool?)bindingNode["isComposite"] ?? false,
-                        isPartOfComposite = (bool?)bindingNode["isPartOfComposite"] ?? false
+                        isPartOfComposite = (bool?)bindingNode["isPartOfComposite"] ?? false,
+                        interactions = (string)bindingNode["interactions"]
                     });
                 }
                 asset.maps.Add(map);
