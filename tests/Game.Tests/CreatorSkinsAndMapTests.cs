@@ -37,9 +37,9 @@ namespace Game.Tests
                 var holder = Make("List" + i, dropdown.transform).ChildActive();
                 Make("Title", holder.transform).ChildActive().AddComponent<TextMeshProUGUI>();
                 var scroll = Make("Scroll View", holder.transform).ChildActive();
-                scroll.AddComponent<ScrollRectExtension>();
+                var view = scroll.AddComponent<ScrollRectExtension>();
                 Make("Scrollbar", scroll.transform).ChildActive().AddComponent<ScrollbarExtension>();
-                Make("Content", Make("Viewport", scroll.transform).ChildActive().transform).ChildActive();
+                Set(view, "m_Content", Make("Content", Make("Viewport", scroll.transform).ChildActive().transform).ChildActive().AddComponent<RectTransform>());
                 holders.Add(holder);
             }
             return Set(Set(dropdown, "dropdowns", holders), "buttonPrefab", Enums.Prefab.DropdownButton);
@@ -102,6 +102,7 @@ namespace Game.Tests
             Set(panel, "topBar", Enumerable.Range(0, 3).Select(i => Make("Crumb", panel.transform).ChildActive().AddComponent<TextMeshProUGUI>()).ToList());
             Fill(panel).gameObject.SetActive(true);
 
+            Complete(assets.gameObject);
             // the menu's panel manager holds both panels, as the scene lists them
             var panels = (Dictionary<Enums.MenuPanelPrefab, InstantiatedPanel>)Get(MenuPanelManager.GetInstance(), "prefabs");
             panels[Enums.MenuPanelPrefab.ScenarioEditor] = editor;
