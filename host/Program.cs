@@ -26,9 +26,6 @@ public static class Program
         var game = Assembly.Load("Game");
         Application.RunInitializeOnLoadMethods(game);
         Steamworks.SteamAPI.Init();
-        // the folders a player build ships: custom scenarios, and the community's plane skins two folders up (as the game puts it)
-        Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "Scenarios"));
-        Directory.CreateDirectory(Path.Combine(Path.GetFullPath(Path.Combine(Application.streamingAssetsPath, @"..\..\")), "Community", "PlaneSkins"));
         // live weather comes from the METAR stand-in on this machine, never from aviationweather.gov
         metar ??= MetarServer.Start(Path.Combine(AppContext.BaseDirectory, "metar-sample.xml"));
         foreach (var address in new[] { "MetarDataAddress", "MetarDataFallbackAddress" })

@@ -14,6 +14,9 @@ public static class Scenes
 
     public static void Register()
     {
+        // the folders a player build ships: custom scenarios, and the community's plane skins two folders up (as the game puts it)
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.streamingAssetsPath, "Scenarios"));
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetFullPath(System.IO.Path.Combine(Application.streamingAssetsPath, @"..\..\")), "Community", "PlaneSkins"));
         airport = Resources.Load<AirportSceneReferences>("Airports/Keflavik");
         airportSO = ScriptableObject.CreateInstance<AirportSO>();
         Set(airportSO, "AirportName", "Keflavik");
