@@ -395,14 +395,14 @@ namespace Game.Tests
             Assert.True(flap.InteractInternal(player, Enums.Interaction.First)); // the panel under the hold
             Assert.True(door.InteractInternal(player, Enums.Interaction.First)); // the door's latch
             Engine.RunFrames(2); // the player stands at the panel
-            InputSystem.Press("Player/RiseCargoDoorDown");
+            InputSystem.Press("<Keyboard>/upArrow");
             Engine.RunFrames(10);
-            InputSystem.Press("Player/RiseCargoDoorUp"); // let go halfway
+            InputSystem.Release("<Keyboard>/upArrow"); // let go halfway
             Engine.RunFrames(10);
             Assert.False(cargo.IsOpen.Value);
-            InputSystem.Press("Player/RiseCargoDoorDown");
+            InputSystem.Press("<Keyboard>/upArrow");
             Engine.RunUntil(() => cargo.IsOpen.Value, 200);
-            InputSystem.Press("Player/RiseCargoDoorUp");
+            InputSystem.Release("<Keyboard>/upArrow");
 
             Assert.True(cargo.IsOpen.Value);
             Assert.True(cargo.cargoTimeAnimation >= 0.95f);
