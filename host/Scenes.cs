@@ -7,8 +7,21 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static SceneWiring;
 
-public static class Scenes
+public static partial class Scenes
 {
+    // What each part of the level adds to the scenes, in its own file (host/Scenes.*.cs); a part not written is left out.
+    static partial void MenuPanels(GameObject managers, GameObject canvas, Component menu);
+    static partial void MultiplayerMenu(GameObject managers, GameObject canvas, Component menu);
+    static partial void EnvironmentObjects(GameObject enviro);
+    static partial void Terminal(GameObject enviro);
+    static partial void StandEquipment(GameObject logic, GameObject stand);
+    static partial void TurnaroundEquipment(GameObject logic, GameObject stand);
+    static partial void Vehicles(GameObject logic, GameObject stand);
+    static partial void LevelManagers(GameObject global);
+    static partial void PlayerOnFoot(GameObject global, GameObject player);
+    static partial void PlaneEquipment(Component plane);
+    static partial void PlaneTurnaround(Component plane);
+
     static AirportSceneReferences airport;
     static AirportSO airportSO;
 
@@ -142,6 +155,8 @@ public static class Scenes
             foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel);
             foreach (var panel in new[] { scenario, challenge }) ((Toggle)Get(panel, "standarToggle")).SetIsOnWithoutNotify(true);
         }
+        MenuPanels(managers, canvas, menu);
+        MultiplayerMenu(managers, canvas, menu);
         Complete(canvas);
         canvas.SetActive(true);
     }
@@ -190,6 +205,8 @@ public static class Scenes
             Fill(light.Add(type));
         }
         Fill(Make("SceneGraphics", enviro.transform).ChildActive().Add("JalroRen.Graphics.SceneGraphicsManager"));
+        EnvironmentObjects(enviro);
+        Terminal(enviro);
         Complete(enviro);
         enviro.SetActive(true);
     }
@@ -217,6 +234,9 @@ public static class Scenes
             Connect(logic.transform, At(approach.Add("JalroRen.PathsTool.Point"), -3000, 150), At(Get(runway01, "landingStartPoint"), -1500, 0),
                 At(Get(runway01, "groundPoint"), -800, 0), At(Get(runway01, "waitForFolowMePoint"), -300, 0), standPoint,
                 At(Get(runway19, "startDeparturePoint"), 300, 0), At(Get(runway19, "departureEndPoint"), 2300, 0));
+        StandEquipment(logic, stand);
+        TurnaroundEquipment(logic, stand);
+        Vehicles(logic, stand);
         Complete(logic);
         logic.SetActive(true);
     }
@@ -289,6 +309,8 @@ public static class Scenes
         if (PlanePrefab(assets.transform) is Component plane) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
         Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
+        LevelManagers(global);
+        PlayerOnFoot(global, player);
         Complete(global);
         global.SetActive(true);
     }
@@ -307,6 +329,8 @@ public static class Scenes
         Set(Get(plane, "skinGraphics"), "planeName", "B 737 MAX 8");
         Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
         ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+        PlaneEquipment(plane);
+        PlaneTurnaround(plane);
         return plane;
     }
 

@@ -95,12 +95,26 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(buildList[sceneBuildIndex], LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(buildList[sceneBuildIndex], mode);
+        internal static readonly List<(AsyncOperation op, string name, LoadSceneMode mode)> pending = new List<(AsyncOperation, string, LoadSceneMode)>();
+        /// <summary>As in Unity, the scene loads on a later frame, the operations in the order they were asked for; one whose
+        /// allowSceneActivation is off waits (with those after it) until it is turned on.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
-            LoadScene(sceneName, mode);
-            op.isDone = true;
+            if (pending.Count == 0) Engine.Schedule(Time.time + Engine.FrameTime / 2, LoadPending);
+            pending.Add((op, sceneName, mode));
             return op;
+        }
+        static void LoadPending()
+        {
+            while (pending.Count > 0 && pending[0].op.allowSceneActivation)
+            {
+                var (op, name, mode) = pending[0];
+                pending.RemoveAt(0);
+                LoadScene(name, mode);
+                op.isDone = true;
+            }
+            if (pending.Count > 0) Engine.Schedule(Time.time + Engine.FrameTime / 2, LoadPending);
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
