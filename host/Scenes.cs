@@ -21,6 +21,12 @@ public static partial class Scenes
     static partial void PlayerOnFoot(GameObject global, GameObject player);
     static partial void PlaneEquipment(Component plane);
     static partial void PlaneTurnaround(Component plane);
+    // the prefabs the kept EntityManager hands out, each part adding its own with Entity(prefabs, name, prefab)
+    static partial void RingAndNpcPrefabs(Transform prefabs);
+    static partial void EquipmentPrefabs(Transform prefabs);
+    static partial void TurnaroundPrefabs(Transform prefabs);
+    static partial void MenuPrefabs(Transform prefabs);
+    static partial void MultiplayerPrefabs(Transform prefabs);
 
     static AirportSceneReferences airport;
     static AirportSO airportSO;
@@ -64,6 +70,14 @@ public static partial class Scenes
 
     static System.Type Game(string type) => System.Reflection.Assembly.Load("Game").GetType(type);
 
+    /// <summary>Gives the EntityManager above the prefabs holder a prefab under its name.</summary>
+    public static GameObject Entity(Transform prefabs, Enums.Prefab name, GameObject prefab)
+    {
+        var list = (System.Collections.IList)Get(prefabs.GetComponentInParent<EntityManager>(true), "entityObjects");
+        list.Add(New(typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic), "gameObj", prefab, "name", name));
+        return prefab;
+    }
+
     static Component Find(string type) => Object.FindObjectsOfType(Game(type)).Cast<Component>().FirstOrDefault();
 
     static void Click(object ui)
@@ -88,6 +102,15 @@ public static partial class Scenes
             sounds.Add(New(Game("AudioManager+AudioObject"), "audio", audio, "fmodEvent",
                 New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = "event:/" + audio })));
         Set(managers.GetComponentInChildren(Game("AudioManager"), true), "audioObjects", sounds);
+        // the EntityManager, kept with the managers, and the prefabs it hands out (an inactive holder: assets, not scene objects)
+        var entities = Make("EntityManager", managers.transform).ChildActive().AddComponent<EntityManager>();
+        var entityPrefabs = Make("Prefabs", entities.transform).transform;
+        Set(entities, "entityObjects", new List<object>());
+        RingAndNpcPrefabs(entityPrefabs);
+        EquipmentPrefabs(entityPrefabs);
+        TurnaroundPrefabs(entityPrefabs);
+        MenuPrefabs(entityPrefabs);
+        MultiplayerPrefabs(entityPrefabs);
         // the default livery the scene's skin manager holds for the one plane, with its set of cones (a prefab)
         var skins = managers.GetComponentInChildren(Game("SkinManager"), true);
         var cones = Make("Cones", Make("Assets", skins.transform).transform).ChildActive();

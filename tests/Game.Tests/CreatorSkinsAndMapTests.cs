@@ -54,6 +54,7 @@ namespace Game.Tests
         static void EditorPrefabs(AirportSO airport)
         {
             var assets = Make("Assets").transform;
+            Object.DestroyImmediate(EntityManager.GetInstance().gameObject); // for now the test's own prefabs stand in the kept one's place
             var entities = Make<EntityManager>("EntityManager");
             var entity = typeof(EntityManager).GetNestedType("EntityObject", BindingFlags.NonPublic);
             var dialog = Make("ConfirmationPanel", assets).ChildActive();

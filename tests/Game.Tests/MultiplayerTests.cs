@@ -48,6 +48,7 @@ namespace Game.Tests
             if (remotePassword != null) remote.ServerManager.StartConnection();
 
             prefabs = Make("Prefabs");
+            Object.DestroyImmediate(EntityManager.GetInstance().gameObject); // for now the test's own prefabs stand in the kept one's place
             var entities = Make("EntityManager");
             var input = Make("InputPanel", prefabs.transform).ChildActive();
             input.AddComponent<CanvasGroup>();
