@@ -252,6 +252,7 @@ namespace UnityEngine
                     if (f.IsInitOnly && f.DeclaringType.Assembly == typeof(Engine).Assembly) continue;
                     var v = f.GetValue(comp);
                     if (v != null && map.TryGetValue(v, out var nv)) f.SetValue(comp, nv);
+                    else if (v is Events.UnityEventBase e) f.SetValue(comp, e.CopyFor(map));
                     else if (v != null && !f.IsInitOnly && f.DeclaringType.Assembly != typeof(Engine).Assembly && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized)
                         f.SetValue(comp, CopyData(v, map, 10));
                 }
@@ -263,6 +264,7 @@ namespace UnityEngine
         {
             if (v == null || depth == 0) return v;
             if (map.TryGetValue(v, out var nv)) return nv;
+            if (v is Events.UnityEventBase ev) return ev.CopyFor(map);
             var t = v.GetType();
             if (v is Array a && t.GetArrayRank() == 1)
             {

@@ -59,7 +59,7 @@ namespace UnityEngine
         static bool CopySerialized(object value, int depth, out object copy)
         {
             copy = value;
-            if (value == null || value is Object || value is string || value.GetType().IsValueType) return true;
+            if (value == null || value is Object || value is string || value.GetType().IsValueType || value is Events.UnityEventBase) return true; // an event: its copy is made with the clone's map
             if (depth > 7) return false;
             var type = value.GetType();
             if (value is Array array)

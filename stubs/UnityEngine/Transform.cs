@@ -67,6 +67,7 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentValue) return;
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot set the parent of " + name + " to " + p.name + ": it would be its own parent"); return; }
             bool wasActive = gameObject != null && gameObject.activeInHierarchy;
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
             parentValue?.children.Remove(this);
