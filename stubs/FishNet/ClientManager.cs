@@ -18,6 +18,9 @@ namespace FishNet.Managing.Client
         internal bool Started;
         bool stopping;
         Server.ServerManager server;
+        internal NetworkManager NetworkManager => networkManager;
+        /// <summary>The server this client is connected to.</summary>
+        internal Server.ServerManager Host => server;
 
         /// <summary>This client's connection; the empty connection while not connected.</summary>
         public NetworkConnection Connection { get; private set; } = NetworkManager.EmptyConnection;

@@ -1,8 +1,8 @@
 // Stand-in for FishNet's NetworkBehaviour and its attributes (FishNet.Object). One process is host, server and client:
 // IsServer/IsClient answer from the NetworkManager stand-in's started state; a [ServerRpc]/[ObserversRpc]/[TargetRpc]
-// method called by the game simply runs. The members the already-generated code overrides and calls
-// (NetworkInitialize___Early, Awake___UserLogic, Register*/Send*_Internal) pass the written RPC from the writer to the
-// registered reader in this process.
+// method called by the game is sent as Rpcs.cs says. The members the already-generated code overrides and calls
+// (NetworkInitialize___Early, Awake___UserLogic, Register*/Send*_Internal) send the written RPC from the writer to the
+// registered reader on the receiving side.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -120,20 +120,24 @@ namespace FishNet.Object
         protected internal void RegisterServerRpc_Internal(uint hash, ServerRpcDelegate del) => state.ServerRpcs[hash] = del;
         protected internal void RegisterObserversRpc_Internal(uint hash, ClientRpcDelegate del) => state.ObserversRpcs[hash] = del;
 
-        /// <summary>The client sends a written [ServerRpc]: the server half of this process reads and runs it.</summary>
+        /// <summary>The client sends a written [ServerRpc]: the server reads and runs it on the next tick.</summary>
         protected internal void SendServerRpc_Internal(uint hash, PooledWriter methodWriter, Channel channel)
         {
             if (!state.ServerRpcs.ContainsKey(hash)) NetworkInitializeIfDisabled();
-            if (!IsServer || !state.ServerRpcs.TryGetValue(hash, out var reader)) return;
-            reader(new PooledReader(methodWriter.GetBytes()), channel, ClientManager.Connection);
+            if (!state.ServerRpcs.TryGetValue(hash, out var reader)) return;
+            var bytes = methodWriter.GetBytes();
+            var sender = ClientManager.Connection;
+            Rpcs.ToServer(this, () => reader(new PooledReader(bytes), channel, sender));
         }
 
-        /// <summary>The server sends a written [ObserversRpc] to the observers: the client half of this process.</summary>
+        /// <summary>The server sends a written [ObserversRpc] to the observers: each reads and runs it on the next tick.</summary>
         protected internal void SendObserversRpc_Internal(uint hash, PooledWriter methodWriter, Channel channel, bool bufferLast, bool excludeServer, bool excludeOwner)
         {
             if (!state.ObserversRpcs.ContainsKey(hash)) NetworkInitializeIfDisabled();
-            if (!IsClient || excludeServer || (excludeOwner && IsOwner) || !state.ObserversRpcs.TryGetValue(hash, out var reader)) return;
-            reader(new PooledReader(methodWriter.GetBytes()), channel);
+            if (!state.ObserversRpcs.TryGetValue(hash, out var reader)) return;
+            var bytes = methodWriter.GetBytes();
+            Rpcs.ToClients(this, () => reader(new PooledReader(bytes), channel),
+                (connection, client) => !(excludeServer && client.NetworkManager == InstanceFinder.NetworkManager) && !(excludeOwner && connection == Owner));
         }
 
         /// <summary>Calls the OnChange method of each [SyncVar] field whose value changed since the last look.</summary>

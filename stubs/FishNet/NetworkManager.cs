@@ -1,6 +1,7 @@
 // Stand-in for FishNet's NetworkManager (FishNet.Managing) and InstanceFinder (FishNet). One process is the host:
 // ServerManager.StartConnection starts the server, ClientManager.StartConnection connects this process's own client
-// to it (there is no other network). Until they are started InstanceFinder answers not server / not client.
+// to it, or to the server another NetworkManager of this process has started (another player's host). Until they are
+// started InstanceFinder answers not server / not client; while an RPC is delivered to one, it answers from that one.
 using System.Collections.Generic;
 using System.Linq;
 using FishNet.Connection;
@@ -42,7 +43,11 @@ namespace FishNet.Managing
             if (Instance == this) Instance = null;
         }
 
-        void Update() => SceneManager.RunQueued();
+        void Update()
+        {
+            SceneManager.RunQueued();
+            FishNet.Object.Rpcs.Deliver(this);
+        }
 
         void LateUpdate()
         {

@@ -21,6 +21,9 @@ namespace FishNet.Managing.Server
         readonly List<NetworkObject> sceneObjects = new List<NetworkObject>();
         internal bool Started;
         readonly Dictionary<NetworkConnection, ClientManager> connected = new Dictionary<NetworkConnection, ClientManager>();
+        internal NetworkManager NetworkManager => networkManager;
+        /// <summary>The connected clients, each with its connection.</summary>
+        internal IEnumerable<(NetworkConnection, ClientManager)> Connected => connected.Select(c => (c.Key, c.Value)).ToArray();
 
         public Dictionary<int, NetworkConnection> Clients { get; } = new Dictionary<int, NetworkConnection>();
         public event Action<ServerConnectionStateArgs> OnServerConnectionState;

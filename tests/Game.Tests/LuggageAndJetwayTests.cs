@@ -421,6 +421,7 @@ namespace Game.Tests
             var (plane, _) = PlaneWithCargo("MP321");
 
             plane.StartLuggageUnloading(2);
+            Engine.RunFrames(3); // the cargo's observers RPC, the bag's server RPC, then its observers RPC
 
             var bags = Object.FindObjectsOfType<LuggageBag>();
             Assert.Equal(2, bags.Length);

@@ -130,6 +130,7 @@ namespace Game.Tests
             Assert.False(vehicle.EngineState);
             Assert.False(physics.powertrain.engine.IsRunning);
             Tap("<Keyboard>/e");
+            Engine.RunFrames(2);
             Assert.False(vehicle.HasDriver());
             Assert.True(physics.IsFrozen()); // left standing
             Assert.Equal(vehicle.transform.TransformPoint(new Vector3(-2, 0, 0)), player.transform.position);
@@ -151,10 +152,12 @@ namespace Game.Tests
             Engine.RunFrames(1);
 
             Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Engine.RunFrames(2); // the server's RPC, then the observers'
             Assert.Equal(connection.ClientId, vehicle.driverClientId);
             Assert.Equal(1, vehicle.numberOfPlayersInside);
             Assert.True(vehicle.NWH_Addon.IsOwner);
             Tap("<Keyboard>/e");
+            Engine.RunFrames(2);
             Assert.False(vehicle.HasDriver());
             Assert.Equal(0, vehicle.numberOfPlayersInside);
         }
@@ -175,6 +178,7 @@ namespace Game.Tests
             Object.Destroy(wall.gameObject);
             Engine.RunFrames(1);
             Tap("<Keyboard>/e");
+            Engine.RunFrames(2);
             Assert.False(vehicle.HasDriver());
         }
 
