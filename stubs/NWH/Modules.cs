@@ -1,9 +1,11 @@
 // Stand-in for NWH Vehicle Physics 2's modules: the module manager, the speed limiter and the trailer
 // hitch / trailer pair. A hitch attaches the nearest free trailer within reach and holds it at the place it
-// had behind the hitch when attached; detaching lets it go.
+// had behind the hitch when attached (the attached trailer counts as in reach); detaching lets it go. Attaching and
+// detaching raise the hitch's events, which a vehicle's prefab wires to its own methods.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace NWH.VehiclePhysics2.Modules
 {
@@ -73,6 +75,8 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
         public Transform attachmentPoint;
         public float attachDistance = 1f;
         public bool IsLocked;
+        public UnityEvent onTrailerAttach = new UnityEvent();
+        public UnityEvent onTrailerDetach = new UnityEvent();
 
         private TrailerModule attached;
         private Vector3 heldPosition;
@@ -99,7 +103,7 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
         internal Vector3 AttachmentPosition => attachmentPoint != null ? attachmentPoint.position : VehicleController.transform.position;
 
         internal TrailerModule TrailerInRange() => sceneTrailers
-            .Where(t => t != null && t.module.CanBeAttached && t.module.VehicleController != VehicleController)
+            .Where(t => t != null && (t.module.CanBeAttached || t.module == attached) && t.module.VehicleController != VehicleController)
             .Select(t => t.module)
             .Where(t => Vector3.Distance(t.AttachmentPosition, AttachmentPosition) <= attachDistance)
             .OrderBy(t => Vector3.Distance(t.AttachmentPosition, AttachmentPosition))
@@ -114,6 +118,7 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
             trailer.Attached = true;
             Hold();
             VehicleController.RaiseAttached(trailer.VehicleController, true);
+            onTrailerAttach.Invoke();
         }
 
         public void DetachTrailer()
@@ -124,6 +129,7 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
             trailer.Attached = false;
             attached = null;
             VehicleController.RaiseAttached(trailer.VehicleController, false);
+            onTrailerDetach.Invoke();
         }
 
         internal void Hold()

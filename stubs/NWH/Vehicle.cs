@@ -1,6 +1,7 @@
 // Stand-in for NWH Vehicle Physics 2's vehicle (NWH.Vehicle, NWH.VehiclePhysics2.VehicleController and its
 // input, powertrain, lights and steering parts). No tyre or suspension physics: the vehicle holds its input,
 // engine and lights, and each FixedUpdate moves its Transform by a simple speed model from throttle and brakes.
+// Its automatic gearbox reverses as NWH's does: brakes held at a standstill drive it backwards.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,6 +58,7 @@ namespace NWH.VehiclePhysics2
         private readonly HashSet<VehicleFreezingType> freezing = new HashSet<VehicleFreezingType>();
         private bool hasDriver;
         private bool reverseMode;
+        private bool autoReverse;
 
         /// <summary>Forward speed in m/s, negative when reversing.</summary>
         public float SpeedSigned { get; private set; }
@@ -93,10 +95,13 @@ namespace NWH.VehiclePhysics2
                 foreach (Input.InputSystemVehicleInputProvider provider in Input.InputSystemVehicleInputProvider.Instances)
                     provider.SetInput(input);
             bool active = input.Active && hasDriver;
-            float throttle = active && engine.IsRunning && !IsFrozen() ? Mathf.Clamp01(Mathf.Abs(input.Throttle)) : 0f;
-            float brakes = active ? Mathf.Clamp01(input.Brakes) : 0f;
+            // at a standstill, the brakes alone put it in reverse and the throttle alone back in drive; in reverse the pedals swap
+            if (active && Speed < 0.1f && input.Brakes > 0f != input.Throttle > 0f)
+                autoReverse = input.Brakes > 0f;
+            float throttle = active && engine.IsRunning && !IsFrozen() ? Mathf.Clamp01(Mathf.Abs(autoReverse ? input.Brakes : input.Throttle)) : 0f;
+            float brakes = active ? Mathf.Clamp01(autoReverse ? input.Throttle : input.Brakes) : 0f;
             float handbrake = active ? Mathf.Clamp01(input.Handbrake) : 1f;
-            float direction = reverseMode ? -1f : 1f;
+            float direction = reverseMode != autoReverse ? -1f : 1f;
 
             float speed = SpeedSigned + direction * throttle * maxAcceleration * dt;
             float braking = (Mathf.Max(brakes, handbrake) * maxBrakeDeceleration + 0.2f) * dt;
@@ -108,7 +113,7 @@ namespace NWH.VehiclePhysics2
             transform.Rotate(0f, SpeedSigned * Mathf.Tan(steerAngle * Mathf.Deg2Rad) / wheelbase * Mathf.Rad2Deg * dt, 0f);
             transform.position += Velocity * dt;
 
-            powertrain.transmission.CurrentGearIndex = reverseMode ? -1 : throttle > 0f || SpeedSigned > 0.1f ? 1 : 0;
+            powertrain.transmission.CurrentGearIndex = direction < 0f ? -1 : throttle > 0f || SpeedSigned > 0.1f ? 1 : 0;
             engine.angularVelocity = engine.IsRunning ? (800f + throttle * 2200f) * Mathf.PI / 30f : 0f;
             foreach (WheelComponent wheel in powertrain.wheels)
                 wheel.angularVelocity = SpeedSigned / wheel.wheelController.radius;

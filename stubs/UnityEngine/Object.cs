@@ -68,7 +68,14 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Engine.FindAll(type, includeInactive).ToArray();
+        /// <summary>An array of the type asked for, as Unity's is (so that `as T[]` holds).</summary>
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
+        {
+            var found = Engine.FindAll(type, includeInactive).ToArray();
+            var typed = typeof(Object).IsAssignableFrom(type) ? (Object[])Array.CreateInstance(type, found.Length) : new Object[found.Length];
+            Array.Copy(found, typed, found.Length);
+            return typed;
+        }
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
         public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();

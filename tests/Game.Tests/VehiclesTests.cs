@@ -101,7 +101,7 @@ namespace Game.Tests
         static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
 
         [Fact]
-        public void PlayerEntersStartsDrivesBrakesAndExitsTheTractor()
+        public void PlayerEntersStartsDrivesBrakesReversesAndExitsTheTractor()
         {
             var player = Level();
             var vehicle = Tractor();
@@ -122,9 +122,12 @@ namespace Game.Tests
             Assert.True(vehicle.transform.position.z > 1f && vehicle.transform.position.x > 0f); // forward, turning right
 
             InputSystem.Press("<Keyboard>/s");
+            Assert.True(Engine.RunUntil(() => physics.Speed == 0f, 30)); // brakes
+            var stopped = vehicle.transform.position;
             Engine.RunFrames(60);
             InputSystem.Release("<Keyboard>/s");
-            Assert.Equal(0f, physics.Speed);
+            Assert.True(physics.SpeedSigned < -1f); // held at a standstill, S drives it backwards
+            Assert.True(vehicle.transform.InverseTransformPoint(stopped).z > 0.5f);
 
             Tap("<Keyboard>/i");
             Assert.False(vehicle.EngineState);

@@ -263,9 +263,9 @@ public partial class @PlayerControls: IInputActionCollection2, IDisposable
                         {""name"": ""ReverseModeOff"", ""type"": ""Button""}
                     ],
                     ""bindings"": [
-                        {""path"": ""<Keyboard>/b"", ""action"": ""Beap""},
+                        {""path"": ""<Keyboard>/n"", ""action"": ""Beap""},
                         {""path"": ""<Gamepad>/leftStickPress"", ""action"": ""Beap""},
-                        {""path"": ""<Keyboard>/f1"", ""action"": ""VehicleHints""},
+                        {""path"": ""<Keyboard>/f5"", ""action"": ""VehicleHints""},
                         {""path"": ""<Keyboard>/v"", ""action"": ""SwitchVehicleCamera""},
                         {""path"": ""<Gamepad>/rightStickPress"", ""action"": ""SwitchVehicleCamera""},
                         {""path"": ""<Keyboard>/f1"", ""action"": ""CameraControl""},
@@ -420,7 +420,7 @@ public partial class @PlayerControls: IInputActionCollection2, IDisposable
                         {""path"": ""<Mouse>/leftButton"", ""action"": ""Click""},
                         {""path"": ""<Keyboard>/escape"", ""action"": ""Close""},
                         {""path"": ""<Gamepad>/buttonEast"", ""action"": ""Close""},
-                        {""path"": ""<Keyboard>/f2"", ""action"": ""TutorialDialogue""},
+                        {""path"": ""<Keyboard>/f6"", ""action"": ""TutorialDialogue""},
                         {""path"": ""<Gamepad>/buttonNorth"", ""action"": ""TutorialDialogue""}
                     ]
                 },
@@ -443,7 +443,7 @@ public partial class @PlayerControls: IInputActionCollection2, IDisposable
                         {""path"": ""<Gamepad>/rightStick"", ""action"": ""Look""},
                         {""path"": ""<Mouse>/rightButton"", ""action"": ""RightClick""},
                         {""path"": ""<Mouse>/leftButton"", ""action"": ""LeftClick""},
-                        {""path"": ""<Keyboard>/q"", ""action"": ""Ring""},
+                        {""path"": ""<Keyboard>/b"", ""action"": ""Ring""},
                         {""path"": ""<Gamepad>/buttonEast"", ""action"": ""Ring""},
                         {""path"": ""<Keyboard>/u"", ""action"": ""DisableCrosshair""},
                         {""path"": ""<Gamepad>/buttonSouth"", ""action"": ""VirtualCursorClick""},

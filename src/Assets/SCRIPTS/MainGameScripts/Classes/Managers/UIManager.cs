@@ -23,6 +23,8 @@ namespace JalroRen.UI
         private bool adjustTabletCanvasRotation = true;
         [SerializeField]
         private float endGameScreeWaitTime = 5f;
+        [SerializeField]
+        private float outOfPlayableAreaTime = 10f;
 
         /// <summary>
         /// This property is responsible for adjusting the tablet rotation to the crosshair on Z axis.
@@ -40,6 +42,7 @@ namespace JalroRen.UI
         /// Return the UIpanel used whilst the player is out of the playable area
         /// </summary>
         public UIPanel OutOfPlayableAreaWarining { get { return outOfPlayableAreaWarining; } }
+        private Coroutine outOfPlayableAreaCor;
         [SerializeField]
         private UIPanel playerInPilotNonVisibleArea;
         [SerializeField]
@@ -332,6 +335,8 @@ namespace JalroRen.UI
             UIDependency.ToggleInPilotNonVisibleAreaPopup += playerInPilotNonVisibleArea.Toggle;
             UIDependency.ToggleTooFarFromPlanePopup += playerTooFarFromPlane.Toggle;
             UIDependency.ToggleTooCloseToPlanePopup += playerTooCloseToPlane.Toggle;
+            foreach (VehiclePlayableAreaController area in FindObjectsOfType<VehiclePlayableAreaController>(true))
+                area.AreaChanged += ToggleOutOfPlayableAreaWarning;
 
             FillRingIconsData();
             FillInventoryIconsData();
@@ -369,6 +374,24 @@ namespace JalroRen.UI
         public void ToggleSpeedometer(bool state)
         {
             speedometerPanel.Toggle(state);
+        }
+
+        /// <summary>
+        /// Shows the warning while a vehicle is out of the playable area; when its time is up, hides it and calls back
+        /// </summary>
+        public void ToggleOutOfPlayableAreaWarning(bool state, System.Action onTimeOut)
+        {
+            outOfPlayableAreaWarining.Toggle(state);
+            if (outOfPlayableAreaCor != null)
+                StopCoroutine(outOfPlayableAreaCor);
+            outOfPlayableAreaCor = state ? StartCoroutine(OutOfPlayableAreaCor(onTimeOut)) : null;
+        }
+
+        private System.Collections.IEnumerator OutOfPlayableAreaCor(System.Action onTimeOut)
+        {
+            yield return new WaitForSeconds(outOfPlayableAreaTime);
+            outOfPlayableAreaWarining.Close();
+            onTimeOut();
         }
 
         public void ShowEndGameScreen()

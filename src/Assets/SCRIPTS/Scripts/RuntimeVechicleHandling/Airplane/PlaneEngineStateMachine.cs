@@ -41,6 +41,7 @@ namespace Vehicles
             EngineEvent?.SetParameter(FmodEvent.Parameters.RPM.ToString(), TurbineSpeed / maxTurbineSpeed);
             if (turbine != null)
                 turbine.Rotate(0f, 0f, TurbineSpeed * Time.deltaTime);
+            currentState?.Update();
         }
     }
 
@@ -54,6 +55,7 @@ namespace Vehicles
         }
 
         public abstract void Enter();
+        public virtual void Update() { }
         public virtual void Exit() { }
     }
 
@@ -72,7 +74,7 @@ namespace Vehicles
     }
 
     /// <summary>
-    /// Ignition: the sound starts and the turbine spins up to idle speed.
+    /// Ignition: the sound starts and the turbine spins up to idle speed, where the engine runs at idle (Neutral).
     /// </summary>
     public class PlaneEngineStateStart : PlaneEngineStateBase
     {
@@ -83,6 +85,12 @@ namespace Vehicles
             stateMachine.EngineEvent?.Play();
             stateMachine.EngineEvent?.SetParameter(FmodEvent.Parameters.Ignition.ToString(), 1f);
             stateMachine.TargetTurbineSpeed = stateMachine.MaxTurbineSpeed * 0.3f;
+        }
+
+        public override void Update()
+        {
+            if (stateMachine.TurbineSpeed >= stateMachine.TargetTurbineSpeed)
+                stateMachine.SetState(new PlaneEngineStateNeutral(stateMachine, false));
         }
     }
 

@@ -1,0 +1,82 @@
+using System.Linq;
+using JalroRen;
+using JalroRen.Interactions;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static SceneWiring;
+using VehicleController = JalroRen.Vehicles.VehicleController;
+
+namespace Game.Tests
+{
+    /// <summary>Driving the start's level's vehicles: trailers, the follow-me car, the playable area.</summary>
+    public class DrivingTests
+    {
+        /// <summary>The start, FirstDeparture picked in its menu as the player would, up to its level; the player.</summary>
+        static Character StartLevel()
+        {
+            Engine.Clear(true);
+            Application.RunInitializeOnLoadMethods(typeof(Character).Assembly);
+            Steamworks.SteamAPI.Init();
+            JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
+            Scenes.Register();
+            if (Object.FindObjectOfType<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>(true) == null) // until the level holds NWH's driving input (issue 20)
+            {
+                var input = new GameObject("VehicleInput");
+                input.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>();
+                input.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
+                Object.DontDestroyOnLoad(input);
+            }
+            SceneManager.LoadScene("MainMenu");
+            Engine.RunFrames(5);
+            Scenes.Play("FirstDeparture");
+            Assert.True(Engine.RunUntil(() => SceneManager.GetSceneByName("GlobalLogic").isLoaded, 600));
+            if (JalroRen.UI.InteractionPopupsManager.Instance == null) // until the level holds the player's popups (issue 18)
+            {
+                var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups");
+                Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
+                Make("Text", ((GameObject)Get(popups, "popup")).transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
+                Fill(popups).gameObject.SetActive(true);
+                Fill(Make<PopupsManager>("PopupsManager")).gameObject.SetActive(true);
+            }
+            Engine.RunFrames(5);
+            return Object.FindObjectOfType<Character>();
+        }
+
+        static VehicleController Vehicle(string name) => GameObject.Find(name).GetComponent<VehicleController>();
+
+        static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
+
+        static ToggleInteraction Lever(VehicleController vehicle) => vehicle.GetComponentInChildren<ToggleInteraction>();
+
+        [Fact]
+        public void TheTractorHitchesTwoCartsItsLightsReachThemAndTheLeverUnhitchesThem()
+        {
+            var player = StartLevel();
+            var tractor = Vehicle("BaggageTractor");
+            var carts = new[] { Vehicle("BaggageCart1"), Vehicle("BaggageCart2") };
+            Assert.True(Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.True(Lever(carts[0]).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.Same(carts[0], tractor.attachedVehicleBack);
+            Assert.Same(carts[1], carts[0].attachedVehicleBack);
+
+            Assert.True(((SingleInteraction)Get(tractor, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Tap("<Keyboard>/i");
+            Assert.All(carts, cart => Assert.True(cart.EngineState && cart.transform.Find("Lamps").gameObject.activeSelf));
+            Engine.RunFrames(110); // the engine's start blocks the pedals for two seconds
+            InputSystem.Press("<Keyboard>/w");
+            Engine.RunFrames(50);
+            InputSystem.Release("<Keyboard>/w");
+            Assert.True(carts[1].transform.position.z > -47.5f); // pulled along
+            Tap("<Keyboard>/i");
+            Assert.All(carts, cart => Assert.False(cart.transform.Find("Lamps").gameObject.activeSelf));
+            Tap("<Keyboard>/e");
+
+            Assert.True(Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.Null(tractor.attachedVehicleBack);
+            Assert.Null(tractor.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().GetAttachedTrailer());
+            Assert.Same(carts[1], carts[0].attachedVehicleBack); // the carts stay coupled
+        }
+    }
+}
