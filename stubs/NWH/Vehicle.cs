@@ -96,7 +96,7 @@ namespace NWH.VehiclePhysics2
                     provider.SetInput(input);
             bool active = input.Active && hasDriver;
             // at a standstill, the brakes alone put it in reverse and the throttle alone back in drive; in reverse the pedals swap
-            if (active && Speed < 0.1f && input.Brakes > 0f != input.Throttle > 0f)
+            if (active && SpeedSigned == 0f && input.Brakes > 0f != input.Throttle > 0f)
                 autoReverse = input.Brakes > 0f;
             float throttle = active && engine.IsRunning && !IsFrozen() ? Mathf.Clamp01(Mathf.Abs(autoReverse ? input.Brakes : input.Throttle)) : 0f;
             float brakes = active ? Mathf.Clamp01(autoReverse ? input.Throttle : input.Brakes) : 0f;

@@ -294,6 +294,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PlaneEnginesReachIdleAndTakeOffThrustApplies()
+        {
+            Level();
+            var plane = MakePlane(Enums.PlaneEngineState.Idle);
+            var turbines = plane.GetComponentsInChildren<Vehicles.PlaneEngineStateMachine>();
+
+            plane.ToggleEngine(true);
+            Assert.True(Engine.RunUntil(() => turbines.All(t => t.CheckCurrentState(typeof(Vehicles.PlaneEngineStateNeutral))), 1000)); // spun up to idle
+            plane.StartDeparture(null);
+            Engine.RunFrames(2);
+            Assert.All(turbines, t => Assert.Equal(t.MaxTurbineSpeed, t.TargetTurbineSpeed));
+        }
+
+        [Fact]
         public void CateringDoorOpensAndClosesButTheStairsDoorWaitsForStairs()
         {
             var player = Level();
