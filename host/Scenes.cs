@@ -361,8 +361,8 @@ public static partial class Scenes
     {
         var tanker = Fill(Make(name, plane.transform).ChildActive().Add("PlaneTanker"));
         var knob = Fill(tanker.gameObject.Add("TriStateSwitch"));
-        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => ((dynamic)tanker).StartChangingWantedValue(100));
-        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(((MonoBehaviour)tanker).StopAllCoroutines);
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddPersistentListener<int>(((PlaneTanker)tanker).StartChangingWantedValue, 100);
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddPersistentListener(((MonoBehaviour)tanker).StopAllCoroutines);
         return tanker;
     }
 }

@@ -112,7 +112,7 @@ namespace Game.Tests
             var endScreen = Get(JalroRen.UI.UIManager.Instance, "endGameScreen");
             Assert.True(Engine.RunUntil(() => ((TMPro.TMP_Text)Get(endScreen, "totalScoreText")).text == "100", 600));
             Assert.True(Stage("Enable APU.").IsCompleted);
-            Assert.True(Stage("Go to departure runway start.").Started);
+            Assert.True(Engine.RunUntil(() => Stage("Go to departure runway start.").Started, 2000)); // the engines start one after the other
         }
 
         [Fact]

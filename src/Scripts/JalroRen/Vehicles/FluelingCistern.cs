@@ -48,6 +48,12 @@ namespace JalroRen.Vehicles
 
         #region Events
 
+        private void Awake()
+        {
+            CisternPanel.SetOpenAction((character, data) => StartPomp());
+            CisternPanel.SetCloseAction((character, data) => StopPomp());
+        }
+
         public void StartPomp()
         {
             if (LocalNetworkManager.GetInstance().MultiplayerEnabled)
