@@ -80,6 +80,17 @@ namespace Game.Tests
             Engine.RunUntil(() => task.GetSubtask(Enums.SubtaskType.Refuel).State == JalroRen.UI.FlightTask.TaskState.Completed, 3000);
             Assert.True(Use(cistern.CisternPanel, player));
             Assert.Equal(8000f, plane.Fuel.Value, 0);
+
+            // the tank's switch closed, the hose and the cable back on the truck, the plane's panel closed
+            Assert.True(Use(Get(knob, "openClosedSwitch"), player, Enums.Interaction.Click));
+            Assert.True(Use(Get(plane, "connectFuelInteraction"), player));
+            Assert.True(Use(Get(truck, "ropeInteraction"), player));
+            Assert.True(Use(Get(plane, "groundingInteraction"), player));
+            Assert.True(Use(Get(truck, "groundingRopeInteraction"), player));
+            Assert.True(Use(Get(plane, "fuelPanelInteraction"), player));
+            Engine.RunFrames(60);
+            Assert.True(truck.IsCableAtRest());
+            Assert.All(new[] { Enums.SubtaskType.DisconnectGrounding, Enums.SubtaskType.ClosePanel }, t => Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.GetSubtask(t).State));
         }
     }
 }
