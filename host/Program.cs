@@ -20,7 +20,8 @@ public static class Program
         return 0;
     }
 
-    public static void Run(string[] args)
+    /// <summary>Starts the game (and the scenario given); unless told not to, quits when the frames have run.</summary>
+    public static void Run(string[] args, bool quit = true)
     {
         Engine.Clear(true);
         var game = Assembly.Load("Game");
@@ -39,6 +40,7 @@ public static class Program
             catch (Exception e) { Debug.LogError("The scenario could not be picked in the menu: " + e); }
             Engine.RunFrames(FramesToRun);
         }
+        if (!quit) return;
         Application.Quit();
         if (args.Length > 0 && File.Exists(LogCreator.LogPath))
         {

@@ -242,6 +242,7 @@ public static partial class Scenes
         var logic = Make("AirportLogic");
         var spawn = Make("Stand1", logic.transform).ChildActive();
         spawn.transform.position = new Vector3(0, 0, -30);
+        spawn.tag = "PlayerSpawnPoint";
         Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
         var stand = Make("Stand1", logic.transform).ChildActive();
         var standPoint = stand.Add("JalroRen.PathsTool.Point");

@@ -1,7 +1,8 @@
 // StarterAssets' first-person controller as the game extended it: walks, sprints and crouches from
 // StarterAssetsInputs, turns the body (yaw) and the camera target (pitch), holds the look still while any Blocking
 // holds, keeps the player within the rope's length while carrying a rope, turns to look at a target over a time,
-// and asks the game (the jump action) to stand up when jump is pressed while crouching.
+// asks the game (the jump action) to stand up when jump is pressed while crouching, and is grounded while the
+// ground layers lie under its feet.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,8 @@ namespace StarterAssets
 
         [Header("Player Grounded")]
         public bool Grounded = true;
+        [SerializeField] private float groundedOffset = -0.14f;
+        [SerializeField] private float groundedRadius = 0.5f;
         [SerializeField] private LayerMask groundLayers;
 
         [Header("Cinemachine")]
@@ -53,6 +56,8 @@ namespace StarterAssets
         private void Update()
         {
             if (input == null) return;
+
+            Grounded = Physics.OverlapSphere(transform.position + Vector3.up * groundedOffset, groundedRadius, groundLayers, QueryTriggerInteraction.Ignore).Length > 0;
 
             if (input.Jump)
             {

@@ -1,6 +1,7 @@
 // StarterAssets' input holder as the game uses it: the player's move/look/jump/sprint input, with the game's
 // switches that block look, movement or all of it, and the mouse sensitivity from the settings.
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 namespace StarterAssets
 {
@@ -37,6 +38,12 @@ namespace StarterAssets
         {
             UpdateMouseSensitivity();
         }
+
+        // the player's PlayerInput sends its actions' values here (its "Send Messages" behaviour)
+        public void OnMove(InputValue value) { MoveInput(value.Get<Vector2>()); }
+        public void OnLook(InputValue value) { LookInput(value.Get<Vector2>()); }
+        public void OnJump(InputValue value) { JumpInput(value.isPressed); }
+        public void OnSprint(InputValue value) { SprintInput(value.isPressed); }
 
         public void MoveInput(Vector2 newMoveDirection) { move = newMoveDirection; }
         public void LookInput(Vector2 newLookDirection) { look = newLookDirection; }

@@ -55,6 +55,7 @@ namespace UnityEngine.InputSystem
             internal CallbackContext(InputAction owner, object value) { this.owner = owner; this.value = value; }
 
             public InputControl control => owner.activeControl;
+            public InputAction action => owner;
             public TValue ReadValue<TValue>() where TValue : struct => value is TValue v ? v : default;
         }
 

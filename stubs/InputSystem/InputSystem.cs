@@ -88,7 +88,18 @@ namespace UnityEngine.InputSystem
         }
     }
 
+    // What a "Send Messages" PlayerInput hands its object's On<Action> methods: the action's value.
+    public class InputValue
+    {
+        private readonly InputAction.CallbackContext context;
+        internal InputValue(InputAction.CallbackContext context) { this.context = context; }
+        public TValue Get<TValue>() where TValue : struct => context.ReadValue<TValue>();
+        public bool isPressed => Get<float>() >= 0.5f;
+    }
+
     // The component that gives a player its actions: switches the current action map and says the control scheme in use.
+    // Its behaviour is "Send Messages": each action of the current map sends On<Action>(InputValue) to its object when
+    // performed or canceled, and OnControlsChanged(PlayerInput) goes out when it is enabled and when the scheme changes.
     public class PlayerInput : MonoBehaviour
     {
         [SerializeField] private InputActionAsset m_Actions;
@@ -109,6 +120,7 @@ namespace UnityEngine.InputSystem
             if (currentActionMap == null && m_Actions != null && !string.IsNullOrEmpty(m_DefaultActionMap))
                 currentActionMap = m_Actions.FindActionMap(m_DefaultActionMap);
             ActivateInput();
+            gameObject.SendMessage("OnControlsChanged", this);
         }
 
         private void OnDisable()
@@ -117,7 +129,30 @@ namespace UnityEngine.InputSystem
             currentActionMap?.Disable();
         }
 
-        public void ActivateInput() => currentActionMap?.Enable();
+        public void ActivateInput()
+        {
+            if (currentActionMap == null) return;
+            Listen(currentActionMap, false); // once, however often it is activated
+            Listen(currentActionMap, true);
+            currentActionMap.Enable();
+        }
+
+        private void Listen(InputActionMap map, bool on)
+        {
+            foreach (var action in map.actions)
+            {
+                action.performed -= SendActionMessage;
+                action.canceled -= SendActionMessage;
+                if (!on) continue;
+                action.performed += SendActionMessage;
+                action.canceled += SendActionMessage;
+            }
+        }
+
+        private void SendActionMessage(InputAction.CallbackContext context)
+        {
+            if (isActiveAndEnabled) gameObject.SendMessage("On" + context.action.name, new InputValue(context));
+        }
 
         public void SwitchCurrentActionMap(string mapNameOrId)
         {
@@ -127,9 +162,9 @@ namespace UnityEngine.InputSystem
                 Debug.LogError($"Cannot find action map '{mapNameOrId}' in actions '{m_Actions?.name}'");
                 return;
             }
-            currentActionMap?.Disable();
+            if (currentActionMap != null) { Listen(currentActionMap, false); currentActionMap.Disable(); }
             currentActionMap = map;
-            map.Enable();
+            ActivateInput();
         }
 
         // The player picked up another kind of device (e.g. "Gamepad" after "KeyboardMouse").
@@ -138,6 +173,7 @@ namespace UnityEngine.InputSystem
             if (m_CurrentControlScheme == controlScheme) return;
             m_CurrentControlScheme = controlScheme;
             onControlsChanged?.Invoke(this);
+            gameObject.SendMessage("OnControlsChanged", this);
         }
     }
 }

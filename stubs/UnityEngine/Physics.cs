@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine's physics: Rigidbody, colliders, CharacterController, RaycastHit, Collision and
-// Physics queries. No solver: bodies keep the velocity set on them; queries and OnTriggerEnter/Stay/Exit are
-// worked out from the colliders' world bounds (each fixed step, through Engine.FixedStep).
+// Physics queries. No solver: bodies keep the velocity set on them; a body woken by a force (or by its gravity turned
+// on) moves by its velocity, under gravity and its drag, each fixed step until its bounds rest on a collider below, and
+// sleeps there; queries and OnTriggerEnter/Stay/Exit are worked out from the colliders' world bounds (each fixed step,
+// through Engine.FixedStep).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +23,10 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
+        bool gravity = true;
+        public bool useGravity { get => gravity; set { awake |= value && !gravity; gravity = value; } }
+        /// <summary>Moved by the physics step (from a force or gravity turned on) until it comes to rest.</summary>
+        internal bool awake;
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
@@ -36,6 +41,7 @@ namespace UnityEngine
         public void AddForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic) return;
+            awake = true;
             switch (mode)
             {
                 case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
@@ -178,6 +184,7 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
         public static bool queriesHitTriggers { get; set; } = true;
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         static readonly HashSet<(Collider trigger, Collider other)> touching = new HashSet<(Collider, Collider)>();
@@ -284,6 +291,7 @@ namespace UnityEngine
 
         internal static void Step()
         {
+            Move();
             var all = All().ToArray();
             var now = new HashSet<(Collider, Collider)>();
             foreach (var t in all.Where(c => c.isTrigger))
@@ -298,6 +306,45 @@ namespace UnityEngine
                 }
             foreach (var pair in now)
                 Tell(pair, touching.Add(pair) ? "OnTriggerEnter" : "OnTriggerStay");
+        }
+
+        // ---- bodies: each awake one moves by its velocity until it rests on a solid collider below it ----
+        static void Move()
+        {
+            float dt = Time.fixedDeltaTime;
+            foreach (var body in Object.FindObjectsOfType<Rigidbody>())
+            {
+                if (!body.awake || body.isKinematic) continue;
+                var v = body.velocity + (body.useGravity ? gravity * dt : Vector3.zero);
+                v *= Mathf.Clamp01(1f - body.drag * dt);
+                var own = body.GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger && c.attachedRigidbody == body).ToArray();
+                var step = v * dt;
+                if (own.Length > 0 && step.y < 0f)
+                {
+                    var b = own[0].bounds;
+                    foreach (var c in own) b.Encapsulate(c.bounds);
+                    // the highest solid top under the body's footprint that it reaches this step
+                    float? floor = null;
+                    foreach (var c in All())
+                    {
+                        var cb = c.bounds;
+                        // a character's capsule (upright, moved by its controller) is no floor to rest on
+                        if (c.isTrigger || c is CharacterController || c.transform.IsChildOf(body.transform) || own.Any(o => Ignored(o, c))) continue;
+                        if (cb.max.y > b.min.y + 0.01f || cb.max.y < b.min.y + step.y) continue;
+                        if (cb.max.x < b.min.x || cb.min.x > b.max.x || cb.max.z < b.min.z || cb.min.z > b.max.z) continue;
+                        if (floor == null || cb.max.y > floor) floor = cb.max.y;
+                    }
+                    if (floor != null)
+                    {
+                        body.transform.position += new Vector3(step.x, floor.Value - b.min.y, step.z);
+                        body.velocity = Vector3.zero;
+                        body.awake = false;
+                        continue;
+                    }
+                }
+                body.transform.position += step;
+                body.velocity = v;
+            }
         }
 
         static void Tell((Collider trigger, Collider other) pair, string message)

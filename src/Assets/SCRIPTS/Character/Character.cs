@@ -90,6 +90,7 @@ public class Character : MonoBehaviour
 
     private bool canInteract = true;
     Interactable interactable;
+    IHover hover;
     PickupObject pickupObjects;
     public RaycastHit InteractionHit { get; private set; }
     readonly RaycastHit[] raycastHits = new RaycastHit[5];
@@ -933,6 +934,14 @@ public class Character : MonoBehaviour
         {
             ResetInteract(null);
         }
+
+        IHover hovered = null;
+        float hoveredDistance = float.MaxValue;
+        foreach (var hit in raycastHits)
+            if (hit.collider != null && hit.distance < hoveredDistance) { hoveredDistance = hit.distance; hovered = hit.collider.GetComponent<IHover>(); }
+        if (hover != hovered) hover?.Exit();
+        hover = hovered;
+        hover?.Over();
     }
 
     #endregion

@@ -1,0 +1,76 @@
+using System.Linq;
+using JalroRen.Player;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The player on foot in the start's level: walking, looking, picking up, carrying and throwing.</summary>
+    public class PlayerOnFootTests
+    {
+        /// <summary>Turns the view to the point with the mouse, as the player aims.</summary>
+        static void LookAt(Character player, Vector3 point)
+        {
+            var eye = player.transform.Find("PlayerCameraRoot");
+            for (int i = 0; i < 5; i++)
+            {
+                var to = point - eye.position;
+                float yaw = Mathf.DeltaAngle(player.transform.eulerAngles.y, Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg);
+                float pitch = Mathf.DeltaAngle(eye.localEulerAngles.x, -Mathf.Atan2(to.y, new Vector2(to.x, to.z).magnitude) * Mathf.Rad2Deg);
+                InputSystem.Press("<Mouse>/delta", new Vector2(yaw, pitch));
+                Engine.RunFrames(1);
+                InputSystem.Release("<Mouse>/delta");
+            }
+            Engine.RunFrames(1);
+        }
+
+        static float Flat(Vector3 a, Vector3 b) => Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
+
+        static void Hold(string key, int frames)
+        {
+            InputSystem.Press(key);
+            Engine.RunFrames(frames);
+            InputSystem.Release(key);
+            Engine.RunFrames(1);
+        }
+
+        /// <summary>Walks up to the cone, looks down at it and takes it with E.</summary>
+        static void PickUp(Character player, Bollard cone)
+        {
+            LookAt(player, cone.transform.position);
+            InputSystem.Press("<Keyboard>/w");
+            Engine.RunUntil(() => Flat(player.transform.position, cone.transform.position) < 1.5f, 300);
+            InputSystem.Release("<Keyboard>/w");
+            LookAt(player, cone.Collider.bounds.center);
+            Hold("<Keyboard>/e", 1);
+        }
+
+        [Fact]
+        public void PlayerWalksFromTheSpawnPointPicksUpTwoConesAndThrowsOneAhead()
+        {
+            Program.FramesToRun = 60;
+            Program.Run(new[] { "FirstDeparture" }, false);
+            var player = PlayerManager.GetInstance().GetCharacter();
+            var start = player.transform.position;
+            Assert.True(Flat(start, new Vector3(0, 0, -30)) <= 5f); // put at the spawn point
+            Hold("<Keyboard>/w", 40);
+            Assert.True(Vector3.Dot(player.transform.position - start, player.transform.forward) > 2f);
+
+            var cones = Object.FindObjectsOfType<Bollard>();
+            PickUp(player, cones[0]);
+            PickUp(player, cones[1]);
+            Assert.Equal(2, player.GetPickupAmount()); // stacked in the hands
+
+            LookAt(player, player.transform.position + player.transform.forward * 10 + Vector3.up * 1.65f);
+            Hold("<Mouse>/leftButton", 10); // the cone stacked on the first is put down
+            Hold("<Mouse>/leftButton", 25); // the first is thrown
+            Assert.Equal(0, player.GetPickupAmount());
+            var thrown = cones[0];
+            Engine.RunFrames(60);
+            Assert.Equal(Vector3.zero, thrown.Rb.velocity);
+            Assert.InRange(thrown.Collider.bounds.min.y, -0.01f, 0.01f); // it lies on the apron
+            Assert.True(Vector3.Dot(thrown.transform.position - player.transform.position, player.transform.forward) > 3f);
+        }
+    }
+}
