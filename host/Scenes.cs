@@ -289,10 +289,9 @@ public static partial class Scenes
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
             "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
-        // the score system lists every operation (no points set here for any action) and each difficulty at its plain time
+        // the score system's table (Resources/ScoreSystem.json: each operation's points for each action its stage reports) and each difficulty at its plain time
         var score = global.GetComponentInChildren(Game("ScoreSystem"), true);
-        Set(score, "operationScoreDatas", System.Enum.GetValues(typeof(Enums.ScoreSystemOperation)).Cast<object>()
-            .Select(o => New(Game("OperationScoreData"), "name", o, "actionScoreDatas", new List<object>())).ToList());
+        JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScoreSystem").text, score);
         Set(score, "difficultyMultipliers", System.Enum.GetValues(typeof(Enums.Difficulty)).Cast<object>()
             .Select(d => New(Game("DifficultyMultiplier"), "difficulty", d, "multiplier", 1f)).ToList());
         var register = Make("VehiclesRegister", global.transform).ChildActive();

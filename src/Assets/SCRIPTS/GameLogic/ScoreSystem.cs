@@ -109,7 +109,7 @@ public class ScoreSystem : MonoBehaviour
 
         foreach (OperationScore operationScore in operationScores)
         {
-            score -= operationScore.GetLostedPoints();
+            score += operationScore.GetLostedPoints();
         }
 
         return score;

@@ -1395,8 +1395,6 @@ namespace JalroRen.Scenarios
 
                 operationStage_SpawnPlane.SetFlights(flights);
 
-                ActivateTasks();
-
                 operation.SetOperationStages(operationStages);
                 operations.Add(operation);
             }
@@ -1406,6 +1404,7 @@ namespace JalroRen.Scenarios
 
             AddFlightsTablet(arrivalFlights, tablet);
             AddFlightsTablet(departureFlights, tablet);            
+            ActivateTasks();
 
             ScenesManager.Instance.SetLastLoadedScenarioData(scenarioData);
             scenarioData = null;

@@ -37,7 +37,7 @@ namespace JalroRen.EvleZa
             {
                 previewDateTime = value;
 
-                if (previousDateTime.Day != dateTime.Day || previousDateTime.Month != dateTime.Month || previousDateTime.Year != dateTime.Year)
+                if (previousDateTime.Day != previewDateTime.Day || previousDateTime.Month != previewDateTime.Month || previousDateTime.Year != previewDateTime.Year)
                 {
                     CalculateSunPhase();
                     TimeSystem.CalculateMoonPhase();

@@ -40,6 +40,12 @@ namespace JalroRen.UI
             panelsByTags = new Dictionary<Type, List<UIPanel>>();
         }
 
+        private void OnEnable() { InputManager.GetInstance().AddPerformed(Enums.Input.PlayerEscape, Escape); }
+
+        private void OnDisable() { InputManager.GetInstance().RemovePerformed(Enums.Input.PlayerEscape, Escape); }
+
+        private void Escape(UnityEngine.InputSystem.InputAction.CallbackContext context) { OnEscape(); }
+
         public void OnEscape()
         {
             if (HaveOpenedPanels())
