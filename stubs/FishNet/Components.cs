@@ -30,3 +30,33 @@ namespace FishNet.Component.Animating
         public void SetTrigger(string name) => (animator != null ? animator : GetComponent<Animator>())?.SetTrigger(name);
     }
 }
+
+namespace FishNet.Component.Spawning
+{
+    using FishNet.Managing;
+    using FishNet.Object;
+    using UnityEngine;
+
+    /// <summary>Stand-in for FishNet's PlayerSpawner: on the server, each client that connects gets a copy of the player
+    /// prefab, spawned with the client's connection as its owner (a global object: it stays while scenes change).</summary>
+    public class PlayerSpawner : MonoBehaviour
+    {
+        [SerializeField] private NetworkObject _playerPrefab;
+
+        public void SetPlayerPrefab(NetworkObject nob) => _playerPrefab = nob;
+
+        void Awake()
+        {
+            var networkManager = GetComponent<NetworkManager>();
+            networkManager.ServerManager.OnRemoteConnectionState += (connection, args) =>
+            {
+                if (this && _playerPrefab != null && args.ConnectionState == FishNet.Transporting.RemoteConnectionState.Started)
+                {
+                    var player = Instantiate(_playerPrefab).gameObject;
+                    DontDestroyOnLoad(player);
+                    networkManager.ServerManager.Spawn(player, connection);
+                }
+            };
+        }
+    }
+}

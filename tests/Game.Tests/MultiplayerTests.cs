@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FishNet;
 using FishNet.Managing.Scened;
-using FishNet.Object;
 using Steamworks;
 using TMPro;
 using UnityEngine;
@@ -16,7 +15,6 @@ namespace Game.Tests
 {
     public class MultiplayerTests
     {
-        static GameObject prefabs;
         static CSteamID remoteLobby;
         static NetworkManager remote;
 
@@ -41,56 +39,9 @@ namespace Game.Tests
             }
             Scenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
-            var network = Object.FindObjectOfType<NetworkManager>();
-            network.gameObject.AddComponent<FishySteamworks.FishySteamworks>();
-            Make<LobbyManager>("LobbyManager", network.transform.parent).gameObject.SetActive(true);
             remote = new GameObject("OtherPlayersNetworkManager").AddComponent<NetworkManager>();
             if (remotePassword != null) remote.ServerManager.StartConnection();
-
-            prefabs = Make("Prefabs");
-            Object.DestroyImmediate(EntityManager.GetInstance().gameObject); // for now the test's own prefabs stand in the kept one's place
-            var entities = Make("EntityManager");
-            var input = Make("InputPanel", prefabs.transform).ChildActive();
-            input.AddComponent<CanvasGroup>();
-            Make("Label", ((Button)Get(Fill(input.AddComponent<InputPanel>()), "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
-            var info = Make("ConfirmationPanel", prefabs.transform).ChildActive();
-            info.AddComponent<CanvasGroup>();
-            Make("Label", ((Button)Get(Fill(info.AddComponent<ConfirmationPanel>()), "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
-            var overview = Make("OperationOverview", prefabs.transform).ChildActive();
-            overview.AddComponent<Button>();
-            Fill(overview.AddComponent<JalroRen.UI.OperationOverview>());
-            var task = Make("ExpandableTask", prefabs.transform).ChildActive();
-            Fill(task.AddComponent<TextSetter>());
-            var manager = entities.AddComponent<EntityManager>();
-            var entry = typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic);
-            var entries = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(entry));
-            foreach (var (name, go) in new[] { (Enums.Prefab.InputPanel, input), (Enums.Prefab.ConfirmationPanel, info), (Enums.Prefab.OperationOverview, overview), (Enums.Prefab.ExpandableTask, task) })
-                entries.Add(New(entry, "gameObj", go, "name", name));
-            Set(manager, "entityObjects", entries);
-            entities.SetActive(true);
-
-            var panels = (Dictionary<Enums.MenuPanelPrefab, InstantiatedPanel>)Get(MenuPanelManager.GetInstance(), "prefabs");
-            panels[Enums.MenuPanelPrefab.MultiplayerMenu] = Panel<MultiplayerCanvas>();
-            var item = Make("LobbyListItem", prefabs.transform).ChildActive();
-            panels[Enums.MenuPanelPrefab.LobbyListPanel] = Panel<LobbyListPanel>(("itemPrefab", Fill(item.AddComponent<LobbyListItem>())));
-            var lobby = Panel<MultiplayerLobby>();
-            Set(lobby, "playerButtons", Enumerable.Range(0, 4).Select(i => Fill(Make("Player" + i, lobby.transform).ChildActive().AddComponent<PlayerButton>())).ToArray());
-            var scroll = (ScrollRect)Get(lobby, "briefingScrollRect");
-            Set(scroll, "m_VerticalScrollbar", Make("Scrollbar", scroll.transform).ChildActive().AddComponent<Scrollbar>());
-            panels[Enums.MenuPanelPrefab.MultiplayerLobby] = lobby;
             Engine.RunFrames(2);
-        }
-
-        static T Panel<T>(params (string field, object value)[] fields) where T : InstantiatedPanel
-        {
-            var panel = Make(typeof(T).Name, prefabs.transform);
-            panel.AddComponent<CanvasGroup>();
-            var p = panel.AddComponent<T>();
-            foreach (var (field, value) in fields) Set(p, field, value);
-            Fill(p);
-            Complete(panel);
-            panel.SetActive(true);
-            return p;
         }
 
         static T Open<T>() where T : Component => Object.FindObjectsOfType<T>().FirstOrDefault(p => p.gameObject.activeInHierarchy);
@@ -106,17 +57,6 @@ namespace Game.Tests
         {
             MainMenu.GetInstance().OnMultiplayerClicked();
             Click(Get(Open<MultiplayerCanvas>(), "hostButton"));
-        }
-
-        /// <summary>The player spawned for a connection, as the scene's PlayerSpawner does.</summary>
-        static NetworkPlayer Spawn(FishNet.Connection.NetworkConnection connection)
-        {
-            var go = new GameObject("NetworkPlayer");
-            go.AddComponent<NetworkObject>();
-            var player = go.AddComponent<NetworkPlayer>();
-            InstanceFinder.ServerManager.Spawn(go, connection);
-            Engine.RunFrames(2);
-            return player;
         }
 
         [Fact]
@@ -251,8 +191,8 @@ namespace Game.Tests
             int kicked = 0;
             remote.ClientManager.StartConnection();
             remote.ClientManager.RegisterBroadcast<NetworkKickPlayer>(k => kicked++);
-            Spawn(InstanceFinder.ClientManager.Connection);
-            var other = Spawn(remote.ClientManager.Connection);
+            Engine.RunFrames(2);
+            var other = LocalNetworkManager.GetInstance().GetPlayer(remote.ClientManager.Connection.ClientId); // spawned by the PlayerSpawner
             other.accountId = 76561197960265730UL; // set by the other player's own client in its process
 
             LobbyManager.Instance.KickPlayer(other);
@@ -265,11 +205,11 @@ namespace Game.Tests
         {
             Menu();
             Host();
-            var player = Spawn(InstanceFinder.ClientManager.Connection);
 
             var network = LocalNetworkManager.GetInstance();
+            var player = network.GetOwnedPlayer(); // spawned for the host's client by the PlayerSpawner
             Assert.True(network.MultiplayerEnabled);
-            Assert.Same(player, network.GetOwnedPlayer());
+            Assert.Equal(InstanceFinder.ClientManager.Connection, player.Owner);
             Assert.True(player.GetIsRoomOwner());
             Assert.Equal(SteamFriends.GetPersonaName(), player.GetAccountName());
             var first = ((PlayerButton[])Get(Open<MultiplayerLobby>(), "playerButtons"))[0];
