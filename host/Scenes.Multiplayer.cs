@@ -14,6 +14,8 @@ public static partial class Scenes
 
     static partial void MultiplayerMenu(GameObject managers, GameObject canvas, Component menu)
     {
+        // the game's Steam app: its achievements, as its Steamworks configuration lists them
+        Steamworks.SteamUserStats.AppAchievements = System.Enum.GetNames(typeof(Enums.Achievement));
         var network = managers.GetComponentInChildren<FishNet.Managing.NetworkManager>(true).gameObject;
         network.AddComponent<FishySteamworks.FishySteamworks>();
         network.AddComponent<FishNet.Component.Spawning.PlayerSpawner>().SetPlayerPrefab(networkPlayerPrefab);

@@ -1,5 +1,5 @@
 // Stand-in for Steamworks.NET's SteamUser, SteamFriends and SteamUserStats: the one local user, no friends
-// and no overlay; achievements and stats kept in memory for this process.
+// and no overlay; the app's achievements (as its configuration lists them) and the user's stats kept in memory for this process.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -49,6 +49,8 @@ namespace Steamworks
 
     public static class SteamUserStats
     {
+        /// <summary>The app's achievements, as its Steamworks configuration lists them (the start gives them).</summary>
+        public static string[] AppAchievements = new string[0];
         static readonly Dictionary<string, bool> achievements = new Dictionary<string, bool>();
         static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
         static readonly List<string> unstored = new List<string>();
@@ -73,6 +75,7 @@ namespace Steamworks
         public static bool SetAchievement(string name)
         {
             SteamAPI.Check();
+            if (!AppAchievements.Contains(name)) return false;
             if (!achievements.TryGetValue(name, out bool unlocked) || !unlocked)
                 unstored.Add(name);
             achievements[name] = true;
@@ -82,19 +85,20 @@ namespace Steamworks
         public static bool GetAchievement(string name, out bool achieved)
         {
             SteamAPI.Check();
-            return achievements.TryGetValue(name, out achieved);
+            achievements.TryGetValue(name, out achieved);
+            return AppAchievements.Contains(name);
         }
 
         public static uint GetNumAchievements()
         {
             SteamAPI.Check();
-            return (uint)achievements.Count;
+            return (uint)AppAchievements.Length;
         }
 
         public static string GetAchievementName(uint index)
         {
             SteamAPI.Check();
-            return index < achievements.Count ? achievements.Keys.ElementAt((int)index) : "";
+            return index < AppAchievements.Length ? AppAchievements[index] : "";
         }
 
         public static bool SetStat(string name, int value)
