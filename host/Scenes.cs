@@ -240,6 +240,7 @@ public static partial class Scenes
     static void AirportLogic()
     {
         var logic = Make("AirportLogic");
+        Make("VehicleManager", logic.transform).ChildActive().Add("VehicleManager"); // here, as a hosted game tells its vehicles before GlobalLogic loads
         var spawn = Make("Stand1", logic.transform).ChildActive();
         spawn.transform.position = new Vector3(0, 0, -30);
         Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
@@ -287,7 +288,7 @@ public static partial class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
+            "JalroRen.UI.UIManager", "PlaneManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
         // the score system lists every operation (no points set here for any action) and each difficulty at its plain time
         var score = global.GetComponentInChildren(Game("ScoreSystem"), true);
@@ -329,9 +330,11 @@ public static partial class Scenes
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
         var assets = Make("Assets", global.transform); // stays inactive: what it holds are the build's assets, not scene objects
-        if (PlanePrefab(assets.transform) is Component plane) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
+        var plane = PlanePrefab(assets.transform) as Plane;
+        if (plane != null) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
-        Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
+        // the planes list names the plane's prefab, which a hosted game spawns on the network
+        Fill(Set(scenario, "planesList", Set(Resources.Load<ScriptableObject>("Planes/PlanesList"), "planeObjects", new[] { new Pair<string, Plane>("B 737 MAX 8", plane) })));
         LevelManagers(global);
         PlayerOnFoot(global, player);
         Complete(global);
