@@ -56,6 +56,16 @@ namespace FishNet.Managing
         }
 
         public void LogWarning(string message) => Debug.LogWarning(message);
+
+        /// <summary>Does what this NetworkManager's process does (another player's, for a second NetworkManager): while the
+        /// action runs, InstanceFinder answers from this one.</summary>
+        public void Run(System.Action action)
+        {
+            var current = Instance;
+            Instance = this;
+            try { action(); }
+            finally { Instance = current; }
+        }
     }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for Steamworks.NET's SteamMatchmaking: lobbies exist in this process only. Creating one posts
-// LobbyCreated_t and LobbyEnter_t; a lobby list returns the lobbies created here.
+// LobbyCreated_t and LobbyEnter_t; a lobby list returns the lobbies created here; another player's user may join them.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -56,19 +56,31 @@ namespace Steamworks
         public static void JoinLobby(CSteamID id)
         {
             SteamAPI.Check();
-            EChatRoomEnterResponse response = EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
-            if (!lobbies.TryGetValue(id, out Lobby lobby))
-                response = EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist;
-            else if (!lobby.members.Contains(SteamUser.LocalUser) && !lobby.joinable)
-                response = EChatRoomEnterResponse.k_EChatRoomEnterResponseNotAllowed;
-            else if (!lobby.members.Contains(SteamUser.LocalUser) && lobby.members.Count >= lobby.maxMembers)
-                response = EChatRoomEnterResponse.k_EChatRoomEnterResponseFull;
-            else if (!lobby.members.Contains(SteamUser.LocalUser))
-            {
-                lobby.members.Add(SteamUser.LocalUser);
-                SteamAPI.Post(new LobbyChatUpdate_t { m_ulSteamIDLobby = id.m_SteamID });
-            }
+            var response = Join(id, SteamUser.LocalUser);
             SteamAPI.Post(new LobbyEnter_t { m_ulSteamIDLobby = id.m_SteamID, m_EChatRoomEnterResponse = (uint)response });
+        }
+
+        /// <summary>Another player's Steam user (of another player's process: another NetworkManager here) joins a lobby of
+        /// this process, as its own JoinLobby would; this process's members are told (LobbyChatUpdate_t). Answers whether it got in.</summary>
+        public static bool JoinLobbyAs(CSteamID user, CSteamID id)
+        {
+            SteamAPI.Check();
+            return Join(id, user) == EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
+        }
+
+        static EChatRoomEnterResponse Join(CSteamID id, CSteamID user)
+        {
+            if (!lobbies.TryGetValue(id, out Lobby lobby))
+                return EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist;
+            if (lobby.members.Contains(user))
+                return EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
+            if (!lobby.joinable)
+                return EChatRoomEnterResponse.k_EChatRoomEnterResponseNotAllowed;
+            if (lobby.members.Count >= lobby.maxMembers)
+                return EChatRoomEnterResponse.k_EChatRoomEnterResponseFull;
+            lobby.members.Add(user);
+            SteamAPI.Post(new LobbyChatUpdate_t { m_ulSteamIDLobby = id.m_SteamID });
+            return EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess;
         }
 
         public static void LeaveLobby(CSteamID id)

@@ -19,6 +19,8 @@ namespace Steamworks
     public static class SteamUser
     {
         internal static readonly CSteamID LocalUser = new CSteamID(76561197960265729UL);
+        /// <summary>The Steam user of another player's process (another NetworkManager in this one).</summary>
+        public static readonly CSteamID OtherUser = new CSteamID(76561197960265730UL);
 
         public static CSteamID GetSteamID()
         {

@@ -222,5 +222,46 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find("Environment"));
             Assert.Same(player, network.GetOwnedPlayer());
         }
+
+        [Fact]
+        public void TwoPlayersStartAHostedScenarioTogether()
+        {
+            JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
+            Menu();
+            Host();
+            Click(Get(Open<MultiplayerLobby>(), "setPasswordButton"));
+            ((TMP_InputField)Get(Open<InputPanel>(), "inputField")).text = "secret";
+            Click(Get(Open<InputPanel>(), "yesButton"));
+            // the other player, in its own process: enters the lobby's password, joins the lobby on Steam, connects to the host
+            var lobbyId = new CSteamID(LobbyManager.Instance.Current_lobbyID);
+            Assert.True(PasswordHasher.Verify("secret", SteamMatchmaking.GetLobbyData(lobbyId, "password")));
+            Assert.True(SteamMatchmaking.JoinLobbyAs(SteamUser.OtherUser, lobbyId));
+            remote.gameObject.AddComponent<FishySteamworks.FishySteamworks>().StartConnection(false);
+            var other = LocalNetworkManager.GetInstance().GetPlayer(remote.ClientManager.Connection.ClientId);
+            other.accountId = SteamUser.OtherUser.m_SteamID; // set by the other player's own client in its process
+            Engine.RunFrames(2);
+            Assert.Equal(2, ((PlayerButton[])Get(Open<MultiplayerLobby>(), "playerButtons")).Count(b => Get(b, "networkPlayer") != null));
+
+            Click(Get(Open<MultiplayerLobby>(), "gameModeChoiceButton"));
+            Click(Get(Open<GameModePanel>(), "scenarioModeButton"));
+            LobbyManager.Instance.SetAirport(EAirportType.Keflavik);
+            var scenario = MainMenu.GetInstance().GetFirstScenario(EAirportType.Keflavik);
+            LobbyManager.Instance.SetScenarioData(scenario.ID, scenario.ScenarioName, scenario.ScenarioText);
+            Click(Get(Open<MultiplayerLobby>(), "startGameButton"));
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600));
+            Click(Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
+            remote.Run(other.ServerRpcCmdNotifyAboutPlayerReadiness); // the other player's loader, in its process
+
+            // both ready: the host loads GlobalLogic for both and the scenario's first stage starts
+            Assert.True(Engine.RunUntil(() => JalroRen.Scenarios.ScenarioSystem.OperationStages is var s && s?.Count > 1 && s[0].Started, 600));
+            Assert.Null(Object.FindObjectOfType<MapLoader>());
+            var stages = JalroRen.Scenarios.ScenarioSystem.OperationStages;
+            remote.Run(stages[0].Start); // the other player's scenario starts the same stage in its process
+            Assert.True(Engine.RunUntil(() => stages[1].Started, 10)); // 2/2: the server spawned the plane, the clients placed it
+            Assert.True(stages[0].IsCompleted);
+            Assert.True(Object.FindObjectsOfType<Plane>().Single(p => p.gameObject.activeInHierarchy).NetworkObject.IsSpawned);
+            remote.Run(stages[1].Start);
+            Assert.True(Engine.RunUntil(() => stages[1].IsCompleted, 10)); // the next stage started on both
+        }
     }
 }
