@@ -13,35 +13,12 @@ namespace Game.Tests
     /// <summary>Driving the start's level's vehicles: trailers, the follow-me car, the playable area.</summary>
     public class DrivingTests
     {
-        /// <summary>The start, FirstDeparture picked in its menu as the player would, up to its level; the player.</summary>
+        /// <summary>The start, FirstDeparture picked in its menu as the player does, up to its level; the player.</summary>
         static Character StartLevel()
         {
-            Engine.Clear(true);
-            Application.RunInitializeOnLoadMethods(typeof(Character).Assembly);
-            Steamworks.SteamAPI.Init();
-            JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
-            Scenes.Register();
-            if (Object.FindObjectOfType<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>(true) == null) // until the level holds NWH's driving input (issue 20)
-            {
-                var input = new GameObject("VehicleInput");
-                input.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>();
-                input.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
-                Object.DontDestroyOnLoad(input);
-            }
-            SceneManager.LoadScene("MainMenu");
-            Engine.RunFrames(5);
-            Scenes.Play("FirstDeparture");
-            Assert.True(Engine.RunUntil(() => SceneManager.GetSceneByName("GlobalLogic").isLoaded, 600));
-            if (JalroRen.UI.InteractionPopupsManager.Instance == null) // until the level holds the player's popups (issue 18)
-            {
-                var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups");
-                Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
-                Make("Text", ((GameObject)Get(popups, "popup")).transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
-                Fill(popups).gameObject.SetActive(true);
-                Fill(Make<PopupsManager>("PopupsManager")).gameObject.SetActive(true);
-            }
-            Engine.RunFrames(5);
-            return Object.FindObjectOfType<Character>();
+            Program.FramesToRun = 60;
+            Program.Run(new[] { "FirstDeparture" }, false);
+            return JalroRen.Player.PlayerManager.GetInstance().GetCharacter();
         }
 
         static VehicleController Vehicle(string name) => GameObject.Find(name).GetComponent<VehicleController>();
