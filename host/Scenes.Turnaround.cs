@@ -1,0 +1,309 @@
+// The stand's turnaround equipment, part 2: the plane's holds, passenger and pushback places and walkaround; the
+// passengers, their gate and bus; the belt loader, baggage tractor and carts; the tug and towbar; the follow-me car;
+// the terminal's luggage room and crowd; the passengers' and pushback crew's prefabs.
+using System.Collections.Generic;
+using JalroRen.Airport;
+using JalroRen.Interactions;
+using JalroRen;
+using JalroRen.Vehicles;
+using UnityEngine;
+using static SceneWiring;
+
+public static partial class Scenes
+{
+    public const int CheckLayer = 25; // the layer the game's check areas look at
+
+    /// <summary>A check area of the given size that admits the given objects.</summary>
+    public static CheckArea Area(string name, Transform parent, Vector3 size, params Enums.AreaObject[] allowed)
+    {
+        var area = Make<CheckArea>(name, parent);
+        Set(area, "colliderSize", size);
+        Set(area, "allowedObjects", new List<Enums.AreaObject>(allowed));
+        area.gameObject.SetActive(true);
+        return area;
+    }
+
+    /// <summary>The marker of an object that the check areas find.</summary>
+    public static CheckObject Marker(MonoBehaviour owner, Enums.AreaObject areaObject, string name = "Check")
+    {
+        var check = Make<CheckObject>(name, owner.transform);
+        check.gameObject.layer = CheckLayer;
+        check.gameObject.AddComponent<BoxCollider>();
+        check.SetAreaObject(areaObject);
+        check.SetOwner(owner);
+        check.gameObject.SetActive(true);
+        return check;
+    }
+
+    static Transform Place(string name, Transform parent, Vector3 position)
+    {
+        var place = Make(name, parent).ChildActive().transform;
+        place.localPosition = position;
+        return place;
+    }
+
+    /// <summary>The plane's front and rear holds with two luggage slots each, its passenger door area, the places of the
+    /// pushback crew and the pushback physics it takes on the tug; its walkaround items come with Fill.</summary>
+    static partial void PlaneTurnaround(Component component)
+    {
+        var plane = (Plane)component;
+        var holds = new List<Cargo>();
+        foreach (var place in new[] { Enums.CargoPlace.Front, Enums.CargoPlace.Back })
+        {
+            var cargo = Make<CargoBoeing>(place + "Cargo", plane.transform);
+            cargo.transform.localPosition = new Vector3(3, 0, place == Enums.CargoPlace.Front ? 8 : -10);
+            cargo.gameObject.AddComponent<MeshCollider>();
+            Set(cargo, "cargoPlace", place);
+            Set(cargo, "luggageDropArea", Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
+            Set(cargo, "luggageSpawnSlots", new List<LuggagePreview> { new LuggagePreview(Make("Slot1", cargo.transform).transform), new LuggagePreview(Make("Slot2", cargo.transform).transform) });
+            Fill(cargo).gameObject.SetActive(true);
+            holds.Add(cargo);
+        }
+        Set(plane, "cargos", holds.ToArray());
+        var despawn = Area("PassengerDespawnArea", plane.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
+        despawn.transform.localPosition = new Vector3(-3, 0, 12);
+        Set(plane, "passengerDespawnArea", despawn);
+        Set(plane, "passengerDespawnPoint", despawn.transform);
+        Set(plane, "passengerSpawnPoint", Place("PassengerSpawnPoint", plane.transform, new Vector3(-3, 0, 12)));
+        Set(plane, "pushbackPlaces", new List<PushbackPlace>
+        {
+            (PushbackPlace)New(typeof(PushbackPlace), "state", Enums.PushbackState.Supervisor, "place", Place("Supervisor", plane.transform, new Vector3(-4, 0, 16))),
+            (PushbackPlace)New(typeof(PushbackPlace), "state", Enums.PushbackState.LeftWingwalker, "place", Place("LeftWingwalker", plane.transform, new Vector3(-16, 0, 0))),
+            (PushbackPlace)New(typeof(PushbackPlace), "state", Enums.PushbackState.RightWingwalker, "place", Place("RightWingwalker", plane.transform, new Vector3(16, 0, 0))),
+        });
+        var prefabs = plane.transform.Find("Prefabs") ?? Make("Prefabs", plane.transform).transform;
+        var physics = Make<PlanePushbackPhysics>("PlanePushbackPhysics", prefabs);
+        physics.gameObject.AddComponent<Rigidbody>();
+        physics.gameObject.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+        physics.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Place("AttachmentPoint", physics.transform, Vector3.zero);
+        Fill(physics).gameObject.SetActive(true);
+        plane.pushbackPhysicsPrefab = physics.gameObject;
+        var towbarConnect = (CheckArea)Get(plane, "towbarConnect");
+        Set(towbarConnect, "colliderSize", new Vector3(3, 3, 3));
+        towbarConnect.AddAllowed(Enums.AreaObject.TowbarConnect);
+        Marker(plane, Enums.AreaObject.Plane, "PlaneCheck");
+    }
+
+    /// <summary>The stand's passengers (manager and gate, bus stops at both ends), its pushback area, the belt loader,
+    /// the baggage tractor with two carts, the tug with its towbar, the bus and the follow-me car, parked.</summary>
+    static partial void TurnaroundEquipment(GameObject logic, GameObject stand)
+    {
+        var spot = stand.GetComponent<ParkingSpot>();
+        var passengers = Make<PassengerManager>("PassengerManager", logic.transform);
+        var gate = Make<PassengerGate>("Gate1", logic.transform);
+        gate.transform.position = new Vector3(-150, 0, -60);
+        Set(gate, "busArea", Area("BusArea", gate.transform, new Vector3(8, 4, 16), Enums.AreaObject.Cobus));
+        Set(gate, "despawnArea", Area("DespawnArea", gate.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger));
+        Set(gate, "pointsBeforePlane", new List<Transform> { Place("BeforePlane", gate.transform, new Vector3(0, 0, 4)) });
+        Set(gate, "pointsAfterPlane", new List<Transform> { Place("AfterPlane", gate.transform, new Vector3(0, 0, 2)) });
+        Fill(gate).gameObject.SetActive(true);
+        Set(passengers, "spawnPoints", new List<PassengerGate> { gate });
+        Set(passengers, "npcPrefabs", new List<Enums.Prefab> { Enums.Prefab.Passenger01 });
+        Set(passengers, "spawnDelay", 0.2f);
+        Fill(passengers).gameObject.SetActive(true);
+        Set(spot, "busArea", Area("BusArea", stand.transform, new Vector3(8, 4, 16), Enums.AreaObject.Cobus));
+        ((Component)Get(spot, "busArea")).transform.localPosition = new Vector3(-20, 0, 10);
+        Set(spot, "supervisorSpawn", Place("SupervisorSpawn", stand.transform, new Vector3(-10, 0, 20)));
+        Set(spot, "supervisorDespawnArea", Area("SupervisorDespawnArea", stand.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger));
+        ((Component)Get(spot, "supervisorDespawnArea")).transform.localPosition = new Vector3(-10, 0, 20);
+
+        BeltLoader(logic.transform, stand.transform.position + new Vector3(8, 0, 8));
+        var tractor = BaggageTractor(logic.transform, stand.transform.position + new Vector3(20, 0, 0));
+        for (int i = 0; i < 2; i++) LuggageCart(logic.transform, tractor.transform.position + new Vector3(0, 0, -5 - 5 * i));
+        var tug = Drivable("Tug", logic.transform, stand.transform.position + new Vector3(0, 0, 30), 180);
+        tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.SpeedLimiter.SpeedLimiterModuleWrapper>();
+        tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().module.attachmentPoint = Place("Hitch", tug.transform, new Vector3(0, 0, 3));
+        Towbar(logic.transform, stand.transform.position + new Vector3(6, 0, 30));
+        var bus = Drivable("ShuttleBus", logic.transform, stand.transform.position + new Vector3(-30, 0, 0), 0);
+        Marker(Fill(bus.gameObject.AddComponent<ShuttleBus>(), 3, "crowd"), Enums.AreaObject.Cobus);
+        var followMe = Drivable("FollowMe", logic.transform, new Vector3(-300, 0, 20), 0);
+        Fill(followMe.gameObject.AddComponent<FollowMeVehicle>(), 3, "guidedPlane");
+        Marker(followMe, Enums.AreaObject.FollowMe);
+    }
+
+    static JalroRen.PathsTool.Point standPoint(GameObject logic, string name, Vector3 at)
+    {
+        var point = Make(name, logic.transform).ChildActive().Add("JalroRen.PathsTool.Point");
+        point.transform.position = at;
+        return (JalroRen.PathsTool.Point)point;
+    }
+
+    /// <summary>A drivable vehicle parked as the game parks them (frozen until a driver enters): NWH's vehicle with the
+    /// game's controller, its door, exit point and cameras.</summary>
+    public static JalroRen.Vehicles.VehicleController Drivable(string name, Transform parent, Vector3 at, float heading)
+    {
+        var go = Make(name, parent);
+        go.transform.SetPositionAndRotation(at, Quaternion.Euler(0, heading, 0));
+        go.AddComponent<Rigidbody>();
+        var physics = go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+        go.AddComponent<NWH_VehicleControllerAddon>();
+        var interaction = go.AddComponent<Interaction>();
+        var vehicle = go.AddComponent<JalroRen.Vehicles.VehicleController>();
+        var cameras = Make<VehicleCameraContainer>("Cameras", go.transform);
+        var cabin = Fill(Make<VehicleCamera>("Cabin", cameras.transform));
+        var outside = Fill(Set(Make<VehicleCamera>("Outside", cameras.transform), "IsThirdPersonCam", true));
+        Set(cabin, "nextCamera", outside);
+        Set(outside, "nextCamera", cabin);
+        Set(cameras, "driverCameras", new VehicleCamera[] { cabin, outside });
+        cameras.gameObject.SetActive(true);
+        Set(vehicle, "CameraContainer", cameras);
+        Set(vehicle, "ExitPointDriver", Place("ExitPoint", go.transform, new Vector3(-2, 0, 0)));
+        Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint");
+        Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
+        interaction.OnInteractionStart.AddListener(vehicle.EnterVehicle);
+        interaction.OnInteractionEnd.AddListener(vehicle.ExitVehicle);
+        physics.FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.Position);
+        go.SetActive(true);
+        return vehicle;
+    }
+
+    public static JalroRen.Vehicles.VehicleController BaggageTractor(Transform parent, Vector3 at)
+    {
+        var tractor = Drivable("BaggageTractor", parent, at, 0);
+        tractor.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().module.attachmentPoint = Place("Hitch", tractor.transform, new Vector3(0, 0, -2));
+        return tractor;
+    }
+
+    /// <summary>A baggage cart: a trailer with its load space and two sides the player lowers.</summary>
+    public static LuggageTrailer LuggageCart(Transform parent, Vector3 at)
+    {
+        var go = Make("LuggageTrailer", parent);
+        go.transform.position = at;
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+        go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Place("AttachmentPoint", go.transform, new Vector3(0, 0, 2));
+        var load = Make("LoadSpace", go.transform);
+        load.tag = "LuggageCart";
+        var space = load.AddComponent<BoxCollider>();
+        space.isTrigger = true;
+        space.size = new Vector3(2, 2, 4);
+        load.SetActive(true);
+        var trailer = go.AddComponent<LuggageTrailer>();
+        foreach (var side in new[] { "leftInteraction", "rightInteraction" })
+        {
+            var interaction = Make<ToggleInteraction>(side, go.transform);
+            interaction.gameObject.AddComponent<BoxCollider>();
+            interaction.gameObject.SetActive(true);
+            Set(trailer, side, interaction);
+        }
+        Fill(trailer);
+        go.SetActive(true);
+        return trailer;
+    }
+
+    /// <summary>A belt loader: NWH's vehicle with the game's controller and its conveyor belt.</summary>
+    public static LuggageLoader BeltLoader(Transform parent, Vector3 at)
+    {
+        var vehicle = Drivable("BeltLoader", parent, at, 0);
+        var go = vehicle.gameObject;
+        go.SetActive(false);
+        var loader = go.AddComponent<LuggageLoader>();
+        var direction = Make("Direction", go.transform).ChildActive().AddComponent<FloatValue>();
+        var belt = Make<ConveyorBelt>("Belt", go.transform);
+        belt.tag = "ConveyorBelt";
+        var beltCollider = belt.gameObject.AddComponent<BoxCollider>();
+        beltCollider.isTrigger = true;
+        beltCollider.size = new Vector3(2, 1, 8);
+        Set(belt, "speed", 0.05f);
+        Set(belt, "direction", direction);
+        Set(belt, "active", true);
+        Fill(belt).enabled = false; // the loader switches its belt on
+        belt.gameObject.SetActive(true);
+        Set(loader, "conveyorBelt", belt);
+        Set(loader, "direction", direction);
+        Fill(loader);
+        go.SetActive(true);
+        return loader;
+    }
+
+    /// <summary>A towbar: a trailer hitched to the tug, locked onto the nose wheel, with its pump.</summary>
+    public static Towbar Towbar(Transform parent, Vector3 at)
+    {
+        var go = Make("Towbar", parent);
+        go.transform.position = at;
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+        go.AddComponent<NWH_VehicleControllerAddon>();
+        Fill(go.AddComponent<JalroRen.Vehicles.VehicleController>());
+        var towbar = go.AddComponent<Towbar>();
+        go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Place("AttachmentPoint", go.transform, new Vector3(0, 0, 2));
+        var hitch = go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();
+        hitch.module.attachmentPoint = Place("Hitch", go.transform, new Vector3(0, 0, -2));
+        Set(towbar, "trailerHitch", hitch);
+        Set(towbar, "planeConnect", Marker(towbar, Enums.AreaObject.TowbarConnect));
+        Fill(towbar);
+        foreach (var handle in new[] { "frontDrag", "backDrag" }) ((Component)Get(towbar, handle)).gameObject.AddComponent<BoxCollider>();
+        go.SetActive(true);
+        return towbar;
+    }
+
+    /// <summary>The terminal: the luggage room (carts going round past the slides, the spawner with its bag prefab),
+    /// the drop zone where unloaded bags leave, and the hall with its crowd.</summary>
+    static partial void Terminal(GameObject enviro)
+    {
+        var terminal = Make("Terminal", enviro.transform).ChildActive();
+        terminal.transform.position = new Vector3(-150, 0, -80);
+        var spawner = Make<LuggageSpawner>("LuggageSpawner", terminal.transform);
+        Set(spawner, "allLuggagePrefabs", new[] { BagPrefab(Make("Prefabs", spawner.transform).transform) });
+        spawner.gameObject.SetActive(true);
+        var room = Make<LuggageSystem>("LuggageSystem", terminal.transform);
+        var start = terminal.transform.position;
+        var path = new List<PathElement> { Line(start, start + new Vector3(10, 0, 0)), Line(start + new Vector3(10, 0, 0), start) };
+        var cart = Fill(Make<LuggageCart>("Cart", room.transform), 3, "BagFollowPosition");
+        cart.Initialize(path[0], 0, 0);
+        cart.gameObject.SetActive(true);
+        var slide = Make<LuggageSlide>("Slide1", room.transform);
+        slide.Initialize(5, 5);
+        Set(slide, "SlideCode", "1");
+        Fill(slide).gameObject.SetActive(true);
+        Set(room, "cartsSpeed", 10f);
+        Set(room, "path", path);
+        Set(room, "carts", new List<LuggageCart> { cart });
+        Set(room, "slidesList", new List<LuggageSlide> { slide });
+        Fill(room).gameObject.SetActive(true);
+        var dropZone = Make("DropZone", terminal.transform);
+        dropZone.tag = "LuggageDropZone";
+        dropZone.transform.localPosition = new Vector3(0, 0, 20);
+        var zone = dropZone.AddComponent<BoxCollider>();
+        zone.isTrigger = true;
+        zone.size = new Vector3(6, 4, 6);
+        dropZone.SetActive(true);
+    }
+
+    static PathElement Line(Vector3 from, Vector3 to) => new PathElement(new JalroRen.PathsTool.BezierCurve(from, from, to, to), 1, null);
+
+    /// <summary>A suitcase: its body, its check marker and the collider shown while bags are stacked.</summary>
+    public static LuggageBag BagPrefab(Transform prefabs)
+    {
+        var bag = Make<LuggageBag>("Bag", prefabs);
+        bag.gameObject.AddComponent<Rigidbody>();
+        bag.gameObject.AddComponent<LuggageObject>();
+        var check = Marker(bag, Enums.AreaObject.Luggage);
+        Set(bag, "checkObject", check);
+        Set(bag, "luggageType", Enums.LuggageType.Suitcase);
+        Set(bag, "mainCollider", bag.gameObject.AddComponent<BoxCollider>());
+        Set(bag, "stackCollider", Make("Stack", bag.transform).AddComponent<BoxCollider>()); // shown only while bags are stacked
+        Fill(bag);
+        bag.gameObject.SetActive(true);
+        return bag;
+    }
+
+    /// <summary>A walking NPC (a passenger or one of the pushback crew) that the areas find.</summary>
+    public static NPCCharacter NpcPrefab(Transform prefabs, string name)
+    {
+        var npc = Make<NPCCharacter>(name, prefabs);
+        npc.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 10;
+        Make("Model", npc.transform).ChildActive().AddComponent<Animator>();
+        Set(npc, "charCollider", npc.gameObject.AddComponent<CapsuleCollider>());
+        Marker(npc, Enums.AreaObject.Passenger);
+        npc.gameObject.SetActive(true);
+        return npc;
+    }
+
+    static partial void TurnaroundPrefabs(Transform prefabs)
+    {
+        Entity(prefabs, Enums.Prefab.Passenger01, NpcPrefab(prefabs, "Passenger").gameObject);
+        Entity(prefabs, Enums.Prefab.Supervisor, NpcPrefab(prefabs, "Supervisor").gameObject);
+        Entity(prefabs, Enums.Prefab.Wingwalker, NpcPrefab(prefabs, "Wingwalker").gameObject);
+    }
+}
