@@ -246,8 +246,20 @@ public static partial class Scenes
         var spawner = Make<LuggageSpawner>("LuggageSpawner", terminal.transform);
         Set(spawner, "allLuggagePrefabs", new[] { BagPrefab(Make("Prefabs", spawner.transform).transform) });
         spawner.gameObject.SetActive(true);
-        var room = Make<LuggageSystem>("LuggageSystem", terminal.transform);
-        var start = terminal.transform.position;
+        LuggageRoom(terminal.transform, terminal.transform.position);
+        var dropZone = Make("DropZone", terminal.transform);
+        dropZone.tag = "LuggageDropZone";
+        dropZone.transform.localPosition = new Vector3(0, 0, 20);
+        var zone = dropZone.AddComponent<BoxCollider>();
+        zone.isTrigger = true;
+        zone.size = new Vector3(6, 4, 6);
+        dropZone.SetActive(true);
+    }
+
+    /// <summary>The luggage room: a cart going round a loop past a slide, where it drops the bag it was loaded with.</summary>
+    public static LuggageSystem LuggageRoom(Transform parent, Vector3 start)
+    {
+        var room = Make<LuggageSystem>("LuggageSystem", parent);
         var path = new List<PathElement> { Line(start, start + new Vector3(10, 0, 0)), Line(start + new Vector3(10, 0, 0), start) };
         var cart = Fill(Make<LuggageCart>("Cart", room.transform), 3, "BagFollowPosition");
         cart.Initialize(path[0], 0, 0);
@@ -261,16 +273,10 @@ public static partial class Scenes
         Set(room, "carts", new List<LuggageCart> { cart });
         Set(room, "slidesList", new List<LuggageSlide> { slide });
         Fill(room).gameObject.SetActive(true);
-        var dropZone = Make("DropZone", terminal.transform);
-        dropZone.tag = "LuggageDropZone";
-        dropZone.transform.localPosition = new Vector3(0, 0, 20);
-        var zone = dropZone.AddComponent<BoxCollider>();
-        zone.isTrigger = true;
-        zone.size = new Vector3(6, 4, 6);
-        dropZone.SetActive(true);
+        return room;
     }
 
-    static PathElement Line(Vector3 from, Vector3 to) => new PathElement(new JalroRen.PathsTool.BezierCurve(from, from, to, to), 1, null);
+    public static PathElement Line(Vector3 from, Vector3 to) => new PathElement(new JalroRen.PathsTool.BezierCurve(from, from, to, to), 1, null);
 
     /// <summary>A suitcase: its body, its check marker and the collider shown while bags are stacked.</summary>
     public static LuggageBag BagPrefab(Transform prefabs)

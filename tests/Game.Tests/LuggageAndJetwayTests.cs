@@ -51,35 +51,8 @@ namespace Game.Tests
             return character;
         }
 
-        static CheckArea Area(string name, Transform parent, Vector3 size, params Enums.AreaObject[] allowed)
-        {
-            var area = Make<CheckArea>(name, parent);
-            Set(area, "colliderSize", size);
-            Set(area, "allowedObjects", new List<Enums.AreaObject>(allowed));
-            area.gameObject.SetActive(true);
-            return area;
-        }
-
-        /// <summary>A bag prefab: kept under an inactive holder, so that only its copies wake.</summary>
-        static LuggageBag BagPrefab()
-        {
-            var holder = Make("Prefabs");
-            var bag = Make<LuggageBag>("Bag", holder.transform);
-            bag.gameObject.AddComponent<Rigidbody>();
-            bag.gameObject.AddComponent<LuggageObject>();
-            var check = Make<CheckObject>("Check", bag.transform);
-            check.gameObject.layer = CheckLayer;
-            check.gameObject.AddComponent<BoxCollider>();
-            check.SetAreaObject(Enums.AreaObject.Luggage);
-            Set(bag, "checkObject", check);
-            Set(bag, "luggageType", Enums.LuggageType.Suitcase);
-            Set(bag, "mainCollider", bag.gameObject.AddComponent<BoxCollider>());
-            Set(bag, "stackCollider", Make("Stack", bag.transform).AddComponent<BoxCollider>()); // shown only while bags are stacked
-            Fill(bag);
-            check.gameObject.SetActive(true);
-            bag.gameObject.SetActive(true);
-            return bag;
-        }
+        /// <summary>The level's bag prefab, kept under an inactive holder, so that only its copies wake.</summary>
+        static LuggageBag BagPrefab() => Scenes.BagPrefab(Make("Prefabs").transform);
 
         static LuggageSpawner Spawner(LuggageBag prefab)
         {
@@ -100,7 +73,7 @@ namespace Game.Tests
                 cargo.transform.localPosition = new Vector3(0, 0, place == Enums.CargoPlace.Front ? 0 : -20);
                 cargo.gameObject.AddComponent<MeshCollider>();
                 Set(cargo, "cargoPlace", place);
-                Set(cargo, "luggageDropArea", Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
+                Set(cargo, "luggageDropArea", Scenes.Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
                 Set(cargo, "luggageSpawnSlots", new List<LuggagePreview> { new LuggagePreview(Make("Slot1", cargo.transform).transform), new LuggagePreview(Make("Slot2", cargo.transform).transform) });
                 Fill(cargo).gameObject.SetActive(true);
                 holds.Add(cargo);
@@ -273,7 +246,7 @@ namespace Game.Tests
             var lamps = Get(jetway, "connectionLamps");
             Set(lamps, "redLamp", Make("RedLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
             Set(lamps, "greenLamp", Make("GreenLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
-            var despawn = Area("PassengerDespawnArea", jetway.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
+            var despawn = Scenes.Area("PassengerDespawnArea", jetway.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
             Set(jetway, "passengerDespawnArea", despawn);
             Set(jetway, "passengerDespawnPoint", despawn.transform);
             Fill(jetway).gameObject.SetActive(true);
@@ -293,7 +266,7 @@ namespace Game.Tests
             Fill(door).gameObject.SetActive(true);
             handle.gameObject.SetActive(true);
             Set(plane, "planeDoors", new List<PlaneDoor> { door });
-            var area = Area("JetWayConnectionArea", plane.transform, new Vector3(6, 6, 6), Enums.AreaObject.JetWayPlaneConnection);
+            var area = Scenes.Area("JetWayConnectionArea", plane.transform, new Vector3(6, 6, 6), Enums.AreaObject.JetWayPlaneConnection);
             Set(plane, "jetWayConnectionArea", area);
             plane.Initialize(null, Enums.PlaneEngineState.Idle);
             return (plane, door, area);
@@ -382,8 +355,8 @@ namespace Game.Tests
             var player = Player();
             var plane = Make<Plane>("PlaneNeo");
             var cargo = Make<CargoNeo>("FrontCargo", plane.transform);
-            Set(cargo, "luggageDropArea", Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
-            Set(cargo, "doorMovingArea", Area("DoorMovingArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Player));
+            Set(cargo, "luggageDropArea", Scenes.Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
+            Set(cargo, "doorMovingArea", Scenes.Area("DoorMovingArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Player));
             Set(cargo, "timeToOpen", 0.5f);
             Fill(cargo).gameObject.SetActive(true);
             Set(plane, "cargos", new Cargo[] { cargo });
@@ -429,28 +402,15 @@ namespace Game.Tests
             Assert.All(bags, b => Assert.Equal("MP321", ((TMPro.TextMeshProUGUI)Get(b, "planeCodeLabel")).text));
         }
     
-        static PathElement Line(Vector3 from, Vector3 to) => new PathElement(new JalroRen.PathsTool.BezierCurve(from, from, to, to), 1, null);
-
         [Fact]
         public void LuggageRoomCartCarriesANewBagRoundAndDropsItAtTheSlide()
         {
             Engine.Clear(true);
             Managers();
             Spawner(BagPrefab());
-            var room = Make<LuggageSystem>("LuggageSystem");
-            var path = new List<PathElement> { Line(Vector3.zero, new Vector3(10, 0, 0)), Line(new Vector3(10, 0, 0), Vector3.zero) };
-            var cart = Fill(Make<LuggageCart>("Cart", room.transform));
-            cart.Initialize(path[0], 0, 0);
-            cart.gameObject.SetActive(true);
-            var slide = Make<LuggageSlide>("Slide7", room.transform);
-            slide.Initialize(5, 5);
-            Set(slide, "SlideCode", "7");
-            Fill(slide).gameObject.SetActive(true);
-            Set(room, "cartsSpeed", 10f);
-            Set(room, "path", path);
-            Set(room, "carts", new List<LuggageCart> { cart });
-            Set(room, "slidesList", new List<LuggageSlide> { slide });
-            Fill(room).gameObject.SetActive(true);
+            var room = Scenes.LuggageRoom(null, Vector3.zero);
+            var cart = room.GetComponentInChildren<LuggageCart>();
+            var slide = room.GetComponentInChildren<LuggageSlide>();
             GameObject spawned = null;
 
             Assert.Same(slide, room.AddSpawnTaskCart(1, "LS111", b => spawned = b));
@@ -512,18 +472,7 @@ namespace Game.Tests
         /// <summary>The entity manager holding one passenger prefab (a walking NPC that the plane's areas find).</summary>
         static void PassengerPrefab()
         {
-            var holder = Make("Prefabs");
-            var npc = Make<NPCCharacter>("Passenger", holder.transform);
-            npc.gameObject.AddComponent<UnityEngine.AI.NavMeshAgent>().speed = 10;
-            Make("Model", npc.transform).ChildActive().AddComponent<Animator>();
-            Set(npc, "charCollider", npc.gameObject.AddComponent<CapsuleCollider>());
-            var check = Make<CheckObject>("Check", npc.transform);
-            check.gameObject.layer = CheckLayer;
-            check.gameObject.AddComponent<BoxCollider>();
-            check.SetAreaObject(Enums.AreaObject.Passenger);
-            check.SetOwner(npc);
-            check.gameObject.SetActive(true);
-            npc.gameObject.SetActive(true);
+            var npc = Scenes.NpcPrefab(Make("Prefabs").transform, "Passenger");
             var entities = Make<EntityManager>("EntityManager");
             var entryType = typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic);
             var entry = System.Activator.CreateInstance(entryType);
@@ -552,7 +501,7 @@ namespace Game.Tests
             Managers();
             var passengers = Passengers();
             var (plane, _) = PlaneWithCargo("PX555");
-            var despawn = Area("PassengerDespawnArea", plane.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
+            var despawn = Scenes.Area("PassengerDespawnArea", plane.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
             despawn.transform.position = new Vector3(0, 0, 10);
             Set(plane, "passengerDespawnArea", despawn);
             Set(plane, "passengerDespawnPoint", despawn.transform);
