@@ -82,6 +82,20 @@ public static partial class Scenes
         Set(towbarConnect, "colliderSize", new Vector3(3, 3, 3));
         towbarConnect.AddAllowed(Enums.AreaObject.TowbarConnect);
         Marker(plane, Enums.AreaObject.Plane, "PlaneCheck");
+        var items = new List<WalkaroundItem>();
+        foreach (var (name, at) in new[] { ("NoseWheel", new Vector3(0, 0, 14)), ("LeftEngine", new Vector3(-6, 0, 2)), ("RightEngine", new Vector3(6, 0, 2)), ("Tail", new Vector3(0, 0, -18)) })
+        {
+            var item = Make<WalkaroundItem>("Walkaround" + name, plane.transform);
+            item.transform.localPosition = at;
+            var interaction = Make<SingleInteraction>("Interaction", item.transform);
+            interaction.gameObject.AddComponent<BoxCollider>();
+            Set(item, "interaction", Fill(interaction));
+            interaction.gameObject.SetActive(true);
+            items.Add(Fill(item));
+            item.gameObject.SetActive(true);
+        }
+        Set(Get(plane, "walkaround"), "itemsToCheck", items);
+        Set(Get(plane, "walkaround"), "holdingTime", 1f);
     }
 
     /// <summary>The stand's passengers (manager and gate, bus stops at both ends), its pushback area, the belt loader,

@@ -1,5 +1,6 @@
 using System.Linq;
 using JalroRen.Scenarios;
+using JalroRen.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -51,6 +52,32 @@ namespace Game.Tests
 
             Assert.Equal(1, front.GetCurrentLuggageCount());
             Assert.Equal(0, toLoad);
+        }
+        [Fact]
+        public void WalkaroundShowsThePlanesItemsAndEndsWhenThePlayerConfirmsIt()
+        {
+            var plane = Level("FirstDeparture");
+            var operation = ScenarioSystem.operations[0];
+            var subtasks = new[] { Enums.SubtaskType.CheckPlane, Enums.SubtaskType.ManageEvents, Enums.SubtaskType.ConfirmTask }.Select(t => new FlightTask(t.ToString(), new string[0], t)).ToArray();
+            var task = new FlightTask("FLIGHT_TASK_WALKAROUND", new string[0], subtasks);
+            foreach (var t in subtasks.Append(task))
+                t.Initialize(new Flight(false, System.DateTime.Now, plane.GetPlaneCode(), "EGLL", "Stand1", new System.Collections.Generic.List<FlightTask> { task }),
+                    SceneWiring.Fill(SceneWiring.Make("TaskRow").ChildActive().AddComponent<FlightTaskRaw>()));
+            var items = plane.GetComponentsInChildren<WalkaroundItem>(true);
+            Assert.NotEmpty(items);
+            Assert.All(items, i => Assert.False(i.gameObject.activeSelf)); // hidden until the walkaround starts
+            var stage = new OperationStage_Walkaround("Walkaround.", operation, task);
+
+            operation.SetOperationStages(new Tree<OperationStage>(stage));
+            Engine.RunFrames(2);
+            Assert.All(items, i => Assert.True(i.gameObject.activeSelf));
+            var confirm = ((Walkaround)SceneWiring.Get(plane, "walkaround")).GetRingPiece(Enums.UIRingAction.ConfirmWalkaround);
+            Assert.True(confirm.Condition());
+            confirm.Action(null); // the player's ring: confirm the walkaround
+
+            Assert.True(stage.IsCompleted);
+            Assert.Equal(FlightTask.TaskState.Completed, task.State);
+            Assert.All(items, i => Assert.False(i.gameObject.activeSelf));
         }
     }
 }
