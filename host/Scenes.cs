@@ -44,7 +44,7 @@ public static partial class Scenes
         Set(airportSO, "airportSceneReferences", airport);
 
         SceneManager.RegisterBuilder("MainMenu", MainMenu);
-        SceneManager.RegisterBuilder("NewMainMenu", MainMenu);
+        SceneManager.RegisterBuilder("NewMainMenu", NewMainMenu);
         SceneManager.RegisterBuilder("MapLoader", MapLoader);
         SceneManager.RegisterBuilder("GlobalLogic", GlobalLogic);
         SceneManager.RegisterBuilder(airport.AirportEnviroScene, AirportEnviro);
@@ -88,7 +88,17 @@ public static partial class Scenes
     }
 
     // ---- MainMenu: the managers kept for the whole game, and the menu with its panels ----
+    /// <summary>The first scene: the managers kept for the whole game, started a frame before the menu (NewMainMenu) comes.</summary>
     static void MainMenu()
+    {
+        KeptManagers();
+        SceneManager.LoadSceneAsync("NewMainMenu");
+    }
+
+    /// <summary>The menu, on the kept managers (the first time and each time the player comes back from a level).</summary>
+    static void NewMainMenu() => MainMenu(Object.FindObjectOfType<EntityManager>().transform.parent.gameObject);
+
+    static GameObject KeptManagers()
     {
         var managers = Make("Managers");
         Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
@@ -121,7 +131,11 @@ public static partial class Scenes
             "textures2D", new List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
             "airports", new List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
+        return managers;
+    }
 
+    static void MainMenu(GameObject managers)
+    {
         var canvas = Make("Canvas");
         Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
         if (Game("DropdownListScroll") is System.Type listScroll)

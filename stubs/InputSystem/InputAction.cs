@@ -246,6 +246,33 @@ namespace UnityEngine.InputSystem
             action.bindingList[bindingIndex] = binding;
         }
 
+        // An interactive rebind: once started, the next control pressed (InputSystem.Press with a control path) becomes the
+        // binding's override instead of acting, then OnComplete's callback runs.
+        public static RebindingOperation PerformInteractiveRebinding(this InputAction action, int bindingIndex = -1)
+            => new RebindingOperation { action = action, bindingIndex = Math.Max(bindingIndex, 0) };
+
+        public sealed class RebindingOperation : IDisposable
+        {
+            internal static RebindingOperation active;
+            internal int bindingIndex;
+            private Action<RebindingOperation> onComplete;
+
+            public InputAction action { get; internal set; }
+            public bool completed { get; private set; }
+
+            public RebindingOperation OnComplete(Action<RebindingOperation> callback) { onComplete = callback; return this; }
+            public RebindingOperation Start() { active = this; return this; }
+            public void Dispose() { if (active == this) active = null; }
+
+            internal void Complete(string path)
+            {
+                active = null;
+                action.ApplyBindingOverride(bindingIndex, path);
+                completed = true;
+                onComplete?.Invoke(this);
+            }
+        }
+
         public static void RemoveAllBindingOverrides(this IInputActionCollection2 actions)
         {
             foreach (var action in actions)

@@ -55,6 +55,11 @@ namespace UnityEngine.InputSystem
         // direction, e.g. "<Keyboard>/w" in a WASD 2D vector gives (0, 1)), or every enabled action named "Map/Action".
         public static void Press(string controlPathOrAction, object value = null)
         {
+            if (InputActionRebindingExtensions.RebindingOperation.active is { } rebinding && controlPathOrAction.StartsWith("<"))
+            {
+                rebinding.Complete(controlPathOrAction);
+                return;
+            }
             foreach (var (action, binding) in Find(controlPathOrAction))
                 action.Press(value ?? PartValue(binding), binding.effectivePath);
         }

@@ -126,6 +126,7 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged { get => Own(ref m_OnValueChanged); set => m_OnValueChanged = value; }
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
+        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
         public virtual float value { get => m_Value; set => Set(value, true); }
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 

@@ -15,101 +15,6 @@ namespace Game.Tests
     /// <summary>The scenario editor and creator, the plane skins and the skins panel, the map's teleport.</summary>
     public class CreatorSkinsAndMapTests
     {
-        /// <summary>A menu button as the prefabs hold it: its label and image, a tick if it toggles, an input field if the player types in it.</summary>
-        static T Widget<T>(string name, Transform parent, bool toggle = false, bool input = false, bool label = true) where T : CustomButton
-        {
-            var go = Make(name, parent).ChildActive();
-            go.AddComponent<CanvasGroup>();
-            var text = label ? Make("Text", go.transform).ChildActive().AddComponent<TextMeshProUGUI>() : null;
-            Make("Image", go.transform).ChildActive().AddComponent<Image>();
-            if (toggle) Make("Check", Make("Tick", Make("Toggle", go.transform).ChildActive().transform).ChildActive().transform).ChildActive();
-            if (input) Set(Make("Input", go.transform).ChildActive().AddComponent<TMP_InputField>(), "m_TextComponent", text);
-            return go.AddComponent<T>();
-        }
-
-        /// <summary>A dropdown button with its lists, each a title and a scroll view of option buttons; the first list's title is its label.</summary>
-        static CustomDropdowns Dropdown(string name, Transform parent, int lists)
-        {
-            var dropdown = Widget<CustomDropdowns>(name, parent, label: false);
-            var holders = new List<GameObject>();
-            for (int i = 0; i < lists; i++)
-            {
-                var holder = Make("List" + i, dropdown.transform).ChildActive();
-                Make("Title", holder.transform).ChildActive().AddComponent<TextMeshProUGUI>();
-                var scroll = Make("Scroll View", holder.transform).ChildActive();
-                var view = scroll.AddComponent<ScrollRectExtension>();
-                Make("Scrollbar", scroll.transform).ChildActive().AddComponent<ScrollbarExtension>();
-                Set(view, "m_Content", Make("Content", Make("Viewport", scroll.transform).ChildActive().transform).ChildActive().AddComponent<RectTransform>());
-                holders.Add(holder);
-            }
-            return Set(Set(dropdown, "dropdowns", holders), "buttonPrefab", Enums.Prefab.DropdownButton);
-        }
-
-        /// <summary>A row of the creator's task, parameter or setting lists.</summary>
-        static object Task<T>(T value, CustomButton button) =>
-            New(typeof(ScenarioCreatorPanel).GetNestedType("ScenarioTask`1", BindingFlags.NonPublic).MakeGenericType(typeof(T)), "task", value, "taskButton", button);
-
-        /// <summary>The scenario editor's panels as the build holds them (assets, kept under an inactive holder), opened by the menu's panel manager:
-        /// the editor's list of airports and saved scenarios, the creator with its plane rows and dropdowns, and their dialogs.</summary>
-        static void EditorPrefabs(AirportSO airport)
-        {
-            var assets = Make("Assets").transform;
-            Object.DestroyImmediate(EntityManager.GetInstance().gameObject); // for now the test's own prefabs stand in the kept one's place
-            var entities = Make<EntityManager>("EntityManager");
-            var entity = typeof(EntityManager).GetNestedType("EntityObject", BindingFlags.NonPublic);
-            var dialog = Make("ConfirmationPanel", assets).ChildActive();
-            dialog.AddComponent<CanvasGroup>();
-            var yes = Make("Yes", dialog.transform).ChildActive().AddComponent<Button>();
-            Make("Text", yes.transform).ChildActive().AddComponent<TextMeshProUGUI>();
-            Fill(Set(dialog.AddComponent<ConfirmationPanel>(), "yesButton", yes));
-            var row = Make<ScenarioCreatorPlaneButton>("PlaneRow", assets);
-            Widget<CustomButton>("PlaneButton", row.transform);
-            var rowButtons = new List<object>();
-            foreach (Enums.ScenarioCreatorPlaneButtons b in System.Enum.GetValues(typeof(Enums.ScenarioCreatorPlaneButtons)))
-            {
-                var count = b == Enums.ScenarioCreatorPlaneButtons.Arrival || b == Enums.ScenarioCreatorPlaneButtons.Departure ? 2 : 1;
-                var button = b <= Enums.ScenarioCreatorPlaneButtons.Departure && b != Enums.ScenarioCreatorPlaneButtons.Flight ? Dropdown(b.ToString(), row.transform, count)
-                    : Widget<CustomButton>(b.ToString(), row.transform, input: b == Enums.ScenarioCreatorPlaneButtons.Flight || b.ToString().EndsWith("AP"));
-                rowButtons.Add(New(typeof(ScenarioCreatorPlaneButton).GetNestedType("PlaneButtons", BindingFlags.NonPublic), "buttonEnum", b, "planeButton", button));
-            }
-            Set(row, "planeButtons", rowButtons).gameObject.SetActive(true);
-            Set(entities, "entityObjects", new[] { (Enums.Prefab.DropdownButton, Widget<CustomButton>("Option", assets).gameObject), (Enums.Prefab.ConfirmationPanel, dialog),
-                (Enums.Prefab.ScenarioEditorPlane, row.gameObject), (Enums.Prefab.ScenarioEditorAirport, Widget<CustomButton>("Airport", assets).gameObject),
-                (Enums.Prefab.ScenarioEditorScenario, Widget<CustomButton>("SavedScenario", assets).gameObject) }.Select(e => New(entity, "gameObj", e.Item2, "name", e.Item1)).ToList());
-            entities.gameObject.SetActive(true);
-
-            var editor = Make<ScenarioEditorPanel>("ScenarioEditor", assets);
-            editor.gameObject.AddComponent<CanvasGroup>();
-            foreach (var field in new[] { "customBack", "customEdit", "customDelete", "customCreate" }) Set(editor, field, Widget<CustomButton>(field, editor.transform));
-            Fill(Set(editor, "airports", new[] { airport })).gameObject.SetActive(true);
-
-            var panel = Make<ScenarioCreatorPanel>("ScenarioCreator", assets);
-            panel.gameObject.AddComponent<CanvasGroup>();
-            var holder = Make("Planes", panel.transform).ChildActive().transform;
-            Set(panel, "planeCreate", Widget<CustomButton>("AddPlane", holder));
-            Set(panel, "planeHolder", holder);
-            foreach (var field in new[] { "customBack", "customUpload", "customSave", "fuelLevel", "fuelToLoad" }) Set(panel, field, Widget<CustomButton>(field, panel.transform));
-            var tasks = System.Enum.GetValues(typeof(Enums.ScenarioCreatorTasks)).Cast<Enums.ScenarioCreatorTasks>()
-                .Select(t => (t, Task(t, Widget<CustomButton>(t.ToString(), panel.transform, toggle: true)))).ToList();
-            Set(panel, "arrivalButtonList", tasks.Where(t => t.t <= Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
-            Set(panel, "departureButtonList", tasks.Where(t => t.t > Enums.ScenarioCreatorTasks.LuggageArrival).Select(t => t.Item2).ToList());
-            Set(panel, "parameterButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorTaskParameters)).Cast<Enums.ScenarioCreatorTaskParameters>()
-                .Select(p => Task(p, Widget<CustomButton>(p.ToString(), panel.transform, input: true))).ToList());
-            var lists = new Dictionary<Enums.ScenarioCreatorConfig, int> { [Enums.ScenarioCreatorConfig.Date] = 3, [Enums.ScenarioCreatorConfig.LocalStartingTime] = 2,
-                [Enums.ScenarioCreatorConfig.Weather] = 1, [Enums.ScenarioCreatorConfig.ChallengeTimeLimit] = 2, [Enums.ScenarioCreatorConfig.Runways] = 1 };
-            Set(panel, "configButtonList", System.Enum.GetValues(typeof(Enums.ScenarioCreatorConfig)).Cast<Enums.ScenarioCreatorConfig>()
-                .Select(c => Task(c, lists.TryGetValue(c, out var n) ? Dropdown(c.ToString(), panel.transform, n)
-                    : Widget<CustomButton>(c.ToString(), panel.transform, input: c != Enums.ScenarioCreatorConfig.PlayerSpawn))).ToList());
-            Set(panel, "topBar", Enumerable.Range(0, 3).Select(i => Make("Crumb", panel.transform).ChildActive().AddComponent<TextMeshProUGUI>()).ToList());
-            Fill(panel).gameObject.SetActive(true);
-
-            Complete(assets.gameObject);
-            // the menu's panel manager holds both panels, as the scene lists them
-            var panels = (Dictionary<Enums.MenuPanelPrefab, InstantiatedPanel>)Get(MenuPanelManager.GetInstance(), "prefabs");
-            panels[Enums.MenuPanelPrefab.ScenarioEditor] = editor;
-            panels[Enums.MenuPanelPrefab.ScenarioCreator] = panel;
-        }
-
         /// <summary>The player clicks the button, types into its field and presses Enter.</summary>
         static void Type(CustomButton button, string text)
         {
@@ -138,13 +43,8 @@ namespace Game.Tests
             SceneManager.LoadScene("MainMenu");
             Engine.RunFrames(2);
             var menu = MainMenu.GetInstance();
-            var planes = Resources.Load<JalroRen.Scenarios.PlanesList>("Planes/PlanesList");
-            Set(menu, "planeList", planes);
-            SkinManager.instance.GetPlaneSkins().Add(new PlaneSkin { skinName = "Icelandair", planeName = planes.GetPlaneType("B 737 MAX 8").ToString(), airlineName = "Icelandair",
-                airlinePrefix = "FI", skinType = Enums.PlaneSkinType.Default, textures2D = new List<Texture2D>(), bollardPrefabIndexes = new int[0], airports = new List<EAirportType>() });
             var file = Path.Combine(Application.streamingAssetsPath, "Scenarios", "Keflavik", "Scenario", "Morning turnaround.txt");
             if (File.Exists(file)) File.Delete(file);
-            EditorPrefabs(menu.GetAirportSO(EAirportType.Keflavik));
 
             // Extras, the scenario editor, Create: one plane, arriving from Heathrow and leaving for Vagar, refuelled
             MenuPanelManager.GetInstance().OpenNewPanel(Enums.MenuPanelPrefab.ScenarioEditor);

@@ -41,6 +41,7 @@ namespace Game.Tests
             }
             Scenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+            Engine.RunFrames(1); // the menu comes a frame after the kept managers
             var network = Object.FindObjectOfType<NetworkManager>();
             network.gameObject.AddComponent<FishySteamworks.FishySteamworks>();
             Make<LobbyManager>("LobbyManager", network.transform.parent).gameObject.SetActive(true);

@@ -1,0 +1,148 @@
+using System.Linq;
+using JalroRen.Settings;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static SceneWiring;
+
+namespace Game.Tests
+{
+    /// <summary>The start's main menu as the player finds it: its buttons and panels, settings, keys, free play and the tutorials.</summary>
+    public class MainMenuTests
+    {
+        /// <summary>The game started (again): the saved preferences read anew, the menu scene built by the start.</summary>
+        static void Start(bool firstLaunch = false)
+        {
+            PlayerPrefs.SetInt("DevicePanelShown", firstLaunch ? 0 : 1);
+            Engine.Clear(true);
+            PlayerPrefs.Reload();
+            Application.RunInitializeOnLoadMethods(typeof(MainMenu).Assembly);
+            Steamworks.SteamAPI.Init();
+            Scenes.Register();
+            SceneManager.LoadScene("MainMenu");
+            Engine.RunFrames(5);
+        }
+
+
+        static void Click(Component ui)
+        {
+            ExecuteEvents.Execute(ui.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Engine.RunFrames(2);
+        }
+
+        static void Click(string name) => Click(Object.FindObjectsOfType<Button>().First(b => b.name == name));
+
+        static void Key(string path)
+        {
+            InputSystem.Press(path);
+            Engine.RunFrames(1);
+            InputSystem.Release(path);
+            Engine.RunFrames(1);
+        }
+
+        static string[] Crumbs() => Object.FindObjectOfType<MainMenuTopBar>()?.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text).Where(t => t != "").ToArray() ?? new string[0];
+
+        [Fact]
+        public void EachMainButtonOpensItsPanelAndBackReturns()
+        {
+            Start(firstLaunch: true);
+            // the first launch opens the devices panel: the keyboard, mouse and gamepad the game supports
+            var devices = Object.FindObjectOfType<DevicePanel>();
+            Assert.Equal(new[] { "Keyboard", "Mouse", "Gamepad" }, devices.GetComponentsInChildren<DeviceButton>().Select(b => b.GetDevice().displayName));
+            Click(devices.GetComponentsInChildren<Button>().First(b => b.name == "applyButton"));
+            var main = GameObject.Find("MainButtons");
+            Assert.NotNull(main);
+
+            foreach (var (button, panel, crumb) in new[] { ("PlayButton", "GameMode", "PLAY"), ("TutorialsButton", "Tutorials", "TUTORIALS"), ("SettingsButton", "SettingsPanel", "SETTINGS") })
+            {
+                Click(button);
+                Assert.True(GameObject.Find(panel).activeInHierarchy);
+                Assert.Equal(new[] { crumb }, Crumbs());
+                Assert.False(main.activeInHierarchy);
+                Key("<Keyboard>/escape");
+                Assert.True(main.activeInHierarchy);
+            }
+            foreach (var (button, panel) in new (string, System.Type)[] { ("ExtrasButton", typeof(ExtrasPanel)), ("CreditsButton", typeof(CreditsManager)), ("HelpButton", typeof(HelpPanel)) })
+            {
+                Click(button);
+                var opened = (InstantiatedPanel)Object.FindObjectOfType(panel);
+                Assert.NotNull(opened);
+                Assert.False(main.activeInHierarchy);
+                Click((Button)Get(opened, "backButton"));
+                Assert.Null(Object.FindObjectOfType(panel));
+                Assert.True(main.activeInHierarchy);
+            }
+        }
+    
+        static Slider Slider(string page, string field) => (Slider)Get(Get(SettingsUI.GetInstance(), page), field);
+
+        static void Category(string page) => Click(Object.FindObjectsOfType<Toggle>().First(t => t.name == page));
+
+        [Fact]
+        public void SettingsAppliedSurviveARestartAndRevertRestoresThem()
+        {
+            System.IO.File.Delete(Application.persistentDataPath + "/GraphicsSettings.dat");
+            Start();
+            Click("SettingsButton");
+            Category("VCA");
+            Slider("vca", "masterSlider").value = 40;
+            Category("GraphicsSettings");
+            Slider("graphicsSettings", "fovElement").value = 60;
+            Click("Apply");
+            Key("<Keyboard>/escape");
+            Assert.True(GameObject.Find("MainButtons").activeInHierarchy);
+
+            Start();
+            float Master() { FMODUnity.RuntimeManager.GetVCA("vca:/Master").getVolume(out var v); return v; }
+            Assert.Equal(0.4f * 0.7f, Master(), 3); // the sound's master volume from the start, at 40% of its range
+            Click("SettingsButton");
+            Assert.Equal((40f, 60f), (Slider("vca", "masterSlider").value, Slider("graphicsSettings", "fovElement").value));
+            // a change left unsaved: Back asks; leaving without saving puts the saved value back
+            Category("VCA");
+            Slider("vca", "masterSlider").value = 70;
+            Assert.Equal(0.7f * 0.7f, Master(), 3);
+            Key("<Keyboard>/escape");
+            Click("Yes");
+            Assert.Equal(40f, Slider("vca", "masterSlider").value);
+            Assert.Equal(0.4f * 0.7f, Master(), 3);
+            Assert.True(GameObject.Find("MainButtons").activeInHierarchy);
+        }
+
+        [Fact]
+        public void KeyReboundOnTheControlsPageDrivesItsActionAfterARestart()
+        {
+            PlayerPrefs.DeleteKey("rebinds");
+            Start();
+            Click("SettingsButton");
+            Category("ControlsSettings");
+            var jump = GameObject.Find("Player_JumpRebind");
+            Click(jump.GetComponent<Button>());
+            Key("<Keyboard>/k");
+            Assert.Equal("<Keyboard>/k", jump.GetComponentInChildren<TextMeshProUGUI>().text);
+            Assert.Contains("<Keyboard>/k", PlayerPrefs.GetString("rebinds"));
+
+            Start();
+            try
+            {
+                InputSystem.Press("<Keyboard>/space");
+                Assert.False(InputManager.GetInstance().IsPressed(Enums.Input.PlayerJump));
+                InputSystem.Press("<Keyboard>/k");
+                Assert.True(InputManager.GetInstance().IsPressed(Enums.Input.PlayerJump));
+            }
+            finally
+            {
+                InputSystem.Release("<Keyboard>/k");
+                InputSystem.Release("<Keyboard>/space");
+            }
+            // Reset puts every key back
+            Click("SettingsButton");
+            Category("ControlsSettings");
+            Click("ResetBindings");
+            Assert.Equal("", PlayerPrefs.GetString("rebinds").Replace("{\"bindings\":[]}", ""));
+        }
+    }
+}
