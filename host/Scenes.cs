@@ -49,6 +49,7 @@ public static partial class Scenes
         SceneManager.RegisterBuilder("GlobalLogic", GlobalLogic);
         SceneManager.RegisterBuilder(airport.AirportEnviroScene, AirportEnviro);
         SceneManager.RegisterBuilder(airport.AirportLogicScene, AirportLogic);
+        SceneManager.RegisterBuilder(airport.AirportTutorialsScene, AirportTutorials);
     }
 
     /// <summary>The player's clicks: back from the devices panel of the first launch, Play, scenario mode, the airport,
@@ -368,6 +369,7 @@ public static partial class Scenes
         ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
         PlaneEquipment(plane);
         PlaneTurnaround(plane);
+        TutorialInteractions((Plane)plane);
         return plane;
     }
 

@@ -14,6 +14,8 @@ namespace Game.Tests
     /// <summary>The start's main menu as the player finds it: its buttons and panels, settings, keys, free play and the tutorials.</summary>
     public class MainMenuTests
     {
+        static MetarServer metar;
+
         /// <summary>The game started (again): the saved preferences read anew, the menu scene built by the start.</summary>
         static void Start(bool firstLaunch = false)
         {
@@ -22,10 +24,13 @@ namespace Game.Tests
             PlayerPrefs.Reload();
             Application.RunInitializeOnLoadMethods(typeof(MainMenu).Assembly);
             Steamworks.SteamAPI.Init();
+            metar ??= MetarServer.Start(System.IO.Path.Combine(System.AppContext.BaseDirectory, "metar-sample.xml")); // live weather from this machine
+            JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = metar.Address;
             Scenes.Register();
             SceneManager.LoadScene("MainMenu");
             Engine.RunFrames(5);
         }
+
 
 
         static void Click(Component ui)
@@ -143,6 +148,24 @@ namespace Game.Tests
             Category("ControlsSettings");
             Click("ResetBindings");
             Assert.Equal("", PlayerPrefs.GetString("rebinds").Replace("{\"bindings\":[]}", ""));
+        }
+    
+        static bool LoaderReady() => Object.FindObjectOfType<MapLoader>() is MapLoader loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy;
+
+        [Fact]
+        public void FreePlayReachesTheLevel()
+        {
+            Start();
+            Click("PlayButton");
+            Click("freePlayModeButton");
+            Click(Object.FindObjectOfType<FreePlayAirportSelectionPanel>().GetComponentInChildren<AirportButton>());
+            Click((Button)Get(Object.FindObjectOfType<ConfirmationPanel>(), "yesButton"));
+            Assert.True(Engine.RunUntil(LoaderReady, 600));
+            Click((Button)Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
+            Engine.RunFrames(60);
+
+            Assert.Contains("GlobalLogic", SceneManager.LoadHistory);
+            Assert.True(JalroRen.Scenarios.ScenarioSystem.GetInstance().GetFreePlay());
         }
     }
 }

@@ -39,14 +39,6 @@ namespace Game.Tests
             foreach (Enums.Difficulty difficulty in System.Enum.GetValues(typeof(Enums.Difficulty))) multipliers[difficulty] = 1;
         }
 
-        /// <summary>The plane prefab's objects that tutorials point at: its GPU flap.</summary>
-        static void TutorialInteractions()
-        {
-            var plane = Object.FindObjectOfType<ScenarioSystem>().transform.parent.Find("Assets/B 737 MAX 8").GetComponent<Plane>();
-            Set(plane.GetTutorialInteractions(), "interactions", new List<JalroRen.TutorialInteractions.Interaction> { new JalroRen.TutorialInteractions.Interaction
-                { type = JalroRen.TutorialInteractions.PlaneInteractionType.GPUFlap, objects = new[] { plane.GetGpuPanelInteraction().gameObject } } });
-        }
-
         /// <summary>The start up to the main menu (host's scenes), with the level's extras.</summary>
         static void MainMenu()
         {
@@ -55,7 +47,7 @@ namespace Game.Tests
             Steamworks.SteamAPI.Init();
             Scenes.Register();
             var globalLogic = (System.Action)System.Delegate.CreateDelegate(typeof(System.Action), typeof(Scenes).GetMethod("GlobalLogic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static));
-            SceneManager.RegisterBuilder("GlobalLogic", () => { globalLogic(); ScoreTable(); TutorialInteractions(); });
+            SceneManager.RegisterBuilder("GlobalLogic", () => { globalLogic(); ScoreTable(); });
             JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
             LevelExtras();
             SceneManager.LoadScene("MainMenu");
@@ -186,51 +178,15 @@ namespace Game.Tests
             Assert.False(panel.gameObject.activeSelf);
         }
 
-        /// <summary>A tutorial step's popup: a hint that closes after a second.</summary>
-        static DynamicPopup Step(TutorialQueue queue, string title)
-        {
-            var step = Make<DynamicPopup>(title, queue.transform);
-            step.Data = ScriptableObject.CreateInstance<PopupData>();
-            Set(Set(step.Data, "TitleTag", title), "CloseType", Enums.PopupCloseType.Timeout);
-            step.AutoActivate = true;
-            step.gameObject.SetActive(true);
-            return step;
-        }
-
-        /// <summary>The airport's tutorials scene: the airport's markers, the popups' panel, and the GPU tutorial's steps:
-        /// a welcome hint, then a hint once the player opens the plane's GPU flap.</summary>
-        static void TutorialsScene()
-        {
-            typeof(Scenes).GetMethod("AirportLogic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
-            var tutorials = Make("Tutorials");
-            var popups = Make<PopupsManager>("Popups", tutorials.transform);
-            Set(popups, "HintPrefab", Fill(Make<JalroRen.UI.Hint>("Hint", Make("Prefabs", tutorials.transform).transform)));
-            Fill(popups);
-            var queue = Make<TutorialQueue>("GPUTutorial", tutorials.transform);
-            Step(queue, "TUTORIAL_WELCOME").AutoActivate = false; // the next step waits for its own trigger
-            var gpuFlap = Step(queue, "TUTORIAL_GPU_FLAP_OPENED");
-            gpuFlap.InteractionType = TutorialCustomInteractions.CustomInteractionType.PlaneInteraction;
-            gpuFlap.PlaneInteractionType = JalroRen.TutorialInteractions.PlaneInteractionType.GPUFlap;
-            var manager = Make<TutorialManager>("TutorialManager", tutorials.transform);
-            Set(manager, "tutorialEntries", new[] { new TutorialManager.TutorialEntry { tutorialType = Enums.Tutorial.GPU, tutorialQueue = queue } });
-            foreach (Transform child in tutorials.transform) if (child.name != "Prefabs") child.gameObject.SetActive(true);
-            tutorials.SetActive(true);
-        }
-
         [Fact]
         public void TutorialStepsAdvanceWithThePlayersActionsToTheEnd()
         {
             MainMenu();
-            SceneManager.RegisterBuilder("Keflavik_Tutorials", TutorialsScene);
             PlayerPrefs.SetInt(TutorialManager.FinishedTutorialsPlayerPrefsEntry, 0);
-            // the tutorials panel's GPU button, with the scenario the tutorial plays in
-            var tutorialsPanel = (MainMenuPanel)Get(global::MainMenu.GetInstance(), "tutorialsPanel");
-            var button = Make<UnityEngine.UI.Button>("GPUTutorialButton", tutorialsPanel.transform);
-            Set(Set(button.gameObject.AddComponent<TutorialButton>(), "scenario", Resources.Load<TextAsset>("Scenarios/FirstDeparture")), "tutorial", Enums.Tutorial.GPU);
-            button.gameObject.SetActive(true);
-            MenuPanelManager.GetInstance().OpenNewPanel(Enums.MenuPanelInstance.Tutorials);
-
-            Click(button);
+            // the main menu's Tutorials (past the first launch's devices panel), the GPU tutorial's button
+            if (Object.FindObjectOfType<DevicePanel>() is DevicePanel devices) Click((Component)Get(devices, "backButton"));
+            Click(GameObject.Find("TutorialsButton").GetComponent<UnityEngine.UI.Button>());
+            Click(GameObject.Find("GPUTutorialButton").GetComponent<UnityEngine.UI.Button>());
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader l && ((UnityEngine.UI.Button)Get(l, "playButton")).gameObject.activeInHierarchy, 600));
             Click((Component)Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
 
