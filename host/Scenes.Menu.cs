@@ -160,7 +160,7 @@ public static partial class Scenes
         prompt.alpha = 0;
         prompt.interactable = prompt.blocksRaycasts = false;
 
-        // the controls page: a rebind button for each rebindable key, and one that puts every key back
+        // the controls page: a rebind button for each rebindable key, one that puts every key back, the gamepad's maps
         var input = InputManager.GetInstance() ?? Object.FindObjectOfType<InputManager>(true);
         var asset = (UnityEngine.InputSystem.InputActionAsset)Get(input, "playerControlsAsset");
         foreach (var (action, binding) in Rebindable)
@@ -172,6 +172,7 @@ public static partial class Scenes
             ((UnityEngine.Events.UnityEvent)Get(rebind, "onRebound")).AddListener(input.SaveRebindInput);
         }
         Make("ResetBindings", controls.transform).ChildActive().AddComponent<Button>().onClick.AddListener(input.ResetBindings);
+        Fill(Make("GamepadMap", controls.transform).ChildActive().AddComponent<GamepadMapManager>()); // the gamepad's buttons, a map each (Resources/GamepadMap)
 
         var panel = Make("SettingsPanel", menu.transform).AddComponent<SettingsPanel>();
         Set(Set(panel, "PanelName", "Settings"), "settingsUI", ui);

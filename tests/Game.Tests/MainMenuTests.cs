@@ -81,6 +81,19 @@ namespace Game.Tests
                 Assert.Null(Object.FindObjectOfType(panel));
                 Assert.True(main.activeInHierarchy);
             }
+            // Extras leads on to the scenario editor and the skins; Back from them returns to Extras
+            foreach (var (button, panel) in new (string, System.Type)[] { ("scenarioEditorButton", typeof(ScenarioEditorPanel)), ("skinManagerButton", typeof(SkinManagerPanel)) })
+            {
+                Click("ExtrasButton");
+                Click(button);
+                Assert.NotNull(Object.FindObjectOfType(panel));
+                Assert.Null(Object.FindObjectOfType<ExtrasPanel>());
+                Key("<Keyboard>/escape");
+                Assert.Null(Object.FindObjectOfType(panel));
+                Assert.NotNull(Object.FindObjectOfType<ExtrasPanel>());
+                Key("<Keyboard>/escape");
+                Assert.True(main.activeInHierarchy);
+            }
         }
     
         static Slider Slider(string page, string field) => (Slider)Get(Get(SettingsUI.GetInstance(), page), field);
@@ -143,9 +156,13 @@ namespace Game.Tests
                 InputSystem.Release("<Keyboard>/k");
                 InputSystem.Release("<Keyboard>/space");
             }
-            // Reset puts every key back
+            // Reset puts every key back; the page also shows what the gamepad's buttons do, a map at a time
             Click("SettingsButton");
             Category("ControlsSettings");
+            var maps = Object.FindObjectOfType<GamepadMapManager>().GetTMP_Dropdown();
+            Assert.Equal(new[] { "On foot", "Driving" }, maps.options.Select(o => o.text));
+            maps.value = 1;
+            Assert.Equal("Throttle", ((TextMeshProUGUI)Get(Object.FindObjectOfType<GamepadMapManager>(), "buttonRTText")).text);
             Click("ResetBindings");
             Assert.Equal("", PlayerPrefs.GetString("rebinds").Replace("{\"bindings\":[]}", ""));
         }
@@ -153,7 +170,7 @@ namespace Game.Tests
         static bool LoaderReady() => Object.FindObjectOfType<MapLoader>() is MapLoader loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy;
 
         [Fact]
-        public void FreePlayReachesTheLevel()
+        public void FreePlayReachesTheLevelAndExitReturnsToTheMenu()
         {
             Start();
             Click("PlayButton");
@@ -166,6 +183,16 @@ namespace Game.Tests
 
             Assert.Contains("GlobalLogic", SceneManager.LoadHistory);
             Assert.True(JalroRen.Scenarios.ScenarioSystem.GetInstance().GetFreePlay());
+
+            // back to the menu (the pause menu's Exit): the menu again on the managers kept from the start, the loader gone
+            JalroRen.UI.PauseMenu.ExitToMainMenu();
+            Assert.True(Engine.RunUntil(() => GameObject.Find("MainButtons")?.activeInHierarchy == true, 600));
+            Engine.RunFrames(30);
+            Assert.Single(Object.FindObjectsOfType<EventSystem>());
+            Assert.Single(Object.FindObjectsOfType<EntityManager>());
+            Assert.Null(Object.FindObjectOfType<MapLoader>());
+            Click("PlayButton");
+            Assert.True(GameObject.Find("GameMode").activeInHierarchy);
         }
     }
 }
