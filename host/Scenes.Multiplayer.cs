@@ -50,14 +50,10 @@ public static partial class Scenes
 
     static partial void MultiplayerPrefabs(Transform prefabs)
     {
-        foreach (var name in new[] { Enums.Prefab.InputPanel, Enums.Prefab.ConfirmationPanel })
-        {
-            var panel = Make(name.ToString(), prefabs).ChildActive();
-            panel.AddComponent<CanvasGroup>();
-            var component = Fill((Component)panel.AddComponent(name == Enums.Prefab.InputPanel ? typeof(InputPanel) : typeof(ConfirmationPanel)));
-            Make("Label", ((Button)Get(component, "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
-            Entity(prefabs, name, panel);
-        }
+        var input = Make("InputPanel", prefabs).ChildActive(); // the ConfirmationPanel is the menu's (MenuPrefabs)
+        input.AddComponent<CanvasGroup>();
+        Make("Label", ((Button)Get(Fill(input.AddComponent<InputPanel>()), "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
+        Entity(prefabs, Enums.Prefab.InputPanel, input);
         var overview = Make("OperationOverview", prefabs).ChildActive();
         overview.AddComponent<Button>();
         Fill(overview.AddComponent<JalroRen.UI.OperationOverview>());
