@@ -1,9 +1,8 @@
-// The level's vehicles the player drives, as their prefabs hold them: the baggage tractor with its two carts behind it
-// (each hitch's attach and detach events wired to its vehicle's Register/UnregisterVehicleAttachmentBack, a lever on
-// each to hitch and unhitch), and the follow-me car (getting in and out wired to FollowMeVehicle.Enter/Exit). Each
-// driven vehicle keeps to the playable area (VehiclePlayableAreaController), and its lamps follow its lights.
-using JalroRen;
-using JalroRen.Interactions;
+// What the level's vehicles (placed with the turnaround's equipment) hold for driving, as their prefabs do: the baggage
+// tractor's and each cart's hitch with its attach and detach events wired to the vehicle's Register/UnregisterVehicleAttachmentBack
+// and a lever to hitch and unhitch, the carts' own controller and lamps (the tractor's engine and lights reach them), the
+// follow-me car's getting in and out wired to FollowMeVehicle.Enter/Exit, and each driven vehicle's playable area check.
+using System.Linq;
 using NWH.VehiclePhysics2.Modules.Trailer;
 using UnityEngine;
 using UnityEngine.Events;
@@ -12,78 +11,42 @@ using VehicleController = JalroRen.Vehicles.VehicleController;
 
 public static partial class Scenes
 {
-    const int ObstacleLayer = 9;
-
     static partial void Vehicles(GameObject logic, GameObject stand)
     {
-        foreach (var vehicle in new[] { DrivenVehicle("BaggageTractor", logic.transform, new Vector3(-20, 0, -40)),
-            Cart("BaggageCart1", logic.transform, new Vector3(-20, 0, -44)), Cart("BaggageCart2", logic.transform, new Vector3(-20, 0, -48)) })
-            Hitch(vehicle).gameObject.ChildActive();
+        var tractor = logic.transform.Find("BaggageTractor").GetComponent<VehicleController>();
+        var carts = logic.GetComponentsInChildren<LuggageTrailer>(true).OrderBy(c => Vector3.Distance(c.transform.position, tractor.transform.position));
+        foreach (var vehicle in new[] { tractor }.Concat(carts.Select(Cart)))
+            Lamps(Hitch(vehicle));
 
-        var car = DrivenVehicle("FollowMeCar", logic.transform, new Vector3(-300, 0, -20), "FollowMeVehicle");
-        var interaction = car.GetComponent<Interaction>();
+        var car = logic.transform.Find("FollowMe").GetComponent<VehicleController>();
+        var interaction = car.GetComponent<JalroRen.Interactions.Interaction>();
         interaction.OnInteractionStart.AddPersistentListener(car.GetComponent<FollowMeVehicle>().Enter);
         interaction.OnInteractionEnd.AddPersistentListener(car.GetComponent<FollowMeVehicle>().Exit);
-        car.gameObject.ChildActive();
+        foreach (var driven in logic.GetComponentsInChildren<JalroRen.Interactions.Interaction>(true).Select(i => i.GetComponent<VehicleController>()).Where(v => v != null))
+            KeepInPlayableArea(driven);
     }
 
-    /// <summary>NWH's vehicle with the game's controller (and the given parts), its doors, exit point, two cameras, lamps
-    /// and the playable area's check; inactive until the caller has added its own parts.</summary>
-    static VehicleController DrivenVehicle(string name, Transform parent, Vector3 position, params string[] parts)
+    /// <summary>A cart's controller (no seats) and NWH's addon that holds its lever.</summary>
+    static VehicleController Cart(LuggageTrailer trailer)
     {
-        var go = Make(name, parent);
-        go.transform.position = position;
-        go.AddComponent<Rigidbody>();
-        var physics = go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+        var go = trailer.gameObject;
         Fill(go.AddComponent<JalroRen.Vehicles.NWH_VehicleControllerAddon>());
-        var interaction = go.AddComponent<Interaction>();
-        foreach (var part in parts) Fill(go.Add(part));
-        var vehicle = go.AddComponent<VehicleController>();
-        var cameras = Make<VehicleCameraContainer>("Cameras", go.transform);
-        var cabin = Fill(Make<VehicleCamera>("Cabin", cameras.transform));
-        var outside = Fill(Set(Make<VehicleCamera>("Outside", cameras.transform), "IsThirdPersonCam", true));
-        Set(cabin, "nextCamera", outside);
-        Set(outside, "nextCamera", cabin);
-        Set(cameras, "driverCameras", new[] { cabin, outside });
-        cameras.gameObject.SetActive(true);
-        Set(vehicle, "CameraContainer", cameras);
-        var exit = Make("ExitPoint", go.transform).ChildActive();
-        exit.transform.localPosition = new Vector3(-2, 0, 0);
-        var exitCheck = exit.AddComponent<JalroRen.Conditions.Condition_SphereCast>();
-        Set(Set(Set(exitCheck, "inverted", true), "range", 0.5f), "layerMask", (LayerMask)(1 << ObstacleLayer)); // free when nothing stands there
-        Set(vehicle, "ExitPointDriver", exit.transform);
-        Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint", "trailerHitchModuleFront", "trailerHitchModuleBack");
-        Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
-        Lamps(vehicle);
-        interaction.OnInteractionStart.AddPersistentListener(vehicle.EnterVehicle);
-        interaction.OnInteractionEnd.AddPersistentListener(vehicle.ExitVehicle);
-        go.AddComponent<BoxCollider>();
-        Set(Set(go.AddComponent<VehiclePlayableAreaController>(), "vehicleController", vehicle), "vehicleControllerPhysics", physics);
-        return vehicle;
-    }
-
-    /// <summary>A baggage cart: a trailer at its front, its own hitch behind, lamps that follow the tractor's lights; no seats.</summary>
-    static VehicleController Cart(string name, Transform parent, Vector3 position)
-    {
-        var go = Make(name, parent);
-        go.transform.position = position;
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
-        Fill(go.AddComponent<JalroRen.Vehicles.NWH_VehicleControllerAddon>());
-        go.AddComponent<TrailerModuleWrapper>().module.attachmentPoint = Point(go.transform, "Drawbar", 2f);
         var cart = go.AddComponent<VehicleController>();
         Fill(cart, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint", "doorInteraction", "passengerDoorInteraction",
             "ExitPointDriver", "ExitPointPassenger", "trailerHitchModuleFront", "trailerHitchModuleBack");
         Set(cart.GetVehicleAudio(), "go_vehicleController", go);
-        Lamps(cart);
         return cart;
     }
 
-    /// <summary>The vehicle's hitch behind it, wired to its controller, and the lever the player hitches and unhitches with.</summary>
+    /// <summary>The vehicle's hitch behind it (a cart gets one), wired to its controller, and the lever the player hitches and unhitches with.</summary>
     static VehicleController Hitch(VehicleController vehicle)
     {
-        var hitch = vehicle.gameObject.AddComponent<TrailerHitchModuleWrapper>();
-        hitch.module.attachmentPoint = Point(vehicle.transform, "Hitch", -2f);
+        var hitch = vehicle.GetComponent<TrailerHitchModuleWrapper>() ?? vehicle.gameObject.AddComponent<TrailerHitchModuleWrapper>();
+        if (hitch.module.attachmentPoint == null)
+        {
+            hitch.module.attachmentPoint = Make("Hitch", vehicle.transform).ChildActive().transform;
+            hitch.module.attachmentPoint.localPosition = new Vector3(0, 0, -2);
+        }
         hitch.module.onTrailerAttach.AddPersistentListener(vehicle.RegisterVehicleAttachmentBack);
         hitch.module.onTrailerDetach.AddPersistentListener(vehicle.UnregisterVehicleAttachmentBack);
         Set(vehicle, "trailerHitchModuleBack", hitch);
@@ -95,13 +58,6 @@ public static partial class Scenes
         return vehicle;
     }
 
-    static Transform Point(Transform vehicle, string name, float z)
-    {
-        var point = Make(name, vehicle).ChildActive().transform;
-        point.localPosition = new Vector3(0, 0, z);
-        return point;
-    }
-
     /// <summary>The vehicle's lamps, lit and put out by its lights' events.</summary>
     static void Lamps(VehicleController vehicle)
     {
@@ -109,5 +65,13 @@ public static partial class Scenes
         lamps.AddComponent<Light>();
         ((UnityEvent)Get(Get(vehicle, "lightsToggleOn"), "toDo")).AddPersistentListener<bool>(lamps.SetActive, true);
         ((UnityEvent)Get(Get(vehicle, "lightsToggleOff"), "toDo")).AddPersistentListener<bool>(lamps.SetActive, false);
+    }
+
+    /// <summary>The body the playable area's volumes meet, and the check that warns and puts the vehicle back.</summary>
+    static void KeepInPlayableArea(VehicleController vehicle)
+    {
+        if (vehicle.GetComponent<Collider>() == null) vehicle.gameObject.AddComponent<BoxCollider>();
+        Set(Set(vehicle.gameObject.AddComponent<VehiclePlayableAreaController>(), "vehicleController", vehicle),
+            "vehicleControllerPhysics", vehicle.GetComponent<NWH.VehiclePhysics2.VehicleController>());
     }
 }

@@ -25,14 +25,16 @@ namespace Game.Tests
 
         static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
 
-        static ToggleInteraction Lever(VehicleController vehicle) => vehicle.GetComponentInChildren<ToggleInteraction>();
+        static ToggleInteraction Lever(VehicleController vehicle) => vehicle.transform.Find("Hitch/HitchLever").GetComponent<ToggleInteraction>();
 
         [Fact]
         public void TheTractorHitchesTwoCartsItsLightsReachThemAndTheLeverUnhitchesThem()
         {
             var player = StartLevel();
             var tractor = Vehicle("BaggageTractor");
-            var carts = new[] { Vehicle("BaggageCart1"), Vehicle("BaggageCart2") };
+            var carts = Object.FindObjectsOfType<LuggageTrailer>().Select(c => c.GetComponent<VehicleController>())
+                .OrderBy(c => Vector3.Distance(c.transform.position, tractor.transform.position)).ToArray();
+            var cartAt = carts[1].transform.position;
             Assert.True(Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First));
             Assert.True(Lever(carts[0]).InteractSingleplayer(player, Enums.Interaction.First));
             Assert.Same(carts[0], tractor.attachedVehicleBack);
@@ -45,7 +47,7 @@ namespace Game.Tests
             InputSystem.Press("<Keyboard>/w");
             Engine.RunFrames(50);
             InputSystem.Release("<Keyboard>/w");
-            Assert.True(carts[1].transform.position.z > -47.5f); // pulled along
+            Assert.True(carts[1].transform.position.z > cartAt.z + 0.5f); // pulled along
             Tap("<Keyboard>/i");
             Assert.All(carts, cart => Assert.False(cart.transform.Find("Lamps").gameObject.activeSelf));
             Tap("<Keyboard>/e");
@@ -60,7 +62,7 @@ namespace Game.Tests
         public void GettingIntoTheFollowMeCarOpensThePlaneDistancePanel()
         {
             var player = StartLevel();
-            var car = Vehicle("FollowMeCar");
+            var car = Vehicle("FollowMe");
             car.FollowMeVehicle.SetGuidedPlane(Object.FindObjectOfType<Plane>()); // as the plane does when the car reaches it
             var panel = JalroRen.UI.UIManager.Instance.GetPlaneDistancePanel();
 
@@ -77,15 +79,13 @@ namespace Game.Tests
         {
             var player = StartLevel();
             var tractor = Vehicle("BaggageTractor");
-            foreach (var (tag, z) in new[] { ("BarrierInside", -36f), ("BarrierOutside", -32f) }) // the area's edge ahead of it
-            {
-                var barrier = Make<BoxCollider>(tag);
-                barrier.isTrigger = true;
-                barrier.size = new Vector3(100, 10, 1);
-                barrier.tag = tag;
-                barrier.transform.position = new Vector3(0, 0, z);
-                barrier.gameObject.SetActive(true);
-            }
+            var start = tractor.transform.position;
+            var edge = Make<BoxCollider>("BarrierOutside"); // the area's edge, brought near (the level's lies a kilometre away)
+            edge.isTrigger = true;
+            edge.size = new Vector3(20, 10, 1);
+            edge.tag = "BarrierOutside";
+            edge.transform.position = start + new Vector3(0, 0, 6);
+            edge.gameObject.SetActive(true);
             var warning = JalroRen.UI.UIManager.Instance.OutOfPlayableAreaWarining;
             bool warned = false;
             warning.OnOpen += () => warned = true;
@@ -96,12 +96,12 @@ namespace Game.Tests
             InputSystem.Press("<Keyboard>/w");
             Assert.True(Engine.RunUntil(() => warned, 300));
             InputSystem.Release("<Keyboard>/w");
-            Assert.True(tractor.transform.position.z > -34f);
+            Assert.True(tractor.transform.position.z > start.z + 4f);
             Engine.FrameTime = 0.1f;
             try { Assert.True(Engine.RunUntil(() => !warning.IsOpen, 120)); } // ten seconds
             finally { Engine.FrameTime = 0.02f; }
             Engine.RunFrames(30);
-            Assert.InRange(tractor.transform.position.z, -38f, -34f); // back inside, where it last crossed into the edge
+            Assert.True(Vector3.Distance(start, tractor.transform.position) < 0.5f); // back where it came into the area
             Assert.Equal(0f, tractor.GetComponent<NWH.VehiclePhysics2.VehicleController>().Speed);
         }
     }
