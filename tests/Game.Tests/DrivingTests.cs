@@ -59,7 +59,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GettingIntoTheFollowMeCarOpensThePlaneDistancePanel()
+        public void InTheFollowMeCarQOpensItsRingAndItsLightsOpenThePlaneDistancePanel()
         {
             var player = StartLevel();
             var car = Vehicle("FollowMe");
@@ -67,6 +67,12 @@ namespace Game.Tests
             var panel = JalroRen.UI.UIManager.Instance.GetPlaneDistancePanel();
 
             Assert.True(((SingleInteraction)Get(car, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Tap("<Keyboard>/q"); // the vehicle's ring, with the car's own options
+            var ring = JalroRen.UI.UIManager.Instance.GetRing();
+            Assert.Contains(TextManager.GetStaticText("CONTEXT_MENU_FOLLOWME_OPTIONS"),
+                ((System.Collections.Generic.List<JalroRen.UI.RingElement>)Get(ring, "ringElements")).Select(e => ((TMPro.TextMeshProUGUI)Get(e, "text")).text));
+            Tap("<Keyboard>/q");
+            Engine.RunFrames(60);
             Tap("<Keyboard>/k"); // the follow-me lights
             Assert.True(car.FollowMeVehicle.FollowMeLights);
             Assert.True(panel.IsOpen);
