@@ -48,6 +48,22 @@ public static partial class Scenes
         foreach (var z in new[] { 0f, 2f, 4f }) { var point = Make("CateringPathPoint", plane.transform).ChildActive().transform; point.localPosition = new Vector3(2, 3, 10 + z); path.Add(point); }
         Set(plane, "cateringCasePathMovementPoints", path.ToArray());
         ((Component)Get(plane, "bypassPinInteraction")).gameObject.AddComponent<BoxCollider>();
+        // the wheels' chock places (the front one takes the small chocks), each chock's graphics shown when placed
+        var wheels = plane.GetAllChocksInteractions();
+        var chocks = new Chock[wheels.Length];
+        for (int i = 0; i < wheels.Length; i++)
+        {
+            var item = i == 0 ? Enums.InventoryItem.ChocksSmall : Enums.InventoryItem.Chocks;
+            Set(wheels[i], "inventoryItem", item);
+            chocks[i] = Set(Set(((GameObject)Get(wheels[i], "graphics")).AddComponent<Chock>(), "plane", plane), "inventoryItem", item);
+        }
+        Set(plane, "chocks", chocks);
+        // where the stairs and the catering car dock (their markers on layer 25)
+        foreach (var (area, allowed) in new[] { ("stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection), ("cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection) })
+        {
+            Set(Get(plane, area), "colliderSize", new Vector3(6, 6, 6));
+            ((CheckArea)Get(plane, area)).AddAllowed(allowed);
+        }
         Set(Get(plane, "planeAudio"), "APUActivationTime", 5f);
         Set(Get(plane, "planeAudio"), "engineEvents", new[] { EngineSound("Left"), EngineSound("Right") });
     }
@@ -62,6 +78,69 @@ public static partial class Scenes
         input.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
         Make<Updater>("Updater", logic.transform).gameObject.SetActive(true);
         FuelTruck(stand.transform, new Vector3(12, 0, -30));
+        Gpu(stand.transform, new Vector3(-6, 0, 8));
+        ChocksBox(stand.transform, new Vector3(-6, 0, 14));
+        var stairs = GroundVehicle("StairsCar", stand.transform, new Vector3(-20, 0, 10)).AddComponent<StairsCar>();
+        foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
+        Fill(stairs);
+        AreaMarker(stairs, Enums.AreaObject.StairsPlaneConnection);
+        stairs.gameObject.SetActive(true);
+        var catering = GroundVehicle("CateringCar", stand.transform, new Vector3(20, 0, 20)).AddComponent<CateringCar>();
+        Parts(Get(catering, "connectionLamps"), catering.transform);
+        Fill(catering);
+        Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
+        AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
+        catering.gameObject.SetActive(true);
+    }
+
+    /// <summary>The ground power unit: a trailer with its panel (battery, engine, DC output) and its cable.</summary>
+    static GPU Gpu(Transform stand, Vector3 at)
+    {
+        var go = Make("GPU", stand);
+        go.transform.localPosition = at;
+        go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+        go.AddComponent<NWH_VehicleControllerAddon>();
+        go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>();
+        var gpu = go.AddComponent<GPU>();
+        Fill(Set(gpu, "gpuActivationTimeLabel", Make<TMPro.TextMeshPro>("ActivationTime", go.transform)));
+        go.SetActive(true);
+        return gpu;
+    }
+
+    /// <summary>The box of chocks: two large ones for the main gear, a small one for the nose wheel.</summary>
+    static ChoksBox ChocksBox(Transform stand, Vector3 at)
+    {
+        var box = stand.GetComponent<JalroRen.Airport.ParkingSpot>().GetChocksBox(); // the stand's own
+        box.transform.localPosition = at;
+        var collectables = new List<Collectable>();
+        foreach (var item in new[] { Enums.InventoryItem.Chocks, Enums.InventoryItem.Chocks, Enums.InventoryItem.ChocksSmall })
+            collectables.Add(Set(Make("Chock", box.transform).ChildActive().AddComponent<Collectable>(), "inventoryItem", item));
+        Set(box, "collectables", collectables);
+        return box;
+    }
+
+    /// <summary>The vehicle's marker that the plane's connection area detects (layer 25, as the areas' mask).</summary>
+    public static CheckObject AreaMarker(Component owner, Enums.AreaObject areaObject)
+    {
+        var marker = Make("AreaMarker", owner.transform);
+        marker.layer = CheckLayer;
+        marker.AddComponent<BoxCollider>();
+        var checkObject = Set(Set(marker.AddComponent<CheckObject>(), "areaObject", areaObject), "owner", owner);
+        marker.SetActive(true);
+        return checkObject;
+    }
+
+    /// <summary>Gives a serialized plain class's empty object references blank objects under the owner, as the scene holds.</summary>
+    static void Parts(object holder, Transform at)
+    {
+        foreach (var f in holder.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+        {
+            if (f.GetCustomAttributes(typeof(SerializeField), false).Length == 0 || f.GetValue(holder) is Object o && o) continue;
+            var child = Make(f.Name, at).ChildActive();
+            if (f.FieldType == typeof(GameObject)) f.SetValue(holder, child);
+            else if (f.FieldType == typeof(Transform)) f.SetValue(holder, child.transform);
+            else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(holder, Fill(child.AddComponent(f.FieldType)));
+        }
     }
 
     /// <summary>A ground vehicle: NWH's vehicle with the game's controller, its door (entering and leaving), exit point
@@ -96,7 +175,7 @@ public static partial class Scenes
 
     /// <summary>The fuel truck: its cistern (four corners that must stand in the plane's park area) with the pump switch
     /// on its side panel, the fuel hose and the grounding cable, each head resting at its start point on the truck.</summary>
-    static Truck FuelTruck(Transform stand, Vector3 at)
+    public static Truck FuelTruck(Transform stand, Vector3 at)
     {
         var go = GroundVehicle("FuelTruck", stand, at);
         var cistern = go.AddComponent<Cistern>();

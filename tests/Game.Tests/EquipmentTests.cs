@@ -92,5 +92,97 @@ namespace Game.Tests
             Assert.True(truck.IsCableAtRest());
             Assert.All(new[] { Enums.SubtaskType.DisconnectGrounding, Enums.SubtaskType.ClosePanel }, t => Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.GetSubtask(t).State));
         }
+        [Fact]
+        public void GpuCableWithDcOutputOnPowersThePlaneAndUnplugsBackIntoTheHand()
+        {
+            var (player, plane) = Level();
+            var gpu = Object.FindObjectOfType<GPU>();
+
+            Assert.True(Use(Get(gpu, "panelInteraction"), player));
+            Assert.True(Use(Get(gpu, "startBatteryButton"), player, Enums.Interaction.Click));
+            var startEngine = (Interactable)Get(gpu, "startEngineButton");
+            startEngine.InteractDownSingleplayer(player, Enums.Interaction.Click);
+            Engine.RunFrames(160);
+            startEngine.InteractUpSingleplayer(player, Enums.Interaction.Click);
+            Assert.True(Use(Get(gpu, "runEngineButton"), player, Enums.Interaction.Click));
+            Assert.True(Use(Get(gpu, "dCOutputStartButton"), player, Enums.Interaction.Click));
+            Assert.True(Use(Get(gpu, "leftRopeInteraction"), player));
+            Assert.True(Use(plane.GetGpuPanelInteraction(), player));
+            Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player));
+
+            Assert.True(plane.GPUConnected.Value);
+            Assert.True(plane.IsChargedByGPU());
+            Assert.Equal(plane, gpu.GetPlane());
+
+            Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player)); // unplugged: the cable back in the hand
+            Assert.False(plane.GPUConnected.Value);
+            Assert.True(gpu.IsAvaible);
+            Assert.Equal(Get(gpu, "leftRope"), player.GetCurrentHeldRope());
+        }
+
+        [Fact]
+        public void ChocksTakenFromTheBoxArePlacedAtTheWheelsAndNoneWithoutThem()
+        {
+            var (player, plane) = Level();
+            var box = Object.FindObjectOfType<ChoksBox>();
+            var wheels = plane.GetAllChocksInteractions();
+            Assert.Equal(3, plane.PlacedChocks.Value.Count); // the scenario's start put the box's chocks at the wheels
+            plane.DespawnChocksClientRpc(box); // and back
+
+            Assert.True(Use(wheels[0], player));
+            Assert.Empty(plane.PlacedChocks.Value);
+
+            Assert.True(Use(Get(box, "chocksInteraction"), player));
+            foreach (var wheel in wheels) Assert.True(Use(wheel, player));
+
+            Assert.Equal(3, plane.PlacedChocks.Value.Count);
+            Assert.All(wheels, w => Assert.True(w.GetGraphics().activeSelf));
+            Assert.False(player.HasInventoryItem(Enums.InventoryItem.Chocks));
+        }
+
+        [Fact]
+        public void StairsConnectToThePlaneInRangeOnlyWithTheStopPipesOut()
+        {
+            var (_, plane) = Level();
+            var stairs = Object.FindObjectOfType<StairsCar>();
+            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection); // driven to the door
+            plane.StartStairsCheck();
+            Engine.RunFrames(2);
+            Assert.True(stairs.IsInRangeToConnect());
+
+            stairs.TryConnectToPlane();
+            Assert.False(plane.StairsConnected.Value);
+
+            stairs.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            stairs.TryConnectToPlane();
+
+            Assert.True(plane.StairsConnected.Value);
+            Assert.Equal(stairs, plane.ConnectedStairs);
+            Assert.True(stairs.IsConnectedToPlane());
+        }
+
+        [Fact]
+        public void CateringConnectsOnlyWithItsBoxRaisedToTheDoor()
+        {
+            var (_, plane) = Level();
+            var catering = Object.FindObjectOfType<CateringCar>();
+            catering.transform.position = plane.GetConnectionPoint(Enums.AreaObject.CateringPlaneConnection); // driven to the door
+            plane.StartCateringCheck();
+            Engine.RunFrames(2);
+            Assert.True(catering.IsInRangeToConnect());
+
+            catering.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            Assert.True(catering.IsProppedUp());
+            catering.TryConnectToPlane();
+            Assert.False(catering.IsConnectedToPlane());
+
+            for (int i = 0; i < 110; i++) { catering.RiseUp(); Engine.RunFrames(1); }
+            catering.TryConnectToPlane();
+
+            Assert.True(catering.IsConnectedToPlane());
+            Assert.Equal(catering, plane.ConnectedCateringCar.Value);
+        }
     }
 }
