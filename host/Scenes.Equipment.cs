@@ -58,8 +58,10 @@ public static partial class Scenes
             chocks[i] = Set(Set(((GameObject)Get(wheels[i], "graphics")).AddComponent<Chock>(), "plane", plane), "inventoryItem", item);
         }
         Set(plane, "chocks", chocks);
-        // where the stairs and the catering car dock (their markers on layer 25)
-        foreach (var (area, allowed) in new[] { ("stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection), ("cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection) })
+        // where the stairs, the catering car and the jetway dock (their markers on layer 25); the jetway at the front left door
+        ((Component)Get(plane, "jetWayConnectionArea")).transform.localPosition = new Vector3(-3, 3, 14);
+        foreach (var (area, allowed) in new[] { ("stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection), ("cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection),
+            ("jetWayConnectionArea", Enums.AreaObject.JetWayPlaneConnection) })
         {
             Set(Get(plane, area), "colliderSize", new Vector3(6, 6, 6));
             ((CheckArea)Get(plane, area)).AddAllowed(allowed);
@@ -91,6 +93,68 @@ public static partial class Scenes
         Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
         AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
         catering.gameObject.SetActive(true);
+        Set(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), "Jetway", Jetway(stand.transform, new Vector3(-20, 0, 14)));
+    }
+
+    static AnimationClip HoodClip(float length, params string[] calledAtEnd)
+    {
+        var clip = new AnimationClip { length = length };
+        foreach (var call in calledAtEnd) clip.AddEvent(new AnimationEvent { time = length, functionName = call });
+        return clip;
+    }
+
+    /// <summary>The stand's jetway: its hood (the animator extends it, then calls back, or with Backwards set retracts it),
+    /// its connection point, its joints with their drive limits and two tunnel sections, its lamps and the passengers'
+    /// end of it; the scenario's start initializes it.</summary>
+    public static JetWayController Jetway(Transform stand, Vector3 at)
+    {
+        var jetway = Make<JetWayController>("JetWay", stand);
+        jetway.transform.localPosition = at;
+        jetway.gameObject.AddComponent<JalroRen.ComponentTags.InitializableElementTag>();
+        var hood = Make<JetWayHoodController>("Hood", jetway.transform);
+        var hoodAnimator = hood.gameObject.AddComponent<Animator>();
+        var graph = new RuntimeAnimatorController();
+        var entry = new AnimatorState { name = "Entry" };
+        entry.transitions.Add(new AnimatorStateTransition { destinationState = "Retract", parameter = "Backwards" });
+        entry.transitions.Add(new AnimatorStateTransition { destinationState = "Extend" });
+        graph.states.Add(entry);
+        graph.states.Add(new AnimatorState { name = "Extend", motion = HoodClip(1, "FinalizeAnimation", "NotifyHoodFinished") });
+        graph.states.Add(new AnimatorState { name = "Retract", motion = HoodClip(1, "FinalizeAnimation", "NotifyHoodFinishedBackwards") });
+        hoodAnimator.runtimeAnimatorController = graph;
+        hoodAnimator.enabled = false;
+        Set(hood, "hoodAnimator", hoodAnimator);
+        Fill(hood).gameObject.SetActive(true);
+        Set(jetway, "hoodController", hood);
+
+        var connection = Make<CheckObject>("ConnectionPoint", jetway.transform);
+        connection.gameObject.layer = CheckLayer;
+        connection.gameObject.AddComponent<BoxCollider>();
+        connection.SetAreaObject(Enums.AreaObject.JetWayPlaneConnection);
+        connection.SetOwner(jetway);
+        connection.gameObject.SetActive(true);
+        Set(jetway, "connectionPoint", connection);
+
+        var movement = (JetWayMovementModule)Get(jetway, "movementModule");
+        ArticulationBody Joint(string part, float lower, float upper)
+        {
+            var body = Make(part, jetway.transform).ChildActive().AddComponent<ArticulationBody>();
+            body.xDrive = body.zDrive = new ArticulationDrive { lowerLimit = lower, upperLimit = upper };
+            Set(body.gameObject.AddComponent<ArticulationBodyPreserve>(), "body", body);
+            return body;
+        }
+        foreach (var part in new[] { "root", "horizontalRotator", "verticalRotator", "control", "stairs" }) Set(movement, part, Joint(part, -90, 90));
+        Set(movement, "extensions", new[] { Joint("Tunnel1", 0, 6), Joint("Tunnel2", 0, 6) });
+        var lamps = Get(jetway, "connectionLamps");
+        Set(lamps, "redLamp", Make("RedLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+        Set(lamps, "greenLamp", Make("GreenLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+        var despawn = Make<CheckArea>("PassengerDespawnArea", jetway.transform);
+        Set(despawn, "colliderSize", new Vector3(2, 4, 2));
+        despawn.AddAllowed(Enums.AreaObject.Passenger);
+        despawn.gameObject.SetActive(true);
+        Set(jetway, "passengerDespawnArea", despawn);
+        Set(jetway, "passengerDespawnPoint", despawn.transform);
+        Fill(jetway).gameObject.SetActive(true);
+        return jetway;
     }
 
     /// <summary>The ground power unit: a trailer with its panel (battery, engine, DC output) and its cable.</summary>

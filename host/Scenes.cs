@@ -246,7 +246,7 @@ public static partial class Scenes
         var stand = Make("Stand1", logic.transform).ChildActive();
         var standPoint = stand.Add("JalroRen.PathsTool.Point");
         stand.Add("JalroRen.Airport.PlaneSpawnPoint");
-        Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // a stand without a jetway
+        Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // its jetway: StandEquipment
         var landing = Make("Runway01", logic.transform).ChildActive();
         landing.Add("JalroRen.ComponentTags.InitializableElementTag");
         var approach = Make("PlaneSpawnPoint", landing.transform).ChildActive();

@@ -184,5 +184,33 @@ namespace Game.Tests
             Assert.True(catering.IsConnectedToPlane());
             Assert.Equal(catering, plane.ConnectedCateringCar.Value);
         }
+        [Fact]
+        public void JetwayDocksToThePlanesFrontDoorAndBack()
+        {
+            var (_, plane) = Level();
+            var jetway = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().Jetway;
+            var door = plane.GetDoor(Enums.DoorPlace.LeftFront);
+
+            plane.StartJetWayCheck();
+            jetway.JetWayConnect(default); // the player asks to dock while the jetway is still away
+            Engine.RunFrames(2);
+            Assert.False(jetway.ConnectedToPlane);
+
+            jetway.transform.position = plane.GetConnectionPoint(Enums.AreaObject.JetWayPlaneConnection); // driven up to the door
+            Engine.RunFrames(2);
+            Assert.True(jetway.InRangeToConnect.Value);
+            jetway.JetWayConnect(default);
+            Assert.True(jetway.ConnectedToPlane);
+            Assert.True(jetway.IsLocked);
+            Engine.RunUntil(() => jetway.FullConnectedToPlane.Value, 1000);
+            Assert.True(jetway.FullConnectedToPlane.Value);
+            Assert.False(jetway.IsLocked);
+            Assert.True(((ToggleInteraction)Get(door, "interaction")).IsActive()); // the plane's door opened
+
+            jetway.JetWayConnect(default); // undock
+            Engine.RunUntil(() => !jetway.ConnectedToPlane, 1000);
+            Assert.False(jetway.FullConnectedToPlane.Value);
+            Assert.False(((ToggleInteraction)Get(door, "interaction")).IsActive());
+        }
     }
 }

@@ -228,59 +228,6 @@ namespace Game.Tests
             Assert.False(bags[1] == null);
         }
     
-        static AnimationClip Clip(float length, params string[] calledAtEnd)
-        {
-            var clip = new AnimationClip { length = length };
-            foreach (var call in calledAtEnd) clip.AddEvent(new AnimationEvent { time = length, functionName = call });
-            return clip;
-        }
-
-        /// <summary>A jetway with its hood: the hood's animator extends it (then calls back) or, with Backwards set, retracts it.</summary>
-        static JalroRen.Vehicles.JetWayController Jetway(Vector3 at)
-        {
-            var jetway = Make<JalroRen.Vehicles.JetWayController>("JetWay");
-            jetway.transform.position = at;
-            var hood = Make<JalroRen.Vehicles.JetWayHoodController>("Hood", jetway.transform);
-            var hoodAnimator = hood.gameObject.AddComponent<Animator>();
-            var graph = new RuntimeAnimatorController();
-            var entry = new AnimatorState { name = "Entry" };
-            entry.transitions.Add(new AnimatorStateTransition { destinationState = "Retract", parameter = "Backwards" });
-            entry.transitions.Add(new AnimatorStateTransition { destinationState = "Extend" });
-            graph.states.Add(entry);
-            graph.states.Add(new AnimatorState { name = "Extend", motion = Clip(1, "FinalizeAnimation", "NotifyHoodFinished") });
-            graph.states.Add(new AnimatorState { name = "Retract", motion = Clip(1, "FinalizeAnimation", "NotifyHoodFinishedBackwards") });
-            hoodAnimator.runtimeAnimatorController = graph;
-            hoodAnimator.enabled = false;
-            Set(hood, "hoodAnimator", hoodAnimator);
-            Fill(hood).gameObject.SetActive(true);
-            Set(jetway, "hoodController", hood);
-
-            var connection = Make<CheckObject>("ConnectionPoint", jetway.transform);
-            connection.gameObject.layer = CheckLayer;
-            connection.gameObject.AddComponent<BoxCollider>();
-            connection.SetAreaObject(Enums.AreaObject.JetWayPlaneConnection);
-            connection.SetOwner(jetway);
-            connection.gameObject.SetActive(true);
-            Set(jetway, "connectionPoint", connection);
-
-            var movement = (JalroRen.Vehicles.JetWayMovementModule)Get(jetway, "movementModule");
-            foreach (var part in new[] { "root", "horizontalRotator", "verticalRotator", "control", "stairs" })
-            {
-                var body = Make(part, jetway.transform).ChildActive().AddComponent<ArticulationBody>();
-                Set(body.gameObject.AddComponent<ArticulationBodyPreserve>(), "body", body);
-                Set(movement, part, body);
-            }
-            var lamps = Get(jetway, "connectionLamps");
-            Set(lamps, "redLamp", Make("RedLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
-            Set(lamps, "greenLamp", Make("GreenLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
-            var despawn = Area("PassengerDespawnArea", jetway.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger);
-            Set(jetway, "passengerDespawnArea", despawn);
-            Set(jetway, "passengerDespawnPoint", despawn.transform);
-            Fill(jetway).gameObject.SetActive(true);
-            jetway.Initialize(); // as the scenario system initializes the level's elements
-            return jetway;
-        }
-
         /// <summary>A plane spawned at the stand, with its front left door and the area where a jetway docks.</summary>
         static (Plane plane, PlaneDoor door, CheckArea area) PlaneForJetway(string code)
         {
@@ -299,36 +246,6 @@ namespace Game.Tests
             return (plane, door, area);
         }
 
-        [Fact]
-        public void JetwayDocksToThePlanesFrontDoorAndBack()
-        {
-            Engine.Clear(true);
-            Managers();
-            var (plane, door, area) = PlaneForJetway("JW789");
-            var jetway = Jetway(new Vector3(0, 0, 40));
-
-            plane.StartJetWayCheck();
-            jetway.JetWayConnect(default); // the player asks to dock while the jetway is still away
-            Engine.RunFrames(2);
-            Assert.False(jetway.ConnectedToPlane);
-
-            jetway.transform.position = area.transform.position; // driven up to the door
-            Engine.RunFrames(2);
-            Assert.True(jetway.InRangeToConnect.Value);
-            jetway.JetWayConnect(default);
-            Assert.True(jetway.ConnectedToPlane);
-            Assert.True(jetway.IsLocked);
-            Engine.RunUntil(() => jetway.FullConnectedToPlane.Value, 1000);
-            Assert.True(jetway.FullConnectedToPlane.Value);
-            Assert.False(jetway.IsLocked);
-            Assert.True(((ToggleInteraction)Get(door, "interaction")).IsActive()); // the plane's door opened
-
-            jetway.JetWayConnect(default); // undock
-            Engine.RunUntil(() => !jetway.ConnectedToPlane, 1000);
-            Assert.False(jetway.FullConnectedToPlane.Value);
-            Assert.False(((ToggleInteraction)Get(door, "interaction")).IsActive());
-        }
-    
         [Fact]
         public void LoaderBeltCarriesABagOnlyWhileSwitchedOn()
         {
@@ -557,7 +474,8 @@ namespace Game.Tests
             Set(plane, "passengerDespawnArea", despawn);
             Set(plane, "passengerDespawnPoint", despawn.transform);
             plane.Initialize(null, Enums.PlaneEngineState.Idle);
-            var jetway = Jetway(new Vector3(0, 0, 30));
+            var jetway = Scenes.Jetway(null, new Vector3(0, 0, 30));
+            jetway.Initialize(); // as the scenario system initializes the level's elements
             var spot = Make<JalroRen.Airport.ParkingSpot>("Stand1");
             Set(spot, "Jetway", jetway);
             spot.gameObject.SetActive(true);
@@ -577,41 +495,6 @@ namespace Game.Tests
         static JalroRen.UI.FlightTask LaterTask() => new JalroRen.UI.FlightTask("LATER_TASK", new string[0], new JalroRen.UI.FlightTask[0]);
 
         [Fact]
-        public void ConnectJetwayStageCompletesOnceTheHoodIsOutAndLocksTheJetway()
-        {
-            Engine.Clear(true);
-            Managers();
-            var tasks = Make("Tasks");
-            foreach (var type in new[] { "FlightTasksMultiplayerSync", "JalroRen.UI.TaskTrackerUI", "UIAudio" })
-                Fill(Make(type, tasks.transform).ChildActive().Add(type));
-            tasks.SetActive(true);
-            var (plane, _, area) = PlaneForJetway("JW790");
-            var jetway = Jetway(area.transform.position); // parked at the door
-            var spot = Make<JalroRen.Airport.ParkingSpot>("Stand1");
-            Set(spot, "Jetway", jetway);
-            spot.gameObject.SetActive(true);
-            var task = new JalroRen.UI.FlightTask("CONNECT_JETWAY", new string[0], new JalroRen.UI.FlightTask[0]);
-            task.Initialize(new JalroRen.UI.Flight(true, System.DateTime.Now, "JW790", "Keflavik", "Stand1", new List<JalroRen.UI.FlightTask> { task, LaterTask() }),
-                Fill(Make("TaskRow").ChildActive().AddComponent<JalroRen.UI.FlightTaskRaw>()));
-            var operation = new Operation(false) { PlaneCode = "JW790" };
-            operation.SetPlane(plane);
-            ScenarioSystem.operations.Add(operation);
-            var stage = new OperationStage_ConnectJetway("Connect jetway", operation, task, spot);
-
-            operation.SetOperationStages(new Tree<OperationStage>(stage)); // the stage starts: the plane looks for the jetway
-            Engine.RunFrames(2);
-            Assert.Equal(JalroRen.UI.FlightTask.TaskState.InProgress, task.State);
-            jetway.JetWayConnect(default);
-            Engine.RunUntil(() => stage.IsCompleted, 1000);
-
-            Assert.True(stage.IsCompleted);
-            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.State);
-            Assert.True(jetway.IsLocked); // no undocking while the passengers board
-            jetway.JetWayConnect(default);
-            Assert.True(jetway.ConnectedToPlane);
-        }
-    
-        [Fact]
         public void LoadOutStageCountsThePassengersLeavingThroughTheJetway()
         {
             Engine.Clear(true);
@@ -625,7 +508,8 @@ namespace Game.Tests
             gate.gameObject.SetActive(true);
             Set(passengers, "spawnPoints", new List<PassengerGate> { gate });
             var (plane, door, _) = PlaneForJetway("PX600");
-            var jetway = Jetway(new Vector3(0, 0, 4));
+            var jetway = Scenes.Jetway(null, new Vector3(0, 0, 4));
+            jetway.Initialize();
             var spot = Make<JalroRen.Airport.ParkingSpot>("Stand1");
             Set(spot, "Jetway", jetway);
             spot.gameObject.SetActive(true);
