@@ -212,5 +212,45 @@ namespace Game.Tests
             Assert.False(jetway.FullConnectedToPlane.Value);
             Assert.False(((ToggleInteraction)Get(door, "interaction")).IsActive());
         }
+        /// <summary>A flight task of the level's flight (with one after it, so that the flight goes on).</summary>
+        static JalroRen.UI.FlightTask Task(string tag, params JalroRen.UI.FlightTask[] subtasks)
+        {
+            var task = new JalroRen.UI.FlightTask(tag, new string[0], subtasks);
+            var later = new JalroRen.UI.FlightTask("LATER_TASK", new string[0], new JalroRen.UI.FlightTask[0]);
+            foreach (var t in subtasks.Prepend(task))
+                t.Initialize(new JalroRen.UI.Flight(false, System.DateTime.Now, "FI204", "EGLL", "Stand1", new System.Collections.Generic.List<JalroRen.UI.FlightTask> { task, later }),
+                    Fill(Make("TaskRow").ChildActive().AddComponent<JalroRen.UI.FlightTaskRaw>()));
+            return task;
+        }
+
+        [Fact]
+        public void StairsStageCompletesWhenTheDoorIsClosedAndTheStairsDriveAway()
+        {
+            var (player, plane) = Level();
+            var stairs = Object.FindObjectOfType<StairsCar>();
+            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection);
+            plane.StartStairsCheck();
+            Engine.RunFrames(2);
+            stairs.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            stairs.TryConnectToPlane();
+            var door = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
+            Assert.True(Use(door, player));
+            var closeDoors = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_CLOSE_PLANE_DOORS", new string[0], Enums.SubtaskType.None);
+            var moveAway = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_GO_AWAY_STAIRS", new string[0], Enums.SubtaskType.None);
+            var stage = new OperationStage_DisconnectStairs("Disconnect stairs.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_DISCONNECT_STAIRS", closeDoors, moveAway));
+            ScenarioSystem.operations[0].SetOperationStages(new Tree<OperationStage>(stage));
+            Engine.RunFrames(2);
+
+            Assert.True(Use(door, player)); // the door closed
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, closeDoors.State);
+            stairs.transform.position += new Vector3(-10, 0, 0);
+            Engine.RunFrames(2);
+            Assert.False(stage.IsCompleted);
+            stairs.transform.position += new Vector3(-10, 0, 0); // driven away
+            Engine.RunFrames(2);
+
+            Assert.True(stage.IsCompleted);
+        }
     }
 }
