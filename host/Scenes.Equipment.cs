@@ -58,6 +58,17 @@ public static partial class Scenes
             chocks[i] = Set(Set(((GameObject)Get(wheels[i], "graphics")).AddComponent<Chock>(), "plane", plane), "inventoryItem", item);
         }
         Set(plane, "chocks", chocks);
+        // the cones' places: at the nose, the wing tips and the tail (each shown until a cone stands there)
+        var places = new List<BollardPlace>();
+        foreach (var at in new[] { new Vector3(0, 0, 22), new Vector3(-18, 0, 0), new Vector3(18, 0, 0), new Vector3(0, 0, -22) })
+        {
+            var place = Make<BollardPlace>("BollardPlace", plane.BollardsParent);
+            place.transform.localPosition = at;
+            place.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            places.Add(Fill(Set(place, "plane", plane)));
+            place.gameObject.SetActive(true);
+        }
+        Set(plane, "allBollardPlaces", places.ToArray());
         // where the stairs, the catering car and the jetway dock (their markers on layer 25); the jetway at the front left door
         ((Component)Get(plane, "jetWayConnectionArea")).transform.localPosition = new Vector3(-3, 3, 14);
         foreach (var (area, allowed) in new[] { ("stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection), ("cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection),
@@ -82,8 +93,10 @@ public static partial class Scenes
         FuelTruck(stand.transform, new Vector3(12, 0, -30));
         Gpu(stand.transform, new Vector3(-6, 0, 8));
         ChocksBox(stand.transform, new Vector3(-6, 0, 14));
+        Cones(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), new Vector3(-8, 0, 14));
         var stairs = GroundVehicle("StairsCar", stand.transform, new Vector3(-20, 0, 10)).AddComponent<StairsCar>();
         foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
+        foreach (var side in new[] { "leftBarrier", "rightBarrier" }) ((Transform)Get(Get(stairs, side), "barrier")).gameObject.AddComponent<BoxCollider>();
         Fill(stairs);
         AreaMarker(stairs, Enums.AreaObject.StairsPlaneConnection);
         stairs.gameObject.SetActive(true);
@@ -181,6 +194,29 @@ public static partial class Scenes
             collectables.Add(Set(Make("Chock", box.transform).ChildActive().AddComponent<Collectable>(), "inventoryItem", item));
         Set(box, "collectables", collectables);
         return box;
+    }
+
+    /// <summary>Four cones stacked in the stand's cone area, where the scenario's start finds them.</summary>
+    static void Cones(JalroRen.Airport.ParkingSpot spot, Vector3 at)
+    {
+        var area = (CheckArea)Get(spot, "bollardArea");
+        area.transform.localPosition = at;
+        Set(area, "colliderSize", new Vector3(3, 3, 3));
+        area.AddAllowed(Enums.AreaObject.Bollard);
+        for (int i = 0; i < 4; i++)
+        {
+            var cone = Make<Bollard>("Cone", spot.transform);
+            cone.transform.localPosition = at + new Vector3(0, 0.1f * i, 0);
+            Set(cone, "Rb", cone.gameObject.AddComponent<Rigidbody>());
+            Set(cone, "Collider", cone.gameObject.AddComponent<BoxCollider>());
+            var interaction = Make<SingleInteraction>("Interaction", cone.transform);
+            interaction.gameObject.AddComponent<BoxCollider>();
+            interaction.gameObject.SetActive(true);
+            Set(cone, "interaction", interaction);
+            Set(cone, "stackCollider", Make("Stack", cone.transform).AddComponent<BoxCollider>()); // shown while cones are stacked
+            Set(cone, "checkPickup", AreaMarker(cone, Enums.AreaObject.Bollard));
+            Fill(cone).gameObject.SetActive(true);
+        }
     }
 
     /// <summary>The vehicle's marker that the plane's connection area detects (layer 25, as the areas' mask).</summary>

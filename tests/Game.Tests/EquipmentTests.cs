@@ -121,12 +121,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ChocksTakenFromTheBoxArePlacedAtTheWheelsAndNoneWithoutThem()
+        public void ConesAndChocksArePlacedAndChocksTakenFromTheBoxGoToTheWheelsAndNoneWithoutThem()
         {
             var (player, plane) = Level();
             var box = Object.FindObjectOfType<ChoksBox>();
             var wheels = plane.GetAllChocksInteractions();
-            Assert.Equal(3, plane.PlacedChocks.Value.Count); // the scenario's start put the box's chocks at the wheels
+            Assert.Equal(3, plane.PlacedChocks.Value.Count); // the scenario's start put the box's chocks at the wheels, the cones around
+            Assert.Equal(4, plane.PlacedBollards.Value.Count);
+            Assert.All(plane.PlacedBollards.Value, p => Assert.Equal(p.transform.position, p.Bollard.transform.position));
             plane.DespawnChocksClientRpc(box); // and back
 
             Assert.True(Use(wheels[0], player));
