@@ -47,6 +47,35 @@ public static partial class Scenes
         foreach (var z in new[] { 0f, 2f, 4f }) { var point = Make("CateringPathPoint", plane.transform).ChildActive().transform; point.localPosition = new Vector3(2, 3, 10 + z); path.Add(point); }
         Set(plane, "cateringCasePathMovementPoints", path.ToArray());
         ((Component)Get(plane, "bypassPinInteraction")).gameObject.AddComponent<BoxCollider>();
+        // the wheels' chock places (the front one takes the small chocks), each chock's graphics shown when placed
+        var wheels = plane.GetAllChocksInteractions();
+        var chocks = new Chock[wheels.Length];
+        for (int i = 0; i < wheels.Length; i++)
+        {
+            var item = i == 0 ? Enums.InventoryItem.ChocksSmall : Enums.InventoryItem.Chocks;
+            Set(wheels[i], "inventoryItem", item);
+            chocks[i] = Set(Set(((GameObject)Get(wheels[i], "graphics")).AddComponent<Chock>(), "plane", plane), "inventoryItem", item);
+        }
+        Set(plane, "chocks", chocks);
+        // the cones' places: at the nose, the wing tips and the tail (each shown until a cone stands there)
+        var places = new List<BollardPlace>();
+        foreach (var at in new[] { new Vector3(0, 0, 22), new Vector3(-18, 0, 0), new Vector3(18, 0, 0), new Vector3(0, 0, -22) })
+        {
+            var place = Make<BollardPlace>("BollardPlace", plane.BollardsParent);
+            place.transform.localPosition = at;
+            place.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            places.Add(Fill(Set(place, "plane", plane)));
+            place.gameObject.SetActive(true);
+        }
+        Set(plane, "allBollardPlaces", places.ToArray());
+        // where the stairs, the catering car and the jetway dock (their markers on layer 25); the jetway at the front left door
+        ((Component)Get(plane, "jetWayConnectionArea")).transform.localPosition = new Vector3(-3, 3, 14);
+        foreach (var (area, allowed) in new[] { ("stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection), ("cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection),
+            ("jetWayConnectionArea", Enums.AreaObject.JetWayPlaneConnection) })
+        {
+            Set(Get(plane, area), "colliderSize", new Vector3(6, 6, 6));
+            ((CheckArea)Get(plane, area)).AddAllowed(allowed);
+        }
         Set(Get(plane, "planeAudio"), "APUActivationTime", 5f);
         Set(Get(plane, "planeAudio"), "engineEvents", new[] { EngineSound("Left"), EngineSound("Right") });
     }
@@ -61,6 +90,156 @@ public static partial class Scenes
         input.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
         Make<Updater>("Updater", logic.transform).gameObject.SetActive(true);
         FuelTruck(stand.transform, new Vector3(12, 0, -30));
+        Gpu(stand.transform, new Vector3(-6, 0, 8));
+        ChocksBox(stand.transform, new Vector3(-6, 0, 14));
+        Cones(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), new Vector3(-8, 0, 14));
+        var stairs = GroundVehicle("StairsCar", stand.transform, new Vector3(-20, 0, 10)).AddComponent<StairsCar>();
+        foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
+        foreach (var side in new[] { "leftBarrier", "rightBarrier" }) ((Transform)Get(Get(stairs, side), "barrier")).gameObject.AddComponent<BoxCollider>();
+        Fill(stairs);
+        AreaMarker(stairs, Enums.AreaObject.StairsPlaneConnection);
+        stairs.gameObject.SetActive(true);
+        var catering = GroundVehicle("CateringCar", stand.transform, new Vector3(20, 0, 20)).AddComponent<CateringCar>();
+        Parts(Get(catering, "connectionLamps"), catering.transform);
+        Fill(catering);
+        Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
+        AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
+        catering.gameObject.SetActive(true);
+        Set(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), "Jetway", Jetway(stand.transform, new Vector3(-20, 0, 14)));
+    }
+
+    static AnimationClip HoodClip(float length, params string[] calledAtEnd)
+    {
+        var clip = new AnimationClip { length = length };
+        foreach (var call in calledAtEnd) clip.AddEvent(new AnimationEvent { time = length, functionName = call });
+        return clip;
+    }
+
+    /// <summary>The stand's jetway: its hood (the animator extends it, then calls back, or with Backwards set retracts it),
+    /// its connection point, its joints with their drive limits and two tunnel sections, its lamps and the passengers'
+    /// end of it; the scenario's start initializes it.</summary>
+    public static JetWayController Jetway(Transform stand, Vector3 at)
+    {
+        var jetway = Make<JetWayController>("JetWay", stand);
+        jetway.transform.localPosition = at;
+        jetway.gameObject.AddComponent<JalroRen.ComponentTags.InitializableElementTag>();
+        var hood = Make<JetWayHoodController>("Hood", jetway.transform);
+        var hoodAnimator = hood.gameObject.AddComponent<Animator>();
+        var graph = new RuntimeAnimatorController();
+        var entry = new AnimatorState { name = "Entry" };
+        entry.transitions.Add(new AnimatorStateTransition { destinationState = "Retract", parameter = "Backwards" });
+        entry.transitions.Add(new AnimatorStateTransition { destinationState = "Extend" });
+        graph.states.Add(entry);
+        graph.states.Add(new AnimatorState { name = "Extend", motion = HoodClip(1, "FinalizeAnimation", "NotifyHoodFinished") });
+        graph.states.Add(new AnimatorState { name = "Retract", motion = HoodClip(1, "FinalizeAnimation", "NotifyHoodFinishedBackwards") });
+        hoodAnimator.runtimeAnimatorController = graph;
+        hoodAnimator.enabled = false;
+        Set(hood, "hoodAnimator", hoodAnimator);
+        Fill(hood).gameObject.SetActive(true);
+        Set(jetway, "hoodController", hood);
+
+        var connection = Make<CheckObject>("ConnectionPoint", jetway.transform);
+        connection.gameObject.layer = CheckLayer;
+        connection.gameObject.AddComponent<BoxCollider>();
+        connection.SetAreaObject(Enums.AreaObject.JetWayPlaneConnection);
+        connection.SetOwner(jetway);
+        connection.gameObject.SetActive(true);
+        Set(jetway, "connectionPoint", connection);
+
+        var movement = (JetWayMovementModule)Get(jetway, "movementModule");
+        ArticulationBody Joint(string part, float lower, float upper)
+        {
+            var body = Make(part, jetway.transform).ChildActive().AddComponent<ArticulationBody>();
+            body.xDrive = body.zDrive = new ArticulationDrive { lowerLimit = lower, upperLimit = upper };
+            Set(body.gameObject.AddComponent<ArticulationBodyPreserve>(), "body", body);
+            return body;
+        }
+        foreach (var part in new[] { "root", "horizontalRotator", "verticalRotator", "control", "stairs" }) Set(movement, part, Joint(part, -90, 90));
+        Set(movement, "extensions", new[] { Joint("Tunnel1", 0, 6), Joint("Tunnel2", 0, 6) });
+        var lamps = Get(jetway, "connectionLamps");
+        Set(lamps, "redLamp", Make("RedLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+        Set(lamps, "greenLamp", Make("GreenLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+        var despawn = Make<CheckArea>("PassengerDespawnArea", jetway.transform);
+        Set(despawn, "colliderSize", new Vector3(2, 4, 2));
+        despawn.AddAllowed(Enums.AreaObject.Passenger);
+        despawn.gameObject.SetActive(true);
+        Set(jetway, "passengerDespawnArea", despawn);
+        Set(jetway, "passengerDespawnPoint", despawn.transform);
+        Fill(jetway).gameObject.SetActive(true);
+        return jetway;
+    }
+
+    /// <summary>The ground power unit: a trailer with its panel (battery, engine, DC output) and its cable.</summary>
+    static GPU Gpu(Transform stand, Vector3 at)
+    {
+        var go = Make("GPU", stand);
+        go.transform.localPosition = at;
+        go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
+        go.AddComponent<NWH_VehicleControllerAddon>();
+        go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>();
+        var gpu = go.AddComponent<GPU>();
+        Fill(Set(gpu, "gpuActivationTimeLabel", Make<TMPro.TextMeshPro>("ActivationTime", go.transform)));
+        go.SetActive(true);
+        return gpu;
+    }
+
+    /// <summary>The box of chocks: two large ones for the main gear, a small one for the nose wheel.</summary>
+    static ChoksBox ChocksBox(Transform stand, Vector3 at)
+    {
+        var box = stand.GetComponent<JalroRen.Airport.ParkingSpot>().GetChocksBox(); // the stand's own
+        box.transform.localPosition = at;
+        var collectables = new List<Collectable>();
+        foreach (var item in new[] { Enums.InventoryItem.Chocks, Enums.InventoryItem.Chocks, Enums.InventoryItem.ChocksSmall })
+            collectables.Add(Set(Make("Chock", box.transform).ChildActive().AddComponent<Collectable>(), "inventoryItem", item));
+        Set(box, "collectables", collectables);
+        return box;
+    }
+
+    /// <summary>Four cones stacked in the stand's cone area, where the scenario's start finds them.</summary>
+    static void Cones(JalroRen.Airport.ParkingSpot spot, Vector3 at)
+    {
+        var area = (CheckArea)Get(spot, "bollardArea");
+        area.transform.localPosition = at;
+        Set(area, "colliderSize", new Vector3(3, 3, 3));
+        area.AddAllowed(Enums.AreaObject.Bollard);
+        for (int i = 0; i < 4; i++)
+        {
+            var cone = Make<Bollard>("Cone", spot.transform);
+            cone.transform.localPosition = at + new Vector3(0, 0.1f * i, 0);
+            Set(cone, "Rb", cone.gameObject.AddComponent<Rigidbody>());
+            Set(cone, "Collider", cone.gameObject.AddComponent<BoxCollider>());
+            var interaction = Make<SingleInteraction>("Interaction", cone.transform);
+            interaction.gameObject.AddComponent<BoxCollider>();
+            interaction.gameObject.SetActive(true);
+            Set(cone, "interaction", interaction);
+            Set(cone, "stackCollider", Make("Stack", cone.transform).AddComponent<BoxCollider>()); // shown while cones are stacked
+            Set(cone, "checkPickup", AreaMarker(cone, Enums.AreaObject.Bollard));
+            Fill(cone).gameObject.SetActive(true);
+        }
+    }
+
+    /// <summary>The vehicle's marker that the plane's connection area detects (layer 25, as the areas' mask).</summary>
+    public static CheckObject AreaMarker(Component owner, Enums.AreaObject areaObject)
+    {
+        var marker = Make("AreaMarker", owner.transform);
+        marker.layer = CheckLayer;
+        marker.AddComponent<BoxCollider>();
+        var checkObject = Set(Set(marker.AddComponent<CheckObject>(), "areaObject", areaObject), "owner", owner);
+        marker.SetActive(true);
+        return checkObject;
+    }
+
+    /// <summary>Gives a serialized plain class's empty object references blank objects under the owner, as the scene holds.</summary>
+    static void Parts(object holder, Transform at)
+    {
+        foreach (var f in holder.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+        {
+            if (f.GetCustomAttributes(typeof(SerializeField), false).Length == 0 || f.GetValue(holder) is Object o && o) continue;
+            var child = Make(f.Name, at).ChildActive();
+            if (f.FieldType == typeof(GameObject)) f.SetValue(holder, child);
+            else if (f.FieldType == typeof(Transform)) f.SetValue(holder, child.transform);
+            else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(holder, Fill(child.AddComponent(f.FieldType)));
+        }
     }
 
     /// <summary>A ground vehicle: NWH's vehicle with the game's controller, its door (entering and leaving), exit point
@@ -95,7 +274,7 @@ public static partial class Scenes
 
     /// <summary>The fuel truck: its cistern (four corners that must stand in the plane's park area) with the pump switch
     /// on its side panel, the fuel hose and the grounding cable, each head resting at its start point on the truck.</summary>
-    static Truck FuelTruck(Transform stand, Vector3 at)
+    public static Truck FuelTruck(Transform stand, Vector3 at)
     {
         var go = GroundVehicle("FuelTruck", stand, at);
         var cistern = go.AddComponent<Cistern>();
