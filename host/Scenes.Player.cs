@@ -20,6 +20,14 @@ public static partial class Scenes
     /// <summary>The layers the player's look ray reaches: interactive objects and pick-ups.</summary>
     public static LayerMask InteractionLayers => LayerMask.GetMask("Interactive") | 1 << PickupObjectLayer;
 
+    /// <summary>The start as the player plays it: the menu, the scenario picked, its level; answers the player on foot there.</summary>
+    public static Character OnFoot(string scenario = "FirstDeparture")
+    {
+        Program.FramesToRun = 60;
+        Program.Run(new[] { scenario }, false);
+        return PlayerManager.GetInstance().GetCharacter();
+    }
+
     static partial void PlayerOnFoot(GameObject global, GameObject player)
     {
         player.AddComponent<JalroRen.ComponentTags.InitializableElementTag>(); // the scenario's start puts it at the spawn point
@@ -38,7 +46,7 @@ public static partial class Scenes
         var carry = Make("CarryObjectPoint", root).ChildActive().transform;
         carry.localPosition = new Vector3(0, 0, 1.2f);
         Replace(manager, "carryObjectPoint", carry);
-        // the cameras: the eyes follow the camera root; the tablet's and the marshall's take over when switched on
+        // the cameras: the eyes follow the camera root, the tablet's takes over when switched on, the marshall's waits below
         var follow = VirtualCamera("PlayerFollowCamera", root, root, 10);
         follow.gameObject.AddComponent<CinemachineBasicMultiChannelPerlin>();
         Replace(Replace(manager, "playerFollowCamera", follow), "firstPersonController", controller);
@@ -46,10 +54,9 @@ public static partial class Scenes
         var tablet = VirtualCamera("PlayerTabletCamera", root, root, 11);
         tablet.enabled = false;
         Replace(character, "playerTabletCamera", tablet);
-        var body = (GameObject)Get(manager, "playerThirdPersonBody");
+        var body = (GameObject)Get(manager, "playerThirdPersonBody"); // the body the marshall signals with
         body.AddComponent<Animator>();
-        Replace(manager, "marshallCamera", VirtualCamera("MarshallCamera", body.transform, null, 11));
-        body.SetActive(false); // shown in marshall mode
+        Replace(manager, "marshallCamera", VirtualCamera("MarshallCamera", body.transform, null, 9));
         var ground = Make("Apron", global.transform).ChildActive();
         ground.layer = GroundLayer;
         Box(ground, new Vector3(4000, 1, 4000), new Vector3(0, -0.5f, 0));

@@ -9,15 +9,16 @@ namespace Game.Tests
     /// <summary>The player on foot in the start's level: walking, looking, picking up, carrying and throwing.</summary>
     public class PlayerOnFootTests
     {
-        /// <summary>Turns the view to the point with the mouse, as the player aims.</summary>
+        /// <summary>Turns the view to the point with the mouse (whatever its sensitivity), as the player aims.</summary>
         static void LookAt(Character player, Vector3 point)
         {
             var eye = player.transform.Find("PlayerCameraRoot");
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < 50; i++)
             {
                 var to = point - eye.position;
                 float yaw = Mathf.DeltaAngle(player.transform.eulerAngles.y, Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg);
                 float pitch = Mathf.DeltaAngle(eye.localEulerAngles.x, -Mathf.Atan2(to.y, new Vector2(to.x, to.z).magnitude) * Mathf.Rad2Deg);
+                if (Mathf.Abs(yaw) < 0.1f && Mathf.Abs(pitch) < 0.1f) break;
                 InputSystem.Press("<Mouse>/delta", new Vector2(yaw, pitch));
                 Engine.RunFrames(1);
                 InputSystem.Release("<Mouse>/delta");
@@ -49,9 +50,7 @@ namespace Game.Tests
         [Fact]
         public void PlayerWalksFromTheSpawnPointPicksUpTwoConesAndThrowsOneAhead()
         {
-            Program.FramesToRun = 60;
-            Program.Run(new[] { "FirstDeparture" }, false);
-            var player = PlayerManager.GetInstance().GetCharacter();
+            var player = Scenes.OnFoot();
             var start = player.transform.position;
             Assert.True(Flat(start, new Vector3(0, 0, -30)) <= 5f); // put at the spawn point
             Hold("<Keyboard>/w", 40);

@@ -13,57 +13,13 @@ namespace Game.Tests
     {
         const int ObstacleLayer = 9;
 
-        /// <summary>The managers a level holds (no scenario operations running), the player with its input and camera, and NWH's driving input.</summary>
+        /// <summary>The start's level, reached through the menu as the player does; the player on foot in it, and NWH's driving input.</summary>
         internal static Character Level()
         {
-            Engine.Clear(true);
-            FlagsManager.ClearFlags(); // a new level starts with none of the player's flags
-            var managers = Make("Managers");
-            new GameObject("NetworkManager").AddComponent<FishNet.Managing.NetworkManager>(); // not started: single player
-            Steamworks.SteamAPI.Init();
-            foreach (var type in new[] { "LocalNetworkManager", "InputManager", "VehicleManager", "PhysicalObjectManager", "PlatformManager", "PopupsManager", "AudioManager", "JalroRen.UI.UIManager" })
-                Fill(Make(type, managers.transform).ChildActive().Add(type));
-            var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", managers.transform);
-            Set(popups, "popup", Make("Popup", popups.transform).ChildActive());
-            Make("Text", ((GameObject)Get(popups, "popup")).transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
-            Fill(popups).gameObject.SetActive(true);
-            Make<JalroRen.Scenarios.ScenarioSystem>("ScenarioSystem", managers.transform).enabled = false;
-            managers.transform.Find("ScenarioSystem").gameObject.SetActive(true);
-            typeof(JalroRen.Scenarios.ScenarioSystem).GetProperty("operations").SetValue(null, new System.Collections.Generic.List<JalroRen.Scenarios.Operation>());
-            managers.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>();
-            managers.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
-            var tablet = Make("Tablet", managers.transform).ChildActive();
-            tablet.AddComponent<RectTransform>();
-            tablet.AddComponent<CanvasGroup>();
-            tablet.AddComponent<JalroRen.UI.UIPanel>();
-            var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<UnityEngine.UI.Image>();
-            Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
-            var weatherTab = Make("WeatherTab", tablet.transform).ChildActive();
-            weatherTab.AddComponent<CanvasGroup>();
-            weatherTab.AddComponent<UnityEngine.UI.Image>();
-            Fill(Set(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition), "weatherTab", weatherTab));
-            managers.SetActive(true);
-            Make<JalroRen.Vehicles.VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<JalroRen.Vehicles.VehiclesRegister>().Initialize();
-            JalroRen.Graphics.Common.GraphicsData.SetGraphicsData(JalroRen.Graphics.Common.GraphicsSettingsData.ConstructNewData(ScriptableObject.CreateInstance<JalroRen.Graphics.Common.GraphicsSettingsPreset>())); // the settings' load
-            Make<UnityEngine.EventSystems.EventSystem>("EventSystem").gameObject.SetActive(true);
-            var camera = Make("MainCamera").ChildActive();
-            camera.tag = "MainCamera";
-            camera.AddComponent<Camera>();
-            camera.AddComponent<Cinemachine.CinemachineBrain>();
-            var player = Make("Player");
-            Make("PlayerCameraRoot", player.transform).ChildActive();
-            player.AddComponent<CharacterController>();
-            var input = player.AddComponent<PlayerInput>();
-            input.actions = new PlayerControls().asset;
-            input.defaultActionMap = "Player";
-            player.AddComponent<StarterAssets.StarterAssetsInputs>();
-            Fill(player.AddComponent<StarterAssets.FirstPersonController>());
-            var character = Fill(player.AddComponent<Character>());
-            var playerManager = Fill(player.AddComponent<JalroRen.Player.PlayerManager>());
-            ((GameObject)Get(playerManager, "playerThirdPersonBody")).AddComponent<Animator>(); // the body seen in marshall mode
-            player.SetActive(true);
-            Engine.RunFrames(1);
-            return character;
+            var player = Scenes.OnFoot();
+            player.gameObject.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>();
+            player.gameObject.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
+            return player;
         }
 
         /// <summary>A baggage tractor: NWH's vehicle with the game's controller, its door, exit point and two cameras.</summary>
