@@ -44,11 +44,12 @@ public static partial class Scenes
         Set(airportSO, "airportSceneReferences", airport);
 
         SceneManager.RegisterBuilder("MainMenu", MainMenu);
-        SceneManager.RegisterBuilder("NewMainMenu", MainMenu);
+        SceneManager.RegisterBuilder("NewMainMenu", NewMainMenu);
         SceneManager.RegisterBuilder("MapLoader", MapLoader);
         SceneManager.RegisterBuilder("GlobalLogic", GlobalLogic);
         SceneManager.RegisterBuilder(airport.AirportEnviroScene, AirportEnviro);
         SceneManager.RegisterBuilder(airport.AirportLogicScene, AirportLogic);
+        SceneManager.RegisterBuilder(airport.AirportTutorialsScene, AirportTutorials);
     }
 
     /// <summary>The player's clicks: back from the devices panel of the first launch, Play, scenario mode, the airport,
@@ -88,13 +89,23 @@ public static partial class Scenes
     }
 
     // ---- MainMenu: the managers kept for the whole game, and the menu with its panels ----
+    /// <summary>The first scene: the managers kept for the whole game, started a frame before the menu (NewMainMenu) comes.</summary>
     static void MainMenu()
+    {
+        KeptManagers();
+        SceneManager.LoadSceneAsync("NewMainMenu");
+    }
+
+    /// <summary>The menu, on the kept managers (the first time and each time the player comes back from a level).</summary>
+    static void NewMainMenu() => MainMenu(Object.FindObjectOfType<EntityManager>().transform.parent.gameObject);
+
+    static GameObject KeptManagers()
     {
         var managers = Make("Managers");
         Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
         Make<SteamManager>("SteamManager", managers.transform).gameObject.ChildActive();
         Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
-        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
+        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager", "VehicleManager", "PhysicalObjectManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         // every sound the audio manager plays, each with its FMOD event
         var sounds = new List<object>();
@@ -121,7 +132,11 @@ public static partial class Scenes
             "textures2D", new List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
             "airports", new List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
+        return managers;
+    }
 
+    static void MainMenu(GameObject managers)
+    {
         var canvas = Make("Canvas");
         Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
         if (Game("DropdownListScroll") is System.Type listScroll)
@@ -240,6 +255,7 @@ public static partial class Scenes
     static void AirportLogic()
     {
         var logic = Make("AirportLogic");
+        Make("VehicleManager", logic.transform).ChildActive().Add("VehicleManager"); // here, as a hosted game tells its vehicles before GlobalLogic loads
         var spawn = Make("Stand1", logic.transform).ChildActive();
         spawn.transform.position = new Vector3(0, 0, -30);
         spawn.tag = "PlayerSpawnPoint";
@@ -288,12 +304,11 @@ public static partial class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
+            "JalroRen.UI.UIManager", "PlaneManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
-        // the score system lists every operation (no points set here for any action) and each difficulty at its plain time
+        // the score system's table (Resources/ScoreSystem.json: each operation's points for each action its stage reports) and each difficulty at its plain time
         var score = global.GetComponentInChildren(Game("ScoreSystem"), true);
-        Set(score, "operationScoreDatas", System.Enum.GetValues(typeof(Enums.ScoreSystemOperation)).Cast<object>()
-            .Select(o => New(Game("OperationScoreData"), "name", o, "actionScoreDatas", new List<object>())).ToList());
+        JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScoreSystem").text, score);
         Set(score, "difficultyMultipliers", System.Enum.GetValues(typeof(Enums.Difficulty)).Cast<object>()
             .Select(d => New(Game("DifficultyMultiplier"), "difficulty", d, "multiplier", 1f)).ToList());
         var register = Make("VehiclesRegister", global.transform).ChildActive();
@@ -330,9 +345,11 @@ public static partial class Scenes
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
         var assets = Make("Assets", global.transform); // stays inactive: what it holds are the build's assets, not scene objects
-        if (PlanePrefab(assets.transform) is Component plane) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
+        var plane = PlanePrefab(assets.transform) as Plane;
+        if (plane != null) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
-        Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
+        // the planes list names the plane's prefab, which a hosted game spawns on the network
+        Fill(Set(scenario, "planesList", Set(Resources.Load<ScriptableObject>("Planes/PlanesList"), "planeObjects", new[] { new Pair<string, Plane>("B 737 MAX 8", plane) })));
         LevelManagers(global);
         PlayerOnFoot(global, player);
         Complete(global);
@@ -355,6 +372,7 @@ public static partial class Scenes
         ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
         PlaneEquipment(plane);
         PlaneTurnaround(plane);
+        TutorialInteractions((Plane)plane);
         return plane;
     }
 
@@ -362,8 +380,8 @@ public static partial class Scenes
     {
         var tanker = Fill(Make(name, plane.transform).ChildActive().Add("PlaneTanker"));
         var knob = Fill(tanker.gameObject.Add("TriStateSwitch"));
-        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => ((dynamic)tanker).StartChangingWantedValue(100));
-        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(((MonoBehaviour)tanker).StopAllCoroutines);
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddPersistentListener<int>(((PlaneTanker)tanker).StartChangingWantedValue, 100);
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddPersistentListener(((MonoBehaviour)tanker).StopAllCoroutines);
         return tanker;
     }
 }
