@@ -17,6 +17,7 @@ public static partial class Scenes
         var piece = Make("UIRingPiece", prefabs).ChildActive();
         piece.AddComponent<RectTransform>();
         Entity(prefabs, Enums.Prefab.UIRingPiece, Fill(piece.AddComponent<RingElement>()).gameObject);
+        FmodEvents(prefabs.root.GetComponentInChildren<UIAudio>(true)); // the kept managers' interface sounds
     }
 
     /// <summary>The managers the level's scripts look up, the HUD's score, the pause menu and the end screens, the tablet's parts.</summary>
@@ -24,6 +25,7 @@ public static partial class Scenes
     {
         foreach (var type in new[] { typeof(UnityAsyncConnector), typeof(CoroutineCaller), typeof(JalroRen.EvleZa.TimeSystemMultiplayer), typeof(JalroRen.Weather.WeatherSystemMultiplayer) })
             Make(type.Name, global.transform).ChildActive().AddComponent(type);
+        VolumeController(global.transform);
         var grid = Make<JalroRen.Graphics.Simulation.Grid>("GpsGrid", global.transform);
         Fill(Set(Set(grid, "gridWorldSize", new Vector2(6000, 6000)), "nodeRadius", 50f)).gameObject.SetActive(true);
         var ui = global.GetComponentInChildren<UIManager>(true);
@@ -33,7 +35,11 @@ public static partial class Scenes
         var endGame = ClosedPanel(ui.transform, "EndGameScreen");
         Set(ui, "endGameScreen", Fill(Set(endGame.gameObject.AddComponent<EndGameScreen>(), "uiPanel", endGame)));
         Set(ui, "endTutorialScreen", Fill(ClosedPanel(ui.transform, "EndTutorialScreen").gameObject.AddComponent<EndTutorialScreen>()));
-        foreach (var panel in ui.GetComponentsInChildren<CanvasGroup>(true).Where(g => g.GetComponent<UIPanel>())) panel.alpha = 0;
+        foreach (var panel in ui.GetComponentsInChildren<UIPanel>(true))
+        {
+            panel.GetComponent<CanvasGroup>().alpha = 0; // the HUD's signs and screens, closed and without a close button Esc would press
+            Set(panel, "closeBtn", null);
+        }
 
         // Esc's pause menu: Resume, Settings, Exit; the in-game settings
         var panels = Make<UIPanelsManager>("UIPanelsManager", global.transform);
@@ -83,6 +89,14 @@ public static partial class Scenes
         var day = ((GameObject)Get(calendar, "dayPrefab")).GetComponent<CalendarDateItem>();
         day.gameObject.AddComponent<RectTransform>();
         day.gameObject.AddComponent<Button>().onClick.AddListener(day.OnDateItemClick);
+        // the weather menu's live toggle; the airport's weather ambience and the plane's sounds with their FMOD events
+        var weatherMenu = tablet.GetComponentInChildren<JalroRen.Weather.WeatherSystemMenu>(true);
+        var live = (Toggle)Get(weatherMenu, "liveModeToggle");
+        live.onValueChanged.AddListener(weatherMenu.SetLiveMode);
+        Set(weatherMenu, "liveButton", live);
+        foreach (var weather in (System.Array)Get(global.GetComponentInChildren<WeatherAudio>(true), "airportWeathers"))
+            Set(weather, "WeatherAmbient", new FMODUnity.EventReference { Path = "event:/Ambience/" + Get(weather, "AirportICAOShortcut") });
+        FmodEvents(global.transform.Find("Assets").GetComponentInChildren<PlaneAudio>(true));
         // the task tracker's fading and its subtask rows
         var tracker = global.GetComponentInChildren<TaskTrackerUI>(true);
         tracker.gameObject.AddComponent<CanvasGroup>();
@@ -104,6 +118,56 @@ public static partial class Scenes
         var cast = Set(Set(Set(point.gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "layerMask", (LayerMask)(1 << 9)), "range", 1.5f), "inverted", true);
         Fill(Set(Set(point, "teleportPointCast", cast), "pointName", name)).gameObject.SetActive(true);
         return point;
+    }
+
+    /// <summary>The sky's, the fog's and the post-processing volumes, with the profiles of each time of day and each weather.</summary>
+    static void VolumeController(Transform parent)
+    {
+        var volumes = Make("VolumeController", parent);
+        UnityEngine.Rendering.Volume Volume(string name, UnityEngine.Rendering.VolumeProfile profile)
+        {
+            var volume = Make<UnityEngine.Rendering.Volume>(name, volumes.transform);
+            volume.gameObject.SetActive(true);
+            volume.profile = profile;
+            return volume;
+        }
+        Volume("Sky", SkyProfile());
+        var controller = volumes.AddComponent<JalroRen.Graphics.VolumeController>();
+        controller.mainPostProcess = Volume("PostProcess", Profile(typeof(UnityEngine.Rendering.HighDefinition.Exposure), typeof(UnityEngine.Rendering.HighDefinition.DepthOfField), typeof(UnityEngine.Rendering.HighDefinition.MotionBlur)));
+        controller.exposurePostProcess = Volume("ExposurePostProcess", Profile(typeof(UnityEngine.Rendering.HighDefinition.Exposure)));
+        controller.rainPostProcess = Volume("RainPostProcess", Profile(typeof(JalroRen.Graphics.Refraction)));
+        var dayTimes = ScriptableObject.CreateInstance<JalroRen.Graphics.VolumeSettingsPerDayTime>();
+        foreach (var time in new[] { "dawn", "sunriseStart", "sunsetEnd", "dusk" }) Set(dayTimes, time, SkyProfile());
+        var weathers = ScriptableObject.CreateInstance<JalroRen.Graphics.VolumeSettingsPerWeather>();
+        foreach (var (weather, lux) in new[] { ("clearSky", 100000), ("overcast", 20000), ("rain", 15000), ("storm", 8000), ("fog", 10000), ("snow", 20000), ("blizzard", 8000) })
+            Set(weathers, weather, new JalroRen.Graphics.WeatherOptions { profile = SkyProfile(), sunIntensity = lux });
+        var particles = Make("Particles", volumes.transform); // stays inactive: the weathers' particle prefabs
+        foreach (var name in new[] { "rainParticles", "snowParticles", "stormParticles", "blizzardParticles" })
+            Set(weathers, name, Make<ParticleSystem>(name, particles.transform));
+        Set(Set(controller, "volumeSettingsPerDayTimeSetup", dayTimes), "volumeSettingsPerWeatherSetup", weathers);
+        volumes.SetActive(true);
+    }
+
+    static UnityEngine.Rendering.VolumeProfile SkyProfile() => Profile(typeof(UnityEngine.Rendering.HighDefinition.VolumetricClouds),
+        typeof(UnityEngine.Rendering.HighDefinition.Fog), typeof(UnityEngine.Rendering.HighDefinition.PhysicallyBasedSky));
+
+    static UnityEngine.Rendering.VolumeProfile Profile(params System.Type[] components)
+    {
+        var profile = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+        foreach (var type in components) profile.components.Add((UnityEngine.Rendering.VolumeComponent)ScriptableObject.CreateInstance(type));
+        return profile;
+    }
+
+    /// <summary>Gives each sound a component plays its FMOD event, event:/Class/field, as the scene's references name them.</summary>
+    static void FmodEvents(Component audio)
+    {
+        foreach (var f in audio.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+        {
+            var path = "event:/" + audio.GetType().Name + "/" + f.Name;
+            if (f.FieldType == typeof(FMODUnity.EventReference)) f.SetValue(audio, new FMODUnity.EventReference { Path = path });
+            else if (f.FieldType == typeof(FmodEvent)) f.SetValue(audio, New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = path }));
+            else if (f.FieldType == typeof(FmodEvent[])) f.SetValue(audio, Enumerable.Range(0, 2).Select(i => (FmodEvent)New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = path + i })).ToArray());
+        }
     }
 
     /// <summary>A panel as a scene holds it closed: a UI object whose canvas group is see-through until it opens.</summary>

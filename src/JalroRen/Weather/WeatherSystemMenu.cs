@@ -123,6 +123,7 @@ namespace JalroRen.Weather
         public void SetRainIntensityInternal(float value)
         {
             WeatherSystem.WeatherData.RainIntensity = value;
+            WeatherAudio.GetInstance().SetIntensity(value / 100f, WeatherScenario.Rain);
             rainIntensitySlider.SetText(value.ToString());
             SceneGraphicsManager.SetRainIntensity(value / 100f);
         }
@@ -135,6 +136,7 @@ namespace JalroRen.Weather
         public void SetSnowIntensityInternal(float value)
         {
             WeatherSystem.WeatherData.SnowIntensity = value;
+            WeatherAudio.GetInstance().SetIntensity(value / 100f, WeatherScenario.Snow);
             snowIntensitySlider.SetText(value.ToString());
             SceneGraphicsManager.SetSnowIntensity(value / 100f);
         }
@@ -230,6 +232,7 @@ namespace JalroRen.Weather
             VolumeProfile targetProfile = null;
             var triggerStorm = false;
             WeatherSystem.WeatherData.WeatherScenario = scenario;
+            WeatherAudio.GetInstance().SetWeatherType(scenario);
             switch (scenario)
             {
                 case WeatherScenario.JustSky:

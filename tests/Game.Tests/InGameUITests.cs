@@ -1,0 +1,147 @@
+using System.Linq;
+using JalroRen.Scenarios;
+using JalroRen.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using static SceneWiring;
+
+namespace Game.Tests
+{
+    /// <summary>The level's in-game interface as the start builds it, used as the player does: keys and clicks.</summary>
+    public class InGameUITests
+    {
+        static void StartLevel()
+        {
+            Program.FramesToRun = 60;
+            Program.Run(new[] { "FirstDeparture" });
+        }
+
+        static void Key(string key)
+        {
+            InputSystem.Press("<Keyboard>/" + key);
+            Engine.RunFrames(1);
+            InputSystem.Release("<Keyboard>/" + key);
+            Engine.RunFrames(1);
+        }
+
+        static void Click(Component ui)
+        {
+            ExecuteEvents.Execute(ui.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Engine.RunFrames(2);
+        }
+
+        static string[] Pieces(Ring ring) => ring.GetComponentsInChildren<RingElement>().Select(p => ((TMPro.TMP_Text)Get(p, "text")).text).ToArray();
+
+        [Fact]
+        public void QOpensTheRingAndAClickRunsTheChosenPiece()
+        {
+            StartLevel();
+
+            Key("q");
+            var ring = UIManager.Instance.GetRing();
+            Assert.Equal(new[] { "Ground crew", "Flight deck", "Back" }, Pieces(ring));
+
+            // the piece under the pointer, the ground crew's, opens its own ring; there Back returns to the first one
+            InputSystem.Press("<Mouse>/leftButton");
+            Engine.RunFrames(1);
+            InputSystem.Release("<Mouse>/leftButton");
+            var crew = UIManager.Instance.GetRing();
+            Assert.NotEqual(ring, crew);
+            Assert.Equal(new[] { "Back" }, Pieces(crew));
+            InputSystem.Press("<Mouse>/leftButton");
+            Engine.RunFrames(1);
+            InputSystem.Release("<Mouse>/leftButton");
+            Assert.Equal(ring, UIManager.Instance.GetRing());
+
+            Key("q");
+            Engine.RunFrames(60);
+            Assert.Null(UIManager.Instance.GetRing());
+        }
+
+        [Fact]
+        public void TabOpensTheTabletOnTheFlightsWithTheScenariosFlight()
+        {
+            StartLevel();
+
+            Key("tab");
+            Assert.True(Engine.RunUntil(() => Tablet.IsOpened, 120));
+            var tablet = Object.FindObjectOfType<Tablet>();
+            var flights = ((UIPanel[])Get(tablet, "mainTabs"))[0];
+            Assert.True(flights.IsOpen);
+            var row = tablet.GetComponentsInChildren<FlightTabletRaw>().Single();
+            Assert.Equal("FI204", ((TMPro.TMP_Text)Get(row, "flightName")).text);
+            Assert.Equal("Stand1", ((TMPro.TMP_Text)Get(row, "parkingName")).text);
+
+            Key("tab");
+            Assert.True(Engine.RunUntil(() => !Tablet.IsOpened && !Tablet.IsMoving, 120));
+        }
+
+        [Fact]
+        public void EscPausesTheGameAndResumeGoesOn()
+        {
+            StartLevel();
+
+            Key("escape");
+            Assert.True(UIManager.Instance.GetGamePaused());
+            Assert.Equal(0, Time.timeScale);
+            var pause = Object.FindObjectOfType<PauseMenu>().GetComponent<UIPanel>();
+            Assert.True(pause.IsOpen);
+
+            Click(pause.GetCloseButton()); // Resume
+            Assert.False(UIManager.Instance.GetGamePaused());
+            Assert.Equal(1, Time.timeScale);
+            Assert.False(pause.IsOpen);
+        }
+
+        [Fact]
+        public void AFinishedRefuellingScoresItsPointsLessItsPenalty()
+        {
+            StartLevel();
+
+            // refuelling as the plane and the cistern report it: parked, grounded, 500 kg short of the 8000 asked, grounding off, confirmed
+            var plane = ScenarioSystem.operations[0].Plane;
+            var scenario = ScenarioSystem.GetInstance();
+            foreach (var step in new[] { Enums.OperationStage.Fuel_CisternInArea, Enums.OperationStage.Fuel_GroundingConnection })
+                scenario.SendEvent(plane, step);
+            scenario.SendEvent(plane, Enums.OperationStage.Fuel_UpdatingFuelLevel, 7500f);
+            foreach (var step in new[] { Enums.OperationStage.Fuel_GroundingDisconnection, Enums.OperationStage.Fuel_PanelClose, Enums.OperationStage.Fuel_TaskConfirm })
+                scenario.SendEvent(plane, step);
+            Engine.RunFrames(1);
+
+            Assert.Equal(-10, ScoreSystem.Instance.GetLostedScore()); // 1 point each 50 kg short
+            Assert.Equal(ScoreSystem.Instance.GetGainedScore() - 10, ScoreSystem.Instance.GetScore());
+            var hud = (TMPro.TMP_Text)Get(Object.FindObjectOfType<UIScoreSystem>(), "scoreText");
+            Assert.Equal(ScoreSystem.Instance.GetScore().ToString(), hud.text);
+        }
+
+        /// <summary>The airport's weather ambience (FMOD) as it plays: its weather type, whether it plays.</summary>
+        static string Ambience()
+        {
+            var ambience = typeof(WeatherAudio).GetField("ambientEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            ((FMOD.Studio.EventInstance)ambience).getPlaybackState(out var state);
+            var labels = (System.Collections.Generic.Dictionary<string, string>)Get(Get(ambience, "handle"), "labels");
+            return labels["Weather_Type"] + " " + state;
+        }
+
+        [Fact]
+        public void TheWeatherAmbienceFollowsTheLiveMetar()
+        {
+            typeof(JalroRen.Weather.WeatherSystem).GetField("liveMode", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false); // as a first launch has it
+            StartLevel();
+            Assert.StartsWith("Sunny", Ambience()); // the scenario's clear sky (the start has quit: nothing plays)
+
+            // live weather on from the tablet: BIKF's METAR at the stand-in reads light rain
+            Key("tab");
+            Assert.True(Engine.RunUntil(() => Tablet.IsOpened, 120));
+            var live = (Toggle)Get(Object.FindObjectOfType<JalroRen.Weather.WeatherSystemMenu>(), "liveModeToggle");
+            Assert.True(Engine.RunUntil(() => { System.Threading.Thread.Sleep(5); return live.interactable; }, 1000));
+            Click(live);
+
+            Assert.Equal(WeatherScenario.Rain, JalroRen.Weather.WeatherSystem.WeatherData.WeatherScenario);
+            Assert.Equal("Rainy PLAYING", Ambience());
+        }
+    }
+}
