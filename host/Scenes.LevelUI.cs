@@ -106,6 +106,37 @@ public static partial class Scenes
     /// <summary>What the environment's scripts drive, and a teleport point on the apron by stand 1.</summary>
     static partial void EnvironmentObjects(GameObject enviro)
     {
+        // the apron's mast lamps by stand 1, their lights and lit lamp heads switched with the day (initialised by the scenario)
+        for (int i = 0; i < 2; i++)
+        {
+            var mast = Make("ApronMast", enviro.transform).ChildActive();
+            mast.transform.position = new Vector3(i == 0 ? -40 : 40, 0, -40);
+            mast.AddComponent<JalroRen.ComponentTags.InitializableElementTag>();
+            mast.AddComponent<Light>();
+            mast.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
+            Fill(mast.AddComponent<JalroRen.Graphics.LightInstance>());
+            var head = Make("LampHead", mast.transform).ChildActive();
+            head.AddComponent<JalroRen.ComponentTags.InitializableElementTag>();
+            head.AddComponent<MeshFilter>().mesh = new Mesh();
+            Set(head.AddComponent<JalroRen.Graphics.LightMesh>(), "renderer", head.AddComponent<MeshRenderer>());
+        }
+        // the apron's reflection probe, rendered again when the time of day changes
+        var probe = Make("ReflectionProbe", enviro.transform);
+        Set(Set(probe.AddComponent<JalroRen.Graphics.ReflectionProbeUpdater>(), "probe", probe.GetComponent<ReflectionProbe>()), "data", probe.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalReflectionData>());
+        probe.SetActive(true);
+        // the apron's static props (the stands' markers' posts), drawn GPU-instanced as one batch
+        var props = Make("StaticProps", enviro.transform).ChildActive();
+        var postMesh = new Mesh();
+        var postMaterial = new Material((Shader)null) { name = "Post" };
+        for (int i = 0; i < 8; i++)
+        {
+            var post = Make("Post", props.transform);
+            post.transform.position = new Vector3(-35 + 10 * i, 0, -45);
+            post.AddComponent<MeshFilter>().sharedMesh = postMesh;
+            post.AddComponent<MeshRenderer>().sharedMaterial = postMaterial;
+            Set(Set(post.AddComponent<JalroRen.Graphics.Optimization.StaticGPUInstance>(), "mesh", post.GetComponent<MeshFilter>()), "rend", post.GetComponent<MeshRenderer>());
+            post.SetActive(true);
+        }
         TeleportPoint(Make("ApronTeleportPoint", enviro.transform).ChildActive(), Enums.TeleportPointName.TELEPORT_POINT).transform.position = new Vector3(-20, 0, -30);
     }
 

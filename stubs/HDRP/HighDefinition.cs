@@ -162,6 +162,7 @@ namespace UnityEngine.Rendering.HighDefinition
         public void SetEnabled(FrameSettingsField field, bool value) => bitDatas[(uint)field] = value;
     }
 
+    [RequireComponent(typeof(Camera))] // as Unity's does: the camera comes with it
     public class HDAdditionalCameraData : MonoBehaviour
     {
         public enum AntialiasingMode { None, FastApproximateAntialiasing, TemporalAntialiasing, SubpixelMorphologicalAntiAliasing }
