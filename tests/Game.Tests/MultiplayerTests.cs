@@ -247,13 +247,14 @@ namespace Game.Tests
             LobbyManager.Instance.SetAirport(EAirportType.Keflavik);
             var scenario = MainMenu.GetInstance().GetFirstScenario(EAirportType.Keflavik);
             LobbyManager.Instance.SetScenarioData(scenario.ID, scenario.ScenarioName, scenario.ScenarioText);
+            var earlier = JalroRen.Scenarios.ScenarioSystem.OperationStages;
             Click(Get(Open<MultiplayerLobby>(), "startGameButton"));
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600));
             Click(Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
             remote.Run(other.ServerRpcCmdNotifyAboutPlayerReadiness); // the other player's loader, in its process
 
             // both ready: the host loads GlobalLogic for both and the scenario's first stage starts
-            Assert.True(Engine.RunUntil(() => JalroRen.Scenarios.ScenarioSystem.OperationStages is var s && s?.Count > 1 && s[0].Started, 600));
+            Assert.True(Engine.RunUntil(() => JalroRen.Scenarios.ScenarioSystem.OperationStages is var s && s != earlier && s?.Count > 1 && s[0].Started, 600));
             Assert.Null(Object.FindObjectOfType<MapLoader>());
             var stages = JalroRen.Scenarios.ScenarioSystem.OperationStages;
             remote.Run(stages[0].Start); // the other player's scenario starts the same stage in its process
