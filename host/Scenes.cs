@@ -243,6 +243,7 @@ public static partial class Scenes
         Make("VehicleManager", logic.transform).ChildActive().Add("VehicleManager"); // here, as a hosted game tells its vehicles before GlobalLogic loads
         var spawn = Make("Stand1", logic.transform).ChildActive();
         spawn.transform.position = new Vector3(0, 0, -30);
+        spawn.tag = "PlayerSpawnPoint";
         Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
         var stand = Make("Stand1", logic.transform).ChildActive();
         var standPoint = stand.Add("JalroRen.PathsTool.Point");
@@ -290,10 +291,9 @@ public static partial class Scenes
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
             "JalroRen.UI.UIManager", "PlaneManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
-        // the score system lists every operation (no points set here for any action) and each difficulty at its plain time
+        // the score system's table (Resources/ScoreSystem.json: each operation's points for each action its stage reports) and each difficulty at its plain time
         var score = global.GetComponentInChildren(Game("ScoreSystem"), true);
-        Set(score, "operationScoreDatas", System.Enum.GetValues(typeof(Enums.ScoreSystemOperation)).Cast<object>()
-            .Select(o => New(Game("OperationScoreData"), "name", o, "actionScoreDatas", new List<object>())).ToList());
+        JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScoreSystem").text, score);
         Set(score, "difficultyMultipliers", System.Enum.GetValues(typeof(Enums.Difficulty)).Cast<object>()
             .Select(d => New(Game("DifficultyMultiplier"), "difficulty", d, "multiplier", 1f)).ToList());
         var register = Make("VehiclesRegister", global.transform).ChildActive();
@@ -364,8 +364,8 @@ public static partial class Scenes
     {
         var tanker = Fill(Make(name, plane.transform).ChildActive().Add("PlaneTanker"));
         var knob = Fill(tanker.gameObject.Add("TriStateSwitch"));
-        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => ((dynamic)tanker).StartChangingWantedValue(100));
-        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(((MonoBehaviour)tanker).StopAllCoroutines);
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddPersistentListener<int>(((PlaneTanker)tanker).StartChangingWantedValue, 100);
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddPersistentListener(((MonoBehaviour)tanker).StopAllCoroutines);
         return tanker;
     }
 }
