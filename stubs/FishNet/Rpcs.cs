@@ -78,7 +78,7 @@ namespace FishNet.Object
         internal static void Deliver(NetworkManager to)
         {
             var arrived = messages.Where(m => m.To == to && m.Frame < Time.frameCount).ToList();
-            messages.RemoveAll(arrived.Contains);
+            messages.RemoveAll(m => arrived.Contains(m) || !m.To); // a NetworkManager gone receives nothing
             var current = NetworkManager.Instance;
             foreach (var m in arrived)
             {
