@@ -48,7 +48,7 @@ namespace Game.Tests
 
         static void Click(object button)
         {
-            var go = ((Button)button).gameObject;
+            var go = ((Component)button).gameObject;
             ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             Engine.RunFrames(2);
         }
@@ -244,9 +244,13 @@ namespace Game.Tests
 
             Click(Get(Open<MultiplayerLobby>(), "gameModeChoiceButton"));
             Click(Get(Open<GameModePanel>(), "scenarioModeButton"));
-            LobbyManager.Instance.SetAirport(EAirportType.Keflavik);
-            var scenario = MainMenu.GetInstance().GetFirstScenario(EAirportType.Keflavik);
-            LobbyManager.Instance.SetScenarioData(scenario.ID, scenario.ScenarioName, scenario.ScenarioText);
+            Click(Get(Open<MultiplayerLobby>(), "airportChoiceButton"));
+            Click(Open<AirportButton>().GetComponent<Button>());
+            Click(Get(Open<MultiplayerLobby>(), "scenarioChoiceButton"));
+            var scenarios = Open<ScenerioPanel>();
+            Click(scenarios.GetComponentsInChildren<ScenarioToggle>().Single(t => t.Data.ScenarioName == "FirstDeparture").BasicToggle.GetToggle());
+            Click(Get(scenarios, "playButton"));
+            Assert.Equal("FirstDeparture", LobbyManager.Instance.GetSelectedScenarioName());
             var earlier = JalroRen.Scenarios.ScenarioSystem.OperationStages;
             Click(Get(Open<MultiplayerLobby>(), "startGameButton"));
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600));
