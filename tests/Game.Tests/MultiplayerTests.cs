@@ -55,7 +55,7 @@ namespace Game.Tests
 
         static void Host()
         {
-            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "hostButton"));
         }
 
@@ -92,7 +92,7 @@ namespace Game.Tests
         public void LobbyListShowsTheLobbiesCreated()
         {
             Menu(remotePassword: "");
-            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
 
             var items = Open<LobbyListPanel>().GetComponentsInChildren<LobbyListItem>();
@@ -119,7 +119,7 @@ namespace Game.Tests
         public void PasswordProtectedLobbyJoinsOnlyWithTheRightPassword()
         {
             Menu(remotePassword: "secret");
-            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
 
             foreach (var password in new[] { "wrong", "secret" })
@@ -165,7 +165,7 @@ namespace Game.Tests
         public void JoinedClientTakesTheHostsSettingsAndLeavesWhenKicked()
         {
             Menu(remotePassword: "");
-            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
             Click(Open<LobbyListPanel>().GetComponentInChildren<LobbyListItem>().GetButton());
             Assert.True(InstanceFinder.IsClientOnly);
