@@ -44,11 +44,12 @@ public static partial class Scenes
         Set(airportSO, "airportSceneReferences", airport);
 
         SceneManager.RegisterBuilder("MainMenu", MainMenu);
-        SceneManager.RegisterBuilder("NewMainMenu", MainMenu);
+        SceneManager.RegisterBuilder("NewMainMenu", NewMainMenu);
         SceneManager.RegisterBuilder("MapLoader", MapLoader);
         SceneManager.RegisterBuilder("GlobalLogic", GlobalLogic);
         SceneManager.RegisterBuilder(airport.AirportEnviroScene, AirportEnviro);
         SceneManager.RegisterBuilder(airport.AirportLogicScene, AirportLogic);
+        SceneManager.RegisterBuilder(airport.AirportTutorialsScene, AirportTutorials);
     }
 
     /// <summary>The player's clicks: back from the devices panel of the first launch, Play, scenario mode, the airport,
@@ -88,13 +89,23 @@ public static partial class Scenes
     }
 
     // ---- MainMenu: the managers kept for the whole game, and the menu with its panels ----
+    /// <summary>The first scene: the managers kept for the whole game, started a frame before the menu (NewMainMenu) comes.</summary>
     static void MainMenu()
+    {
+        KeptManagers();
+        SceneManager.LoadSceneAsync("NewMainMenu");
+    }
+
+    /// <summary>The menu, on the kept managers (the first time and each time the player comes back from a level).</summary>
+    static void NewMainMenu() => MainMenu(Object.FindObjectOfType<EntityManager>().transform.parent.gameObject);
+
+    static GameObject KeptManagers()
     {
         var managers = Make("Managers");
         Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
         Make<SteamManager>("SteamManager", managers.transform).gameObject.ChildActive();
         Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
-        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
+        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager", "VehicleManager", "PhysicalObjectManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         // every sound the audio manager plays, each with its FMOD event
         var sounds = new List<object>();
@@ -121,7 +132,11 @@ public static partial class Scenes
             "textures2D", new List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
             "airports", new List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
+        return managers;
+    }
 
+    static void MainMenu(GameObject managers)
+    {
         var canvas = Make("Canvas");
         Fill(Make("Settings", canvas.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
         if (Game("DropdownListScroll") is System.Type listScroll)
@@ -357,6 +372,7 @@ public static partial class Scenes
         ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
         PlaneEquipment(plane);
         PlaneTurnaround(plane);
+        TutorialInteractions((Plane)plane);
         return plane;
     }
 

@@ -101,7 +101,7 @@ namespace Game.Tests
         static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
 
         [Fact]
-        public void PlayerEntersStartsDrivesBrakesAndExitsTheTractor()
+        public void PlayerEntersStartsDrivesBrakesReversesAndExitsTheTractor()
         {
             var player = Level();
             var vehicle = Tractor();
@@ -122,9 +122,12 @@ namespace Game.Tests
             Assert.True(vehicle.transform.position.z > 1f && vehicle.transform.position.x > 0f); // forward, turning right
 
             InputSystem.Press("<Keyboard>/s");
+            Assert.True(Engine.RunUntil(() => physics.Speed == 0f, 30)); // brakes
+            var stopped = vehicle.transform.position;
             Engine.RunFrames(60);
             InputSystem.Release("<Keyboard>/s");
-            Assert.Equal(0f, physics.Speed);
+            Assert.True(physics.SpeedSigned < -1f); // held at a standstill, S drives it backwards
+            Assert.True(vehicle.transform.InverseTransformPoint(stopped).z > 0.5f);
 
             Tap("<Keyboard>/i");
             Assert.False(vehicle.EngineState);
@@ -288,6 +291,20 @@ namespace Game.Tests
             Assert.Equal(Enums.PlaneEngineState.Idle, plane.GetPlaneEngineState());
             Assert.Equal(0f, turbine.TargetTurbineSpeed);
             Assert.False(plane.IsAPUEnabled());
+        }
+
+        [Fact]
+        public void PlaneEnginesReachIdleAndTakeOffThrustApplies()
+        {
+            Level();
+            var plane = MakePlane(Enums.PlaneEngineState.Idle);
+            var turbines = plane.GetComponentsInChildren<Vehicles.PlaneEngineStateMachine>();
+
+            plane.ToggleEngine(true);
+            Assert.True(Engine.RunUntil(() => turbines.All(t => t.CheckCurrentState(typeof(Vehicles.PlaneEngineStateNeutral))), 1000)); // spun up to idle
+            plane.StartDeparture(null);
+            Engine.RunFrames(2);
+            Assert.All(turbines, t => Assert.Equal(t.MaxTurbineSpeed, t.TargetTurbineSpeed));
         }
 
         [Fact]
