@@ -11,7 +11,6 @@ using static SceneWiring;
 
 public static partial class Scenes
 {
-    public const int CheckLayer = 25; // the layer the game's check areas look at
 
     /// <summary>A check area of the given size that admits the given objects.</summary>
     public static CheckArea Area(string name, Transform parent, Vector3 size, params Enums.AreaObject[] allowed)
