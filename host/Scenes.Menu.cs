@@ -15,10 +15,10 @@ public static partial class Scenes
     public static readonly (string action, int binding)[] Rebindable = { ("Player/Flashlight", 0), ("Player/Jump", 0), ("Player/Sprint", 0),
         ("Player/Crouch", 0), ("Global/Interaction", 0), ("Player/ToggleTablet", 0) };
 
-    static partial void MenuPanels(GameObject managers, GameObject canvas, Component component)
+    static partial void MenuPanels(GameObject managers, GameObject canvas, Component menu)
     {
-        var menu = (MainMenu)component;
-        Set(menu, "planeList", Resources.Load<JalroRen.Scenarios.PlanesList>("Planes/PlanesList")); // the planes the creator offers
+        var mainMenu = (MainMenu)menu;
+        Set(mainMenu, "planeList", Resources.Load<JalroRen.Scenarios.PlanesList>("Planes/PlanesList")); // the planes the creator offers
         DefaultSkin(managers);
         // the hangar's choices
         var hangar = canvas.GetComponentInChildren<HangarManager>(true);
@@ -30,24 +30,25 @@ public static partial class Scenes
         // the menu's own panels: their names in the crumbs, the difficulty buttons of the scenario lists, the tutorials
         var panelNames = new Dictionary<string, string> { ["GameMode"] = "Play", ["ScenarioSelection"] = "Scenarios", ["ChallengeSelection"] = "Challenges",
             ["FreePlaySelection"] = "Free play", ["Scenario"] = "Scenario", ["Challenge"] = "Challenge", ["Tutorials"] = "Tutorials", ["Devices"] = "Devices" };
-        foreach (var panel in menu.GetComponentsInChildren<MainMenuPanel>(true))
+        foreach (var panel in mainMenu.GetComponentsInChildren<MainMenuPanel>(true))
             if (panelNames.TryGetValue(panel.name, out var title)) Set(panel, "PanelName", title);
-        Set(Get(menu, "mainButtonsPanel"), "topBarable", false);
-        foreach (var panel in new[] { "scenarioPanel", "challengeScenarioPanel" }.Select(f => (ScenerioPanel)Get(menu, f)))
+        Set(Get(mainMenu, "mainButtonsPanel"), "topBarable", false);
+        foreach (var panel in new[] { "scenarioPanel", "challengeScenarioPanel" }.Select(f => (ScenerioPanel)Get(mainMenu, f)))
             Set(panel, "difficultyContainers", System.Enum.GetValues(typeof(Enums.Difficulty)).Cast<Enums.Difficulty>().Select(d =>
             {
                 var button = Make(d + "Button", panel.transform).ChildActive().AddComponent<Button>();
+                Make("Selected", button.transform).SetActive(d == Enums.Difficulty.Easy); // the panel's difficulty until the player picks another
                 return New(typeof(ScenerioPanel).GetNestedType("DifficultyContainer", System.Reflection.BindingFlags.NonPublic), "difficulty", d, "button", button,
-                    "image", Make("Selected", button.transform).AddComponent<Image>(), "star", Make("Star", button.transform).AddComponent<Image>());
+                    "image", button.transform.Find("Selected").gameObject.AddComponent<Image>(), "star", Make("Star", button.transform).AddComponent<Image>());
             }).ToList());
-        Tutorials((MainMenuPanel)Get(menu, "tutorialsPanel"));
-        var settings = SettingsPanel(canvas, menu);
+        Tutorials((MainMenuPanel)Get(mainMenu, "tutorialsPanel"));
+        var settings = SettingsPanel(canvas, mainMenu);
 
         // the main buttons, each joined to what it opens
-        var main = (MainMenuPanel)Get(menu, "mainButtonsPanel");
-        var buttons = new (string name, UnityEngine.Events.UnityAction click)[] { ("TutorialsButton", ((MainMenuPanel)Get(menu, "tutorialsPanel")).Init),
-            ("SettingsButton", settings.Init), ("MultiplayerButton", menu.OnMultiplayerClicked), ("ExtrasButton", menu.OnExtrasClicked),
-            ("CreditsButton", menu.OnCreditsClicked), ("HelpButton", menu.OnHelpClicked), ("QuitButton", menu.QuitStandaloneAndEditor) };
+        var main = (MainMenuPanel)Get(mainMenu, "mainButtonsPanel");
+        var buttons = new (string name, UnityEngine.Events.UnityAction click)[] { ("TutorialsButton", ((MainMenuPanel)Get(mainMenu, "tutorialsPanel")).Init),
+            ("SettingsButton", settings.Init), ("MultiplayerButton", mainMenu.OnMultiplayerClicked), ("ExtrasButton", mainMenu.OnExtrasClicked),
+            ("CreditsButton", mainMenu.OnCreditsClicked), ("HelpButton", mainMenu.OnHelpClicked), ("QuitButton", mainMenu.QuitStandaloneAndEditor) };
         foreach (var (name, click) in buttons) Make(name, main.transform).ChildActive().AddComponent<Button>().onClick.AddListener(click);
 
         // the MenuPanelManager's panels (prefabs under an inactive holder, copied when opened)
@@ -87,7 +88,7 @@ public static partial class Scenes
     }
 
     /// <summary>The kept managers the menu scene adds: the devices the game supports and the game's input assets.</summary>
-    static void KeptManagers(GameObject managers)
+    static void MenuManagers(GameObject managers)
     {
         var input = managers.GetComponentInChildren<InputManager>(true);
         var playerControls = new PlayerControls().asset;
@@ -161,7 +162,7 @@ public static partial class Scenes
         prompt.interactable = prompt.blocksRaycasts = false;
 
         // the controls page: a rebind button for each rebindable key, one that puts every key back, the gamepad's maps
-        var input = InputManager.GetInstance() ?? Object.FindObjectOfType<InputManager>(true);
+        var input = InputManager.GetInstance();
         var asset = (UnityEngine.InputSystem.InputActionAsset)Get(input, "playerControlsAsset");
         foreach (var (action, binding) in Rebindable)
         {
@@ -208,7 +209,7 @@ public static partial class Scenes
 
     static partial void MenuPrefabs(Transform prefabs)
     {
-        KeptManagers(prefabs.root.gameObject);
+        MenuManagers(prefabs.root.gameObject);
         var dialog = Make("ConfirmationPanel", prefabs).ChildActive();
         dialog.AddComponent<CanvasGroup>();
         var yes = Make("Yes", dialog.transform).ChildActive().AddComponent<Button>();

@@ -194,5 +194,20 @@ namespace Game.Tests
             Click("PlayButton");
             Assert.True(GameObject.Find("GameMode").activeInHierarchy);
         }
+    
+        [Fact]
+        public void DifficultyPickedInTheScenarioPanelIsTheOnePlayed()
+        {
+            Start();
+            Click("PlayButton");
+            Click("scenarioModeButton");
+            Click(Object.FindObjectOfType<ScenerioSelectionPanel>().GetComponentInChildren<AirportButton>());
+            var panel = Object.FindObjectOfType<ScenerioPanel>();
+            Assert.True(panel.transform.Find("EasyButton/Selected").gameObject.activeSelf); // Easy until the player picks another
+            Click("HardButton");
+            Assert.Equal((false, true), (panel.transform.Find("EasyButton/Selected").gameObject.activeSelf, panel.transform.Find("HardButton/Selected").gameObject.activeSelf));
+            Click((Button)Get(panel, "playButton"));
+            Assert.Equal(Enums.Difficulty.Hard, JalroRen.Scenarios.ScenarioSystem.GetDifficulty());
+        }
     }
 }
