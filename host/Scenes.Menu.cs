@@ -189,10 +189,11 @@ public static partial class Scenes
         }).ToList();
         Set(panel, "mainCategories", Set(categories.AddComponent<OptionsLayout>(), "options", toggles));
         foreach (var (toggle, i) in toggles.Select((t, i) => (t, i))) toggle.onValueChanged.AddListener(on => { if (on) ((OptionsLayout)Get(panel, "mainCategories")).UpdateValuesWithoutNotify(i); });
-        var defaults = new UnityEngine.Events.UnityAction[] { graphics.Default, vca.Default, gameplay.Revert, controls.Revert }.Select((d, i) =>
+        // each page's Default (the controls' puts every key back; the gameplay page has none)
+        var defaults = new UnityEngine.Events.UnityAction[] { graphics.Default, vca.Default, null, input.ResetBindings }.Select((d, i) =>
         {
             var button = Make("Default" + i, panel.transform).ChildActive().AddComponent<Button>();
-            button.onClick.AddListener(d);
+            if (d != null) button.onClick.AddListener(d);
             return button;
         }).ToArray();
         Set(panel, "defaultButtons", defaults);
