@@ -105,7 +105,7 @@ public static partial class Scenes
         Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
         Make<SteamManager>("SteamManager", managers.transform).gameObject.ChildActive();
         Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
-        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
+        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager", "VehicleManager", "PhysicalObjectManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         // every sound the audio manager plays, each with its FMOD event
         var sounds = new List<object>();
@@ -255,8 +255,10 @@ public static partial class Scenes
     static void AirportLogic()
     {
         var logic = Make("AirportLogic");
+        Make("VehicleManager", logic.transform).ChildActive().Add("VehicleManager"); // here, as a hosted game tells its vehicles before GlobalLogic loads
         var spawn = Make("Stand1", logic.transform).ChildActive();
         spawn.transform.position = new Vector3(0, 0, -30);
+        spawn.tag = "PlayerSpawnPoint";
         Set(spawn.Add("JalroRen.Airport.PlayerSpawnPoint"), "spawnPointName", "Stand1");
         var stand = Make("Stand1", logic.transform).ChildActive();
         var standPoint = stand.Add("JalroRen.PathsTool.Point");
@@ -302,12 +304,11 @@ public static partial class Scenes
     {
         var global = Make("GlobalLogic");
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
-            "JalroRen.UI.UIManager", "PlaneManager", "VehicleManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
+            "JalroRen.UI.UIManager", "PlaneManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
-        // the score system lists every operation (no points set here for any action) and each difficulty at its plain time
+        // the score system's table (Resources/ScoreSystem.json: each operation's points for each action its stage reports) and each difficulty at its plain time
         var score = global.GetComponentInChildren(Game("ScoreSystem"), true);
-        Set(score, "operationScoreDatas", System.Enum.GetValues(typeof(Enums.ScoreSystemOperation)).Cast<object>()
-            .Select(o => New(Game("OperationScoreData"), "name", o, "actionScoreDatas", new List<object>())).ToList());
+        JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScoreSystem").text, score);
         Set(score, "difficultyMultipliers", System.Enum.GetValues(typeof(Enums.Difficulty)).Cast<object>()
             .Select(d => New(Game("DifficultyMultiplier"), "difficulty", d, "multiplier", 1f)).ToList());
         var register = Make("VehiclesRegister", global.transform).ChildActive();
@@ -344,9 +345,11 @@ public static partial class Scenes
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));
         var assets = Make("Assets", global.transform); // stays inactive: what it holds are the build's assets, not scene objects
-        if (PlanePrefab(assets.transform) is Component plane) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
+        var plane = PlanePrefab(assets.transform) as Plane;
+        if (plane != null) UnityEngine.AddressableAssets.Addressables.Register("B 737 MAX 8", plane.gameObject);
         var scenario = Make("ScenarioSystem", global.transform).ChildActive().Add("JalroRen.Scenarios.ScenarioSystem");
-        Fill(Set(scenario, "planesList", Resources.Load<ScriptableObject>("Planes/PlanesList")));
+        // the planes list names the plane's prefab, which a hosted game spawns on the network
+        Fill(Set(scenario, "planesList", Set(Resources.Load<ScriptableObject>("Planes/PlanesList"), "planeObjects", new[] { new Pair<string, Plane>("B 737 MAX 8", plane) })));
         LevelManagers(global);
         PlayerOnFoot(global, player);
         Complete(global);
@@ -377,8 +380,8 @@ public static partial class Scenes
     {
         var tanker = Fill(Make(name, plane.transform).ChildActive().Add("PlaneTanker"));
         var knob = Fill(tanker.gameObject.Add("TriStateSwitch"));
-        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddListener(() => ((dynamic)tanker).StartChangingWantedValue(100));
-        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddListener(((MonoBehaviour)tanker).StopAllCoroutines);
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onPositive")).AddPersistentListener<int>(((PlaneTanker)tanker).StartChangingWantedValue, 100);
+        ((UnityEngine.Events.UnityEvent)Get(knob, "onNeutral")).AddPersistentListener(((MonoBehaviour)tanker).StopAllCoroutines);
         return tanker;
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FishNet;
 using FishNet.Managing.Scened;
-using FishNet.Object;
 using Steamworks;
 using TMPro;
 using UnityEngine;
@@ -16,7 +15,6 @@ namespace Game.Tests
 {
     public class MultiplayerTests
     {
-        static GameObject prefabs;
         static CSteamID remoteLobby;
         static NetworkManager remote;
 
@@ -41,57 +39,9 @@ namespace Game.Tests
             }
             Scenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
-            Engine.RunFrames(1); // the menu comes a frame after the kept managers
-            var network = Object.FindObjectOfType<NetworkManager>();
-            network.gameObject.AddComponent<FishySteamworks.FishySteamworks>();
-            Make<LobbyManager>("LobbyManager", network.transform.parent).gameObject.SetActive(true);
             remote = new GameObject("OtherPlayersNetworkManager").AddComponent<NetworkManager>();
             if (remotePassword != null) remote.ServerManager.StartConnection();
-
-            prefabs = Make("Prefabs");
-            Object.DestroyImmediate(EntityManager.GetInstance().gameObject); // for now the test's own prefabs stand in the kept one's place
-            var entities = Make("EntityManager");
-            var input = Make("InputPanel", prefabs.transform).ChildActive();
-            input.AddComponent<CanvasGroup>();
-            Make("Label", ((Button)Get(Fill(input.AddComponent<InputPanel>()), "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
-            var info = Make("ConfirmationPanel", prefabs.transform).ChildActive();
-            info.AddComponent<CanvasGroup>();
-            Make("Label", ((Button)Get(Fill(info.AddComponent<ConfirmationPanel>()), "yesButton")).transform).ChildActive().AddComponent<TextMeshProUGUI>();
-            var overview = Make("OperationOverview", prefabs.transform).ChildActive();
-            overview.AddComponent<Button>();
-            Fill(overview.AddComponent<JalroRen.UI.OperationOverview>());
-            var task = Make("ExpandableTask", prefabs.transform).ChildActive();
-            Fill(task.AddComponent<TextSetter>());
-            var manager = entities.AddComponent<EntityManager>();
-            var entry = typeof(EntityManager).GetNestedType("EntityObject", System.Reflection.BindingFlags.NonPublic);
-            var entries = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(entry));
-            foreach (var (name, go) in new[] { (Enums.Prefab.InputPanel, input), (Enums.Prefab.ConfirmationPanel, info), (Enums.Prefab.OperationOverview, overview), (Enums.Prefab.ExpandableTask, task) })
-                entries.Add(New(entry, "gameObj", go, "name", name));
-            Set(manager, "entityObjects", entries);
-            entities.SetActive(true);
-
-            var panels = (Dictionary<Enums.MenuPanelPrefab, InstantiatedPanel>)Get(MenuPanelManager.GetInstance(), "prefabs");
-            panels[Enums.MenuPanelPrefab.MultiplayerMenu] = Panel<MultiplayerCanvas>();
-            var item = Make("LobbyListItem", prefabs.transform).ChildActive();
-            panels[Enums.MenuPanelPrefab.LobbyListPanel] = Panel<LobbyListPanel>(("itemPrefab", Fill(item.AddComponent<LobbyListItem>())));
-            var lobby = Panel<MultiplayerLobby>();
-            Set(lobby, "playerButtons", Enumerable.Range(0, 4).Select(i => Fill(Make("Player" + i, lobby.transform).ChildActive().AddComponent<PlayerButton>())).ToArray());
-            var scroll = (ScrollRect)Get(lobby, "briefingScrollRect");
-            Set(scroll, "m_VerticalScrollbar", Make("Scrollbar", scroll.transform).ChildActive().AddComponent<Scrollbar>());
-            panels[Enums.MenuPanelPrefab.MultiplayerLobby] = lobby;
             Engine.RunFrames(2);
-        }
-
-        static T Panel<T>(params (string field, object value)[] fields) where T : InstantiatedPanel
-        {
-            var panel = Make(typeof(T).Name, prefabs.transform);
-            panel.AddComponent<CanvasGroup>();
-            var p = panel.AddComponent<T>();
-            foreach (var (field, value) in fields) Set(p, field, value);
-            Fill(p);
-            Complete(panel);
-            panel.SetActive(true);
-            return p;
         }
 
         static T Open<T>() where T : Component => Object.FindObjectsOfType<T>().FirstOrDefault(p => p.gameObject.activeInHierarchy);
@@ -107,17 +57,6 @@ namespace Game.Tests
         {
             MainMenu.GetInstance().OnMultiplayerClicked();
             Click(Get(Open<MultiplayerCanvas>(), "hostButton"));
-        }
-
-        /// <summary>The player spawned for a connection, as the scene's PlayerSpawner does.</summary>
-        static NetworkPlayer Spawn(FishNet.Connection.NetworkConnection connection)
-        {
-            var go = new GameObject("NetworkPlayer");
-            go.AddComponent<NetworkObject>();
-            var player = go.AddComponent<NetworkPlayer>();
-            InstanceFinder.ServerManager.Spawn(go, connection);
-            Engine.RunFrames(2);
-            return player;
         }
 
         [Fact]
@@ -252,8 +191,8 @@ namespace Game.Tests
             int kicked = 0;
             remote.ClientManager.StartConnection();
             remote.ClientManager.RegisterBroadcast<NetworkKickPlayer>(k => kicked++);
-            Spawn(InstanceFinder.ClientManager.Connection);
-            var other = Spawn(remote.ClientManager.Connection);
+            Engine.RunFrames(2);
+            var other = LocalNetworkManager.GetInstance().GetPlayer(remote.ClientManager.Connection.ClientId); // spawned by the PlayerSpawner
             other.accountId = 76561197960265730UL; // set by the other player's own client in its process
 
             LobbyManager.Instance.KickPlayer(other);
@@ -266,11 +205,11 @@ namespace Game.Tests
         {
             Menu();
             Host();
-            var player = Spawn(InstanceFinder.ClientManager.Connection);
 
             var network = LocalNetworkManager.GetInstance();
+            var player = network.GetOwnedPlayer(); // spawned for the host's client by the PlayerSpawner
             Assert.True(network.MultiplayerEnabled);
-            Assert.Same(player, network.GetOwnedPlayer());
+            Assert.Equal(InstanceFinder.ClientManager.Connection, player.Owner);
             Assert.True(player.GetIsRoomOwner());
             Assert.Equal(SteamFriends.GetPersonaName(), player.GetAccountName());
             var first = ((PlayerButton[])Get(Open<MultiplayerLobby>(), "playerButtons"))[0];
@@ -282,6 +221,47 @@ namespace Game.Tests
             Assert.Equal(airport, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.NotNull(GameObject.Find("Environment"));
             Assert.Same(player, network.GetOwnedPlayer());
+        }
+
+        [Fact]
+        public void TwoPlayersStartAHostedScenarioTogether()
+        {
+            JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
+            Menu();
+            Host();
+            Click(Get(Open<MultiplayerLobby>(), "setPasswordButton"));
+            ((TMP_InputField)Get(Open<InputPanel>(), "inputField")).text = "secret";
+            Click(Get(Open<InputPanel>(), "yesButton"));
+            // the other player, in its own process: enters the lobby's password, joins the lobby on Steam, connects to the host
+            var lobbyId = new CSteamID(LobbyManager.Instance.Current_lobbyID);
+            Assert.True(PasswordHasher.Verify("secret", SteamMatchmaking.GetLobbyData(lobbyId, "password")));
+            Assert.True(SteamMatchmaking.JoinLobbyAs(SteamUser.OtherUser, lobbyId));
+            remote.gameObject.AddComponent<FishySteamworks.FishySteamworks>().StartConnection(false);
+            var other = LocalNetworkManager.GetInstance().GetPlayer(remote.ClientManager.Connection.ClientId);
+            other.accountId = SteamUser.OtherUser.m_SteamID; // set by the other player's own client in its process
+            Engine.RunFrames(2);
+            Assert.Equal(2, ((PlayerButton[])Get(Open<MultiplayerLobby>(), "playerButtons")).Count(b => Get(b, "networkPlayer") != null));
+
+            Click(Get(Open<MultiplayerLobby>(), "gameModeChoiceButton"));
+            Click(Get(Open<GameModePanel>(), "scenarioModeButton"));
+            LobbyManager.Instance.SetAirport(EAirportType.Keflavik);
+            var scenario = MainMenu.GetInstance().GetFirstScenario(EAirportType.Keflavik);
+            LobbyManager.Instance.SetScenarioData(scenario.ID, scenario.ScenarioName, scenario.ScenarioText);
+            Click(Get(Open<MultiplayerLobby>(), "startGameButton"));
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600));
+            Click(Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
+            remote.Run(other.ServerRpcCmdNotifyAboutPlayerReadiness); // the other player's loader, in its process
+
+            // both ready: the host loads GlobalLogic for both and the scenario's first stage starts
+            Assert.True(Engine.RunUntil(() => JalroRen.Scenarios.ScenarioSystem.OperationStages is var s && s?.Count > 1 && s[0].Started, 600));
+            Assert.Null(Object.FindObjectOfType<MapLoader>());
+            var stages = JalroRen.Scenarios.ScenarioSystem.OperationStages;
+            remote.Run(stages[0].Start); // the other player's scenario starts the same stage in its process
+            Assert.True(Engine.RunUntil(() => stages[1].Started, 10)); // 2/2: the server spawned the plane, the clients placed it
+            Assert.True(stages[0].IsCompleted);
+            Assert.True(Object.FindObjectsOfType<Plane>().Single(p => p.gameObject.activeInHierarchy).NetworkObject.IsSpawned);
+            remote.Run(stages[1].Start);
+            Assert.True(Engine.RunUntil(() => stages[1].IsCompleted, 10)); // the next stage started on both
         }
     }
 }
