@@ -50,7 +50,7 @@ public static partial class Scenes
 
     static partial void MultiplayerPrefabs(Transform prefabs)
     {
-        foreach (var name in new[] { Enums.Prefab.InputPanel, Enums.Prefab.ConfirmationPanel })
+        foreach (var name in new[] { Enums.Prefab.InputPanel }) // the ConfirmationPanel is the menu's (MenuPrefabs)
         {
             var panel = Make(name.ToString(), prefabs).ChildActive();
             panel.AddComponent<CanvasGroup>();
