@@ -9,6 +9,7 @@ using static SceneWiring;
 
 public static partial class Scenes
 {
+    const int CheckLayer = 25; // the layer the plane's connection areas look for
 
     /// <summary>The plane prefab's parts: doors, engines, its root moved along its path at the speed its curve gives
     /// by height, the cistern's park area at its right wing, the catering path, the bypass pin, the APU's start time.</summary>
