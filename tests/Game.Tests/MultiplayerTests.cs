@@ -48,14 +48,14 @@ namespace Game.Tests
 
         static void Click(object button)
         {
-            var go = ((Button)button).gameObject;
+            var go = ((Component)button).gameObject;
             ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             Engine.RunFrames(2);
         }
 
         static void Host()
         {
-            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "hostButton"));
         }
 
@@ -92,7 +92,7 @@ namespace Game.Tests
         public void LobbyListShowsTheLobbiesCreated()
         {
             Menu(remotePassword: "");
-            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
 
             var items = Open<LobbyListPanel>().GetComponentsInChildren<LobbyListItem>();
@@ -119,7 +119,7 @@ namespace Game.Tests
         public void PasswordProtectedLobbyJoinsOnlyWithTheRightPassword()
         {
             Menu(remotePassword: "secret");
-            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
 
             foreach (var password in new[] { "wrong", "secret" })
@@ -165,7 +165,7 @@ namespace Game.Tests
         public void JoinedClientTakesTheHostsSettingsAndLeavesWhenKicked()
         {
             Menu(remotePassword: "");
-            MainMenu.GetInstance().OnMultiplayerClicked();
+            Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "findLobbyButton"));
             Click(Open<LobbyListPanel>().GetComponentInChildren<LobbyListItem>().GetButton());
             Assert.True(InstanceFinder.IsClientOnly);
@@ -244,16 +244,21 @@ namespace Game.Tests
 
             Click(Get(Open<MultiplayerLobby>(), "gameModeChoiceButton"));
             Click(Get(Open<GameModePanel>(), "scenarioModeButton"));
-            LobbyManager.Instance.SetAirport(EAirportType.Keflavik);
-            var scenario = MainMenu.GetInstance().GetFirstScenario(EAirportType.Keflavik);
-            LobbyManager.Instance.SetScenarioData(scenario.ID, scenario.ScenarioName, scenario.ScenarioText);
+            Click(Get(Open<MultiplayerLobby>(), "airportChoiceButton"));
+            Click(Open<AirportButton>().GetComponent<Button>());
+            Click(Get(Open<MultiplayerLobby>(), "scenarioChoiceButton"));
+            var scenarios = Open<ScenerioPanel>();
+            Click(scenarios.GetComponentsInChildren<ScenarioToggle>().Single(t => t.Data.ScenarioName == "FirstDeparture").BasicToggle.GetToggle());
+            Click(Get(scenarios, "playButton"));
+            Assert.Equal("FirstDeparture", LobbyManager.Instance.GetSelectedScenarioName());
+            var earlier = JalroRen.Scenarios.ScenarioSystem.OperationStages;
             Click(Get(Open<MultiplayerLobby>(), "startGameButton"));
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MapLoader>() is MapLoader loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy, 600));
             Click(Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
             remote.Run(other.ServerRpcCmdNotifyAboutPlayerReadiness); // the other player's loader, in its process
 
             // both ready: the host loads GlobalLogic for both and the scenario's first stage starts
-            Assert.True(Engine.RunUntil(() => JalroRen.Scenarios.ScenarioSystem.OperationStages is var s && s?.Count > 1 && s[0].Started, 600));
+            Assert.True(Engine.RunUntil(() => JalroRen.Scenarios.ScenarioSystem.OperationStages is var s && s != earlier && s?.Count > 1 && s[0].Started, 600));
             Assert.Null(Object.FindObjectOfType<MapLoader>());
             var stages = JalroRen.Scenarios.ScenarioSystem.OperationStages;
             remote.Run(stages[0].Start); // the other player's scenario starts the same stage in its process
