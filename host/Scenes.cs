@@ -105,7 +105,7 @@ public static partial class Scenes
         Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
         Make<SteamManager>("SteamManager", managers.transform).gameObject.ChildActive();
         Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.ChildActive();
-        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager", "VehicleManager", "PhysicalObjectManager" })
+        foreach (var type in new[] { "LocalNetworkManager", "ScenesManager", "InputManager", "AudioManager", "DeviceManager", "PlatformManager", "SkinManager", "UIAudio", "TeleportManager" })
             Fill(Make(type, managers.transform).ChildActive().Add(type));
         // every sound the audio manager plays, each with its FMOD event
         var sounds = new List<object>();

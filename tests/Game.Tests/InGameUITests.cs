@@ -36,11 +36,11 @@ namespace Game.Tests
         static string[] Pieces(Ring ring) => ring.GetComponentsInChildren<RingElement>().Select(p => ((TMPro.TMP_Text)Get(p, "text")).text).ToArray();
 
         [Fact]
-        public void QOpensTheRingAndAClickRunsTheChosenPiece()
+        public void BOpensTheRingAndAClickRunsTheChosenPiece()
         {
             StartLevel();
 
-            Key("q");
+            Key("b"); // the ring on foot (Q is the vehicle ring)
             var ring = UIManager.Instance.GetRing();
             Assert.Equal(new[] { "Ground crew", "Flight deck", "Back" }, Pieces(ring));
 
@@ -56,7 +56,7 @@ namespace Game.Tests
             InputSystem.Release("<Mouse>/leftButton");
             Assert.Equal(ring, UIManager.Instance.GetRing());
 
-            Key("q");
+            Key("b"); // the ring on foot (Q is the vehicle ring)
             Engine.RunFrames(60);
             Assert.Null(UIManager.Instance.GetRing());
         }
