@@ -9,7 +9,6 @@ using static SceneWiring;
 
 public static partial class Scenes
 {
-    const int CheckLayer = 25; // the layer the plane's connection areas look for
 
     /// <summary>The plane prefab's parts: doors, engines, its root moved along its path at the speed its curve gives
     /// by height, the cistern's park area at its right wing, the catering path, the bypass pin, the APU's start time.</summary>
@@ -102,7 +101,7 @@ public static partial class Scenes
         stairs.gameObject.SetActive(true);
         var catering = GroundVehicle("CateringCar", stand.transform, new Vector3(20, 0, 20)).AddComponent<CateringCar>();
         Parts(Get(catering, "connectionLamps"), catering.transform);
-        Fill(catering);
+        Fill(catering, 3, "planeInRangeToConnect");
         Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
         AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
         catering.gameObject.SetActive(true);
@@ -205,17 +204,8 @@ public static partial class Scenes
         area.AddAllowed(Enums.AreaObject.Bollard);
         for (int i = 0; i < 4; i++)
         {
-            var cone = Make<Bollard>("Cone", spot.transform);
-            cone.transform.localPosition = at + new Vector3(0, 0.1f * i, 0);
-            Set(cone, "Rb", cone.gameObject.AddComponent<Rigidbody>());
-            Set(cone, "Collider", cone.gameObject.AddComponent<BoxCollider>());
-            var interaction = Make<SingleInteraction>("Interaction", cone.transform);
-            interaction.gameObject.AddComponent<BoxCollider>();
-            interaction.gameObject.SetActive(true);
-            Set(cone, "interaction", interaction);
-            Set(cone, "stackCollider", Make("Stack", cone.transform).AddComponent<BoxCollider>()); // shown while cones are stacked
-            Set(cone, "checkPickup", AreaMarker(cone, Enums.AreaObject.Bollard));
-            Fill(cone).gameObject.SetActive(true);
+            var cone = Pickup<Bollard>("Cone", spot.transform, spot.transform.TransformPoint(at + new Vector3(0, 0.1f * i, 0)), new Vector3(0.4f, 0.7f, 0.4f), true, Enums.AreaObject.Bollard);
+            ((Component)Get(cone, "checkPickup")).gameObject.layer = CheckLayer;
         }
     }
 

@@ -101,7 +101,7 @@ namespace Game.Tests
         static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
 
         [Fact]
-        public void PlayerEntersStartsDrivesBrakesAndExitsTheTractor()
+        public void PlayerEntersStartsDrivesBrakesReversesAndExitsTheTractor()
         {
             var player = Level();
             var vehicle = Tractor();
@@ -122,14 +122,18 @@ namespace Game.Tests
             Assert.True(vehicle.transform.position.z > 1f && vehicle.transform.position.x > 0f); // forward, turning right
 
             InputSystem.Press("<Keyboard>/s");
+            Assert.True(Engine.RunUntil(() => physics.Speed == 0f, 30)); // brakes
+            var stopped = vehicle.transform.position;
             Engine.RunFrames(60);
             InputSystem.Release("<Keyboard>/s");
-            Assert.Equal(0f, physics.Speed);
+            Assert.True(physics.SpeedSigned < -1f); // held at a standstill, S drives it backwards
+            Assert.True(vehicle.transform.InverseTransformPoint(stopped).z > 0.5f);
 
             Tap("<Keyboard>/i");
             Assert.False(vehicle.EngineState);
             Assert.False(physics.powertrain.engine.IsRunning);
             Tap("<Keyboard>/e");
+            Engine.RunFrames(2);
             Assert.False(vehicle.HasDriver());
             Assert.True(physics.IsFrozen()); // left standing
             Assert.Equal(vehicle.transform.TransformPoint(new Vector3(-2, 0, 0)), player.transform.position);
@@ -151,10 +155,12 @@ namespace Game.Tests
             Engine.RunFrames(1);
 
             Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Engine.RunFrames(2); // the server's RPC, then the observers'
             Assert.Equal(connection.ClientId, vehicle.driverClientId);
             Assert.Equal(1, vehicle.numberOfPlayersInside);
             Assert.True(vehicle.NWH_Addon.IsOwner);
             Tap("<Keyboard>/e");
+            Engine.RunFrames(2);
             Assert.False(vehicle.HasDriver());
             Assert.Equal(0, vehicle.numberOfPlayersInside);
         }
@@ -175,6 +181,7 @@ namespace Game.Tests
             Object.Destroy(wall.gameObject);
             Engine.RunFrames(1);
             Tap("<Keyboard>/e");
+            Engine.RunFrames(2);
             Assert.False(vehicle.HasDriver());
         }
 
@@ -284,6 +291,20 @@ namespace Game.Tests
             Assert.Equal(Enums.PlaneEngineState.Idle, plane.GetPlaneEngineState());
             Assert.Equal(0f, turbine.TargetTurbineSpeed);
             Assert.False(plane.IsAPUEnabled());
+        }
+
+        [Fact]
+        public void PlaneEnginesReachIdleAndTakeOffThrustApplies()
+        {
+            Level();
+            var plane = MakePlane(Enums.PlaneEngineState.Idle);
+            var turbines = plane.GetComponentsInChildren<Vehicles.PlaneEngineStateMachine>();
+
+            plane.ToggleEngine(true);
+            Assert.True(Engine.RunUntil(() => turbines.All(t => t.CheckCurrentState(typeof(Vehicles.PlaneEngineStateNeutral))), 1000)); // spun up to idle
+            plane.StartDeparture(null);
+            Engine.RunFrames(2);
+            Assert.All(turbines, t => Assert.Equal(t.MaxTurbineSpeed, t.TargetTurbineSpeed));
         }
 
         [Fact]
