@@ -92,5 +92,167 @@ namespace Game.Tests
             Assert.True(truck.IsCableAtRest());
             Assert.All(new[] { Enums.SubtaskType.DisconnectGrounding, Enums.SubtaskType.ClosePanel }, t => Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.GetSubtask(t).State));
         }
+        [Fact]
+        public void GpuCableWithDcOutputOnPowersThePlaneAndUnplugsBackIntoTheHand()
+        {
+            var (player, plane) = Level();
+            var gpu = Object.FindObjectOfType<GPU>();
+
+            Assert.True(Use(Get(gpu, "panelInteraction"), player));
+            Assert.True(Use(Get(gpu, "startBatteryButton"), player, Enums.Interaction.Click));
+            var startEngine = (Interactable)Get(gpu, "startEngineButton");
+            startEngine.InteractDownSingleplayer(player, Enums.Interaction.Click);
+            Engine.RunFrames(160);
+            startEngine.InteractUpSingleplayer(player, Enums.Interaction.Click);
+            Assert.True(Use(Get(gpu, "runEngineButton"), player, Enums.Interaction.Click));
+            Assert.True(Use(Get(gpu, "dCOutputStartButton"), player, Enums.Interaction.Click));
+            Assert.True(Use(Get(gpu, "leftRopeInteraction"), player));
+            Assert.True(Use(plane.GetGpuPanelInteraction(), player));
+            Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player));
+
+            Assert.True(plane.GPUConnected.Value);
+            Assert.True(plane.IsChargedByGPU());
+            Assert.Equal(plane, gpu.GetPlane());
+
+            Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player)); // unplugged: the cable back in the hand
+            Assert.False(plane.GPUConnected.Value);
+            Assert.True(gpu.IsAvaible);
+            Assert.Equal(Get(gpu, "leftRope"), player.GetCurrentHeldRope());
+        }
+
+        [Fact]
+        public void ConesAndChocksArePlacedAndChocksTakenFromTheBoxGoToTheWheelsAndNoneWithoutThem()
+        {
+            var (player, plane) = Level();
+            var box = Object.FindObjectOfType<ChoksBox>();
+            var wheels = plane.GetAllChocksInteractions();
+            Assert.Equal(3, plane.PlacedChocks.Value.Count); // the scenario's start put the box's chocks at the wheels, the cones around
+            Assert.Equal(4, plane.PlacedBollards.Value.Count);
+            Assert.All(plane.PlacedBollards.Value, p => Assert.Equal(p.transform.position, p.Bollard.transform.position));
+            plane.DespawnChocksClientRpc(box); // and back
+
+            Assert.True(Use(wheels[0], player));
+            Assert.Empty(plane.PlacedChocks.Value);
+
+            Assert.True(Use(Get(box, "chocksInteraction"), player));
+            foreach (var wheel in wheels) Assert.True(Use(wheel, player));
+
+            Assert.Equal(3, plane.PlacedChocks.Value.Count);
+            Assert.All(wheels, w => Assert.True(w.GetGraphics().activeSelf));
+            Assert.False(player.HasInventoryItem(Enums.InventoryItem.Chocks));
+        }
+
+        [Fact]
+        public void StairsConnectToThePlaneInRangeOnlyWithTheStopPipesOut()
+        {
+            var (_, plane) = Level();
+            var stairs = Object.FindObjectOfType<StairsCar>();
+            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection); // driven to the door
+            plane.StartStairsCheck();
+            Engine.RunFrames(2);
+            Assert.True(stairs.IsInRangeToConnect());
+
+            stairs.TryConnectToPlane();
+            Assert.False(plane.StairsConnected.Value);
+
+            stairs.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            stairs.TryConnectToPlane();
+
+            Assert.True(plane.StairsConnected.Value);
+            Assert.Equal(stairs, plane.ConnectedStairs);
+            Assert.True(stairs.IsConnectedToPlane());
+        }
+
+        [Fact]
+        public void CateringConnectsOnlyWithItsBoxRaisedToTheDoor()
+        {
+            var (_, plane) = Level();
+            var catering = Object.FindObjectOfType<CateringCar>();
+            catering.transform.position = plane.GetConnectionPoint(Enums.AreaObject.CateringPlaneConnection); // driven to the door
+            plane.StartCateringCheck();
+            Engine.RunFrames(2);
+            Assert.True(catering.IsInRangeToConnect());
+
+            catering.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            Assert.True(catering.IsProppedUp());
+            catering.TryConnectToPlane();
+            Assert.False(catering.IsConnectedToPlane());
+
+            for (int i = 0; i < 110; i++) { catering.RiseUp(); Engine.RunFrames(1); }
+            catering.TryConnectToPlane();
+
+            Assert.True(catering.IsConnectedToPlane());
+            Assert.Equal(catering, plane.ConnectedCateringCar.Value);
+        }
+        [Fact]
+        public void JetwayDocksToThePlanesFrontDoorAndBack()
+        {
+            var (_, plane) = Level();
+            var jetway = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().Jetway;
+            var door = plane.GetDoor(Enums.DoorPlace.LeftFront);
+
+            plane.StartJetWayCheck();
+            jetway.JetWayConnect(default); // the player asks to dock while the jetway is still away
+            Engine.RunFrames(2);
+            Assert.False(jetway.ConnectedToPlane);
+
+            jetway.transform.position = plane.GetConnectionPoint(Enums.AreaObject.JetWayPlaneConnection); // driven up to the door
+            Engine.RunFrames(2);
+            Assert.True(jetway.InRangeToConnect.Value);
+            jetway.JetWayConnect(default);
+            Assert.True(jetway.ConnectedToPlane);
+            Assert.True(jetway.IsLocked);
+            Engine.RunUntil(() => jetway.FullConnectedToPlane.Value, 1000);
+            Assert.True(jetway.FullConnectedToPlane.Value);
+            Assert.False(jetway.IsLocked);
+            Assert.True(((ToggleInteraction)Get(door, "interaction")).IsActive()); // the plane's door opened
+
+            jetway.JetWayConnect(default); // undock
+            Engine.RunUntil(() => !jetway.ConnectedToPlane, 1000);
+            Assert.False(jetway.FullConnectedToPlane.Value);
+            Assert.False(((ToggleInteraction)Get(door, "interaction")).IsActive());
+        }
+        /// <summary>A flight task of the level's flight (with one after it, so that the flight goes on).</summary>
+        static JalroRen.UI.FlightTask Task(string tag, params JalroRen.UI.FlightTask[] subtasks)
+        {
+            var task = new JalroRen.UI.FlightTask(tag, new string[0], subtasks);
+            var later = new JalroRen.UI.FlightTask("LATER_TASK", new string[0], new JalroRen.UI.FlightTask[0]);
+            foreach (var t in subtasks.Prepend(task))
+                t.Initialize(new JalroRen.UI.Flight(false, System.DateTime.Now, "FI204", "EGLL", "Stand1", new System.Collections.Generic.List<JalroRen.UI.FlightTask> { task, later }),
+                    Fill(Make("TaskRow").ChildActive().AddComponent<JalroRen.UI.FlightTaskRaw>()));
+            return task;
+        }
+
+        [Fact]
+        public void StairsStageCompletesWhenTheDoorIsClosedAndTheStairsDriveAway()
+        {
+            var (player, plane) = Level();
+            var stairs = Object.FindObjectOfType<StairsCar>();
+            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection);
+            plane.StartStairsCheck();
+            Engine.RunFrames(2);
+            stairs.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            stairs.TryConnectToPlane();
+            var door = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
+            Assert.True(Use(door, player));
+            var closeDoors = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_CLOSE_PLANE_DOORS", new string[0], Enums.SubtaskType.None);
+            var moveAway = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_GO_AWAY_STAIRS", new string[0], Enums.SubtaskType.None);
+            var stage = new OperationStage_DisconnectStairs("Disconnect stairs.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_DISCONNECT_STAIRS", closeDoors, moveAway));
+            ScenarioSystem.operations[0].SetOperationStages(new Tree<OperationStage>(stage));
+            Engine.RunFrames(2);
+
+            Assert.True(Use(door, player)); // the door closed
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, closeDoors.State);
+            stairs.transform.position += new Vector3(-10, 0, 0);
+            Engine.RunFrames(2);
+            Assert.False(stage.IsCompleted);
+            stairs.transform.position += new Vector3(-10, 0, 0); // driven away
+            Engine.RunFrames(2);
+
+            Assert.True(stage.IsCompleted);
+        }
     }
 }
