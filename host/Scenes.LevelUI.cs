@@ -47,9 +47,9 @@ public static partial class Scenes
         pause.gameObject.AddComponent<JalroRen.ComponentTags.PauseMenuTag>();
         pause.gameObject.AddComponent<JalroRen.ComponentTags.PausingPanelTag>();
         var resume = Child<Button>("Resume", pause.transform);
-        resume.onClick.AddListener(() => panels.ToggleEscapePanel(false));
-        Child<Button>("Settings", pause.transform).onClick.AddListener(panels.OpenSettings);
-        Child<Button>("Exit", pause.transform).onClick.AddListener(ui.ExitToMainMenu);
+        resume.onClick.AddPersistentListener<bool>(panels.ToggleEscapePanel, false);
+        Child<Button>("Settings", pause.transform).onClick.AddPersistentListener(panels.OpenSettings);
+        Child<Button>("Exit", pause.transform).onClick.AddPersistentListener(ui.ExitToMainMenu);
         Set(pause, "closeBtn", resume);
         Fill(pause.gameObject.AddComponent<PauseMenu>());
         var settings = Make<SettingsPanel>("SettingsPanel", panels.transform);
@@ -76,23 +76,25 @@ public static partial class Scenes
         // the time menu's hour slider, Revert and Apply (the tablet asks before closing on unapplied changes); one calendar, the
         // time menu's, its days buttons that pick their day
         var timeMenu = tablet.GetComponentInChildren<JalroRen.EvleZa.TimeSystemMenu>(true);
-        ((Slider)Get(timeMenu, "hoursSlider")).onValueChanged.AddListener(timeMenu.UpdateHours);
+        var hours = (Slider)Get(timeMenu, "hoursSlider");
+        Set(hours, "m_MaxValue", 24f);
+        hours.onValueChanged.AddPersistentListener(timeMenu.UpdateHours);
         var revert = (Button)Get(timeMenu, "revertButton");
         var apply = (Button)Get(timeMenu, "applyButton");
         revert.interactable = apply.interactable = false;
-        revert.onClick.AddListener(timeMenu.RevertTimeChanges);
-        apply.onClick.AddListener(timeMenu.ApplyTimeChanges);
+        revert.onClick.AddPersistentListener(timeMenu.RevertTimeChanges);
+        apply.onClick.AddPersistentListener(timeMenu.ApplyTimeChanges);
         Set(tablet, "revertTimeChangesBtn", revert);
         var calendar = (CalendarController)Get(timeMenu, "calendarController");
         Object.DestroyImmediate(((Component)Get(tablet, "calendarController")).gameObject);
         Set(tablet, "calendarController", calendar);
         var day = ((GameObject)Get(calendar, "dayPrefab")).GetComponent<CalendarDateItem>();
         day.gameObject.AddComponent<RectTransform>();
-        day.gameObject.AddComponent<Button>().onClick.AddListener(day.OnDateItemClick);
+        day.gameObject.AddComponent<Button>().onClick.AddPersistentListener(day.OnDateItemClick);
         // the weather menu's live toggle; the airport's weather ambience and the plane's sounds with their FMOD events
         var weatherMenu = tablet.GetComponentInChildren<JalroRen.Weather.WeatherSystemMenu>(true);
         var live = (Toggle)Get(weatherMenu, "liveModeToggle");
-        live.onValueChanged.AddListener(weatherMenu.SetLiveMode);
+        live.onValueChanged.AddPersistentListener(weatherMenu.SetLiveMode);
         Set(weatherMenu, "liveButton", live);
         foreach (var weather in (System.Array)Get(global.GetComponentInChildren<WeatherAudio>(true), "airportWeathers"))
             Set(weather, "WeatherAmbient", new FMODUnity.EventReference { Path = "event:/Ambience/" + Get(weather, "AirportICAOShortcut") });

@@ -300,84 +300,39 @@ namespace Game.Tests
             Assert.Equal(1, PlayerPrefs.GetInt("AtlanticB737Atlantic AirwaysPlayerSelected", 0));
         }
 
-        /// <summary>The player on foot with the tablet, its map and the teleport's confirmation, and a vehicle's teleport point.</summary>
+        /// <summary>The start's level: the player opens the tablet on its map and teleports to the apron's teleport point once it is free.</summary>
         [Fact]
-        public void PlayerTeleportsFromTheMapToAFreeVehiclePoint()
+        public void PlayerTeleportsFromTheMapToAFreePoint()
         {
-            Engine.Clear(true);
-            var managers = Make("Managers");
-            foreach (var type in new[] { "LocalNetworkManager", "InputManager", "AudioManager", "UIAudio", "TeleportManager", "JalroRen.UI.UIManager", "JalroRen.UI.IndicatorSpawner", "CoroutineCaller" })
-                Fill(Make(type, managers.transform).ChildActive().Add(type));
-            Make<UnityEngine.EventSystems.EventSystem>("EventSystem", managers.transform).gameObject.SetActive(true);
-            Fill(Set(Set(Make<JalroRen.Graphics.Simulation.Grid>("GpsGrid", managers.transform), "gridWorldSize", new Vector2(100, 100)), "nodeRadius", 5f)).gameObject.SetActive(true);
-            managers.SetActive(true);
-            var camera = Make("MainCamera").ChildActive();
-            camera.tag = "MainCamera";
-            camera.AddComponent<Camera>();
-            camera.AddComponent<Cinemachine.CinemachineBrain>();
+            Program.FramesToRun = 60;
+            Program.Run(new[] { "FirstDeparture" });
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/tab");
+            Engine.RunFrames(1);
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/tab");
+            Assert.True(Engine.RunUntil(() => Tablet.IsOpened, 120));
+            var tablet = Object.FindObjectOfType<Tablet>();
+            var map = (MapViewController)Get(tablet, "mapViewController");
+            var confirm = (UIPanel)Get(tablet, "teleportConfirmPanel");
+            var player = JalroRen.Player.PlayerManager.GetInstance();
+            var point = Object.FindObjectsOfType<TeleportPoint>().Single();
 
-            var tablet = Make("Tablet");
-            tablet.AddComponent<RectTransform>();
-            tablet.AddComponent<CanvasGroup>();
-            tablet.AddComponent<JalroRen.UI.UIPanel>();
-            tablet.AddComponent<GraphicRaycaster>();
-            var transition = Make("TabletTransition", tablet.transform).ChildActive().AddComponent<Image>();
-            Make("Background", transition.transform).ChildActive().AddComponent<RectTransform>();
-            var buttonPrefab = Make<MapButton>("MapButton");
-            var pointButton = buttonPrefab.gameObject.AddComponent<Button>();
-            Fill(Set(buttonPrefab, "button", pointButton)).gameObject.SetActive(true); // an asset, as the build holds it
-            var map = Make<MapViewController>("Map", tablet.transform);
-            var message = Make("Message", map.transform).ChildActive();
-            message.AddComponent<CanvasGroup>().alpha = 0;
-            var messageText = Make("Text", message.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
-            Set(map, "messagePanel", Set(message.AddComponent<JalroRen.UI.UIPanel>(), "texts", new[] { messageText }));
-            Fill(Set(map, "vehicleBtnPrefab", buttonPrefab)).gameObject.SetActive(true);
-            var confirm = Make("TeleportConfirm", tablet.transform).ChildActive();
-            confirm.AddComponent<CanvasGroup>().alpha = 0;
-            var tabletUI = Fill(Set(Set(Set(tablet.AddComponent<JalroRen.UI.Tablet>(), "tabletTransition", transition), "mapViewController", map),
-                "teleportConfirmPanel", Fill(confirm.AddComponent<JalroRen.UI.UIPanel>())));
-
-            var player = Make("Player");
-            Make("PlayerCameraRoot", player.transform).ChildActive();
-            player.AddComponent<CharacterController>();
-            var input = player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
-            input.actions = new PlayerControls().asset;
-            input.defaultActionMap = "Player";
-            player.AddComponent<StarterAssets.StarterAssetsInputs>();
-            Fill(player.AddComponent<StarterAssets.FirstPersonController>());
-            Fill(player.AddComponent<Character>());
-            Fill(Set(player.AddComponent<JalroRen.Player.PlayerManager>(), "tablet", tabletUI));
-            tablet.SetActive(true);
-            player.SetActive(true);
-
-            // a vehicle's teleport point: free while nothing of the vehicles' layer stands in its sphere
-            var point = Make<TeleportPoint>("TractorPoint");
-            point.transform.position = new Vector3(40, 0, 25);
-            point.gameObject.AddComponent<TMPro.TextMeshPro>();
-            var cast = Set(Set(Set(point.gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "layerMask", (LayerMask)(1 << 9)), "range", 1.5f), "inverted", true);
-            Set(Set(point, "teleportPointCast", cast), "pointName", "VEHICLE_NAME_BISON");
-            Fill(point);
-            point.gameObject.SetActive(true);
-            Engine.RunFrames(2);
-
-            JalroRen.UI.Tablet.UpdateMap(); // the tablet opens on its map
             var button = map.GetComponentsInChildren<MapButton>().Single();
-            Assert.Equal("Bison", button.GetText()); // the point's name from the texts table
+            Assert.Equal("Teleport point", button.GetText()); // the point's name from the texts table
             // a vehicle stands on the point: the player is told, and stays
             var blocking = Make<BoxCollider>("Vehicle");
             blocking.gameObject.layer = 9;
             blocking.transform.position = point.transform.position + new Vector3(1, 0, 0);
             blocking.gameObject.SetActive(true);
             button.OnClick();
-            Assert.Equal(0, confirm.GetComponent<CanvasGroup>().alpha);
-            Assert.Equal("This teleport point is blocked", messageText.text);
-            Assert.Equal(Vector3.zero, player.transform.position);
+            Assert.False(confirm.IsOpen);
+            Assert.Equal("This teleport point is blocked", ((TMP_Text)((TMP_Text[])Get(Get(map, "messagePanel"), "texts"))[0]).text);
+            Assert.NotEqual(point.transform.position, player.transform.position);
 
             blocking.transform.position += new Vector3(5, 0, 0); // it drives away
             button.OnClick();
-            Assert.Equal(1, confirm.GetComponent<CanvasGroup>().alpha); // asked to confirm
-            tabletUI.ApplyTeleport();
-            Assert.Equal(new Vector3(40, 0, 25), player.transform.position);
+            Assert.True(confirm.IsOpen); // asked to confirm
+            tablet.ApplyTeleport();
+            Assert.Equal(point.transform.position, player.transform.position);
         }
     }
 }

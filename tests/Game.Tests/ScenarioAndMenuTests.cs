@@ -25,20 +25,6 @@ namespace Game.Tests
             kept.SetActive(true);
         }
 
-        /// <summary>The level's score table as the GlobalLogic scene sets it: refuelling's points, every difficulty at x1.</summary>
-        static void ScoreTable()
-        {
-            var score = Object.FindObjectOfType<ScoreSystem>();
-            int Action(Enums.ScoreSystemAction a) => (int)a;
-            JsonUtility.FromJsonOverwrite("{\"operationScoreDatas\":[{\"name\":" + (int)Enums.ScoreSystemOperation.Fuel + ",\"points\":0,\"pointsMin\":-100,\"pointsMax\":200,\"actionScoreDatas\":["
-                + "{\"name\":" + Action(Enums.ScoreSystemAction.Fuel_GroundingConnection) + ",\"points\":10},"
-                + "{\"name\":" + Action(Enums.ScoreSystemAction.Fuel_FuelingCorrectAmount) + ",\"points\":50},"
-                + "{\"name\":" + Action(Enums.ScoreSystemAction.Fuel_FuelingWithOutGrounding) + ",\"points\":-5},"
-                + "{\"name\":" + Action(Enums.ScoreSystemAction.Fuel_CorrectCompleate) + ",\"points\":40}]}]}", score);
-            var multipliers = (Dictionary<Enums.Difficulty, float>)Get(score, "difficultyMultipliersDictionary");
-            foreach (Enums.Difficulty difficulty in System.Enum.GetValues(typeof(Enums.Difficulty))) multipliers[difficulty] = 1;
-        }
-
         /// <summary>The plane prefab's objects that tutorials point at: its GPU flap.</summary>
         static void TutorialInteractions()
         {
@@ -55,7 +41,7 @@ namespace Game.Tests
             Steamworks.SteamAPI.Init();
             Scenes.Register();
             var globalLogic = (System.Action)System.Delegate.CreateDelegate(typeof(System.Action), typeof(Scenes).GetMethod("GlobalLogic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static));
-            SceneManager.RegisterBuilder("GlobalLogic", () => { globalLogic(); ScoreTable(); TutorialInteractions(); });
+            SceneManager.RegisterBuilder("GlobalLogic", () => { globalLogic(); TutorialInteractions(); });
             JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
             LevelExtras();
             SceneManager.LoadScene("MainMenu");

@@ -187,36 +187,14 @@ namespace Game.Tests
 
     public class TimeTests
     {
-        // The level's sky at Keflavik as the scene holds it (sun and moon lights, graphics, the tablet's time menu), started at the given UTC time.
+        // The start's level at Keflavik, its time set to the given UTC time: the sun's light.
         static Transform StartLevelTime(int year, int month, int day, int hour)
         {
-            Engine.Clear(true);
-            LocationSystem.LocationData = new LocationData("BIKF", 63.985, -22.605, 0, 0);
-            var objects = new List<GameObject>();
-            foreach (var type in new[] { typeof(JalroRen.EvleZa.SunController), typeof(JalroRen.EvleZa.MoonController) })
-            {
-                var light = SceneWiring.Make(type.Name);
-                light.AddComponent<Light>();
-                light.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
-                SceneWiring.Fill(light.AddComponent(type));
-                SceneWiring.Complete(light);
-                objects.Add(light);
-            }
-            objects.Add(SceneWiring.Fill(SceneWiring.Make<JalroRen.Graphics.SceneGraphicsManager>("SceneGraphics")).gameObject);
-            var menu = SceneWiring.Fill(SceneWiring.Make<JalroRen.EvleZa.TimeSystemMenu>("TimeMenu"));
-            var calendar = (Component)SceneWiring.Get(menu, "calendarController");
-            var dayItem = SceneWiring.Make("Day", menu.transform);
-            dayItem.AddComponent<RectTransform>();
-            SceneWiring.Set(calendar, "dayPrefab", SceneWiring.Fill(dayItem.AddComponent<JalroRen.UI.CalendarDateItem>()).gameObject);
-            objects.Add(menu.gameObject);
-            objects.Add(SceneWiring.Make<CoroutineCaller>("CoroutineCaller").gameObject);
-            var time = SceneWiring.Make<JalroRen.EvleZa.TimeSystem>("TimeSystem");
-            objects.Add(time.gameObject);
-            objects.ForEach(o => o.SetActive(true));
-            Engine.RunFrames(1);
-            time.Initialize(new JalroRen.EvleZa.TimeData(year, month, day, hour, 0));
+            Program.FramesToRun = 60;
+            Program.Run(new[] { "FirstDeparture" });
+            UnityEngine.Object.FindObjectOfType<JalroRen.EvleZa.TimeSystem>().Initialize(new JalroRen.EvleZa.TimeData(year, month, day, hour, 0));
             Engine.RunFrames(10);
-            return objects[0].transform;
+            return UnityEngine.Object.FindObjectOfType<JalroRen.EvleZa.SunController>().transform;
         }
 
         [Fact]
@@ -232,6 +210,26 @@ namespace Game.Tests
             // midwinter night: near the lower culmination, 64 - 23.4 - 90 = -49.4 degrees
             sun = StartLevelTime(2026, 12, 21, 1);
             Assert.InRange(Mathf.DeltaAngle(0, sun.localEulerAngles.x), -50f, -47f);
+            Assert.True(JalroRen.Graphics.SceneGraphicsManager.LightsEnabled);
+        }
+
+        [Fact]
+        public void ADateAndHourAppliedFromTheTabletBringTheirOwnDayAndNight()
+        {
+            StartLevelTime(2024, 6, 1, 8);
+            Assert.False(JalroRen.Graphics.SceneGraphicsManager.LightsEnabled);
+
+            // the time menu: six months on, the 21st, 19:00 UTC, Apply; in June that hour is day at 64 N, in December night
+            var menu = UnityEngine.Object.FindObjectOfType<JalroRen.EvleZa.TimeSystemMenu>(true);
+            var calendar = (JalroRen.UI.CalendarController)SceneWiring.Get(menu, "calendarController");
+            for (int i = 0; i < 6; i++) calendar.MonthNext();
+            var day = Array.Find(calendar.GetComponentsInChildren<JalroRen.UI.CalendarDateItem>(), d => ((TMP_Text)SceneWiring.Get(d, "text")).text == "21");
+            day.GetComponent<Button>().onClick.Invoke();
+            ((Slider)SceneWiring.Get(menu, "hoursSlider")).value = 19;
+            ((Button)SceneWiring.Get(menu, "applyButton")).onClick.Invoke();
+            Engine.RunFrames(10);
+
+            Assert.Equal(new DateTime(2024, 12, 21, 19, 0, 0), JalroRen.EvleZa.TimeSystem.TimeData.DateTime);
             Assert.True(JalroRen.Graphics.SceneGraphicsManager.LightsEnabled);
         }
     }
