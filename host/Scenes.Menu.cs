@@ -22,10 +22,10 @@ public static partial class Scenes
         DefaultSkin(managers);
         // the hangar's choices
         var hangar = canvas.GetComponentInChildren<HangarManager>(true);
-        ((TMP_Dropdown)Get(hangar, "aircraftSelectionDropdown")).onValueChanged.AddListener(hangar.SelectAircraft);
-        ((TMP_Dropdown)Get(hangar, "skinSelectionDropdown")).onValueChanged.AddListener(hangar.SelectSkin);
+        ((TMP_Dropdown)Get(hangar, "aircraftSelectionDropdown")).onValueChanged.AddPersistentListener(hangar.SelectAircraft);
+        ((TMP_Dropdown)Get(hangar, "skinSelectionDropdown")).onValueChanged.AddPersistentListener(hangar.SelectSkin);
         var apply = (GameObject)Get(hangar, "applyButton");
-        (apply.GetComponent<Button>() ?? apply.AddComponent<Button>()).onClick.AddListener(hangar.Apply);
+        (apply.GetComponent<Button>() ?? apply.AddComponent<Button>()).onClick.AddPersistentListener(hangar.Apply);
 
         // the menu's own panels: their names in the crumbs, the difficulty buttons of the scenario lists, the tutorials
         var panelNames = new Dictionary<string, string> { ["GameMode"] = "Play", ["ScenarioSelection"] = "Scenarios", ["ChallengeSelection"] = "Challenges",
@@ -44,12 +44,12 @@ public static partial class Scenes
         Tutorials((MainMenuPanel)Get(mainMenu, "tutorialsPanel"));
         var settings = SettingsPanel(canvas, mainMenu);
 
-        // the main buttons, each joined to what it opens
+        // the main buttons, each joined to what it opens (Multiplayer's is the multiplayer part's, host/Scenes.Multiplayer.cs)
         var main = (MainMenuPanel)Get(mainMenu, "mainButtonsPanel");
         var buttons = new (string name, UnityEngine.Events.UnityAction click)[] { ("TutorialsButton", ((MainMenuPanel)Get(mainMenu, "tutorialsPanel")).Init),
-            ("SettingsButton", settings.Init), ("MultiplayerButton", mainMenu.OnMultiplayerClicked), ("ExtrasButton", mainMenu.OnExtrasClicked),
+            ("SettingsButton", settings.Init), ("ExtrasButton", mainMenu.OnExtrasClicked),
             ("CreditsButton", mainMenu.OnCreditsClicked), ("HelpButton", mainMenu.OnHelpClicked), ("QuitButton", mainMenu.QuitStandaloneAndEditor) };
-        foreach (var (name, click) in buttons) Make(name, main.transform).ChildActive().AddComponent<Button>().onClick.AddListener(click);
+        foreach (var (name, click) in buttons) Make(name, main.transform).ChildActive().AddComponent<Button>().onClick.AddPersistentListener(click);
 
         // the MenuPanelManager's panels (prefabs under an inactive holder, copied when opened)
         var prefabs = Make("MenuPanelPrefabs", canvas.transform).transform;
@@ -138,7 +138,7 @@ public static partial class Scenes
             var slider = (Slider)Get(owner, field);
             slider.minValue = min;
             slider.maxValue = max;
-            if (listener != null) slider.onValueChanged.AddListener(listener);
+            if (listener != null) slider.onValueChanged.AddPersistentListener(listener);
             return slider;
         }
         Range(vca, "masterSlider", 0, 100, vca.SetMasterVolume);
@@ -156,7 +156,7 @@ public static partial class Scenes
         Options(gameplay, "gpsStyleDropdown", "Classic", "Satellite");
         Options(graphics, "resolutionElement", Screen.resolutions.Select(r => r.width + " x " + r.height).ToArray());
         Options(graphics, "dlssQualityElement", "Performance", "Balanced", "Quality");
-        ((TMP_Dropdown)Get(graphics, "resolutionElement")).onValueChanged.AddListener(graphics.SetResolution);
+        ((TMP_Dropdown)Get(graphics, "resolutionElement")).onValueChanged.AddPersistentListener(graphics.SetResolution);
         var prompt = (CanvasGroup)Get(ui, "confirmationPrompt");
         prompt.alpha = 0;
         prompt.interactable = prompt.blocksRaycasts = false;
@@ -170,9 +170,9 @@ public static partial class Scenes
             button.AddComponent<Button>();
             var rebind = Set(Set(button.AddComponent<RebindButton>(), "action", UnityEngine.InputSystem.InputActionReference.Create(asset.FindAction(action, true))), "bindingIndex", binding);
             Set(rebind, "keyText", Make("Key", button.transform).ChildActive().AddComponent<TextMeshProUGUI>());
-            ((UnityEngine.Events.UnityEvent)Get(rebind, "onRebound")).AddListener(input.SaveRebindInput);
+            ((UnityEngine.Events.UnityEvent)Get(rebind, "onRebound")).AddPersistentListener(input.SaveRebindInput);
         }
-        Make("ResetBindings", controls.transform).ChildActive().AddComponent<Button>().onClick.AddListener(input.ResetBindings);
+        Make("ResetBindings", controls.transform).ChildActive().AddComponent<Button>().onClick.AddPersistentListener(input.ResetBindings);
         Fill(Make("GamepadMap", controls.transform).ChildActive().AddComponent<GamepadMapManager>()); // the gamepad's buttons, a map each (Resources/GamepadMap)
 
         var panel = Make("SettingsPanel", menu.transform).AddComponent<SettingsPanel>();
@@ -193,12 +193,12 @@ public static partial class Scenes
         var defaults = new UnityEngine.Events.UnityAction[] { graphics.Default, vca.Default, null, input.ResetBindings }.Select((d, i) =>
         {
             var button = Make("Default" + i, panel.transform).ChildActive().AddComponent<Button>();
-            if (d != null) button.onClick.AddListener(d);
+            if (d != null) button.onClick.AddPersistentListener(d);
             return button;
         }).ToArray();
         Set(panel, "defaultButtons", defaults);
         var applyButton = Make("Apply", panel.transform).ChildActive().AddComponent<Button>();
-        applyButton.onClick.AddListener(ui.Apply);
+        applyButton.onClick.AddPersistentListener(ui.Apply);
         Set(panel, "applyButton", applyButton);
         var confirm = Make("ConfirmationPanel", panel.transform);
         Set(panel, "confirmationPanel", confirm.transform);
