@@ -19,7 +19,6 @@ public static partial class Scenes
     {
         var mainMenu = (MainMenu)menu;
         Set(mainMenu, "planeList", Resources.Load<JalroRen.Scenarios.PlanesList>("Planes/PlanesList")); // the planes the creator offers
-        DefaultSkin(managers);
         // the hangar's choices
         var hangar = canvas.GetComponentInChildren<HangarManager>(true);
         ((TMP_Dropdown)Get(hangar, "aircraftSelectionDropdown")).onValueChanged.AddPersistentListener(hangar.SelectAircraft);
@@ -98,19 +97,6 @@ public static partial class Scenes
             new DeviceManager.DeviceData { displayName = "Keyboard", connectedDevices = new List<string> { "Mouse" } },
             new DeviceManager.DeviceData { displayName = "Mouse", connectedDevices = new List<string> { "Keyboard" } },
             new DeviceManager.DeviceData { displayName = "Gamepad", activateOnDisable = new List<string> { "Keyboard", "Mouse" } } });
-    }
-
-    static void DefaultSkin(GameObject managers)
-    {
-        // the default livery under the name the creator looks skins up by, with the texture a skin may replace
-        var skins = managers.GetComponentInChildren<SkinManager>(true);
-        var b737 = Resources.Load<JalroRen.Scenarios.PlanesList>("Planes/PlanesList").GetPlaneType("B 737 MAX 8").ToString();
-        if (skins.GetPlaneSkins().Any(s => s.planeName == b737)) return; // kept from the first time the menu was built
-        var textures = new List<Texture2D> { new Texture2D(2, 2) { name = "Fuselage" } };
-        Set(skins, "defaultSkinsDatas", ((IEnumerable<SkinManager.DefaultSkinData>)Get(skins, "defaultSkinsDatas")).Append((SkinManager.DefaultSkinData)New(typeof(SkinManager.DefaultSkinData),
-            "planeName", b737, "defaultSkinName", "Default", "textures2D", textures, "bollardPrefabs", new List<GameObject>())).ToList());
-        skins.GetPlaneSkins().Add(new PlaneSkin { skinName = "Default", planeName = b737, airlineName = "Icelandair", airlinePrefix = "FI",
-            skinType = Enums.PlaneSkinType.Default, selected = true, textures2D = textures, bollardPrefabIndexes = new[] { 1 }, airports = new List<EAirportType> { airport.GetAirportType() } });
     }
 
     static void Tutorials(MainMenuPanel panel)

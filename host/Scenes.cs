@@ -122,13 +122,14 @@ public static partial class Scenes
         TurnaroundPrefabs(entityPrefabs);
         MenuPrefabs(entityPrefabs);
         MultiplayerPrefabs(entityPrefabs);
-        // the default livery the scene's skin manager holds for the one plane, with its set of cones (a prefab)
+        // the default livery the scene's skin manager holds for the one plane (under its type, as the skins name it), with the
+        // texture a skin may replace and its set of cones (a prefab)
         var skins = managers.GetComponentInChildren(Game("SkinManager"), true);
         var cones = Make("Cones", Make("Assets", skins.transform).transform).ChildActive();
-        Set(skins, "defaultSkinsDatas", new[] { New(Game("SkinManager+DefaultSkinData"), "planeName", "B 737 MAX 8", "defaultSkinName", "Default",
-            "textures2D", new List<Texture2D>(), "bollardPrefabs", new List<GameObject> { cones }) });
+        Set(skins, "defaultSkinsDatas", new[] { New(Game("SkinManager+DefaultSkinData"), "planeName", "B737", "defaultSkinName", "Default",
+            "textures2D", new List<Texture2D> { new Texture2D(2, 2) { name = "Fuselage" } }, "bollardPrefabs", new List<GameObject> { cones }) });
         Set(skins, "planeSkins", new[] { New(Game("PlaneSkin"), "skinName", "Default",
-            "planeName", "B 737 MAX 8", "airlineName", "Icelandair", "airlinePrefix", "FI", "skinType", "Default", "selected", true,
+            "planeName", "B737", "airlineName", "Icelandair", "airlinePrefix", "FI", "skinType", "Default", "selected", true,
             "textures2D", new List<Texture2D>(), "bollardPrefabIndexes", new[] { 1 },
             "airports", new List<EAirportType> { airport.GetAirportType() }) });
         managers.SetActive(true);
@@ -146,7 +147,7 @@ public static partial class Scenes
         {
             var prefabs = Make("Prefabs", canvas.transform);
             var onShow = Make("B 737 MAX 8", prefabs.transform).ChildActive().Add("PlaneSkinGraphics"); // its model, without cones
-            Fill(Set(onShow, "planeName", "B 737 MAX 8"), 2, "plane", "bollardPointsContainer");
+            Fill(Set(onShow, "planeName", "B737"), 2, "plane", "bollardPointsContainer");
             Set(showcase, "data", new[] { New(Game("ShowcaseData+AssetData"), "vehicleName", "B 737 MAX 8", "descriptionTag", "", "vehicle", onShow.gameObject, "scaleOverride", 1f) });
             Set(showcase, "templates", System.Enum.GetValues(typeof(Enums.ExclusiveEvent)).Cast<object>()
                 .Select(e => New(Game("ShowcaseData+HangarTemplate"), "templatePrefab", Make(e.ToString(), prefabs.transform).ChildActive(), "type", e)).ToList());
@@ -367,7 +368,7 @@ public static partial class Scenes
         Set(plane, "wingsTankers", new[] { Tanker(plane, "LeftTank"), Tanker(plane, "RightTank") });
         Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
         Fill(plane);
-        Set(Get(plane, "skinGraphics"), "planeName", "B 737 MAX 8");
+        Set(Get(plane, "skinGraphics"), "planeName", "B737");
         Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
         ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
         PlaneEquipment(plane);
