@@ -56,7 +56,7 @@ namespace Game.Tests
             Hold("<Keyboard>/w", 40);
             Assert.True(Vector3.Dot(player.transform.position - start, player.transform.forward) > 2f);
 
-            var cones = Object.FindObjectsOfType<Bollard>();
+            var cones = GameObject.Find("Pickups").GetComponentsInChildren<Bollard>(); // the two by the spawn point
             PickUp(player, cones[0]);
             PickUp(player, cones[1]);
             Assert.Equal(2, player.GetPickupAmount()); // stacked in the hands
