@@ -191,15 +191,14 @@ public static partial class Scenes
         return profile;
     }
 
-    /// <summary>Gives each sound a component plays its FMOD event, event:/Class/field, as the scene's references name them.</summary>
+    /// <summary>Gives each sound a component plays and has no FMOD event for yet its event, event:/Class/field, as the scene's references name them.</summary>
     static void FmodEvents(Component audio)
     {
         foreach (var f in audio.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
         {
-            var path = "event:/" + audio.GetType().Name + "/" + f.Name;
-            if (f.FieldType == typeof(FMODUnity.EventReference)) f.SetValue(audio, new FMODUnity.EventReference { Path = path });
-            else if (f.FieldType == typeof(FmodEvent)) f.SetValue(audio, New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = path }));
-            else if (f.FieldType == typeof(FmodEvent[])) f.SetValue(audio, Enumerable.Range(0, 2).Select(i => (FmodEvent)New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = path + i })).ToArray());
+            var path = new FMODUnity.EventReference { Path = "event:/" + audio.GetType().Name + "/" + f.Name };
+            if (f.FieldType == typeof(FMODUnity.EventReference) && ((FMODUnity.EventReference)f.GetValue(audio)).IsNull) f.SetValue(audio, path);
+            else if (f.FieldType == typeof(FmodEvent) && (f.GetValue(audio) as FmodEvent)?.IsNull() != false) f.SetValue(audio, New(typeof(FmodEvent), "eventReference", path));
         }
     }
 
