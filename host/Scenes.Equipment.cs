@@ -102,7 +102,7 @@ public static partial class Scenes
         stairs.gameObject.SetActive(true);
         var catering = GroundVehicle("CateringCar", stand.transform, new Vector3(20, 0, 20)).AddComponent<CateringCar>();
         Parts(Get(catering, "connectionLamps"), catering.transform);
-        Fill(catering);
+        Fill(catering, 3, "planeInRangeToConnect"); // the plane it serves is the scenario's
         Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
         AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
         catering.gameObject.SetActive(true);

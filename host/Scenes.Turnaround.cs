@@ -121,24 +121,12 @@ public static partial class Scenes
         ((Component)Get(spot, "supervisorDespawnArea")).transform.localPosition = new Vector3(-10, 0, 20);
 
         BeltLoader(logic.transform, stand.transform.position + new Vector3(8, 0, 8));
-        var tractor = BaggageTractor(logic.transform, stand.transform.position + new Vector3(20, 0, 0));
-        for (int i = 0; i < 2; i++) LuggageCart(logic.transform, tractor.transform.position + new Vector3(0, 0, -5 - 5 * i));
         var tug = Drivable("Tug", logic.transform, stand.transform.position + new Vector3(0, 0, 30), 180);
         tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.SpeedLimiter.SpeedLimiterModuleWrapper>();
         tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().module.attachmentPoint = Place("Hitch", tug.transform, new Vector3(0, 0, 3));
         Towbar(logic.transform, stand.transform.position + new Vector3(6, 0, 30));
         var bus = Drivable("ShuttleBus", logic.transform, stand.transform.position + new Vector3(-30, 0, 0), 0);
         Marker(Fill(bus.gameObject.AddComponent<ShuttleBus>(), 3, "crowd"), Enums.AreaObject.Cobus);
-        var followMe = Drivable("FollowMe", logic.transform, new Vector3(-300, 0, 20), 0);
-        Fill(followMe.gameObject.AddComponent<FollowMeVehicle>(), 3, "guidedPlane");
-        Marker(followMe, Enums.AreaObject.FollowMe);
-    }
-
-    static JalroRen.PathsTool.Point standPoint(GameObject logic, string name, Vector3 at)
-    {
-        var point = Make(name, logic.transform).ChildActive().Add("JalroRen.PathsTool.Point");
-        point.transform.position = at;
-        return (JalroRen.PathsTool.Point)point;
     }
 
     /// <summary>A drivable vehicle parked as the game parks them (frozen until a driver enters): NWH's vehicle with the
@@ -168,40 +156,6 @@ public static partial class Scenes
         physics.FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.Position);
         go.SetActive(true);
         return vehicle;
-    }
-
-    public static JalroRen.Vehicles.VehicleController BaggageTractor(Transform parent, Vector3 at)
-    {
-        var tractor = Drivable("BaggageTractor", parent, at, 0);
-        tractor.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().module.attachmentPoint = Place("Hitch", tractor.transform, new Vector3(0, 0, -2));
-        return tractor;
-    }
-
-    /// <summary>A baggage cart: a trailer with its load space and two sides the player lowers.</summary>
-    public static LuggageTrailer LuggageCart(Transform parent, Vector3 at)
-    {
-        var go = Make("LuggageTrailer", parent);
-        go.transform.position = at;
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
-        go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Place("AttachmentPoint", go.transform, new Vector3(0, 0, 2));
-        var load = Make("LoadSpace", go.transform);
-        load.tag = "LuggageCart";
-        var space = load.AddComponent<BoxCollider>();
-        space.isTrigger = true;
-        space.size = new Vector3(2, 2, 4);
-        load.SetActive(true);
-        var trailer = go.AddComponent<LuggageTrailer>();
-        foreach (var side in new[] { "leftInteraction", "rightInteraction" })
-        {
-            var interaction = Make<ToggleInteraction>(side, go.transform);
-            interaction.gameObject.AddComponent<BoxCollider>();
-            interaction.gameObject.SetActive(true);
-            Set(trailer, side, interaction);
-        }
-        Fill(trailer);
-        go.SetActive(true);
-        return trailer;
     }
 
     /// <summary>A belt loader: NWH's vehicle with the game's controller and its conveyor belt.</summary>

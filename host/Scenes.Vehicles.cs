@@ -37,7 +37,7 @@ public static partial class Scenes
         var physics = go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
         Fill(go.AddComponent<JalroRen.Vehicles.NWH_VehicleControllerAddon>());
         var interaction = go.AddComponent<Interaction>();
-        foreach (var part in parts) Fill(go.Add(part));
+        foreach (var part in parts) Fill(go.Add(part), 3, "guidedPlane"); // the plane it guides is the scenario's
         var vehicle = go.AddComponent<VehicleController>();
         var cameras = Make<VehicleCameraContainer>("Cameras", go.transform);
         var cabin = Fill(Make<VehicleCamera>("Cabin", cameras.transform));

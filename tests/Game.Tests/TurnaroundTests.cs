@@ -8,8 +8,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The turnaround's jobs at stand 1, in the start's level.</summary>
-    public class TurnaroundTests
+    public class TurnaroundTests : System.IDisposable
     {
+        /// <summary>The scenario's lists are static: a later test's level starts without this one's stages.</summary>
+        public void Dispose() => typeof(ScenarioSystem).GetProperty("OperationStages").SetValue(null, null);
+
         /// <summary>The start's level with the scenario picked in the menu, its plane spawned at stand 1.</summary>
         static Plane Level(string scenario)
         {
@@ -17,6 +20,7 @@ namespace Game.Tests
             Application.RunInitializeOnLoadMethods(typeof(ScenarioSystem).Assembly);
             Steamworks.SteamAPI.Init();
             Scenes.Register();
+            JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
             SceneManager.LoadScene("MainMenu");
             Engine.RunFrames(5);
             Scenes.Play(scenario);
