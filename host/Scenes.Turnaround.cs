@@ -134,13 +134,6 @@ public static partial class Scenes
         Marker(followMe, Enums.AreaObject.FollowMe);
     }
 
-    static JalroRen.PathsTool.Point standPoint(GameObject logic, string name, Vector3 at)
-    {
-        var point = Make(name, logic.transform).ChildActive().Add("JalroRen.PathsTool.Point");
-        point.transform.position = at;
-        return (JalroRen.PathsTool.Point)point;
-    }
-
     /// <summary>A drivable vehicle parked as the game parks them (frozen until a driver enters): NWH's vehicle with the
     /// game's controller, its door, exit point and cameras.</summary>
     public static JalroRen.Vehicles.VehicleController Drivable(string name, Transform parent, Vector3 at, float heading)
