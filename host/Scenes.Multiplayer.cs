@@ -20,9 +20,6 @@ public static partial class Scenes
         network.AddComponent<FishySteamworks.FishySteamworks>();
         network.AddComponent<FishNet.Component.Spawning.PlayerSpawner>().SetPlayerPrefab(networkPlayerPrefab);
         Make<LobbyManager>("LobbyManager", managers.transform).gameObject.ChildActive();
-        var multiplayer = Make<Button>("MultiplayerButton", menu.transform.Find("MainButtons"));
-        multiplayer.gameObject.ChildActive();
-        multiplayer.onClick.AddPersistentListener(((MainMenu)menu).OnMultiplayerClicked);
 
         var holder = Make("Prefabs", canvas.transform); // the panels are prefabs the panel manager makes copies of
         var panels = canvas.GetComponentInChildren<MenuPanelManager>(true);

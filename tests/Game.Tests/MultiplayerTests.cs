@@ -264,7 +264,7 @@ namespace Game.Tests
             remote.Run(stages[0].Start); // the other player's scenario starts the same stage in its process
             Assert.True(Engine.RunUntil(() => stages[1].Started, 10)); // 2/2: the server spawned the plane, the clients placed it
             Assert.True(stages[0].IsCompleted);
-            Assert.True(Object.FindObjectsOfType<Plane>().Single(p => p.gameObject.activeInHierarchy).NetworkObject.IsSpawned);
+            Assert.True(stages[0].Operation.Plane.NetworkObject.IsSpawned);
             remote.Run(stages[1].Start);
             Assert.True(Engine.RunUntil(() => stages[1].IsCompleted, 10)); // the next stage started on both
         }

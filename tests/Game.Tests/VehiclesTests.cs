@@ -103,9 +103,8 @@ namespace Game.Tests
             FishNet.InstanceFinder.ServerManager.StartConnection();
             FishNet.InstanceFinder.ClientManager.StartConnection();
             var connection = FishNet.InstanceFinder.ClientManager.Connection;
-            var networkPlayer = Make<NetworkPlayer>("NetworkPlayer");
+            var networkPlayer = LocalNetworkManager.GetInstance().GetOwnedPlayer(); // spawned for the host by the menu's PlayerSpawner
             networkPlayer.networkAvatarInstance = Make<PlayerNetworkAvatar>("Avatar", networkPlayer.transform);
-            LocalNetworkManager.GetInstance().AddPlayer(connection.ClientId, networkPlayer); // the player's object, spawned for the host
             var vehicle = Tractor();
             FishNet.InstanceFinder.ServerManager.Spawn(vehicle.gameObject);
             Engine.RunFrames(1);
