@@ -103,7 +103,8 @@ namespace Game.Tests
             FishNet.InstanceFinder.ServerManager.StartConnection();
             FishNet.InstanceFinder.ClientManager.StartConnection();
             var connection = FishNet.InstanceFinder.ClientManager.Connection;
-            var networkPlayer = LocalNetworkManager.GetInstance().GetOwnedPlayer(); // spawned for the host by the menu's PlayerSpawner
+            Engine.RunFrames(2);
+            var networkPlayer = LocalNetworkManager.GetInstance().GetPlayer(connection.ClientId); // the player's object, spawned for the host
             networkPlayer.networkAvatarInstance = Make<PlayerNetworkAvatar>("Avatar", networkPlayer.transform);
             var vehicle = Tractor();
             FishNet.InstanceFinder.ServerManager.Spawn(vehicle.gameObject);
