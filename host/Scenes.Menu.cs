@@ -43,10 +43,10 @@ public static partial class Scenes
         Tutorials((MainMenuPanel)Get(mainMenu, "tutorialsPanel"));
         var settings = SettingsPanel(canvas, mainMenu);
 
-        // the main buttons, each joined to what it opens (Multiplayer's is the multiplayer part's, host/Scenes.Multiplayer.cs)
+        // the main buttons, each joined to what it opens
         var main = (MainMenuPanel)Get(mainMenu, "mainButtonsPanel");
         var buttons = new (string name, UnityEngine.Events.UnityAction click)[] { ("TutorialsButton", ((MainMenuPanel)Get(mainMenu, "tutorialsPanel")).Init),
-            ("SettingsButton", settings.Init), ("ExtrasButton", mainMenu.OnExtrasClicked),
+            ("SettingsButton", settings.Init), ("MultiplayerButton", mainMenu.OnMultiplayerClicked), ("ExtrasButton", mainMenu.OnExtrasClicked),
             ("CreditsButton", mainMenu.OnCreditsClicked), ("HelpButton", mainMenu.OnHelpClicked), ("QuitButton", mainMenu.QuitStandaloneAndEditor) };
         foreach (var (name, click) in buttons) Make(name, main.transform).ChildActive().AddComponent<Button>().onClick.AddPersistentListener(click);
 

@@ -28,6 +28,17 @@ public static partial class Scenes
         return PlayerManager.GetInstance().GetCharacter();
     }
 
+    /// <summary>The register of the objects the player picks up and the vehicles, with their respawn points: in the airport's
+    /// logic, as its vehicles and pick-ups register at their start, before GlobalLogic loads.</summary>
+    static void PhysicalObjects(GameObject logic)
+    {
+        var objects = Make("PhysicalObjectManager", logic.transform).ChildActive();
+        Fill(objects.AddComponent<PhysicalObjectManager>());
+        var spawns = objects.AddComponent<PhysicalObjectSpawnPoints>();
+        Set(Set(spawns, "defaultSpawnPoint", At(Make("DefaultSpawnPoint", objects.transform).ChildActive(), 6, 1, -32)),
+            "vehicleSpawnPoint", At(Make("VehicleSpawnPoint", objects.transform).ChildActive(), 20, 1, -40));
+    }
+
     static partial void PlayerOnFoot(GameObject global, GameObject player)
     {
         player.AddComponent<JalroRen.ComponentTags.InitializableElementTag>(); // the scenario's start puts it at the spawn point
@@ -61,12 +72,7 @@ public static partial class Scenes
         ground.layer = GroundLayer;
         Box(ground, new Vector3(4000, 1, 4000), new Vector3(0, -0.5f, 0));
 
-        // what the player picks up, throws and reads
-        var objects = Make("PhysicalObjectManager", global.transform).ChildActive();
-        Fill(objects.AddComponent<PhysicalObjectManager>());
-        var spawns = objects.AddComponent<PhysicalObjectSpawnPoints>();
-        Set(Set(spawns, "defaultSpawnPoint", At(Make("DefaultSpawnPoint", objects.transform).ChildActive(), 6, 1, -32)),
-            "vehicleSpawnPoint", At(Make("VehicleSpawnPoint", objects.transform).ChildActive(), 20, 1, -40));
+        // what the player picks up, throws and reads (the objects' register stands in the airport's logic: PhysicalObjects)
         Fill(Make("InteractionAudio", global.transform).ChildActive().AddComponent<InteractionAudio>());
         var canvas = Make("PlayerCanvas", global.transform).ChildActive();
         canvas.AddComponent<Canvas>();

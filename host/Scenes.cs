@@ -257,6 +257,7 @@ public static partial class Scenes
     {
         var logic = Make("AirportLogic");
         Make("VehicleManager", logic.transform).ChildActive().Add("VehicleManager"); // here, as a hosted game tells its vehicles before GlobalLogic loads
+        PhysicalObjects(logic);
         var spawn = Make("Stand1", logic.transform).ChildActive();
         spawn.transform.position = new Vector3(0, 0, -30);
         spawn.tag = "PlayerSpawnPoint";
