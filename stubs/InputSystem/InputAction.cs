@@ -89,6 +89,13 @@ namespace UnityEngine.InputSystem
             enabled = true;
         }
 
+        /// <summary>Off with no callback: the actions of a process that ended (Engine.Clear(true)).</summary>
+        internal void Forget()
+        {
+            enabled = false;
+            InputSystem.enabledActions.Remove(this);
+        }
+
         public void Disable()
         {
             Reset();

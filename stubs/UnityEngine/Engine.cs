@@ -186,7 +186,7 @@ namespace UnityEngine
             UnitySynchronizationContext.Install();
             foreach (var go in objects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && (all || !go.dontDestroyOnLoad)) DestroyNow(go);
-            if (all) { coroutines.Clear(); invokes.Clear(); scheduled.Clear(); toDestroy.Clear(); toStart.Clear(); SceneManagement.SceneManager.pending.Clear(); }
+            if (all) { coroutines.Clear(); invokes.Clear(); scheduled.Clear(); toDestroy.Clear(); toStart.Clear(); SceneManagement.SceneManager.pending.Clear(); foreach (var a in InputSystem.InputSystem.enabledActions.ToArray()) a.Forget(); }
         }
 
         // ---- cloning (Instantiate) ----

@@ -204,8 +204,7 @@ namespace Game.Tests
         [Fact]
         public void PlayerTeleportsFromTheMapToAFreePoint()
         {
-            Program.FramesToRun = 60;
-            Program.Run(new[] { "FirstDeparture" });
+            Scenes.OnFoot();
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/tab");
             Engine.RunFrames(1);
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/tab");

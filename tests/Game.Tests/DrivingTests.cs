@@ -13,14 +13,6 @@ namespace Game.Tests
     /// <summary>Driving the start's level's vehicles: trailers, the follow-me car, the playable area.</summary>
     public class DrivingTests
     {
-        /// <summary>The start, FirstDeparture picked in its menu as the player does, up to its level; the player.</summary>
-        static Character StartLevel()
-        {
-            Program.FramesToRun = 60;
-            Program.Run(new[] { "FirstDeparture" }, false);
-            return JalroRen.Player.PlayerManager.GetInstance().GetCharacter();
-        }
-
         static VehicleController Vehicle(string name) => GameObject.Find(name).GetComponent<VehicleController>();
 
         static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
@@ -30,7 +22,7 @@ namespace Game.Tests
         [Fact]
         public void TheTractorHitchesTwoCartsItsLightsReachThemAndTheLeverUnhitchesThem()
         {
-            var player = StartLevel();
+            var player = Scenes.OnFoot();
             var tractor = Vehicle("BaggageTractor");
             var carts = Object.FindObjectsOfType<LuggageTrailer>().Select(c => c.GetComponent<VehicleController>())
                 .OrderBy(c => Vector3.Distance(c.transform.position, tractor.transform.position)).ToArray();
@@ -61,7 +53,7 @@ namespace Game.Tests
         [Fact]
         public void InTheFollowMeCarQOpensItsRingAndItsLightsOpenThePlaneDistancePanel()
         {
-            var player = StartLevel();
+            var player = Scenes.OnFoot();
             var car = Vehicle("FollowMe");
             car.FollowMeVehicle.SetGuidedPlane(Object.FindObjectOfType<Plane>()); // as the plane does when the car reaches it
             var panel = JalroRen.UI.UIManager.Instance.GetPlaneDistancePanel();
@@ -83,7 +75,7 @@ namespace Game.Tests
         [Fact]
         public void AVehicleDrivenOutOfThePlayableAreaIsPutBackWhenTheWarningsTimeIsUp()
         {
-            var player = StartLevel();
+            var player = Scenes.OnFoot();
             var tractor = Vehicle("BaggageTractor");
             var start = tractor.transform.position;
             var edge = Make<BoxCollider>("BarrierOutside"); // the area's edge, brought near (the level's lies a kilometre away)

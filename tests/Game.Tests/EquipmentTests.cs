@@ -14,24 +14,8 @@ namespace Game.Tests
         /// <summary>The start's level with FirstDeparture picked in the menu as the player does, its plane at stand 1.</summary>
         internal static (Character player, Plane plane) Level()
         {
-            Engine.Clear(true);
-            Application.RunInitializeOnLoadMethods(typeof(ScenarioSystem).Assembly);
-            Steamworks.SteamAPI.Init();
-            Scenes.Register();
-            JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
-            // until the level holds them (issue 18): the player's popups and the physical objects' register
-            var extras = Make("LevelExtras");
-            Object.DontDestroyOnLoad(extras);
-            foreach (var type in new[] { "PopupsManager", "PhysicalObjectManager" }) Fill(Make(type, extras.transform).ChildActive().Add(type));
-            var popups = Make<JalroRen.UI.InteractionPopupsManager>("InteractionPopups", extras.transform);
-            Make<TMPro.TextMeshProUGUI>("Text", Set(popups, "popup", Make("Popup", popups.transform).ChildActive()).transform.Find("Popup")).gameObject.SetActive(true);
-            Fill(popups).gameObject.SetActive(true);
-            extras.SetActive(true);
-            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
-            Engine.RunFrames(5);
-            Scenes.Play("FirstDeparture");
-            Engine.RunFrames(60);
-            return (Object.FindObjectOfType<Character>(), ScenarioSystem.operations[0].Plane);
+            var player = Scenes.OnFoot();
+            return (player, ScenarioSystem.operations[0].Plane);
         }
 
         static bool Use(object interactable, Character player, Enums.Interaction interaction = Enums.Interaction.First)

@@ -13,12 +13,6 @@ namespace Game.Tests
     /// <summary>The level's in-game interface as the start builds it, used as the player does: keys and clicks.</summary>
     public class InGameUITests
     {
-        static void StartLevel()
-        {
-            Program.FramesToRun = 60;
-            Program.Run(new[] { "FirstDeparture" });
-        }
-
         static void Key(string key)
         {
             InputSystem.Press("<Keyboard>/" + key);
@@ -38,7 +32,7 @@ namespace Game.Tests
         [Fact]
         public void BOpensTheRingAndAClickRunsTheChosenPiece()
         {
-            StartLevel();
+            Scenes.OnFoot();
 
             Key("b"); // the ring on foot (Q is the vehicle ring)
             var ring = UIManager.Instance.GetRing();
@@ -64,7 +58,7 @@ namespace Game.Tests
         [Fact]
         public void TabOpensTheTabletOnTheFlightsWithTheScenariosFlight()
         {
-            StartLevel();
+            Scenes.OnFoot();
 
             Key("tab");
             Assert.True(Engine.RunUntil(() => Tablet.IsOpened, 120));
@@ -82,7 +76,7 @@ namespace Game.Tests
         [Fact]
         public void EscPausesTheGameAndResumeGoesOn()
         {
-            StartLevel();
+            Scenes.OnFoot();
 
             Key("escape");
             Assert.True(UIManager.Instance.GetGamePaused());
@@ -99,7 +93,7 @@ namespace Game.Tests
         [Fact]
         public void AFinishedRefuellingScoresItsPointsLessItsPenalty()
         {
-            StartLevel();
+            Scenes.OnFoot();
 
             // refuelling as the plane and the cistern report it: parked, grounded, 500 kg short of the 8000 asked, grounding off, confirmed
             var plane = ScenarioSystem.operations[0].Plane;
@@ -130,7 +124,7 @@ namespace Game.Tests
         public void TheWeatherAmbienceFollowsTheLiveMetar()
         {
             typeof(JalroRen.Weather.WeatherSystem).GetField("liveMode", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false); // as a first launch has it
-            StartLevel();
+            Scenes.OnFoot();
             Assert.StartsWith("Sunny", Ambience()); // the scenario's clear sky (the start has quit: nothing plays)
 
             // live weather on from the tablet: BIKF's METAR at the stand-in reads light rain

@@ -12,20 +12,7 @@ namespace Game.Tests
     /// <summary>The scenario's operations stage by stage, the tutorials, and the main menu's panels.</summary>
     public class ScenarioAndMenuTests
     {
-        /// <summary>What the level's scenes hold beside host's builders: the interaction prompts.</summary>
-        static void LevelExtras()
-        {
-            var kept = Make("LevelExtras");
-            Object.DontDestroyOnLoad(kept);
-            var interactionPopups = Make("InteractionPopups", kept.transform);
-            var popup = Make("Popup", interactionPopups.transform).ChildActive();
-            Make<TMPro.TextMeshProUGUI>("Text", popup.transform).gameObject.SetActive(true);
-            Fill(Set(interactionPopups.AddComponent<JalroRen.UI.InteractionPopupsManager>(), "popup", popup));
-            foreach (Transform child in kept.transform) child.gameObject.SetActive(true);
-            kept.SetActive(true);
-        }
-
-        /// <summary>The start up to the main menu (host's scenes), with the level's extras.</summary>
+        /// <summary>The start up to the main menu (host's scenes).</summary>
         static void MainMenu()
         {
             Engine.Clear(true);
@@ -33,7 +20,6 @@ namespace Game.Tests
             Steamworks.SteamAPI.Init();
             Scenes.Register();
             JalroRen.Weather.WeatherSystem.MetarDataAddress = JalroRen.Weather.WeatherSystem.MetarDataFallbackAddress = "http://127.0.0.1:9/metar?stationString={icao}";
-            LevelExtras();
             SceneManager.LoadScene("MainMenu");
             Engine.RunFrames(5);
         }

@@ -13,14 +13,8 @@ namespace Game.Tests
     {
         const int ObstacleLayer = 9;
 
-        /// <summary>The start's level, reached through the menu as the player does; the player on foot in it, and NWH's driving input.</summary>
-        internal static Character Level()
-        {
-            var player = Scenes.OnFoot();
-            player.gameObject.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>();
-            player.gameObject.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
-            return player;
-        }
+        /// <summary>The start's level, reached through the menu as the player does; the player on foot in it.</summary>
+        internal static Character Level() => Scenes.OnFoot();
 
         /// <summary>A baggage tractor: NWH's vehicle with the game's controller, its door, exit point and two cameras.</summary>
         internal static JalroRen.Vehicles.VehicleController Tractor()
