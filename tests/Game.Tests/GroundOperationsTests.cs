@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using JalroRen.Scenarios;
 using JalroRen.Vehicles;
 using UnityEngine;
 using Xunit;
@@ -11,38 +10,6 @@ namespace Game.Tests
     /// <summary>The ground handling of a parked plane: the neo's refuel panel and pushback.</summary>
     public class GroundOperationsTests
     {
-        /// <summary>The managers the airport's scenes hold, and a scenario with no operations running yet.</summary>
-        static void Managers()
-        {
-            Engine.Clear(true);
-            var managers = Make("Managers");
-            Make<FishNet.Managing.NetworkManager>("NetworkManager", managers.transform).gameObject.ChildActive();
-            var camera = Make<Camera>("MainCamera", managers.transform).gameObject.ChildActive();
-            camera.tag = "MainCamera";
-            Steamworks.SteamAPI.Init();
-            foreach (var type in new[] { "LocalNetworkManager", "VehicleManager", "PlatformManager", "AudioManager", "JalroRen.UI.UIManager", "ScoreSystem" })
-                Fill(Make(type, managers.transform).ChildActive().Add(type));
-            var sounds = string.Join(",", System.Enum.GetValues(typeof(Enums.Audio)).Cast<int>().Select(a => "{\"audio\":" + a + ",\"fmodEvent\":{}}"));
-            JsonUtility.FromJsonOverwrite("{\"audioObjects\":[" + sounds + "]}", managers.GetComponentInChildren<AudioManager>(true));
-            var popups = Make("InteractionPopups", managers.transform).ChildActive();
-            var popup = Make("Popup", popups.transform).ChildActive();
-            Make<TMPro.TextMeshProUGUI>("Text", popup.transform).gameObject.SetActive(true);
-            Fill(Set(popups.AddComponent<JalroRen.UI.InteractionPopupsManager>(), "popup", popup));
-            Make("ScenarioSystem", managers.transform).ChildActive().AddComponent<ScenarioSystem>().enabled = false;
-            managers.SetActive(true);
-            typeof(ScenarioSystem).GetProperty("operations").SetValue(null, new List<Operation>());
-        }
-
-        /// <summary>The player: a first-person character with its rope snap point.</summary>
-        static Character Player()
-        {
-            var go = Make("Player");
-            go.AddComponent<StarterAssets.FirstPersonController>();
-            var character = Fill(go.AddComponent<Character>());
-            go.SetActive(true);
-            return character;
-        }
-
         /// <summary>A parked Boeing: two wing tanks and a central one, initialized as the spawn stage does.</summary>
         static Plane MakePlane() => MakePlane<Plane>(8000, 4000);
 
@@ -88,27 +55,8 @@ namespace Game.Tests
             return tanker;
         }
 
-        /// <summary>The level's start registers the vehicles the scene holds (tankers, GPUs, trailers).</summary>
-        static void Registered()
-        {
-            Make<VehiclesRegister>("VehiclesRegister").gameObject.ChildActive().GetComponent<VehiclesRegister>().Initialize();
-            Engine.RunFrames(1);
-        }
-
         static bool Use(Interactable interactable, Character player, Enums.Interaction interaction = Enums.Interaction.First)
             => interactable.InteractSingleplayer(player, interaction);
-
-        /// <summary>A vehicle of the game: NWH's controller and the game's own, with the job's component.</summary>
-        static T Vehicle<T>(string name, Vector3 position) where T : Component
-        {
-            var go = Make(name);
-            go.transform.position = position;
-            go.AddComponent<Rigidbody>();
-            go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
-            go.AddComponent<NWH_VehicleControllerAddon>();
-            Fill(go.AddComponent<JalroRen.Vehicles.VehicleController>());
-            return go.AddComponent<T>();
-        }
 
         static void ConnectionArea(Plane plane, string field, Enums.AreaObject areaObject)
         {
@@ -128,7 +76,7 @@ namespace Game.Tests
         [Fact]
         public void TugPushesThePlaneBackThroughTheTowbarLockedOnItsNoseWheel()
         {
-            var player = VehiclesTests.Level();
+            var player = Scenes.OnFoot();
             var plane = MakePlane();
             var noseWheel = plane.GetFrontWheel();
             noseWheel.position = new Vector3(0, 0, 10);
@@ -142,21 +90,11 @@ namespace Game.Tests
             physics.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Point(physics, noseWheel.position);
             Fill(physics).gameObject.SetActive(true);
 
-            var towbar = Vehicle<Towbar>("Towbar", new Vector3(0, 0, 12));
-            towbar.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Point(towbar, new Vector3(0, 0, 14));
-            var towbarHitch = towbar.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();
-            towbarHitch.module.attachmentPoint = Point(towbar, noseWheel.position);
-            Set(towbar, "trailerHitch", towbarHitch);
-            Set(towbar, "planeConnect", Scenes.AreaMarker(towbar, Enums.AreaObject.TowbarConnect));
-            Fill(towbar);
-            foreach (var handle in new[] { "frontDrag", "backDrag" }) ((Component)Get(towbar, handle)).gameObject.AddComponent<BoxCollider>();
-            towbar.gameObject.SetActive(true);
-
-            var tug = VehiclesTests.Tractor();
+            var towbar = Object.FindObjectOfType<Towbar>(); // the level's towbar and tug, brought to the nose wheel
+            towbar.transform.position = new Vector3(0, 0, 12);
+            var tug = Object.FindObjectsOfType<JalroRen.Vehicles.VehicleController>().First(v => v.name == "Tug");
             tug.transform.SetPositionAndRotation(new Vector3(0, 0, 17), Quaternion.Euler(0, 180, 0));
-            tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.SpeedLimiter.SpeedLimiterModuleWrapper>();
-            var tugHitch = tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();
-            tugHitch.module.attachmentPoint = Point(tug, new Vector3(0, 0, 14));
+            var tugHitch = tug.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();
             NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModule.FindSceneTrailerModules();
             plane.PreparePushbackMode(physics);
             plane.TowbarConnectStartChecking();
@@ -187,13 +125,11 @@ namespace Game.Tests
         [Fact]
         public void NeoRefuelPanelFillsTheWingTanksFirstAndTheRestIntoTheCentreTank()
         {
-            Managers();
+            var player = Scenes.OnFoot();
             var plane = MakePlane<PlaneNeo>(200, 100);
             var panel = plane.GetTankerManager();
-            var truck = Scenes.FuelTruck(null, Vector3.zero);
-            var player = Player();
+            var truck = Object.FindObjectOfType<Truck>(); // the level's fuel truck
             var cistern = (Cistern)Get(truck, "cistern");
-            Registered();
 
             plane.ToggleFuelPanelInteraction(true);
             Assert.True(Use((Interactable)Get(plane, "fuelPanelInteraction"), player));
