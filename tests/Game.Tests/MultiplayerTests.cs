@@ -55,6 +55,7 @@ namespace Game.Tests
 
         static void Host()
         {
+            if (Open<DevicePanel>() is DevicePanel devices) Click(Get(devices, "backButton")); // the first launch asks for the devices
             Click(GameObject.Find("MultiplayerButton").GetComponent<Button>());
             Click(Get(Open<MultiplayerCanvas>(), "hostButton"));
         }
