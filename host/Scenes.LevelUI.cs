@@ -142,6 +142,24 @@ public static partial class Scenes
         TeleportPoint(Make("ApronTeleportPoint", enviro.transform).ChildActive(), Enums.TeleportPointName.TELEPORT_POINT).transform.position = new Vector3(-20, 0, -30);
     }
 
+    /// <summary>The tablet map's point of each of the level's vehicles that has one, under its name from the texts table, on the
+    /// ground beside its driver's door (it moves with the vehicle).</summary>
+    static void VehicleTeleportPoints(GameObject logic)
+    {
+        var names = new System.Collections.Generic.Dictionary<string, Enums.TeleportPointName> {
+            ["FuelTruck"] = Enums.TeleportPointName.VEHICLE_NAME_TUNKER, ["StairsCar"] = Enums.TeleportPointName.VEHICLE_NAME_STAIRSCAR,
+            ["CateringCar"] = Enums.TeleportPointName.VEHICLE_NAME_CATERING, ["BeltLoader"] = Enums.TeleportPointName.VEHICLE_NAME_TLD_NBL,
+            ["BaggageTractor"] = Enums.TeleportPointName.VEHICLE_NAME_MULAG, ["Tug"] = Enums.TeleportPointName.VEHICLE_NAME_TUG660,
+            ["ShuttleBus"] = Enums.TeleportPointName.VEHICLE_NAME_COBUS, ["FollowMe"] = Enums.TeleportPointName.VEHICLE_NAME_FOLLOWME };
+        foreach (var vehicle in logic.GetComponentsInChildren<JalroRen.Vehicles.VehicleController>(true))
+        {
+            if (!names.TryGetValue(vehicle.name, out var name)) continue; // a towbar or a cart: none
+            var point = TeleportPoint(vehicle.gameObject, name);
+            point.transform.localPosition = new Vector3(-3, 0, 0);
+            Set(vehicle, "teleportPoint", point);
+        }
+    }
+
     /// <summary>A teleport point the tablet's map lists (a vehicle's, or a place's), free while nothing of the vehicles' layer
     /// stands within 1.5 m of it.</summary>
     public static TeleportPoint TeleportPoint(GameObject at, Enums.TeleportPointName name)

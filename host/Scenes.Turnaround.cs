@@ -230,7 +230,7 @@ public static partial class Scenes
         go.AddComponent<Rigidbody>();
         go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
         go.AddComponent<NWH_VehicleControllerAddon>();
-        Fill(go.AddComponent<JalroRen.Vehicles.VehicleController>());
+        Fill(go.AddComponent<JalroRen.Vehicles.VehicleController>(), 3, "wipers", "teleportPoint");
         var towbar = go.AddComponent<Towbar>();
         go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Place("AttachmentPoint", go.transform, new Vector3(0, 0, 2));
         var hitch = go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>();

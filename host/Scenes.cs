@@ -279,6 +279,7 @@ public static partial class Scenes
         StandEquipment(logic, stand);
         TurnaroundEquipment(logic, stand);
         Vehicles(logic, stand);
+        VehicleTeleportPoints(logic);
         Complete(logic);
         logic.SetActive(true);
     }

@@ -201,7 +201,7 @@ namespace Game.Tests
         }
 
         /// <summary>The start's level: the player opens the tablet on its map and teleports to the apron's teleport point once it is free.</summary>
-        [Fact(Skip = "Open (issue 19): the level's vehicles now carry teleport points of their own; the test still expects the apron's alone")]
+        [Fact]
         public void PlayerTeleportsFromTheMapToAFreePoint()
         {
             Scenes.OnFoot();
@@ -213,10 +213,12 @@ namespace Game.Tests
             var map = (MapViewController)Get(tablet, "mapViewController");
             var confirm = (UIPanel)Get(tablet, "teleportConfirmPanel");
             var player = JalroRen.Player.PlayerManager.GetInstance();
-            var point = Object.FindObjectsOfType<TeleportPoint>().Single();
+            var point = GameObject.Find("ApronTeleportPoint").GetComponentInChildren<TeleportPoint>();
 
-            var button = map.GetComponentsInChildren<MapButton>().Single();
-            Assert.Equal("Teleport point", button.GetText()); // the point's name from the texts table
+            // a button for each point, named from the texts table: the apron's and the vehicles'
+            var buttons = map.GetComponentsInChildren<MapButton>();
+            Assert.Contains("Fuel tanker", buttons.Select(b => b.GetText()));
+            var button = buttons.Single(b => b.GetText() == "Teleport point");
             // a vehicle stands on the point: the player is told, and stays
             var blocking = Make<BoxCollider>("Vehicle");
             blocking.gameObject.layer = 9;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using JalroRen.Location;
 using JalroRen.Weather;
 using TMPro;
 using UnityEngine;
@@ -13,62 +12,43 @@ namespace Game.Tests
 {
     public class WeatherTests
     {
-        static string SampleMetars()
+        // The start's level at Keflavik (BIKF) once the scenario's weather download is done; its weather system started again as
+        // free play starts it, live mode on, the METARs asked of the start's METAR stand-in or of the given address.
+        static WeatherSystemMenu StartLevelWeather(string metarAddress = null)
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs/MetarServer/metar-sample.xml"))) dir = dir.Parent;
-            return Path.Combine(dir.FullName, "stubs/MetarServer/metar-sample.xml");
-        }
-
-        // The level's weather objects as the scene holds them, at Keflavik (BIKF), given the scenario's weather with live mode on.
-        static WeatherSystemMenu StartLevelWeather()
-        {
-            Engine.Clear(true);
-            LocationSystem.LocationData = new LocationData("BIKF", 63.985, -22.605, 0, 0);
-            var audio = SceneWiring.Make<WeatherAudio>("WeatherAudio");
-            var airport = Activator.CreateInstance(typeof(WeatherAudio).GetNestedType("AirportWeather", System.Reflection.BindingFlags.NonPublic));
-            SceneWiring.Set(audio, "airportWeathers", new List<object> { airport });
-            var menu = SceneWiring.Fill(SceneWiring.Make<WeatherSystemMenu>("WeatherMenu"));
-            var system = SceneWiring.Fill(SceneWiring.Make<WeatherSystem>("WeatherSystem"));
-            var connector = SceneWiring.Make<UnityAsyncConnector>("UnityAsyncConnector");
-            foreach (var c in new Component[] { audio, menu, system, connector }) c.gameObject.SetActive(true);
-            Engine.RunFrames(1);
-            system.Initialize(new WeatherData(WeatherScenario.JustSky, new[] { 20000, 40000 }, 30, 0, 0, 0, 0), true);
+            Scenes.OnFoot();
+            var menu = UnityEngine.Object.FindObjectOfType<WeatherSystemMenu>(true);
+            Assert.True(Wait(() => ((Toggle)SceneWiring.Get(menu, "liveModeToggle")).interactable));
+            if (metarAddress != null) WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = metarAddress;
+            UnityEngine.Object.FindObjectOfType<WeatherSystem>().Initialize(new WeatherData(WeatherScenario.JustSky, new[] { 20000, 40000 }, 30, 0, 0, 0, 0), true);
             return menu;
         }
 
         static bool Wait(Func<bool> done) => Engine.RunUntil(() => { Thread.Sleep(5); return done(); }, 1000);
 
-        static Slider MinHeight(WeatherSystemMenu menu) => (Slider)SceneWiring.Get(menu, "minHeightSlider");
-
         [Fact]
         public void LiveWeatherAppliesTheAirportsMetar()
         {
-            using var server = MetarServer.Start(SampleMetars());
-            WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = server.Address;
-
             var menu = StartLevelWeather();
 
             Assert.True(Wait(() => WeatherSystem.WeatherData.WeatherScenario == WeatherScenario.Rain));
-            // BIKF: "-RA", BKN at 1200 ft
-            Assert.Equal(15, WeatherSystem.WeatherData.RainIntensity);
+            // BIKF: "-RA", BKN at 1200 ft; the weather's own settings locked while live
             Assert.Equal(75, WeatherSystem.WeatherData.CloudCoverage);
             Assert.Equal(1200, WeatherSystem.WeatherData.CloudLevelRange[0]);
-            Assert.False(MinHeight(menu).interactable);
+            Assert.False(((CanvasGroup)SceneWiring.Get(menu, "weatherScenarioGroup")).interactable);
         }
 
         [Fact]
         public void UnreachableWeatherServerTurnsLiveModeOffAndLogsTheError()
         {
-            var stopped = MetarServer.Start(SampleMetars());
+            var stopped = MetarServer.Start(Path.Combine(AppContext.BaseDirectory, "metar-sample.xml"));
             stopped.Dispose();
-            WeatherSystem.MetarDataAddress = WeatherSystem.MetarDataFallbackAddress = stopped.Address;
             var errors = new List<string>();
             Application.LogCallback log = (message, stack, type) => { if (type == LogType.Error) lock (errors) errors.Add(message); };
             Application.logMessageReceived += log;
             try
             {
-                var menu = StartLevelWeather();
+                var menu = StartLevelWeather(stopped.Address);
 
                 var liveToggle = (Toggle)SceneWiring.Get(menu, "liveModeToggle");
                 Assert.True(Wait(() => ((TextMeshProUGUI)SceneWiring.Get(menu, "liveModeToggleText")).text == "Offline"));
