@@ -55,7 +55,7 @@ namespace Game.Tests
             Assert.Null(UIManager.Instance.GetRing());
         }
 
-        [Fact(Skip = "Open (issue 19): after the other tests of a full run, Tab does not open the tablet (passes on its own)")]
+        [Fact]
         public void TabOpensTheTabletOnTheFlightsWithTheScenariosFlight()
         {
             Scenes.OnFoot();

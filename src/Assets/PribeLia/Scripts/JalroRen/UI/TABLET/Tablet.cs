@@ -290,6 +290,7 @@ namespace JalroRen.UI
         private void OnDestroy()
         {
             Displayed = false;
+            isOpened = false;
             IsMoving = false;
             CanToggle = true;
             allFlights.Clear();
