@@ -182,7 +182,9 @@ namespace Cinemachine
         internal void Invoke(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime) => PostPipelineStageCallback(vcam, stage, ref state, deltaTime);
     }
 
-    /// <summary>Sits on the main camera: picks the live virtual camera and moves this camera to it.</summary>
+    /// <summary>Sits on the main camera: picks the live virtual camera and moves this camera to it, after the other scripts
+    /// have moved and turned its targets in the frame.</summary>
+    [DefaultExecutionOrder(1000)]
     public class CinemachineBrain : MonoBehaviour
     {
         public enum UpdateMethod { FixedUpdate, LateUpdate, SmartUpdate, ManualUpdate }

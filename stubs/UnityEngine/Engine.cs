@@ -397,7 +397,10 @@ namespace UnityEngine
         // ---- the frame ----
         static IEnumerable<MonoBehaviour> Active() =>
             AllGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>().ToArray())
-                .Where(b => b.enabled && !b.destroyed && started.Contains(b)).ToArray();
+                .Where(b => b.enabled && !b.destroyed && started.Contains(b)).OrderBy(b => ExecutionOrder(b.GetType())).ToArray();
+
+        /// <summary>A script's place in the frame ([DefaultExecutionOrder], 0 by default); equal places keep the objects' order.</summary>
+        static int ExecutionOrder(Type type) => type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
 
         static void Broadcast(string message)
         {

@@ -47,7 +47,7 @@ namespace Game.Tests
             Hold("<Keyboard>/e", 1);
         }
 
-        [Fact(Skip = "Open (issue 18): in the level with every part's objects the first E at a cone picks nothing up; the second does")]
+        [Fact]
         public void PlayerWalksFromTheSpawnPointPicksUpTwoConesAndThrowsOneAhead()
         {
             var player = Scenes.OnFoot();
