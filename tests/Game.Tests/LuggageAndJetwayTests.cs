@@ -144,7 +144,6 @@ namespace Game.Tests
             var (player, _) = Level();
             var plane = Make<Plane>("PlaneNeo"); // the level's plane is no A320neo
             plane.transform.position = player.transform.position + player.transform.forward; // the up key walks the player on
-            Scenes.Marker(player, Enums.AreaObject.Player); // the level's player carries no marker the areas find
             var cargo = Make<CargoNeo>("FrontCargo", plane.transform);
             Set(cargo, "luggageDropArea", Scenes.Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
             Set(cargo, "doorMovingArea", Scenes.Area("DoorMovingArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Player));
