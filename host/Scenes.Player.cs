@@ -51,7 +51,7 @@ public static partial class Scenes
         Set(character, "playerCharacterController", player.GetComponent<CharacterController>());
         Set(character, "interactionLayer", InteractionLayers);
         Set(character, "pushForce", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 3)));
-        Marker(character, Enums.AreaObject.Player); // what the areas the player walks into find
+        foreach (var box in Marker(character, Enums.AreaObject.Player).GetComponents<Collider>()) box.isTrigger = true; // the areas find it; nothing rests on it
         Replace(manager, "playerCapsuleTransform", player.transform);
         var mainCamera = global.transform.Find("MainCamera");
         Replace(Replace(manager, "mainCameraTransform", mainCamera), "mainCameraTransfrom", mainCamera);

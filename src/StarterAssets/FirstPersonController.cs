@@ -1,8 +1,8 @@
 // StarterAssets' first-person controller as the game extended it: walks, sprints and crouches from
 // StarterAssetsInputs, turns the body (yaw) and the camera target (pitch), holds the look still while any Blocking
 // holds, keeps the player within the rope's length while carrying a rope, turns to look at a target over a time,
-// asks the game (the jump action) to stand up when jump is pressed while crouching, and is grounded while the
-// ground layers lie under its feet.
+// asks the game (the jump action) to stand up when jump is pressed while crouching, is grounded while the
+// ground layers lie under its feet, and falls onto them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,6 +24,7 @@ namespace StarterAssets
         [SerializeField] private float groundedOffset = -0.14f;
         [SerializeField] private float groundedRadius = 0.5f;
         [SerializeField] private LayerMask groundLayers;
+        [SerializeField] private float stepHeight = 0.3f;
 
         [Header("Cinemachine")]
         [SerializeField] private Transform cinemachineCameraTarget;
@@ -44,6 +45,7 @@ namespace StarterAssets
         private bool invertLook;
         private Func<bool> jumpAction;
         private float cameraPitch;
+        private float verticalVelocity;
         private float maxRopeLength;
         private Vector3 ropeStartPoint;
         private Coroutine lookAtCoroutine;
@@ -77,6 +79,12 @@ namespace StarterAssets
             if (haveRope && Vector3.Distance(position, ropeStartPoint) > maxRopeLength)
             {
                 position = ropeStartPoint + (position - ropeStartPoint).normalized * maxRopeLength;
+            }
+            // the controller's gravity: it falls onto the ground under its feet, and steps onto ground a step above them
+            if (Physics.Raycast(position + Vector3.up * stepHeight, Vector3.down, out var ground, Mathf.Infinity, groundLayers, QueryTriggerInteraction.Ignore))
+            {
+                verticalVelocity = position.y > ground.point.y ? verticalVelocity + Physics.gravity.y * Time.deltaTime : 0f;
+                position.y = Mathf.Max(ground.point.y, position.y + verticalVelocity * Time.deltaTime);
             }
             transform.position = position;
         }

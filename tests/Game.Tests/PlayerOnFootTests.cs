@@ -71,5 +71,33 @@ namespace Game.Tests
             Assert.InRange(thrown.Collider.bounds.min.y, -0.01f, 0.01f); // it lies on the apron
             Assert.True(Vector3.Dot(thrown.transform.position - player.transform.position, player.transform.forward) > 3f);
         }
+
+        [Fact]
+        public void PlayerCrouchesWithCAndStandsBackOnTheApron()
+        {
+            var player = Scenes.OnFoot();
+            var eye = player.transform.Find("PlayerCameraRoot");
+            Hold("<Keyboard>/c", 30);
+            Assert.True(eye.localPosition.y < 1.5f); // the view lowered
+            Hold("<Keyboard>/c", 30);
+            Assert.Equal(1.65f, eye.localPosition.y, 2);
+            Assert.Equal(0f, player.transform.position.y); // back on its feet on the apron
+            Hold("<Keyboard>/c", 30);
+            Assert.True(eye.localPosition.y < 1.5f); // and crouches again
+        }
+
+        [Fact]
+        public void PlayerTakesTheStuckSignToTheSafeRoom()
+        {
+            var player = Scenes.OnFoot();
+            var sign = GameObject.Find("StuckSign").transform;
+            LookAt(player, sign.position + Vector3.up);
+            InputSystem.Press("<Keyboard>/w");
+            Engine.RunUntil(() => Flat(player.transform.position, sign.position) < 2f, 300);
+            InputSystem.Release("<Keyboard>/w");
+            LookAt(player, sign.position + Vector3.up);
+            Hold("<Keyboard>/e", 1);
+            Assert.Equal(Object.FindObjectOfType<PlayerSafeRoom>().GetPosition(), player.transform.position);
+        }
     }
 }
