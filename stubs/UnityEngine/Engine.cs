@@ -400,7 +400,8 @@ namespace UnityEngine
                 .Where(b => b.enabled && !b.destroyed && started.Contains(b)).OrderBy(b => ExecutionOrder(b.GetType())).ToArray();
 
         /// <summary>A script's place in the frame ([DefaultExecutionOrder], 0 by default); equal places keep the objects' order.</summary>
-        static int ExecutionOrder(Type type) => type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static int ExecutionOrder(Type type) => orders.TryGetValue(type, out var order) ? order : orders[type] = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
 
         static void Broadcast(string message)
         {
