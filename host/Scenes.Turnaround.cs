@@ -41,6 +41,15 @@ public static partial class Scenes
         return place;
     }
 
+    /// <summary>The point behind stand 1 that the plane is pushed back to, on its way to the departure runway.</summary>
+    static Component PushbackPoint(Transform stand)
+    {
+        var point = Make<JalroRen.PathsTool.Point>("PushbackPoint", stand);
+        point.transform.localPosition = new Vector3(0, 0, -60);
+        point.gameObject.SetActive(true);
+        return point;
+    }
+
     /// <summary>The plane's front and rear holds with two luggage slots each, its passenger door area, the places of the
     /// pushback crew and the pushback physics it takes on the tug; its walkaround items come with Fill.</summary>
     static partial void PlaneTurnaround(Component component)
@@ -119,6 +128,10 @@ public static partial class Scenes
         Set(spot, "supervisorSpawn", Place("SupervisorSpawn", stand.transform, new Vector3(-10, 0, 20)));
         Set(spot, "supervisorDespawnArea", Area("SupervisorDespawnArea", stand.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger));
         ((Component)Get(spot, "supervisorDespawnArea")).transform.localPosition = new Vector3(-10, 0, 20);
+        var back = stand.transform.Find("PushbackPoint").GetComponent<JalroRen.PathsTool.Point>();
+        var area = Area("PushbackArea", back.transform, new Vector3(12, 8, 20), Enums.AreaObject.Plane);
+        Set(spot, "pushbackAreas", new List<PushbackArea> { (PushbackArea)New(typeof(PushbackArea), "area", area, "visualArea", Make("Visual", area.transform),
+            "secondPushbackPoint", back, "automaticPushbackPoint", back) });
 
         BeltLoader(logic.transform, stand.transform.position + new Vector3(8, 0, 8));
         var tractor = BaggageTractor(logic.transform, stand.transform.position + new Vector3(20, 0, 0));

@@ -274,7 +274,7 @@ public static partial class Scenes
         var runway19 = Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
         if (runway01 != null && runway19 != null)
             Connect(logic.transform, At(approach.Add("JalroRen.PathsTool.Point"), -3000, 150), At(Get(runway01, "landingStartPoint"), -1500, 0),
-                At(Get(runway01, "groundPoint"), -800, 0), At(Get(runway01, "waitForFolowMePoint"), -300, 0), standPoint,
+                At(Get(runway01, "groundPoint"), -800, 0), At(Get(runway01, "waitForFolowMePoint"), -300, 0), standPoint, PushbackPoint(stand.transform),
                 At(Get(runway19, "startDeparturePoint"), 300, 0), At(Get(runway19, "departureEndPoint"), 2300, 0));
         StandEquipment(logic, stand);
         TurnaroundEquipment(logic, stand);

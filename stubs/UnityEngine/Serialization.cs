@@ -80,7 +80,7 @@ namespace UnityEngine
             if (!type.IsDefined(typeof(SerializableAttribute), false) || typeof(Delegate).IsAssignableFrom(type)) return false;
             if (type.Assembly == typeof(Engine).Assembly || type.GetConstructor(Type.EmptyTypes) == null)
             {
-                copy = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : MemberwiseCloneOf(value);
+                copy = type.GetConstructor(Type.EmptyTypes) != null && !(value is AnimationCurve) ? Activator.CreateInstance(type) : MemberwiseCloneOf(value); // a curve keeps its keys
                 return true;
             }
             copy = Activator.CreateInstance(type);

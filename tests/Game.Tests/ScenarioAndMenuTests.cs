@@ -74,7 +74,7 @@ namespace Game.Tests
             var endScreen = Get(JalroRen.UI.UIManager.Instance, "endGameScreen");
             Assert.True(Engine.RunUntil(() => ((TMPro.TMP_Text)Get(endScreen, "totalScoreText")).text == "100", 600));
             Assert.True(Stage("Enable APU.").IsCompleted);
-            Assert.True(Engine.RunUntil(() => Stage("Go to departure runway start.").Started, 2000)); // the engines start one after the other
+            Assert.True(Engine.RunUntil(() => Stage("Go to departure runway start.").Started, 3000)); // the engines start one after the other, the plane is pushed back
         }
 
         [Fact]

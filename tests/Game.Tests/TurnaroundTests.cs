@@ -83,5 +83,52 @@ namespace Game.Tests
             Assert.Equal(FlightTask.TaskState.Completed, task.State);
             Assert.All(items, i => Assert.False(i.gameObject.activeSelf));
         }
+        /// <summary>The pushback stage at stand 1: the towbar locked on the nose wheel, the pump pumped, the tug driven until
+        /// the plane stands in the stand's pushback area.</summary>
+        [Fact]
+        public void TheLevelsTugPushesThePlaneBackThroughTheTowbarIntoTheStandsPushbackArea()
+        {
+            var player = Scenes.OnFoot();
+            Engine.RunUntil(() => ScenarioSystem.operations?.FirstOrDefault()?.Plane != null, 300);
+            var operation = ScenarioSystem.operations[0];
+            var plane = operation.Plane;
+            var subtasks = new[] { Enums.SubtaskType.PushbackPlane, Enums.SubtaskType.PushbackMoveAway }.Select(t => new FlightTask(t.ToString(), new string[0], t)).ToArray();
+            var planeTask = subtasks[0];
+            var task = new FlightTask("FLIGHT_TASK_PUSHBACK", new[] { "Stand1" }, subtasks);
+            foreach (var t in subtasks.Append(task))
+                t.Initialize(new Flight(false, System.DateTime.Now, plane.GetPlaneCode(), "EGLL", "Stand1", new System.Collections.Generic.List<FlightTask> { task }),
+                    SceneWiring.Fill(SceneWiring.Make("TaskRow").ChildActive().AddComponent<FlightTaskRaw>()));
+            var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
+            operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_Pushback("Pushback.", operation, task, spot, Object.FindObjectOfType<JalroRen.Airport.DepartureRunway>().StartDeparturePoint)));
+            Engine.RunFrames(2);
+            var towbar = Object.FindObjectOfType<JalroRen.Vehicles.Towbar>(); // the level's towbar and tug, brought to the nose wheel
+            towbar.transform.position = plane.GetFrontWheel().position + new Vector3(0, 0, 1);
+            var tug = GameObject.Find("Tug").GetComponent<JalroRen.Vehicles.VehicleController>();
+            tug.transform.position = towbar.transform.position + new Vector3(0, 0, 5);
+            Engine.RunFrames(2);
+
+            tug.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().AttachTrailer();
+            Assert.True(towbar.GetLockingMechanism().InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.Same(towbar, plane.GetConnectedTowbar());
+            var pump = (Interactable)SceneWiring.Get(towbar, "pumpInteraction");
+            Assert.True(pump.InteractDownSingleplayer(player, Enums.Interaction.First));
+            Engine.FrameTime = 0.1f;
+            try
+            {
+                Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250));
+                pump.InteractUpSingleplayer(player, Enums.Interaction.First);
+                Assert.True(((SingleInteraction)SceneWiring.Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/i");
+                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/i");
+                Engine.RunFrames(30);
+                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w"); // forward: the tug faces the plane's nose
+                Assert.True(Engine.RunUntil(() => plane.transform.position.z < spot.transform.position.z - 53, 1500)); // the area lies 50 to 70 m behind the stand
+                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
+                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space"); // the handbrake
+                Assert.True(Engine.RunUntil(() => planeTask.State == FlightTask.TaskState.Completed, 300)); // stopped in the area for two seconds
+                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
+            }
+            finally { Engine.FrameTime = 0.02f; }
+        }
     }
 }
