@@ -2,7 +2,10 @@
 // passengers, their gate and bus; the belt loader, baggage tractor and carts; the tug and towbar; the follow-me car;
 // the terminal's luggage room and crowd; the passengers' and pushback crew's prefabs.
 using System.Collections.Generic;
+using System.Linq;
 using JalroRen.Airport;
+using JalroRen.Graphics;
+using JalroRen.Graphics.Simulation;
 using JalroRen.Interactions;
 using JalroRen;
 using JalroRen.Vehicles;
@@ -141,7 +144,9 @@ public static partial class Scenes
         tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().module.attachmentPoint = Place("Hitch", tug.transform, new Vector3(0, 0, 3));
         Towbar(logic.transform, stand.transform.position + new Vector3(6, 0, 30));
         var bus = Drivable("ShuttleBus", logic.transform, stand.transform.position + new Vector3(-30, 0, 0), 0);
-        Marker(Fill(bus.gameObject.AddComponent<ShuttleBus>(), 3, "crowd"), Enums.AreaObject.Cobus);
+        var inside = Crowd("Passengers", bus.transform, Vector3.zero, 4, false); // the passengers seen in the bus
+        inside.gameObject.SetActive(true);
+        Marker(Fill(Set(bus.gameObject.AddComponent<ShuttleBus>(), "crowd", inside)), Enums.AreaObject.Cobus);
         var followMe = Drivable("FollowMe", logic.transform, new Vector3(-300, 0, 20), 0);
         Fill(followMe.gameObject.AddComponent<FollowMeVehicle>(), 3, "guidedPlane");
         Marker(followMe, Enums.AreaObject.FollowMe);
@@ -273,6 +278,36 @@ public static partial class Scenes
         zone.isTrigger = true;
         zone.size = new Vector3(6, 4, 6);
         dropZone.SetActive(true);
+        var hall = Crowd("Hall", terminal.transform, new Vector3(0, 0, -30), 20, true);
+        var seats = Make<SittingArea>("Seats", hall.transform); // a row of seats along the hall
+        seats.fromRaw = new Vector3(-8, 0, 4);
+        seats.toRaw = new Vector3(8, 0, 4);
+        Set(hall, "sittingAreas", new[] { seats });
+        seats.gameObject.SetActive(true);
+        hall.gameObject.SetActive(true);
+    }
+
+    /// <summary>A crowd (inactive: the caller activates it) in a square field of the given size around the place, its people
+    /// blank instanced figures; the terminal's fills its hall at its start, a bus's only as passengers board.</summary>
+    public static Crowd Crowd(string name, Transform parent, Vector3 at, float size, bool initializeOnAwake)
+    {
+        var go = Make(name, parent);
+        go.transform.localPosition = at;
+        var field = go.AddComponent<PolygonalAreaField>();
+        field.SnapToCollision = false;
+        var area = new MeshArea(go.transform.position, 0);
+        area.areaPoints = new List<Vector3> { new Vector3(1, 0, 1), new Vector3(1, 0, -1), new Vector3(-1, 0, -1), new Vector3(-1, 0, 1) }
+            .ConvertAll(corner => go.transform.position + corner * size / 2);
+        field.areas.Add(area);
+        var person = Make<AnimationInstancing.AnimationInstancing>("Person", Make("Prefabs", go.transform).transform);
+        var data = ScriptableObject.CreateInstance<CrowdData>();
+        Set(data, "characters", new List<Crowd.Character> { new Crowd.Character { character = person, gender = JalroRen.Graphics.Simulation.Crowd.Gender.Female } });
+        Set(data, "animations", System.Enum.GetValues(typeof(Crowd.AnimationType)).Cast<Crowd.AnimationType>()
+            .Select(type => new CrowdData.Animation { type = type, name = type.ToString() }).ToArray());
+        var crowd = go.AddComponent<Crowd>();
+        Set(Set(Set(crowd, "crowdData", data), "initializeOnAwake", initializeOnAwake), "sittingAreas", new SittingArea[0]);
+        Set(crowd, "clusterAreas", new ClusterArea[0]);
+        return crowd;
     }
 
     /// <summary>The luggage room: a cart going round a loop past a slide, where it drops the bag it was loaded with.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for Unity Addressables (UnityEngine.AddressableAssets, UnityEngine.ResourceManagement.AsyncOperations):
-// loads complete at once, with the asset the start registered for the key (Addressables.Register) or else a blank
+// loads complete at once (their Completed handlers are called on the next frame), with the asset the start registered for the key (Addressables.Register) or else a blank
 // placeholder of the asked type.
 using System;
 using System.Collections.Generic;
@@ -15,10 +15,10 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsDone => true;
         public AsyncOperationStatus Status => AsyncOperationStatus.Succeeded;
 
-        /// <summary>The operation is already done: a handler added is called at once.</summary>
+        /// <summary>A handler added is called on the next frame (a load never ends in the frame it was asked in, as in Unity).</summary>
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
-            add { value?.Invoke(this); }
+            add { var handle = this; Engine.Schedule(Time.time + 1e-3f, () => value?.Invoke(handle)); }
             remove { }
         }
     }
