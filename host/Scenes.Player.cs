@@ -90,9 +90,9 @@ public static partial class Scenes
         Pickup<Bollard>("Cone", pickups, new Vector3(6, 0, -29.4f), new Vector3(0.4f, 0.7f, 0.4f), true, Enums.AreaObject.Bollard);
         Pickup<PickupObject>("Bag", pickups, new Vector3(6, 0, -27), new Vector3(0.6f, 0.4f, 0.3f), false, Enums.AreaObject.Luggage);
 
-        // the safe room a stuck player is taken to, and its sign by the spawn point that takes them there
+        // the safe room a stuck player is taken to, and its sign by the spawn point (out of reach of where the player appears) that takes them there
         At(Make("PlayerSafeRoom", global.transform).ChildActive(), -10, 0, -40).gameObject.AddComponent<PlayerSafeRoom>();
-        var sign = At(Make("StuckSign", global.transform).ChildActive(), -3, 0, -33).gameObject;
+        var sign = At(Make("StuckSign", global.transform).ChildActive(), -9, 0, -33).gameObject;
         sign.layer = LayerMask.NameToLayer("Interactive");
         Box(sign, new Vector3(1, 2, 0.2f), new Vector3(0, 1, 0));
         var stuck = Fill(sign.AddComponent<Interaction>());
