@@ -11,6 +11,9 @@ public static partial class Scenes
 {
     const int CheckLayer = 25; // the layer the plane's connection areas look for
 
+    /// <summary>The layer of the areas where the player's ring offers a vehicle's actions (the player's ringCheckLayer).</summary>
+    public static int RingAreaLayer => LayerMask.NameToLayer("RingArea");
+
     /// <summary>The plane prefab's parts: doors, engines, its root moved along its path at the speed its curve gives
     /// by height, the cistern's park area at its right wing, the catering path, the bypass pin, the APU's start time.</summary>
     static partial void PlaneEquipment(Component component)
@@ -24,6 +27,7 @@ public static partial class Scenes
             (Enums.DoorPlace.LeftBack, new Vector3(-2, 3, -14)), (Enums.DoorPlace.RightBack, new Vector3(2, 3, -14)) })
         {
             var door = Set(Make<PlaneDoor>(place + "Door", plane.transform), "doorPlace", place);
+            if (place == Enums.DoorPlace.RightBack) Set(door, "doorsAnimator", Opening(door.transform, plane.gameObject, Enums.AnimationEvent.PlaneBackRightDoorOpened));
             door.transform.localPosition = at;
             var handle = Make<ToggleInteraction>("Handle", door.transform);
             handle.gameObject.AddComponent<BoxCollider>();
@@ -44,9 +48,9 @@ public static partial class Scenes
         foreach (var corner in new[] { new Vector3(-4, 0, -10), new Vector3(4, 0, -10), new Vector3(4, 0, 10), new Vector3(-4, 0, 10) })
             Make("Corner", polygon).ChildActive().transform.position = park.transform.position + corner;
         park.gameObject.SetActive(false); // shown while refuelling
-        var path = new List<Transform>();
-        foreach (var z in new[] { 0f, 2f, 4f }) { var point = Make("CateringPathPoint", plane.transform).ChildActive().transform; point.localPosition = new Vector3(2, 3, 10 + z); path.Add(point); }
-        Set(plane, "cateringCasePathMovementPoints", path.ToArray());
+        // the catering car docks at the rear right door; its crew carries the cases from the door into the galley
+        ((Component)Get(plane, "cateringConnectionArea")).transform.localPosition = plane.CateringIdealConnectionPoint.localPosition = new Vector3(5, 1, -14);
+        Set(plane, "cateringCasePathMovementPoints", new[] { Place("CateringPathPoint", plane.transform, new Vector3(2.5f, 3, -14)), Place("CateringPathPoint", plane.transform, new Vector3(1, 3, -14)) });
         ((Component)Get(plane, "bypassPinInteraction")).gameObject.AddComponent<BoxCollider>();
         // the wheels' chock places (the front one takes the small chocks), each chock's graphics shown when placed
         var wheels = plane.GetAllChocksInteractions();
@@ -77,6 +81,13 @@ public static partial class Scenes
             Set(Get(plane, area), "colliderSize", new Vector3(6, 6, 6));
             ((CheckArea)Get(plane, area)).AddAllowed(allowed);
         }
+        // around the plane the player's ring offers its actions (APU, walkaround, fuel, engines)
+        var ring = (CheckObject)Get(plane, "ringArea");
+        ring.gameObject.layer = RingAreaLayer;
+        var around = ring.gameObject.AddComponent<BoxCollider>();
+        around.size = new Vector3(40, 10, 44);
+        around.isTrigger = true;
+        ring.SetAreaObject(Enums.AreaObject.Plane);
         Set(Get(plane, "planeAudio"), "APUActivationTime", 5f);
         Set(Get(plane, "planeAudio"), "engineEvents", new[] { EngineSound("Left"), EngineSound("Right") });
     }
@@ -94,19 +105,50 @@ public static partial class Scenes
         Gpu(stand.transform, new Vector3(-6, 0, 8));
         ChocksBox(stand.transform, new Vector3(-6, 0, 14));
         Cones(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), new Vector3(-8, 0, 14));
-        var stairs = GroundVehicle("StairsCar", stand.transform, new Vector3(-20, 0, 10)).AddComponent<StairsCar>();
+        var stairs = Drivable("StairsCar", stand.transform, stand.transform.TransformPoint(new Vector3(-20, 0, 10)), 0, false).gameObject.AddComponent<StairsCar>();
         foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
         foreach (var side in new[] { "leftBarrier", "rightBarrier" }) ((Transform)Get(Get(stairs, side), "barrier")).gameObject.AddComponent<BoxCollider>();
         Fill(stairs);
         AreaMarker(stairs, Enums.AreaObject.StairsPlaneConnection);
         stairs.gameObject.SetActive(true);
-        var catering = GroundVehicle("CateringCar", stand.transform, new Vector3(20, 0, 20)).AddComponent<CateringCar>();
+        var catering = Drivable("CateringCar", stand.transform, stand.transform.TransformPoint(new Vector3(20, 0, 20)), 0, false).gameObject.AddComponent<CateringCar>();
         Parts(Get(catering, "connectionLamps"), catering.transform);
+        Set(catering, "anim", Opening(catering.transform, catering.gameObject, Enums.AnimationEvent.CateringBoxOpened)); // the box, raised to the door
+        Set(catering, "casePathMovement", New(typeof(PathMovement), "ownerMovementPoints", new[] { Place("CasePoint", catering.transform, new Vector3(0, 3, 0)), Place("CasePoint", catering.transform, new Vector3(-1, 3, 0)) }));
         Fill(catering, 3, "planeInRangeToConnect"); // the plane it serves is the scenario's
         Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
         AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
         catering.gameObject.SetActive(true);
-        Set(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), "Jetway", Jetway(stand.transform, new Vector3(-20, 0, 14)));
+        var jetway = Jetway(stand.transform, new Vector3(-20, 0, 14));
+        Set(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), "Jetway", jetway);
+        // where the jetway rests when it leaves the plane (its marking shown while the player drives it back)
+        var rest = Make<JalroRen.Airport.JetwayRestArea>("JetwayRestArea", stand.transform);
+        rest.transform.position = jetway.RestAreaCheckPos.position;
+        Set(Set(Set(rest, "AreaVisualization", Make("Marking", rest.transform)), "maxDistance", 2f), "jetway", jetway).gameObject.SetActive(true);
+        Set(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), "JetwayRestArea", rest);
+    }
+
+    /// <summary>An animator that opens when its "Open" is set and then tells the receiver, through an AnimationSender, that it is open.</summary>
+    static Animator Opening(Transform parent, GameObject receiver, Enums.AnimationEvent opened)
+    {
+        var animator = Make("Animator", parent).ChildActive().AddComponent<Animator>();
+        var graph = new RuntimeAnimatorController();
+        var closed = new AnimatorState { name = "Closed" };
+        closed.transitions.Add(new AnimatorStateTransition { destinationState = "Open", parameter = "Open" });
+        graph.states.Add(closed);
+        graph.states.Add(new AnimatorState { name = "Open", motion = HoodClip(1, "OnAnimationEventPlay") });
+        animator.runtimeAnimatorController = graph;
+        Set(Set(animator.gameObject.AddComponent<AnimationSender>(), "animationHolder", receiver), "animationEventName", new[] { opened });
+        return animator;
+    }
+
+    /// <summary>The catering car's crew member carrying a case from the car into the plane (moved along the path by the car).</summary>
+    static partial void EquipmentPrefabs(Transform prefabs)
+    {
+        var npc = Make("CateringNPC", prefabs);
+        Make("Model", npc.transform).ChildActive().AddComponent<Animator>();
+        npc.SetActive(true);
+        Entity(prefabs, Enums.Prefab.CateringNPC, npc);
     }
 
     static AnimationClip HoodClip(float length, params string[] calledAtEnd)
@@ -234,41 +276,11 @@ public static partial class Scenes
         }
     }
 
-    /// <summary>A ground vehicle: NWH's vehicle with the game's controller, its door (entering and leaving), exit point
-    /// and two cameras, parked at a place near the stand.</summary>
-    static GameObject GroundVehicle(string name, Transform stand, Vector3 at)
-    {
-        var go = Make(name, stand);
-        go.transform.localPosition = at;
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
-        go.AddComponent<NWH_VehicleControllerAddon>();
-        var interaction = go.AddComponent<JalroRen.Interactions.Interaction>();
-        var vehicle = go.AddComponent<VehicleController>();
-        var cameras = Make<VehicleCameraContainer>("Cameras", go.transform);
-        var cabin = Fill(Make<VehicleCamera>("Cabin", cameras.transform));
-        var outside = Fill(Set(Make<VehicleCamera>("Outside", cameras.transform), "IsThirdPersonCam", true));
-        Set(cabin, "nextCamera", outside);
-        Set(outside, "nextCamera", cabin);
-        Set(cameras, "driverCameras", new[] { cabin, outside });
-        cameras.gameObject.SetActive(true);
-        Set(vehicle, "CameraContainer", cameras);
-        var exit = Make("ExitPoint", go.transform).ChildActive();
-        exit.transform.localPosition = new Vector3(-2, 0, 0);
-        Set(Set(exit.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true), "range", 0.5f); // free when nothing stands there
-        Set(vehicle, "ExitPointDriver", exit.transform);
-        Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint");
-        Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
-        interaction.OnInteractionStart.AddPersistentListener(vehicle.EnterVehicle);
-        interaction.OnInteractionEnd.AddPersistentListener(vehicle.ExitVehicle);
-        return go;
-    }
-
     /// <summary>The fuel truck: its cistern (four corners that must stand in the plane's park area) with the pump switch
     /// on its side panel, the fuel hose and the grounding cable, each head resting at its start point on the truck.</summary>
     public static Truck FuelTruck(Transform stand, Vector3 at)
     {
-        var go = GroundVehicle("FuelTruck", stand, at);
+        var go = Drivable("FuelTruck", stand, stand.TransformPoint(at), 0, false).gameObject;
         var cistern = go.AddComponent<Cistern>();
         cistern.enabled = false; // runs while the pump does
         var corners = new List<Transform>();

@@ -136,7 +136,7 @@ public static partial class Scenes
 
     /// <summary>A drivable vehicle parked as the game parks them (frozen until a driver enters): NWH's vehicle with the
     /// game's controller, its door, exit point and cameras.</summary>
-    public static JalroRen.Vehicles.VehicleController Drivable(string name, Transform parent, Vector3 at, float heading)
+    public static JalroRen.Vehicles.VehicleController Drivable(string name, Transform parent, Vector3 at, float heading, bool active = true)
     {
         var go = Make(name, parent);
         go.transform.SetPositionAndRotation(at, Quaternion.Euler(0, heading, 0));
@@ -154,12 +154,13 @@ public static partial class Scenes
         cameras.gameObject.SetActive(true);
         Set(vehicle, "CameraContainer", cameras);
         Set(vehicle, "ExitPointDriver", Place("ExitPoint", go.transform, new Vector3(-2, 0, 0)));
+        Set(Set(Set(((Transform)Get(vehicle, "ExitPointDriver")).gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true), "range", 0.5f), "layerMask", (LayerMask)LayerMask.GetMask("Obstacles")); // free when nothing stands there
         Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint");
         Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
         interaction.OnInteractionStart.AddListener(vehicle.EnterVehicle);
         interaction.OnInteractionEnd.AddListener(vehicle.ExitVehicle);
         physics.FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.Position);
-        go.SetActive(true);
+        go.SetActive(active); // a caller adding parts activates it after
         return vehicle;
     }
 

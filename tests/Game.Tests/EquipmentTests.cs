@@ -149,54 +149,43 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CateringConnectsOnlyWithItsBoxRaisedToTheDoor()
+        public void JetwayStagesDockItAtTheFrontDoorOnlyInRangeAndEndWhenItRestsAgain()
         {
             var (_, plane) = Level();
-            var catering = Object.FindObjectOfType<CateringCar>();
-            catering.transform.position = plane.GetConnectionPoint(Enums.AreaObject.CateringPlaneConnection); // driven to the door
-            plane.StartCateringCheck();
+            var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
+            var jetway = spot.Jetway;
+            var rest = jetway.transform.position;
+            var door = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
+            var hideHood = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_Hide_Hood", new string[0], Enums.SubtaskType.None);
+            var moveAway = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_MOVE_JETWAY_TO_REST", new string[0], Enums.SubtaskType.None);
+            var connect = new OperationStage_ConnectJetway("Connect jetway.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_CONNECT_JETWAY"), spot);
+            var disconnect = new OperationStage_DisconnectJetway("Disconnect jetway.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_DISCONNECT_JETWAY", hideHood, moveAway), spot);
+            var stages = new Tree<OperationStage>(connect);
+            stages.AddToNewest(disconnect);
+            ScenarioSystem.operations[0].SetOperationStages(stages);
             Engine.RunFrames(2);
-            Assert.True(catering.IsInRangeToConnect());
 
-            catering.ToggleStopPipesServerRpc();
-            Engine.RunFrames(60);
-            Assert.True(catering.IsProppedUp());
-            catering.TryConnectToPlane();
-            Assert.False(catering.IsConnectedToPlane());
-
-            for (int i = 0; i < 110; i++) { catering.RiseUp(); Engine.RunFrames(1); }
-            catering.TryConnectToPlane();
-
-            Assert.True(catering.IsConnectedToPlane());
-            Assert.Equal(catering, plane.ConnectedCateringCar.Value);
-        }
-        [Fact]
-        public void JetwayDocksToThePlanesFrontDoorAndBack()
-        {
-            var (_, plane) = Level();
-            var jetway = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().Jetway;
-            var door = plane.GetDoor(Enums.DoorPlace.LeftFront);
-
-            plane.StartJetWayCheck();
             jetway.JetWayConnect(default); // the player asks to dock while the jetway is still away
             Engine.RunFrames(2);
             Assert.False(jetway.ConnectedToPlane);
-
             jetway.transform.position = plane.GetConnectionPoint(Enums.AreaObject.JetWayPlaneConnection); // driven up to the door
             Engine.RunFrames(2);
-            Assert.True(jetway.InRangeToConnect.Value);
             jetway.JetWayConnect(default);
-            Assert.True(jetway.ConnectedToPlane);
-            Assert.True(jetway.IsLocked);
-            Engine.RunUntil(() => jetway.FullConnectedToPlane.Value, 1000);
+            Engine.RunUntil(() => connect.IsCompleted, 1000);
+            Assert.True(connect.IsCompleted);
             Assert.True(jetway.FullConnectedToPlane.Value);
-            Assert.False(jetway.IsLocked);
-            Assert.True(((ToggleInteraction)Get(door, "interaction")).IsActive()); // the plane's door opened
+            Assert.True(door.IsActive()); // the plane's door opened
 
+            Engine.RunFrames(2);
             jetway.JetWayConnect(default); // undock
-            Engine.RunUntil(() => !jetway.ConnectedToPlane, 1000);
-            Assert.False(jetway.FullConnectedToPlane.Value);
-            Assert.False(((ToggleInteraction)Get(door, "interaction")).IsActive());
+            Engine.RunUntil(() => hideHood.State == JalroRen.UI.FlightTask.TaskState.Completed, 1000);
+            Assert.False(jetway.ConnectedToPlane);
+            Assert.False(door.IsActive());
+            Assert.False(disconnect.IsCompleted);
+            jetway.transform.position = rest; // driven back to its rest
+            Engine.RunFrames(2);
+
+            Assert.True(disconnect.IsCompleted);
         }
         /// <summary>A flight task of the level's flight (with one after it, so that the flight goes on).</summary>
         static JalroRen.UI.FlightTask Task(string tag, params JalroRen.UI.FlightTask[] subtasks)
@@ -238,5 +227,39 @@ namespace Game.Tests
 
             Assert.True(stage.IsCompleted);
         }
-    }
+
+        [Fact]
+        public void CateringStageConnectsOnlyWithTheBoxRaisedLoadsTheCasesAndEndsWhenTheCarDrivesAway()
+        {
+            var (player, plane) = Level();
+            var catering = Object.FindObjectOfType<CateringCar>();
+            var tasks = new[] { "SUBTASK_CONNECT_CATERING", "SUBTASK_UNLOADING_CATERING", "SUBTASK_DICONNECT_CATERING", "SUBTASK_VEHICLE_AWAY" }
+                .Select(t => new JalroRen.UI.FlightTask(t, new string[0], Enums.SubtaskType.None)).ToArray();
+            var stage = new OperationStage_ConnectCatering("Deliver catering.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_CATERING", tasks), 3);
+            ScenarioSystem.operations[0].SetOperationStages(new Tree<OperationStage>(stage));
+            Engine.RunFrames(2);
+            Assert.True(Use(Get(catering.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction"), player));
+            catering.transform.position = plane.GetConnectionPoint(Enums.AreaObject.CateringPlaneConnection); // driven to the rear door
+            Tap("<Keyboard>/i");
+            Tap("<Keyboard>/p"); // the supports out
+            Engine.RunFrames(110);
+            Tap("<Keyboard>/t");
+            Assert.False(catering.IsConnectedToPlane()); // the box is still down
+
+            InputSystem.Press("<Keyboard>/pageUp");
+            Engine.RunFrames(120);
+            InputSystem.Release("<Keyboard>/pageUp");
+            Tap("<Keyboard>/t");
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, tasks[0].State);
+            Engine.RunUntil(() => tasks[1].State == JalroRen.UI.FlightTask.TaskState.Completed, 3000); // three cases carried in
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, tasks[1].State);
+            Tap("<Keyboard>/t");
+            Assert.False(catering.IsConnectedToPlane());
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, tasks[2].State);
+            catering.transform.position += new Vector3(20, 0, 0); // driven away
+            Engine.RunFrames(60);
+
+            Assert.True(stage.IsCompleted);
+        }
+}
 }

@@ -11,42 +11,12 @@ namespace Game.Tests
     /// <summary>Driving the ground vehicles, their cameras, and the plane's engines, doors and path.</summary>
     public class VehiclesTests
     {
-        const int ObstacleLayer = 9;
-
         /// <summary>The start's level, reached through the menu as the player does; the player on foot in it.</summary>
         internal static Character Level() => Scenes.OnFoot();
 
-        /// <summary>A baggage tractor: NWH's vehicle with the game's controller, its door, exit point and two cameras.</summary>
-        internal static JalroRen.Vehicles.VehicleController Tractor()
-        {
-            var go = Make("Tractor");
-            go.AddComponent<Rigidbody>();
-            go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
-            go.AddComponent<JalroRen.Vehicles.NWH_VehicleControllerAddon>();
-            var interaction = go.AddComponent<Interaction>();
-            var vehicle = go.AddComponent<JalroRen.Vehicles.VehicleController>();
-            var cameras = Make<VehicleCameraContainer>("Cameras", go.transform);
-            var cabin = Fill(Make<VehicleCamera>("Cabin", cameras.transform));
-            var outside = Fill(Set(Make<VehicleCamera>("Outside", cameras.transform), "IsThirdPersonCam", true));
-            Set(cabin, "nextCamera", outside);
-            Set(outside, "nextCamera", cabin);
-            Set(cameras, "driverCameras", new[] { cabin, outside });
-            cameras.gameObject.SetActive(true);
-            Set(vehicle, "CameraContainer", cameras);
-            var exit = Make("ExitPoint", go.transform).ChildActive();
-            Set(exit.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true); // free when nothing stands there
-            Set(exit.GetComponent<JalroRen.Conditions.Condition_SphereCast>(), "range", 0.5f);
-            Set(exit.GetComponent<JalroRen.Conditions.Condition_SphereCast>(), "layerMask", (LayerMask)(1 << ObstacleLayer));
-            Set(vehicle, "ExitPointDriver", exit.transform);
-            ((Transform)Get(vehicle, "ExitPointDriver")).localPosition = new Vector3(-2, 0, 0);
-            Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint"); // a tractor: no figure, wipers, mirrors or map point
-            Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
-            interaction.OnInteractionStart.AddListener(vehicle.EnterVehicle);
-            interaction.OnInteractionEnd.AddListener(vehicle.ExitVehicle);
-            go.SetActive(true);
-            Engine.RunFrames(1);
-            return vehicle;
-        }
+        /// <summary>The level's baggage tractor, parked by stand 1.</summary>
+        static JalroRen.Vehicles.VehicleController Tractor()
+            => Object.FindObjectsOfType<JalroRen.Vehicles.VehicleController>().First(v => v.name == "BaggageTractor");
 
         static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
 
@@ -56,6 +26,7 @@ namespace Game.Tests
             var player = Level();
             var vehicle = Tractor();
             var physics = vehicle.GetComponent<NWH.VehiclePhysics2.VehicleController>();
+            var parked = vehicle.transform.position;
 
             Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
             Assert.True(vehicle.HasDriver());
@@ -69,7 +40,7 @@ namespace Game.Tests
             InputSystem.Release("<Keyboard>/w");
             InputSystem.Release("<Keyboard>/d");
             Assert.True(physics.Speed > 1f);
-            Assert.True(vehicle.transform.position.z > 1f && vehicle.transform.position.x > 0f); // forward, turning right
+            Assert.True(vehicle.transform.position.z > parked.z + 1f && vehicle.transform.position.x > parked.x); // forward, turning right
 
             InputSystem.Press("<Keyboard>/s");
             Assert.True(Engine.RunUntil(() => physics.Speed == 0f, 30)); // brakes
@@ -122,7 +93,7 @@ namespace Game.Tests
             var vehicle = Tractor();
             Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
             var wall = Make<BoxCollider>("Wall");
-            wall.gameObject.layer = ObstacleLayer;
+            wall.gameObject.layer = LayerMask.NameToLayer("Obstacles");
             wall.transform.position = vehicle.transform.TransformPoint(new Vector3(-2, 0, 0));
             wall.gameObject.SetActive(true);
 
