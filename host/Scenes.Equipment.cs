@@ -109,7 +109,7 @@ public static partial class Scenes
         foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
         foreach (var side in new[] { "leftBarrier", "rightBarrier" }) ((Transform)Get(Get(stairs, side), "barrier")).gameObject.AddComponent<BoxCollider>();
         Fill(stairs);
-        AreaMarker(stairs, Enums.AreaObject.StairsPlaneConnection);
+        Marker(stairs, Enums.AreaObject.StairsPlaneConnection);
         stairs.gameObject.SetActive(true);
         var catering = Drivable("CateringCar", stand.transform, stand.transform.TransformPoint(new Vector3(20, 0, 20)), 0, false).gameObject.AddComponent<CateringCar>();
         Parts(Get(catering, "connectionLamps"), catering.transform);
@@ -117,7 +117,7 @@ public static partial class Scenes
         Set(catering, "casePathMovement", New(typeof(PathMovement), "ownerMovementPoints", new[] { Place("CasePoint", catering.transform, new Vector3(0, 3, 0)), Place("CasePoint", catering.transform, new Vector3(-1, 3, 0)) }));
         Fill(catering, 3, "planeInRangeToConnect"); // the plane it serves is the scenario's
         Set(Get(catering, "dashboardSetter"), "dashboardControl", DashboardControl.Supports);
-        AreaMarker(catering, Enums.AreaObject.CateringPlaneConnection);
+        Marker(catering, Enums.AreaObject.CateringPlaneConnection);
         catering.gameObject.SetActive(true);
         var jetway = Jetway(stand.transform, new Vector3(-20, 0, 14));
         Set(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), "Jetway", jetway);
@@ -250,17 +250,6 @@ public static partial class Scenes
             var cone = Pickup<Bollard>("Cone", spot.transform, spot.transform.TransformPoint(at + new Vector3(0, 0.1f * i, 0)), new Vector3(0.4f, 0.7f, 0.4f), true, Enums.AreaObject.Bollard);
             ((Component)Get(cone, "checkPickup")).gameObject.layer = CheckLayer;
         }
-    }
-
-    /// <summary>The vehicle's marker that the plane's connection area detects (layer 25, as the areas' mask).</summary>
-    public static CheckObject AreaMarker(Component owner, Enums.AreaObject areaObject)
-    {
-        var marker = Make("AreaMarker", owner.transform);
-        marker.layer = CheckLayer;
-        marker.AddComponent<BoxCollider>();
-        var checkObject = Set(Set(marker.AddComponent<CheckObject>(), "areaObject", areaObject), "owner", owner);
-        marker.SetActive(true);
-        return checkObject;
     }
 
     /// <summary>Gives a serialized plain class's empty object references blank objects under the owner, as the scene holds.</summary>

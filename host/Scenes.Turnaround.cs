@@ -29,8 +29,7 @@ public static partial class Scenes
     public static CheckObject Marker(MonoBehaviour owner, Enums.AreaObject areaObject, string name = "Check")
     {
         var check = Make<CheckObject>(name, owner.transform);
-        check.gameObject.layer = CheckLayer;
-        check.gameObject.AddComponent<BoxCollider>();
+        check.gameObject.layer = CheckLayer; // with the BoxCollider a CheckObject requires
         check.SetAreaObject(areaObject);
         check.SetOwner(owner);
         check.gameObject.SetActive(true);
@@ -219,9 +218,8 @@ public static partial class Scenes
     /// <summary>A belt loader: NWH's vehicle with the game's controller and its conveyor belt.</summary>
     public static LuggageLoader BeltLoader(Transform parent, Vector3 at)
     {
-        var vehicle = Drivable("BeltLoader", parent, at, 0);
+        var vehicle = Drivable("BeltLoader", parent, at, 0, false); // its controller finds the loader when it wakes
         var go = vehicle.gameObject;
-        go.SetActive(false);
         var loader = go.AddComponent<LuggageLoader>();
         var direction = Make("Direction", go.transform).ChildActive().AddComponent<FloatValue>();
         var belt = Make<ConveyorBelt>("Belt", go.transform);
