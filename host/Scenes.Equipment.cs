@@ -14,13 +14,12 @@ public static partial class Scenes
     /// <summary>The layer of the areas where the player's ring offers a vehicle's actions (the player's ringCheckLayer).</summary>
     public static int RingAreaLayer => LayerMask.NameToLayer("RingArea");
 
-    /// <summary>The plane prefab's parts: doors, engines, its root moved along its path at the speed its curve gives
-    /// by height, the cistern's park area at its right wing, the catering path, the bypass pin, the APU's start time.</summary>
+    /// <summary>The plane prefab's parts: doors, engines, its body moved along its path at the speed its curve gives
+    /// by height, the follow-me car's area ahead, the cistern's park area at its right wing, the catering path, the bypass pin, the APU's start time.</summary>
     static partial void PlaneEquipment(Component component)
     {
         var plane = (Plane)component;
         var movement = (VehicleMovement)Get(plane, "vehicleMovement");
-        Set(movement, "movingObject", plane.transform);
         Set(movement, "speed", new AnimationCurve(new Keyframe(0, 10), new Keyframe(150, 70)));
         var doors = new List<PlaneDoor>();
         foreach (var (place, at) in new[] { (Enums.DoorPlace.LeftFront, new Vector3(-2, 3, 14)), (Enums.DoorPlace.RightFront, new Vector3(2, 3, 14)),
@@ -88,6 +87,11 @@ public static partial class Scenes
         around.size = new Vector3(40, 10, 44);
         around.isTrigger = true;
         ring.SetAreaObject(Enums.AreaObject.Plane);
+        // the follow-me car the pilots follow is seen ahead of the nose: 60 m wide, from 10 m behind the nose wheel to 90 m ahead
+        var followMe = (CheckArea)Get(plane, "followMeCheckArea");
+        followMe.transform.localPosition = new Vector3(0, 0, 40);
+        Set(followMe, "colliderSize", new Vector3(60, 10, 100));
+        followMe.AddAllowed(Enums.AreaObject.FollowMe);
         Set(Get(plane, "planeAudio"), "APUActivationTime", 5f);
         Set(Get(plane, "planeAudio"), "engineEvents", new[] { EngineSound("Left"), EngineSound("Right") });
     }

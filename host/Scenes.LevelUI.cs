@@ -35,6 +35,8 @@ public static partial class Scenes
         var endGame = ClosedPanel(ui.transform, "EndGameScreen");
         Set(ui, "endGameScreen", Fill(Set(endGame.gameObject.AddComponent<EndGameScreen>(), "uiPanel", endGame)));
         Set(ui, "endTutorialScreen", Fill(ClosedPanel(ui.transform, "EndTutorialScreen").gameObject.AddComponent<EndTutorialScreen>()));
+        var distance = (UIPanel)Get(ui, "planeDistancePanel"); // the follow-me car's distance to the plane it leads
+        Set(distance, "texts", new[] { Make<TMPro.TextMeshProUGUI>("Distance", distance.transform).gameObject.ChildActive().GetComponent<TMPro.TextMeshProUGUI>() });
         foreach (var panel in ui.GetComponentsInChildren<UIPanel>(true))
         {
             panel.GetComponent<CanvasGroup>().alpha = 0; // the HUD's signs and screens, closed and without a close button Esc would press

@@ -146,9 +146,8 @@ public static partial class Scenes
         var inside = Crowd("Passengers", bus.transform, Vector3.zero, 4, false); // the passengers seen in the bus
         inside.gameObject.SetActive(true);
         Marker(Fill(Set(bus.gameObject.AddComponent<ShuttleBus>(), "crowd", inside)), Enums.AreaObject.Cobus);
-        var followMe = Drivable("FollowMe", logic.transform, new Vector3(-300, 0, 20), 0);
-        Fill(followMe.gameObject.AddComponent<FollowMeVehicle>(), 3, "guidedPlane");
-        Marker(followMe, Enums.AreaObject.FollowMe);
+        var followMe = Drivable("FollowMe", logic.transform, new Vector3(15, 0, -220), 0); // by the runway exit, facing the stand
+        Marker(Fill(followMe.gameObject.AddComponent<FollowMeVehicle>(), 3, "guidedPlane"), Enums.AreaObject.FollowMe); // the plane's area finds the car's FollowMeVehicle
     }
 
     /// <summary>A drivable vehicle parked as the game parks them (frozen until a driver enters): NWH's vehicle with the

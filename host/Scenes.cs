@@ -250,9 +250,10 @@ public static partial class Scenes
         enviro.SetActive(true);
     }
 
-    /// <summary>The airport's markers and taxiways: the player's spawn point and stand 1 at the middle, runway 01 for
-    /// landing from the west (approach, touchdown, ground, wait for follow-me) and 19 for departure to the east, joined by
-    /// straight one-way paths: approach to stand 1, stand 1 to the departure runway's end.</summary>
+    /// <summary>The airport's markers and taxiways: the player's spawn point and stand 1 at the middle, runway 01 300 m
+    /// south of it for landing from the west (approach, touchdown, ground, wait for follow-me at its exit, on the stand's
+    /// line) and 19 for departure to the east, joined by straight one-way paths: approach to the stand's wait-for-marshal
+    /// point and stand 1, stand 1 to the departure runway's end.</summary>
     static void AirportLogic()
     {
         var logic = Make("AirportLogic");
@@ -265,7 +266,8 @@ public static partial class Scenes
         var stand = Make("Stand1", logic.transform).ChildActive();
         var standPoint = stand.Add("JalroRen.PathsTool.Point");
         stand.Add("JalroRen.Airport.PlaneSpawnPoint");
-        Fill(stand.Add("JalroRen.Airport.ParkingSpot"), 3, "Jetway", "JetwayRestArea"); // its jetway: StandEquipment
+        var marshal = Make("WaitForMarshalPoint", stand.transform).ChildActive().AddComponent<JalroRen.PathsTool.Point>(); // where the follow-me car leads the plane
+        Fill(Set(stand.Add("JalroRen.Airport.ParkingSpot"), "waitForMarshalPoint", marshal), 3, "Jetway", "JetwayRestArea"); // its jetway: StandEquipment
         var landing = Make("Runway01", logic.transform).ChildActive();
         landing.Add("JalroRen.ComponentTags.InitializableElementTag");
         var approach = Make("PlaneSpawnPoint", landing.transform).ChildActive();
@@ -273,8 +275,9 @@ public static partial class Scenes
         Fill(Set(runway01, "planeSpawnPoint", approach.Add("JalroRen.Airport.PlaneSpawnPoint")));
         var runway19 = Fill(Set(Make("Runway19", logic.transform).ChildActive().Add("JalroRen.Airport.DepartureRunway"), "runwayName", "19"));
         if (runway01 != null && runway19 != null)
-            Connect(logic.transform, At(approach.Add("JalroRen.PathsTool.Point"), -3000, 150), At(Get(runway01, "landingStartPoint"), -1500, 0),
-                At(Get(runway01, "groundPoint"), -800, 0), At(Get(runway01, "waitForFolowMePoint"), -300, 0), standPoint, PushbackPoint(stand.transform),
+            Connect(logic.transform, At(approach.Add("JalroRen.PathsTool.Point"), -1000, 60, -300), At(Get(runway01, "landingStartPoint"), -400, 0, -300),
+                At(Get(runway01, "groundPoint"), -200, 0, -300), At(Get(runway01, "waitForFolowMePoint"), 0, 0, -300),
+                At(marshal, 0, 0, -40), standPoint, PushbackPoint(stand.transform),
                 At(Get(runway19, "startDeparturePoint"), 300, 0), At(Get(runway19, "departureEndPoint"), 2300, 0));
         StandEquipment(logic, stand);
         TurnaroundEquipment(logic, stand);
@@ -284,9 +287,9 @@ public static partial class Scenes
         logic.SetActive(true);
     }
 
-    static Component At(object point, float x, float y)
+    static Component At(object point, float x, float y, float z = 0)
     {
-        ((Component)point).transform.position = new Vector3(x, y, 0);
+        ((Component)point).transform.position = new Vector3(x, y, z);
         return (Component)point;
     }
 
@@ -376,6 +379,10 @@ public static partial class Scenes
         PlaneEquipment(plane);
         PlaneTurnaround(plane);
         TutorialInteractions((Plane)plane);
+        // the prefab's root stays where it spawns (the game puts it at zero): its body, with every part, moves after the follow point beside it
+        var body = Make("Body", plane.transform).ChildActive().transform;
+        foreach (var part in plane.transform.Cast<Transform>().Where(t => t != body && t != ((Plane)plane).GetFollowPoint()).ToList()) part.SetParent(body, false);
+        Set(Get(plane, "vehicleMovement"), "movingObject", body);
         return plane;
     }
 

@@ -83,6 +83,51 @@ namespace Game.Tests
             Assert.Equal(FlightTask.TaskState.Completed, task.State);
             Assert.All(items, i => Assert.False(i.gameObject.activeSelf));
         }
+        /// <summary>The Turnaround scenario's arrival: the plane lands on runway 01 and waits at its exit; the player gets in the
+        /// follow-me car parked ahead of it, starts it, switches its follow-me sign on, backs up to the plane's nose and drives
+        /// ahead of it (30 to 60 m), and the plane follows to stand 1's wait-for-marshal point.</summary>
+        [Fact]
+        public void ThePlaneLandsAndTheFollowMeCarLeadsItToTheStand()
+        {
+            var player = Scenes.OnFoot("Turnaround");
+            Engine.RunUntil(() => ScenarioSystem.operations?.FirstOrDefault()?.Plane != null, 300);
+            var operation = ScenarioSystem.operations[0];
+            var plane = operation.Plane;
+            var car = GameObject.Find("FollowMe").GetComponent<JalroRen.Vehicles.VehicleController>();
+            void Hold(string key, bool down) { if (down) UnityEngine.InputSystem.InputSystem.Press(key); else UnityEngine.InputSystem.InputSystem.Release(key); }
+            Engine.FrameTime = Time.fixedDeltaTime = 0.1f;
+            try
+            {
+                Assert.True(Engine.RunUntil(() => operation.GetActiveStages().FirstOrDefault() is OperationStage_FollowMe, 1500)); // landed and off the runway
+                var followMe = operation.GetActiveStages()[0];
+                Assert.True(Vector3.Distance(plane.GetFrontWheel().position, Object.FindObjectOfType<JalroRen.Airport.LandingRunway>().WaitForFollowMePoint.transform.position) < 3);
+
+                Assert.True(((SingleInteraction)SceneWiring.Get(car, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+                foreach (var key in new[] { "<Keyboard>/i", "<Keyboard>/k" }) // the engine, the follow-me sign
+                {
+                    Hold(key, true);
+                    Hold(key, false);
+                }
+                Engine.RunFrames(25); // the engine's start
+                Assert.False(followMe.IsCompleted); // the plane waits for the car in front of it
+                Hold("<Keyboard>/s", true);
+                Assert.True(Engine.RunUntil(() => car.GetComponent<FollowMeVehicle>().HasGuidedPlane, 300));
+                Hold("<Keyboard>/s", false);
+                Assert.True(Engine.RunUntil(() =>
+                {
+                    float ahead = car.transform.position.z - plane.GetFrontWheel().position.z;
+                    Hold("<Keyboard>/w", ahead < 30);
+                    Hold("<Keyboard>/space", ahead > 60);
+                    return followMe.IsCompleted;
+                }, 600));
+                Assert.True(Vector3.Distance(plane.GetFrontWheel().position, Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().WaitForMarshalPoint.transform.position) < 3);
+            }
+            finally
+            {
+                Engine.FrameTime = Time.fixedDeltaTime = 0.02f;
+                foreach (var key in new[] { "<Keyboard>/s", "<Keyboard>/w", "<Keyboard>/space" }) Hold(key, false);
+            }
+        }
         /// <summary>The pushback stage at stand 1: the towbar locked on the nose wheel, the pump pumped, the tug driven until
         /// the plane stands in the stand's pushback area.</summary>
         [Fact]
@@ -122,7 +167,7 @@ namespace Game.Tests
                 UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/i");
                 Engine.RunFrames(30);
                 UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w"); // forward: the tug faces the plane's nose
-                Assert.True(Engine.RunUntil(() => plane.transform.position.z < spot.transform.position.z - 53, 1500)); // the area lies 50 to 70 m behind the stand
+                Assert.True(Engine.RunUntil(() => plane.GetMoving().position.z < spot.transform.position.z - 53, 1500)); // the area lies 50 to 70 m behind the stand
                 UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
                 UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space"); // the handbrake
                 Assert.True(Engine.RunUntil(() => planeTask.State == FlightTask.TaskState.Completed, 300)); // stopped in the area for two seconds
