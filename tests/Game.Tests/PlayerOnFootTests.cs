@@ -47,7 +47,7 @@ namespace Game.Tests
             Hold("<Keyboard>/e", 1);
         }
 
-        [Fact(Skip = "Open (issue 18): passed in full runs, but failed once on a clean clone (no cone taken: amount 0); not yet found why")]
+        [Fact]
         public void PlayerWalksFromTheSpawnPointPicksUpTwoConesAndThrowsOneAhead()
         {
             var player = Scenes.OnFoot();
@@ -56,7 +56,8 @@ namespace Game.Tests
             Hold("<Keyboard>/w", 40);
             Assert.True(Vector3.Dot(player.transform.position - start, player.transform.forward) > 2f);
 
-            var cones = GameObject.Find("Pickups").GetComponentsInChildren<Bollard>(); // the two by the spawn point
+            // the two by the spawn point, the nearer first (the farther may stand behind it)
+            var cones = GameObject.Find("Pickups").GetComponentsInChildren<Bollard>().OrderBy(c => Flat(c.transform.position, player.transform.position)).ToArray();
             PickUp(player, cones[0]);
             PickUp(player, cones[1]);
             Assert.Equal(2, player.GetPickupAmount()); // stacked in the hands
