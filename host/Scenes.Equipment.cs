@@ -107,7 +107,20 @@ public static partial class Scenes
         Cones(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), new Vector3(-8, 0, 14));
         var stairs = Drivable("StairsCar", stand.transform, stand.transform.TransformPoint(new Vector3(-20, 0, 10)), 0, false).gameObject.AddComponent<StairsCar>();
         foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
-        foreach (var side in new[] { "leftBarrier", "rightBarrier" }) ((Transform)Get(Get(stairs, side), "barrier")).gameObject.AddComponent<BoxCollider>();
+        // on the top platform each barrier slides 1 m forward to the plane's door, dragged by the handle it carries
+        foreach (var (side, x) in new[] { ("leftBarrier", -0.8f), ("rightBarrier", 0.8f) })
+        {
+            var rail = (Transform)Get(Get(stairs, side), "barrier");
+            rail.localPosition = new Vector3(x, 3, 1.5f);
+            ((Transform)Get(Get(stairs, side), "barrierMaxLocalTransform")).localPosition = new Vector3(x, 3, 2.5f);
+            rail.gameObject.layer = 14; // the layer the barrier's own travel check leaves out
+            rail.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.1f, 1, 0.1f);
+            rail.gameObject.AddComponent<MeshFilter>();
+            var handle = ((Component)Get(Get(stairs, side), "barrierInteraction")).gameObject;
+            handle.transform.SetParent(rail, false);
+            handle.layer = LayerMask.NameToLayer("Interactive");
+            handle.AddComponent<BoxCollider>().isTrigger = true;
+        }
         Fill(stairs);
         Marker(stairs, Enums.AreaObject.StairsPlaneConnection);
         stairs.gameObject.SetActive(true);

@@ -149,6 +149,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void StairsStageEndsWithTheStairsConnectedTheDoorOpenAndBothBarriersDraggedOut()
+        {
+            var (player, plane) = Level();
+            var stairs = Object.FindObjectOfType<StairsCar>();
+            var connect = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_CONNECT_STAIRS", new string[0], Enums.SubtaskType.ConnectStairs);
+            var barriers = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_STAIRCAR_BARRIERS", new string[0], Enums.SubtaskType.MoveBarriers);
+            var stage = new OperationStage_ConnectStairs("Connect stairs.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_CONNECT_STAIRS", connect,
+                new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_OPEN_PLANE_DOORS", new string[0], Enums.SubtaskType.OpenPlaneDoors), barriers));
+            ScenarioSystem.operations[0].SetOperationStages(new Tree<OperationStage>(stage));
+            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection); // driven to the door
+            Engine.RunFrames(2);
+            stairs.ToggleStopPipesServerRpc();
+            Engine.RunFrames(60);
+            stairs.TryConnectToPlane();
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, connect.State);
+            Assert.True(Use(Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction"), player)); // the door opened
+            Engine.RunFrames(60);
+
+            foreach (var x in new[] { -0.8f, 0.8f }) // from beside the car the player grabs each barrier's handle and drags it forward
+            {
+                var side = x < 0 ? -1 : 1;
+                player.TeleportPlayer(stairs.transform.TransformPoint(new Vector3(x + side * 1.6f, 0, 1.5f)));
+                PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.5f, 3, 1.5f)));
+                InputSystem.Press("<Mouse>/leftButton");
+                for (float z = 1.5f; z <= 4.5f; z += 0.5f) PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.5f, 3, z)));
+                InputSystem.Release("<Mouse>/leftButton");
+                Engine.RunFrames(2);
+            }
+
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, barriers.State);
+            Assert.True(stage.IsCompleted);
+        }
+
+        [Fact]
         public void JetwayStagesDockItAtTheFrontDoorOnlyInRangeAndEndWhenItRestsAgain()
         {
             var (_, plane) = Level();

@@ -10,7 +10,7 @@ namespace Game.Tests
     public class PlayerOnFootTests
     {
         /// <summary>Turns the view to the point with the mouse (whatever its sensitivity), as the player aims.</summary>
-        static void LookAt(Character player, Vector3 point)
+        internal static void LookAt(Character player, Vector3 point)
         {
             var eye = player.transform.Find("PlayerCameraRoot");
             for (int i = 0; i < 50; i++)
