@@ -235,6 +235,7 @@ public static partial class Scenes
         go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>();
         var gpu = go.AddComponent<GPU>();
         Fill(Set(gpu, "gpuActivationTimeLabel", Make<TMPro.TextMeshPro>("ActivationTime", go.transform)));
+        foreach (var lamp in go.GetComponentsInChildren<Lamp>(true)) Fill(lamp); // the panel's button lamps, each with its light
         go.SetActive(true);
         return gpu;
     }
