@@ -148,6 +148,12 @@ public static partial class Scenes
         Marker(Fill(Set(bus.gameObject.AddComponent<ShuttleBus>(), "crowd", inside)), Enums.AreaObject.Cobus);
         var followMe = Drivable("FollowMe", logic.transform, new Vector3(15, 0, -220), 0); // by the runway exit, facing the stand
         Marker(Fill(followMe.gameObject.AddComponent<FollowMeVehicle>(), 3, "guidedPlane"), Enums.AreaObject.FollowMe); // the plane's area finds the car's FollowMeVehicle
+        // the marshall's place 20 m ahead of the wheel stop, facing the plane led in; across the stand's line the parking line 2 m
+        // before the stop (from there the marshall's crossed arms stop the plane) and the finish line 3 m beyond it (it stops at once)
+        spot.MarshallStandTransform.localPosition = new Vector3(0, 0, 20);
+        spot.MarshallStandTransform.localRotation = Quaternion.Euler(0, 180, 0);
+        foreach (var (line, z) in new[] { ("parkingLine", -2f), ("finishLine", 3f) })
+            Set((ParkingLine)Get(spot, line), "endPoint", new Vector3(8, 0, 0)).transform.localPosition = new Vector3(-4, 0, z);
     }
 
     /// <summary>A drivable vehicle parked as the game parks them (frozen until a driver enters): NWH's vehicle with the
@@ -175,6 +181,7 @@ public static partial class Scenes
         Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
         interaction.OnInteractionStart.AddListener(vehicle.EnterVehicle);
         interaction.OnInteractionEnd.AddListener(vehicle.ExitVehicle);
+        interaction.OnInteractionEnd.AddListener(interaction.SetPlayerInput); // back on foot, the player's controls again
         physics.FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.Position);
         go.SetActive(active); // a caller adding parts activates it after
         return vehicle;

@@ -85,29 +85,30 @@ namespace Game.Tests
         }
         /// <summary>The Turnaround scenario's arrival: the plane lands on runway 01 and waits at its exit; the player gets in the
         /// follow-me car parked ahead of it, starts it, switches its follow-me sign on, backs up to the plane's nose and drives
-        /// ahead of it (30 to 60 m), and the plane follows to stand 1's wait-for-marshal point.</summary>
+        /// ahead of it (30 to 60 m), and the plane follows to stand 1's wait-for-marshal point; out of the car, at the marshall's
+        /// place, the player takes marshall mode, the plane rolls in and the crossed arms at the parking line stop it at the stop.</summary>
         [Fact]
-        public void ThePlaneLandsAndTheFollowMeCarLeadsItToTheStand()
+        public void ThePlaneLandsTheFollowMeCarLeadsItToTheStandAndTheMarshallStopsIt()
         {
             var player = Scenes.OnFoot("Turnaround");
             Engine.RunUntil(() => ScenarioSystem.operations?.FirstOrDefault()?.Plane != null, 300);
             var operation = ScenarioSystem.operations[0];
             var plane = operation.Plane;
+            var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
             var car = GameObject.Find("FollowMe").GetComponent<JalroRen.Vehicles.VehicleController>();
+            OperationStage Active<T>() => operation.GetActiveStages().OfType<T>().Cast<OperationStage>().FirstOrDefault();
             void Hold(string key, bool down) { if (down) UnityEngine.InputSystem.InputSystem.Press(key); else UnityEngine.InputSystem.InputSystem.Release(key); }
+            void Tap(string key) { Hold(key, true); Hold(key, false); }
             Engine.FrameTime = Time.fixedDeltaTime = 0.1f;
             try
             {
-                Assert.True(Engine.RunUntil(() => operation.GetActiveStages().FirstOrDefault() is OperationStage_FollowMe, 1500)); // landed and off the runway
-                var followMe = operation.GetActiveStages()[0];
-                Assert.True(Vector3.Distance(plane.GetFrontWheel().position, Object.FindObjectOfType<JalroRen.Airport.LandingRunway>().WaitForFollowMePoint.transform.position) < 3);
+                Assert.True(Engine.RunUntil(() => Active<OperationStage_FollowMe>() != null, 1500)); // landed and off the runway
+                var followMe = Active<OperationStage_FollowMe>();
+                Assert.True(Vector3.Distance(plane.FrontWheelPos, Object.FindObjectOfType<JalroRen.Airport.LandingRunway>().WaitForFollowMePoint.transform.position) < 3);
 
                 Assert.True(((SingleInteraction)SceneWiring.Get(car, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
-                foreach (var key in new[] { "<Keyboard>/i", "<Keyboard>/k" }) // the engine, the follow-me sign
-                {
-                    Hold(key, true);
-                    Hold(key, false);
-                }
+                Tap("<Keyboard>/i"); // the engine
+                Tap("<Keyboard>/k"); // the follow-me sign
                 Engine.RunFrames(25); // the engine's start
                 Assert.False(followMe.IsCompleted); // the plane waits for the car in front of it
                 Hold("<Keyboard>/s", true);
@@ -115,17 +116,32 @@ namespace Game.Tests
                 Hold("<Keyboard>/s", false);
                 Assert.True(Engine.RunUntil(() =>
                 {
-                    float ahead = car.transform.position.z - plane.GetFrontWheel().position.z;
+                    float ahead = car.transform.position.z - plane.FrontWheelPos.z;
                     Hold("<Keyboard>/w", ahead < 30);
                     Hold("<Keyboard>/space", ahead > 60);
                     return followMe.IsCompleted;
                 }, 600));
-                Assert.True(Vector3.Distance(plane.GetFrontWheel().position, Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().WaitForMarshalPoint.transform.position) < 3);
+                Assert.True(Vector3.Distance(plane.FrontWheelPos, spot.WaitForMarshalPoint.transform.position) < 3);
+
+                Hold("<Keyboard>/space", true);
+                Engine.RunFrames(30);
+                Tap("<Keyboard>/e"); // out of the car
+                Assert.True(Engine.RunUntil(() => Active<OperationStage_Marshall>() != null, 50));
+                var marshall = Active<OperationStage_Marshall>();
+                player.transform.position = spot.MarshallStandTransform.position; // walked to the marshall's place
+                Engine.RunFrames(2);
+                Tap("<Keyboard>/m");
+                Assert.True(FlagsManager.GetFlag(FlagName.PlayerInMarhallMode));
+                Assert.True(Engine.RunUntil(() => plane.FrontWheelPos.z > spot.GetParkingLine().GetStartPoint().z - 0.5f, 400)); // rolled in to the parking line
+                Hold("<Keyboard>/a", true); // arms crossed
+                Hold("<Keyboard>/d", true);
+                Assert.True(Engine.RunUntil(() => marshall.IsCompleted, 200));
+                Assert.InRange(plane.FrontWheelPos.z - spot.WheelStopB737.position.z, -2.5f, 2.5f);
             }
             finally
             {
                 Engine.FrameTime = Time.fixedDeltaTime = 0.02f;
-                foreach (var key in new[] { "<Keyboard>/s", "<Keyboard>/w", "<Keyboard>/space" }) Hold(key, false);
+                foreach (var key in new[] { "<Keyboard>/s", "<Keyboard>/w", "<Keyboard>/space", "<Keyboard>/a", "<Keyboard>/d" }) Hold(key, false);
             }
         }
         /// <summary>The pushback stage at stand 1: the towbar locked on the nose wheel, the pump pumped, the tug driven until
