@@ -117,6 +117,8 @@ public static partial class Scenes
         var gate = Make<PassengerGate>("Gate1", logic.transform);
         gate.transform.position = new Vector3(-150, 0, -60);
         Set(gate, "busArea", Area("BusArea", gate.transform, new Vector3(8, 4, 16), Enums.AreaObject.Cobus));
+        ((Component)Get(gate, "busArea")).transform.localPosition = new Vector3(8, 0, 4); // beside the gate's door
+        Set(gate, "spawnPoint", Place("SpawnPoint", gate.transform, new Vector3(3, 0, 0)));
         Set(gate, "despawnArea", Area("DespawnArea", gate.transform, new Vector3(2, 4, 2), Enums.AreaObject.Passenger));
         Set(gate, "pointsBeforePlane", new List<Transform> { Place("BeforePlane", gate.transform, new Vector3(0, 0, 4)) });
         Set(gate, "pointsAfterPlane", new List<Transform> { Place("AfterPlane", gate.transform, new Vector3(0, 0, 2)) });
@@ -142,10 +144,7 @@ public static partial class Scenes
         tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.SpeedLimiter.SpeedLimiterModuleWrapper>();
         tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().module.attachmentPoint = Place("Hitch", tug.transform, new Vector3(0, 0, 3));
         Towbar(logic.transform, stand.transform.position + new Vector3(6, 0, 30));
-        var bus = Drivable("ShuttleBus", logic.transform, stand.transform.position + new Vector3(-30, 0, 0), 0);
-        var inside = Crowd("Passengers", bus.transform, Vector3.zero, 4, false); // the passengers seen in the bus
-        inside.gameObject.SetActive(true);
-        Marker(Fill(Set(bus.gameObject.AddComponent<ShuttleBus>(), "crowd", inside)), Enums.AreaObject.Cobus);
+        ShuttleBus(logic.transform, stand.transform.position + new Vector3(-30, 0, 0));
         var followMe = Drivable("FollowMe", logic.transform, new Vector3(-300, 0, 20), 0);
         Fill(followMe.gameObject.AddComponent<FollowMeVehicle>(), 3, "guidedPlane");
         Marker(followMe, Enums.AreaObject.FollowMe);

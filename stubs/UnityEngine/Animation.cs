@@ -71,7 +71,7 @@ namespace UnityEngine
             foreach (var t in state.transitions)
             {
                 int id = t.parameter == null ? 0 : StringToHash(t.parameter);
-                if (t.parameter != null && !GetBool(id) || t.hasExitTime && stateTime < state.length) continue;
+                if (t.parameter != null && GetBool(id) == t.ifNot || t.hasExitTime && stateTime < state.length) continue;
                 if (triggers.Remove(id)) parameters[id] = false;
                 var next = graph.Find(s => s.name == t.destinationState);
                 if (next == null) continue;
@@ -126,6 +126,8 @@ namespace UnityEngine
         public string destinationState;
         /// <summary>The bool or trigger that must be set; none for a transition on exit time alone.</summary>
         public string parameter;
+        /// <summary>Waits for the bool to be unset instead (Unity's IfNot condition).</summary>
+        public bool ifNot;
         public bool hasExitTime;
     }
 

@@ -130,5 +130,66 @@ namespace Game.Tests
             }
             finally { Engine.FrameTime = 0.02f; }
         }
+        /// <summary>Passengers by shuttle bus: out of the plane into the bus at the stand's stop and off at the terminal's
+        /// gate, then in again the other way. The driver opens the doors (Z) where the bus stands, and closes them to go.</summary>
+        [Fact]
+        public void PassengersGoOutByBusToTheTerminalAndComeInByBusFromIt()
+        {
+            var player = Scenes.OnFoot();
+            Engine.RunUntil(() => ScenarioSystem.operations?.FirstOrDefault()?.Plane != null, 300);
+            var operation = ScenarioSystem.operations[0];
+            var plane = operation.Plane;
+            var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
+            var gate = Object.FindObjectOfType<PassengerGate>();
+            var bus = Object.FindObjectOfType<ShuttleBus>();
+            FlightTask Task(string name, params Enums.SubtaskType[] types) // the tablet's row of the task with its subtasks' rows
+            {
+                var subtasks = types.Select(t => new FlightTask(t.ToString(), new string[0], t)).ToArray();
+                var task = new FlightTask(name, new[] { "Stand1" }, subtasks);
+                foreach (var t in subtasks.Append(task))
+                    t.Initialize(new Flight(false, System.DateTime.Now, plane.GetPlaneCode(), "EGLL", "Stand1", new System.Collections.Generic.List<FlightTask> { task }),
+                        SceneWiring.Fill(SceneWiring.Make("TaskRow").ChildActive().AddComponent<FlightTaskRaw>()));
+                return task;
+            }
+            void Doors(bool open) // the driver's key for the left doors, tapped when the bus may open or close them
+            {
+                Assert.True(Engine.RunUntil(() => { if (bus.HasOpenedDoors() != open) Tap("<Keyboard>/z"); Engine.RunFrames(15); return bus.HasOpenedDoors() == open; }, 40));
+            }
+            bool All(FlightTask counted) => System.Text.RegularExpressions.Regex.IsMatch(counted.FlightTaskRaw.GetExtraText(), @"^(\d+)/\1$"); // the row's count: n of n
+            void DriveTo(Component stop)
+            {
+                Doors(false);
+                bus.transform.position = stop.transform.position; // driven there
+                Engine.RunFrames(2);
+                Doors(true);
+            }
+            Assert.True(((SingleInteraction)SceneWiring.Get(bus.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Engine.FrameTime = 0.1f;
+            try
+            {
+                var loadOut = Task("FLIGHT_TASK_LOAD_OUT_PASSENGERS", Enums.SubtaskType.DriveBusToParkingSpot, Enums.SubtaskType.PassengerPlaneAmount, Enums.SubtaskType.DriveBusToTerminal, Enums.SubtaskType.PassengerBusAmount);
+                operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_LoadOutPassengers("Load Passengers.", operation, loadOut, spot, gate, Enums.PassengerType.Bus)));
+                DriveTo(spot.GetBusArea());
+                var intoBus = loadOut.GetSubtask(Enums.SubtaskType.PassengerPlaneAmount);
+                Assert.True(Engine.RunUntil(() => intoBus.State == FlightTask.TaskState.Completed && All(intoBus), 1000)); // every passenger down the stairs into the bus
+                var count = intoBus.FlightTaskRaw.GetExtraText();
+                Assert.Equal(FlightTask.TaskState.InProgress, loadOut.GetSubtask(Enums.SubtaskType.DriveBusToTerminal).State);
+                DriveTo(gate.GetBusArea());
+                Assert.True(Engine.RunUntil(() => loadOut.State == FlightTask.TaskState.Completed, 1000)); // all off at the terminal
+                Assert.Equal(count, loadOut.GetSubtask(Enums.SubtaskType.PassengerBusAmount).FlightTaskRaw.GetExtraText());
+
+                var loadIn = Task("FLIGHT_TASK_LOAD_IN_PASSENGERS", Enums.SubtaskType.DriveBusToTerminal, Enums.SubtaskType.PassengerBusAmount, Enums.SubtaskType.DriveBusToParkingSpot, Enums.SubtaskType.PassengerPlaneAmount);
+                operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_LoadInPassengers("Load Passengers.", operation, loadIn, spot, Enums.PassengerType.Bus)));
+                var fromGate = loadIn.GetSubtask(Enums.SubtaskType.PassengerBusAmount);
+                Assert.True(Engine.RunUntil(() => fromGate.State == FlightTask.TaskState.Completed && All(fromGate), 1000)); // the bus waiting open at the gate fills
+                count = fromGate.FlightTaskRaw.GetExtraText();
+                DriveTo(spot.GetBusArea());
+                Assert.True(Engine.RunUntil(() => loadIn.State == FlightTask.TaskState.Completed, 1000)); // all up into the plane
+                Assert.Equal(count, loadIn.GetSubtask(Enums.SubtaskType.PassengerPlaneAmount).FlightTaskRaw.GetExtraText());
+            }
+            finally { Engine.FrameTime = 0.02f; }
+        }
+
+        static void Tap(string key) { UnityEngine.InputSystem.InputSystem.Press(key); UnityEngine.InputSystem.InputSystem.Release(key); }
     }
 }
