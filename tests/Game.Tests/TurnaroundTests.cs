@@ -156,11 +156,14 @@ namespace Game.Tests
                 Assert.True(Engine.RunUntil(() => { if (bus.HasOpenedDoors() != open) Tap("<Keyboard>/z"); Engine.RunFrames(15); return bus.HasOpenedDoors() == open; }, 40));
             }
             bool All(FlightTask counted) => System.Text.RegularExpressions.Regex.IsMatch(counted.FlightTaskRaw.GetExtraText(), @"^(\d+)/\1$"); // the row's count: n of n
+            var popup = (GameObject)SceneWiring.Get(InteractionPopupsManager.Instance, "popup");
             void DriveTo(Component stop)
             {
                 Doors(false);
                 bus.transform.position = stop.transform.position; // driven there
+                popup.SetActive(false);
                 Engine.RunFrames(2);
+                Assert.Equal(TextManager.GetStaticText("OPEN_COBUS_DOORS"), popup.activeSelf ? popup.GetComponentInChildren<TMPro.TextMeshProUGUI>().text : null); // the stop asks for the doors
                 Doors(true);
             }
             Assert.True(((SingleInteraction)SceneWiring.Get(bus.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
