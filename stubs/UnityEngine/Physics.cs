@@ -293,10 +293,12 @@ namespace UnityEngine
         {
             Move();
             var all = All().ToArray();
+            var bounds = all.ToDictionary(c => c, c => c.bounds); // each collider's bounds and body once a step
+            var bodies = new HashSet<Collider>(all.Where(HasBody));
             var now = new HashSet<(Collider, Collider)>();
             foreach (var t in all.Where(c => c.isTrigger))
                 foreach (var o in all)
-                    if (o != t && (HasBody(t) || HasBody(o)) && !Ignored(t, o) && !(o.isTrigger && now.Contains((o, t))) && t.bounds.Intersects(o.bounds))
+                    if (o != t && (bodies.Contains(t) || bodies.Contains(o)) && !Ignored(t, o) && !(o.isTrigger && now.Contains((o, t))) && bounds[t].Intersects(bounds[o]))
                         now.Add((t, o));
             foreach (var pair in touching.ToArray())
                 if (!now.Contains(pair))

@@ -31,11 +31,13 @@ namespace Game.Tests
             Engine.RunFrames(2);
         }
 
-        static void PressBack()
+        static void PressBack() => Press("<Keyboard>/escape");
+
+        static void Press(string key)
         {
-            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/escape");
+            UnityEngine.InputSystem.InputSystem.Press(key);
             Engine.RunFrames(1);
-            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/escape");
+            UnityEngine.InputSystem.InputSystem.Release(key);
             Engine.RunFrames(1);
         }
 
@@ -65,16 +67,39 @@ namespace Game.Tests
             foreach (var step in new[] { Enums.OperationStage.Fuel_CisternInArea, Enums.OperationStage.Fuel_GroundingConnection })
                 Assert.True(scenario.SendEvent(plane, step));
             Assert.True(scenario.SendEvent(plane, Enums.OperationStage.Fuel_UpdatingFuelLevel, 8000f));
-            foreach (var step in new[] { Enums.OperationStage.Fuel_GroundingDisconnection, Enums.OperationStage.Fuel_PanelClose, Enums.OperationStage.Fuel_TaskConfirm })
+            foreach (var step in new[] { Enums.OperationStage.Fuel_GroundingDisconnection, Enums.OperationStage.Fuel_PanelClose })
                 Assert.True(scenario.SendEvent(plane, step));
+
+            // the player confirms the task on the ring at the plane: walks up to it, B, then the pointer onto a piece and a click: Flight deck, Fuel, Confirm refuelling
+            var player = JalroRen.Player.PlayerManager.GetInstance();
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w");
+            Assert.True(Engine.RunUntil(() => player.CheckAreaCondition(Enums.AreaObject.Plane), 600));
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
+            Press("<Keyboard>/b");
+            foreach (var (piece, pointer) in new[] { ("Flight deck", Vector2.down), ("Fuel", Vector2.down), ("Confirm refuelling", Vector2.right) })
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    UnityEngine.InputSystem.InputSystem.Press("<Mouse>/delta", pointer * 30);
+                    Engine.RunFrames(1);
+                }
+                Assert.Equal(piece, ((TMPro.TMP_Text)Get(Get(JalroRen.UI.UIManager.Instance.GetRing(), "activeElement"), "text")).text);
+                Press("<Mouse>/leftButton");
+            }
             Assert.True(Stage("Refuel plane.").IsCompleted);
             Assert.Equal(100, ScoreSystem.Instance.GetScore()); // 10 for the grounding, 50 for the right amount, 40 for a clean finish
 
             // the rest runs by itself: the pump, the APU (the flight's last task), the engines, taxiing; the flight done, the end screen shows the score
             var endScreen = Get(JalroRen.UI.UIManager.Instance, "endGameScreen");
-            Assert.True(Engine.RunUntil(() => ((TMPro.TMP_Text)Get(endScreen, "totalScoreText")).text == "100", 600));
+            Assert.True(Engine.RunUntil(() => ((JalroRen.UI.UIPanel)Get(endScreen, "uiPanel")).IsOpen, 600));
+            Assert.Equal("100", ((TMPro.TMP_Text)Get(endScreen, "totalScoreText")).text);
             Assert.True(Stage("Enable APU.").IsCompleted);
-            Assert.True(Engine.RunUntil(() => Stage("Go to departure runway start.").Started, 3000)); // the engines start one after the other, the plane is pushed back
+            Engine.FrameTime = 0.1f;
+            try
+            {
+                Assert.True(Engine.RunUntil(() => Stage("Release plane.").IsCompleted, 1800)); // the engines start one after the other, the plane is pushed back, taxies to the runway and departs
+            }
+            finally { Engine.FrameTime = 0.02f; }
         }
 
         [Fact]
