@@ -29,6 +29,17 @@ namespace Game.Tests
             return ScenarioSystem.operations[0].Plane;
         }
 
+        /// <summary>The tablet's row of a task of the plane's flight, with its subtasks' rows.</summary>
+        static FlightTask Task(Plane plane, string name, params Enums.SubtaskType[] types)
+        {
+            var subtasks = types.Select(t => new FlightTask(t.ToString(), new string[0], t)).ToArray();
+            var task = new FlightTask(name, new[] { "Stand1" }, subtasks);
+            foreach (var t in subtasks.Append(task))
+                t.Initialize(new Flight(false, System.DateTime.Now, plane.GetPlaneCode(), "EGLL", "Stand1", new System.Collections.Generic.List<FlightTask> { task }),
+                    SceneWiring.Fill(SceneWiring.Make("TaskRow").ChildActive().AddComponent<FlightTaskRaw>()));
+            return task;
+        }
+
         [Fact]
         public void BagsLeaveTheHoldsForTheTerminalAndBagsFromTheLuggageRoomGoIn()
         {
@@ -62,11 +73,7 @@ namespace Game.Tests
         {
             var plane = Level("FirstDeparture");
             var operation = ScenarioSystem.operations[0];
-            var subtasks = new[] { Enums.SubtaskType.CheckPlane, Enums.SubtaskType.ManageEvents, Enums.SubtaskType.ConfirmTask }.Select(t => new FlightTask(t.ToString(), new string[0], t)).ToArray();
-            var task = new FlightTask("FLIGHT_TASK_WALKAROUND", new string[0], subtasks);
-            foreach (var t in subtasks.Append(task))
-                t.Initialize(new Flight(false, System.DateTime.Now, plane.GetPlaneCode(), "EGLL", "Stand1", new System.Collections.Generic.List<FlightTask> { task }),
-                    SceneWiring.Fill(SceneWiring.Make("TaskRow").ChildActive().AddComponent<FlightTaskRaw>()));
+            var task = Task(plane, "FLIGHT_TASK_WALKAROUND", Enums.SubtaskType.CheckPlane, Enums.SubtaskType.ManageEvents, Enums.SubtaskType.ConfirmTask);
             var items = plane.GetComponentsInChildren<WalkaroundItem>(true);
             Assert.NotEmpty(items);
             Assert.All(items, i => Assert.False(i.gameObject.activeSelf)); // hidden until the walkaround starts
@@ -153,12 +160,8 @@ namespace Game.Tests
             Engine.RunUntil(() => ScenarioSystem.operations?.FirstOrDefault()?.Plane != null, 300);
             var operation = ScenarioSystem.operations[0];
             var plane = operation.Plane;
-            var subtasks = new[] { Enums.SubtaskType.PushbackPlane, Enums.SubtaskType.PushbackMoveAway }.Select(t => new FlightTask(t.ToString(), new string[0], t)).ToArray();
-            var planeTask = subtasks[0];
-            var task = new FlightTask("FLIGHT_TASK_PUSHBACK", new[] { "Stand1" }, subtasks);
-            foreach (var t in subtasks.Append(task))
-                t.Initialize(new Flight(false, System.DateTime.Now, plane.GetPlaneCode(), "EGLL", "Stand1", new System.Collections.Generic.List<FlightTask> { task }),
-                    SceneWiring.Fill(SceneWiring.Make("TaskRow").ChildActive().AddComponent<FlightTaskRaw>()));
+            var task = Task(plane, "FLIGHT_TASK_PUSHBACK", Enums.SubtaskType.PushbackPlane, Enums.SubtaskType.PushbackMoveAway);
+            var planeTask = task.GetSubtask(Enums.SubtaskType.PushbackPlane);
             var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
             operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_Pushback("Pushback.", operation, task, spot, Object.FindObjectOfType<JalroRen.Airport.DepartureRunway>().StartDeparturePoint)));
             Engine.RunFrames(2);
@@ -203,15 +206,6 @@ namespace Game.Tests
             var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
             var gate = Object.FindObjectOfType<PassengerGate>();
             var bus = Object.FindObjectOfType<ShuttleBus>();
-            FlightTask Task(string name, params Enums.SubtaskType[] types) // the tablet's row of the task with its subtasks' rows
-            {
-                var subtasks = types.Select(t => new FlightTask(t.ToString(), new string[0], t)).ToArray();
-                var task = new FlightTask(name, new[] { "Stand1" }, subtasks);
-                foreach (var t in subtasks.Append(task))
-                    t.Initialize(new Flight(false, System.DateTime.Now, plane.GetPlaneCode(), "EGLL", "Stand1", new System.Collections.Generic.List<FlightTask> { task }),
-                        SceneWiring.Fill(SceneWiring.Make("TaskRow").ChildActive().AddComponent<FlightTaskRaw>()));
-                return task;
-            }
             void Doors(bool open) // the driver's key for the left doors, tapped when the bus may open or close them
             {
                 Assert.True(Engine.RunUntil(() => { if (bus.HasOpenedDoors() != open) Tap("<Keyboard>/z"); Engine.RunFrames(15); return bus.HasOpenedDoors() == open; }, 40));
@@ -231,7 +225,7 @@ namespace Game.Tests
             Engine.FrameTime = 0.1f;
             try
             {
-                var loadOut = Task("FLIGHT_TASK_LOAD_OUT_PASSENGERS", Enums.SubtaskType.DriveBusToParkingSpot, Enums.SubtaskType.PassengerPlaneAmount, Enums.SubtaskType.DriveBusToTerminal, Enums.SubtaskType.PassengerBusAmount);
+                var loadOut = Task(plane, "FLIGHT_TASK_LOAD_OUT_PASSENGERS", Enums.SubtaskType.DriveBusToParkingSpot, Enums.SubtaskType.PassengerPlaneAmount, Enums.SubtaskType.DriveBusToTerminal, Enums.SubtaskType.PassengerBusAmount);
                 operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_LoadOutPassengers("Load Passengers.", operation, loadOut, spot, gate, Enums.PassengerType.Bus)));
                 DriveTo(spot.GetBusArea());
                 var intoBus = loadOut.GetSubtask(Enums.SubtaskType.PassengerPlaneAmount);
@@ -242,7 +236,7 @@ namespace Game.Tests
                 Assert.True(Engine.RunUntil(() => loadOut.State == FlightTask.TaskState.Completed, 1000)); // all off at the terminal
                 Assert.Equal(count, loadOut.GetSubtask(Enums.SubtaskType.PassengerBusAmount).FlightTaskRaw.GetExtraText());
 
-                var loadIn = Task("FLIGHT_TASK_LOAD_IN_PASSENGERS", Enums.SubtaskType.DriveBusToTerminal, Enums.SubtaskType.PassengerBusAmount, Enums.SubtaskType.DriveBusToParkingSpot, Enums.SubtaskType.PassengerPlaneAmount);
+                var loadIn = Task(plane, "FLIGHT_TASK_LOAD_IN_PASSENGERS", Enums.SubtaskType.DriveBusToTerminal, Enums.SubtaskType.PassengerBusAmount, Enums.SubtaskType.DriveBusToParkingSpot, Enums.SubtaskType.PassengerPlaneAmount);
                 operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_LoadInPassengers("Load Passengers.", operation, loadIn, spot, Enums.PassengerType.Bus)));
                 var fromGate = loadIn.GetSubtask(Enums.SubtaskType.PassengerBusAmount);
                 Assert.True(Engine.RunUntil(() => fromGate.State == FlightTask.TaskState.Completed && All(fromGate), 1000)); // the bus waiting open at the gate fills
