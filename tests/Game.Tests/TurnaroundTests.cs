@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The turnaround's jobs at stand 1, in the start's level.</summary>
-    public class TurnaroundTests : System.IDisposable
+    public partial class TurnaroundTests : System.IDisposable
     {
         /// <summary>The scenario's lists are static: a later test's level starts without this one's stages.</summary>
         public void Dispose() => typeof(ScenarioSystem).GetProperty("OperationStages").SetValue(null, null);
@@ -95,7 +95,10 @@ namespace Game.Tests
         /// ahead of it (30 to 60 m), and the plane follows to stand 1's wait-for-marshal point; out of the car, at the marshall's
         /// place, the player takes marshall mode, the plane rolls in and the crossed arms at the parking line stop it at the stop.</summary>
         [Fact]
-        public void ThePlaneLandsTheFollowMeCarLeadsItToTheStandAndTheMarshallStopsIt()
+        public void ThePlaneLandsTheFollowMeCarLeadsItToTheStandAndTheMarshallStopsIt() => Arrival();
+
+        /// <summary>The Turnaround scenario started from the menu and played up to the plane stopped at stand 1.</summary>
+        static Character Arrival()
         {
             var player = Scenes.OnFoot("Turnaround");
             Engine.RunUntil(() => ScenarioSystem.operations?.FirstOrDefault()?.Plane != null, 300);
@@ -150,6 +153,7 @@ namespace Game.Tests
                 Engine.FrameTime = Time.fixedDeltaTime = 0.02f;
                 foreach (var key in new[] { "<Keyboard>/s", "<Keyboard>/w", "<Keyboard>/space", "<Keyboard>/a", "<Keyboard>/d" }) Hold(key, false);
             }
+            return player;
         }
         /// <summary>The pushback stage at stand 1: the towbar locked on the nose wheel, the pump pumped, the tug driven until
         /// the plane stands in the stand's pushback area.</summary>
