@@ -51,6 +51,8 @@ public static partial class Scenes
         Set(character, "playerCharacterController", player.GetComponent<CharacterController>());
         Set(character, "interactionLayer", InteractionLayers);
         Set(character, "ringCheckLayer", (LayerMask)(1 << RingAreaLayer)); // the areas where the ring offers a vehicle's or the plane's actions
+        // the vehicles' driving input, switched on while the player drives (not the player's own PlayerInput: walking stopped on getting out)
+        Set(character, "vehicleInputReceiver", player.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>());
         Set(character, "pushForce", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 3)));
         foreach (var box in Marker(character, Enums.AreaObject.Player).GetComponents<Collider>()) box.isTrigger = true; // the areas find it; nothing rests on it
         Replace(manager, "playerCapsuleTransform", player.transform);

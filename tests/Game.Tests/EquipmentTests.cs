@@ -29,9 +29,14 @@ namespace Game.Tests
         public void PlayerDrivesTheTruckToThePlaneAndRefuelsIt()
         {
             var (player, plane) = Level();
+            Refuel(player, plane, Stage("Refuel plane.").FlightTask);
+        }
+
+        /// <summary>The truck driven to the plane's right wing, grounded, the hose on, the tanks filled to 8000 kg, all put back.</summary>
+        internal static void Refuel(Character player, Plane plane, JalroRen.UI.FlightTask task)
+        {
             var truck = Object.FindObjectOfType<Truck>();
             var cistern = truck.GetComponent<Cistern>();
-            var task = Stage("Refuel plane.").FlightTask;
 
             // into the truck, the engine on, forward into the area at the right wing, brakes, engine off, out
             Assert.True(Use(Get(truck.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction"), player));
@@ -266,12 +271,20 @@ namespace Game.Tests
         public void CateringStageConnectsOnlyWithTheBoxRaisedLoadsTheCasesAndEndsWhenTheCarDrivesAway()
         {
             var (player, plane) = Level();
-            var catering = Object.FindObjectOfType<CateringCar>();
             var tasks = new[] { "SUBTASK_CONNECT_CATERING", "SUBTASK_UNLOADING_CATERING", "SUBTASK_DICONNECT_CATERING", "SUBTASK_VEHICLE_AWAY" }
                 .Select(t => new JalroRen.UI.FlightTask(t, new string[0], Enums.SubtaskType.None)).ToArray();
             var stage = new OperationStage_ConnectCatering("Deliver catering.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_CATERING", tasks), 3);
             ScenarioSystem.operations[0].SetOperationStages(new Tree<OperationStage>(stage));
             Engine.RunFrames(2);
+            DeliverCatering(player, plane, tasks);
+
+            Assert.True(stage.IsCompleted);
+        }
+
+        /// <summary>The catering car driven to the rear door, its box raised and connected, the cases carried in, down and away.</summary>
+        internal static void DeliverCatering(Character player, Plane plane, JalroRen.UI.FlightTask[] tasks)
+        {
+            var catering = Object.FindObjectOfType<CateringCar>();
             Assert.True(Use(Get(catering.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction"), player));
             catering.transform.position = plane.GetConnectionPoint(Enums.AreaObject.CateringPlaneConnection); // driven to the rear door
             Tap("<Keyboard>/i");
@@ -292,8 +305,6 @@ namespace Game.Tests
             Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, tasks[2].State);
             catering.transform.position += new Vector3(20, 0, 0); // driven away
             Engine.RunFrames(60);
-
-            Assert.True(stage.IsCompleted);
         }
 }
 }

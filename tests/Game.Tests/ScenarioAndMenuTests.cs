@@ -75,17 +75,7 @@ namespace Game.Tests
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w");
             Assert.True(Engine.RunUntil(() => player.CheckAreaCondition(Enums.AreaObject.Plane), 600));
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
-            Press("<Keyboard>/b");
-            foreach (var (piece, pointer) in new[] { ("Flight deck", Vector2.down), ("Fuel", Vector2.down), ("Confirm refuelling", Vector2.right) })
-            {
-                for (int i = 0; i < 20; i++)
-                {
-                    UnityEngine.InputSystem.InputSystem.Press("<Mouse>/delta", pointer * 30);
-                    Engine.RunFrames(1);
-                }
-                Assert.Equal(piece, ((TMPro.TMP_Text)Get(Get(JalroRen.UI.UIManager.Instance.GetRing(), "activeElement"), "text")).text);
-                Press("<Mouse>/leftButton");
-            }
+            Ring("Flight deck", "Fuel", "Confirm refuelling");
             Assert.True(Stage("Refuel plane.").IsCompleted);
             Assert.Equal(100, ScoreSystem.Instance.GetScore()); // 10 for the grounding, 50 for the right amount, 40 for a clean finish
 
@@ -100,6 +90,24 @@ namespace Game.Tests
                 Assert.True(Engine.RunUntil(() => Stage("Release plane.").IsCompleted, 1800)); // the engines start one after the other, the plane is pushed back, taxies to the runway and departs
             }
             finally { Engine.FrameTime = 0.02f; }
+        }
+
+        /// <summary>The player's ring at the plane (B): the pointer swept round onto each piece in turn and clicked.</summary>
+        internal static void Ring(params string[] pieces)
+        {
+            string Active() => Get(JalroRen.UI.UIManager.Instance.GetRing(), "activeElement") is Component e && e ? ((TMPro.TMP_Text)Get(e, "text")).text : null;
+            Press("<Keyboard>/b");
+            foreach (var piece in pieces)
+            {
+                for (int angle = 0; angle < 360 && Active() != piece; angle += 15)
+                    for (int i = 0; i < 20; i++)
+                    {
+                        UnityEngine.InputSystem.InputSystem.Press("<Mouse>/delta", new Vector2(Mathf.Sin(angle * Mathf.Deg2Rad), Mathf.Cos(angle * Mathf.Deg2Rad)) * 30);
+                        Engine.RunFrames(1);
+                    }
+                Assert.Equal(piece, Active());
+                Press("<Mouse>/leftButton");
+            }
         }
 
         [Fact]

@@ -1,0 +1,89 @@
+using System.Linq;
+using JalroRen.Scenarios;
+using JalroRen.Vehicles;
+using UnityEngine;
+using Xunit;
+using static SceneWiring;
+
+namespace Game.Tests
+{
+    /// <summary>The Turnaround scenario's own stages from the refuelling to the chocks taken back, played as the player.</summary>
+    public partial class TurnaroundTests
+    {
+        static T Active<T>(Operation operation) where T : OperationStage
+        {
+            Assert.True(Engine.RunUntil(() => operation.GetActiveStages().OfType<T>().Any(), 300));
+            return operation.GetActiveStages().OfType<T>().First();
+        }
+
+        static void Key(string key) { UnityEngine.InputSystem.InputSystem.Press(key); Engine.RunFrames(1); UnityEngine.InputSystem.InputSystem.Release(key); Engine.RunFrames(1); }
+
+        static bool Use(object interactable, Character player) => ((Interactable)interactable).InteractSingleplayer(player, Enums.Interaction.First);
+
+        /// <summary>The plane refuelled with the truck and confirmed on the ring; then the wait for the service (30 minutes before
+        /// the departure): the player sets the tablet's clock to it.</summary>
+        static void Refuel(Character player, Operation operation)
+        {
+            var fuel = Active<OperationStage_Fuel>(operation);
+            var wait = Active<OperationStage_WaitTime>(operation);
+            EquipmentTests.Refuel(player, operation.Plane, fuel.FlightTask);
+            player.TeleportPlayer(operation.Plane.transform.TransformPoint(new Vector3(8, 0, 0))); // walked up to the plane
+            Engine.RunFrames(2);
+            ScenarioAndMenuTests.Ring("Flight deck", "Fuel", "Confirm refuelling");
+            Assert.True(fuel.IsCompleted);
+
+            Assert.False(wait.IsCompleted);
+            Key("<Keyboard>/tab");
+            Assert.True(Engine.RunUntil(() => JalroRen.UI.Tablet.IsOpened, 120));
+            var menu = Object.FindObjectOfType<JalroRen.EvleZa.TimeSystemMenu>(true);
+            ((UnityEngine.UI.Slider)Get(menu, "hoursSlider")).value = 9; // 09:00 UTC
+            ((UnityEngine.UI.Button)Get(menu, "applyButton")).onClick.Invoke();
+            Key("<Keyboard>/tab");
+            Assert.True(Engine.RunUntil(() => wait.IsCompleted, 120));
+        }
+
+        /// <summary>The catering car's cases delivered to the rear door, the car driven away.</summary>
+        static void Catering(Character player, Operation operation)
+        {
+            var stage = Active<OperationStage_ConnectCatering>(operation);
+            EquipmentTests.DeliverCatering(player, operation.Plane, stage.FlightTask.SubTasks);
+            Assert.True(stage.IsCompleted);
+            Key("<Keyboard>/i"); // the engine off, out of the car
+            Key("<Keyboard>/e");
+            Engine.RunFrames(60);
+            Assert.False(JalroRen.Player.PlayerManager.GetInstance().IsInVehicle());
+        }
+
+        /// <summary>The front door closed, the stairs car driven away from it.</summary>
+        static void DisconnectStairs(Character player, Operation operation)
+        {
+            var stage = Active<OperationStage_DisconnectStairs>(operation);
+            Assert.True(Use(Get(operation.Plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction"), player)); // the door closed
+            Object.FindObjectOfType<StairsCar>().transform.position += new Vector3(-20, 0, 0); // driven away
+            Engine.RunFrames(2);
+            Assert.True(stage.IsCompleted);
+        }
+
+        /// <summary>The APU turned on from the ring and running, the GPU's cable unplugged from the plane.</summary>
+        static void DisconnectGpu(Character player, Operation operation)
+        {
+            var stage = Active<OperationStage_DisconnectGPU>(operation);
+            var plane = operation.Plane;
+            player.TeleportPlayer(plane.transform.TransformPoint(new Vector3(8, 0, 0)));
+            Engine.RunFrames(2);
+            ScenarioAndMenuTests.Ring("Flight deck", "APU", "Turn on APU");
+            Assert.True(Engine.RunUntil(() => stage.FlightTask.SubTasks[1].State == JalroRen.UI.FlightTask.TaskState.Completed, 600)); // the APU running
+            Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player)); // unplugged
+            Assert.True(stage.IsCompleted);
+        }
+
+        /// <summary>The chocks taken from the wheels into the player's hands (the stand's area has no litter to clear).</summary>
+        static void TakeCones(Character player, Operation operation)
+        {
+            var stage = Active<OperationStage_TakeCones>(operation);
+            foreach (var chock in operation.Plane.GetAllChocksTakeInteractions()) Assert.True(Use(chock, player));
+            Assert.True(player.HasInventoryItem(Enums.InventoryItem.Chocks));
+            Assert.True(stage.IsCompleted);
+        }
+    }
+}
