@@ -102,7 +102,6 @@ public static partial class Scenes
     static partial void StandEquipment(GameObject logic, GameObject stand)
     {
         var input = Make("VehicleInput", logic.transform).ChildActive();
-        input.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>();
         input.AddComponent<NWH.VehiclePhysics2.Input.SteeringWheelInputProvider>();
         Make<Updater>("Updater", logic.transform).gameObject.SetActive(true);
         FuelTruck(stand.transform, new Vector3(12, 0, -30));

@@ -51,6 +51,8 @@ public static partial class Scenes
         Set(character, "playerCharacterController", player.GetComponent<CharacterController>());
         Set(character, "interactionLayer", InteractionLayers);
         Set(character, "ringCheckLayer", (LayerMask)(1 << RingAreaLayer)); // the areas where the ring offers a vehicle's or the plane's actions
+        // the vehicles' driving input, switched on while the player drives (not the player's own PlayerInput: walking stopped on getting out)
+        Set(character, "vehicleInputReceiver", player.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>());
         Set(character, "pushForce", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 3)));
         foreach (var box in Marker(character, Enums.AreaObject.Player).GetComponents<Collider>()) box.isTrigger = true; // the areas find it; nothing rests on it
         Replace(manager, "playerCapsuleTransform", player.transform);
@@ -68,7 +70,12 @@ public static partial class Scenes
         tablet.enabled = false;
         Replace(character, "playerTabletCamera", tablet);
         var body = (GameObject)Get(manager, "playerThirdPersonBody"); // the body the marshall signals with
-        body.AddComponent<Animator>();
+        // its gestures: the crossed arms held while the plane stops (5 s), then the engines cut, after which the player is on foot again
+        var gestures = new RuntimeAnimatorController();
+        foreach (var (state, next, parameter, length) in new[] { ("Idle", "Stop", "Stop", 0f), ("Stop", "TurnOffEngine", null, 5f), ("TurnOffEngine", "Idle", null, 2f) })
+            gestures.states.Add(new AnimatorState { name = state, motion = new AnimationClip { length = length }, transitions = { new AnimatorStateTransition { destinationState = next, parameter = parameter, hasExitTime = parameter == null } } });
+        gestures.states[2].behaviours.Add(ScriptableObject.CreateInstance<MarshallTurnOff>());
+        body.AddComponent<Animator>().runtimeAnimatorController = gestures;
         Replace(manager, "marshallCamera", VirtualCamera("MarshallCamera", body.transform, null, 9));
         var ground = Make("Apron", global.transform).ChildActive();
         ground.layer = GroundLayer;
@@ -136,13 +143,16 @@ public static partial class Scenes
         var go = Make(name, parent);
         go.layer = PickupObjectLayer;
         go.transform.position = position;
+        if (area == Enums.AreaObject.Bollard) // a cone's model stands on its forward axis (its stack and the plane's cone places read it so; R turns a held one upright)
+            go.transform.rotation = Quaternion.Euler(Set(go.AddComponent<DefaultRotation>(), "Rotation", new Vector3(-90, 0, 0)).Rotation);
         go.AddComponent<Rigidbody>();
-        var collider = Box(go, size, new Vector3(0, size.y / 2, 0));
+        var local = Quaternion.Inverse(go.transform.rotation) * size; // the boxes in the model's own axes
+        var collider = Box(go, new Vector3(Mathf.Abs(local.x), Mathf.Abs(local.y), Mathf.Abs(local.z)), Quaternion.Inverse(go.transform.rotation) * new Vector3(0, size.y / 2, 0));
         var interaction = Make("Interaction", go.transform).ChildActive();
         interaction.layer = PickupObjectLayer;
-        Box(interaction, size * 1.2f, collider.center).isTrigger = true;
+        Box(interaction, collider.size * 1.2f, collider.center).isTrigger = true;
         var check = Make("Check", go.transform).ChildActive(); // what the areas that count cones and bags find
-        Box(check, size, collider.center).isTrigger = true;
+        Box(check, collider.size, collider.center).isTrigger = true;
         var pickup = go.AddComponent<T>();
         Set(Set(Set(pickup, "Collider", collider), "interaction", Fill(interaction.AddComponent<SingleInteraction>())), "stackable", stackable);
         Set(pickup, "checkPickup", Set(Set(check.AddComponent<CheckObject>(), "areaObject", area), "owner", pickup));

@@ -28,7 +28,7 @@ namespace Game.Tests
 
         static float Flat(Vector3 a, Vector3 b) => Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
 
-        static void Hold(string key, int frames)
+        internal static void Hold(string key, int frames)
         {
             InputSystem.Press(key);
             Engine.RunFrames(frames);
@@ -37,7 +37,7 @@ namespace Game.Tests
         }
 
         /// <summary>Walks up to the cone, looks down at it and takes it with E.</summary>
-        static void PickUp(Character player, Bollard cone)
+        internal static void PickUp(Character player, Bollard cone)
         {
             LookAt(player, cone.transform.position);
             InputSystem.Press("<Keyboard>/w");

@@ -1,0 +1,52 @@
+using System.Linq;
+using JalroRen.Scenarios;
+using UnityEngine;
+using Xunit;
+using static SceneWiring;
+
+namespace Game.Tests
+{
+    public partial class TurnaroundTests
+    {
+        /// <summary>Place cones: the chocks from the stand's box to the wheels, the bypass pin in, the stand's four cones
+        /// picked up and put down one at each of the plane's cone places.</summary>
+        internal static void PlaceCones(Character player, Operation operation)
+        {
+            Assert.True(Engine.RunUntil(() => !((GameObject)Get(JalroRen.Player.PlayerManager.GetInstance(), "playerThirdPersonBody")).activeSelf, 300)); // the marshall's last gesture: on foot again
+            var stage = operation.GetActiveStages().OfType<OperationStage_PlaceCones>().Single();
+            var plane = operation.Plane;
+            var box = Object.FindObjectOfType<ChoksBox>();
+            player.TeleportPlayer(box.transform.position + new Vector3(-1, 0, 0));
+            Assert.True(((Interactable)Get(box, "chocksInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            foreach (var wheel in plane.GetAllChocksInteractions())
+            {
+                player.TeleportPlayer(wheel.transform.position + new Vector3(-1, 0, 0));
+                Assert.True(wheel.InteractSingleplayer(player, Enums.Interaction.First));
+            }
+            Assert.True(plane.GetBypassInteraction().InteractSingleplayer(player, Enums.Interaction.First));
+
+            var cones = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().GetComponentsInChildren<Bollard>(); // stacked in the stand's cone area
+            player.TeleportPlayer(cones[0].transform.position + new Vector3(-3, 0, 0));
+            foreach (var cone in cones) PlayerOnFootTests.PickUp(player, cone);
+            Assert.Equal(cones.Length, player.GetPickupAmount());
+            foreach (var place in plane.AllBollardPlaces) // from 1.2 m away the held cone is over the place: E puts it down
+            {
+                player.TeleportPlayer(place.transform.position + (place.transform.position - plane.transform.position).normalized * 1.2f);
+                PlayerOnFootTests.LookAt(player, place.transform.position + Vector3.up * 1.65f);
+                PlayerOnFootTests.Hold("<Keyboard>/r", 20); // upright
+                PlayerOnFootTests.Hold("<Keyboard>/e", 1);
+                Engine.RunFrames(60);
+            }
+            Assert.Equal(4, plane.PlacedBollards.Value.Count);
+            Assert.True(stage.IsCompleted);
+        }
+
+        internal static void ConnectGpu(Character player, Operation operation)
+        {
+        }
+
+        internal static void ConnectStairs(Character player, Operation operation)
+        {
+        }
+    }
+}
