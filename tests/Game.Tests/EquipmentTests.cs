@@ -76,12 +76,9 @@ namespace Game.Tests
             Assert.True(truck.IsCableAtRest());
             Assert.All(new[] { Enums.SubtaskType.DisconnectGrounding, Enums.SubtaskType.ClosePanel }, t => Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.GetSubtask(t).State));
         }
-        [Fact]
-        public void GpuCableWithDcOutputOnPowersThePlaneAndUnplugsBackIntoTheHand()
+        /// <summary>The GPU's panel opened, its battery and engine started, the DC output on, its cable taken to the plane's panel and plugged in.</summary>
+        internal static void PlugGpu(Character player, Plane plane, GPU gpu)
         {
-            var (player, plane) = Level();
-            var gpu = Object.FindObjectOfType<GPU>();
-
             Assert.True(Use(Get(gpu, "panelInteraction"), player));
             Assert.True(Use(Get(gpu, "startBatteryButton"), player, Enums.Interaction.Click));
             var startEngine = (Interactable)Get(gpu, "startEngineButton");
@@ -93,6 +90,15 @@ namespace Game.Tests
             Assert.True(Use(Get(gpu, "leftRopeInteraction"), player));
             Assert.True(Use(plane.GetGpuPanelInteraction(), player));
             Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player));
+        }
+
+        [Fact]
+        public void GpuCableWithDcOutputOnPowersThePlaneAndUnplugsBackIntoTheHand()
+        {
+            var (player, plane) = Level();
+            var gpu = Object.FindObjectOfType<GPU>();
+
+            PlugGpu(player, plane, gpu);
 
             Assert.True(plane.GPUConnected.Value);
             Assert.True(plane.IsChargedByGPU());
@@ -167,7 +173,16 @@ namespace Game.Tests
             Assert.True(Use(Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction"), player)); // the door opened
             Engine.RunFrames(60);
 
-            foreach (var x in new[] { -0.8f, 0.8f }) // from beside the car the player grabs each barrier's handle and drags it forward
+            DragBarriers(player, stairs);
+
+            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, barriers.State);
+            Assert.True(stage.IsCompleted);
+        }
+
+        /// <summary>From beside the car the player grabs each barrier's handle and drags it forward.</summary>
+        internal static void DragBarriers(Character player, StairsCar stairs)
+        {
+            foreach (var x in new[] { -0.8f, 0.8f })
             {
                 var side = x < 0 ? -1 : 1;
                 player.TeleportPlayer(stairs.transform.TransformPoint(new Vector3(x + side * 1.6f, 0, 1.5f)));
@@ -177,9 +192,6 @@ namespace Game.Tests
                 InputSystem.Release("<Mouse>/leftButton");
                 Engine.RunFrames(2);
             }
-
-            Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, barriers.State);
-            Assert.True(stage.IsCompleted);
         }
 
         [Fact]

@@ -41,12 +41,35 @@ namespace Game.Tests
             Assert.True(stage.IsCompleted);
         }
 
+        /// <summary>Connect GPU: at the stand's GPU the player starts it and plugs its cable into the plane's panel; the APU is turned off.</summary>
         internal static void ConnectGpu(Character player, Operation operation)
         {
+            var stage = operation.GetActiveStages().OfType<OperationStage_ConnectGPU>().Single();
+            var gpu = Object.FindObjectOfType<GPU>();
+            player.TeleportPlayer(gpu.transform.position + new Vector3(-1.5f, 0, 0));
+            EquipmentTests.PlugGpu(player, operation.Plane, gpu);
+            Assert.True(stage.IsCompleted);
         }
 
+        /// <summary>Connect stairs: the player drives the stairs car to the front left door, puts its stop pipes out (P), connects
+        /// it (T), gets out, opens the door and drags both barriers out to it.</summary>
         internal static void ConnectStairs(Character player, Operation operation)
         {
+            var stage = operation.GetActiveStages().OfType<OperationStage_ConnectStairs>().Single();
+            var plane = operation.Plane;
+            var stairs = Object.FindObjectOfType<JalroRen.Vehicles.StairsCar>();
+            Assert.True(((Interactable)Get(stairs.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection); // driven to the door
+            Tap("<Keyboard>/i"); // the engine
+            Tap("<Keyboard>/p"); // the stop pipes out
+            Engine.RunFrames(110);
+            Tap("<Keyboard>/t");
+            Tap("<Keyboard>/e"); // out
+            Engine.RunFrames(30);
+            Assert.True(((Interactable)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction")).InteractSingleplayer(player, Enums.Interaction.First)); // the door opened
+            Engine.RunFrames(60);
+            EquipmentTests.DragBarriers(player, stairs);
+            Assert.True(stage.IsCompleted);
         }
     }
 }
