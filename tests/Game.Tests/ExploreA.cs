@@ -2,7 +2,6 @@ using System.Linq;
 using JalroRen.Scenarios;
 using UnityEngine;
 using Xunit;
-using static SceneWiring;
 using Xunit.Abstractions;
 
 namespace Game.Tests
@@ -20,6 +19,7 @@ namespace Game.Tests
             var player = TurnaroundTests.Arrival();
             var operation = ScenarioSystem.operations[0];
             foreach (var s in operation.GetActiveStages()) output.WriteLine("active: " + s.GetType().Name + " '" + s.Name + "'");
+            Assert.All(ScenarioSystem.OperationStages.Where(s => s.Name == "Hide Pilots." || s is OperationStage_SwitchLights && s.Name == "Turn off all the lights."), s => Assert.True(s.IsCompleted)); // 13 and 14 ran by themselves
             TurnaroundTests.PlaceCones(player, operation);
             TurnaroundTests.ConnectGpu(player, operation);
             TurnaroundTests.ConnectStairs(player, operation);
