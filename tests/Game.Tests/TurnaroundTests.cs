@@ -210,33 +210,18 @@ namespace Game.Tests
             var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
             var gate = Object.FindObjectOfType<PassengerGate>();
             var bus = Object.FindObjectOfType<ShuttleBus>();
-            void Doors(bool open) // the driver's key for the left doors, tapped when the bus may open or close them
-            {
-                Assert.True(Engine.RunUntil(() => { if (bus.HasOpenedDoors() != open) Tap("<Keyboard>/z"); Engine.RunFrames(15); return bus.HasOpenedDoors() == open; }, 40));
-            }
-            bool All(FlightTask counted) => System.Text.RegularExpressions.Regex.IsMatch(counted.FlightTaskRaw.GetExtraText(), @"^(\d+)/\1$"); // the row's count: n of n
-            var popup = (GameObject)SceneWiring.Get(InteractionPopupsManager.Instance, "popup");
-            void DriveTo(Component stop)
-            {
-                Doors(false);
-                bus.transform.position = stop.transform.position; // driven there
-                popup.SetActive(false);
-                Engine.RunFrames(2);
-                Assert.Equal(TextManager.GetStaticText("OPEN_COBUS_DOORS"), popup.activeSelf ? popup.GetComponentInChildren<TMPro.TextMeshProUGUI>().text : null); // the stop asks for the doors
-                Doors(true);
-            }
             Assert.True(((SingleInteraction)SceneWiring.Get(bus.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
             Engine.FrameTime = 0.1f;
             try
             {
                 var loadOut = Task(plane, "FLIGHT_TASK_LOAD_OUT_PASSENGERS", Enums.SubtaskType.DriveBusToParkingSpot, Enums.SubtaskType.PassengerPlaneAmount, Enums.SubtaskType.DriveBusToTerminal, Enums.SubtaskType.PassengerBusAmount);
                 operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_LoadOutPassengers("Load Passengers.", operation, loadOut, spot, gate, Enums.PassengerType.Bus)));
-                DriveTo(spot.GetBusArea());
+                DriveTo(bus, spot.GetBusArea());
                 var intoBus = loadOut.GetSubtask(Enums.SubtaskType.PassengerPlaneAmount);
                 Assert.True(Engine.RunUntil(() => intoBus.State == FlightTask.TaskState.Completed && All(intoBus), 1000)); // every passenger down the stairs into the bus
                 var count = intoBus.FlightTaskRaw.GetExtraText();
                 Assert.Equal(FlightTask.TaskState.InProgress, loadOut.GetSubtask(Enums.SubtaskType.DriveBusToTerminal).State);
-                DriveTo(gate.GetBusArea());
+                DriveTo(bus, gate.GetBusArea());
                 Assert.True(Engine.RunUntil(() => loadOut.State == FlightTask.TaskState.Completed, 1000)); // all off at the terminal
                 Assert.Equal(count, loadOut.GetSubtask(Enums.SubtaskType.PassengerBusAmount).FlightTaskRaw.GetExtraText());
 
@@ -245,7 +230,7 @@ namespace Game.Tests
                 var fromGate = loadIn.GetSubtask(Enums.SubtaskType.PassengerBusAmount);
                 Assert.True(Engine.RunUntil(() => fromGate.State == FlightTask.TaskState.Completed && All(fromGate), 1000)); // the bus waiting open at the gate fills
                 count = fromGate.FlightTaskRaw.GetExtraText();
-                DriveTo(spot.GetBusArea());
+                DriveTo(bus, spot.GetBusArea());
                 Assert.True(Engine.RunUntil(() => loadIn.State == FlightTask.TaskState.Completed, 1000)); // all up into the plane
                 Assert.Equal(count, loadIn.GetSubtask(Enums.SubtaskType.PassengerPlaneAmount).FlightTaskRaw.GetExtraText());
             }
@@ -253,5 +238,26 @@ namespace Game.Tests
         }
 
         static void Tap(string key) { UnityEngine.InputSystem.InputSystem.Press(key); UnityEngine.InputSystem.InputSystem.Release(key); }
+
+        /// <summary>The driver's key for the bus's left doors, tapped when the bus may open or close them.</summary>
+        internal static void Doors(ShuttleBus bus, bool open)
+        {
+            Assert.True(Engine.RunUntil(() => { if (bus.HasOpenedDoors() != open) Tap("<Keyboard>/z"); Engine.RunFrames(15); return bus.HasOpenedDoors() == open; }, 40));
+        }
+
+        /// <summary>A counted row's count on the tablet is n of n.</summary>
+        internal static bool All(FlightTask counted) => System.Text.RegularExpressions.Regex.IsMatch(counted.FlightTaskRaw.GetExtraText(), @"^(\d+)/\1$");
+
+        /// <summary>The bus driven with its doors shut to a stop, which asks for the doors; the driver opens them.</summary>
+        internal static void DriveTo(ShuttleBus bus, Component stop)
+        {
+            var popup = (GameObject)SceneWiring.Get(InteractionPopupsManager.Instance, "popup");
+            Doors(bus, false);
+            bus.transform.position = stop.transform.position; // driven there
+            popup.SetActive(false);
+            Engine.RunFrames(2);
+            Assert.Equal(TextManager.GetStaticText("OPEN_COBUS_DOORS"), popup.activeSelf ? popup.GetComponentInChildren<TMPro.TextMeshProUGUI>().text : null); // the stop asks for the doors
+            Doors(bus, true);
+        }
     }
 }
