@@ -34,6 +34,9 @@ namespace Game.Tests
             var passengerTypeOut = SceneWiring.Get(operation.GetActiveStages().OfType<OperationStage_LoadOutPassengers>().Single(), "passengerType");
             System.Console.WriteLine("out type " + passengerTypeOut);
             PassengersOut(player, operation);
+            Tap("<Keyboard>/e"); // out of the bus for the other stages
+            Engine.RunFrames(5);
+            System.Console.WriteLine("driver " + Object.FindObjectOfType<ShuttleBus>().GetComponent<JalroRen.Vehicles.VehicleController>().HasDriver() + " doors " + Object.FindObjectOfType<ShuttleBus>().HasOpenedDoors());
             SkipUntil<OperationStage_LoadInPassengers>();
             System.Console.WriteLine("in type " + SceneWiring.Get(operation.GetActiveStages().OfType<OperationStage_LoadInPassengers>().Single(), "passengerType"));
             PassengersIn(player, operation);

@@ -15,9 +15,7 @@ namespace Game.Tests
         {
             var stage = operation.GetActiveStages().OfType<OperationStage_LoadOutPassengers>().Single();
             Assert.NotNull(stage.FlightTask.GetSubtask(Enums.SubtaskType.DriveBusToTerminal)); // stand 1 has bus stops: the scenario sends them by bus
-            var bus = Object.FindObjectOfType<ShuttleBus>();
-            player.TeleportPlayer(bus.transform.TransformPoint(new Vector3(-2, 0, 0))); // walked to the driver's door
-            Assert.True(((SingleInteraction)SceneWiring.Get(bus.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            var bus = IntoBus(player);
             Engine.FrameTime = 0.1f;
             try
             {
@@ -31,6 +29,17 @@ namespace Game.Tests
             finally { Engine.FrameTime = 0.02f; }
         }
 
+        /// <summary>The player walks to the shuttle bus's driver's door and gets in, unless already driving it.</summary>
+        static ShuttleBus IntoBus(Character player)
+        {
+            var bus = Object.FindObjectOfType<ShuttleBus>();
+            var vehicle = bus.GetComponent<JalroRen.Vehicles.VehicleController>();
+            if (vehicle.HasDriver()) return bus;
+            player.TeleportPlayer(bus.transform.TransformPoint(new Vector3(-2, 0, 0))); // walked to the driver's door
+            Assert.True(((SingleInteraction)SceneWiring.Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            return bus;
+        }
+
         /// <summary>The scenario's 'Load Passengers.' into the plane: the bus, waiting open at the gate, fills; the player
         /// drives it to the stand's stop and opens its doors until all are up the stairs. The player is left driving the bus,
         /// its doors open at the stand's stop.</summary>
@@ -42,7 +51,7 @@ namespace Game.Tests
             try
             {
                 Assert.True(Engine.RunUntil(() => fromGate.State == FlightTask.TaskState.Completed && All(fromGate), 1000)); // the bus waiting open at the gate fills
-                DriveTo(Object.FindObjectOfType<ShuttleBus>(), Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().GetBusArea());
+                DriveTo(IntoBus(player), Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().GetBusArea());
                 Assert.True(Engine.RunUntil(() => stage.IsCompleted, 1000)); // all up into the plane
                 Assert.Equal(fromGate.FlightTaskRaw.GetExtraText(), stage.FlightTask.GetSubtask(Enums.SubtaskType.PassengerPlaneAmount).FlightTaskRaw.GetExtraText());
             }
