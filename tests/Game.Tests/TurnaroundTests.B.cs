@@ -25,6 +25,7 @@ namespace Game.Tests
                 DriveTo(bus, Object.FindObjectOfType<PassengerGate>().GetBusArea());
                 Assert.True(Engine.RunUntil(() => stage.IsCompleted, 1000)); // all off at the terminal
                 Assert.Equal(intoBus.FlightTaskRaw.GetExtraText(), stage.FlightTask.GetSubtask(Enums.SubtaskType.PassengerBusAmount).FlightTaskRaw.GetExtraText());
+                Assert.All(stage.FlightTask.SubTasks, t => Assert.Equal(FlightTask.TaskState.Completed, t.State)); // every row of the tablet ticked
             }
             finally { Engine.FrameTime = 0.02f; }
         }
@@ -41,8 +42,8 @@ namespace Game.Tests
         }
 
         /// <summary>The scenario's 'Load Passengers.' into the plane: the bus, waiting open at the gate, fills; the player
-        /// drives it to the stand's stop and opens its doors until all are up the stairs. The player is left driving the bus,
-        /// its doors open at the stand's stop.</summary>
+        /// (back in the bus if it was left) drives it to the stand's stop and opens its doors until all are up the stairs.
+        /// The player is left driving the bus, its doors open at the stand's stop.</summary>
         static void PassengersIn(Character player, Operation operation)
         {
             var stage = operation.GetActiveStages().OfType<OperationStage_LoadInPassengers>().Single();
@@ -54,6 +55,7 @@ namespace Game.Tests
                 DriveTo(IntoBus(player), Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().GetBusArea());
                 Assert.True(Engine.RunUntil(() => stage.IsCompleted, 1000)); // all up into the plane
                 Assert.Equal(fromGate.FlightTaskRaw.GetExtraText(), stage.FlightTask.GetSubtask(Enums.SubtaskType.PassengerPlaneAmount).FlightTaskRaw.GetExtraText());
+                Assert.All(stage.FlightTask.SubTasks, t => Assert.Equal(FlightTask.TaskState.Completed, t.State)); // every row of the tablet ticked
             }
             finally { Engine.FrameTime = 0.02f; }
         }

@@ -209,8 +209,7 @@ namespace Game.Tests
             var plane = operation.Plane;
             var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
             var gate = Object.FindObjectOfType<PassengerGate>();
-            var bus = Object.FindObjectOfType<ShuttleBus>();
-            Assert.True(((SingleInteraction)SceneWiring.Get(bus.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            var bus = IntoBus(player);
             Engine.FrameTime = 0.1f;
             try
             {
