@@ -36,18 +36,7 @@ namespace Game.Tests
                     }
                     if (s is OperationStage_ConnectGPU) // the GPU's engine and DC output on, its cable plugged into the plane
                     {
-                        var gpu = Object.FindObjectOfType<GPU>();
-                        Use(Get(gpu, "panelInteraction"), player);
-                        ((Interactable)Get(gpu, "startBatteryButton")).InteractSingleplayer(player, Enums.Interaction.Click);
-                        var startEngine = (Interactable)Get(gpu, "startEngineButton");
-                        startEngine.InteractDownSingleplayer(player, Enums.Interaction.Click);
-                        Engine.RunFrames(160);
-                        startEngine.InteractUpSingleplayer(player, Enums.Interaction.Click);
-                        ((Interactable)Get(gpu, "runEngineButton")).InteractSingleplayer(player, Enums.Interaction.Click);
-                        ((Interactable)Get(gpu, "dCOutputStartButton")).InteractSingleplayer(player, Enums.Interaction.Click);
-                        Use(Get(gpu, "leftRopeInteraction"), player);
-                        Use(plane.GetGpuPanelInteraction(), player);
-                        Use(Get(plane, "gpuPanelCableInteraction"), player);
+                        EquipmentTests.PlugGpu(player, plane, Object.FindObjectOfType<GPU>());
                         Assert.True(plane.GPUConnected.Value);
                     }
                     if (s is OperationStage_ConnectStairs) // the stairs at the front door, the door open
