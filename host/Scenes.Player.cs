@@ -50,6 +50,7 @@ public static partial class Scenes
         Set(Replace(controller, "cinemachineCameraTarget", root), "groundLayers", (LayerMask)(1 << GroundLayer));
         Set(character, "playerCharacterController", player.GetComponent<CharacterController>());
         Set(character, "interactionLayer", InteractionLayers);
+        Set(character, "vehicleInputReceiver", Object.FindObjectOfType<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>()); // the level's driving input, on only in a vehicle
         Set(character, "ringCheckLayer", (LayerMask)(1 << RingAreaLayer)); // the areas where the ring offers a vehicle's or the plane's actions
         Set(character, "pushForce", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 3)));
         foreach (var box in Marker(character, Enums.AreaObject.Player).GetComponents<Collider>()) box.isTrigger = true; // the areas find it; nothing rests on it

@@ -340,12 +340,18 @@ public static partial class Scenes
     public static LuggageBag BagPrefab(Transform prefabs)
     {
         var bag = Make<LuggageBag>("Bag", prefabs);
+        bag.gameObject.layer = PickupObjectLayer;
         bag.gameObject.AddComponent<Rigidbody>();
         bag.gameObject.AddComponent<LuggageObject>();
         var check = Marker(bag, Enums.AreaObject.Luggage);
         Set(bag, "checkObject", check);
         Set(bag, "luggageType", Enums.LuggageType.Suitcase);
-        Set(bag, "mainCollider", bag.gameObject.AddComponent<BoxCollider>());
+        var body = Box(bag.gameObject, new Vector3(0.5f, 0.7f, 0.3f), new Vector3(0, 0.35f, 0));
+        Set(Set(bag, "mainCollider", body), "Collider", body);
+        var handle = Make("Interaction", bag.transform).ChildActive(); // what the player aims at to take it
+        handle.layer = LayerMask.NameToLayer("Interactive"); // not the pick-up layer, which stays the carrying one after a carry (the handle is off while carried)
+        Box(handle, new Vector3(0.6f, 0.85f, 0.4f), new Vector3(0, 0.35f, 0)).isTrigger = true;
+        Set(bag, "interaction", Fill(handle.AddComponent<SingleInteraction>()));
         Set(bag, "stackCollider", Make("Stack", bag.transform).AddComponent<BoxCollider>()); // shown only while bags are stacked
         Fill(bag);
         bag.gameObject.SetActive(true);

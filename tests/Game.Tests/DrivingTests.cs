@@ -17,7 +17,7 @@ namespace Game.Tests
 
         static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
 
-        static ToggleInteraction Lever(VehicleController vehicle) => vehicle.transform.Find("Hitch/HitchLever").GetComponent<ToggleInteraction>();
+        internal static ToggleInteraction Lever(VehicleController vehicle) => vehicle.transform.Find("Hitch/HitchLever").GetComponent<ToggleInteraction>();
 
         [Fact]
         public void TheTractorHitchesTwoCartsItsLightsReachThemAndTheLeverUnhitchesThem()

@@ -98,7 +98,7 @@ namespace Game.Tests
         public void ThePlaneLandsTheFollowMeCarLeadsItToTheStandAndTheMarshallStopsIt() => Arrival();
 
         /// <summary>The Turnaround scenario started from the menu and played up to the plane stopped at stand 1.</summary>
-        static Character Arrival()
+        internal static Character Arrival()
         {
             var player = Scenes.OnFoot("Turnaround");
             Engine.RunUntil(() => ScenarioSystem.operations?.FirstOrDefault()?.Plane != null, 300);
@@ -252,6 +252,6 @@ namespace Game.Tests
             finally { Engine.FrameTime = 0.02f; }
         }
 
-        static void Tap(string key) { UnityEngine.InputSystem.InputSystem.Press(key); UnityEngine.InputSystem.InputSystem.Release(key); }
+        internal static void Tap(string key) { UnityEngine.InputSystem.InputSystem.Press(key); UnityEngine.InputSystem.InputSystem.Release(key); }
     }
 }

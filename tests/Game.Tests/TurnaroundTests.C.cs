@@ -1,0 +1,57 @@
+using System.Linq;
+using JalroRen.Scenarios;
+using JalroRen.UI;
+using UnityEngine;
+using Xunit;
+using static SceneWiring;
+using VehicleController = JalroRen.Vehicles.VehicleController;
+
+namespace Game.Tests
+{
+    public partial class TurnaroundTests
+    {
+        /// <summary>The player walks up to the bag lying at the place, takes it with E, walks to the other place and puts it down there.</summary>
+        static LuggageBag Carry(Character player, Vector3 from, Vector3 to)
+        {
+            player.TeleportPlayer(from + new Vector3(-1.2f, 0, 0)); // walked up to it
+            PlayerOnFootTests.LookAt(player, from + new Vector3(0, 0.35f, 0));
+            Tap("<Keyboard>/e");
+            var bag = Assert.IsType<LuggageBag>(player.GetPickUpObjects()); // in the hands
+            player.TeleportPlayer(to + new Vector3(-1.5f, 0, 0)); // walked there
+            PlayerOnFootTests.LookAt(player, to);
+            Tap("<Keyboard>/e"); // put down in front
+            Engine.RunFrames(2);
+            return bag;
+        }
+
+        /// <summary>Unload luggage: the player opens both holds and takes the arriving bags out onto the baggage tractor's cart,
+        /// which the tractor tows to the terminal, where the bags go onto the drop zone.</summary>
+        internal static void UnloadLuggage(Character player, Operation operation)
+        {
+            var stage = operation.GetActiveStages().OfType<OperationStage_UnloadLuggage>().Single();
+            Assert.Equal(4, Object.FindObjectsOfType<LuggageBag>().Length); // the arriving flight's bags, in the holds' slots
+            var tractor = GameObject.Find("BaggageTractor").GetComponent<VehicleController>();
+            var cart = Object.FindObjectsOfType<LuggageTrailer>().Select(c => c.GetComponent<VehicleController>()).OrderBy(c => Vector3.Distance(c.transform.position, tractor.transform.position)).First();
+            Assert.True(DrivingTests.Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First)); // the cart hitched
+            var bags = new System.Collections.Generic.List<LuggageBag>();
+            foreach (var cargo in operation.Plane.GetCargos())
+            {
+                player.TeleportPlayer(cargo.transform.position + new Vector3(-1.5f, 0, 0)); // walked to the hold
+                Assert.True(((ToggleInteraction)Get(cargo, "cargoDoor")).InteractSingleplayer(player, Enums.Interaction.First));
+                while (cargo.GetCurrentLuggageCount() > 0) bags.Add(Carry(player, cargo.transform.position, cart.transform.position + new Vector3(0, 0, bags.Count - 1.5f))); // onto the cart
+            }
+            Assert.All(stage.FlightTask.SubTasks.Take(4), t => Assert.Equal(FlightTask.TaskState.Completed, t.State)); // holds open and emptied
+            var ride = GameObject.FindGameObjectWithTag("LuggageDropZone").transform.position + new Vector3(-6, 0, 0) - cart.transform.position;
+            tractor.transform.position += ride; // driven to the terminal with the cart
+            foreach (var bag in bags) bag.transform.position += ride; // on the cart
+            Engine.RunFrames(2);
+            foreach (var bag in bags) Carry(player, bag.transform.position, GameObject.FindGameObjectWithTag("LuggageDropZone").transform.position);
+            Assert.True(Engine.RunUntil(() => stage.IsCompleted, 300));
+            Assert.Equal("4/4", stage.FlightTask.GetSubtask(Enums.SubtaskType.UnloadLuggage).FlightTaskRaw.GetExtraText());
+        }
+
+        internal static void LoadLuggage(Character player, Operation operation)
+        {
+        }
+    }
+}
