@@ -323,8 +323,10 @@ public static partial class Scenes
         cart.Initialize(path[0], 0, 0);
         cart.gameObject.SetActive(true);
         var slide = Make<LuggageSlide>("Slide1", room.transform);
+        slide.transform.position = start + new Vector3(5, 0, 0); // 5 m along the loop, where the cart drops its bag
         slide.Initialize(5, 5);
         Set(slide, "SlideCode", "1");
+        Set(slide, "luggageCheck", Area("LuggageCheck", slide.transform, new Vector3(4, 2, 4), Enums.AreaObject.Luggage)); // counts the bags lying there
         Fill(slide).gameObject.SetActive(true);
         Set(room, "cartsSpeed", 10f);
         Set(room, "path", path);

@@ -39,7 +39,10 @@ namespace Game.Tests
             TurnaroundTests.UnloadLuggage(player, operation);
             SkipTo<OperationStage_LoadLuggage>(operation);
             TurnaroundTests.LoadLuggage(player, operation);
+            Assert.Equal(4, operation.Plane.GetCurrentLuggageCount());
             SkipTo<OperationStage_Pushback>(operation);
+            Assert.Equal(0, operation.Plane.GetCurrentLuggageCount()); // the automatic Despawn luggage before the pushback
+            Assert.Empty(Object.FindObjectsOfType<LuggageBag>());
         }
     }
 }

@@ -50,8 +50,33 @@ namespace Game.Tests
             Assert.Equal("4/4", stage.FlightTask.GetSubtask(Enums.SubtaskType.UnloadLuggage).FlightTaskRaw.GetExtraText());
         }
 
+        /// <summary>Load luggage: the luggage room's cart drops the departing flight's bags at the slide; the player takes them
+        /// onto the baggage tractor's cart, which the tractor tows to the plane, puts two into each hold and closes the holds.</summary>
         internal static void LoadLuggage(Character player, Operation operation)
         {
+            var stage = operation.GetActiveStages().OfType<OperationStage_LoadLuggage>().Single();
+            FlightTask Subtask(Enums.SubtaskType type) => stage.FlightTask.GetSubtask(type);
+            Assert.True(Engine.RunUntil(() => Subtask(Enums.SubtaskType.StartLuggage).State == FlightTask.TaskState.Completed, 3000)); // all four spawned in the room
+            Assert.True(Engine.RunUntil(() => Subtask(Enums.SubtaskType.TakeLuggage).FlightTaskRaw.GetExtraText() == "4", 3000)); // and dropped at the slide
+            var slide = LuggageSystem.Instance.GetComponentInChildren<LuggageSlide>().transform.position;
+            var tractor = GameObject.Find("BaggageTractor").GetComponent<VehicleController>();
+            var cart = tractor.attachedVehicleBack; // hitched at the unloading
+            var bags = Enumerable.Range(0, 4).Select(i => Carry(player, slide, cart.transform.position + new Vector3(0, 0, i - 1.5f))).ToList(); // onto the cart
+            Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.TakeLuggage).State);
+            var ride = operation.Plane.transform.position + new Vector3(-8, 0, 0) - cart.transform.position;
+            tractor.transform.position += ride; // driven to the plane with the cart
+            foreach (var bag in bags) bag.transform.position += ride; // on the cart
+            Engine.RunFrames(2);
+            var holds = operation.Plane.GetCargos();
+            for (int i = 0; i < bags.Count; i++) Carry(player, bags[i].transform.position, holds[i % 2].transform.position); // into the open holds
+            Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.LoadCargoFront).State);
+            Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.LoadCargoBack).State);
+            foreach (var cargo in holds)
+            {
+                player.TeleportPlayer(cargo.transform.position + new Vector3(-1.5f, 0, 0)); // walked to the hold
+                Assert.True(((ToggleInteraction)Get(cargo, "cargoDoor")).InteractSingleplayer(player, Enums.Interaction.First)); // its door closed
+            }
+            Assert.True(stage.IsCompleted);
         }
     }
 }
