@@ -31,8 +31,8 @@ namespace Game.Tests
             var stage = operation.GetActiveStages().OfType<OperationStage_UnloadLuggage>().Single();
             Assert.Equal(4, Object.FindObjectsOfType<LuggageBag>().Length); // the arriving flight's bags, in the holds' slots
             var tractor = GameObject.Find("BaggageTractor").GetComponent<VehicleController>();
-            var cart = Object.FindObjectsOfType<LuggageTrailer>().Select(c => c.GetComponent<VehicleController>()).OrderBy(c => Vector3.Distance(c.transform.position, tractor.transform.position)).First();
-            Assert.True(DrivingTests.Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First)); // the cart hitched
+            Assert.True(DrivingTests.Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First)); // the cart behind it hitched
+            var cart = tractor.attachedVehicleBack;
             var bags = new System.Collections.Generic.List<LuggageBag>();
             foreach (var cargo in operation.Plane.GetCargos())
             {
@@ -60,7 +60,7 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => Subtask(Enums.SubtaskType.TakeLuggage).FlightTaskRaw.GetExtraText() == "4", 3000)); // and dropped at the slide
             var slide = LuggageSystem.Instance.GetComponentInChildren<LuggageSlide>().transform.position;
             var tractor = GameObject.Find("BaggageTractor").GetComponent<VehicleController>();
-            var cart = tractor.attachedVehicleBack; // hitched at the unloading
+            var cart = tractor.attachedVehicleBack; // hitched for the unloading
             var bags = Enumerable.Range(0, 4).Select(i => Carry(player, slide, cart.transform.position + new Vector3(0, 0, i - 1.5f))).ToList(); // onto the cart
             Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.TakeLuggage).State);
             var ride = operation.Plane.transform.position + new Vector3(-8, 0, 0) - cart.transform.position;
