@@ -43,6 +43,13 @@ namespace Game.Tests
             Tap("<Keyboard>/i");
             Assert.All(carts, cart => Assert.False(cart.transform.Find("Lamps").gameObject.activeSelf));
             Tap("<Keyboard>/e");
+            var parked = tractor.transform.position;
+            var standing = player.transform.position;
+            InputSystem.Press("<Keyboard>/w"); // on foot again: W walks the player, not the tractor
+            Engine.RunFrames(30);
+            InputSystem.Release("<Keyboard>/w");
+            Assert.True(Vector3.Distance(standing, player.transform.position) > 1f);
+            Assert.Equal(parked, tractor.transform.position);
 
             Assert.True(Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First));
             Assert.Null(tractor.attachedVehicleBack);
