@@ -50,7 +50,6 @@ public static partial class Scenes
         Set(Replace(controller, "cinemachineCameraTarget", root), "groundLayers", (LayerMask)(1 << GroundLayer));
         Set(character, "playerCharacterController", player.GetComponent<CharacterController>());
         Set(character, "interactionLayer", InteractionLayers);
-        Set(character, "vehicleInputReceiver", Object.FindObjectOfType<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>()); // the level's driving input, on only in a vehicle
         Set(character, "ringCheckLayer", (LayerMask)(1 << RingAreaLayer)); // the areas where the ring offers a vehicle's or the plane's actions
         // the vehicles' driving input, switched on while the player drives (not the player's own PlayerInput: walking stopped on getting out)
         Set(character, "vehicleInputReceiver", player.AddComponent<NWH.VehiclePhysics2.Input.InputSystemVehicleInputProvider>());
