@@ -41,6 +41,22 @@ namespace Game.Tests
             Engine.RunFrames(1);
         }
 
+        /// <summary>The player's ring (B), then each piece in turn: the pointer moved towards it and a click.</summary>
+        internal static void Ring(params (string piece, Vector2 pointer)[] pieces)
+        {
+            Press("<Keyboard>/b");
+            foreach (var (piece, pointer) in pieces)
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    UnityEngine.InputSystem.InputSystem.Press("<Mouse>/delta", pointer * 30);
+                    Engine.RunFrames(1);
+                }
+                Assert.Equal(piece, ((TMPro.TMP_Text)Get(Get(JalroRen.UI.UIManager.Instance.GetRing(), "activeElement"), "text")).text);
+                Press("<Mouse>/leftButton");
+            }
+        }
+
         static OperationStage Stage(string name) => ScenarioSystem.OperationStages.First(s => s.Name == name);
 
         [Fact]
@@ -75,17 +91,7 @@ namespace Game.Tests
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w");
             Assert.True(Engine.RunUntil(() => player.CheckAreaCondition(Enums.AreaObject.Plane), 600));
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
-            Press("<Keyboard>/b");
-            foreach (var (piece, pointer) in new[] { ("Flight deck", Vector2.down), ("Fuel", Vector2.down), ("Confirm refuelling", Vector2.right) })
-            {
-                for (int i = 0; i < 20; i++)
-                {
-                    UnityEngine.InputSystem.InputSystem.Press("<Mouse>/delta", pointer * 30);
-                    Engine.RunFrames(1);
-                }
-                Assert.Equal(piece, ((TMPro.TMP_Text)Get(Get(JalroRen.UI.UIManager.Instance.GetRing(), "activeElement"), "text")).text);
-                Press("<Mouse>/leftButton");
-            }
+            Ring(("Flight deck", Vector2.down), ("Fuel", Vector2.down), ("Confirm refuelling", Vector2.right));
             Assert.True(Stage("Refuel plane.").IsCompleted);
             Assert.Equal(100, ScoreSystem.Instance.GetScore()); // 10 for the grounding, 50 for the right amount, 40 for a clean finish
 

@@ -1,0 +1,35 @@
+using System.Linq;
+using JalroRen.Scenarios;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    public partial class TurnaroundTests
+    {
+        [Fact]
+        public void ExploreE()
+        {
+            var player = Arrival();
+            var operation = ScenarioSystem.operations[0];
+            Tap("<Keyboard>/m"); // out of marshall mode
+            // the stages before the walkaround, skipped by force
+            for (int i = 0; i < 200 && !ScenarioSystem.OperationStages.OfType<OperationStage_Walkaround>().First().Started; i++)
+            {
+                foreach (var stage in operation.GetActiveStages()) { System.Console.WriteLine("skip " + stage.ID + " " + stage.GetType().Name + " " + stage.Name); stage.Complete(); }
+                Engine.RunFrames(1);
+            }
+            Assert.True(ScenarioSystem.OperationStages.OfType<OperationStage_Walkaround>().First().Started);
+            foreach (var s in ScenarioSystem.OperationStages) System.Console.WriteLine(s.ID + " " + s.GetType().Name + " '" + s.Name + "' started=" + s.Started + " done=" + s.IsCompleted);
+            Walkaround(player, operation);
+            Engine.FrameTime = Time.fixedDeltaTime = 0.1f;
+            try
+            {
+                Pushback(player, operation);
+                Departure(player, operation);
+            }
+            finally { Engine.FrameTime = Time.fixedDeltaTime = 0.02f; }
+        }
+    }
+}

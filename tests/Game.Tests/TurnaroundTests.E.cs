@@ -1,0 +1,70 @@
+using System.Linq;
+using JalroRen.Scenarios;
+using JalroRen.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public partial class TurnaroundTests
+    {
+        /// <summary>Walkaround: the plane's items shown; the player walks round the plane, holds each item until it is
+        /// identified, and confirms the walkaround on the ring (Flight deck, Walkaround, Confirm walkaround).</summary>
+        static void Walkaround(Character player, Operation operation)
+        {
+            var stage = operation.GetActiveStages().OfType<OperationStage_Walkaround>().Single();
+            var items = operation.Plane.GetComponentsInChildren<WalkaroundItem>();
+            Assert.NotEmpty(items);
+            foreach (var item in items)
+            {
+                player.TeleportPlayer(item.transform.position + new Vector3(0, 0, 2)); // walked there
+                var interaction = (Interactable)SceneWiring.Get(item, "interaction");
+                interaction.InteractDownSingleplayer(player, Enums.Interaction.Click); // the button held
+                Assert.True(Engine.RunUntil(() => !item.gameObject.activeSelf, 200)); // held until identified
+                interaction.InteractUpSingleplayer(player, Enums.Interaction.Click);
+            }
+            ScenarioAndMenuTests.Ring(("Flight deck", Vector2.down), ("Walkaround", new Vector2(1, -0.3f)), ("Confirm walkaround", Vector2.right));
+            Assert.True(stage.IsCompleted);
+            Assert.Equal($"{items.Length} / {items.Length}", stage.FlightTask.GetSubtask(Enums.SubtaskType.CheckPlane).FlightTaskRaw.GetExtraText());
+        }
+
+        /// <summary>Pushback: the towbar brought to the nose wheel and hitched to the tug, locked on the wheel and pumped; the
+        /// tug pushes the plane back into the stand's pushback area and stops there; the crew unhooks the towbar and the
+        /// player drives the tug and towbar away from the plane.</summary>
+        static void Pushback(Character player, Operation operation)
+        {
+            Assert.True(Engine.RunUntil(() => operation.GetActiveStages().OfType<OperationStage_Pushback>().Any(), 300)); // the road is free
+            var stage = operation.GetActiveStages().OfType<OperationStage_Pushback>().Single();
+            var plane = operation.Plane;
+            var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
+            var towbar = Object.FindObjectOfType<JalroRen.Vehicles.Towbar>(); // the level's towbar and tug, brought to the nose wheel
+            towbar.transform.position = plane.GetFrontWheel().position + new Vector3(0, 0, 1);
+            var tug = GameObject.Find("Tug").GetComponent<JalroRen.Vehicles.VehicleController>();
+            tug.transform.position = towbar.transform.position + new Vector3(0, 0, 5);
+            Engine.RunFrames(2);
+            tug.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().AttachTrailer();
+            Assert.True(towbar.GetLockingMechanism().InteractSingleplayer(player, Enums.Interaction.First));
+            Assert.Same(towbar, plane.GetConnectedTowbar());
+            var pump = (Interactable)SceneWiring.Get(towbar, "pumpInteraction");
+            pump.InteractDownSingleplayer(player, Enums.Interaction.First);
+            Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250));
+            pump.InteractUpSingleplayer(player, Enums.Interaction.First);
+            Assert.True(((SingleInteraction)SceneWiring.Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            Tap("<Keyboard>/i");
+            Engine.RunFrames(30);
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w"); // forward: the tug faces the plane's nose
+            Assert.True(Engine.RunUntil(() => plane.GetMoving().position.z < spot.transform.position.z - 53, 1500)); // the area lies 50 to 70 m behind the stand
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space"); // the handbrake
+            var planeTask = stage.FlightTask.GetSubtask(Enums.SubtaskType.PushbackPlane);
+            Assert.True(Engine.RunUntil(() => planeTask.State == FlightTask.TaskState.Completed, 300)); // stopped in the area for two seconds
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
+            Assert.True(Engine.RunUntil(() => plane.GetConnectedTowbar() == null, 1500)); // the crew unhooks the towbar
+            Assert.True(Engine.RunUntil(() => stage.IsCompleted, 1500));
+        }
+
+        static void Departure(Character player, Operation operation)
+        {
+        }
+    }
+}
