@@ -80,7 +80,8 @@ public static partial class Scenes
             (PushbackPlace)New(typeof(PushbackPlace), "state", Enums.PushbackState.Supervisor, "place", Place("Supervisor", plane.transform, new Vector3(-4, 0, 16))),
             (PushbackPlace)New(typeof(PushbackPlace), "state", Enums.PushbackState.LeftWingwalker, "place", Place("LeftWingwalker", plane.transform, new Vector3(-16, 0, 0))),
             (PushbackPlace)New(typeof(PushbackPlace), "state", Enums.PushbackState.RightWingwalker, "place", Place("RightWingwalker", plane.transform, new Vector3(16, 0, 0))),
-        });
+        }.Concat(SupervisorPlaces(plane.transform)).ToList());
+        VehicleFreeArea(plane);
         var prefabs = plane.transform.Find("Prefabs") ?? Make("Prefabs", plane.transform).transform;
         var physics = Make<PlanePushbackPhysics>("PlanePushbackPhysics", prefabs);
         physics.gameObject.AddComponent<Rigidbody>();
@@ -142,6 +143,7 @@ public static partial class Scenes
         for (int i = 0; i < 2; i++) LuggageCart(logic.transform, tractor.transform.position + new Vector3(0, 0, -5 - 5 * i));
         var tug = Drivable("Tug", logic.transform, stand.transform.position + new Vector3(0, 0, 30), 180);
         tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.SpeedLimiter.SpeedLimiterModuleWrapper>();
+        Marker(tug, Enums.AreaObject.Tug);
         tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().module.attachmentPoint = Place("Hitch", tug.transform, new Vector3(0, 0, 3));
         Towbar(logic.transform, stand.transform.position + new Vector3(6, 0, 30));
         ShuttleBus(logic.transform, stand.transform.position + new Vector3(-30, 0, 0));
@@ -259,6 +261,8 @@ public static partial class Scenes
         hitch.module.attachmentPoint = Place("Hitch", go.transform, new Vector3(0, 0, -2));
         Set(towbar, "trailerHitch", hitch);
         Set(towbar, "planeConnect", Marker(towbar, Enums.AreaObject.TowbarConnect));
+        Set(towbar, "pushbackPlaces", TowbarPlaces(go.transform));
+        Marker(towbar, Enums.AreaObject.Towbar, "VehicleCheck");
         Fill(towbar);
         foreach (var handle in new[] { "frontDrag", "backDrag" }) ((Component)Get(towbar, handle)).gameObject.AddComponent<BoxCollider>();
         go.SetActive(true);
@@ -367,7 +371,7 @@ public static partial class Scenes
     static partial void TurnaroundPrefabs(Transform prefabs)
     {
         Entity(prefabs, Enums.Prefab.Passenger01, NpcPrefab(prefabs, "Passenger").gameObject);
-        Entity(prefabs, Enums.Prefab.Supervisor, NpcPrefab(prefabs, "Supervisor").gameObject);
+        Entity(prefabs, Enums.Prefab.Supervisor, SupervisorPrefab(prefabs).gameObject);
         Entity(prefabs, Enums.Prefab.Wingwalker, NpcPrefab(prefabs, "Wingwalker").gameObject);
     }
 }

@@ -59,12 +59,21 @@ namespace Game.Tests
             var planeTask = stage.FlightTask.GetSubtask(Enums.SubtaskType.PushbackPlane);
             Assert.True(Engine.RunUntil(() => planeTask.State == FlightTask.TaskState.Completed, 300)); // stopped in the area for two seconds
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
-            Assert.True(Engine.RunUntil(() => plane.GetConnectedTowbar() == null, 1500)); // the crew unhooks the towbar
-            Assert.True(Engine.RunUntil(() => stage.IsCompleted, 1500));
+            Assert.True(Engine.RunUntil(() => plane.GetConnectedTowbar() == null, 1500)); // the supervisor unhooks the towbar
+            var moveAway = stage.FlightTask.GetSubtask(Enums.SubtaskType.PushbackMoveAway);
+            Assert.True(Engine.RunUntil(() => moveAway.State == FlightTask.TaskState.InProgress, 1500)); // he shows the pin and leaves
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/s"); // the tug backs away from the nose with the towbar
+            Assert.True(Engine.RunUntil(() => stage.IsCompleted, 600));
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/s");
         }
 
+        /// <summary>The departure: the plane taxies to runway 19 and departs by itself; the flight's tasks all done, the end
+        /// screen opens, and the plane is released.</summary>
         static void Departure(Character player, Operation operation)
         {
+            var endScreen = SceneWiring.Get(UIManager.Instance, "endGameScreen");
+            Assert.True(Engine.RunUntil(() => ((UIPanel)SceneWiring.Get(endScreen, "uiPanel")).IsOpen, 1800));
+            Assert.True(Engine.RunUntil(() => ScenarioSystem.OperationStages.OfType<OperationStage_ReleasePlane>().Single().IsCompleted, 1800));
         }
     }
 }
