@@ -36,6 +36,19 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => operation.GetActiveStages().OfType<OperationStage_Pushback>().Any(), 300)); // the road is free
             var stage = operation.GetActiveStages().OfType<OperationStage_Pushback>().Single();
             var plane = operation.Plane;
+            PushBack(player, plane, stage.FlightTask.GetSubtask(Enums.SubtaskType.PushbackPlane));
+            Assert.True(Engine.RunUntil(() => plane.GetConnectedTowbar() == null, 1500)); // the supervisor unhooks the towbar
+            var moveAway = stage.FlightTask.GetSubtask(Enums.SubtaskType.PushbackMoveAway);
+            Assert.True(Engine.RunUntil(() => moveAway.State == FlightTask.TaskState.InProgress, 1500)); // he shows the pin and leaves
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/s"); // the tug backs away from the nose with the towbar
+            Assert.True(Engine.RunUntil(() => stage.IsCompleted, 600));
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/s");
+        }
+
+        /// <summary>The towbar brought to the plane's nose wheel and hitched to the level's tug, locked on the wheel and pumped
+        /// up; the player in the tug pushes the plane back until it has stood in the stand's pushback area for two seconds.</summary>
+        static void PushBack(Character player, Plane plane, FlightTask planeTask)
+        {
             var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
             var towbar = Object.FindObjectOfType<JalroRen.Vehicles.Towbar>(); // the level's towbar and tug, brought to the nose wheel
             towbar.transform.position = plane.GetFrontWheel().position + new Vector3(0, 0, 1);
@@ -46,7 +59,7 @@ namespace Game.Tests
             Assert.True(towbar.GetLockingMechanism().InteractSingleplayer(player, Enums.Interaction.First));
             Assert.Same(towbar, plane.GetConnectedTowbar());
             var pump = (Interactable)SceneWiring.Get(towbar, "pumpInteraction");
-            pump.InteractDownSingleplayer(player, Enums.Interaction.First);
+            Assert.True(pump.InteractDownSingleplayer(player, Enums.Interaction.First));
             Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250));
             pump.InteractUpSingleplayer(player, Enums.Interaction.First);
             Assert.True(((SingleInteraction)SceneWiring.Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
@@ -56,15 +69,8 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => plane.GetMoving().position.z < spot.transform.position.z - 53, 1500)); // the area lies 50 to 70 m behind the stand
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space"); // the handbrake
-            var planeTask = stage.FlightTask.GetSubtask(Enums.SubtaskType.PushbackPlane);
             Assert.True(Engine.RunUntil(() => planeTask.State == FlightTask.TaskState.Completed, 300)); // stopped in the area for two seconds
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
-            Assert.True(Engine.RunUntil(() => plane.GetConnectedTowbar() == null, 1500)); // the supervisor unhooks the towbar
-            var moveAway = stage.FlightTask.GetSubtask(Enums.SubtaskType.PushbackMoveAway);
-            Assert.True(Engine.RunUntil(() => moveAway.State == FlightTask.TaskState.InProgress, 1500)); // he shows the pin and leaves
-            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/s"); // the tug backs away from the nose with the towbar
-            Assert.True(Engine.RunUntil(() => stage.IsCompleted, 600));
-            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/s");
         }
 
         /// <summary>The departure: the plane taxies to runway 19 and departs by itself; the flight's tasks all done, the end

@@ -169,33 +169,8 @@ namespace Game.Tests
             var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
             operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_Pushback("Pushback.", operation, task, spot, Object.FindObjectOfType<JalroRen.Airport.DepartureRunway>().StartDeparturePoint)));
             Engine.RunFrames(2);
-            var towbar = Object.FindObjectOfType<JalroRen.Vehicles.Towbar>(); // the level's towbar and tug, brought to the nose wheel
-            towbar.transform.position = plane.GetFrontWheel().position + new Vector3(0, 0, 1);
-            var tug = GameObject.Find("Tug").GetComponent<JalroRen.Vehicles.VehicleController>();
-            tug.transform.position = towbar.transform.position + new Vector3(0, 0, 5);
-            Engine.RunFrames(2);
-
-            tug.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().AttachTrailer();
-            Assert.True(towbar.GetLockingMechanism().InteractSingleplayer(player, Enums.Interaction.First));
-            Assert.Same(towbar, plane.GetConnectedTowbar());
-            var pump = (Interactable)SceneWiring.Get(towbar, "pumpInteraction");
-            Assert.True(pump.InteractDownSingleplayer(player, Enums.Interaction.First));
             Engine.FrameTime = 0.1f;
-            try
-            {
-                Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250));
-                pump.InteractUpSingleplayer(player, Enums.Interaction.First);
-                Assert.True(((SingleInteraction)SceneWiring.Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
-                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/i");
-                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/i");
-                Engine.RunFrames(30);
-                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w"); // forward: the tug faces the plane's nose
-                Assert.True(Engine.RunUntil(() => plane.GetMoving().position.z < spot.transform.position.z - 53, 1500)); // the area lies 50 to 70 m behind the stand
-                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
-                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space"); // the handbrake
-                Assert.True(Engine.RunUntil(() => planeTask.State == FlightTask.TaskState.Completed, 300)); // stopped in the area for two seconds
-                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
-            }
+            try { PushBack(player, plane, planeTask); }
             finally { Engine.FrameTime = 0.02f; }
         }
         /// <summary>Passengers by shuttle bus: out of the plane into the bus at the stand's stop and off at the terminal's
