@@ -22,10 +22,10 @@ namespace Game.Tests
             }
             Assert.True(ScenarioSystem.OperationStages.OfType<OperationStage_Walkaround>().First().Started);
             foreach (var s in ScenarioSystem.OperationStages) System.Console.WriteLine(s.ID + " " + s.GetType().Name + " '" + s.Name + "' started=" + s.Started + " done=" + s.IsCompleted);
-            Walkaround(player, operation);
             Engine.FrameTime = Time.fixedDeltaTime = 0.1f;
             try
             {
+                Walkaround(player, operation);
                 Pushback(player, operation);
                 Departure(player, operation);
             }
