@@ -2,7 +2,6 @@ using System.Linq;
 using JalroRen.Scenarios;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
@@ -13,7 +12,7 @@ namespace Game.Tests
         {
             var player = Arrival();
             var operation = ScenarioSystem.operations[0];
-            Tap("<Keyboard>/m"); // out of marshall mode
+            JalroRen.Player.PlayerManager.GetInstance().ExitMarshallMode(); // out of marshall mode (the marshall's animation ends it in the game)
             // the stages before the walkaround, skipped by force
             for (int i = 0; i < 200 && !ScenarioSystem.OperationStages.OfType<OperationStage_Walkaround>().First().Started; i++)
             {
