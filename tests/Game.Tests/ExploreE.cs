@@ -12,7 +12,7 @@ namespace Game.Tests
         {
             var player = Arrival();
             var operation = ScenarioSystem.operations[0];
-            JalroRen.Player.PlayerManager.GetInstance().ExitMarshallMode(); // out of marshall mode (the marshall's animation ends it in the game)
+            Assert.True(Engine.RunUntil(() => !((GameObject)SceneWiring.Get(JalroRen.Player.PlayerManager.GetInstance(), "playerThirdPersonBody")).activeSelf, 300)); // the marshall's last gesture: on foot again
             // the stages before the walkaround, skipped by force
             for (int i = 0; i < 200 && !ScenarioSystem.OperationStages.OfType<OperationStage_Walkaround>().First().Started; i++)
             {
