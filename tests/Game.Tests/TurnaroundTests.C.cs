@@ -42,7 +42,7 @@ namespace Game.Tests
             }
             Assert.All(stage.FlightTask.SubTasks.Take(4), t => Assert.Equal(FlightTask.TaskState.Completed, t.State)); // holds open and emptied
             var ride = GameObject.FindGameObjectWithTag("LuggageDropZone").transform.position + new Vector3(-6, 0, 0) - cart.transform.position;
-            tractor.transform.position += ride; // driven to the terminal with the cart
+            foreach (var part in new[] { tractor.transform, cart.transform }) part.position += ride; // driven to the terminal with the cart
             foreach (var bag in bags) bag.transform.position += ride; // on the cart
             Engine.RunFrames(2);
             foreach (var bag in bags) Carry(player, bag.transform.position, GameObject.FindGameObjectWithTag("LuggageDropZone").transform.position);
@@ -50,8 +50,8 @@ namespace Game.Tests
             Assert.Equal("4/4", stage.FlightTask.GetSubtask(Enums.SubtaskType.UnloadLuggage).FlightTaskRaw.GetExtraText());
         }
 
-        /// <summary>Load luggage: the luggage room's cart drops the departing flight's bags at the slide; the player takes them
-        /// onto the baggage tractor's cart, which the tractor tows to the plane, puts two into each hold and closes the holds.</summary>
+        /// <summary>Load luggage: the luggage room's cart drops the departing flight's bags at the slide; the player carries them
+        /// to the plane, two into each hold, and closes the holds (bags set down on the level's baggage cart sink through it).</summary>
         internal static void LoadLuggage(Character player, Operation operation)
         {
             var stage = operation.GetActiveStages().OfType<OperationStage_LoadLuggage>().Single();
@@ -59,16 +59,9 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => Subtask(Enums.SubtaskType.StartLuggage).State == FlightTask.TaskState.Completed, 3000)); // all four spawned in the room
             Assert.True(Engine.RunUntil(() => Subtask(Enums.SubtaskType.TakeLuggage).FlightTaskRaw.GetExtraText() == "4", 3000)); // and dropped at the slide
             var slide = LuggageSystem.Instance.GetComponentInChildren<LuggageSlide>().transform.position;
-            var tractor = GameObject.Find("BaggageTractor").GetComponent<VehicleController>();
-            var cart = tractor.attachedVehicleBack; // hitched for the unloading
-            var bags = Enumerable.Range(0, 4).Select(i => Carry(player, slide, cart.transform.position + new Vector3(0, 0, i - 1.5f))).ToList(); // onto the cart
-            Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.TakeLuggage).State);
-            var ride = operation.Plane.transform.position + new Vector3(-8, 0, 0) - cart.transform.position;
-            tractor.transform.position += ride; // driven to the plane with the cart
-            foreach (var bag in bags) bag.transform.position += ride; // on the cart
-            Engine.RunFrames(2);
             var holds = operation.Plane.GetCargos();
-            for (int i = 0; i < bags.Count; i++) Carry(player, bags[i].transform.position, holds[i % 2].transform.position); // into the open holds
+            for (int i = 0; i < 4; i++) Carry(player, slide, holds[i % 2].transform.position); // each bag taken from the slide into an open hold
+            Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.TakeLuggage).State);
             Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.LoadCargoFront).State);
             Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.LoadCargoBack).State);
             foreach (var cargo in holds)

@@ -90,14 +90,46 @@ namespace Game.Tests
             Assert.Equal(FlightTask.TaskState.Completed, task.State);
             Assert.All(items, i => Assert.False(i.gameObject.activeSelf));
         }
-        /// <summary>The Turnaround scenario's arrival: the plane lands on runway 01 and waits at its exit; the player gets in the
+        /// <summary>Turnaround picked in the menu and played as the player, stage by stage, to its end screen: the plane lands,
+        /// the follow-me car leads it to stand 1 and the marshall stops it; cones, chocks and the pin, the GPU, the stairs; the bags
+        /// out to the terminal and the passengers out by bus; refuelling after the wait for service; catering, the departing bags
+        /// in and the passengers in by bus; the stairs, the GPU, the cones and chocks away; the walkaround, the pushback, and the
+        /// plane departs.</summary>
+        [Fact]
+        public void TheTurnaroundIsPlayedStageByStageToItsEndScreen()
+        {
+            var player = Arrival();
+            var operation = ScenarioSystem.operations[0];
+            PlaceCones(player, operation);
+            ConnectGpu(player, operation);
+            ConnectStairs(player, operation);
+            UnloadLuggage(player, operation);
+            PassengersOut(player, operation);
+            Tap("<Keyboard>/e"); // out of the bus at the gate
+            Engine.RunFrames(30);
+            Refuel(player, operation);
+            Catering(player, operation);
+            LoadLuggage(player, operation);
+            PassengersIn(player, operation);
+            Tap("<Keyboard>/e"); // out of the bus at the stand
+            Engine.RunFrames(30);
+            DisconnectStairs(player, operation);
+            DisconnectGpu(player, operation);
+            TakeCones(player, operation);
+            Engine.FrameTime = Time.fixedDeltaTime = 0.1f;
+            try
+            {
+                Walkaround(player, operation);
+                Pushback(player, operation);
+                Departure(player, operation);
+            }
+            finally { Engine.FrameTime = Time.fixedDeltaTime = 0.02f; }
+        }
+
+        /// <summary>The Turnaround scenario started from the menu, its arrival played: the plane lands on runway 01 and waits at its exit; the player gets in the
         /// follow-me car parked ahead of it, starts it, switches its follow-me sign on, backs up to the plane's nose and drives
         /// ahead of it (30 to 60 m), and the plane follows to stand 1's wait-for-marshal point; out of the car, at the marshall's
         /// place, the player takes marshall mode, the plane rolls in and the crossed arms at the parking line stop it at the stop.</summary>
-        [Fact]
-        public void ThePlaneLandsTheFollowMeCarLeadsItToTheStandAndTheMarshallStopsIt() => Arrival();
-
-        /// <summary>The Turnaround scenario started from the menu and played up to the plane stopped at stand 1.</summary>
         internal static Character Arrival()
         {
             var player = Scenes.OnFoot("Turnaround");
@@ -169,33 +201,8 @@ namespace Game.Tests
             var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
             operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_Pushback("Pushback.", operation, task, spot, Object.FindObjectOfType<JalroRen.Airport.DepartureRunway>().StartDeparturePoint)));
             Engine.RunFrames(2);
-            var towbar = Object.FindObjectOfType<JalroRen.Vehicles.Towbar>(); // the level's towbar and tug, brought to the nose wheel
-            towbar.transform.position = plane.GetFrontWheel().position + new Vector3(0, 0, 1);
-            var tug = GameObject.Find("Tug").GetComponent<JalroRen.Vehicles.VehicleController>();
-            tug.transform.position = towbar.transform.position + new Vector3(0, 0, 5);
-            Engine.RunFrames(2);
-
-            tug.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().AttachTrailer();
-            Assert.True(towbar.GetLockingMechanism().InteractSingleplayer(player, Enums.Interaction.First));
-            Assert.Same(towbar, plane.GetConnectedTowbar());
-            var pump = (Interactable)SceneWiring.Get(towbar, "pumpInteraction");
-            Assert.True(pump.InteractDownSingleplayer(player, Enums.Interaction.First));
             Engine.FrameTime = 0.1f;
-            try
-            {
-                Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250));
-                pump.InteractUpSingleplayer(player, Enums.Interaction.First);
-                Assert.True(((SingleInteraction)SceneWiring.Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
-                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/i");
-                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/i");
-                Engine.RunFrames(30);
-                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w"); // forward: the tug faces the plane's nose
-                Assert.True(Engine.RunUntil(() => plane.GetMoving().position.z < spot.transform.position.z - 53, 1500)); // the area lies 50 to 70 m behind the stand
-                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
-                UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space"); // the handbrake
-                Assert.True(Engine.RunUntil(() => planeTask.State == FlightTask.TaskState.Completed, 300)); // stopped in the area for two seconds
-                UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
-            }
+            try { PushBack(player, plane, planeTask); }
             finally { Engine.FrameTime = 0.02f; }
         }
         /// <summary>Passengers by shuttle bus: out of the plane into the bus at the stand's stop and off at the terminal's
