@@ -184,16 +184,17 @@ namespace Game.Tests
             Assert.True(stage.IsCompleted);
         }
 
-        /// <summary>From beside the car the player grabs each barrier's handle and drags it forward.</summary>
-        internal static void DragBarriers(Character player, StairsCar stairs)
+        /// <summary>From beside the car the player grabs each barrier's handle and drags it forward (out), or back in.</summary>
+        internal static void DragBarriers(Character player, StairsCar stairs, bool forward = true)
         {
+            float from = forward ? 1.5f : 2.5f, step = forward ? 0.5f : -0.5f;
             foreach (var x in new[] { -0.8f, 0.8f })
             {
                 var side = x < 0 ? -1 : 1;
-                player.TeleportPlayer(stairs.transform.TransformPoint(new Vector3(x + side * 1.6f, 0, 1.5f)));
-                PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.5f, 3, 1.5f)));
+                player.TeleportPlayer(stairs.transform.TransformPoint(new Vector3(x + side * 1.6f, 0, from)));
+                PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.5f, 3, from)));
                 InputSystem.Press("<Mouse>/leftButton");
-                for (float z = 1.5f; z <= 4.5f; z += 0.5f) PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.5f, 3, z)));
+                for (int i = 1; i <= 6; i++) PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.5f, 3, from + step * i)));
                 InputSystem.Release("<Mouse>/leftButton");
                 Engine.RunFrames(2);
             }

@@ -54,17 +54,19 @@ namespace Game.Tests
             Assert.False(JalroRen.Player.PlayerManager.GetInstance().IsInVehicle());
         }
 
-        /// <summary>The front door closed, the stairs car driven away from it.</summary>
+        /// <summary>The stairs' barriers pushed back in, the front door closed, the stairs car driven away from it.</summary>
         static void DisconnectStairs(Character player, Operation operation)
         {
             var stage = Active<OperationStage_DisconnectStairs>(operation);
+            var stairs = Object.FindObjectOfType<StairsCar>();
+            EquipmentTests.DragBarriers(player, stairs, false); // the barriers back in
             Assert.True(Use(Get(operation.Plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction"), player)); // the door closed
-            Object.FindObjectOfType<StairsCar>().transform.position += new Vector3(-20, 0, 0); // driven away
+            stairs.transform.position += new Vector3(-20, 0, 0); // driven away
             Engine.RunFrames(2);
             Assert.True(stage.IsCompleted);
         }
 
-        /// <summary>The APU turned on from the ring and running, the GPU's cable unplugged from the plane.</summary>
+        /// <summary>The APU turned on from the ring and running, the GPU's cable unplugged from the plane and put back.</summary>
         static void DisconnectGpu(Character player, Operation operation)
         {
             var stage = Active<OperationStage_DisconnectGPU>(operation);
@@ -74,6 +76,8 @@ namespace Game.Tests
             ScenarioAndMenuTests.Ring("Flight deck", "APU", "Turn on APU");
             Assert.True(Engine.RunUntil(() => stage.FlightTask.SubTasks[1].State == JalroRen.UI.FlightTask.TaskState.Completed, 600)); // the APU running
             Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player)); // unplugged
+            Assert.True(Use(Get(Object.FindObjectOfType<GPU>(), "leftRopeInteraction"), player)); // the cable back on the GPU
+            Assert.False(player.IsHasRope());
             Assert.True(stage.IsCompleted);
         }
 
