@@ -99,6 +99,7 @@ public static partial class Scenes
             var item = Make<WalkaroundItem>("Walkaround" + name, plane.transform);
             item.transform.localPosition = at;
             var interaction = Make<SingleInteraction>("Interaction", item.transform);
+            interaction.gameObject.layer = LayerMask.NameToLayer("Interactive"); // what the player aims at and holds the mouse button on
             interaction.gameObject.AddComponent<BoxCollider>();
             Set(item, "interaction", Fill(interaction));
             interaction.gameObject.SetActive(true);
@@ -107,6 +108,13 @@ public static partial class Scenes
         }
         Set(Get(plane, "walkaround"), "itemsToCheck", items);
         Set(Get(plane, "walkaround"), "holdingTime", 1f);
+        // litter that may lie under the plane when the walkaround starts, and the doors it may find open
+        var litter = typeof(Walkaround).GetNestedType("RandomPickableItem", System.Reflection.BindingFlags.NonPublic);
+        Set(Get(plane, "walkaround"), "pickableItems", new[] { (Enums.Prefab.WalkaroundGloves0, new Vector3(-2, 0, 6)), (Enums.Prefab.WalkaroundGloves1, new Vector3(2, 0, -6)), (Enums.Prefab.WalkaroundHeadphones, new Vector3(-2, 0, -12)) }
+            .Select(l => New(litter, "prefabName", l.Item1, "spawnPoint", Place(l.Item1 + "Point", plane.transform, l.Item2), "likelihood", 0.5f)).ToList());
+        var random = typeof(Walkaround).GetNestedType("RandomAction", System.Reflection.BindingFlags.NonPublic);
+        Set(Get(plane, "walkaround"), "randomActions", new[] { Enums.WalkaroundRandomEvents.CargoDoorOpening, Enums.WalkaroundRandomEvents.FuelPanelOpening }
+            .Select(e => New(random, "eventName", e, "likelihood", 0.5f)).ToList());
     }
 
     /// <summary>The stand's passengers (manager and gate, bus stops at both ends), its pushback area, the belt loader,
@@ -381,5 +389,13 @@ public static partial class Scenes
         Entity(prefabs, Enums.Prefab.Passenger01, NpcPrefab(prefabs, "Passenger").gameObject);
         Entity(prefabs, Enums.Prefab.Supervisor, SupervisorPrefab(prefabs).gameObject);
         Entity(prefabs, Enums.Prefab.Wingwalker, NpcPrefab(prefabs, "Wingwalker").gameObject);
+        foreach (var name in new[] { Enums.Prefab.WalkaroundGloves0, Enums.Prefab.WalkaroundGloves1, Enums.Prefab.WalkaroundHeadphones })
+        {
+            var item = Make(name.ToString(), prefabs); // taken with E, on the layer the player's look finds
+            item.layer = LayerMask.NameToLayer("Interactive");
+            Box(item, new Vector3(0.3f, 0.1f, 0.3f), new Vector3(0, 0.05f, 0));
+            Fill(item.AddComponent<SingleInteraction>());
+            Entity(prefabs, name, item.ChildActive());
+        }
     }
 }

@@ -8,24 +8,42 @@ namespace Game.Tests
 {
     public partial class TurnaroundTests
     {
-        /// <summary>Walkaround: the plane's items shown; the player walks round the plane, holds each item until it is
-        /// identified, and confirms the walkaround on the ring (Flight deck, Walkaround, Confirm walkaround).</summary>
-        static void Walkaround(Character player, Operation operation)
+        /// <summary>Walkaround: the plane's items shown; the player walks round the plane, aims at each item and holds the mouse
+        /// button until it is identified, takes the litter found under the plane with E, closes what was found open (a hold's
+        /// door, the fuel panel) and confirms the walkaround on the ring (Flight deck, Walkaround, Confirm walkaround).</summary>
+        internal static void Walkaround(Character player, Operation operation)
         {
             var stage = operation.GetActiveStages().OfType<OperationStage_Walkaround>().Single();
-            var items = operation.Plane.GetComponentsInChildren<WalkaroundItem>();
+            var plane = operation.Plane;
+            var items = plane.GetComponentsInChildren<WalkaroundItem>();
             Assert.NotEmpty(items);
             foreach (var item in items)
             {
                 player.TeleportPlayer(item.transform.position + new Vector3(0, 0, 2)); // walked there
-                var interaction = (Interactable)SceneWiring.Get(item, "interaction");
-                interaction.InteractDownSingleplayer(player, Enums.Interaction.Click); // the button held
-                Assert.True(Engine.RunUntil(() => !item.gameObject.activeSelf, 200)); // held until identified
-                interaction.InteractUpSingleplayer(player, Enums.Interaction.Click);
+                PlayerOnFootTests.LookAt(player, item.transform.position);
+                Engine.RunFrames(2); // the look settled on it
+                UnityEngine.InputSystem.InputSystem.Press("<Mouse>/leftButton"); // the button held
+                Assert.True(Engine.RunUntil(() => !item.gameObject.activeSelf, 200)); // until identified
+                UnityEngine.InputSystem.InputSystem.Release("<Mouse>/leftButton");
+                Engine.RunFrames(1);
             }
+            var litter = plane.GetComponentsInChildren<SingleInteraction>().Where(i => i.name.StartsWith("Walkaround")).ToArray();
+            foreach (var piece in litter)
+            {
+                player.TeleportPlayer(piece.transform.position + new Vector3(1.5f, 0, 0));
+                PlayerOnFootTests.LookAt(player, piece.transform.position);
+                Engine.RunFrames(2); // the look settled on it
+                Tap("<Keyboard>/e");
+                Assert.True(Engine.RunUntil(() => piece == null, 10)); // taken away
+            }
+            foreach (var door in plane.GetCargos().Select(c => (ToggleInteraction)SceneWiring.Get(c, "cargoDoor")).Where(d => d.IsActive()))
+                Assert.True(door.InteractSingleplayer(player, Enums.Interaction.First)); // closed
+            if (plane.IsFuelFlapOpened) Assert.True(((Interactable)SceneWiring.Get(plane, "fuelPanelInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
             ScenarioAndMenuTests.Ring("Flight deck", "Walkaround", "Confirm walkaround");
             Assert.True(stage.IsCompleted);
             Assert.Equal($"{items.Length} / {items.Length}", stage.FlightTask.GetSubtask(Enums.SubtaskType.CheckPlane).FlightTaskRaw.GetExtraText());
+            var events = stage.FlightTask.GetSubtask(Enums.SubtaskType.ManageEvents).FlightTaskRaw.GetExtraText().Split(" / ");
+            Assert.Equal(events[1], events[0]); // all that was found, managed
         }
 
         /// <summary>Pushback: the towbar brought to the nose wheel and hitched to the tug, locked on the wheel and pumped; the

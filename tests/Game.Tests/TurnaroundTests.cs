@@ -68,26 +68,31 @@ namespace Game.Tests
             Assert.Equal(1, front.GetCurrentLuggageCount());
             Assert.Equal(0, toLoad);
         }
+        /// <summary>The walkaround at stand 1 finds litter under the plane (taken with E) and a hold's door and the fuel panel
+        /// open (closed), and ends when the player confirms it, each item identified.</summary>
         [Fact]
         public void WalkaroundShowsThePlanesItemsAndEndsWhenThePlayerConfirmsIt()
         {
-            var plane = Level("FirstDeparture");
+            var player = Scenes.OnFoot();
             var operation = ScenarioSystem.operations[0];
+            var plane = operation.Plane;
             var task = Task(plane, "FLIGHT_TASK_WALKAROUND", Enums.SubtaskType.CheckPlane, Enums.SubtaskType.ManageEvents, Enums.SubtaskType.ConfirmTask);
             var items = plane.GetComponentsInChildren<WalkaroundItem>(true);
             Assert.NotEmpty(items);
             Assert.All(items, i => Assert.False(i.gameObject.activeSelf)); // hidden until the walkaround starts
             var stage = new OperationStage_Walkaround("Walkaround.", operation, task);
 
+            Random.InitState(1); // a draw under every likelihood: all the litter and both random openings
             operation.SetOperationStages(new Tree<OperationStage>(stage));
             Engine.RunFrames(2);
             Assert.All(items, i => Assert.True(i.gameObject.activeSelf));
-            var confirm = ((Walkaround)SceneWiring.Get(plane, "walkaround")).GetRingPiece(Enums.UIRingAction.ConfirmWalkaround);
-            Assert.True(confirm.Condition());
-            confirm.Action(null); // the player's ring: confirm the walkaround
+            Assert.Equal(3, plane.GetComponentsInChildren<SingleInteraction>().Count(i => i.name.StartsWith("Walkaround")));
+            Assert.True(((ToggleInteraction)SceneWiring.Get(plane.GetCargos()[0], "cargoDoor")).IsActive());
+            Assert.True(plane.IsFuelFlapOpened);
+            Walkaround(player, operation);
 
-            Assert.True(stage.IsCompleted);
-            Assert.Equal(FlightTask.TaskState.Completed, task.State);
+            Assert.Equal("5 / 5", task.GetSubtask(Enums.SubtaskType.ManageEvents).FlightTaskRaw.GetExtraText());
+            Assert.False(plane.IsFuelFlapOpened);
             Assert.All(items, i => Assert.False(i.gameObject.activeSelf));
         }
         /// <summary>Turnaround picked in the menu and played as the player, stage by stage, to its end screen: the plane lands,
