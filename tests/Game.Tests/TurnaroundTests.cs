@@ -68,6 +68,35 @@ namespace Game.Tests
             Assert.Equal(1, front.GetCurrentLuggageCount());
             Assert.Equal(0, toLoad);
         }
+        /// <summary>Load luggage: with both holds loaded the close-doors step is shown; a bag taken out again puts its hold's row
+        /// in warning and takes the close-doors step back, the other hold's row staying done.</summary>
+        [Fact]
+        public void ABagTakenOutOfALoadedHoldTakesBackTheCloseDoorsStep()
+        {
+            var player = Scenes.OnFoot();
+            var operation = ScenarioSystem.operations[0];
+            var plane = operation.Plane;
+            var task = Task(plane, "FLIGHT_TASK_LOADIN_LUGGAGE", Enums.SubtaskType.StartLuggage, Enums.SubtaskType.TakeLuggage,
+                Enums.SubtaskType.LoadCargoFront, Enums.SubtaskType.LoadCargoBack, Enums.SubtaskType.CloseCargoDoors);
+            operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_LoadLuggage("Load luggage.", operation, task, "FI204", "09:00", 2, 2, 2)));
+            Assert.True(Engine.RunUntil(() => Object.FindObjectsOfType<LuggageBag>().Count(b => !b.GetComponent<Rigidbody>().isKinematic) == 2, 900)); // at the slide
+            var bags = Object.FindObjectsOfType<LuggageBag>();
+            var holds = plane.GetCargos();
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(((ToggleInteraction)SceneWiring.Get(holds[i], "cargoDoor")).InteractSingleplayer(player, Enums.Interaction.First)); // its door opened
+                bags[i].transform.position = holds[i].transform.position; // a bag carried in
+            }
+            Engine.RunFrames(2);
+            var closeDoors = task.GetSubtask(Enums.SubtaskType.CloseCargoDoors);
+            Assert.Equal(FlightTask.TaskState.InProgress, closeDoors.State);
+
+            bags[0].transform.position += new Vector3(-10, 0, 0); // taken out of the front hold again
+            Engine.RunFrames(2);
+            Assert.Equal(FlightTask.TaskState.InWarning, task.GetSubtask(Enums.SubtaskType.LoadCargoFront).State);
+            Assert.Equal(FlightTask.TaskState.Completed, task.GetSubtask(Enums.SubtaskType.LoadCargoBack).State);
+            Assert.Equal(FlightTask.TaskState.NotActive, closeDoors.State);
+        }
         /// <summary>The walkaround at stand 1 finds litter under the plane (taken with E) and a hold's door and the fuel panel
         /// open (closed), and ends when the player confirms it, each item identified.</summary>
         [Fact]

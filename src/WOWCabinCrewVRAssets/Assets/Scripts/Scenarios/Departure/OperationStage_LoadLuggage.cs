@@ -541,7 +541,7 @@ namespace JalroRen.Scenarios
                     completed = false;
                     task.GetSubtask(subtaskType).SetWarning();
                     owner.Operation.Plane.RemoveObserverToCargoDoors(owner.CargoDoorClosed);
-                    owner.FlightTask.SubTasks[3].Deactivate();
+                    owner.FlightTask.SubTasks[4].Deactivate();
                 }
             }
         }
