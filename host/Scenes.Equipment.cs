@@ -107,7 +107,11 @@ public static partial class Scenes
         FuelTruck(stand.transform, new Vector3(12, 0, -30));
         Gpu(stand.transform, new Vector3(-6, 0, 8));
         ChocksBox(stand.transform, new Vector3(-6, 0, 14));
-        Cones(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), new Vector3(-8, 0, 14));
+        Cones(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), new Vector3(-8, 0, 30)); // ahead of the stand's litter area
+        // the stand's area that Take cones clears: the plane's cone places, where cones left behind are litter
+        var litter = (CheckArea)Get(stand.GetComponent<JalroRen.Airport.ParkingSpot>(), "litterArea");
+        Set(litter, "colliderSize", new Vector3(44, 6, 52));
+        litter.AddAllowed(Enums.AreaObject.Bollard);
         var stairs = Drivable("StairsCar", stand.transform, stand.transform.TransformPoint(new Vector3(-20, 0, 10)), 0, false).gameObject.AddComponent<StairsCar>();
         foreach (var part in new[] { "leftBarrier", "rightBarrier", "connectionLamps" }) Parts(Get(stairs, part), stairs.transform);
         // on the top platform each barrier slides 1 m forward to the plane's door, dragged by the handle it carries

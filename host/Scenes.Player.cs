@@ -149,7 +149,7 @@ public static partial class Scenes
         var local = Quaternion.Inverse(go.transform.rotation) * size; // the boxes in the model's own axes
         var collider = Box(go, new Vector3(Mathf.Abs(local.x), Mathf.Abs(local.y), Mathf.Abs(local.z)), Quaternion.Inverse(go.transform.rotation) * new Vector3(0, size.y / 2, 0));
         var interaction = Make("Interaction", go.transform).ChildActive();
-        interaction.layer = PickupObjectLayer;
+        interaction.layer = LayerMask.NameToLayer("Interactive"); // not the pick-up layer, which a carry leaves on it (it is off while carried)
         Box(interaction, collider.size * 1.2f, collider.center).isTrigger = true;
         var check = Make("Check", go.transform).ChildActive(); // what the areas that count cones and bags find
         Box(check, collider.size, collider.center).isTrigger = true;

@@ -64,6 +64,7 @@ namespace Game.Tests
 
             LookAt(player, player.transform.position + player.transform.forward * 10 + Vector3.up * 1.65f);
             Hold("<Mouse>/leftButton", 10); // the cone stacked on the first is put down
+            Engine.RunFrames(50); // on the ground, out of the look
             Hold("<Mouse>/leftButton", 25); // the first is thrown
             Assert.Equal(0, player.GetPickupAmount());
             var thrown = cones[0];

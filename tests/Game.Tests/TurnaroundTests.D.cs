@@ -81,13 +81,33 @@ namespace Game.Tests
             Assert.True(stage.IsCompleted);
         }
 
-        /// <summary>The chocks taken from the wheels into the player's hands (the stand's area has no litter to clear).</summary>
-        static void TakeCones(Character player, Operation operation)
+        /// <summary>Take cones: the chocks taken from the wheels into the player's hands, and the four cones picked up from the
+        /// plane's places and carried out of the stand's area to the cone store, where E puts each down.</summary>
+        internal static void TakeCones(Character player, Operation operation)
         {
             var stage = Active<OperationStage_TakeCones>(operation);
             foreach (var chock in operation.Plane.GetAllChocksTakeInteractions()) Assert.True(Use(chock, player));
             Assert.True(player.HasInventoryItem(Enums.InventoryItem.Chocks));
-            Assert.True(stage.IsCompleted);
+            var cones = operation.Plane.PlacedBollards.Value.Select(p => p.Bollard).ToArray();
+            Assert.Equal(4, cones.Length);
+            Engine.RunFrames(30);
+            Assert.False(stage.IsCompleted); // the cones are litter in the stand's area
+            foreach (var cone in cones)
+            {
+                player.TeleportPlayer(cone.transform.position + new Vector3(-3, 0, 0)); // walked up to it
+                PlayerOnFootTests.PickUp(player, cone);
+            }
+            Assert.Equal(4, player.GetPickupAmount());
+            var store = ((Component)Get(Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>(), "bollardArea")).transform.position;
+            player.TeleportPlayer(store + new Vector3(-1.2f, 0, 0));
+            for (int i = 0; i < 4; i++)
+            {
+                PlayerOnFootTests.LookAt(player, store + new Vector3(0, 1.65f, 0.5f * i - 0.75f));
+                PlayerOnFootTests.Hold("<Keyboard>/e", 1); // put down
+                Engine.RunFrames(40); // on the ground, out of the look
+            }
+            Assert.Equal(0, player.GetPickupAmount());
+            Assert.True(Engine.RunUntil(() => stage.IsCompleted, 300));
         }
     }
 }

@@ -97,6 +97,19 @@ namespace Game.Tests
             Assert.Equal(FlightTask.TaskState.Completed, task.GetSubtask(Enums.SubtaskType.LoadCargoBack).State);
             Assert.Equal(FlightTask.TaskState.NotActive, closeDoors.State);
         }
+        /// <summary>Take cones ends only when the chocks are taken and the cones left at the plane carried out of the stand's area.</summary>
+        [Fact]
+        public void TakeConesEndsWhenTheChocksAreTakenAndTheConesCarriedOutOfTheStandsArea()
+        {
+            var player = Scenes.OnFoot();
+            var operation = ScenarioSystem.operations[0];
+            var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
+            var task = Task(operation.Plane, "FLIGHT_TASK_TAKE_CONES", Enums.SubtaskType.None, Enums.SubtaskType.None);
+            operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_TakeCones("Take cones.", operation, task, 4, 3, spot, false)));
+            TakeCones(player, operation);
+            Assert.Equal("0", task.SubTasks[0].FlightTaskRaw.GetExtraText()); // no litter left
+        }
+
         /// <summary>The walkaround at stand 1 finds litter under the plane (taken with E) and a hold's door and the fuel panel
         /// open (closed), and ends when the player confirms it, each item identified.</summary>
         [Fact]
