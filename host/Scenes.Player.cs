@@ -162,6 +162,18 @@ public static partial class Scenes
         return pickup;
     }
 
+    /// <summary>Puts a handle where its part stands on its owner (the position is the owner's local one): a box on the
+    /// Interactive layer that the player's look ray finds, and the prompt that names what it does.</summary>
+    public static T Handle<T>(T interaction, Vector3 at, Vector3 size, Enums.PopUpText prompt) where T : Component
+    {
+        interaction.transform.localPosition = at;
+        interaction.gameObject.layer = LayerMask.NameToLayer("Interactive");
+        var box = interaction.GetComponent<BoxCollider>() ?? interaction.gameObject.AddComponent<BoxCollider>();
+        box.size = size;
+        box.isTrigger = true;
+        return Set(interaction, "popUpText", prompt);
+    }
+
     static void Barrier(Transform parent, string tag, Vector3 center, Vector3 size)
     {
         var barrier = Make(tag, parent).ChildActive();

@@ -47,6 +47,23 @@ namespace Game.Tests
             Hold("<Keyboard>/e", 1);
         }
 
+        /// <summary>Walks up to the handle (unless it is in reach), looks at it, sees its prompt's handle found by the look
+        /// and presses its key, as the player uses a handle.</summary>
+        internal static void UseHandle(Character player, Component handle, string key = "<Keyboard>/e", float reach = 1.5f)
+        {
+            var at = handle.GetComponent<Collider>().bounds.center;
+            if (Flat(player.transform.position, at) > reach)
+            {
+                LookAt(player, at);
+                InputSystem.Press("<Keyboard>/w");
+                Engine.RunUntil(() => Flat(player.transform.position, at) < reach, 600);
+                InputSystem.Release("<Keyboard>/w");
+            }
+            LookAt(player, at);
+            Assert.Same(handle, SceneWiring.Get(player, "interactable")); // the look ray finds it
+            Hold(key, 1);
+        }
+
         [Fact]
         public void PlayerWalksFromTheSpawnPointPicksUpTwoConesAndThrowsOneAhead()
         {
