@@ -178,15 +178,56 @@ public static partial class Scenes
         return clip;
     }
 
-    /// <summary>The stand's jetway: its hood (the animator extends it, then calls back, or with Backwards set retracts it),
-    /// its connection point, its joints with their drive limits and two tunnel sections, its lamps and the passengers'
-    /// end of it; the scenario's start initializes it.</summary>
+    /// <summary>The stand's jetway as its prefab holds it: the chain of joints from the rotunda (root, turning about its
+    /// column) through the tunnel's hinge (verticalRotator, its tilt) and two telescoping tunnel sections to the cab
+    /// (horizontalRotator, turning on its own) with its controls and service stairs; the drive column's wheels under the
+    /// tunnel's end steer it. The cab holds the connection point, the hood (the animator extends it, then calls back, or with
+    /// Backwards set retracts it), the lamps, the interior camera and the door the player enters at the top of the stairs
+    /// (the cab's interaction: the JetWay controls while inside, E to leave by the door); the passengers' end is at the
+    /// rotunda. Parked 45 degrees off the plane's front left door; the scenario's start initializes it.</summary>
     public static JetWayController Jetway(Transform stand, Vector3 at)
     {
         var jetway = Make<JetWayController>("JetWay", stand);
         jetway.transform.localPosition = at;
+        jetway.transform.localRotation = Quaternion.Euler(0, 45, 0);
         jetway.gameObject.AddComponent<JalroRen.ComponentTags.InitializableElementTag>();
-        var hood = Make<JetWayHoodController>("Hood", jetway.transform);
+        var movement = (JetWayMovementModule)Get(jetway, "movementModule");
+        var turning = Quaternion.Euler(0, 0, 90); // a joint turning about its anchor's X axis, laid along the up axis
+        ArticulationBody Joint(string part, Transform parent, Vector3 position, ArticulationJointType type, float lower, float upper, Quaternion? anchor = null)
+        {
+            var body = Make(part, parent).ChildActive().AddComponent<ArticulationBody>();
+            body.transform.localPosition = position;
+            body.jointType = type;
+            body.anchorRotation = anchor ?? Quaternion.identity;
+            body.xDrive = body.zDrive = new ArticulationDrive { lowerLimit = lower, upperLimit = upper };
+            Set(body.gameObject.AddComponent<ArticulationBodyPreserve>(), "body", body);
+            return body;
+        }
+        var root = Joint("root", jetway.transform, Vector3.zero, ArticulationJointType.RevoluteJoint, -90, 90, turning);
+        var hinge = Joint("verticalRotator", root.transform, new Vector3(0, 3, 0), ArticulationJointType.RevoluteJoint, -10, 10);
+        var tunnel1 = Joint("Tunnel1", hinge.transform, Vector3.zero, ArticulationJointType.PrismaticJoint, 0, 6);
+        var tunnel2 = Joint("Tunnel2", tunnel1.transform, Vector3.zero, ArticulationJointType.PrismaticJoint, 0, 6);
+        var cab = Joint("horizontalRotator", tunnel2.transform, new Vector3(0, 0, 6), ArticulationJointType.RevoluteJoint, -90, 90, turning).transform;
+        var control = Joint("control", cab, new Vector3(0, 0, 1), ArticulationJointType.RevoluteJoint, -90, 90, turning);
+        var stairs = Joint("stairs", cab, new Vector3(-2.5f, 0, 0), ArticulationJointType.RevoluteJoint, -90, 90);
+        foreach (var (part, body) in new[] { ("root", root), ("verticalRotator", hinge), ("horizontalRotator", cab.GetComponent<ArticulationBody>()), ("control", control), ("stairs", stairs) })
+            Set(movement, part, body);
+        Set(movement, "extensions", new[] { tunnel1, tunnel2 });
+        var wheels = Place("Wheels", tunnel2.transform, new Vector3(0, -3, 4)); // on the apron, on the rotunda's line
+        Set(movement, "target", wheels);
+        Set(movement, "wheelsAxis", Place("WheelsAxis", tunnel2.transform, new Vector3(0, -3, 4)));
+        foreach (var (field, value) in new[] { ("rotationSpeed", 1f), ("extensionSpeed", 0.05f) }) Set(movement, field, value);
+        // the service stairs: a landing at the cab's left door and eleven steps down to the apron behind it
+        Box(stairs.gameObject, new Vector3(2, 0.2f, 2), new Vector3(0, -0.1f, 0)).gameObject.layer = GroundLayer;
+        for (int i = 1; i <= 11; i++)
+        {
+            var step = Make("Step", stairs.transform).ChildActive();
+            step.layer = GroundLayer;
+            Box(step, new Vector3(2, 0.2f, 0.3f), new Vector3(0, -0.1f - 0.25f * i, -1.15f - 0.3f * i));
+        }
+
+        var hood = Make<JetWayHoodController>("Hood", cab);
+        hood.transform.localPosition = new Vector3(0, 0, 1.5f);
         var hoodAnimator = hood.gameObject.AddComponent<Animator>();
         var graph = new RuntimeAnimatorController();
         var entry = new AnimatorState { name = "Entry" };
@@ -201,27 +242,41 @@ public static partial class Scenes
         Fill(hood).gameObject.SetActive(true);
         Set(jetway, "hoodController", hood);
 
-        var connection = Make<CheckObject>("ConnectionPoint", jetway.transform);
+        var connection = Make<CheckObject>("ConnectionPoint", cab);
+        connection.transform.localPosition = new Vector3(0, 0, 1.5f);
         connection.gameObject.layer = CheckLayer;
         connection.gameObject.AddComponent<BoxCollider>();
         connection.SetAreaObject(Enums.AreaObject.JetWayPlaneConnection);
         connection.SetOwner(jetway);
         connection.gameObject.SetActive(true);
         Set(jetway, "connectionPoint", connection);
-
-        var movement = (JetWayMovementModule)Get(jetway, "movementModule");
-        ArticulationBody Joint(string part, float lower, float upper)
-        {
-            var body = Make(part, jetway.transform).ChildActive().AddComponent<ArticulationBody>();
-            body.xDrive = body.zDrive = new ArticulationDrive { lowerLimit = lower, upperLimit = upper };
-            Set(body.gameObject.AddComponent<ArticulationBodyPreserve>(), "body", body);
-            return body;
-        }
-        foreach (var part in new[] { "root", "horizontalRotator", "verticalRotator", "control", "stairs" }) Set(movement, part, Joint(part, -90, 90));
-        Set(movement, "extensions", new[] { Joint("Tunnel1", 0, 6), Joint("Tunnel2", 0, 6) });
+        Set(jetway, "navMeshLinkConnectionPoint", Place("NavMeshLinkPoint", cab, new Vector3(0, 0, 2)));
+        Set(jetway, "RestAreaCheckPos", Place("RestAreaCheckPos", cab, Vector3.zero));
+        Set(jetway, "Tablet", Make("Tablet", control.transform));
+        Set(jetway, "driverParent", Place("Driver", control.transform, Vector3.zero));
+        var camera = Fill(Make<VehicleCamera>("InteriorCamera", control.transform));
+        camera.transform.localPosition = new Vector3(0, 1.7f, -0.5f);
+        Set(jetway, "interiorCamera", camera);
         var lamps = Get(jetway, "connectionLamps");
-        Set(lamps, "redLamp", Make("RedLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
-        Set(lamps, "greenLamp", Make("GreenLamp", jetway.transform).ChildActive().AddComponent<MeshRenderer>());
+        Set(lamps, "redLamp", Make("RedLamp", cab).ChildActive().AddComponent<MeshRenderer>());
+        Set(lamps, "greenLamp", Make("GreenLamp", cab).ChildActive().AddComponent<MeshRenderer>());
+
+        // the cab's door at the stairs' landing: E there takes the controls, E inside leaves by the door onto the landing
+        var door = Scenes.Handle(Make<SingleInteraction>("Door", cab), new Vector3(-1.5f, 1, 0), new Vector3(0.2f, 2, 1), Enums.PopUpText.PRESS_F_TO_ENTER);
+        Set(jetway, "doorInteraction", Fill(door));
+        door.gameObject.SetActive(true);
+        var controls = Fill(control.gameObject.AddComponent<JalroRen.Interactions.Interaction>());
+        controls.OnInteractionStart.AddPersistentListener(jetway.EnterJetway);
+        controls.OnInteractionStart.AddPersistentListener(jetway.UseByPlayer);
+        controls.OnInteractionStart.AddPersistentListener(controls.SwitchControlMap, "JetWay");
+        controls.OnInteractionStart.AddPersistentListener(controls.EnableVehicleCamera, camera);
+        controls.OnInteractionEnd.AddPersistentListener(jetway.StopUsingByPlayer);
+        controls.OnInteractionEnd.AddPersistentListener(jetway.ExitJetway);
+        controls.OnInteractionEnd.AddPersistentListener(controls.DisableVehicleCamera);
+        controls.OnInteractionEnd.AddPersistentListener(controls.TeleportPlayer, Place("ExitPoint", stairs.transform, new Vector3(0, 0.5f, 0)));
+        controls.OnInteractionEnd.AddPersistentListener(controls.SetPlayerInput);
+        Set(jetway, "interaction", controls);
+
         var despawn = Make<CheckArea>("PassengerDespawnArea", jetway.transform);
         Set(despawn, "colliderSize", new Vector3(2, 4, 2));
         despawn.AddAllowed(Enums.AreaObject.Passenger);

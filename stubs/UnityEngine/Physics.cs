@@ -1,8 +1,8 @@
-// Stand-in for the Unity engine's physics: Rigidbody, colliders, CharacterController, RaycastHit, Collision and
-// Physics queries. No solver: bodies keep the velocity set on them; a body woken by a force (or by its gravity turned
-// on) moves by its velocity, under gravity and its drag, each fixed step until its bounds rest on a collider below, and
-// sleeps there; queries and OnTriggerEnter/Stay/Exit are worked out from the colliders' world bounds (each fixed step,
-// through Engine.FixedStep).
+// Stand-in for the Unity engine's physics: Rigidbody, colliders, CharacterController, RaycastHit, Collision, articulation
+// joints (a driven joint takes its drives' targets at once) and Physics queries. No solver: bodies keep the velocity set
+// on them; a body woken by a force (or by its gravity turned on) moves by its velocity, under gravity and its drag, each
+// fixed step until its bounds rest on a collider below, and sleeps there; queries and OnTriggerEnter/Stay/Exit are worked
+// out from the colliders' world bounds (each fixed step, through Engine.FixedStep).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -100,13 +100,33 @@ namespace UnityEngine
         public float target;
     }
 
-    /// <summary>Holds its drives and joint state; no solver moves it.</summary>
+    public enum ArticulationJointType { FixedJoint = 0, PrismaticJoint = 1, RevoluteJoint = 2, SphericalJoint = 3 }
+
+    /// <summary>Holds its drives and joint state. A driven joint reaches its drives' targets at once: a revolute joint turns
+    /// about its anchor's X axis by the xDrive's target (degrees), a prismatic one slides along its anchor's axes by the
+    /// drives' targets (metres), from the pose it had when first driven (its joint's zero).</summary>
     public partial class ArticulationBody : Behaviour
     {
         readonly List<float> positions = new List<float>(), velocities = new List<float>();
-        public ArticulationDrive xDrive { get; set; }
-        public ArticulationDrive yDrive { get; set; }
-        public ArticulationDrive zDrive { get; set; }
+        ArticulationDrive x, y, z;
+        public ArticulationDrive xDrive { get => x; set { x = value; Drive(); } }
+        public ArticulationDrive yDrive { get => y; set { y = value; Drive(); } }
+        public ArticulationDrive zDrive { get => z; set { z = value; Drive(); } }
+        public ArticulationJointType jointType { get; set; }
+        public Quaternion anchorRotation { get; set; } = Quaternion.identity;
+        Vector3 restPosition;
+        Quaternion restRotation;
+        bool rested;
+
+        void Drive()
+        {
+            if (jointType == ArticulationJointType.FixedJoint || (!rested && x.target == 0 && y.target == 0 && z.target == 0)) return;
+            if (!rested) { rested = true; restPosition = transform.localPosition; restRotation = transform.localRotation; }
+            if (jointType == ArticulationJointType.RevoluteJoint)
+                transform.localRotation = restRotation * anchorRotation * Quaternion.AngleAxis(x.target, Vector3.right) * Quaternion.Inverse(anchorRotation);
+            else if (jointType == ArticulationJointType.PrismaticJoint)
+                transform.localPosition = restPosition + restRotation * (anchorRotation * new Vector3(x.target, y.target, z.target));
+        }
         public void GetJointPositions(List<float> list) { list.Clear(); list.AddRange(positions); }
         public void GetJointVelocities(List<float> list) { list.Clear(); list.AddRange(velocities); }
         public void SetJointPositions(List<float> list) { positions.Clear(); positions.AddRange(list); }

@@ -200,45 +200,74 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void JetwayStagesDockItAtTheFrontDoorOnlyInRangeAndEndWhenItRestsAgain()
+        /// <summary>Holds a key of the jetway's controls until the condition holds.</summary>
+        static void Drive(string key, System.Func<bool> until)
         {
-            var (_, plane) = Level();
-            var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
-            var jetway = spot.Jetway;
-            var rest = jetway.transform.position;
-            var door = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
-            var hideHood = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_Hide_Hood", new string[0], Enums.SubtaskType.None);
-            var moveAway = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_MOVE_JETWAY_TO_REST", new string[0], Enums.SubtaskType.None);
-            var connect = new OperationStage_ConnectJetway("Connect jetway.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_CONNECT_JETWAY"), spot);
-            var disconnect = new OperationStage_DisconnectJetway("Disconnect jetway.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_DISCONNECT_JETWAY", hideHood, moveAway), spot);
-            var stages = new Tree<OperationStage>(connect);
-            stages.AddToNewest(disconnect);
-            ScenarioSystem.operations[0].SetOperationStages(stages);
-            Engine.RunFrames(2);
+            InputSystem.Press(key);
+            Engine.RunUntil(until, 1000);
+            InputSystem.Release(key);
+            Engine.RunFrames(1);
+            Assert.True(until());
+        }
 
-            jetway.JetWayConnect(default); // the player asks to dock while the jetway is still away
-            Engine.RunFrames(2);
+        [Fact]
+        public void PlayerDrivesTheJetwayFromItsCabToTheFrontDoorDocksItAndParksItAgain()
+        {
+            // a scenario made with the editor: FirstDeparture's plane, leaving at 8:30 (its service due at once), with the jetway's connect and disconnect tasks
+            var folder = System.IO.Path.Combine(Application.streamingAssetsPath, "Scenarios", "Keflavik", "Scenario");
+            System.IO.Directory.CreateDirectory(folder);
+            var file = System.IO.Path.Combine(folder, "Jetway.txt");
+            System.IO.File.WriteAllLines(file, Resources.Load<TextAsset>("Scenarios/FirstDeparture").text
+                .Replace("DepartureHour|9", "DepartureHour|8").Replace("DepartureMinute|0", "DepartureMinute|30").Split('\n')
+                .Select(l => l.TrimEnd('\r')).Where(l => !l.StartsWith("PlayerOperation_0_OperationTask")).Concat(new[] {
+                "PlayerOperation_0_OperationTasksCount|2", "PlayerOperation_0_OperationTask_0|JetwayConnectDeparture", "PlayerOperation_0_OperationTask_1|JetwayDisconnectDeparture" }));
+            var player = Scenes.OnFoot("Jetway");
+            System.IO.File.Delete(file);
+            var plane = ScenarioSystem.operations[0].Plane;
+            var jetway = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().Jetway;
+            var module = jetway.MovementModule;
+            var root = ((ArticulationBody)Get(module, "root")).transform;
+            var door = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
+            var (connect, disconnect) = (Stage("Connect jetway."), Stage("Disconnect jetway."));
+
+            // to the foot of the service stairs behind the cab, up them to its door, E
+            var foot = ((ArticulationBody)Get(module, "stairs")).transform.TransformPoint(new Vector3(0, 0, -5));
+            PlayerOnFootTests.LookAt(player, foot);
+            Drive("<Keyboard>/w", () => Vector2.Distance(new Vector2(player.transform.position.x, player.transform.position.z), new Vector2(foot.x, foot.z)) < 0.5f);
+            PlayerOnFootTests.UseHandle(player, (Component)Get(jetway, "doorInteraction"));
+            Assert.True(player.transform.position.y > 2); // up on the stairs
+            Assert.Equal("JetWay", JalroRen.Player.PlayerManager.GetInstance().GetPlayerInput().currentActionMap.name);
+
+            Tap("<Keyboard>/t"); // docking while still away does nothing
             Assert.False(jetway.ConnectedToPlane);
-            jetway.transform.position = plane.GetConnectionPoint(Enums.AreaObject.JetWayPlaneConnection); // driven up to the door
-            Engine.RunFrames(2);
-            jetway.JetWayConnect(default);
-            Engine.RunUntil(() => connect.IsCompleted, 1000);
-            Assert.True(connect.IsCompleted);
+            // the wheels turned right, forward until the tunnel points at the door, the wheels straight, forward into range, T
+            var toDoor = plane.GetConnectionPoint(Enums.AreaObject.JetWayPlaneConnection) - root.position;
+            Drive("<Keyboard>/d", () => module.GetTargetRotation() >= 89);
+            Drive("<Keyboard>/w", () => Vector3.SignedAngle(root.forward, new Vector3(toDoor.x, 0, toDoor.z), Vector3.up) <= 0);
+            Drive("<Keyboard>/a", () => module.GetTargetRotation() <= 0);
+            Drive("<Keyboard>/w", () => jetway.InRangeToConnect.Value);
+            Tap("<Keyboard>/t");
+            Engine.RunUntil(() => connect.IsCompleted, 600);
             Assert.True(jetway.FullConnectedToPlane.Value);
             Assert.True(door.IsActive()); // the plane's door opened
 
-            Engine.RunFrames(2);
-            jetway.JetWayConnect(default); // undock
-            Engine.RunUntil(() => hideHood.State == JalroRen.UI.FlightTask.TaskState.Completed, 1000);
+            Tap("<Keyboard>/t"); // undock: the hood retracts, the door closes
+            Engine.RunUntil(() => disconnect.FlightTask.SubTasks[0].State == JalroRen.UI.FlightTask.TaskState.Completed, 600);
             Assert.False(jetway.ConnectedToPlane);
             Assert.False(door.IsActive());
+            // back: the tunnel drawn in, the wheels right and backwards until it stands as it was parked
+            Drive("<Keyboard>/s", () => module.GetExtensionLength() <= 0);
             Assert.False(disconnect.IsCompleted);
-            jetway.transform.position = rest; // driven back to its rest
+            Drive("<Keyboard>/d", () => module.GetTargetRotation() >= 89);
+            Drive("<Keyboard>/s", () => module.GetRootRotation() <= 0);
             Engine.RunFrames(2);
-
             Assert.True(disconnect.IsCompleted);
+
+            Tap("<Keyboard>/e"); // out by the door onto the stairs' landing, on foot again
+            Assert.Equal("Player", JalroRen.Player.PlayerManager.GetInstance().GetPlayerInput().currentActionMap.name);
+            Assert.True(player.transform.position.y > 2);
         }
+
         /// <summary>A flight task of the level's flight (with one after it, so that the flight goes on).</summary>
         static JalroRen.UI.FlightTask Task(string tag, params JalroRen.UI.FlightTask[] subtasks)
         {
