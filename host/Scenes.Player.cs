@@ -82,7 +82,7 @@ public static partial class Scenes
         Box(ground, new Vector3(4000, 1, 4000), new Vector3(0, -0.5f, 0));
 
         // what the player picks up, throws and reads (the objects' register stands in the airport's logic: PhysicalObjects)
-        Fill(Make("InteractionAudio", global.transform).ChildActive().AddComponent<InteractionAudio>());
+        FmodEvents(Fill(Make("InteractionAudio", global.transform).ChildActive().AddComponent<InteractionAudio>()));
         var canvas = Make("PlayerCanvas", global.transform).ChildActive();
         canvas.AddComponent<Canvas>();
         Make("ThrowPowerBar", canvas.transform).ChildActive().AddComponent<Slider>().gameObject.AddComponent<ThrowPowerBar>();

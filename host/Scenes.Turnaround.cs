@@ -155,8 +155,18 @@ public static partial class Scenes
         tug.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().module.attachmentPoint = Place("Hitch", tug.transform, new Vector3(0, 0, 3));
         Towbar(logic.transform, stand.transform.position + new Vector3(6, 0, 30));
         ShuttleBus(logic.transform, stand.transform.position + new Vector3(-30, 0, 0));
-        var followMe = Drivable("FollowMe", logic.transform, new Vector3(15, 0, -220), 0); // by the runway exit, facing the stand
-        Marker(Fill(followMe.gameObject.AddComponent<FollowMeVehicle>(), 3, "guidedPlane"), Enums.AreaObject.FollowMe); // the plane's area finds the car's FollowMeVehicle
+        var followMe = Drivable("FollowMe", logic.transform, new Vector3(15, 0, -220), 0, false); // by the runway exit, facing the stand
+        var car = followMe.gameObject.AddComponent<FollowMeVehicle>();
+        foreach (var (side, x) in new[] { ("operationLampsLeftGO", -0.8f), ("operationLampsRightGO", 0.8f) }) // the roof's flashing lamps (O)
+        {
+            var lamp = Make("OperationLamp", followMe.transform).ChildActive();
+            lamp.transform.localPosition = new Vector3(x, 1.8f, 0);
+            Set(Fill(Set(lamp.AddComponent<Lamp>(), "lamp", lamp.AddComponent<MeshRenderer>())), "intense", 10f);
+            Set(car, side, new[] { lamp });
+        }
+        Marker(Fill(car, 3, "guidedPlane"), Enums.AreaObject.FollowMe); // the plane's area finds the car's FollowMeVehicle
+        foreach (var sign in new[] { "followMeText", "stopText" }) ((Component)Get(car, sign)).gameObject.SetActive(false); // lit only while its sign is on
+        followMe.gameObject.SetActive(true);
         // the marshall's place 20 m ahead of the wheel stop, facing the plane led in; across the stand's line the parking line 2 m
         // before the stop (from there the marshall's crossed arms stop the plane) and the finish line 3 m beyond it (it stops at once)
         spot.MarshallStandTransform.localPosition = new Vector3(0, 0, 20);
@@ -171,6 +181,7 @@ public static partial class Scenes
     {
         var go = Make(name, parent);
         go.transform.SetPositionAndRotation(at, Quaternion.Euler(0, heading, 0));
+        go.layer = LayerMask.NameToLayer("Obstacles"); // parked, it stands in the way of a driver getting out beside it
         go.AddComponent<Rigidbody>();
         var physics = go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
         go.AddComponent<NWH_VehicleControllerAddon>();
@@ -186,14 +197,36 @@ public static partial class Scenes
         Set(vehicle, "CameraContainer", cameras);
         Set(vehicle, "ExitPointDriver", Place("ExitPoint", go.transform, new Vector3(-2, 0, 0)));
         Set(Set(Set(((Transform)Get(vehicle, "ExitPointDriver")).gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true), "range", 0.5f), "layerMask", (LayerMask)LayerMask.GetMask("Obstacles")); // free when nothing stands there
-        Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint");
+        Set(vehicle, "wipers", Wipers(go.transform));
+        Fill(vehicle, 3, "driverParent", "passengerParent", "mirrors", "teleportPoint", "attachedVehicleFront", "attachedVehicleBack");
+        Handle((SingleInteraction)Get(vehicle, "doorInteraction"), new Vector3(-1, 1, 0.5f), new Vector3(0.2f, 1.4f, 1), Enums.PopUpText.PRESS_F_TO_ENTER);
+        Handle((SingleInteraction)Get(vehicle, "passengerDoorInteraction"), new Vector3(1, 1, 0.5f), new Vector3(0.2f, 1.4f, 1), Enums.PopUpText.PRESS_F_TO_ENTER);
+        Set(Set(Set((PopupData)Get(vehicle, "initialHint"), "TitleTag", "VEHICLE_NAME_" + VehicleNames[name]), "DescriptionTag", "VEHICLE_HINT_DRIVING"), "PopupType", Enums.PopupType.Hint);
         Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
+        FmodEvents(vehicle.GetVehicleAudio());
         interaction.OnInteractionStart.AddListener(vehicle.EnterVehicle);
         interaction.OnInteractionEnd.AddListener(vehicle.ExitVehicle);
         interaction.OnInteractionEnd.AddListener(interaction.SetPlayerInput); // back on foot, the player's controls again
         physics.FreezeVehicle(NWH.VehiclePhysics2.VehicleController.VehicleFreezingType.Position);
         go.SetActive(active); // a caller adding parts activates it after
         return vehicle;
+    }
+
+    /// <summary>The texts table's name of each drivable vehicle (VEHICLE_NAME_...), the title of its hint.</summary>
+    static readonly Dictionary<string, string> VehicleNames = new Dictionary<string, string> { ["BaggageTractor"] = "TUG660", ["Tug"] = "BISON",
+        ["FollowMe"] = "FOLLOWME", ["BeltLoader"] = "TLD_NBL", ["ShuttleBus"] = "COBUS", ["StairsCar"] = "STAIRSCAR", ["CateringCar"] = "CATERING", ["FuelTruck"] = "TUNKER" };
+
+    /// <summary>The windscreen's wipers: their animator and the rain's particles on the glass, which Y sets going.</summary>
+    static JalroRen.Vehicles.Wipers Wipers(Transform vehicle)
+    {
+        var wipers = Make<JalroRen.Vehicles.Wipers>("Wipers", vehicle);
+        wipers.transform.localPosition = new Vector3(0, 1.5f, 1);
+        Set(wipers, "windShieldRenderers", new[] { wipers.gameObject.AddComponent<MeshRenderer>() });
+        Set(wipers, "wipersAnimations", new[] { new JalroRen.Vehicles.Wipers.AnimatorIntSelector { anim = Make<Animator>("Wiper", wipers.transform),
+            particleSystems = new[] { Make<ParticleSystem>("Drops", wipers.transform) } } });
+        foreach (Transform part in wipers.transform) part.gameObject.SetActive(true);
+        wipers.gameObject.SetActive(true);
+        return wipers;
     }
 
     public static JalroRen.Vehicles.VehicleController BaggageTractor(Transform parent, Vector3 at)
@@ -283,6 +316,9 @@ public static partial class Scenes
     {
         var terminal = Make("Terminal", enviro.transform).ChildActive();
         terminal.transform.position = new Vector3(-150, 0, -80);
+        var building = Make("Building", terminal.transform).ChildActive(); // its walls round the hall, which a driver cannot get out into
+        building.layer = LayerMask.NameToLayer("Obstacles");
+        Box(building, new Vector3(30, 10, 30), new Vector3(0, 5, -30));
         var spawner = Make<LuggageSpawner>("LuggageSpawner", terminal.transform);
         Set(spawner, "allLuggagePrefabs", new[] { BagPrefab(Make("Prefabs", spawner.transform).transform) });
         spawner.gameObject.SetActive(true);

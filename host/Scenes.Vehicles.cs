@@ -33,8 +33,9 @@ public static partial class Scenes
         Fill(go.AddComponent<JalroRen.Vehicles.NWH_VehicleControllerAddon>());
         var cart = go.AddComponent<VehicleController>();
         Fill(cart, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint", "doorInteraction", "passengerDoorInteraction",
-            "ExitPointDriver", "ExitPointPassenger", "trailerHitchModuleFront", "trailerHitchModuleBack");
+            "ExitPointDriver", "ExitPointPassenger", "trailerHitchModuleFront", "trailerHitchModuleBack", "attachedVehicleFront", "attachedVehicleBack");
         Set(cart.GetVehicleAudio(), "go_vehicleController", go);
+        FmodEvents(cart.GetVehicleAudio());
         return cart;
     }
 
@@ -51,8 +52,7 @@ public static partial class Scenes
         hitch.module.onTrailerDetach.AddPersistentListener(vehicle.UnregisterVehicleAttachmentBack);
         Set(vehicle, "trailerHitchModuleBack", hitch);
         var lever = Make("HitchLever", hitch.module.attachmentPoint).ChildActive().AddComponent<ToggleInteraction>();
-        lever.gameObject.AddComponent<BoxCollider>();
-        Fill(lever);
+        Set(Fill(Handle(lever, new Vector3(0, 0.6f, 0), new Vector3(0.4f, 0.4f, 0.4f), Enums.PopUpText.PRESS_F_TO_ATTACH)), "closeText", Enums.PopUpText.PRESS_F_TO_DETACH);
         Set(vehicle.GetComponent<JalroRen.Vehicles.NWH_VehicleControllerAddon>(), "attachComponents", new[] {
             (VehicleAttachComponent)New(typeof(VehicleAttachComponent), "interaction", lever, "trailerAttach", hitch.module.attachmentPoint, "trailerHitch", hitch) });
         return vehicle;

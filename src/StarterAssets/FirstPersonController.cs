@@ -1,8 +1,8 @@
 // StarterAssets' first-person controller as the game extended it: walks, sprints and crouches from
 // StarterAssetsInputs, turns the body (yaw) and the camera target (pitch), holds the look still while any Blocking
 // holds, keeps the player within the rope's length while carrying a rope, turns to look at a target over a time,
-// asks the game (the jump action) to stand up when jump is pressed while crouching, is grounded while the
-// ground layers lie under its feet, and falls onto them.
+// jumps when jump is pressed on the ground (while crouching it asks the game, the jump action, to stand up instead), is
+// grounded while the ground layers lie under its feet, and falls onto them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +18,7 @@ namespace StarterAssets
         [SerializeField] private float sprintSpeed = 6f;
         [SerializeField] private float crouchSpeed = 2f;
         [SerializeField] private float rotationSpeed = 1f;
+        [SerializeField] private float jumpHeight = 1.2f;
 
         [Header("Player Grounded")]
         public bool Grounded = true;
@@ -65,6 +66,7 @@ namespace StarterAssets
             {
                 input.jump = false;
                 if (crouching) jumpAction?.Invoke();
+                else if (Grounded) verticalVelocity = Mathf.Sqrt(2f * jumpHeight * -Physics.gravity.y);
             }
 
             Vector2 move = movementBlocked ? Vector2.zero : input.Move;
@@ -83,7 +85,7 @@ namespace StarterAssets
             // the controller's gravity: it falls onto the ground under its feet, and steps onto ground a step above them
             if (Physics.Raycast(position + Vector3.up * stepHeight, Vector3.down, out var ground, Mathf.Infinity, groundLayers, QueryTriggerInteraction.Ignore))
             {
-                verticalVelocity = position.y > ground.point.y ? verticalVelocity + Physics.gravity.y * Time.deltaTime : 0f;
+                verticalVelocity = position.y > ground.point.y || verticalVelocity > 0f ? verticalVelocity + Physics.gravity.y * Time.deltaTime : 0f;
                 position.y = Mathf.Max(ground.point.y, position.y + verticalVelocity * Time.deltaTime);
             }
             transform.position = position;

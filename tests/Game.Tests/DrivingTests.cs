@@ -27,12 +27,12 @@ namespace Game.Tests
             var carts = Object.FindObjectsOfType<LuggageTrailer>().Select(c => c.GetComponent<VehicleController>())
                 .OrderBy(c => Vector3.Distance(c.transform.position, tractor.transform.position)).ToArray();
             var cartAt = carts[1].transform.position;
-            Assert.True(Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First));
-            Assert.True(Lever(carts[0]).InteractSingleplayer(player, Enums.Interaction.First));
+            PlayerOnFootTests.UseHandle(player, Lever(tractor));
+            PlayerOnFootTests.UseHandle(player, Lever(carts[0]));
             Assert.Same(carts[0], tractor.attachedVehicleBack);
             Assert.Same(carts[1], carts[0].attachedVehicleBack);
 
-            Assert.True(((SingleInteraction)Get(tractor, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            VehiclesTests.GetIn(player, tractor);
             Tap("<Keyboard>/i");
             Assert.All(carts, cart => Assert.True(cart.EngineState && cart.transform.Find("Lamps").gameObject.activeSelf));
             Engine.RunFrames(110); // the engine's start blocks the pedals for two seconds
@@ -51,7 +51,7 @@ namespace Game.Tests
             Assert.True(Vector3.Distance(standing, player.transform.position) > 1f);
             Assert.Equal(parked, tractor.transform.position);
 
-            Assert.True(Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First));
+            PlayerOnFootTests.UseHandle(player, Lever(tractor));
             Assert.Null(tractor.attachedVehicleBack);
             Assert.Null(tractor.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().GetAttachedTrailer());
             Assert.Same(carts[1], carts[0].attachedVehicleBack); // the carts stay coupled
@@ -65,7 +65,7 @@ namespace Game.Tests
             car.FollowMeVehicle.SetGuidedPlane(Object.FindObjectOfType<Plane>()); // as the plane does when the car reaches it
             var panel = JalroRen.UI.UIManager.Instance.GetPlaneDistancePanel();
 
-            Assert.True(((SingleInteraction)Get(car, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            VehiclesTests.GetIn(player, car);
             Tap("<Keyboard>/q"); // the vehicle's ring, with the car's own options
             var ring = JalroRen.UI.UIManager.Instance.GetRing();
             Assert.Contains(TextManager.GetStaticText("CONTEXT_MENU_FOLLOWME_OPTIONS"),
@@ -95,7 +95,7 @@ namespace Game.Tests
             bool warned = false;
             warning.OnOpen += () => warned = true;
 
-            Assert.True(((SingleInteraction)Get(tractor, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            VehiclesTests.GetIn(player, tractor);
             Tap("<Keyboard>/i");
             Engine.RunFrames(110);
             InputSystem.Press("<Keyboard>/w");

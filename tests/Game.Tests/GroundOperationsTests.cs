@@ -110,7 +110,7 @@ namespace Game.Tests
             finally { Engine.FrameTime = 0.02f; }
             pump.InteractUpSingleplayer(player, Enums.Interaction.First);
 
-            Assert.True(((SingleInteraction)Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            VehiclesTests.GetIn(player, tug);
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/i");
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/i");
             Engine.RunFrames(150);

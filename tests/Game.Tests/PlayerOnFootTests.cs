@@ -92,10 +92,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PlayerCrouchesWithCAndStandsBackOnTheApron()
+        public void PlayerJumpsWithSpaceCrouchesWithCAndStandsBackOnTheApron()
         {
             var player = Scenes.OnFoot();
             var eye = player.transform.Find("PlayerCameraRoot");
+            Hold("<Keyboard>/space", 10);
+            Assert.True(player.transform.position.y > 0.5f); // off the ground
+            Engine.RunFrames(60);
+            Assert.Equal(0f, player.transform.position.y); // landed
             Hold("<Keyboard>/c", 30);
             Assert.True(eye.localPosition.y < 1.5f); // the view lowered
             Hold("<Keyboard>/c", 30);

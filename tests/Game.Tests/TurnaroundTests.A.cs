@@ -58,7 +58,7 @@ namespace Game.Tests
             var stage = operation.GetActiveStages().OfType<OperationStage_ConnectStairs>().Single();
             var plane = operation.Plane;
             var stairs = Object.FindObjectOfType<JalroRen.Vehicles.StairsCar>();
-            Assert.True(((Interactable)Get(stairs.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            VehiclesTests.GetIn(player, stairs.GetComponent<JalroRen.Vehicles.VehicleController>());
             stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection); // driven to the door
             Tap("<Keyboard>/i"); // the engine
             Tap("<Keyboard>/p"); // the stop pipes out

@@ -36,8 +36,7 @@ namespace Game.Tests
             var bus = Object.FindObjectOfType<ShuttleBus>();
             var vehicle = bus.GetComponent<JalroRen.Vehicles.VehicleController>();
             if (vehicle.HasDriver()) return bus;
-            player.TeleportPlayer(bus.transform.TransformPoint(new Vector3(-2, 0, 0))); // walked to the driver's door
-            Assert.True(((SingleInteraction)SceneWiring.Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            VehiclesTests.GetIn(player, vehicle);
             return bus;
         }
 

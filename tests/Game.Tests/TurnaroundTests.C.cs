@@ -31,7 +31,7 @@ namespace Game.Tests
             var stage = operation.GetActiveStages().OfType<OperationStage_UnloadLuggage>().Single();
             Assert.Equal(4, Object.FindObjectsOfType<LuggageBag>().Length); // the arriving flight's bags, in the holds' slots
             var tractor = GameObject.Find("BaggageTractor").GetComponent<VehicleController>();
-            Assert.True(DrivingTests.Lever(tractor).InteractSingleplayer(player, Enums.Interaction.First)); // the cart behind it hitched
+            PlayerOnFootTests.UseHandle(player, DrivingTests.Lever(tractor)); // the cart behind it hitched
             var cart = tractor.attachedVehicleBack;
             var bags = new System.Collections.Generic.List<LuggageBag>();
             foreach (var cargo in operation.Plane.GetCargos())

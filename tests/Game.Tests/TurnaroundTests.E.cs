@@ -80,7 +80,7 @@ namespace Game.Tests
             Assert.True(pump.InteractDownSingleplayer(player, Enums.Interaction.First));
             Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250));
             pump.InteractUpSingleplayer(player, Enums.Interaction.First);
-            Assert.True(((SingleInteraction)SceneWiring.Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            VehiclesTests.GetIn(player, tug);
             Tap("<Keyboard>/i");
             Engine.RunFrames(30);
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w"); // forward: the tug faces the plane's nose

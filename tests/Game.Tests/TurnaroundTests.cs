@@ -195,7 +195,7 @@ namespace Game.Tests
                 var followMe = Active<OperationStage_FollowMe>();
                 Assert.True(Vector3.Distance(plane.FrontWheelPos, Object.FindObjectOfType<JalroRen.Airport.LandingRunway>().WaitForFollowMePoint.transform.position) < 3);
 
-                Assert.True(((SingleInteraction)SceneWiring.Get(car, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+                VehiclesTests.GetIn(player, car);
                 Tap("<Keyboard>/i"); // the engine
                 Tap("<Keyboard>/k"); // the follow-me sign
                 Engine.RunFrames(25); // the engine's start

@@ -20,6 +20,15 @@ namespace Game.Tests
 
         static void Tap(string key) { InputSystem.Press(key); InputSystem.Release(key); }
 
+        /// <summary>The player walks to the vehicle's door (taken near it first when it is far off) and gets in with E.</summary>
+        internal static void GetIn(Character player, JalroRen.Vehicles.VehicleController vehicle, string door = "doorInteraction")
+        {
+            var handle = (Component)Get(vehicle, door);
+            if (Vector3.Distance(player.transform.position, handle.transform.position) > 10)
+                player.TeleportPlayer(vehicle.transform.TransformPoint(Vector3.Scale(handle.transform.localPosition, new Vector3(3, 0, 1))));
+            PlayerOnFootTests.UseHandle(player, handle);
+        }
+
         [Fact]
         public void PlayerEntersStartsDrivesBrakesReversesAndExitsTheTractor()
         {
@@ -28,7 +37,7 @@ namespace Game.Tests
             var physics = vehicle.GetComponent<NWH.VehiclePhysics2.VehicleController>();
             var parked = vehicle.transform.position;
 
-            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            GetIn(player, vehicle);
             Assert.True(vehicle.HasDriver());
             Tap("<Keyboard>/i");
             Assert.True(vehicle.EngineState);
@@ -75,7 +84,7 @@ namespace Game.Tests
             FishNet.InstanceFinder.ServerManager.Spawn(vehicle.gameObject);
             Engine.RunFrames(1);
 
-            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            GetIn(player, vehicle);
             Engine.RunFrames(2); // the server's RPC, then the observers'
             Assert.Equal(connection.ClientId, vehicle.driverClientId);
             Assert.Equal(1, vehicle.numberOfPlayersInside);
@@ -91,15 +100,13 @@ namespace Game.Tests
         {
             var player = Level();
             var vehicle = Tractor();
-            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
-            var wall = Make<BoxCollider>("Wall");
-            wall.gameObject.layer = LayerMask.NameToLayer("Obstacles");
-            wall.transform.position = vehicle.transform.TransformPoint(new Vector3(-2, 0, 0));
-            wall.gameObject.SetActive(true);
+            GetIn(player, vehicle);
+            var parked = vehicle.transform.position;
+            vehicle.transform.position = new Vector3(-133, 0, -110); // driven up to the terminal's wall, the driver's door against it
 
             Tap("<Keyboard>/e");
             Assert.True(vehicle.HasDriver());
-            Object.Destroy(wall.gameObject);
+            vehicle.transform.position = parked; // back in the open
             Engine.RunFrames(1);
             Tap("<Keyboard>/e");
             Engine.RunFrames(2);
@@ -111,7 +118,7 @@ namespace Game.Tests
         {
             var player = Level();
             var vehicle = Tractor();
-            Assert.True(((SingleInteraction)Get(vehicle, "passengerDoorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            GetIn(player, vehicle, "passengerDoorInteraction");
             Assert.False(vehicle.HasDriver());
             Assert.Same(vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f1, true), vehicle.GetCurrentVehicleCamera());
             Tap("<Keyboard>/i");
@@ -123,9 +130,9 @@ namespace Game.Tests
         {
             var player = Level();
             var vehicle = Tractor();
-            Set(player, "pickupObjects", Make<PickupObject>("Bag")); // a bag in the hands
+            PlayerOnFootTests.PickUp(player, GameObject.Find("Pickups").GetComponentInChildren<Bollard>()); // a cone in the hands
 
-            Assert.False(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            GetIn(player, vehicle);
             Assert.False(vehicle.HasDriver());
             Assert.False(FlagsManager.GetFlag(FlagName.PlayerInVehicle));
         }
@@ -135,7 +142,7 @@ namespace Game.Tests
         {
             var player = Level();
             var vehicle = Tractor();
-            Assert.True(((SingleInteraction)Get(vehicle, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            GetIn(player, vehicle);
             var cabin = vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f1, false);
             var outside = vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f2, false);
             Assert.Same(cabin, vehicle.GetCurrentVehicleCamera());
