@@ -86,7 +86,9 @@ public static partial class Scenes
         var canvas = Make("PlayerCanvas", global.transform).ChildActive();
         canvas.AddComponent<Canvas>();
         Make("ThrowPowerBar", canvas.transform).ChildActive().AddComponent<Slider>().gameObject.AddComponent<ThrowPowerBar>();
-        Fill(Make("PopupsManager", canvas.transform).ChildActive().AddComponent<PopupsManager>());
+        var hint = (JalroRen.UI.Hint)Get(Fill(Make("PopupsManager", canvas.transform).ChildActive().AddComponent<PopupsManager>()), "HintPrefab");
+        foreach (var text in new[] { "titleText", "descriptionText" }) // what a hint shows (a vehicle's, F5)
+            Set(hint, text, Make(text, hint.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>());
         var popups = Make("InteractionPopups", canvas.transform);
         var popup = Make("Popup", popups.transform).ChildActive();
         Make("Text", popup.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();

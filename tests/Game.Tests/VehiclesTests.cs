@@ -39,6 +39,7 @@ namespace Game.Tests
 
             GetIn(player, vehicle);
             Assert.True(vehicle.HasDriver());
+            Assert.Contains(Object.FindObjectsOfType<JalroRen.UI.Hint>(), h => ((TMPro.TMP_Text)Get(h, "titleText")).text == TextManager.GetStaticText("VEHICLE_NAME_TUG660")); // its hint
             Tap("<Keyboard>/i");
             Assert.True(vehicle.EngineState);
             InputSystem.Press("<Keyboard>/w");
