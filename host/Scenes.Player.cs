@@ -82,11 +82,13 @@ public static partial class Scenes
         Box(ground, new Vector3(4000, 1, 4000), new Vector3(0, -0.5f, 0));
 
         // what the player picks up, throws and reads (the objects' register stands in the airport's logic: PhysicalObjects)
-        Fill(Make("InteractionAudio", global.transform).ChildActive().AddComponent<InteractionAudio>());
+        FmodEvents(Fill(Make("InteractionAudio", global.transform).ChildActive().AddComponent<InteractionAudio>()));
         var canvas = Make("PlayerCanvas", global.transform).ChildActive();
         canvas.AddComponent<Canvas>();
         Make("ThrowPowerBar", canvas.transform).ChildActive().AddComponent<Slider>().gameObject.AddComponent<ThrowPowerBar>();
-        Fill(Make("PopupsManager", canvas.transform).ChildActive().AddComponent<PopupsManager>());
+        var hint = (JalroRen.UI.Hint)Get(Fill(Make("PopupsManager", canvas.transform).ChildActive().AddComponent<PopupsManager>()), "HintPrefab");
+        foreach (var text in new[] { "titleText", "descriptionText" }) // what a hint shows (a vehicle's, F5)
+            Set(hint, text, Make(text, hint.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>());
         var popups = Make("InteractionPopups", canvas.transform);
         var popup = Make("Popup", popups.transform).ChildActive();
         Make("Text", popup.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
