@@ -33,8 +33,8 @@ public static partial class Scenes
         scoreText.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
         Set(scoreText.gameObject.AddComponent<UIScoreSystem>(), "scoreText", scoreText.GetComponent<TMPro.TextMeshProUGUI>());
         var endGame = ClosedPanel(ui.transform, "EndGameScreen");
-        Set(ui, "endGameScreen", Fill(Set(endGame.gameObject.AddComponent<EndGameScreen>(), "uiPanel", endGame)));
-        Set(ui, "endTutorialScreen", Fill(ClosedPanel(ui.transform, "EndTutorialScreen").gameObject.AddComponent<EndTutorialScreen>()));
+        Replace(ui, "endGameScreen", Fill(Set(endGame.gameObject.AddComponent<EndGameScreen>(), "uiPanel", endGame))); // the one the game finds
+        Replace(ui, "endTutorialScreen", Fill(ClosedPanel(ui.transform, "EndTutorialScreen").gameObject.AddComponent<EndTutorialScreen>()));
         var distance = (UIPanel)Get(ui, "planeDistancePanel"); // the follow-me car's distance to the plane it leads
         Set(distance, "texts", new[] { Make<TMPro.TextMeshProUGUI>("Distance", distance.transform).gameObject.ChildActive().GetComponent<TMPro.TextMeshProUGUI>() });
         foreach (var panel in ui.GetComponentsInChildren<UIPanel>(true))
@@ -43,7 +43,8 @@ public static partial class Scenes
             Set(panel, "closeBtn", null);
         }
 
-        // Esc's pause menu: Resume, Settings, Exit; the in-game settings
+        // Esc's pause menu: Resume, Settings, Exit (the game's way out: time, sounds and the player's controls back); the in-game
+        // settings, the menu's pages
         var panels = Make<UIPanelsManager>("UIPanelsManager", global.transform);
         var pause = ClosedPanel(panels.transform, "PauseMenu");
         pause.gameObject.AddComponent<JalroRen.ComponentTags.PauseMenuTag>();
@@ -51,14 +52,17 @@ public static partial class Scenes
         var resume = Child<Button>("Resume", pause.transform);
         resume.onClick.AddPersistentListener<bool>(panels.ToggleEscapePanel, false);
         Child<Button>("Settings", pause.transform).onClick.AddPersistentListener(panels.OpenSettings);
-        Child<Button>("Exit", pause.transform).onClick.AddPersistentListener(ui.ExitToMainMenu);
+        Child<Button>("Exit", pause.transform).onClick.AddListener(PauseMenu.ExitToMainMenu);
         Set(pause, "closeBtn", resume);
         Fill(pause.gameObject.AddComponent<PauseMenu>());
-        var settings = Make<SettingsPanel>("SettingsPanel", panels.transform);
-        Set(settings, "settingsUI", Fill(Make("Settings", settings.transform).ChildActive().Add("JalroRen.Settings.SettingsUI")));
-        Fill(settings);
-        ((Transform)Get(settings, "confirmationPanel")).gameObject.SetActive(false);
+        var settingsUI = Fill(Make("Settings", panels.transform).ChildActive().Add("JalroRen.Settings.SettingsUI"));
+        foreach (var list in settingsUI.GetComponentsInChildren<DropdownListScroll>(true)) list.gameObject.AddComponent<ScrollRect>();
+        var settings = SettingsPanel(settingsUI.gameObject, panels.transform);
         Set(Set(panels, "panelActivatedOnEscape", pause), "settingsPanel", settings);
+        // the main camera's graphics (anti-aliasing, dynamic resolution) the settings apply, and its focus ahead of it
+        var camera = global.transform.Find("MainCamera").gameObject;
+        Set(Get(settingsUI, "graphicsSettings"), "mainCamera", camera.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>());
+        Set(camera.AddComponent<JalroRen.Graphics.CameraGraphicsIntegration>(), "root", camera);
         panels.gameObject.SetActive(true);
 
         // the tablet: a canvas, its tabs (flights, map, time and weather), its confirmations and the map's message each its own panel

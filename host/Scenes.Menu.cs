@@ -41,7 +41,7 @@ public static partial class Scenes
                     "image", button.transform.Find("Selected").gameObject.AddComponent<Image>(), "star", Make("Star", button.transform).AddComponent<Image>());
             }).ToList());
         Tutorials((MainMenuPanel)Get(mainMenu, "tutorialsPanel"));
-        var settings = SettingsPanel(canvas, mainMenu);
+        var settings = SettingsPanel(canvas, mainMenu.transform);
 
         // the main buttons, each joined to what it opens
         var main = (MainMenuPanel)Get(mainMenu, "mainButtonsPanel");
@@ -111,8 +111,8 @@ public static partial class Scenes
     }
 
     /// <summary>The settings panel over the settings' pages (graphics, audio, gameplay, controls): a category each, their sliders'
-    /// ranges and listeners, Apply, and the confirmation asked when leaving with changes.</summary>
-    static SettingsPanel SettingsPanel(GameObject canvas, MainMenu menu)
+    /// ranges and listeners, Apply, and the confirmation asked when leaving with changes (the menu's, and the level's pause menu's).</summary>
+    static SettingsPanel SettingsPanel(GameObject canvas, Transform parent)
     {
         var ui = canvas.GetComponentInChildren<SettingsUI>(true);
         var graphics = (JalroRen.Graphics.Common.GraphicsSettings)Get(ui, "graphicsSettings");
@@ -161,7 +161,7 @@ public static partial class Scenes
         Make("ResetBindings", controls.transform).ChildActive().AddComponent<Button>().onClick.AddPersistentListener(input.ResetBindings);
         Fill(Make("GamepadMap", controls.transform).ChildActive().AddComponent<GamepadMapManager>()); // the gamepad's buttons, a map each (Resources/GamepadMap)
 
-        var panel = Make("SettingsPanel", menu.transform).AddComponent<SettingsPanel>();
+        var panel = Make("SettingsPanel", parent).AddComponent<SettingsPanel>();
         Set(Set(panel, "PanelName", "Settings"), "settingsUI", ui);
         var categories = Make("Categories", panel.transform).ChildActive();
         var pages = new Component[] { graphics, vca, gameplay, controls };

@@ -68,7 +68,7 @@ namespace UnityEngine
             var m = FindMethod(target.GetType(), name);
             if (m == null) return;
             var result = m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
-            if (result is IEnumerator e && target is MonoBehaviour mb && mb.gameObject.activeInHierarchy) StartCoroutine(mb, e);
+            if (result is IEnumerator e && target is MonoBehaviour mb && !mb.destroyed && mb.gameObject.activeInHierarchy) StartCoroutine(mb, e);
         }
 
         internal static void SendMessageSafe(Component c, string name) => Call(c, name);
@@ -163,7 +163,7 @@ namespace UnityEngine
                 if (c is Behaviour b && b.enabled && c.gameObject.activeInHierarchy && awoken.Contains(c)) Call(c, "OnDisable");
                 if (awoken.Contains(c)) Call(c, "OnDestroy");
                 c.destroyed = true;
-                c.gameObject.components.Remove(c);
+                c.gameObjectValue.components.Remove(c);
                 Forget(c);
             }
             else

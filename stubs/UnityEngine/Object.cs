@@ -192,12 +192,18 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
     }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public partial class Component : Object
     {
         internal GameObject gameObjectValue;
-        public GameObject gameObject => gameObjectValue;
+        /// <summary>The object it is on; on a destroyed component Unity throws, as here.</summary>
+        public GameObject gameObject => destroyed ? throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.") : gameObjectValue;
         public Transform transform => gameObjectValue?.transform;
         public override string name { get => gameObjectValue?.name; set { if (gameObjectValue != null) gameObjectValue.name = value; } }
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
@@ -244,10 +250,10 @@ namespace UnityEngine
             {
                 if (enabledValue == value) return;
                 enabledValue = value;
-                if (gameObject != null && gameObject.activeInHierarchy) Engine.EnabledChanged(this, value);
+                if (!destroyed && gameObjectValue != null && gameObjectValue.activeInHierarchy) Engine.EnabledChanged(this, value);
             }
         }
-        public bool isActiveAndEnabled => enabledValue && gameObject != null && gameObject.activeInHierarchy && !destroyed;
+        public bool isActiveAndEnabled => !destroyed && enabledValue && gameObjectValue != null && gameObjectValue.activeInHierarchy;
     }
 
     public partial class MonoBehaviour : Behaviour

@@ -68,7 +68,7 @@ namespace UnityEngine
         {
             if (p == parentValue) return;
             if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot set the parent of " + name + " to " + p.name + ": it would be its own parent"); return; }
-            bool wasActive = gameObject != null && gameObject.activeInHierarchy;
+            bool wasActive = gameObjectValue != null && gameObjectValue.activeInHierarchy;
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
             parentValue?.children.Remove(this);
             parentValue = p;
@@ -79,7 +79,7 @@ namespace UnityEngine
                 var ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(ps.x == 0 ? 0 : scale.x / ps.x, ps.y == 0 ? 0 : scale.y / ps.y, ps.z == 0 ? 0 : scale.z / ps.z);
             }
-            if (gameObject != null && !gameObject.destroyed && wasActive != gameObject.activeInHierarchy) Engine.HierarchyActiveChanged(gameObject, !wasActive);
+            if (gameObjectValue != null && !gameObjectValue.destroyed && wasActive != gameObjectValue.activeInHierarchy) Engine.HierarchyActiveChanged(gameObjectValue, !wasActive);
         }
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
         public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }

@@ -73,21 +73,39 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => !Tablet.IsOpened && !Tablet.IsMoving, 120));
         }
 
+        /// <summary>Esc pauses and Esc resumes; the pause's Settings open on their first page, whose sliders set the sound; Exit
+        /// leads to the menu, and in the next level Esc pauses again.</summary>
         [Fact]
-        public void EscPausesTheGameAndResumeGoesOn()
+        public void EscPausesAndResumesAndThePausesSettingsAndExitWork()
         {
             Scenes.OnFoot();
+            var pause = Object.FindObjectOfType<PauseMenu>().GetComponent<UIPanel>();
+            Key("escape");
+            Assert.True(pause.IsOpen && UIManager.Instance.GetGamePaused() && Time.timeScale == 0);
+            Key("escape");
+            Assert.False(pause.IsOpen || UIManager.Instance.GetGamePaused());
+            Assert.Equal(1, Time.timeScale);
 
             Key("escape");
-            Assert.True(UIManager.Instance.GetGamePaused());
-            Assert.Equal(0, Time.timeScale);
-            var pause = Object.FindObjectOfType<PauseMenu>().GetComponent<UIPanel>();
-            Assert.True(pause.IsOpen);
+            Click(pause.transform.Find("Settings").GetComponent<Button>());
+            var settings = Object.FindObjectOfType<SettingsPanel>();
+            Assert.True(settings.gameObject.activeInHierarchy);
+            Assert.Equal(0, ((OptionsLayout)Get(settings, "mainCategories")).Value); // the graphics page
+            var vca = (JalroRen.Settings.VCA)Get(JalroRen.Settings.SettingsUI.GetInstance(), "vca");
+            ((Slider)Get(vca, "masterSlider")).value = 40;
+            FMODUnity.RuntimeManager.GetVCA("vca:/Master").getVolume(out var master);
+            Assert.Equal(0.4f * 0.7f, master, 3); // 40% of its range, times the game's multiplier
+            Click((Button)Get(settings, "applyButton"));
+            Click((Button)Get(settings, "backButton"));
+            Assert.False(settings.gameObject.activeInHierarchy);
 
-            Click(pause.GetCloseButton()); // Resume
-            Assert.False(UIManager.Instance.GetGamePaused());
+            Click(pause.transform.Find("Exit").GetComponent<Button>());
+            Assert.True(Engine.RunUntil(() => GameObject.Find("MainButtons")?.activeInHierarchy == true, 600));
             Assert.Equal(1, Time.timeScale);
-            Assert.False(pause.IsOpen);
+            Scenes.Play("FirstDeparture");
+            Engine.RunFrames(60);
+            Key("escape");
+            Assert.True(Object.FindObjectOfType<PauseMenu>().GetComponent<UIPanel>().IsOpen && UIManager.Instance.GetGamePaused());
         }
 
         [Fact]

@@ -121,6 +121,7 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var op = new AsyncOperation();
+            LoadPending(); // the loads asked before it and let through go first, as Unity's queue of operations has it
             if (scene.isLoaded)
             {
                 foreach (var go in scene.GetRootGameObjects()) if (!go.dontDestroyOnLoad) Engine.DestroyNow(go);

@@ -40,9 +40,12 @@ namespace JalroRen.UI
             panelsByTags = new Dictionary<Type, List<UIPanel>>();
         }
 
-        private void OnEnable() { InputManager.GetInstance().AddPerformed(Enums.Input.PlayerEscape, Escape); }
+        // Esc of the player's own input (its Player map stays on under the pause's "None" map, so Esc also closes the pause)
+        private UnityEngine.InputSystem.InputAction escape;
 
-        private void OnDisable() { InputManager.GetInstance().RemovePerformed(Enums.Input.PlayerEscape, Escape); }
+        private void OnEnable() { escape = PlayerManager.GetInstance().GetPlayerInput().actions.FindAction("Player/Escape", true); escape.performed += Escape; }
+
+        private void OnDisable() { escape.performed -= Escape; }
 
         private void Escape(UnityEngine.InputSystem.InputAction.CallbackContext context) { OnEscape(); }
 
