@@ -19,7 +19,7 @@ public static partial class Scenes
         var network = managers.GetComponentInChildren<FishNet.Managing.NetworkManager>(true).gameObject;
         network.AddComponent<FishySteamworks.FishySteamworks>();
         network.AddComponent<FishNet.Component.Spawning.PlayerSpawner>().SetPlayerPrefab(networkPlayerPrefab);
-        Make<LobbyManager>("LobbyManager", managers.transform).gameObject.ChildActive();
+        Make<LobbyManager>("LobbyManager", managers.transform).gameObject.ChildActive().transform.SetAsFirstSibling(); // ends before the network manager it lets go of
 
         var holder = Make("Prefabs", canvas.transform); // the panels are prefabs the panel manager makes copies of
         var panels = canvas.GetComponentInChildren<MenuPanelManager>(true);

@@ -184,7 +184,7 @@ namespace UnityEngine
         public static void Clear(bool all)
         {
             UnitySynchronizationContext.Install();
-            foreach (var go in objects.ToArray())
+            foreach (var go in objects.OrderBy(g => g.dontDestroyOnLoad).ToArray()) // the scenes' objects before the kept ones, as Unity ends them
                 if (!go.destroyed && go.transform.parent == null && (all || !go.dontDestroyOnLoad)) DestroyNow(go);
             if (all) { coroutines.Clear(); invokes.Clear(); scheduled.Clear(); toDestroy.Clear(); toStart.Clear(); SceneManagement.SceneManager.pending.Clear(); foreach (var a in InputSystem.InputSystem.enabledActions.ToArray()) a.Forget(); }
         }

@@ -226,6 +226,8 @@ namespace Game.Tests
                 Hold("<Keyboard>/d", true);
                 Assert.True(Engine.RunUntil(() => marshall.IsCompleted, 200));
                 Assert.InRange(plane.FrontWheelPos.z - spot.WheelStopB737.position.z, -2.5f, 2.5f);
+                Engine.RunFrames(5);
+                Assert.Single((System.Collections.Generic.List<OperationScore>)SceneWiring.Get(ScoreSystem.Instance, "operationScores"), s => s.Name == Enums.ScoreSystemOperation.Marshall); // scored once
             }
             finally
             {

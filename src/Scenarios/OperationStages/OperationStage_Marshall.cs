@@ -114,6 +114,7 @@ namespace JalroRen.Scenarios
 
         public override void Complete()
         {
+            DisableMarshallZone();
             if (enteredMarshallMode == true)
             {
                 FlagsManager.SetFlag(FlagName.PlayerInMarhallMode, false);
