@@ -135,6 +135,7 @@ namespace UnityEngine.SceneManagement
             var scene = new Scene { handleValue = handle };
             foreach (var go in scene.GetRootGameObjects()) if (go.dontDestroyOnLoad) go.sceneValue = new Scene { handleValue = -1 };
             loaded.Remove(handle);
+            if (active == handle && loaded.Count > 0) active = loaded.Keys.First(); // another loaded scene becomes the active one, as in Unity
             sceneUnloaded?.Invoke(scene);
         }
         public static void MoveGameObjectToScene(GameObject go, Scene scene) => go.transform.root.gameObject.sceneValue = scene;
