@@ -68,7 +68,7 @@ namespace UnityEngine
             var m = FindMethod(target.GetType(), name);
             if (m == null) return;
             var result = m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
-            if (result is IEnumerator e && target is MonoBehaviour mb && mb.gameObject.activeInHierarchy) StartCoroutine(mb, e);
+            if (result is IEnumerator e && target is MonoBehaviour mb && !mb.destroyed && mb.gameObject.activeInHierarchy) StartCoroutine(mb, e);
         }
 
         internal static void SendMessageSafe(Component c, string name) => Call(c, name);
@@ -163,7 +163,7 @@ namespace UnityEngine
                 if (c is Behaviour b && b.enabled && c.gameObject.activeInHierarchy && awoken.Contains(c)) Call(c, "OnDisable");
                 if (awoken.Contains(c)) Call(c, "OnDestroy");
                 c.destroyed = true;
-                c.gameObject.components.Remove(c);
+                c.gameObjectValue.components.Remove(c);
                 Forget(c);
             }
             else
@@ -184,7 +184,7 @@ namespace UnityEngine
         public static void Clear(bool all)
         {
             UnitySynchronizationContext.Install();
-            foreach (var go in objects.ToArray())
+            foreach (var go in objects.OrderBy(g => g.dontDestroyOnLoad).ToArray()) // the scenes' objects before the kept ones, as Unity ends them
                 if (!go.destroyed && go.transform.parent == null && (all || !go.dontDestroyOnLoad)) DestroyNow(go);
             if (all) { coroutines.Clear(); invokes.Clear(); scheduled.Clear(); toDestroy.Clear(); toStart.Clear(); SceneManagement.SceneManager.pending.Clear(); foreach (var a in InputSystem.InputSystem.enabledActions.ToArray()) a.Forget(); }
         }
