@@ -58,7 +58,7 @@ namespace FishNet.Managing
                 foreach (var lookup in sceneLoadData.SceneLookupDatas)
                 {
                     bool replace = loadedScenes.Count == 0 && sceneLoadData.ReplaceScenes != ReplaceOption.None;
-                    loadedScenes.Add(UnityEngine.SceneManagement.SceneManager.LoadScene(lookup.Name, replace ? LoadSceneMode.Single : LoadSceneMode.Additive));
+                    loadedScenes.Add(UnityEngine.SceneManagement.SceneManager.Load(lookup.Name, replace ? LoadSceneMode.Single : LoadSceneMode.Additive));
                 }
                 if (sceneLoadData.PreferredActiveScene != null)
                     UnityEngine.SceneManagement.SceneManager.SetActiveScene(UnityEngine.SceneManagement.SceneManager.GetSceneByName(sceneLoadData.PreferredActiveScene.Name));

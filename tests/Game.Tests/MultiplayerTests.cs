@@ -39,6 +39,7 @@ namespace Game.Tests
             }
             Scenes.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+            Engine.RunFrames(1); // the menu loads on the next frame
             remote = new GameObject("OtherPlayersNetworkManager").AddComponent<NetworkManager>();
             if (remotePassword != null) remote.ServerManager.StartConnection();
             Engine.RunFrames(2);

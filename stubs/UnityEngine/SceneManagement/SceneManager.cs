@@ -71,7 +71,9 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex) => LoadScene(buildList[sceneBuildIndex]);
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(buildList[sceneBuildIndex], mode);
-        public static Scene LoadScene(string sceneName, LoadSceneMode mode)
+        /// <summary>As in Unity, the scene loads on the next frame: what asked for it (a clicked panel) ends its call first.</summary>
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
+        internal static Scene Load(string sceneName, LoadSceneMode mode)
         {
             if (mode == LoadSceneMode.Single)
             {
@@ -107,11 +109,11 @@ namespace UnityEngine.SceneManagement
         }
         static void LoadPending()
         {
-            while (pending.Count > 0 && pending[0].op.allowSceneActivation)
+            for (int asked = pending.Count; asked > 0 && pending.Count > 0 && pending[0].op.allowSceneActivation; asked--) // one asked for while these load waits for a later frame
             {
                 var (op, name, mode) = pending[0];
                 pending.RemoveAt(0);
-                LoadScene(name, mode);
+                Load(name, mode);
                 op.isDone = true;
             }
             if (pending.Count > 0) Engine.Schedule(Time.time + Engine.FrameTime / 2, LoadPending);
