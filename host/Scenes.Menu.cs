@@ -60,6 +60,7 @@ public static partial class Scenes
         MenuPanel(manager, Enums.MenuPanelPrefab.Credits, credits);
         var row = Make("SkinRow", prefabs).ChildActive().AddComponent<SkinEditorButton>();
         Fill(Set(row, "skinTypeSprites", new Sprite[3]));
+        ((Button)Get(row, "button")).onClick.AddPersistentListener(row.OnClick); // a row shows its skin; clicked again, it is unticked or ticked
         var skinPanel = Set(Make("SkinManager", prefabs).AddComponent<SkinManagerPanel>(), "skinButtonPrefab", row);
         skinPanel.gameObject.AddComponent<CanvasGroup>();
         Fill(skinPanel).gameObject.SetActive(true);
@@ -150,6 +151,7 @@ public static partial class Scenes
         // the controls page: a rebind button for each rebindable key, one that puts every key back, the gamepad's maps
         var input = InputManager.GetInstance();
         var asset = (UnityEngine.InputSystem.InputActionAsset)Get(input, "playerControlsAsset");
+        var rebinds = new List<RebindButton>();
         foreach (var (action, binding) in Rebindable)
         {
             var button = Make(action.Replace('/', '_') + "Rebind", controls.transform).ChildActive();
@@ -157,9 +159,15 @@ public static partial class Scenes
             var rebind = Set(Set(button.AddComponent<RebindButton>(), "action", UnityEngine.InputSystem.InputActionReference.Create(asset.FindAction(action, true))), "bindingIndex", binding);
             Set(rebind, "keyText", Make("Key", button.transform).ChildActive().AddComponent<TextMeshProUGUI>());
             ((UnityEngine.Events.UnityEvent)Get(rebind, "onRebound")).AddPersistentListener(input.SaveRebindInput);
+            rebinds.Add(rebind);
         }
-        Make("ResetBindings", controls.transform).ChildActive().AddComponent<Button>().onClick.AddPersistentListener(input.ResetBindings);
-        Fill(Make("GamepadMap", controls.transform).ChildActive().AddComponent<GamepadMapManager>()); // the gamepad's buttons, a map each (Resources/GamepadMap)
+        void ResetKeys(Button button) // every key put back, and the rebind buttons showing them
+        {
+            button.onClick.AddPersistentListener(input.ResetBindings);
+            foreach (var rebind in rebinds) button.onClick.AddPersistentListener(rebind.ShowKey);
+        }
+        ResetKeys(Make("ResetBindings", controls.transform).ChildActive().AddComponent<Button>());
+        var gamepadMap = Fill(Make("GamepadMap", controls.transform).ChildActive().AddComponent<GamepadMapManager>()); // the gamepad's buttons, a map each (Resources/GamepadMap)
 
         var panel = Make("SettingsPanel", menu.transform).AddComponent<SettingsPanel>();
         Set(Set(panel, "PanelName", "Settings"), "settingsUI", ui);
@@ -171,17 +179,19 @@ public static partial class Scenes
             toggle.onGraphics = Make("On", toggle.transform).ChildActive();
             toggle.offGraphics = Make("Off", toggle.transform).ChildActive();
             toggle.onValueChanged.AddListener(on => { if (on) foreach (var p in pages) p.gameObject.SetActive(p == page); });
+            if (page == controls) toggle.onValueChanged.AddListener(on => { if (on) gamepadMap.ShowMap(); }); // the map of the dropdown's page
             return toggle;
         }).ToList();
         Set(panel, "mainCategories", Set(categories.AddComponent<OptionsLayout>(), "options", toggles));
         foreach (var (toggle, i) in toggles.Select((t, i) => (t, i))) toggle.onValueChanged.AddListener(on => { if (on) ((OptionsLayout)Get(panel, "mainCategories")).UpdateValuesWithoutNotify(i); });
         // each page's Default (the controls' puts every key back; the gameplay page has none)
-        var defaults = new UnityEngine.Events.UnityAction[] { graphics.Default, vca.Default, null, input.ResetBindings }.Select((d, i) =>
+        var defaults = new UnityEngine.Events.UnityAction[] { graphics.Default, vca.Default, null, null }.Select((d, i) =>
         {
             var button = Make("Default" + i, panel.transform).ChildActive().AddComponent<Button>();
             if (d != null) button.onClick.AddPersistentListener(d);
             return button;
         }).ToArray();
+        ResetKeys(defaults[3]);
         Set(panel, "defaultButtons", defaults);
         var applyButton = Make("Apply", panel.transform).ChildActive().AddComponent<Button>();
         applyButton.onClick.AddPersistentListener(ui.Apply);

@@ -148,6 +148,7 @@ public static partial class Scenes
             var prefabs = Make("Prefabs", canvas.transform);
             var onShow = Make("B 737 MAX 8", prefabs.transform).ChildActive().Add("PlaneSkinGraphics"); // its model, without cones
             Fill(Set(onShow, "planeName", "B737"), 2, "plane", "bollardPointsContainer");
+            Fuselage(onShow.transform);
             Set(showcase, "data", new[] { New(Game("ShowcaseData+AssetData"), "vehicleName", "B 737 MAX 8", "descriptionTag", "", "vehicle", onShow.gameObject, "scaleOverride", 1f) });
             Set(showcase, "templates", System.Enum.GetValues(typeof(Enums.ExclusiveEvent)).Cast<object>()
                 .Select(e => New(Game("ShowcaseData+HangarTemplate"), "templatePrefab", Make(e.ToString(), prefabs.transform).ChildActive(), "type", e)).ToList());
@@ -191,7 +192,7 @@ public static partial class Scenes
             Set(menu, "airportsSO", new List<AirportSO> { airportSO });
             JsonUtility.FromJsonOverwrite("{\"airportsCode\":[{\"Type\":\"" + airport.GetAirportType() + "\",\"Code\":\"" + airport.AirportICAO + "\"}]}", menu);
             Fill(menu);
-            foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel);
+            foreach (var panel in menu.GetComponentsInChildren(Game("MainMenuPanel"), true)) Fill(panel, 3, panel == main ? new[] { "backButton" } : new string[0]); // the root panel has no back
             foreach (var panel in new[] { scenario, challenge }) ((Toggle)Get(panel, "standarToggle")).SetIsOnWithoutNotify(true);
         }
         MenuPanels(managers, canvas, menu);
@@ -312,11 +313,16 @@ public static partial class Scenes
         foreach (var type in new[] { "JalroRen.Location.LocationSystem", "JalroRen.EvleZa.TimeSystem", "JalroRen.Weather.WeatherSystem", "ScoreSystem",
             "JalroRen.UI.UIManager", "PlaneManager", "JalroRen.Tutorials.TutorialManager", "WeatherAudio", "FlightTasksMultiplayerSync", "MultiplayerAddressables", "JalroRen.UI.TaskTrackerUI", "JalroRen.UI.IndicatorSpawner" })
             Fill(Make(type, global.transform).ChildActive().Add(type));
-        // the score system's table (Resources/ScoreSystem.json: each operation's points for each action its stage reports) and each difficulty at its plain time
+        // the score system's table (Resources/ScoreSystem.json: each operation's points for each action its stage reports) and each
+        // difficulty's share of the time (a challenge's limit, an operation's): Easy more, Hard less
         var score = global.GetComponentInChildren(Game("ScoreSystem"), true);
         JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("ScoreSystem").text, score);
+        var multipliers = new[] { 1.5f, 1f, 0.75f };
         Set(score, "difficultyMultipliers", System.Enum.GetValues(typeof(Enums.Difficulty)).Cast<object>()
-            .Select(d => New(Game("DifficultyMultiplier"), "difficulty", d, "multiplier", 1f)).ToList());
+            .Select(d => New(Game("DifficultyMultiplier"), "difficulty", d, "multiplier", multipliers[(int)d])).ToList());
+        // the stands free play sends planes to: the airport's parking spots (its logic scene is loaded first)
+        Set(global.GetComponentInChildren(Game("PlaneManager"), true), "parkingSpots", Object.FindObjectsOfType<JalroRen.Airport.ParkingSpot>()
+            .Select(spot => new PlaneManager.ParkingSpotContainer(spot)).ToList());
         var register = Make("VehiclesRegister", global.transform).ChildActive();
         register.Add("JalroRen.ComponentTags.InitializableElementTag");
         register.Add("JalroRen.Vehicles.VehiclesRegister");
@@ -357,6 +363,7 @@ public static partial class Scenes
         // the planes list names the plane's prefab, which a hosted game spawns on the network
         Fill(Set(scenario, "planesList", Set(Resources.Load<ScriptableObject>("Planes/PlanesList"), "planeObjects", new[] { new Pair<string, Plane>("B 737 MAX 8", plane) })));
         LevelManagers(global);
+        ChallengeScreen(global.GetComponentInChildren<JalroRen.UI.UIManager>(true));
         PlayerOnFoot(global, player);
         Complete(global);
         global.SetActive(true);
@@ -374,6 +381,7 @@ public static partial class Scenes
         Set(plane, "centralTanker", Tanker(plane, "CentralTank"));
         Fill(plane);
         Set(Get(plane, "skinGraphics"), "planeName", "B737");
+        Fuselage(plane.transform);
         Set(Get(plane, "vehicleMovement"), "wheel", Make("FrontWheel", plane.transform).ChildActive().transform);
         ((Component)Get(plane, "fuelPanelLight")).gameObject.AddComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalLightData>();
         PlaneEquipment(plane);
@@ -384,6 +392,24 @@ public static partial class Scenes
         foreach (var part in plane.transform.Cast<Transform>().Where(t => t != body && t != ((Plane)plane).GetFollowPoint()).ToList()) part.SetParent(body, false);
         Set(Get(plane, "vehicleMovement"), "movingObject", body);
         return plane;
+    }
+
+    /// <summary>The plane's body, its material named after the texture a livery gives it.</summary>
+    static void Fuselage(Transform plane) =>
+        Make("Fuselage", plane).ChildActive().AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "Fuselage" };
+
+    /// <summary>The challenge's screen: its time limit, and the button that closes it and starts the clock.</summary>
+    static void ChallengeScreen(JalroRen.UI.UIManager ui)
+    {
+        var panel = (JalroRen.UI.UIPanel)Get(ui, "challengeScreen"); // closed, as the level's screens are
+        panel.gameObject.AddComponent<JalroRen.ComponentTags.CursorControllerPanelTag>(); // the cursor shown to click Start
+        var start = Make<Button>("Start", panel.transform);
+        start.onClick.AddPersistentListener(panel.Close);
+        start.onClick.AddPersistentListener(ui.StartTime);
+        var description = Make<TMPro.TextMeshProUGUI>("Description", panel.transform);
+        Set(Set(panel, "closeBtn", start), "texts", new[] { description });
+        start.gameObject.SetActive(true);
+        description.gameObject.SetActive(true);
     }
 
     static Component Tanker(Component plane, string name)

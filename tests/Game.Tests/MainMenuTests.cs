@@ -17,7 +17,7 @@ namespace Game.Tests
         static MetarServer metar;
 
         /// <summary>The game started (again): the saved preferences read anew, the menu scene built by the start.</summary>
-        static void Start(bool firstLaunch = false)
+        internal static void Start(bool firstLaunch = false)
         {
             PlayerPrefs.SetInt("DevicePanelShown", firstLaunch ? 0 : 1);
             Engine.Clear(true);
@@ -33,7 +33,7 @@ namespace Game.Tests
 
 
 
-        static void Click(Component ui)
+        internal static void Click(Component ui)
         {
             ExecuteEvents.Execute(ui.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
             Engine.RunFrames(2);
@@ -41,7 +41,7 @@ namespace Game.Tests
 
         static void Click(string name) => Click(Object.FindObjectsOfType<Button>().First(b => b.name == name));
 
-        static void Key(string path)
+        internal static void Key(string path)
         {
             InputSystem.Press(path);
             Engine.RunFrames(1);
@@ -60,7 +60,8 @@ namespace Game.Tests
             Assert.Equal(new[] { "Keyboard", "Mouse", "Gamepad" }, devices.GetComponentsInChildren<DeviceButton>().Select(b => b.GetDevice().displayName));
             Click(devices.GetComponentsInChildren<Button>().First(b => b.name == "applyButton"));
             var main = GameObject.Find("MainButtons");
-            Assert.NotNull(main);
+            Key("<Keyboard>/escape"); // the root panel has no back: Esc leaves it shown
+            Assert.True(main.activeInHierarchy);
 
             foreach (var (button, panel, crumb) in new[] { ("PlayButton", "GameMode", "PLAY"), ("TutorialsButton", "Tutorials", "TUTORIALS"), ("SettingsButton", "SettingsPanel", "SETTINGS") })
             {
@@ -156,15 +157,19 @@ namespace Game.Tests
                 InputSystem.Release("<Keyboard>/k");
                 InputSystem.Release("<Keyboard>/space");
             }
-            // Reset puts every key back; the page also shows what the gamepad's buttons do, a map at a time
+            // the page shows what the gamepad's buttons do, a map at a time, from the moment it opens; Reset puts every key back and the labels show them
             Click("SettingsButton");
             Category("ControlsSettings");
-            var maps = Object.FindObjectOfType<GamepadMapManager>().GetTMP_Dropdown();
-            Assert.Equal(new[] { "On foot", "Driving" }, maps.options.Select(o => o.text));
-            maps.value = 1;
-            Assert.Equal("Throttle", ((TextMeshProUGUI)Get(Object.FindObjectOfType<GamepadMapManager>(), "buttonRTText")).text);
+            var map = Object.FindObjectOfType<GamepadMapManager>();
+            var rt = (TextMeshProUGUI)Get(map, "buttonRTText");
+            Assert.Equal(new[] { "On foot", "Driving" }, map.GetTMP_Dropdown().options.Select(o => o.text));
+            Assert.True(rt.gameObject.activeSelf && rt.text != "");
+            map.GetTMP_Dropdown().value = 1;
+            Assert.Equal("Throttle", rt.text);
+            Assert.Equal("<Keyboard>/k", GameObject.Find("Player_JumpRebind").GetComponentInChildren<TextMeshProUGUI>().text);
             Click("ResetBindings");
             Assert.Equal("", PlayerPrefs.GetString("rebinds").Replace("{\"bindings\":[]}", ""));
+            Assert.Equal("<Keyboard>/space", GameObject.Find("Player_JumpRebind").GetComponentInChildren<TextMeshProUGUI>().text);
         }
     
         static bool LoaderReady() => Object.FindObjectOfType<MapLoader>() is MapLoader loader && ((Button)Get(loader, "playButton")).gameObject.activeInHierarchy;
@@ -183,6 +188,9 @@ namespace Game.Tests
 
             Assert.Contains("GlobalLogic", SceneManager.LoadHistory);
             Assert.True(JalroRen.Scenarios.ScenarioSystem.GetInstance().GetFreePlay());
+            // a plane comes to the stand with its tasks: refuelling waits for the player
+            Assert.True(Engine.RunUntil(() => JalroRen.Scenarios.ScenarioSystem.operations.Any(o => o.GetRoaming() == Enums.Roaming.TaskRoaming && o.Plane != null), 600));
+            Assert.True(Engine.RunUntil(() => JalroRen.Scenarios.ScenarioSystem.OperationStages.Any(st => st.Name == "Refuel plane." && st.Started), 600));
 
             // back to the menu (the pause menu's Exit): the menu again on the managers kept from the start, the loader gone
             JalroRen.UI.PauseMenu.ExitToMainMenu();
@@ -196,18 +204,39 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void DifficultyPickedInTheScenarioPanelIsTheOnePlayed()
+        public void ChallengeShowsItsScreenItsButtonStartsTheClockAndHardGivesLessTime()
         {
-            Start();
-            Click("PlayButton");
-            Click("scenarioModeButton");
-            Click(Object.FindObjectOfType<ScenerioSelectionPanel>().GetComponentInChildren<AirportButton>());
-            var panel = Object.FindObjectOfType<ScenerioPanel>();
-            Assert.True(panel.transform.Find("EasyButton/Selected").gameObject.activeSelf); // Easy until the player picks another
-            Click("HardButton");
-            Assert.Equal((false, true), (panel.transform.Find("EasyButton/Selected").gameObject.activeSelf, panel.transform.Find("HardButton/Selected").gameObject.activeSelf));
-            Click((Button)Get(panel, "playButton"));
-            Assert.Equal(Enums.Difficulty.Hard, JalroRen.Scenarios.ScenarioSystem.GetDifficulty());
+            var file = System.IO.Path.Combine(Application.streamingAssetsPath, "Scenarios", "Keflavik", "Challenge", "Refuel race.txt");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            System.IO.File.WriteAllText(file, "Challenge|True\nChallengeTimeSeconds|600\n" + Resources.Load<TextAsset>("Scenarios/FirstDeparture").text);
+            float Limit(string difficulty)
+            {
+                Start();
+                Click("PlayButton");
+                Click("challengeModeButton");
+                Click(Object.FindObjectOfType<ScenerioSelectionPanel>().GetComponentInChildren<AirportButton>());
+                var panel = Object.FindObjectOfType<ScenerioPanel>();
+                if (panel.SelectedScenerio?.Data.ScenarioName != "Refuel race")
+                    Click(panel.GetComponentsInChildren<ScenarioToggle>().Single(t => t.Data.ScenarioName == "Refuel race").BasicToggle.GetToggle());
+                Click(panel.transform.Find(difficulty + "Button").GetComponent<Button>());
+                Click((Button)Get(panel, "playButton"));
+                Assert.True(Engine.RunUntil(LoaderReady, 600));
+                Click((Button)Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
+                JalroRen.UI.UIPanel Screen() => JalroRen.UI.UIManager.Instance ? (JalroRen.UI.UIPanel)Get(JalroRen.UI.UIManager.Instance, "challengeScreen") : null;
+                Assert.True(Engine.RunUntil(() => Screen()?.IsOpen == true, 600));
+                var screen = Screen();
+                var limit = ScoreSystem.Instance.GetTimeLeft();
+                Assert.Contains("Time limit", screen.GetComponentInChildren<TextMeshProUGUI>().text);
+                Engine.RunFrames(20);
+                Assert.Equal(limit, ScoreSystem.Instance.GetTimeLeft()); // the clock waits for the player
+                Click(screen.GetCloseButton());
+                Engine.RunFrames(20);
+                Assert.False(screen.IsOpen);
+                Assert.True(ScoreSystem.Instance.GetTimeLeft() < limit);
+                return limit;
+            }
+            try { Assert.True(Limit("Hard") < Limit("Easy")); }
+            finally { System.IO.File.Delete(file); }
         }
     }
 }

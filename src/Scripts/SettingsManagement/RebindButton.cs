@@ -34,7 +34,7 @@ public class RebindButton : MonoBehaviour
         }).Start();
     }
 
-    private void ShowKey()
+    public void ShowKey()
     {
         keyText.text = action.action.bindings[bindingIndex].effectivePath;
     }
