@@ -22,7 +22,7 @@ namespace UnityEngine
         static readonly HashSet<Component> started = new HashSet<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(MonoBehaviour owner, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
-        static readonly List<(float at, Action action)> scheduled = new List<(float, Action)>();
+        static readonly List<(float at, Action action, bool unscaled)> scheduled = new List<(float, Action, bool)>();
         static readonly List<Object> toDestroy = new List<Object>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -375,7 +375,7 @@ namespace UnityEngine
         internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat) => invokes.Add((owner, method, Time.time + Math.Max(0f, time), repeat));
         internal static void CancelInvoke(MonoBehaviour owner, string method) => invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
         internal static bool IsInvoking(MonoBehaviour owner, string method) => invokes.Any(i => i.owner == owner && (method == null || i.method == method));
-        internal static void Schedule(float at, Action action) => scheduled.Add((at, action));
+        internal static void Schedule(float at, Action action, bool unscaled = false) => scheduled.Add((at, action, unscaled)); // unscaled: at is in real time (scene loads go on while the game is paused)
 
         static void RunInvokes()
         {
@@ -387,7 +387,7 @@ namespace UnityEngine
                 if (inv.repeat > 0f) invokes.Add((inv.owner, inv.method, inv.at + inv.repeat, inv.repeat));
                 Call(inv.owner, inv.method);
             }
-            foreach (var s in scheduled.Where(s => s.at <= Time.time + 1e-5f).ToArray())
+            foreach (var s in scheduled.Where(s => s.at <= (s.unscaled ? Time.unscaledTime : Time.time) + 1e-5f).ToArray())
             {
                 scheduled.Remove(s);
                 s.action();

@@ -103,7 +103,7 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
-            if (pending.Count == 0) Engine.Schedule(Time.time + Engine.FrameTime / 2, LoadPending);
+            if (pending.Count == 0) Engine.Schedule(Time.unscaledTime + Engine.FrameTime / 2, LoadPending, true);
             pending.Add((op, sceneName, mode));
             return op;
         }
@@ -116,7 +116,7 @@ namespace UnityEngine.SceneManagement
                 Load(name, mode);
                 op.isDone = true;
             }
-            if (pending.Count > 0) Engine.Schedule(Time.time + Engine.FrameTime / 2, LoadPending);
+            if (pending.Count > 0) Engine.Schedule(Time.unscaledTime + Engine.FrameTime / 2, LoadPending, true);
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
