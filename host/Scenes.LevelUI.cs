@@ -70,11 +70,16 @@ public static partial class Scenes
         var tabs = new[] { "FlightsTab", "MapTab", "TimeAndWeatherTab" }.Select(name => ClosedPanel(tablet.transform, name)).ToArray();
         Set(tablet, "mainTabs", tabs);
         Set(tablet, "mainTabToggles", tabs.Select(tab => Child<Toggle>("Toggle", tab.transform)).ToArray());
-        Set(tablet, "teleportConfirmPanel", ClosedPanel(tablet.transform, "TeleportConfirm"));
-        Set(tablet, "confirmTimeChangesPanel", ClosedPanel(tablet.transform, "TimeChangesConfirm"));
         var map = (MapViewController)Get(tablet, "mapViewController");
         var message = ClosedPanel(map.transform, "Message");
         Set(map, "messagePanel", Set(message, "texts", new[] { Child<TMPro.TextMeshProUGUI>("Text", message.transform) }));
+        // the map's point buttons teleport to their point once confirmed: Yes teleports, No stays
+        var pointButton = (MapButton)Get(map, "vehicleBtnPrefab");
+        ((Button)Get(pointButton, "button")).onClick.AddPersistentListener(pointButton.OnClick);
+        var teleport = ClosedPanel(tablet.transform, "TeleportConfirm");
+        Child<Button>("Yes", teleport.transform).onClick.AddPersistentListener(tablet.ApplyTeleport);
+        Child<Button>("No", teleport.transform).onClick.AddPersistentListener(tablet.CancelTeleport);
+        Set(tablet, "teleportConfirmPanel", teleport);
         // the time menu's hour slider, Revert and Apply (the tablet asks before closing on unapplied changes); one calendar, the
         // time menu's, its days buttons that pick their day
         var timeMenu = tablet.GetComponentInChildren<JalroRen.EvleZa.TimeSystemMenu>(true);
@@ -87,9 +92,22 @@ public static partial class Scenes
         revert.onClick.AddPersistentListener(timeMenu.RevertTimeChanges);
         apply.onClick.AddPersistentListener(timeMenu.ApplyTimeChanges);
         Set(tablet, "revertTimeChangesBtn", revert);
+        // closing the tablet on unapplied changes asks first: Yes applies them, No reverts them, and the tablet closes
+        var timeChanges = ClosedPanel(tablet.transform, "TimeChangesConfirm");
+        foreach (var (answer, changes) in new (string, UnityEngine.Events.UnityAction)[] { ("Yes", timeMenu.ApplyTimeChanges), ("No", timeMenu.RevertTimeChanges) })
+        {
+            var button = Child<Button>(answer, timeChanges.transform);
+            button.onClick.AddPersistentListener(timeChanges.Close);
+            button.onClick.AddPersistentListener(changes);
+            button.onClick.AddPersistentListener(tablet.ContinueClosing);
+        }
+        Set(tablet, "confirmTimeChangesPanel", timeChanges);
+        // the date opens the calendar over its own background panel (Esc closes it; the month and year keys page it)
         var calendar = (CalendarController)Get(timeMenu, "calendarController");
         Object.DestroyImmediate(((Component)Get(tablet, "calendarController")).gameObject);
         Set(tablet, "calendarController", calendar);
+        Set(calendar, "calendarBgPanel", ClosedPanel(calendar.transform, "CalendarBackground"));
+        Child<Button>("Date", ((Component)Get(timeMenu, "dateSelectionGroup")).transform).onClick.AddPersistentListener(tablet.OpenCalendar);
         var day = ((GameObject)Get(calendar, "dayPrefab")).GetComponent<CalendarDateItem>();
         day.gameObject.AddComponent<RectTransform>();
         day.gameObject.AddComponent<Button>().onClick.AddPersistentListener(day.OnDateItemClick);
@@ -101,6 +119,10 @@ public static partial class Scenes
         foreach (var weather in (System.Array)Get(global.GetComponentInChildren<WeatherAudio>(true), "airportWeathers"))
             Set(weather, "WeatherAmbient", new FMODUnity.EventReference { Path = "event:/Ambience/" + Get(weather, "AirportICAOShortcut") });
         FmodEvents(global.transform.Find("Assets").GetComponentInChildren<PlaneAudio>(true));
+        // the waypoint indicator's marker over its target and its arrow at the screen's edge (blank placeholder sprites)
+        var indicator = (Indicator)Get(global.GetComponentInChildren<IndicatorSpawner>(true), "indicatorPrefab");
+        foreach (var sprite in new[] { "fullSprite", "halfSprite" })
+            Set(indicator, sprite, Sprite.Create(new Texture2D(2, 2) { name = sprite }, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)));
         // the task tracker's fading and its subtask rows
         var tracker = global.GetComponentInChildren<TaskTrackerUI>(true);
         tracker.gameObject.AddComponent<CanvasGroup>();
@@ -171,6 +193,19 @@ public static partial class Scenes
         var cast = Set(Set(Set(point.gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "layerMask", (LayerMask)(1 << 9)), "range", 1.5f), "inverted", true);
         Fill(Set(Set(point, "teleportPointCast", cast), "pointName", name)).gameObject.SetActive(true);
         return point;
+    }
+
+    /// <summary>A vehicle's side mirrors: their glass, drawn with the mirrors' shader, and the camera that renders what they show
+    /// (the tablet switches them off while it is up).</summary>
+    static JalroRen.Graphics.Mirrors Mirrors(Transform vehicle)
+    {
+        var mirrors = Make<JalroRen.Graphics.Mirrors>("Mirrors", vehicle);
+        var glass = Make<MeshRenderer>("Glass", mirrors.transform);
+        glass.sharedMaterial = new Material(Shader.Find("HDRP/SpecialFX/Mirrors"));
+        glass.gameObject.SetActive(true);
+        Set(mirrors, "mirrors", new[] { new JalroRen.Graphics.Mirrors.Mirror { renderer = glass } });
+        mirrors.gameObject.SetActive(true);
+        return mirrors;
     }
 
     /// <summary>The sky's, the fog's and the post-processing volumes, with the profiles of each time of day and each weather.</summary>

@@ -94,14 +94,14 @@ public static partial class Scenes
         towbarConnect.AddAllowed(Enums.AreaObject.TowbarConnect);
         Marker(plane, Enums.AreaObject.Plane, "PlaneCheck");
         var items = new List<WalkaroundItem>();
-        foreach (var (name, at) in new[] { ("NoseWheel", new Vector3(0, 0, 14)), ("LeftEngine", new Vector3(-6, 0, 2)), ("RightEngine", new Vector3(6, 0, 2)), ("Tail", new Vector3(0, 0, -18)) })
+        // each item's handle where its part stands above it: the nose wheel, the engines under the wings, the tail cone
+        foreach (var (name, at, height, size) in new[] { ("NoseWheel", new Vector3(0, 0, 14), 0.6f, new Vector3(0.8f, 1.2f, 1.2f)), ("LeftEngine", new Vector3(-6, 0, 2), 1.5f, new Vector3(2, 2, 3)),
+            ("RightEngine", new Vector3(6, 0, 2), 1.5f, new Vector3(2, 2, 3)), ("Tail", new Vector3(0, 0, -18), 2.5f, new Vector3(1.5f, 1.5f, 2)) })
         {
             var item = Make<WalkaroundItem>("Walkaround" + name, plane.transform);
             item.transform.localPosition = at;
-            var interaction = Make<SingleInteraction>("Interaction", item.transform);
-            interaction.gameObject.layer = LayerMask.NameToLayer("Interactive"); // what the player aims at and holds the mouse button on
-            interaction.gameObject.AddComponent<BoxCollider>();
-            Set(item, "interaction", Fill(interaction));
+            var interaction = Make<SingleInteraction>("Interaction", item.transform); // what the player aims at and holds the mouse button on
+            Set(item, "interaction", Fill(Handle(interaction, new Vector3(0, height, 0), size, Enums.PopUpText.HOLD_LMB_TO_USE)));
             interaction.gameObject.SetActive(true);
             items.Add(Fill(item));
             item.gameObject.SetActive(true);
@@ -187,6 +187,7 @@ public static partial class Scenes
         Set(vehicle, "ExitPointDriver", Place("ExitPoint", go.transform, new Vector3(-2, 0, 0)));
         Set(Set(Set(((Transform)Get(vehicle, "ExitPointDriver")).gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true), "range", 0.5f), "layerMask", (LayerMask)LayerMask.GetMask("Obstacles")); // free when nothing stands there
         Fill(vehicle, 3, "driverParent", "passengerParent", "wipers", "mirrors", "teleportPoint");
+        Set(vehicle, "mirrors", Mirrors(go.transform));
         Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
         interaction.OnInteractionStart.AddListener(vehicle.EnterVehicle);
         interaction.OnInteractionEnd.AddListener(vehicle.ExitVehicle);
@@ -391,10 +392,8 @@ public static partial class Scenes
         Entity(prefabs, Enums.Prefab.Wingwalker, NpcPrefab(prefabs, "Wingwalker").gameObject);
         foreach (var name in new[] { Enums.Prefab.WalkaroundGloves0, Enums.Prefab.WalkaroundGloves1, Enums.Prefab.WalkaroundHeadphones })
         {
-            var item = Make(name.ToString(), prefabs); // taken with E, on the layer the player's look finds
-            item.layer = LayerMask.NameToLayer("Interactive");
-            Box(item, new Vector3(0.3f, 0.1f, 0.3f), new Vector3(0, 0.05f, 0));
-            Fill(item.AddComponent<SingleInteraction>());
+            var item = Make(name.ToString(), prefabs); // taken with E
+            Fill(Handle(item.AddComponent<SingleInteraction>(), Vector3.zero, new Vector3(0.3f, 0.1f, 0.3f), Enums.PopUpText.PRESS_F_TO_PICKUP));
             Entity(prefabs, name, item.ChildActive());
         }
     }

@@ -200,7 +200,10 @@ namespace Game.Tests
             Assert.Equal(1, PlayerPrefs.GetInt("AtlanticB737Atlantic AirwaysPlayerSelected", 0));
         }
 
-        /// <summary>The start's level: the player opens the tablet on its map and teleports to the apron's teleport point once it is free.</summary>
+        static void Press(Component ui) => UnityEngine.EventSystems.ExecuteEvents.Execute(ui.gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+
+        /// <summary>The start's level: the player opens the tablet on its map and teleports to the apron's teleport point once it is free (Yes).</summary>
         [Fact]
         public void PlayerTeleportsFromTheMapToAFreePoint()
         {
@@ -224,16 +227,17 @@ namespace Game.Tests
             blocking.gameObject.layer = 9;
             blocking.transform.position = point.transform.position + new Vector3(1, 0, 0);
             blocking.gameObject.SetActive(true);
-            button.OnClick();
+            Press(button.GetButton());
             Assert.False(confirm.IsOpen);
             Assert.Equal("This teleport point is blocked", ((TMP_Text)((TMP_Text[])Get(Get(map, "messagePanel"), "texts"))[0]).text);
             Assert.NotEqual(point.transform.position, player.transform.position);
 
             blocking.transform.position += new Vector3(5, 0, 0); // it drives away
-            button.OnClick();
+            Press(button.GetButton());
             Assert.True(confirm.IsOpen); // asked to confirm
-            tablet.ApplyTeleport();
+            Press(confirm.transform.Find("Yes"));
             Assert.Equal(point.transform.position, player.transform.position);
+            Assert.True(Engine.RunUntil(() => !Tablet.IsOpened && !Tablet.IsMoving, 120)); // the tablet put away
         }
     }
 }

@@ -11,13 +11,17 @@ using static SceneWiring;
 namespace Game.Tests
 {
     /// <summary>The level's in-game interface as the start builds it, used as the player does: keys and clicks.</summary>
-    public class InGameUITests
+    public class InGameUITests : System.IDisposable
     {
+        /// <summary>The tablet's last tab is static: a later test's level opens it on the flights again.</summary>
+        public void Dispose() => Tablet.SetOpenedTab(0);
+
         static void Key(string key)
         {
-            InputSystem.Press("<Keyboard>/" + key);
+            if (!key.StartsWith("<")) key = "<Keyboard>/" + key;
+            InputSystem.Press(key);
             Engine.RunFrames(1);
-            InputSystem.Release("<Keyboard>/" + key);
+            InputSystem.Release(key);
             Engine.RunFrames(1);
         }
 
@@ -70,6 +74,71 @@ namespace Game.Tests
             Assert.Equal("Stand1", ((TMPro.TMP_Text)Get(row, "parkingName")).text);
 
             Key("tab");
+            Assert.True(Engine.RunUntil(() => !Tablet.IsOpened && !Tablet.IsMoving, 120));
+        }
+
+        /// <summary>Used at the plane (Flight deck, APU, Turn on APU), the ring closes; B opens it again.</summary>
+        [Fact]
+        public void TheRingUsedAtThePlaneOpensAgainOnB()
+        {
+            var player = Scenes.OnFoot();
+            var plane = ScenarioSystem.operations[0].Plane;
+            player.TeleportPlayer(plane.transform.position + new Vector3(8, 0, 0)); // walked up to the plane
+
+            ScenarioAndMenuTests.Ring("Flight deck", "APU", "Turn on APU");
+            Assert.True(plane.IsAPUEnabled());
+            Assert.True(Engine.RunUntil(() => UIManager.Instance.GetRing() == null, 120));
+            Key("b");
+            Assert.Equal(new[] { "Ground crew", "Flight deck", "Back" }, Pieces(UIManager.Instance.GetRing()));
+        }
+
+        /// <summary>The tablet on its time and weather tab (Tab, then Q).</summary>
+        static JalroRen.EvleZa.TimeSystemMenu TimeTab()
+        {
+            Key("tab");
+            Assert.True(Engine.RunUntil(() => Tablet.IsOpened, 120));
+            Key("q");
+            return Object.FindObjectOfType<JalroRen.EvleZa.TimeSystemMenu>();
+        }
+
+        /// <summary>An hour changed without Apply: Tab asks first, and No closes the tablet with the time as it was.</summary>
+        [Fact]
+        public void ClosingOnAnUnappliedHourAsksAndNoKeepsTheTime()
+        {
+            Scenes.OnFoot();
+            var menu = TimeTab();
+            var time = JalroRen.EvleZa.TimeSystem.TimeData.DateTime;
+            ((Slider)Get(menu, "hoursSlider")).value = 20; // dragged to 20:00
+
+            Key("tab");
+            var confirm = (UIPanel)Get(Object.FindObjectOfType<Tablet>(), "confirmTimeChangesPanel");
+            Assert.True(confirm.IsOpen);
+            Click(confirm.transform.Find("No"));
+            Assert.True(Engine.RunUntil(() => !Tablet.IsOpened && !Tablet.IsMoving, 120));
+            Assert.False(confirm.IsOpen);
+            Assert.InRange((JalroRen.EvleZa.TimeSystem.TimeData.DateTime - time).TotalHours, 0, 1);
+        }
+
+        /// <summary>The date opens the calendar, whose month the month key pages; Esc closes it and the tablet stays open.</summary>
+        [Fact]
+        public void EscClosesTheCalendarAndTheTabletStaysOpen()
+        {
+            Scenes.OnFoot();
+            var menu = TimeTab();
+            var calendar = (UIPanel)Get(Get(menu, "calendarController"), "calendarBgPanel");
+            Click(((Component)Get(menu, "dateSelectionGroup")).transform.Find("Date"));
+            Assert.True(calendar.IsOpen);
+            var month = JalroRen.EvleZa.TimeSystem.TimeData.PreviewDateTime.Month;
+            Key("<Gamepad>/rightTrigger"); // the next month
+            Assert.Equal(month % 12 + 1, JalroRen.EvleZa.TimeSystem.TimeData.PreviewDateTime.Month);
+
+            Key("escape");
+            Assert.False(calendar.IsOpen);
+            Assert.True(Tablet.IsOpened);
+            Assert.True(Tablet.Displayed);
+            Assert.False(UIManager.Instance.GetGamePaused());
+            Key("tab"); // and Tab puts it away, the paged month not kept
+            Click(((UIPanel)Get(Object.FindObjectOfType<Tablet>(), "confirmTimeChangesPanel")).transform.Find("No"));
             Assert.True(Engine.RunUntil(() => !Tablet.IsOpened && !Tablet.IsMoving, 120));
         }
 

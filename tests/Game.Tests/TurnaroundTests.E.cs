@@ -19,9 +19,10 @@ namespace Game.Tests
             Assert.NotEmpty(items);
             foreach (var item in items)
             {
-                player.TeleportPlayer(item.transform.position + new Vector3(0, 0, 2)); // walked there
-                PlayerOnFootTests.LookAt(player, item.transform.position);
+                player.TeleportPlayer(item.transform.position + new Vector3(0, 0, 2.4f)); // walked there
+                PlayerOnFootTests.LookAt(player, item.GetComponentInChildren<Collider>().bounds.center);
                 Engine.RunFrames(2); // the look settled on it
+                Assert.Same(SceneWiring.Get(item, "interaction"), SceneWiring.Get(player, "interactable"));
                 UnityEngine.InputSystem.InputSystem.Press("<Mouse>/leftButton"); // the button held
                 Assert.True(Engine.RunUntil(() => !item.gameObject.activeSelf, 200)); // until identified
                 UnityEngine.InputSystem.InputSystem.Release("<Mouse>/leftButton");
