@@ -2,6 +2,7 @@
 // truck, the GPU, the chocks box, the cones, the stairs car, the catering car and the jetway; the scene's vehicle input
 // providers and Updater; the catering NPC the EntityManager hands out.
 using System.Collections.Generic;
+using System.Linq;
 using JalroRen;
 using JalroRen.Vehicles;
 using UnityEngine;
@@ -28,11 +29,11 @@ public static partial class Scenes
             var door = Set(Make<PlaneDoor>(place + "Door", plane.transform), "doorPlace", place);
             if (place == Enums.DoorPlace.RightBack) Set(door, "doorsAnimator", Opening(door.transform, plane.gameObject, Enums.AnimationEvent.PlaneBackRightDoorOpened));
             door.transform.localPosition = at;
-            var handle = Make<ToggleInteraction>("Handle", door.transform);
-            handle.gameObject.AddComponent<BoxCollider>();
+            var handle = place == Enums.DoorPlace.RightBack ? null // that one the catering crew opens from inside: no hand handle
+                : Toggle(Make<ToggleInteraction>("Handle", door.transform), new Vector3(Mathf.Sign(at.x) * 0.1f, 0, 0.4f), new Vector3(0.2f, 0.4f, 0.3f), Enums.PopUpText.PRESS_F_TO_OPEN, Enums.PopUpText.PRESS_F_TO_CLOSE);
             Set(door, "interaction", handle);
-            Fill(door).gameObject.SetActive(true);
-            handle.gameObject.SetActive(true);
+            Fill(door, 3, "interaction").gameObject.SetActive(true);
+            handle?.gameObject.SetActive(true);
             doors.Add(door);
         }
         Set(plane, "planeDoors", doors);
@@ -50,13 +51,18 @@ public static partial class Scenes
         // the catering car docks at the rear right door; its crew carries the cases from the door into the galley
         ((Component)Get(plane, "cateringConnectionArea")).transform.localPosition = plane.CateringIdealConnectionPoint.localPosition = new Vector3(5, 1, -14);
         Set(plane, "cateringCasePathMovementPoints", new[] { Place("CateringPathPoint", plane.transform, new Vector3(2.5f, 3, -14)), Place("CateringPathPoint", plane.transform, new Vector3(1, 3, -14)) });
-        ((Component)Get(plane, "bypassPinInteraction")).gameObject.AddComponent<BoxCollider>();
-        // the wheels' chock places (the front one takes the small chocks), each chock's graphics shown when placed
+        PlaneHandles(plane);
+        // the wheels' chock places (the front one takes the small chocks), each chock's graphics shown when placed and
+        // taken back at the same place: the nose wheel at the body's origin, the main gear behind it
         var wheels = plane.GetAllChocksInteractions();
+        var takes = plane.GetAllChocksTakeInteractions().Reverse().ToArray(); // front, left, right as the places
         var chocks = new Chock[wheels.Length];
         for (int i = 0; i < wheels.Length; i++)
         {
             var item = i == 0 ? Enums.InventoryItem.ChocksSmall : Enums.InventoryItem.Chocks;
+            var at = new[] { new Vector3(0, 0.2f, 0.7f), new Vector3(-2.8f, 0.2f, -2.3f), new Vector3(2.8f, 0.2f, -2.3f) }[i];
+            Set(Handle(wheels[i], at, new Vector3(0.7f, 0.4f, 0.5f), Enums.PopUpText.PRESS_F_TO_PLACE_CHOCKS), "missItem", Enums.PopUpText.MISSING_CHOCKS_IN_INVENTORY);
+            Handle(takes[i], at, new Vector3(0.6f, 0.3f, 0.4f), Enums.PopUpText.PRESS_F_TO_PICKUP);
             Set(wheels[i], "inventoryItem", item);
             chocks[i] = Set(Set(((GameObject)Get(wheels[i], "graphics")).AddComponent<Chock>(), "plane", plane), "inventoryItem", item);
         }
@@ -72,8 +78,10 @@ public static partial class Scenes
             place.gameObject.SetActive(true);
         }
         Set(plane, "allBollardPlaces", places.ToArray());
-        // where the stairs, the catering car and the jetway dock (their markers on layer 25); the jetway at the front left door
+        // where the stairs, the catering car and the jetway dock (their markers on layer 25); the jetway at the front left door,
+        // the stairs car there too, facing the fuselage with its top platform at the door
         ((Component)Get(plane, "jetWayConnectionArea")).transform.localPosition = new Vector3(-3, 3, 14);
+        ((Component)Get(plane, "stairsConnectionArea")).transform.localPosition = plane.StairsIdealConnectionPoint.localPosition = new Vector3(-4.5f, 0, 14);
         foreach (var (area, allowed) in new[] { ("stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection), ("cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection),
             ("jetWayConnectionArea", Enums.AreaObject.JetWayPlaneConnection) })
         {
@@ -94,6 +102,45 @@ public static partial class Scenes
         followMe.AddAllowed(Enums.AreaObject.FollowMe);
         Set(Get(plane, "planeAudio"), "APUActivationTime", 5f);
         Set(Get(plane, "planeAudio"), "engineEvents", new[] { EngineSound("Left"), EngineSound("Right") });
+    }
+
+    /// <summary>A two-way handle (open and close, or take and put back): where its part stands, with the prompt of each way.</summary>
+    static T Toggle<T>(T interaction, Vector3 at, Vector3 size, Enums.PopUpText open, Enums.PopUpText close) where T : ToggleInteraction
+        => Set(Handle(interaction, at, size, open), "closeText", close);
+
+    /// <summary>The plane's handles where their parts stand on the body (the nose wheel at its origin): the GPU flap on the
+    /// fuselage's underside left of the nose wheel with its cable socket beside it, the bypass pin at the wheel, the refuelling
+    /// panel under the right wing (its flap, the hose's coupling, the button that turns the player to the panel, and on the
+    /// panel the three tanks' knobs and switches, shown while the player uses it), the grounding point at the right main gear.</summary>
+    static void PlaneHandles(Plane plane)
+    {
+        var flap = Toggle(plane.GetGpuPanelInteraction(), new Vector3(-1.2f, 2.2f, 1.4f), new Vector3(0.1f, 0.4f, 0.4f), Enums.PopUpText.PRESS_F_TO_OPEN, Enums.PopUpText.PRESS_F_TO_CLOSE);
+        var socket = Toggle((ToggleInteraction)Get(plane, "gpuPanelCableInteraction"), new Vector3(-1.2f, 2.2f, 0.8f), new Vector3(0.1f, 0.3f, 0.3f), Enums.PopUpText.PRESS_F_TO_ATTACH, Enums.PopUpText.PRESS_F_TO_DETACH);
+        socket.gameObject.SetActive(false); // behind the closed flap
+        plane.GPUConnectPoint.localPosition = socket.transform.localPosition;
+        ((Transform)Get(plane, "gpuFlapHandle")).localPosition = ((Transform)Get(plane, "gpuLeftHandFlapHandle")).localPosition = flap.transform.localPosition;
+        var pin = Toggle(plane.GetBypassInteraction(), new Vector3(0.5f, 0.8f, 0.3f), new Vector3(0.2f, 0.2f, 0.2f), Enums.PopUpText.PRESS_F_TO_BYPASSPIN, Enums.PopUpText.PRESS_F_TO_TAKE_BYPASSPIN);
+        ((Transform)Get(plane, "bypassPin")).localPosition = pin.transform.localPosition;
+        Toggle((ToggleInteraction)Get(plane, "fuelPanelInteraction"), new Vector3(7, 2.2f, 2), new Vector3(0.4f, 0.15f, 0.4f), Enums.PopUpText.PRESS_F_TO_OPEN, Enums.PopUpText.PRESS_F_TO_CLOSE);
+        var hose = Toggle((ToggleInteraction)Get(plane, "connectFuelInteraction"), new Vector3(7.6f, 2.2f, 2), new Vector3(0.3f, 0.15f, 0.3f), Enums.PopUpText.PRESS_F_TO_ATTACH, Enums.PopUpText.PRESS_F_TO_DETACH);
+        ((Transform)Get(plane, "fuelRopePistol")).localPosition = hose.transform.localPosition;
+        var use = Handle((SingleInteraction)Get(plane, "usePanelInteraction"), new Vector3(6.4f, 2.2f, 2), new Vector3(0.3f, 0.15f, 0.3f), Enums.PopUpText.PRESS_F_TO_USE);
+        hose.gameObject.SetActive(false); // inside the closed flap
+        use.gameObject.SetActive(false);
+        var panel = (GameObject)Get(plane, "fuelPanelGO");
+        panel.transform.localPosition = new Vector3(7, 2.2f, 2.6f);
+        var tanks = ((PlaneTanker[])Get(plane, "wingsTankers")).Append(plane.GetCentralTanker()).ToArray();
+        for (int t = 0; t < tanks.Length; t++)
+            foreach (var (part, z) in new[] { ("leftInteraction", -0.15f), ("rightInteraction", 0.15f), ("openClosedSwitch", 0.45f) })
+            {
+                var knob = (Interactable)Get(tanks[t].GetComponent<TriStateSwitch>(), part);
+                knob.transform.SetParent(panel.transform, false);
+                Handle(knob, new Vector3((t - 1) * 0.4f, 0, z), new Vector3(0.12f, 0.12f, 0.12f), Enums.PopUpText.PRESS_LMB_TO_USE);
+                if (knob is ToggleInteraction) Set(knob, "closeText", Enums.PopUpText.PRESS_LMB_TO_USE);
+            }
+        panel.SetActive(false); // shown while the player uses the panel
+        var grounding = Toggle((ToggleInteraction)Get(plane, "groundingInteraction"), new Vector3(3, 1, -2), new Vector3(0.3f, 0.3f, 0.3f), Enums.PopUpText.PRESS_F_TO_ATTACH, Enums.PopUpText.PRESS_F_TO_DETACH);
+        ((Transform)Get(plane, "groundingRopePoint")).localPosition = grounding.transform.localPosition;
     }
 
     static FmodEvent EngineSound(string side) => (FmodEvent)New(typeof(FmodEvent), "eventReference", new FMODUnity.EventReference { Path = "event:/Plane/Engine" + side });
@@ -127,6 +174,15 @@ public static partial class Scenes
             handle.transform.SetParent(rail, false);
             handle.layer = LayerMask.NameToLayer("Interactive");
             handle.AddComponent<BoxCollider>().isTrigger = true;
+        }
+        // its flight of steps, each 0.25 m above the last, up to the top platform at the door (the ground the player walks on)
+        for (int i = 1; i <= 9; i++)
+        {
+            var step = Make("Step", stairs.transform).ChildActive();
+            step.layer = GroundLayer;
+            float depth = i == 9 ? 1.5f : 0.4f, front = 1 - 0.4f * (9 - i);
+            step.transform.localPosition = new Vector3(0, 0.125f * i, i == 9 ? 1.75f : front + 0.2f);
+            Box(step, new Vector3(1.4f, 0.25f * i, depth), Vector3.zero);
         }
         Fill(stairs);
         Marker(stairs, Enums.AreaObject.StairsPlaneConnection);
@@ -241,8 +297,29 @@ public static partial class Scenes
         go.AddComponent<NWH_VehicleControllerAddon>();
         go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>();
         var gpu = go.AddComponent<GPU>();
+        foreach (var (rope, z) in new[] { ("leftRope", -0.7f), ("rightRope", 0.7f) }) // the two cables' heads, each resting at its start point
+        {
+            var start = Place(rope + "StartPoint", go.transform, new Vector3(0.65f, 0.7f, z));
+            var head = Make(rope, go.transform).ChildActive();
+            head.transform.localPosition = start.localPosition;
+            Set(gpu, rope, Set(head.AddComponent<JalroRen.Ropes.RopeBase>(), "headStartPoint", start));
+        }
         Fill(Set(gpu, "gpuActivationTimeLabel", Make<TMPro.TextMeshPro>("ActivationTime", go.transform)));
         foreach (var lamp in go.GetComponentsInChildren<Lamp>(true)) Fill(lamp); // the panel's button lamps, each with its light
+        // on its right side (towards the plane) the panel's door, behind it the buttons, and the cables hung beside it
+        Toggle((ToggleInteraction)Get(gpu, "panelInteraction"), new Vector3(0.65f, 1, 0.45f), new Vector3(0.1f, 0.5f, 0.15f), Enums.PopUpText.PRESS_F_TO_OPEN, Enums.PopUpText.PRESS_F_TO_CLOSE);
+        var buttons = (GameObject)Get(gpu, "panelButtons");
+        buttons.transform.localPosition = new Vector3(0.7f, 1, 0);
+        var names = new[] { "startBatteryButton", "stopBatteryButton", "startEngineButton", "runEngineButton", "idleEngineButton", "dCOutputStartButton", "dCOutputStopButton", "dCOutputStartButtonRight", "dCOutputStopButtonRight", "emergencyStopButton" };
+        for (int i = 0; i < names.Length; i++)
+        {
+            var button = (SingleInteraction)Get(gpu, names[i]);
+            button.transform.SetParent(buttons.transform, false);
+            Handle(button, new Vector3(0, i % 2 == 0 ? 0.1f : -0.1f, -0.4f + 0.15f * (i / 2)), new Vector3(0.05f, 0.1f, 0.1f), names[i] == "startEngineButton" ? Enums.PopUpText.HOLD_LMB_TO_USE : Enums.PopUpText.PRESS_LMB_TO_USE);
+        }
+        buttons.SetActive(false); // shown while the panel is open
+        foreach (var rope in new[] { "leftRope", "rightRope" })
+            Toggle((ToggleInteraction)Get(gpu, rope + "Interaction"), ((Component)Get(gpu, rope)).transform.localPosition, new Vector3(0.2f, 0.3f, 0.3f), Enums.PopUpText.PRESS_F_TO_PICKUP, Enums.PopUpText.PRESS_F_TO_PUT_DOWN);
         go.SetActive(true);
         return gpu;
     }
@@ -252,6 +329,7 @@ public static partial class Scenes
     {
         var box = stand.GetComponent<JalroRen.Airport.ParkingSpot>().GetChocksBox(); // the stand's own
         box.transform.localPosition = at;
+        Handle((Interactable)Get(box, "chocksInteraction"), new Vector3(0, 0.3f, 0), new Vector3(0.8f, 0.6f, 0.5f), Enums.PopUpText.CHOCKSBOX);
         var collectables = new List<Collectable>();
         foreach (var item in new[] { Enums.InventoryItem.Chocks, Enums.InventoryItem.Chocks, Enums.InventoryItem.ChocksSmall })
             collectables.Add(Set(Make("Chock", box.transform).ChildActive().AddComponent<Collectable>(), "inventoryItem", item));
@@ -314,9 +392,14 @@ public static partial class Scenes
         Set(Get(truck, "ropeHead"), "cistern", cistern);
         Fill(cistern);
         Fill(truck);
-        ((Component)Get(truck, "panelInteraction")).gameObject.AddComponent<BoxCollider>();
-        cistern.CisternPanel.transform.SetParent(((Component)Get(truck, "fuelPanel")).transform, false); // the pump switch, inside the side door
-        cistern.CisternPanel.gameObject.AddComponent<BoxCollider>();
+        // on its right side the side door's handle, behind it the pump switch, the hose's and the cable's reels beside it
+        Toggle((ToggleInteraction)Get(truck, "panelInteraction"), new Vector3(1.25f, 1.2f, 0.4f), new Vector3(0.1f, 0.4f, 0.2f), Enums.PopUpText.PRESS_F_TO_OPEN, Enums.PopUpText.PRESS_F_TO_CLOSE);
+        var fuelPanel = ((Component)Get(truck, "fuelPanel")).transform;
+        fuelPanel.localPosition = new Vector3(1.2f, 1.2f, -0.2f);
+        cistern.CisternPanel.transform.SetParent(fuelPanel, false); // the pump switch, inside the side door
+        Toggle(cistern.CisternPanel, Vector3.zero, new Vector3(0.1f, 0.15f, 0.15f), Enums.PopUpText.PRESS_F_TO_START_POMP, Enums.PopUpText.PRESS_F_TO_STOP_POMP);
+        foreach (var (reel, rope) in new[] { ("ropeInteraction", "ropeHead"), ("groundingRopeInteraction", "groundingRopeHead") })
+            Toggle((ToggleInteraction)Get(truck, reel), ((Component)Get(truck, rope)).transform.localPosition, new Vector3(0.2f, 0.3f, 0.3f), Enums.PopUpText.PRESS_F_TO_PICKUP, Enums.PopUpText.PRESS_F_TO_PUT_DOWN);
         Set(Get(truck, "carDashboard"), "dashboardControl", DashboardControl.Doors);
         go.SetActive(true);
         return truck;
