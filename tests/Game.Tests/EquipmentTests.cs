@@ -21,6 +21,43 @@ namespace Game.Tests
         static bool Use(object interactable, Character player, Enums.Interaction interaction = Enums.Interaction.First)
             => ((Interactable)interactable).InteractSingleplayer(player, interaction);
 
+        /// <summary>Walks up to the handle, looks at it and presses E (or holds the mouse button for the given frames).</summary>
+        static void E(Character player, object handle) => PlayerOnFootTests.UseHandle(player, (Component)handle);
+
+        static void Click(Character player, object button, int frames = 1)
+        {
+            if (frames == 1) { PlayerOnFootTests.UseHandle(player, (Component)button, "<Mouse>/leftButton"); return; }
+            PlayerOnFootTests.LookAt(player, ((Component)button).GetComponent<Collider>().bounds.center);
+            Assert.Same(button, Get(player, "interactable"));
+            PlayerOnFootTests.Hold("<Mouse>/leftButton", frames);
+        }
+
+        /// <summary>The stairs car driven up to the front left door, facing the fuselage.</summary>
+        internal static void Dock(StairsCar stairs, Plane plane)
+            => stairs.transform.SetPositionAndRotation(plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection), Quaternion.LookRotation(plane.GetDoor(Enums.DoorPlace.LeftFront).transform.right));
+
+        /// <summary>From the foot of the docked stairs the player walks up the steps to the top platform and uses the front left door's handle.</summary>
+        internal static void UseDoor(Character player, StairsCar stairs, Plane plane)
+        {
+            player.TeleportPlayer(stairs.transform.TransformPoint(new Vector3(0, 0, -3))); // walked to the foot of the steps
+            PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(0, 3.9f, 2)));
+            InputSystem.Press("<Keyboard>/w");
+            Engine.RunUntil(() => stairs.transform.InverseTransformPoint(player.transform.position).z > 1.3f, 600);
+            InputSystem.Release("<Keyboard>/w");
+            Assert.True(player.transform.position.y > 2); // up on the platform
+            E(player, Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction"));
+        }
+
+        /// <summary>In the panel's view the pointer is moved onto the knob and the mouse button pressed.</summary>
+        static void Point(Character player, object knob)
+        {
+            var c = (Component)knob;
+            UnityEngine.Input.mousePosition = Camera.main.WorldToScreenPoint(c.GetComponent<Collider>().bounds.center);
+            Engine.RunFrames(2);
+            Assert.Same(c, Get(player, "interactable"));
+            PlayerOnFootTests.Hold("<Mouse>/leftButton", 1);
+        }
+
         static void Tap(string key) { InputSystem.Press(key); Engine.RunFrames(1); InputSystem.Release(key); Engine.RunFrames(1); }
 
         static OperationStage Stage(string name) => ScenarioSystem.OperationStages.First(s => s.Name == name);
@@ -53,30 +90,35 @@ namespace Game.Tests
             Engine.RunFrames(60);
             Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.GetSubtask(Enums.SubtaskType.ParkCistern).State);
 
-            // grounding, the hose to the plane's panel, the central tank's knob up, open, the pump on
-            Assert.True(Use(Get(truck, "panelInteraction"), player));
-            Assert.True(Use(Get(truck, "groundingRopeInteraction"), player));
-            Assert.True(Use(Get(plane, "groundingInteraction"), player));
-            Assert.True(Use(Get(truck, "ropeInteraction"), player));
-            Assert.True(Use(Get(plane, "fuelPanelInteraction"), player));
-            Assert.True(Use(Get(plane, "connectFuelInteraction"), player));
+            // the side door open, grounding, the hose to the plane's panel, in the panel the central tank's knob up, its switch open, the pump on
+            E(player, Get(truck, "panelInteraction"));
+            Engine.RunFrames(150); // the door swung open
+            E(player, Get(truck, "groundingRopeInteraction"));
+            E(player, Get(plane, "groundingInteraction"));
+            E(player, Get(truck, "ropeInteraction"));
+            E(player, Get(plane, "fuelPanelInteraction"));
+            E(player, Get(plane, "connectFuelInteraction"));
             var knob = plane.GetCentralTanker().GetComponent<TriStateSwitch>();
-            Assert.True(Use(Get(knob, "rightInteraction"), player, Enums.Interaction.Click));
+            E(player, Get(plane, "usePanelInteraction"));
+            Point(player, Get(knob, "rightInteraction"));
             Engine.RunUntil(() => plane.GetCentralTanker().WantedInStorage >= 5000, 3000);
-            Assert.True(Use(Get(knob, "leftInteraction"), player, Enums.Interaction.Click));
-            Assert.True(Use(Get(knob, "openClosedSwitch"), player, Enums.Interaction.Click));
-            Assert.True(Use(cistern.CisternPanel, player));
+            Point(player, Get(knob, "leftInteraction"));
+            Point(player, Get(knob, "openClosedSwitch"));
+            Tap("<Keyboard>/e"); // out of the panel
+            E(player, cistern.CisternPanel);
             Engine.RunUntil(() => task.GetSubtask(Enums.SubtaskType.Refuel).State == JalroRen.UI.FlightTask.TaskState.Completed, 3000);
-            Assert.True(Use(cistern.CisternPanel, player));
+            E(player, cistern.CisternPanel);
             Assert.Equal(8000f, plane.Fuel.Value, 0);
 
             // the tank's switch closed, the hose and the cable back on the truck, the plane's panel closed
-            Assert.True(Use(Get(knob, "openClosedSwitch"), player, Enums.Interaction.Click));
-            Assert.True(Use(Get(plane, "connectFuelInteraction"), player));
-            Assert.True(Use(Get(truck, "ropeInteraction"), player));
-            Assert.True(Use(Get(plane, "groundingInteraction"), player));
-            Assert.True(Use(Get(truck, "groundingRopeInteraction"), player));
-            Assert.True(Use(Get(plane, "fuelPanelInteraction"), player));
+            E(player, Get(plane, "usePanelInteraction"));
+            Point(player, Get(knob, "openClosedSwitch"));
+            Tap("<Keyboard>/e");
+            E(player, Get(plane, "connectFuelInteraction"));
+            E(player, Get(truck, "ropeInteraction"));
+            E(player, Get(plane, "groundingInteraction"));
+            E(player, Get(truck, "groundingRopeInteraction"));
+            E(player, Get(plane, "fuelPanelInteraction"));
             Engine.RunFrames(60);
             Assert.True(truck.IsCableAtRest());
             Assert.All(new[] { Enums.SubtaskType.DisconnectGrounding, Enums.SubtaskType.ClosePanel }, t => Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.GetSubtask(t).State));
@@ -84,17 +126,14 @@ namespace Game.Tests
         /// <summary>The GPU's panel opened, its battery and engine started, the DC output on, its cable taken to the plane's panel and plugged in.</summary>
         internal static void PlugGpu(Character player, Plane plane, GPU gpu)
         {
-            Assert.True(Use(Get(gpu, "panelInteraction"), player));
-            Assert.True(Use(Get(gpu, "startBatteryButton"), player, Enums.Interaction.Click));
-            var startEngine = (Interactable)Get(gpu, "startEngineButton");
-            startEngine.InteractDownSingleplayer(player, Enums.Interaction.Click);
-            Engine.RunFrames(160);
-            startEngine.InteractUpSingleplayer(player, Enums.Interaction.Click);
-            Assert.True(Use(Get(gpu, "runEngineButton"), player, Enums.Interaction.Click));
-            Assert.True(Use(Get(gpu, "dCOutputStartButton"), player, Enums.Interaction.Click));
-            Assert.True(Use(Get(gpu, "leftRopeInteraction"), player));
-            Assert.True(Use(plane.GetGpuPanelInteraction(), player));
-            Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player));
+            E(player, Get(gpu, "panelInteraction"));
+            Click(player, Get(gpu, "startBatteryButton"));
+            Click(player, Get(gpu, "startEngineButton"), 160); // held until the engine runs
+            Click(player, Get(gpu, "runEngineButton"));
+            Click(player, Get(gpu, "dCOutputStartButton"));
+            E(player, Get(gpu, "leftRopeInteraction"));
+            E(player, plane.GetGpuPanelInteraction());
+            E(player, Get(plane, "gpuPanelCableInteraction"));
         }
 
         [Fact]
@@ -109,7 +148,7 @@ namespace Game.Tests
             Assert.True(plane.IsChargedByGPU());
             Assert.Equal(plane, gpu.GetPlane());
 
-            Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player)); // unplugged: the cable back in the hand
+            E(player, Get(plane, "gpuPanelCableInteraction")); // unplugged: the cable back in the hand
             Assert.False(plane.GPUConnected.Value);
             Assert.True(gpu.IsAvaible);
             Assert.Equal(Get(gpu, "leftRope"), player.GetCurrentHeldRope());
@@ -126,11 +165,11 @@ namespace Game.Tests
             Assert.All(plane.PlacedBollards.Value, p => Assert.Equal(p.transform.position, p.Bollard.transform.position));
             plane.DespawnChocksClientRpc(box); // and back
 
-            Assert.True(Use(wheels[0], player));
+            E(player, wheels[0]);
             Assert.Empty(plane.PlacedChocks.Value);
 
-            Assert.True(Use(Get(box, "chocksInteraction"), player));
-            foreach (var wheel in wheels) Assert.True(Use(wheel, player));
+            E(player, Get(box, "chocksInteraction"));
+            foreach (var wheel in wheels) E(player, wheel);
 
             Assert.Equal(3, plane.PlacedChocks.Value.Count);
             Assert.All(wheels, w => Assert.True(w.GetGraphics().activeSelf));
@@ -142,7 +181,7 @@ namespace Game.Tests
         {
             var (_, plane) = Level();
             var stairs = Object.FindObjectOfType<StairsCar>();
-            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection); // driven to the door
+            Dock(stairs, plane); // driven to the door
             plane.StartStairsCheck();
             Engine.RunFrames(2);
             Assert.True(stairs.IsInRangeToConnect());
@@ -169,13 +208,13 @@ namespace Game.Tests
             var stage = new OperationStage_ConnectStairs("Connect stairs.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_CONNECT_STAIRS", connect,
                 new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_OPEN_PLANE_DOORS", new string[0], Enums.SubtaskType.OpenPlaneDoors), barriers));
             ScenarioSystem.operations[0].SetOperationStages(new Tree<OperationStage>(stage));
-            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection); // driven to the door
+            Dock(stairs, plane); // driven to the door
             Engine.RunFrames(2);
             stairs.ToggleStopPipesServerRpc();
             Engine.RunFrames(60);
             stairs.TryConnectToPlane();
             Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, connect.State);
-            Assert.True(Use(Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction"), player)); // the door opened
+            UseDoor(player, stairs, plane); // the door opened
             Engine.RunFrames(60);
 
             DragBarriers(player, stairs);
@@ -255,21 +294,21 @@ namespace Game.Tests
         {
             var (player, plane) = Level();
             var stairs = Object.FindObjectOfType<StairsCar>();
-            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection);
+            Dock(stairs, plane);
             plane.StartStairsCheck();
             Engine.RunFrames(2);
             stairs.ToggleStopPipesServerRpc();
             Engine.RunFrames(60);
             stairs.TryConnectToPlane();
-            var door = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
-            Assert.True(Use(door, player));
+            UseDoor(player, stairs, plane);
+            Assert.True(((ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction")).IsActive()); // opened
             var closeDoors = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_CLOSE_PLANE_DOORS", new string[0], Enums.SubtaskType.None);
             var moveAway = new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_GO_AWAY_STAIRS", new string[0], Enums.SubtaskType.None);
             var stage = new OperationStage_DisconnectStairs("Disconnect stairs.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_DISCONNECT_STAIRS", closeDoors, moveAway));
             ScenarioSystem.operations[0].SetOperationStages(new Tree<OperationStage>(stage));
             Engine.RunFrames(2);
 
-            Assert.True(Use(door, player)); // the door closed
+            UseDoor(player, stairs, plane); // the door closed
             Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, closeDoors.State);
             stairs.transform.position += new Vector3(-10, 0, 0);
             Engine.RunFrames(2);
