@@ -203,7 +203,7 @@ namespace Game.Tests
             Assert.False(queue.GetCurrentPopup().IsStagePopupActive());
 
             var plane = ScenarioSystem.operations[0].Plane;
-            Assert.True(plane.GetGpuPanelInteraction().InteractSingleplayer(Object.FindObjectOfType<Character>(), Enums.Interaction.First));
+            PlayerOnFootTests.UseHandle(Object.FindObjectOfType<Character>(), plane.GetGpuPanelInteraction()); // walked to the flap, E
             Assert.True(queue.GetCurrentPopup().IsStagePopupActive());
 
             // its hint closes, the queue is empty: the tutorial is recorded as finished and its end screen opens

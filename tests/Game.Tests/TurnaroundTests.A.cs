@@ -16,14 +16,10 @@ namespace Game.Tests
             var stage = operation.GetActiveStages().OfType<OperationStage_PlaceCones>().Single();
             var plane = operation.Plane;
             var box = Object.FindObjectOfType<ChoksBox>();
-            player.TeleportPlayer(box.transform.position + new Vector3(-1, 0, 0));
-            Assert.True(((Interactable)Get(box, "chocksInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
-            foreach (var wheel in plane.GetAllChocksInteractions())
-            {
-                player.TeleportPlayer(wheel.transform.position + new Vector3(-1, 0, 0));
-                Assert.True(wheel.InteractSingleplayer(player, Enums.Interaction.First));
-            }
-            Assert.True(plane.GetBypassInteraction().InteractSingleplayer(player, Enums.Interaction.First));
+            player.TeleportPlayer(box.transform.position + new Vector3(-3, 0, 0)); // walked up to it
+            PlayerOnFootTests.UseHandle(player, (Component)Get(box, "chocksInteraction"));
+            foreach (var wheel in plane.GetAllChocksInteractions()) PlayerOnFootTests.UseHandle(player, wheel);
+            PlayerOnFootTests.UseHandle(player, plane.GetBypassInteraction());
 
             var cones = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>().GetComponentsInChildren<Bollard>(); // stacked in the stand's cone area
             player.TeleportPlayer(cones[0].transform.position + new Vector3(-3, 0, 0));
@@ -46,7 +42,7 @@ namespace Game.Tests
         {
             var stage = operation.GetActiveStages().OfType<OperationStage_ConnectGPU>().Single();
             var gpu = Object.FindObjectOfType<GPU>();
-            player.TeleportPlayer(gpu.transform.position + new Vector3(-1.5f, 0, 0));
+            player.TeleportPlayer(gpu.transform.TransformPoint(new Vector3(2.5f, 0, 0))); // walked to its panel's side
             EquipmentTests.PlugGpu(player, operation.Plane, gpu);
             Assert.True(stage.IsCompleted);
         }
@@ -59,14 +55,14 @@ namespace Game.Tests
             var plane = operation.Plane;
             var stairs = Object.FindObjectOfType<JalroRen.Vehicles.StairsCar>();
             Assert.True(((Interactable)Get(stairs.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
-            stairs.transform.position = plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection); // driven to the door
+            EquipmentTests.Dock(stairs, plane); // driven to the door
             Tap("<Keyboard>/i"); // the engine
             Tap("<Keyboard>/p"); // the stop pipes out
             Engine.RunFrames(110);
             Tap("<Keyboard>/t");
             Tap("<Keyboard>/e"); // out
             Engine.RunFrames(30);
-            Assert.True(((Interactable)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction")).InteractSingleplayer(player, Enums.Interaction.First)); // the door opened
+            EquipmentTests.UseDoor(player, stairs, plane); // the door opened
             Engine.RunFrames(60);
             EquipmentTests.DragBarriers(player, stairs);
             Assert.True(stage.IsCompleted);

@@ -18,8 +18,6 @@ namespace Game.Tests
 
         static void Key(string key) { UnityEngine.InputSystem.InputSystem.Press(key); Engine.RunFrames(1); UnityEngine.InputSystem.InputSystem.Release(key); Engine.RunFrames(1); }
 
-        static bool Use(object interactable, Character player) => ((Interactable)interactable).InteractSingleplayer(player, Enums.Interaction.First);
-
         /// <summary>The plane refuelled with the truck and confirmed on the ring; then the wait for the service (30 minutes before
         /// the departure): the player sets the tablet's clock to it.</summary>
         static void Refuel(Character player, Operation operation)
@@ -60,7 +58,7 @@ namespace Game.Tests
             var stage = Active<OperationStage_DisconnectStairs>(operation);
             var stairs = Object.FindObjectOfType<StairsCar>();
             EquipmentTests.DragBarriers(player, stairs, false); // the barriers back in
-            Assert.True(Use(Get(operation.Plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction"), player)); // the door closed
+            EquipmentTests.UseDoor(player, stairs, operation.Plane); // the door closed
             stairs.transform.position += new Vector3(-20, 0, 0); // driven away
             Engine.RunFrames(2);
             Assert.True(stage.IsCompleted);
@@ -75,8 +73,8 @@ namespace Game.Tests
             Engine.RunFrames(2);
             ScenarioAndMenuTests.Ring("Flight deck", "APU", "Turn on APU");
             Assert.True(Engine.RunUntil(() => stage.FlightTask.SubTasks[1].State == JalroRen.UI.FlightTask.TaskState.Completed, 600)); // the APU running
-            Assert.True(Use(Get(plane, "gpuPanelCableInteraction"), player)); // unplugged
-            Assert.True(Use(Get(Object.FindObjectOfType<GPU>(), "leftRopeInteraction"), player)); // the cable back on the GPU
+            PlayerOnFootTests.UseHandle(player, (Component)Get(plane, "gpuPanelCableInteraction")); // unplugged
+            PlayerOnFootTests.UseHandle(player, (Component)Get(Object.FindObjectOfType<GPU>(), "leftRopeInteraction")); // the cable back on the GPU
             Assert.False(player.IsHasRope());
             Assert.True(stage.IsCompleted);
         }
@@ -86,7 +84,7 @@ namespace Game.Tests
         internal static void TakeCones(Character player, Operation operation)
         {
             var stage = Active<OperationStage_TakeCones>(operation);
-            foreach (var chock in operation.Plane.GetAllChocksTakeInteractions()) Assert.True(Use(chock, player));
+            foreach (var chock in operation.Plane.GetAllChocksTakeInteractions()) PlayerOnFootTests.UseHandle(player, chock);
             Assert.True(player.HasInventoryItem(Enums.InventoryItem.Chocks));
             var cones = operation.Plane.PlacedBollards.Value.Select(p => p.Bollard).ToArray();
             Assert.Equal(4, cones.Length);

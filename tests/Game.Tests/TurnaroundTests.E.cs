@@ -38,7 +38,7 @@ namespace Game.Tests
             }
             foreach (var door in plane.GetCargos().Select(c => (ToggleInteraction)SceneWiring.Get(c, "cargoDoor")).Where(d => d.IsActive()))
                 Assert.True(door.InteractSingleplayer(player, Enums.Interaction.First)); // closed
-            if (plane.IsFuelFlapOpened) Assert.True(((Interactable)SceneWiring.Get(plane, "fuelPanelInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
+            if (plane.IsFuelFlapOpened) PlayerOnFootTests.UseHandle(player, (Component)SceneWiring.Get(plane, "fuelPanelInteraction")); // closed
             ScenarioAndMenuTests.Ring("Flight deck", "Walkaround", "Confirm walkaround");
             Assert.True(stage.IsCompleted);
             Assert.Equal($"{items.Length} / {items.Length}", stage.FlightTask.GetSubtask(Enums.SubtaskType.CheckPlane).FlightTaskRaw.GetExtraText());
