@@ -61,10 +61,15 @@ public static partial class Scenes
         {
             var item = i == 0 ? Enums.InventoryItem.ChocksSmall : Enums.InventoryItem.Chocks;
             var at = new[] { new Vector3(0, 0.2f, 0.7f), new Vector3(-2.8f, 0.2f, -2.3f), new Vector3(2.8f, 0.2f, -2.3f) }[i];
-            Set(Handle(wheels[i], at, new Vector3(0.7f, 0.4f, 0.5f), Enums.PopUpText.PRESS_F_TO_PLACE_CHOCKS), "missItem", Enums.PopUpText.MISSING_CHOCKS_IN_INVENTORY);
-            Handle(takes[i], at, new Vector3(0.6f, 0.3f, 0.4f), Enums.PopUpText.PRESS_F_TO_PICKUP);
+            Set(Handle(wheels[i], at, new Vector3(0.6f, 0.3f, 0.4f), Enums.PopUpText.PRESS_F_TO_PLACE_CHOCKS), "missItem", Enums.PopUpText.MISSING_CHOCKS_IN_INVENTORY);
+            var graphics = (GameObject)Get(wheels[i], "graphics"); // beside its place (placing hides the place), with the handle that takes it
+            graphics.transform.SetParent(plane.transform, false);
+            graphics.transform.localPosition = at;
+            takes[i].transform.SetParent(graphics.transform, false);
+            Handle(takes[i], Vector3.zero, new Vector3(0.7f, 0.4f, 0.5f), Enums.PopUpText.PRESS_F_TO_PICKUP);
+            graphics.SetActive(false); // until the chock is put there
             Set(wheels[i], "inventoryItem", item);
-            chocks[i] = Set(Set(((GameObject)Get(wheels[i], "graphics")).AddComponent<Chock>(), "plane", plane), "inventoryItem", item);
+            chocks[i] = Set(Set(graphics.AddComponent<Chock>(), "plane", plane), "inventoryItem", item);
         }
         Set(plane, "chocks", chocks);
         // the cones' places: at the nose, the wing tips and the tail (each shown until a cone stands there)

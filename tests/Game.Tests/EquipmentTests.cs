@@ -152,6 +152,8 @@ namespace Game.Tests
             Assert.False(plane.GPUConnected.Value);
             Assert.True(gpu.IsAvaible);
             Assert.Equal(Get(gpu, "leftRope"), player.GetCurrentHeldRope());
+            E(player, Get(gpu, "leftRopeInteraction")); // hung back on the GPU, at its start point
+            Assert.True(((JalroRen.Ropes.RopeBase)Get(gpu, "leftRope")).IsAtRest());
         }
 
         [Fact]
