@@ -60,12 +60,22 @@ public static partial class Scenes
         var holds = new List<Cargo>();
         foreach (var place in new[] { Enums.CargoPlace.Front, Enums.CargoPlace.Back })
         {
+            // the hold's door on the fuselage's right side, its sill 1.2 m above the apron; the hold's floor inside it
             var cargo = Make<CargoBoeing>(place + "Cargo", plane.transform);
-            cargo.transform.localPosition = new Vector3(3, 0, place == Enums.CargoPlace.Front ? 8 : -10);
-            cargo.gameObject.AddComponent<MeshCollider>();
+            cargo.transform.localPosition = new Vector3(2, 1.2f, place == Enums.CargoPlace.Front ? 8 : -10);
+            cargo.gameObject.AddComponent<MeshCollider>(); // the closed door
             Set(cargo, "cargoPlace", place);
-            Set(cargo, "luggageDropArea", Area("DropArea", cargo.transform, new Vector3(4, 4, 4), Enums.AreaObject.Luggage));
-            Set(cargo, "luggageSpawnSlots", new List<LuggagePreview> { new LuggagePreview(Make("Slot1", cargo.transform).transform), new LuggagePreview(Make("Slot2", cargo.transform).transform) });
+            Box(Make("Floor", cargo.transform).ChildActive(), new Vector3(1.6f, 0.1f, 3), new Vector3(-0.8f, -0.05f, 0)); // what the bags put in lie on
+            var drop = Area("DropArea", cargo.transform, new Vector3(2.5f, 1.2f, 3), Enums.AreaObject.Luggage); // the bags lying inside
+            drop.transform.localPosition = new Vector3(-0.75f, 0.6f, 0);
+            Set(cargo, "luggageDropArea", drop);
+            Set(cargo, "luggageSpawnSlots", new List<LuggagePreview> { new LuggagePreview(Place("Slot1", cargo.transform, new Vector3(-0.6f, 0, 0.6f))), new LuggagePreview(Place("Slot2", cargo.transform, new Vector3(-0.6f, 0, -0.6f))) });
+            var attachment = Box(Make("AttachmentArea", cargo.transform).ChildActive(), new Vector3(2, 2.4f, 3), new Vector3(1, 0, 0)); // before the door, where the belt's top end stands
+            attachment.isTrigger = true;
+            Set(cargo, "attachmentArea", attachment);
+            var door = Handle(Fill(Make<ToggleInteraction>("CargoDoor", cargo.transform)), new Vector3(0.05f, 0.9f, -0.85f), new Vector3(0.1f, 0.3f, 0.2f), Enums.PopUpText.PRESS_F_TO_OPEN); // its latch beside the opening
+            Set(cargo, "cargoDoor", Set(door, "closeText", Enums.PopUpText.PRESS_F_TO_CLOSE));
+            door.gameObject.SetActive(true);
             Fill(cargo).gameObject.SetActive(true);
             holds.Add(cargo);
         }
@@ -203,7 +213,8 @@ public static partial class Scenes
         return tractor;
     }
 
-    /// <summary>A baggage cart: a trailer with its load space and two sides the player lowers.</summary>
+    /// <summary>A baggage cart: a trailer with its bed (0.5 m up) and the load space above it, and two sides the player
+    /// lowers by their top rails, each swinging down outwards on its lower edge with its wall.</summary>
     public static LuggageTrailer LuggageCart(Transform parent, Vector3 at)
     {
         var go = Make("LuggageTrailer", parent);
@@ -211,19 +222,20 @@ public static partial class Scenes
         go.AddComponent<Rigidbody>();
         go.AddComponent<NWH.VehiclePhysics2.VehicleController>();
         go.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Place("AttachmentPoint", go.transform, new Vector3(0, 0, 2));
+        Box(Make("Bed", go.transform).ChildActive(), new Vector3(1.6f, 0.1f, 3.6f), new Vector3(0, 0.45f, 0)); // what the bags put on it lie on
         var load = Make("LoadSpace", go.transform);
         load.tag = "LuggageCart";
-        var space = load.AddComponent<BoxCollider>();
-        space.isTrigger = true;
-        space.size = new Vector3(2, 2, 4);
+        Box(load, new Vector3(1.6f, 1, 3.6f), new Vector3(0, 1, 0)).isTrigger = true;
         load.SetActive(true);
         var trailer = go.AddComponent<LuggageTrailer>();
-        foreach (var side in new[] { "leftInteraction", "rightInteraction" })
+        foreach (var (side, x) in new[] { ("left", -0.85f), ("right", 0.85f) })
         {
-            var interaction = Make<ToggleInteraction>(side, go.transform);
-            interaction.gameObject.AddComponent<BoxCollider>();
+            var interaction = Make<ToggleInteraction>(side + "Interaction", go.transform);
+            Box(interaction.gameObject, Vector3.one, new Vector3(0, 0.55f, 0)); // its top rail
+            Set(Handle(interaction, new Vector3(x, 0.5f, 0), new Vector3(0.15f, 0.1f, 3.6f), Enums.PopUpText.PRESS_F_TO_OPEN), "closeText", Enums.PopUpText.PRESS_F_TO_CLOSE);
             interaction.gameObject.SetActive(true);
-            Set(trailer, side, interaction);
+            Set(trailer, side + "Interaction", interaction);
+            Set(trailer, side + "BoxCollider", Box(Make("Wall", interaction.transform).ChildActive(), new Vector3(0.1f, 0.6f, 3.6f), new Vector3(0, 0.3f, 0)));
         }
         Fill(trailer);
         go.SetActive(true);
@@ -250,6 +262,16 @@ public static partial class Scenes
         Set(loader, "conveyorBelt", belt);
         Set(loader, "direction", direction);
         Fill(loader);
+        // its panels, clicked: by the driver's seat on the left, and at the belt's foot where the loader stands (with the place
+        // where the keys raise and lower the belt)
+        foreach (var (panel, first) in new[] { ("", new Vector3(-1.1f, 1.2f, 1)), ("_BackPanel", new Vector3(-1.1f, 1, -4)) })
+        {
+            var buttons = new[] { "btnStopEngine", "btnInteractionStartStopConveyor", "btnInteractionDirectionForward", "btnInteractionDirectionBack" };
+            for (int i = 0; i < buttons.Length; i++)
+                Handle((Component)Get(loader, buttons[i] + panel), first + new Vector3(0, 0, 0.2f * i), new Vector3(0.1f, 0.15f, 0.15f), Enums.PopUpText.PRESS_LMB_TO_USE);
+        }
+        var rising = Set(Set((CheckArea)Get(loader, "conveyorRisingArea"), "colliderSize", new Vector3(2, 3, 2)), "allowedObjects", new List<Enums.AreaObject> { Enums.AreaObject.Player });
+        rising.transform.localPosition = new Vector3(-1.5f, 0, -4);
         go.SetActive(true);
         return loader;
     }
@@ -273,6 +295,9 @@ public static partial class Scenes
         Marker(towbar, Enums.AreaObject.Towbar, "VehicleCheck");
         Fill(towbar);
         foreach (var handle in new[] { "frontDrag", "backDrag" }) ((Component)Get(towbar, handle)).gameObject.AddComponent<BoxCollider>();
+        // the lock at its plane end, closed onto the nose wheel, and the hydraulic pump's handle at its side (the mouse button held pumps it)
+        Set(Handle(towbar.GetLockingMechanism(), new Vector3(0.3f, 0.4f, -1.6f), new Vector3(0.3f, 0.3f, 0.3f), Enums.PopUpText.PRESS_F_TO_ATTACH), "closeText", Enums.PopUpText.PRESS_F_TO_DETACH);
+        Handle((Component)Get(towbar, "pumpInteraction"), new Vector3(0.4f, 0.6f, 0), new Vector3(0.3f, 0.6f, 0.3f), Enums.PopUpText.PUSHBACK_POMP);
         go.SetActive(true);
         return towbar;
     }
@@ -358,16 +383,20 @@ public static partial class Scenes
         bag.gameObject.AddComponent<Rigidbody>();
         bag.gameObject.AddComponent<LuggageObject>();
         var check = Marker(bag, Enums.AreaObject.Luggage);
-        Set(bag, "checkObject", check);
+        Set(Set(bag, "checkObject", check), "checkPickup", check); // what the holds, the slide and the cart count; off while carried
         Set(bag, "luggageType", Enums.LuggageType.Suitcase);
         var body = Box(bag.gameObject, new Vector3(0.5f, 0.7f, 0.3f), new Vector3(0, 0.35f, 0));
+        var mark = check.GetComponent<BoxCollider>(); // the body's size, passing through what the bag lies on
+        mark.size = body.size;
+        mark.center = body.center;
+        mark.isTrigger = true;
         Set(Set(bag, "mainCollider", body), "Collider", body);
         var handle = Make("Interaction", bag.transform).ChildActive(); // what the player aims at to take it
         handle.layer = LayerMask.NameToLayer("Interactive"); // not the pick-up layer, which stays the carrying one after a carry (the handle is off while carried)
         Box(handle, new Vector3(0.6f, 0.85f, 0.4f), new Vector3(0, 0.35f, 0)).isTrigger = true;
         Set(bag, "interaction", Fill(handle.AddComponent<SingleInteraction>()));
         Set(bag, "stackCollider", Make("Stack", bag.transform).AddComponent<BoxCollider>()); // shown only while bags are stacked
-        Fill(bag);
+        Fill(bag, 3, "clothCollider"); // no cloth here: a blank 2 m capsule would hold the bag up a metre above what it lies on
         bag.gameObject.SetActive(true);
         return bag;
     }

@@ -74,12 +74,15 @@ namespace Game.Tests
             tug.transform.position = towbar.transform.position + new Vector3(0, 0, 5);
             Engine.RunFrames(2);
             tug.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().AttachTrailer();
-            Assert.True(towbar.GetLockingMechanism().InteractSingleplayer(player, Enums.Interaction.First));
+            player.TeleportPlayer(towbar.transform.TransformPoint(new Vector3(1.5f, 0, -1))); // walked up beside it
+            PlayerOnFootTests.UseHandle(player, towbar.GetLockingMechanism()); // locked onto the nose wheel
             Assert.Same(towbar, plane.GetConnectedTowbar());
-            var pump = (Interactable)SceneWiring.Get(towbar, "pumpInteraction");
-            Assert.True(pump.InteractDownSingleplayer(player, Enums.Interaction.First));
+            var pump = (Component)SceneWiring.Get(towbar, "pumpInteraction");
+            PlayerOnFootTests.LookAt(player, pump.GetComponent<Collider>().bounds.center);
+            Assert.Same(pump, SceneWiring.Get(player, "interactable"));
+            UnityEngine.InputSystem.InputSystem.Press("<Mouse>/leftButton"); // the pump's handle worked while the button is held
             Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250));
-            pump.InteractUpSingleplayer(player, Enums.Interaction.First);
+            UnityEngine.InputSystem.InputSystem.Release("<Mouse>/leftButton");
             Assert.True(((SingleInteraction)SceneWiring.Get(tug, "doorInteraction")).InteractSingleplayer(player, Enums.Interaction.First));
             Tap("<Keyboard>/i");
             Engine.RunFrames(30);

@@ -68,10 +68,11 @@ namespace Game.Tests
             Assert.Equal(1, front.GetCurrentLuggageCount());
             Assert.Equal(0, toLoad);
         }
-        /// <summary>Load luggage: with both holds loaded the close-doors step is shown; a bag taken out again puts its hold's row
-        /// in warning and takes the close-doors step back, the other hold's row staying done.</summary>
+        /// <summary>Load luggage: the player puts the bags from the slide on the baggage cart and from the cart into the holds,
+        /// where they are counted and the close-doors step is shown; a bag taken out again puts its hold's row in warning and
+        /// takes the close-doors step back, the other hold's row staying done.</summary>
         [Fact]
-        public void ABagTakenOutOfALoadedHoldTakesBackTheCloseDoorsStep()
+        public void BagsCarriedOnTheCartIntoTheHoldsAreCountedAndOneTakenOutTakesBackTheCloseDoorsStep()
         {
             var player = Scenes.OnFoot();
             var operation = ScenarioSystem.operations[0];
@@ -80,19 +81,23 @@ namespace Game.Tests
                 Enums.SubtaskType.LoadCargoFront, Enums.SubtaskType.LoadCargoBack, Enums.SubtaskType.CloseCargoDoors);
             operation.SetOperationStages(new Tree<OperationStage>(new OperationStage_LoadLuggage("Load luggage.", operation, task, "FI204", "09:00", 2, 2, 2)));
             Assert.True(Engine.RunUntil(() => Object.FindObjectsOfType<LuggageBag>().Count(b => !b.GetComponent<Rigidbody>().isKinematic) == 2, 900)); // at the slide
-            var bags = Object.FindObjectsOfType<LuggageBag>();
+            var slide = LuggageSystem.Instance.GetComponentInChildren<LuggageSlide>().transform.position;
+            var cart = Object.FindObjectOfType<LuggageTrailer>();
+            LowerSide(player, cart);
+            var bags = new[] { Carry(player, slide, OnCart(cart, 0.6f)), Carry(player, slide, OnCart(cart, -0.6f)) };
+            Assert.All(bags, b => Assert.True(b.GetInTrailer())); // lying on its bed
             var holds = plane.GetCargos();
             for (int i = 0; i < 2; i++)
             {
-                Assert.True(((ToggleInteraction)SceneWiring.Get(holds[i], "cargoDoor")).InteractSingleplayer(player, Enums.Interaction.First)); // its door opened
-                bags[i].transform.position = holds[i].transform.position; // a bag carried in
+                Door(player, holds[i]); // its door opened
+                Carry(player, bags[i].transform.position, Into(holds[i], 0), null, Outside(holds[i]));
+                Assert.Equal(1, holds[i].GetCurrentLuggageCount());
             }
-            Engine.RunFrames(2);
             var closeDoors = task.GetSubtask(Enums.SubtaskType.CloseCargoDoors);
+            Assert.Equal(FlightTask.TaskState.Completed, task.GetSubtask(Enums.SubtaskType.LoadCargoFront).State);
             Assert.Equal(FlightTask.TaskState.InProgress, closeDoors.State);
 
-            bags[0].transform.position += new Vector3(-10, 0, 0); // taken out of the front hold again
-            Engine.RunFrames(2);
+            Carry(player, bags[0].transform.position, Outside(holds[0]) + holds[0].transform.right * 2, Outside(holds[0])); // taken out of the front hold again
             Assert.Equal(FlightTask.TaskState.InWarning, task.GetSubtask(Enums.SubtaskType.LoadCargoFront).State);
             Assert.Equal(FlightTask.TaskState.Completed, task.GetSubtask(Enums.SubtaskType.LoadCargoBack).State);
             Assert.Equal(FlightTask.TaskState.NotActive, closeDoors.State);
