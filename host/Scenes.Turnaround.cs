@@ -73,7 +73,7 @@ public static partial class Scenes
             var attachment = Box(Make("AttachmentArea", cargo.transform).ChildActive(), new Vector3(2, 2.4f, 3), new Vector3(1, 0, 0)); // before the door, where the belt's top end stands
             attachment.isTrigger = true;
             Set(cargo, "attachmentArea", attachment);
-            var door = Handle(Fill(Make<ToggleInteraction>("CargoDoor", cargo.transform)), new Vector3(0.05f, 0.9f, -0.85f), new Vector3(0.1f, 0.3f, 0.2f), Enums.PopUpText.PRESS_F_TO_OPEN); // its latch beside the opening
+            var door = Handle(Fill(Make<ToggleInteraction>("CargoDoor", cargo.transform)), new Vector3(0.05f, 1.3f, -0.85f), new Vector3(0.1f, 0.3f, 0.2f), Enums.PopUpText.PRESS_F_TO_OPEN); // its latch at the opening's top aft corner, above the bags
             Set(cargo, "cargoDoor", Set(door, "closeText", Enums.PopUpText.PRESS_F_TO_CLOSE));
             door.gameObject.SetActive(true);
             Fill(cargo).gameObject.SetActive(true);

@@ -41,6 +41,7 @@ namespace Game.Tests
         internal static void Door(Character player, Cargo cargo)
         {
             player.TeleportPlayer(Outside(cargo)); // walked to the hold
+            Engine.RunFrames(2); // the view caught up
             PlayerOnFootTests.UseHandle(player, (ToggleInteraction)Get(cargo, "cargoDoor"));
         }
 
