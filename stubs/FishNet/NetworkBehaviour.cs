@@ -87,7 +87,7 @@ namespace FishNet.Object
         {
             get
             {
-                if (networkObject == null) networkObject = GetComponentInParent<NetworkObject>(true) ?? gameObject.AddComponent<NetworkObject>();
+                if (networkObject is null) networkObject = gameObjectValue.GetComponentInParent<NetworkObject>(true) ?? gameObjectValue.AddComponent<NetworkObject>(); // kept, as FishNet keeps it: a destroyed behaviour still answers
                 return networkObject;
             }
         }

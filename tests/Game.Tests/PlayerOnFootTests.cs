@@ -60,6 +60,7 @@ namespace Game.Tests
                 InputSystem.Release("<Keyboard>/w");
             }
             LookAt(player, at);
+            Engine.RunFrames(1); // the camera follows the view a frame late
             Assert.Same(handle, SceneWiring.Get(player, "interactable")); // the look ray finds it
             Hold(key, 1);
         }

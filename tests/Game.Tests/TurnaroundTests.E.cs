@@ -32,13 +32,11 @@ namespace Game.Tests
             foreach (var piece in litter)
             {
                 player.TeleportPlayer(piece.transform.position + new Vector3(1.5f, 0, 0));
-                PlayerOnFootTests.LookAt(player, piece.transform.position);
-                Engine.RunFrames(2); // the look settled on it
-                Tap("<Keyboard>/e");
+                PlayerOnFootTests.UseHandle(player, piece);
                 Assert.True(Engine.RunUntil(() => piece == null, 10)); // taken away
             }
-            foreach (var door in plane.GetCargos().Select(c => (ToggleInteraction)SceneWiring.Get(c, "cargoDoor")).Where(d => d.IsActive()))
-                Assert.True(door.InteractSingleplayer(player, Enums.Interaction.First)); // closed
+            foreach (var cargo in plane.GetCargos().Where(c => ((ToggleInteraction)SceneWiring.Get(c, "cargoDoor")).IsActive()))
+                Door(player, cargo); // closed
             if (plane.IsFuelFlapOpened) PlayerOnFootTests.UseHandle(player, (Component)SceneWiring.Get(plane, "fuelPanelInteraction")); // closed
             ScenarioAndMenuTests.Ring("Flight deck", "Walkaround", "Confirm walkaround");
             Assert.True(stage.IsCompleted);
