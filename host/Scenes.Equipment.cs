@@ -452,10 +452,10 @@ public static partial class Scenes
         Set(Get(truck, "ropeHead"), "cistern", cistern);
         Fill(cistern);
         Fill(truck);
-        // on its right side the side door's handle, behind it the pump switch, the hose's and the cable's reels beside it
-        Toggle((ToggleInteraction)Get(truck, "panelInteraction"), new Vector3(1.25f, 1.2f, 0.4f), new Vector3(0.1f, 0.4f, 0.2f), Enums.PopUpText.PRESS_F_TO_OPEN, Enums.PopUpText.PRESS_F_TO_CLOSE);
+        // on its right side, behind the cab, the side door's handle, behind it the pump switch, the hose's and the cable's reels ahead of it
+        Toggle((ToggleInteraction)Get(truck, "panelInteraction"), new Vector3(1.25f, 1.2f, -3f), new Vector3(0.1f, 0.4f, 0.2f), Enums.PopUpText.PRESS_F_TO_OPEN, Enums.PopUpText.PRESS_F_TO_CLOSE);
         var fuelPanel = ((Component)Get(truck, "fuelPanel")).transform;
-        fuelPanel.localPosition = new Vector3(1.2f, 1.2f, -0.2f);
+        fuelPanel.localPosition = new Vector3(1.2f, 1.2f, -3.6f);
         cistern.CisternPanel.transform.SetParent(fuelPanel, false); // the pump switch, inside the side door
         Toggle(cistern.CisternPanel, Vector3.zero, new Vector3(0.1f, 0.15f, 0.15f), Enums.PopUpText.PRESS_F_TO_START_POMP, Enums.PopUpText.PRESS_F_TO_STOP_POMP);
         foreach (var (reel, rope) in new[] { ("ropeInteraction", "ropeHead"), ("groundingRopeInteraction", "groundingRopeHead") })

@@ -18,8 +18,6 @@ namespace Game.Tests
             return (player, ScenarioSystem.operations[0].Plane);
         }
 
-        static bool Use(object interactable, Character player, Enums.Interaction interaction = Enums.Interaction.First)
-            => ((Interactable)interactable).InteractSingleplayer(player, interaction);
 
         /// <summary>Walks up to the handle, looks at it and presses E (or holds the mouse button for the given frames).</summary>
         static void E(Character player, object handle) => PlayerOnFootTests.UseHandle(player, (Component)handle);
@@ -76,7 +74,7 @@ namespace Game.Tests
             var cistern = truck.GetComponent<Cistern>();
 
             // into the truck, the engine on, forward into the area at the right wing, brakes, engine off, out
-            Assert.True(Use(Get(truck.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction"), player));
+            VehiclesTests.GetIn(player, truck.GetComponent<JalroRen.Vehicles.VehicleController>());
             Tap("<Keyboard>/i");
             Engine.RunFrames(110);
             InputSystem.Press("<Keyboard>/w");
@@ -91,6 +89,7 @@ namespace Game.Tests
             Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.GetSubtask(Enums.SubtaskType.ParkCistern).State);
 
             // the side door open, grounding, the hose to the plane's panel, in the panel the central tank's knob up, its switch open, the pump on
+            player.TeleportPlayer(truck.transform.TransformPoint(new Vector3(3, 0, -3))); // walked round to the truck's right side
             E(player, Get(truck, "panelInteraction"));
             Engine.RunFrames(150); // the door swung open
             E(player, Get(truck, "groundingRopeInteraction"));
@@ -100,6 +99,7 @@ namespace Game.Tests
             E(player, Get(plane, "connectFuelInteraction"));
             var knob = plane.GetCentralTanker().GetComponent<TriStateSwitch>();
             E(player, Get(plane, "usePanelInteraction"));
+            var atPanel = player.transform.position;
             Point(player, Get(knob, "rightInteraction"));
             Engine.RunUntil(() => plane.GetCentralTanker().WantedInStorage >= 5000, 3000);
             Point(player, Get(knob, "leftInteraction"));
@@ -111,6 +111,7 @@ namespace Game.Tests
             Assert.Equal(8000f, plane.Fuel.Value, 0);
 
             // the tank's switch closed, the hose and the cable back on the truck, the plane's panel closed
+            player.TeleportPlayer(atPanel); // walked back to the panel
             E(player, Get(plane, "usePanelInteraction"));
             Point(player, Get(knob, "openClosedSwitch"));
             Tap("<Keyboard>/e");
@@ -368,7 +369,7 @@ namespace Game.Tests
         internal static void DeliverCatering(Character player, Plane plane, JalroRen.UI.FlightTask[] tasks)
         {
             var catering = Object.FindObjectOfType<CateringCar>();
-            Assert.True(Use(Get(catering.GetComponent<JalroRen.Vehicles.VehicleController>(), "doorInteraction"), player));
+            VehiclesTests.GetIn(player, catering.GetComponent<JalroRen.Vehicles.VehicleController>());
             catering.transform.position = plane.GetConnectionPoint(Enums.AreaObject.CateringPlaneConnection); // driven to the rear door
             Tap("<Keyboard>/i");
             Tap("<Keyboard>/p"); // the supports out
