@@ -101,14 +101,17 @@ namespace Game.Tests
             Engine.RunFrames(2);
 
             tugHitch.AttachTrailer();
-            Assert.True(Use(towbar.GetLockingMechanism(), player));
+            player.TeleportPlayer(towbar.transform.TransformPoint(new Vector3(1.5f, 0, -1))); // walked up beside it
+            PlayerOnFootTests.UseHandle(player, towbar.GetLockingMechanism());
             Assert.Equal(towbar, plane.GetConnectedTowbar());
-            var pump = (Interactable)Get(towbar, "pumpInteraction");
-            Assert.True(pump.InteractDownSingleplayer(player, Enums.Interaction.First));
+            var pump = (Component)Get(towbar, "pumpInteraction");
+            PlayerOnFootTests.LookAt(player, pump.GetComponent<Collider>().bounds.center);
+            Assert.Same(pump, Get(player, "interactable"));
+            UnityEngine.InputSystem.InputSystem.Press("<Mouse>/leftButton"); // the pump's handle worked while the button is held
             Engine.FrameTime = 0.1f; // fifteen strokes of the pump take some twenty seconds
             try { Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250)); }
             finally { Engine.FrameTime = 0.02f; }
-            pump.InteractUpSingleplayer(player, Enums.Interaction.First);
+            UnityEngine.InputSystem.InputSystem.Release("<Mouse>/leftButton");
 
             VehiclesTests.GetIn(player, tug);
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/i");

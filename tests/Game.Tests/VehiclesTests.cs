@@ -239,20 +239,18 @@ namespace Game.Tests
         [Fact]
         public void CateringDoorOpensAndClosesButTheStairsDoorWaitsForStairs()
         {
-            var player = Level();
-            var plane = MakePlane(Enums.PlaneEngineState.Idle);
+            var (player, plane) = EquipmentTests.Level();
             var catering = plane.GetDoor(Enums.DoorPlace.RightFront);
             var handle = (ToggleInteraction)Get(catering, "interaction");
             var animator = (Animator)Get(catering, "doorsAnimator");
 
-            Assert.True(handle.InteractSingleplayer(player, Enums.Interaction.First));
+            PlayerOnFootTests.UseHandle(player, handle); // reached from the apron under the door
             Assert.True(animator.GetBool("Open"));
             Assert.True(((Unity.AI.Navigation.NavMeshLink)Get(catering, "link")).enabled);
-            Assert.True(handle.InteractSingleplayer(player, Enums.Interaction.First));
+            PlayerOnFootTests.UseHandle(player, handle);
             Assert.False(animator.GetBool("Open"));
 
-            var stairsDoor = (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction");
-            Assert.False(stairsDoor.InteractSingleplayer(player, Enums.Interaction.First));
+            PlayerOnFootTests.UseHandle(player, (ToggleInteraction)Get(plane.GetDoor(Enums.DoorPlace.LeftFront), "interaction"));
             Assert.False(plane.DoorsOpen.Value);
         }
 
