@@ -223,7 +223,7 @@ public static partial class Scenes
             volume.profile = profile;
             return volume;
         }
-        Volume("Sky", SkyProfile());
+        Volume("Sky", skyProfile);
         var controller = volumes.AddComponent<JalroRen.Graphics.VolumeController>();
         controller.mainPostProcess = Volume("PostProcess", Profile(typeof(UnityEngine.Rendering.HighDefinition.Exposure), typeof(UnityEngine.Rendering.HighDefinition.DepthOfField), typeof(UnityEngine.Rendering.HighDefinition.MotionBlur)));
         controller.exposurePostProcess = Volume("ExposurePostProcess", Profile(typeof(UnityEngine.Rendering.HighDefinition.Exposure)));

@@ -116,7 +116,7 @@ public static partial class Scenes
     static SettingsPanel SettingsPanel(GameObject canvas, Transform parent)
     {
         var ui = canvas.GetComponentInChildren<SettingsUI>(true);
-        var graphics = (JalroRen.Graphics.Common.GraphicsSettings)Get(ui, "graphicsSettings");
+        var graphics = Set((JalroRen.Graphics.Common.GraphicsSettings)Get(ui, "graphicsSettings"), "skyProfile", skyProfile);
         var vca = (VCA)Get(ui, "vca");
         var controls = (ControlsSettings)Get(ui, "controlsSettings");
         var gameplay = (GameplaySettingsUI)Get(ui, "gameplaySettingsUI");

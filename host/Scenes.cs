@@ -30,6 +30,7 @@ public static partial class Scenes
 
     static AirportSceneReferences airport;
     static AirportSO airportSO;
+    static UnityEngine.Rendering.VolumeProfile skyProfile; // the sky's profile asset: the level's Sky volume and the graphics settings hold it
 
     public static void Register()
     {
@@ -42,6 +43,7 @@ public static partial class Scenes
         Set(airportSO, "AirportType", airport.GetAirportType());
         Set(airportSO, "descriptionTag", "KEFLAVIK_DESCRIPTION");
         Set(airportSO, "airportSceneReferences", airport);
+        skyProfile = SkyProfile();
 
         SceneManager.RegisterBuilder("MainMenu", MainMenu);
         SceneManager.RegisterBuilder("NewMainMenu", NewMainMenu);
@@ -227,7 +229,11 @@ public static partial class Scenes
     {
         var loader = Fill(Make("MapLoader").Add("MapLoader"));
         if (loader != null)
-            ((Button)Get(loader, "playButton")).onClick.AddListener(() => ((dynamic)loader).FinishLoading());
+        {
+            var play = (Button)Get(loader, "playButton");
+            play.onClick.AddListener(() => ((dynamic)loader).FinishLoading());
+            play.gameObject.SetActive(false); // shown once the scenes are loaded (ShowPlayPopup)
+        }
         loader?.gameObject.SetActive(true);
     }
 
@@ -403,6 +409,7 @@ public static partial class Scenes
     {
         var panel = (JalroRen.UI.UIPanel)Get(ui, "challengeScreen"); // closed, as the level's screens are
         panel.gameObject.AddComponent<JalroRen.ComponentTags.CursorControllerPanelTag>(); // the cursor shown to click Start
+        Object.DestroyImmediate(panel.transform.Find("closeBtn").gameObject); // the blank one Fill gave it (its field emptied with the HUD's): Start takes its place
         var start = Make<Button>("Start", panel.transform);
         start.onClick.AddPersistentListener(panel.Close);
         start.onClick.AddPersistentListener(ui.StartTime);

@@ -51,12 +51,28 @@ namespace UnityEngine
         public void Compress(bool highQuality) { }
         public byte[] GetRawTextureData() => raw ?? new byte[0];
         public void LoadRawTextureData(byte[] data) { raw = data; }
+        internal void Reinitialize(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
     }
 
     public static class ImageConversion
     {
-        /// <summary>No image decoder here: the bytes are held as the texture's raw data and its size stays.</summary>
-        public static bool LoadImage(this Texture2D tex, byte[] data) { tex.LoadRawTextureData(data); return false; }
+        /// <summary>No pixel decoder here: the texture takes the image's size from its PNG or JPEG header and holds the bytes as its
+        /// raw data; bytes that are no image leave it as it was and answer false.</summary>
+        public static bool LoadImage(this Texture2D tex, byte[] data)
+        {
+            int Int(int at, int bytes) { int v = 0; for (int i = 0; i < bytes; i++) v = v << 8 | data[at + i]; return v; }
+            (int width, int height)? size = null;
+            if (data.Length >= 24 && Int(0, 4) == unchecked((int)0x89504E47) && Int(4, 4) == 0x0D0A1A0A && Int(12, 4) == 0x49484452)
+                size = (Int(16, 4), Int(20, 4)); // PNG: the IHDR chunk's width and height
+            else if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8) // JPEG: its segments up to the frame's (SOFn): height, then width
+                for (int i = 2; size == null && i + 9 <= data.Length && data[i] == 0xFF; i += data[i + 1] == 0xFF ? 1 : 2 + Int(i + 2, 2))
+                    if (data[i + 1] >= 0xC0 && data[i + 1] <= 0xCF && data[i + 1] != 0xC4 && data[i + 1] != 0xC8 && data[i + 1] != 0xCC)
+                        size = (Int(i + 7, 2), Int(i + 5, 2));
+            if (size == null) return false;
+            tex.Reinitialize(size.Value.width, size.Value.height);
+            tex.LoadRawTextureData(data);
+            return true;
+        }
     }
 
     public partial class Texture2DArray : Texture

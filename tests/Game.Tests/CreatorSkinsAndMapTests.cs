@@ -106,12 +106,15 @@ namespace Game.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "TextData.txt"), string.Join("\r\n", "SkinName|Atlantic", "Description|Faroese livery", "PlaneName|B737",
                 "AirlineName|Atlantic Airways", "AirlinePrefix|RC", "BollardsIndexes|1;2", "Airports|Vagar;Keflavik", ""));
-            File.WriteAllBytes(Path.Combine(folder, "Fuselage.png"), new byte[] { 137, 80, 78, 71 });
+            File.WriteAllBytes(Path.Combine(folder, "Fuselage.png"), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 2, 0, 0, 0, 2, 0 }); // a 512x512 PNG's header
             PlayerPrefs.DeleteKey("AtlanticB737Atlantic AirwaysPlayerSelected");
             MainMenuTests.Start();
             var skin = SkinManager.instance.GetPlaneSkin("Atlantic Airways");
             Assert.Equal(("Atlantic", "RC", "Fuselage"), (skin.skinName, skin.airlinePrefix, skin.textures2D.Single().name));
             Assert.True(File.Exists(Path.Combine(folder, "Fuselage.air"))); // the texture's compressed copy, read the next time
+            MainMenuTests.Start();
+            var fuselage = SkinManager.instance.GetPlaneSkin("Atlantic Airways").textures2D.Single();
+            Assert.Equal((512, 512), (fuselage.width, fuselage.height)); // read back from the copy at its size
 
             // the hangar: the player picks the community skin and applies it; the plane shown wears it
             var hangar = Object.FindObjectOfType<HangarManager>();

@@ -165,6 +165,8 @@ namespace Game.Tests
             FMODUnity.RuntimeManager.GetVCA("vca:/Master").getVolume(out var master);
             Assert.Equal(0.4f * 0.7f, master, 3); // 40% of its range, times the game's multiplier
             Click((Button)Get(settings, "applyButton"));
+            GameObject.Find("Sky").GetComponent<UnityEngine.Rendering.Volume>().profile.TryGet<UnityEngine.Rendering.HighDefinition.Fog>(out var fog);
+            Assert.True(fog.enableVolumetricFog.value); // the graphics' volumetrics (Low by default) reach the level's sky
             Click((Button)Get(settings, "backButton"));
             Assert.False(settings.gameObject.activeInHierarchy);
 

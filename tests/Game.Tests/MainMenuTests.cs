@@ -182,6 +182,7 @@ namespace Game.Tests
             Click("freePlayModeButton");
             Click(Object.FindObjectOfType<FreePlayAirportSelectionPanel>().GetComponentInChildren<AirportButton>());
             Click((Button)Get(Object.FindObjectOfType<ConfirmationPanel>(), "yesButton"));
+            Assert.True(Object.FindObjectOfType<MapLoader>() && !LoaderReady()); // Play waits for the level's scenes
             Assert.True(Engine.RunUntil(LoaderReady, 600));
             Click((Button)Get(Object.FindObjectOfType<MapLoader>(), "playButton"));
             Engine.RunFrames(60);
@@ -227,6 +228,7 @@ namespace Game.Tests
                 var screen = Screen();
                 var limit = ScoreSystem.Instance.GetTimeLeft();
                 Assert.Contains("Time limit", screen.GetComponentInChildren<TextMeshProUGUI>().text);
+                Assert.Equal(new[] { "Start" }, screen.GetComponentsInChildren<Button>().Select(b => b.name));
                 Engine.RunFrames(20);
                 Assert.Equal(limit, ScoreSystem.Instance.GetTimeLeft()); // the clock waits for the player
                 Click(screen.GetCloseButton());
