@@ -69,6 +69,7 @@ public static partial class Scenes
         var tablet = VirtualCamera("PlayerTabletCamera", root, root, 11);
         tablet.enabled = false;
         Replace(character, "playerTabletCamera", tablet);
+        Replace(character, "tabletTransform", (Transform)Get(manager, "tabletTransform")); // one point the tablet hangs on, brought under the main camera
         var body = (GameObject)Get(manager, "playerThirdPersonBody"); // the body the marshall signals with
         // its gestures: the crossed arms held while the plane stops (5 s), then the engines cut, after which the player is on foot again
         var gestures = new RuntimeAnimatorController();

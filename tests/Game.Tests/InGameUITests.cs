@@ -77,6 +77,22 @@ namespace Game.Tests
             Assert.True(Engine.RunUntil(() => !Tablet.IsOpened && !Tablet.IsMoving, 120));
         }
 
+        /// <summary>Put away once, the tablet taken out again is shown and takes a click (the date opens the calendar).</summary>
+        [Fact]
+        public void TheTabletTakenOutAgainIsShownAndTakesAClick()
+        {
+            Scenes.OnFoot();
+            Key("tab");
+            Assert.True(Engine.RunUntil(() => Tablet.IsOpened && !Tablet.IsMoving, 120));
+            Key("tab");
+            Assert.True(Engine.RunUntil(() => !Tablet.IsOpened && !Tablet.IsMoving, 120));
+
+            var menu = TimeTab();
+            Assert.True(Object.FindObjectOfType<Tablet>(true).gameObject.activeInHierarchy);
+            Click(((Component)Get(menu, "dateSelectionGroup")).transform.Find("Date"));
+            Assert.True(((UIPanel)Get(Get(menu, "calendarController"), "calendarBgPanel")).IsOpen);
+        }
+
         /// <summary>Used at the plane (Flight deck, APU, Turn on APU), the ring closes; B opens it again.</summary>
         [Fact]
         public void TheRingUsedAtThePlaneOpensAgainOnB()
