@@ -207,11 +207,19 @@ public static partial class Scenes
         Set(vehicle, "CameraContainer", cameras);
         Set(vehicle, "ExitPointDriver", Place("ExitPoint", go.transform, new Vector3(-2, 0, 0)));
         Set(Set(Set(((Transform)Get(vehicle, "ExitPointDriver")).gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true), "range", 0.5f), "layerMask", (LayerMask)LayerMask.GetMask("Obstacles")); // free when nothing stands there
+        Set(vehicle, "ExitPointPassenger", Place("PassengerExitPoint", go.transform, new Vector3(2, 0, 0))); // beside the passenger's door
+        Set(Set(Set(((Transform)Get(vehicle, "ExitPointPassenger")).gameObject.AddComponent<JalroRen.Conditions.Condition_SphereCast>(), "inverted", true), "range", 0.5f), "layerMask", (LayerMask)LayerMask.GetMask("Obstacles"));
+        // the tablet brought up in the cab, ahead of the driver, and the camera that looks at it (off until Tab)
+        Set(vehicle, "tabletTransform", Place("TabletPoint", go.transform, new Vector3(0, 1.5f, 1)));
+        var tabletCamera = VirtualCamera("TabletCamera", go.transform, null, 11);
+        tabletCamera.transform.localPosition = new Vector3(0, 1.6f, 0.6f);
+        tabletCamera.enabled = false;
+        Set(vehicle, "tabletCamera", tabletCamera.gameObject);
         Set(vehicle, "wipers", Wipers(go.transform));
         Fill(vehicle, 3, "driverParent", "passengerParent", "mirrors", "teleportPoint", "attachedVehicleFront", "attachedVehicleBack");
         Handle((SingleInteraction)Get(vehicle, "doorInteraction"), new Vector3(-1, 1, 0.5f), new Vector3(0.2f, 1.4f, 1), Enums.PopUpText.PRESS_F_TO_ENTER);
         Handle((SingleInteraction)Get(vehicle, "passengerDoorInteraction"), new Vector3(1, 1, 0.5f), new Vector3(0.2f, 1.4f, 1), Enums.PopUpText.PRESS_F_TO_ENTER);
-        Set(Set(Set((PopupData)Get(vehicle, "initialHint"), "TitleTag", "VEHICLE_NAME_" + VehicleNames[name]), "DescriptionTag", "VEHICLE_HINT_DRIVING"), "PopupType", Enums.PopupType.Hint);
+        Set(vehicle, "initialHint", PopupData.ConstructNew("VEHICLE_NAME_" + VehicleNames[name], "VEHICLE_HINT_DRIVING", default, new PopupData.Briefing[0], Enums.PopupType.Hint)); // no voice-over: closes after its time
         Set(vehicle, "mirrors", Mirrors(go.transform));
         Set(vehicle.GetVehicleAudio(), "go_vehicleController", go);
         FmodEvents(vehicle.GetVehicleAudio());

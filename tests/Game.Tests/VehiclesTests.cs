@@ -70,6 +70,33 @@ namespace Game.Tests
             Assert.Equal(vehicle.transform.TransformPoint(new Vector3(-2, 0, 0)), player.transform.position);
         }
 
+        /// <summary>Tab in the cab brings the tablet up to the cab's point, shown and its side mirrors off.</summary>
+        [Fact]
+        public void TabInTheCabOpensTheTablet()
+        {
+            var player = Level();
+            var vehicle = Tractor();
+            GetIn(player, vehicle);
+            Tap("<Keyboard>/tab");
+            Assert.True(Engine.RunUntil(() => JalroRen.UI.Tablet.IsOpened, 120));
+            Assert.True(Object.FindObjectOfType<JalroRen.UI.Tablet>(true).gameObject.activeInHierarchy);
+            Assert.False(((Behaviour)Get(vehicle, "mirrors")).enabled);
+        }
+
+        /// <summary>The vehicle's hint, shown on getting in, closes after its time; F5 shows it again.</summary>
+        [Fact]
+        public void TheVehicleHintClosesAndF5ShowsItAgain()
+        {
+            var player = Level();
+            GetIn(player, Tractor());
+            Assert.Single(Object.FindObjectsOfType<JalroRen.UI.Hint>());
+            Engine.RunFrames(600); // 10 s
+            Assert.Empty(Object.FindObjectsOfType<JalroRen.UI.Hint>());
+            Tap("<Keyboard>/f5");
+            Engine.RunFrames(1);
+            Assert.Single(Object.FindObjectsOfType<JalroRen.UI.Hint>());
+        }
+
         [Fact]
         public void InAMultiplayerGameTheHostTakesTheDriverSeatAndTheVehicle()
         {
@@ -115,7 +142,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APassengerRidesButCannotStartTheEngine()
+        public void APassengerRidesButCannotStartTheEngineAndGetsOutBesideTheCar()
         {
             var player = Level();
             var vehicle = Tractor();
@@ -124,6 +151,10 @@ namespace Game.Tests
             Assert.Same(vehicle.CameraContainer.GetCamera(VehicleCameraContainer.Fn.f1, true), vehicle.GetCurrentVehicleCamera());
             Tap("<Keyboard>/i");
             Assert.False(vehicle.EngineState);
+
+            Tap("<Keyboard>/e");
+            Engine.RunFrames(2);
+            Assert.Equal(vehicle.transform.TransformPoint(new Vector3(2, 0, 0)), player.transform.position); // beside the passenger's door
         }
 
         [Fact]
