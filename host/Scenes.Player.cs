@@ -93,6 +93,16 @@ public static partial class Scenes
         var popup = Make("Popup", popups.transform).ChildActive();
         Make("Text", popup.transform).ChildActive().AddComponent<TMPro.TextMeshProUGUI>();
         Fill(Set(popups.AddComponent<JalroRen.UI.InteractionPopupsManager>(), "popup", popup)).gameObject.SetActive(true);
+        // the virtual cursor a gamepad steers over a panel in use: an overlay covering the screen, its ray finding the panels' handles
+        var cursorPanel = (VirtualCursorPanel)Get(manager, "virtualCursorPanel");
+        cursorPanel.transform.SetParent(global.transform, false);
+        var overlay = (RectTransform)cursorPanel.gameObject.AddComponent<Canvas>().transform;
+        overlay.gameObject.AddComponent<CanvasScaler>();
+        overlay.sizeDelta = new Vector2(Screen.width, Screen.height);
+        overlay.position = overlay.sizeDelta / 2;
+        Set(Set(Replace(cursorPanel, "panel", overlay), "layerMask", (LayerMask)LayerMask.GetMask("Interactive")), "rayDistance", 3f); // the look's reach
+        ((Component)Get(cursorPanel, "cursor")).gameObject.SetActive(false);
+        cursorPanel.gameObject.SetActive(false); // shown with a panel
 
         // two cones and a bag on the apron beside the spawn point
         var pickups = Make("Pickups", global.transform).ChildActive().transform;

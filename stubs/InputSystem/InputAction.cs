@@ -2,7 +2,7 @@
 // InputControl, InputActionMap, InputActionAsset (read from the .inputactions JSON), InputActionReference and the
 // binding-override calls. An action is pressed and released by the start or a test with InputAction.Press/Release
 // (or InputSystem.Press/Release by action "Map/Action" or control path "<Keyboard>/e"); it fires started, performed
-// and canceled with the value given.
+// and canceled with the value given, to each listener on its own (what one throws is logged).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -109,7 +109,17 @@ namespace UnityEngine.InputSystem
             if (!inProgress) return;
             inProgress = false;
             value = null;
-            canceled?.Invoke(new CallbackContext(this, null));
+            Raise(canceled, new CallbackContext(this, null));
+        }
+
+        // Each listener is called on its own, as Unity's Input System does: what one throws is logged and the rest still run.
+        private static void Raise(Action<CallbackContext> callbacks, CallbackContext context)
+        {
+            foreach (Action<CallbackContext> listener in callbacks?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try { listener(context); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         public bool IsPressed() => inProgress;
@@ -125,17 +135,17 @@ namespace UnityEngine.InputSystem
             bool first = !inProgress;
             inProgress = true;
             var context = new CallbackContext(this, this.value);
-            if (first) started?.Invoke(context);
+            if (first) Raise(started, context);
             // a Press(behavior=1) interaction performs on release, not on press
             releaseOnly = bindingList.Any(b => b.effectivePath == activeControl.path && (b.interactions ?? "").Contains("behavior=1"));
-            if (!releaseOnly) performed?.Invoke(context);
+            if (!releaseOnly) Raise(performed, context);
         }
 
         private bool releaseOnly;
 
         public void Release()
         {
-            if (inProgress && releaseOnly) performed?.Invoke(new CallbackContext(this, value));
+            if (inProgress && releaseOnly) Raise(performed, new CallbackContext(this, value));
             releaseOnly = false;
             Reset();
         }

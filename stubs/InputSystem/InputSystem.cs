@@ -1,6 +1,7 @@
 // Stand-in for Unity's Input System (com.unity.inputsystem): the InputSystem class (devices, onDeviceChange, the
 // enabled actions), InputDevice, PlayerInput, InputUser. The desktop starts with a Keyboard and a Mouse; a test adds
-// or removes devices with InputSystem.AddDevice/RemoveDevice, and presses keys or actions with InputSystem.Press/Release.
+// or removes devices with InputSystem.AddDevice/RemoveDevice, and presses keys or actions with InputSystem.Press/Release;
+// a key, the mouse or a gamepad's control pressed switches the one PlayerInput to its device's control scheme.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +61,7 @@ namespace UnityEngine.InputSystem
                 rebinding.Complete(controlPathOrAction);
                 return;
             }
+            if (controlPathOrAction.StartsWith("<") && InputUser.all.Count == 1) InputUser.all[0].player.Use(controlPathOrAction);
             foreach (var (action, binding) in Find(controlPathOrAction))
                 action.Press(value ?? PartValue(binding), binding.effectivePath);
         }
@@ -170,6 +172,14 @@ namespace UnityEngine.InputSystem
             if (currentActionMap != null) { Listen(currentActionMap, false); currentActionMap.Disable(); }
             currentActionMap = map;
             ActivateInput();
+        }
+
+        // A control of another scheme's device was used: as Unity's PlayerInput does for a single player, it switches to that
+        // scheme ("Gamepad", or "KeyboardMouse" for a key or the mouse).
+        internal void Use(string controlPath)
+        {
+            if (controlPath.StartsWith("<Gamepad>")) SwitchCurrentControlScheme("Gamepad");
+            else if (controlPath.StartsWith("<Keyboard>") || controlPath.StartsWith("<Mouse>")) SwitchCurrentControlScheme("KeyboardMouse");
         }
 
         // The player picked up another kind of device (e.g. "Gamepad" after "KeyboardMouse").

@@ -124,6 +124,28 @@ namespace Game.Tests
             Assert.True(truck.IsCableAtRest());
             Assert.All(new[] { Enums.SubtaskType.DisconnectGrounding, Enums.SubtaskType.ClosePanel }, t => Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, task.GetSubtask(t).State));
         }
+
+        /// <summary>With the gamepad, after an Enter in the level: the fuel panel in use shows the virtual cursor, the left stick
+        /// steers it onto the central tank's knob and A turns it, as the mouse does.</summary>
+        [Fact]
+        public void TheGamepadsCursorTurnsATanksKnobOnTheFuelPanel()
+        {
+            var (player, plane) = Level();
+            Tap("<Keyboard>/enter");
+            PlayerOnFootTests.UseHandle(player, (Component)Get(plane, "fuelPanelInteraction"), "<Gamepad>/buttonWest");
+            PlayerOnFootTests.UseHandle(player, (Component)Get(plane, "usePanelInteraction"), "<Gamepad>/buttonWest");
+            var cursorPanel = Object.FindObjectOfType<VirtualCursorPanel>();
+            var cursor = (RectTransform)Get(cursorPanel, "cursor");
+            Assert.True(cursor.gameObject.activeInHierarchy);
+            var knob = (Component)Get(plane.GetCentralTanker().GetComponent<TriStateSwitch>(), "rightInteraction");
+            var at = (Vector2)Camera.main.WorldToScreenPoint(knob.GetComponent<Collider>().bounds.center);
+            InputSystem.Press("<Gamepad>/leftStick", (at - (Vector2)cursor.position).normalized);
+            Assert.True(Engine.RunUntil(() => Get(cursorPanel, "interactable") == knob, 1000));
+            InputSystem.Release("<Gamepad>/leftStick");
+            Tap("<Gamepad>/buttonSouth");
+            Assert.True(Engine.RunUntil(() => plane.GetCentralTanker().WantedInStorage > 0, 300));
+        }
+
         /// <summary>The GPU's panel opened, its battery and engine started, the DC output on, its cable taken to the plane's panel and plugged in.</summary>
         internal static void PlugGpu(Character player, Plane plane, GPU gpu)
         {

@@ -97,10 +97,10 @@ public static class TextManager
         }
     }
 
-    /// <summary>"&lt;Keyboard&gt;/leftShift" -> "LeftShift".</summary>
+    /// <summary>"&lt;Keyboard&gt;/leftShift" -> "LeftShift"; a binding of another device (a gamepad's) is no keyboard key.</summary>
     private static string KeyName(string path)
     {
-        if (string.IsNullOrEmpty(path))
+        if (string.IsNullOrEmpty(path) || !path.StartsWith("<Keyboard>"))
             return string.Empty;
         string key = path.Substring(path.LastIndexOf('/') + 1);
         return key.Length == 0 ? string.Empty : char.ToUpper(key[0]) + key.Substring(1);
