@@ -177,6 +177,34 @@ namespace Game.Tests
             Assert.True(Object.FindObjectOfType<PauseMenu>().GetComponent<UIPanel>().IsOpen && UIManager.Instance.GetGamePaused());
         }
 
+        /// <summary>A door's prompt names the use key, E; rebound on the pause's controls page, the prompt names the new key, which gets in.</summary>
+        [Fact]
+        public void TheDoorsPromptNamesTheUseKeyAndAfterARebindTheNewOne()
+        {
+            var player = Scenes.OnFoot();
+            var tractor = Object.FindObjectsOfType<JalroRen.Vehicles.VehicleController>().First(v => v.name == "BaggageTractor");
+            var door = (Component)Get(tractor, "doorInteraction");
+            var prompt = (TMPro.TMP_Text)Get(InteractionPopupsManager.Instance, "popupText");
+            player.TeleportPlayer(tractor.transform.TransformPoint(Vector3.Scale(door.transform.localPosition, new Vector3(3, 0, 1))));
+            PlayerOnFootTests.LookAt(player, door.GetComponent<Collider>().bounds.center);
+            Assert.Equal("Press E to enter", prompt.text);
+            try
+            {
+                Key("escape");
+                Click(Object.FindObjectOfType<PauseMenu>().transform.Find("Settings").GetComponent<Button>());
+                Click(Object.FindObjectsOfType<Toggle>().First(t => t.name == "ControlsSettings"));
+                Click(GameObject.Find("Global_InteractionRebind").GetComponent<Button>());
+                Key("g");
+                Click((Button)Get(Object.FindObjectOfType<SettingsPanel>(), "backButton"));
+                Key("escape");
+                PlayerOnFootTests.LookAt(player, player.transform.TransformPoint(new Vector3(10, 1.65f, 0))); // away, and back at the door
+                PlayerOnFootTests.UseHandle(player, door, "<Keyboard>/g");
+                Assert.Equal("Press G to enter", prompt.text);
+                Assert.True(tractor.HasDriver());
+            }
+            finally { InputManager.GetInstance().ResetBindings(); }
+        }
+
         [Fact]
         public void AFinishedRefuellingScoresItsPointsLessItsPenalty()
         {
