@@ -1,6 +1,6 @@
 // The player on foot as the level holds it: the player's fields (its cameras, carry point, layers, throw force), the
-// apron's ground, the managers of what the player picks up and throws, the popups, a few pick-ups, the safe room and
-// the playable area's barriers.
+// apron's ground, the managers of what the player picks up and throws, the popups, the gamepad's virtual cursor, a few
+// pick-ups, the safe room and the playable area's barriers.
 using System.Collections.Generic;
 using Cinemachine;
 using JalroRen.Interactions;
