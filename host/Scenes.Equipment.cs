@@ -86,13 +86,14 @@ public static partial class Scenes
         // where the stairs, the catering car and the jetway dock (their markers on layer 25); the jetway at the front left door,
         // the stairs car there too, facing the fuselage with its top platform at the door
         ((Component)Get(plane, "jetWayConnectionArea")).transform.localPosition = new Vector3(-3, 3, 14);
-        ((Component)Get(plane, "stairsConnectionArea")).transform.localPosition = plane.StairsIdealConnectionPoint.localPosition = new Vector3(-4.5f, 0, 14);
+        ((Component)Get(plane, "stairsConnectionArea")).transform.localPosition = plane.StairsIdealConnectionPoint.localPosition = new Vector3(-2, 0, 14);
         foreach (var (area, allowed) in new[] { ("stairsConnectionArea", Enums.AreaObject.StairsPlaneConnection), ("cateringConnectionArea", Enums.AreaObject.CateringPlaneConnection),
             ("jetWayConnectionArea", Enums.AreaObject.JetWayPlaneConnection) })
         {
             Set(Get(plane, area), "colliderSize", new Vector3(6, 6, 6));
             ((CheckArea)Get(plane, area)).AddAllowed(allowed);
         }
+        Set(Get(plane, "stairsConnectionArea"), "colliderSize", new Vector3(1, 6, 1)); // fits the stairs' marker at its platform's front
         // around the plane the player's ring offers its actions (APU, walkaround, fuel, engines)
         var ring = (CheckObject)Get(plane, "ringArea");
         ring.gameObject.layer = RingAreaLayer;
@@ -124,7 +125,7 @@ public static partial class Scenes
         socket.gameObject.SetActive(false); // behind the closed flap
         plane.GPUConnectPoint.localPosition = socket.transform.localPosition;
         ((Transform)Get(plane, "gpuFlapHandle")).localPosition = ((Transform)Get(plane, "gpuLeftHandFlapHandle")).localPosition = flap.transform.localPosition;
-        var pin = Toggle(plane.GetBypassInteraction(), new Vector3(0.5f, 0.8f, 0.3f), new Vector3(0.2f, 0.2f, 0.2f), Enums.PopUpText.PRESS_F_TO_BYPASSPIN, Enums.PopUpText.PRESS_F_TO_TAKE_BYPASSPIN);
+        var pin = Toggle(plane.GetBypassInteraction(), new Vector3(0.5f, 0.8f, 0.3f), new Vector3(0.05f, 0.05f, 0.15f), Enums.PopUpText.PRESS_F_TO_BYPASSPIN, Enums.PopUpText.PRESS_F_TO_TAKE_BYPASSPIN);
         ((Transform)Get(plane, "bypassPin")).localPosition = pin.transform.localPosition;
         Toggle((ToggleInteraction)Get(plane, "fuelPanelInteraction"), new Vector3(7, 2.2f, 2), new Vector3(0.4f, 0.15f, 0.4f), Enums.PopUpText.PRESS_F_TO_OPEN, Enums.PopUpText.PRESS_F_TO_CLOSE);
         var hose = Toggle((ToggleInteraction)Get(plane, "connectFuelInteraction"), new Vector3(7.6f, 2.2f, 2), new Vector3(0.3f, 0.15f, 0.3f), Enums.PopUpText.PRESS_F_TO_ATTACH, Enums.PopUpText.PRESS_F_TO_DETACH);
@@ -175,10 +176,10 @@ public static partial class Scenes
             rail.gameObject.layer = 14; // the layer the barrier's own travel check leaves out
             rail.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.1f, 1, 0.1f);
             rail.gameObject.AddComponent<MeshFilter>();
-            var handle = ((Component)Get(Get(stairs, side), "barrierInteraction")).gameObject;
+            var handle = (SingleInteraction)Get(Get(stairs, side), "barrierInteraction");
             handle.transform.SetParent(rail, false);
-            handle.layer = LayerMask.NameToLayer("Interactive");
-            handle.AddComponent<BoxCollider>().isTrigger = true;
+            // its grip on the outer side, clear of the barrier's travel check; the barrier's code sizes its box 1 (2 while held) in the grip's scale
+            Handle(handle, new Vector3(Mathf.Sign(x) * 0.2f, 0, 0), Vector3.one, Enums.PopUpText.DRAG_WITH_LMB).transform.localScale = new Vector3(0.1f, 0.1f, 0.3f);
         }
         // its flight of steps, each 0.25 m above the last, up to the top platform at the door (the ground the player walks on)
         for (int i = 1; i <= 9; i++)
@@ -190,7 +191,7 @@ public static partial class Scenes
             Box(step, new Vector3(1.4f, 0.25f * i, depth), Vector3.zero);
         }
         Fill(stairs);
-        Marker(stairs, Enums.AreaObject.StairsPlaneConnection);
+        ((Transform)Get(stairs, "connectPoint")).localPosition = Marker(stairs, Enums.AreaObject.StairsPlaneConnection).transform.localPosition = new Vector3(0, 0, 2.5f); // the platform's front
         stairs.gameObject.SetActive(true);
         var catering = Drivable("CateringCar", stand.transform, stand.transform.TransformPoint(new Vector3(20, 0, 20)), 0, false).gameObject.AddComponent<CateringCar>();
         Parts(Get(catering, "connectionLamps"), catering.transform);

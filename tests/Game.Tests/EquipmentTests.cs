@@ -30,9 +30,12 @@ namespace Game.Tests
             PlayerOnFootTests.Hold("<Mouse>/leftButton", frames);
         }
 
-        /// <summary>The stairs car driven up to the front left door, facing the fuselage.</summary>
+        /// <summary>The stairs car driven up to the front left door, facing the fuselage with its platform's front at the door.</summary>
         internal static void Dock(StairsCar stairs, Plane plane)
-            => stairs.transform.SetPositionAndRotation(plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection), Quaternion.LookRotation(plane.GetDoor(Enums.DoorPlace.LeftFront).transform.right));
+        {
+            var facing = plane.GetDoor(Enums.DoorPlace.LeftFront).transform.right;
+            stairs.transform.SetPositionAndRotation(plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection) - facing * 2.5f, Quaternion.LookRotation(facing));
+        }
 
         /// <summary>From the foot of the docked stairs the player walks up the steps to the top platform and uses the front left door's handle.</summary>
         internal static void UseDoor(Character player, StairsCar stairs, Plane plane)
@@ -172,7 +175,9 @@ namespace Game.Tests
             Assert.Empty(plane.PlacedChocks.Value);
 
             E(player, Get(box, "chocksInteraction"));
-            foreach (var wheel in wheels) E(player, wheel);
+            foreach (var wheel in wheels.Skip(1)) E(player, wheel);
+            player.TeleportPlayer(plane.transform.TransformPoint(new Vector3(0.95f, 0, -0.2f))); // walked to the nose wheel's right, the bypass pin between
+            E(player, wheels[0]);
 
             Assert.Equal(3, plane.PlacedChocks.Value.Count);
             Assert.All(wheels, w => Assert.True(w.GetGraphics().activeSelf));
@@ -211,12 +216,22 @@ namespace Game.Tests
             var stage = new OperationStage_ConnectStairs("Connect stairs.", ScenarioSystem.operations[0], Task("FLIGHT_TASK_CONNECT_STAIRS", connect,
                 new JalroRen.UI.FlightTask("FLIGHT_SUBTASK_OPEN_PLANE_DOORS", new string[0], Enums.SubtaskType.OpenPlaneDoors), barriers));
             ScenarioSystem.operations[0].SetOperationStages(new Tree<OperationStage>(stage));
+            VehiclesTests.GetIn(player, stairs.GetComponent<JalroRen.Vehicles.VehicleController>());
+            // parked along the fuselage 0.4 m out from where it docks, its platform beside the door: T refused
+            stairs.transform.SetPositionAndRotation(plane.StairsIdealConnectionPoint.position - plane.GetDoor(Enums.DoorPlace.LeftFront).transform.right * 2.9f, plane.transform.rotation);
+            Tap("<Keyboard>/i"); // the engine
+            Tap("<Keyboard>/p"); // the stop pipes out
+            Engine.RunFrames(110);
+            Tap("<Keyboard>/t");
+            Assert.NotEqual(JalroRen.UI.FlightTask.TaskState.Completed, connect.State);
             Dock(stairs, plane); // driven to the door
             Engine.RunFrames(2);
-            stairs.ToggleStopPipesServerRpc();
-            Engine.RunFrames(60);
-            stairs.TryConnectToPlane();
+            Tap("<Keyboard>/t");
             Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, connect.State);
+            Tap("<Keyboard>/e"); // out
+            DragBarriers(player, stairs, true, -0.8f); // the left one out: from the platform the look finds the door's handle beside its grip,
+            UseDoor(player, stairs, plane); // and the door stays shut until the barrier is back in
+            DragBarriers(player, stairs, false, -0.8f);
             UseDoor(player, stairs, plane); // the door opened
             Engine.RunFrames(60);
 
@@ -226,17 +241,17 @@ namespace Game.Tests
             Assert.True(stage.IsCompleted);
         }
 
-        /// <summary>From beside the car the player grabs each barrier's handle and drags it forward (out), or back in.</summary>
-        internal static void DragBarriers(Character player, StairsCar stairs, bool forward = true)
+        /// <summary>From beside the car the player grabs each barrier's grip (or the given ones') and drags it forward (out), or back in.</summary>
+        internal static void DragBarriers(Character player, StairsCar stairs, bool forward = true, params float[] sides)
         {
-            float from = forward ? 1.5f : 2.5f, step = forward ? 0.5f : -0.5f;
-            foreach (var x in new[] { -0.8f, 0.8f })
+            float from = forward ? 1.5f : 2.5f, step = forward ? 0.25f : -0.25f;
+            foreach (var x in sides.Length > 0 ? sides : new[] { -0.8f, 0.8f })
             {
                 var side = x < 0 ? -1 : 1;
                 player.TeleportPlayer(stairs.transform.TransformPoint(new Vector3(x + side * 1.6f, 0, from)));
-                PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.5f, 3, from)));
+                PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.2f, 3, from)));
                 InputSystem.Press("<Mouse>/leftButton");
-                for (int i = 1; i <= 6; i++) PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.5f, 3, from + step * i)));
+                for (int i = 1; i <= 5; i++) PlayerOnFootTests.LookAt(player, stairs.transform.TransformPoint(new Vector3(x + side * 0.2f, 3, from + step * i)));
                 InputSystem.Release("<Mouse>/leftButton");
                 Engine.RunFrames(2);
             }
