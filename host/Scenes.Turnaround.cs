@@ -328,7 +328,10 @@ public static partial class Scenes
         Set(towbar, "pushbackPlaces", TowbarPlaces(go.transform));
         Marker(towbar, Enums.AreaObject.Towbar, "VehicleCheck");
         Fill(towbar);
-        foreach (var handle in new[] { "frontDrag", "backDrag" }) ((Component)Get(towbar, handle)).gameObject.AddComponent<BoxCollider>();
+        // its grips at its two ends, held with the mouse button to drag it (at a walking pace) and turn it (the arrow keys)
+        foreach (var (handle, z) in new[] { ("frontDrag", 2f), ("backDrag", -2f) })
+            Handle((Component)Get(towbar, handle), new Vector3(0, 0.5f, z), new Vector3(0.4f, 0.1f, 0.1f), Enums.PopUpText.DRAG_WITH_LMB);
+        Set(towbar, "dragForce", 5f);
         // the lock at its plane end, closed onto the nose wheel, and the hydraulic pump's handle at its side (the mouse button held pumps it)
         Set(Handle(towbar.GetLockingMechanism(), new Vector3(0.3f, 0.4f, -1.6f), new Vector3(0.3f, 0.3f, 0.3f), Enums.PopUpText.PRESS_F_TO_ATTACH), "closeText", Enums.PopUpText.PRESS_F_TO_DETACH);
         Handle((Component)Get(towbar, "pumpInteraction"), new Vector3(0.4f, 0.6f, 0), new Vector3(0.3f, 0.6f, 0.3f), Enums.PopUpText.PUSHBACK_POMP);

@@ -1,7 +1,7 @@
 // Stand-in for NWH Vehicle Physics 2's modules: the module manager, the speed limiter and the trailer
-// hitch / trailer pair. A hitch attaches the nearest free trailer within reach and holds it at the place it
-// had behind the hitch when attached (the attached trailer counts as in reach); detaching lets it go. Attaching and
-// detaching raise the hitch's events, which a vehicle's prefab wires to its own methods.
+// hitch / trailer pair. A hitch attaches the nearest free trailer within reach and holds the trailer's attachment point
+// at the hitch point, at the angle it had when attached (the attached trailer counts as in reach); detaching lets it go.
+// Attaching and detaching raise the hitch's events, which a vehicle's prefab wires to its own methods.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -79,7 +79,6 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
         public UnityEvent onTrailerDetach = new UnityEvent();
 
         private TrailerModule attached;
-        private Vector3 heldPosition;
         private Quaternion heldRotation;
 
         public static void FindSceneTrailerModules()
@@ -135,7 +134,6 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
         internal void Hold()
         {
             Transform own = VehicleController.transform, trailer = attached.VehicleController.transform;
-            heldPosition = own.InverseTransformPoint(trailer.position);
             heldRotation = Quaternion.Inverse(own.rotation) * trailer.rotation;
         }
 
@@ -143,8 +141,9 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
         {
             if (attached == null)
                 return;
-            Transform own = VehicleController.transform;
-            attached.VehicleController.transform.SetPositionAndRotation(own.TransformPoint(heldPosition), own.rotation * heldRotation);
+            Transform trailer = attached.VehicleController.transform;
+            trailer.rotation = VehicleController.transform.rotation * heldRotation;
+            trailer.position += AttachmentPosition - attached.AttachmentPosition;
         }
     }
 

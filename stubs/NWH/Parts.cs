@@ -63,24 +63,26 @@ namespace NWH.VehiclePhysics2.Input
     }
 
     /// <summary>
-    /// Reads the driving actions (throttle, brakes, steering, handbrake) from the Input System; each fixed step a vehicle
-    /// with a driver takes its input from the providers in the scene.
+    /// Reads the driving actions (throttle, brakes, steering, handbrake, trailer attach/detach) from the Input System; each
+    /// fixed step a vehicle with a driver takes its input from the providers in the scene.
     /// </summary>
     public class InputSystemVehicleInputProvider : MonoBehaviour
     {
         internal static readonly List<InputSystemVehicleInputProvider> Instances = new List<InputSystemVehicleInputProvider>();
         private InputActionAsset actions;
+        private bool trailerAttachDetach;
 
         private void Awake()
         {
             actions = InputActionAsset.FromJson(@"{""name"": ""VehicleInputActions"", ""maps"": [{""name"": ""VehicleControls"",
-                ""actions"": [{""name"": ""Throttle""}, {""name"": ""Brakes""}, {""name"": ""Steering""}, {""name"": ""Handbrake""}],
+                ""actions"": [{""name"": ""Throttle""}, {""name"": ""Brakes""}, {""name"": ""Steering""}, {""name"": ""Handbrake""}, {""name"": ""TrailerAttachDetach""}],
                 ""bindings"": [{""path"": ""<Keyboard>/w"", ""action"": ""Throttle""}, {""path"": ""<Gamepad>/rightTrigger"", ""action"": ""Throttle""},
                     {""path"": ""<Keyboard>/s"", ""action"": ""Brakes""}, {""path"": ""<Gamepad>/leftTrigger"", ""action"": ""Brakes""},
                     {""name"": ""1D Axis"", ""action"": ""Steering"", ""isComposite"": true},
                     {""name"": ""negative"", ""path"": ""<Keyboard>/a"", ""action"": ""Steering"", ""isPartOfComposite"": true},
                     {""name"": ""positive"", ""path"": ""<Keyboard>/d"", ""action"": ""Steering"", ""isPartOfComposite"": true},
-                    {""path"": ""<Keyboard>/space"", ""action"": ""Handbrake""}]}]}");
+                    {""path"": ""<Keyboard>/space"", ""action"": ""Handbrake""}, {""path"": ""<Keyboard>/g"", ""action"": ""TrailerAttachDetach""}]}]}");
+            actions.FindAction("TrailerAttachDetach").performed += _ => trailerAttachDetach = true;
             UpdateRebinds(this);
         }
 
@@ -93,6 +95,8 @@ namespace NWH.VehiclePhysics2.Input
             input.Brakes = actions.FindAction("Brakes").ReadValue<float>();
             input.Steering = actions.FindAction("Steering").ReadValue<float>();
             input.Handbrake = actions.FindAction("Handbrake").ReadValue<float>();
+            input.TrailerAttachDetach |= trailerAttachDetach; // once a press
+            trailerAttachDetach = false;
         }
 
         /// <summary>Reloads the player's vehicle rebinds (saved under "vehicleRebinds").</summary>

@@ -64,7 +64,7 @@ namespace NWH.VehiclePhysics2
         public float SpeedSigned { get; private set; }
         public float Speed => Mathf.Abs(SpeedSigned);
         public Vector3 Velocity => transform.forward * SpeedSigned;
-        /// <summary>Set on a trailer pushed nose first (a plane on a tug); the hitch holds a trailer at its attach-time pose either way.</summary>
+        /// <summary>Set on a trailer pushed nose first (a plane on a tug); the hitch holds a trailer at its attach-time angle either way.</summary>
         public bool revertedTrailerConnectionWay;
         private Action<VehicleController> attachAction;
         private Action<VehicleController> detachAction;
@@ -94,6 +94,12 @@ namespace NWH.VehiclePhysics2
             if (hasDriver)
                 foreach (Input.InputSystemVehicleInputProvider provider in Input.InputSystemVehicleInputProvider.Instances)
                     provider.SetInput(input);
+            if (input.TrailerAttachDetach) // the hitch unhitches its trailer, or hitches the one in reach
+            {
+                input.TrailerAttachDetach = false;
+                foreach (TrailerHitchModuleWrapper hitch in GetComponents<TrailerHitchModuleWrapper>())
+                    if (hitch.GetAttachedTrailer() != null) hitch.DetachTrailer(); else hitch.AttachTrailer();
+            }
             bool active = input.Active && hasDriver;
             // at a standstill, the brakes alone put it in reverse and the throttle alone back in drive; in reverse the pedals swap
             if (active && SpeedSigned == 0f && input.Brakes > 0f != input.Throttle > 0f)
@@ -172,7 +178,7 @@ namespace NWH.VehiclePhysics2
         public void SetAttachAction(Action<VehicleController> action) => attachAction = action;
         public void SetDetachAction(Action<VehicleController> action) => detachAction = action;
 
-        /// <summary>Takes the trailer's present place behind its hitch as where it is held.</summary>
+        /// <summary>Takes the trailer's present angle to its hitch as the one it is held at.</summary>
         public void RefreshConfigurableJoint()
         {
             foreach (TrailerHitchModuleWrapper hitch in FindObjectsOfType<TrailerHitchModuleWrapper>())

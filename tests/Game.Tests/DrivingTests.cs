@@ -20,17 +20,17 @@ namespace Game.Tests
         internal static ToggleInteraction Lever(VehicleController vehicle) => vehicle.transform.Find("Hitch/HitchLever").GetComponent<ToggleInteraction>();
 
         [Fact]
-        public void TheTractorHitchesTwoCartsItsLightsReachThemAndTheLeverUnhitchesThem()
+        public void TheTractorHitchesTwoCartsItsLightsReachThemAndAfterATurnTheLeversUnhitchThem()
         {
             var player = Scenes.OnFoot();
             var tractor = Vehicle("BaggageTractor");
             var carts = Object.FindObjectsOfType<LuggageTrailer>().Select(c => c.GetComponent<VehicleController>())
                 .OrderBy(c => Vector3.Distance(c.transform.position, tractor.transform.position)).ToArray();
-            var cartAt = carts[1].transform.position;
+            PlayerOnFootTests.UseHandle(player, Lever(carts[0])); // each cart pulled in to the hitch before it
             PlayerOnFootTests.UseHandle(player, Lever(tractor));
-            PlayerOnFootTests.UseHandle(player, Lever(carts[0]));
             Assert.Same(carts[0], tractor.attachedVehicleBack);
             Assert.Same(carts[1], carts[0].attachedVehicleBack);
+            var cartAt = carts[1].transform.position;
 
             VehiclesTests.GetIn(player, tractor);
             Tap("<Keyboard>/i");
@@ -38,6 +38,9 @@ namespace Game.Tests
             Engine.RunFrames(110); // the engine's start blocks the pedals for two seconds
             InputSystem.Press("<Keyboard>/w");
             Engine.RunFrames(50);
+            InputSystem.Press("<Keyboard>/d"); // through a right-angle turn
+            Engine.RunFrames(70);
+            InputSystem.Release("<Keyboard>/d");
             InputSystem.Release("<Keyboard>/w");
             Assert.True(carts[1].transform.position.z > cartAt.z + 0.5f); // pulled along
             Tap("<Keyboard>/i");
@@ -55,6 +58,8 @@ namespace Game.Tests
             Assert.Null(tractor.attachedVehicleBack);
             Assert.Null(tractor.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().GetAttachedTrailer());
             Assert.Same(carts[1], carts[0].attachedVehicleBack); // the carts stay coupled
+            PlayerOnFootTests.UseHandle(player, Lever(carts[0]));
+            Assert.Null(carts[0].attachedVehicleBack);
         }
 
         [Fact]
