@@ -96,7 +96,7 @@ public static partial class Scenes
         var physics = Make<PlanePushbackPhysics>("PlanePushbackPhysics", prefabs);
         physics.gameObject.AddComponent<Rigidbody>();
         physics.gameObject.AddComponent<NWH.VehiclePhysics2.VehicleController>();
-        physics.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>().module.attachmentPoint = Place("AttachmentPoint", physics.transform, Vector3.zero);
+        physics.gameObject.AddComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerModuleWrapper>(); // attached at its origin: its copies share the prefab's module, whose own point would stay with the prefab
         Fill(physics).gameObject.SetActive(true);
         plane.pushbackPhysicsPrefab = physics.gameObject;
         var towbarConnect = (CheckArea)Get(plane, "towbarConnect");

@@ -1,5 +1,5 @@
 // Stand-in for NWH Vehicle Physics 2's modules: the module manager, the speed limiter and the trailer
-// hitch / trailer pair. A hitch attaches the nearest free trailer within reach and holds the trailer's attachment point
+// hitch / trailer pair. A hitch attaches the nearest free active trailer within reach and holds the trailer's attachment point
 // at the hitch point, at the angle it had when attached (the attached trailer counts as in reach); detaching lets it go.
 // Attaching and detaching raise the hitch's events, which a vehicle's prefab wires to its own methods.
 using System.Collections.Generic;
@@ -102,7 +102,7 @@ namespace NWH.VehiclePhysics2.Modules.Trailer
         internal Vector3 AttachmentPosition => attachmentPoint != null ? attachmentPoint.position : VehicleController.transform.position;
 
         internal TrailerModule TrailerInRange() => sceneTrailers
-            .Where(t => t != null && (t.module.CanBeAttached || t.module == attached) && t.module.VehicleController != VehicleController)
+            .Where(t => t != null && t.isActiveAndEnabled && (t.module.CanBeAttached || t.module == attached) && t.module.VehicleController != VehicleController)
             .Select(t => t.module)
             .Where(t => Vector3.Distance(t.AttachmentPosition, AttachmentPosition) <= attachDistance)
             .OrderBy(t => Vector3.Distance(t.AttachmentPosition, AttachmentPosition))

@@ -62,35 +62,72 @@ namespace Game.Tests
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/s");
         }
 
-        /// <summary>The towbar brought to the plane's nose wheel and hitched to the level's tug, locked on the wheel and pumped
-        /// up; the player in the tug pushes the plane back until it has stood in the stand's pushback area for two seconds.</summary>
+        /// <summary>The level's towbar dragged to the plane's nose wheel, locked on the wheel and pumped up; the level's tug driven
+        /// up to it and hitched with G, and the plane pushed back until it has stood in the stand's pushback area for two seconds.</summary>
         static void PushBack(Character player, Plane plane, FlightTask planeTask)
         {
             var spot = Object.FindObjectOfType<JalroRen.Airport.ParkingSpot>();
-            var towbar = Object.FindObjectOfType<JalroRen.Vehicles.Towbar>(); // the level's towbar and tug, brought to the nose wheel
-            towbar.transform.position = plane.GetFrontWheel().position + new Vector3(0, 0, 1);
-            var tug = GameObject.Find("Tug").GetComponent<JalroRen.Vehicles.VehicleController>();
-            tug.transform.position = towbar.transform.position + new Vector3(0, 0, 5);
-            Engine.RunFrames(2);
-            tug.GetComponent<NWH.VehiclePhysics2.Modules.Trailer.TrailerHitchModuleWrapper>().AttachTrailer();
+            var towbar = Object.FindObjectOfType<JalroRen.Vehicles.Towbar>();
+            DragTowbar(player, towbar, plane.GetFrontWheel());
             player.TeleportPlayer(towbar.transform.TransformPoint(new Vector3(1.5f, 0, -1))); // walked up beside it
             PlayerOnFootTests.UseHandle(player, towbar.GetLockingMechanism()); // locked onto the nose wheel
-            Assert.Same(towbar, plane.GetConnectedTowbar());
             var pump = (Component)SceneWiring.Get(towbar, "pumpInteraction");
             PlayerOnFootTests.LookAt(player, pump.GetComponent<Collider>().bounds.center);
             Assert.Same(pump, SceneWiring.Get(player, "interactable"));
             UnityEngine.InputSystem.InputSystem.Press("<Mouse>/leftButton"); // the pump's handle worked while the button is held
-            Assert.True(Engine.RunUntil(() => plane.IsPushbackPumpMaxLevel, 250));
+            Assert.True(Engine.RunUntil(() => towbar.GetPushbackPomp().AchievedMaxLevel(), 250));
             UnityEngine.InputSystem.InputSystem.Release("<Mouse>/leftButton");
+            var tug = GameObject.Find("Tug").GetComponent<JalroRen.Vehicles.VehicleController>();
             VehiclesTests.GetIn(player, tug);
             Tap("<Keyboard>/i");
             Engine.RunFrames(30);
+            var hitch = tug.transform.Find("Hitch");
+            var end = towbar.transform.Find("AttachmentPoint");
+            var physics = tug.GetComponent<NWH.VehiclePhysics2.VehicleController>();
+            Assert.True(Engine.RunUntil(() => // forward at a walking pace (the tug faces the plane's nose) up to the towbar's end
+            {
+                if (physics.Speed < 2f) UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w"); else UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
+                return Vector3.Distance(hitch.position, end.position) < 0.9f;
+            }, 1500));
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
+            PlayerOnFootTests.Hold("<Keyboard>/space", 10);
+            PlayerOnFootTests.Hold("<Keyboard>/g", 1); // hitched
+            Assert.Same(towbar, plane.GetConnectedTowbar());
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/w"); // forward: the tug faces the plane's nose
             Assert.True(Engine.RunUntil(() => plane.GetMoving().position.z < spot.transform.position.z - 53, 1500)); // the area lies 50 to 70 m behind the stand
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/w");
             UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/space"); // the handbrake
             Assert.True(Engine.RunUntil(() => planeTask.State == FlightTask.TaskState.Completed, 300)); // stopped in the area for two seconds
             UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/space");
+        }
+
+        /// <summary>The towbar dragged by the grip at its plane end, the mouse button held on it: turned with the arrow key
+        /// until that end points at the nose wheel, pulled onto the wheel as the player walks backwards looking at the grip, and
+        /// turned back in line with the plane.</summary>
+        static void DragTowbar(Character player, JalroRen.Vehicles.Towbar towbar, Transform noseWheel)
+        {
+            var wheel = noseWheel.position;
+            var grip = (Component)SceneWiring.Get(towbar, "backDrag");
+            player.TeleportPlayer(Vector3.Scale(grip.transform.position - towbar.transform.forward * 1.2f, new Vector3(1, 0, 1))); // walked up behind it
+            PlayerOnFootTests.LookAt(player, grip.GetComponent<Collider>().bounds.center);
+            Assert.Same(grip, SceneWiring.Get(player, "interactable"));
+            UnityEngine.InputSystem.InputSystem.Press("<Mouse>/leftButton");
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/rightArrow");
+            Assert.True(Engine.RunUntil(() => Mathf.Abs(Vector3.Cross(towbar.transform.forward, wheel - towbar.transform.position).y) < 0.05f, 1500));
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/rightArrow");
+            var frame = Engine.FrameTime;
+            Engine.FrameTime = 0.02f; // the walk in step with the grip
+            player.TeleportPlayer(Vector3.Scale(grip.transform.position - towbar.transform.forward * 1.2f, new Vector3(1, 0, 1))); // walked round behind it
+            PlayerOnFootTests.LookAt(player, grip.transform.position - towbar.transform.forward * 0.25f);
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/s");
+            Assert.True(Engine.RunUntil(() => Vector3.Dot(wheel - grip.transform.position, towbar.transform.forward) > 0.75f, 1000)); // its end past the wheel
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/s");
+            Engine.FrameTime = frame;
+            PlayerOnFootTests.LookAt(player, grip.transform.position);
+            UnityEngine.InputSystem.InputSystem.Press("<Keyboard>/leftArrow");
+            Assert.True(Engine.RunUntil(() => Vector3.Angle(towbar.transform.forward, noseWheel.forward) < 0.5f, 1500));
+            UnityEngine.InputSystem.InputSystem.Release("<Keyboard>/leftArrow");
+            UnityEngine.InputSystem.InputSystem.Release("<Mouse>/leftButton");
         }
 
         /// <summary>The departure: the plane taxies to runway 19 and departs by itself; the flight's tasks all done, the end
