@@ -225,7 +225,7 @@ public static partial class Scenes
         }
         Volume("Sky", skyProfile);
         var controller = volumes.AddComponent<JalroRen.Graphics.VolumeController>();
-        controller.mainPostProcess = Volume("PostProcess", Profile(typeof(UnityEngine.Rendering.HighDefinition.Exposure), typeof(UnityEngine.Rendering.HighDefinition.DepthOfField), typeof(UnityEngine.Rendering.HighDefinition.MotionBlur)));
+        controller.mainPostProcess = Volume("PostProcess", postProcessProfile);
         controller.exposurePostProcess = Volume("ExposurePostProcess", Profile(typeof(UnityEngine.Rendering.HighDefinition.Exposure)));
         controller.rainPostProcess = Volume("RainPostProcess", Profile(typeof(JalroRen.Graphics.Refraction)));
         var dayTimes = ScriptableObject.CreateInstance<JalroRen.Graphics.VolumeSettingsPerDayTime>();

@@ -117,6 +117,10 @@ public static partial class Scenes
     {
         var ui = canvas.GetComponentInChildren<SettingsUI>(true);
         var graphics = Set((JalroRen.Graphics.Common.GraphicsSettings)Get(ui, "graphicsSettings"), "skyProfile", skyProfile);
+        Set(Set(graphics, "postProcessingProfile", postProcessProfile), "rayTracingProfile", rayTracingProfile);
+        foreach (var quality in new[] { "Low", "Normal", "High", "Ultra" })
+            Set(graphics, quality.ToLower(), Resources.Load<JalroRen.Graphics.Common.GraphicsSettingsPreset>("GraphicsPresets/" + quality));
+        Set(graphics, "engineDefault", Get(graphics, "normal"));
         var vca = (VCA)Get(ui, "vca");
         var controls = (ControlsSettings)Get(ui, "controlsSettings");
         var gameplay = (GameplaySettingsUI)Get(ui, "gameplaySettingsUI");
@@ -144,6 +148,44 @@ public static partial class Scenes
         Options(graphics, "resolutionElement", Screen.resolutions.Select(r => r.width + " x " + r.height).ToArray());
         Options(graphics, "dlssQualityElement", "Performance", "Balanced", "Quality");
         ((TMP_Dropdown)Get(graphics, "resolutionElement")).onValueChanged.AddPersistentListener(graphics.SetResolution);
+        // the graphics page's rows: an option a value (a click sets the row), the row calling its setter; its toggles' and dropdowns' setters
+        void Row(string field, int values, UnityEngine.Events.UnityAction<int> setter)
+        {
+            var row = (OptionsLayout)Get(graphics, field);
+            Set(row, "options", Enumerable.Range(0, values).Select(i =>
+            {
+                var option = Make("Option" + i, row.transform).ChildActive().AddComponent<SpriteSwapToggle>();
+                option.onGraphics = Make("On", option.transform).ChildActive();
+                option.offGraphics = Make("Off", option.transform).ChildActive();
+                option.onValueChanged.AddPersistentListener<SpriteSwapToggle>(row.SetValue, option);
+                return option;
+            }).ToList());
+            ((OptionsEvent)Get(row, "onValueChanged")).AddPersistentListener(setter);
+        }
+        Row("qualityElement", 5, graphics.SetQuality); // Low, Normal, High, Ultra, Custom
+        Row("graphicsAPIElement", 2, graphics.SetGraphicsAPI); // Direct3D 11, 12
+        Row("antialiasingMethodElement", 2, graphics.SetAntialiasingMethod); // TAA, SMAA
+        Row("antialiasingQualityElement", 4, graphics.SetAntialiasingQuality); // off, low, medium, high
+        Row("textureQualityElement", 3, graphics.SetTextureQuality);
+        Row("geometryQualityElement", 3, graphics.SetGeometryQuality);
+        Row("volumetricsQualityElement", 4, graphics.SetVolumetricsQuality); // off, low, medium, high
+        Row("shadowDistanceElement", 4, graphics.SetShadowDistance);
+        Row("shadowQualityElement", 4, graphics.SetShadowQuality);
+        Row("illuminationDistanceElement", 3, graphics.SetIlluminationDistance); // a light's three render distances
+        Row("ssrQualityElement", 4, graphics.SetSSRQuality); // off, low, medium, high
+        Row("ssgiQualityElement", 4, graphics.SetSSGIQuality); // off, low, medium, high
+        Row("materialsQualityElement", 3, graphics.SetMaterialsQuality);
+        Row("effectsQualityElement", 3, graphics.SetEffectsQuality);
+        foreach (var (field, setter) in new (string, UnityEngine.Events.UnityAction<bool>)[] { ("fullscreenElement", graphics.SetFullscreen), ("vSyncElement", graphics.SetVSync),
+            ("dynamicResolutionElement", graphics.SetDynamicResolution), ("motionBlurElement", graphics.SetMotionBlur), ("dofElement", graphics.SetDOF),
+            ("chromaticAberrationElement", graphics.SetChromaticAberration), ("reflectionsElement", graphics.SetEnhancedReflections) })
+            ((SpriteSwapToggle)Get(graphics, field)).onValueChanged.AddPersistentListener(setter);
+        Options(graphics, "shadowModeElement", "Normal", "Raytraced");
+        Options(graphics, "ReflectionModeElement", "SSR", "Raytraced");
+        Options(graphics, "GIElement", "Normal", "Raytraced");
+        foreach (var (field, setter) in new (string, UnityEngine.Events.UnityAction<int>)[] { ("dlssQualityElement", graphics.SetDLSSQuality),
+            ("shadowModeElement", graphics.SetShadowMode), ("ReflectionModeElement", graphics.SetReflectionMode), ("GIElement", graphics.SetGIMode) })
+            ((TMP_Dropdown)Get(graphics, field)).onValueChanged.AddPersistentListener(setter);
         var prompt = (CanvasGroup)Get(ui, "confirmationPrompt");
         prompt.alpha = 0;
         prompt.interactable = prompt.blocksRaycasts = false;

@@ -31,6 +31,7 @@ public static partial class Scenes
     static AirportSceneReferences airport;
     static AirportSO airportSO;
     static UnityEngine.Rendering.VolumeProfile skyProfile; // the sky's profile asset: the level's Sky volume and the graphics settings hold it
+    static UnityEngine.Rendering.VolumeProfile postProcessProfile, rayTracingProfile; // the post-processing's and the ray tracing's: the level's PostProcess volume and the graphics settings hold the first
 
     public static void Register()
     {
@@ -44,6 +45,10 @@ public static partial class Scenes
         Set(airportSO, "descriptionTag", "KEFLAVIK_DESCRIPTION");
         Set(airportSO, "airportSceneReferences", airport);
         skyProfile = SkyProfile();
+        postProcessProfile = Profile(typeof(UnityEngine.Rendering.HighDefinition.HDShadowSettings), typeof(UnityEngine.Rendering.HighDefinition.ScreenSpaceReflection),
+            typeof(UnityEngine.Rendering.HighDefinition.GlobalIllumination), typeof(UnityEngine.Rendering.HighDefinition.MotionBlur), typeof(UnityEngine.Rendering.HighDefinition.DepthOfField),
+            typeof(UnityEngine.Rendering.HighDefinition.ChromaticAberration), typeof(UnityEngine.Rendering.HighDefinition.Exposure));
+        rayTracingProfile = Profile(typeof(UnityEngine.Rendering.HighDefinition.GlobalIllumination));
 
         SceneManager.RegisterBuilder("MainMenu", MainMenu);
         SceneManager.RegisterBuilder("NewMainMenu", NewMainMenu);

@@ -163,6 +163,7 @@ namespace Game.Tests
         [Fact]
         public void EscPausesAndResumesAndThePausesSettingsAndExitWork()
         {
+            System.IO.File.Delete(Application.persistentDataPath + "/GraphicsSettings.dat");
             Scenes.OnFoot();
             var pause = Object.FindObjectOfType<PauseMenu>().GetComponent<UIPanel>();
             Key("escape");
@@ -180,7 +181,12 @@ namespace Game.Tests
             ((Slider)Get(vca, "masterSlider")).value = 40;
             FMODUnity.RuntimeManager.GetVCA("vca:/Master").getVolume(out var master);
             Assert.Equal(0.4f * 0.7f, master, 3); // 40% of its range, times the game's multiplier
+            var motionBlur = (Toggle)Get(Get(JalroRen.Settings.SettingsUI.GetInstance(), "graphicsSettings"), "motionBlurElement");
+            Assert.True(motionBlur.isOn);
+            Click(motionBlur); // turned off, and applied: the level's post-processing has no motion blur
             Click((Button)Get(settings, "applyButton"));
+            Object.FindObjectOfType<JalroRen.Graphics.VolumeController>().mainPostProcess.profile.TryGet<UnityEngine.Rendering.HighDefinition.MotionBlur>(out var blur);
+            Assert.False(blur.active);
             GameObject.Find("Sky").GetComponent<UnityEngine.Rendering.Volume>().profile.TryGet<UnityEngine.Rendering.HighDefinition.Fog>(out var fog);
             Assert.True(fog.enableVolumetricFog.value); // the graphics' volumetrics (Low by default) reach the level's sky
             Click((Button)Get(settings, "backButton"));

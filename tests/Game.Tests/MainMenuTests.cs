@@ -1,5 +1,6 @@
 using System.Linq;
 using JalroRen.Settings;
+using JalroRen.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -110,6 +111,13 @@ namespace Game.Tests
             Category("VCA");
             Slider("vca", "masterSlider").value = 40;
             Category("GraphicsSettings");
+            OptionsLayout Row(string field) => (OptionsLayout)Get(Get(SettingsUI.GetInstance(), "graphicsSettings"), field);
+            foreach (var (quality, texture, shadows) in new[] { (0, 0, 0), (3, 2, 3) }) // Low, then Ultra: the texture and shadow rows take the preset's
+            {
+                Click(Row("qualityElement").transform.Find("Option" + quality).GetComponent<Toggle>());
+                Assert.Equal((quality, texture, shadows, shadows), (Row("qualityElement").Value, Row("textureQualityElement").Value, Row("shadowDistanceElement").Value, Row("shadowQualityElement").Value));
+                Assert.True(Row("textureQualityElement").transform.Find("Option" + texture).GetComponent<Toggle>().isOn);
+            }
             Slider("graphicsSettings", "fovElement").value = 60;
             Click("Apply");
             Key("<Keyboard>/escape");
