@@ -404,7 +404,7 @@ public static partial class Scenes
     static void Fuselage(Transform plane) =>
         Make("Fuselage", plane).ChildActive().AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "Fuselage" };
 
-    /// <summary>The challenge's screen: its time limit, and the button that closes it and starts the clock.</summary>
+    /// <summary>The challenge's screen: its time limit, and the button that closes it and starts the clock; its end screens.</summary>
     static void ChallengeScreen(JalroRen.UI.UIManager ui)
     {
         var panel = (JalroRen.UI.UIPanel)Get(ui, "challengeScreen"); // closed, as the level's screens are
@@ -417,6 +417,18 @@ public static partial class Scenes
         Set(Set(panel, "closeBtn", start), "texts", new[] { description });
         start.gameObject.SetActive(true);
         description.gameObject.SetActive(true);
+        // the end screens, completed and failed: each its one button, which closes it back to the main menu; the completed one its text
+        foreach (var (field, hide) in new (string, UnityEngine.Events.UnityAction)[] { ("endChallengeScreen", ui.HideEndChallengeScreen), ("failedChallengeScreen", ui.HideFailedChallengeScreen) })
+        {
+            var screen = (JalroRen.UI.UIPanel)Get(ui, field);
+            screen.gameObject.AddComponent<JalroRen.ComponentTags.CursorControllerPanelTag>(); // the cursor shown to click it
+            Object.DestroyImmediate(screen.transform.Find("closeBtn").gameObject); // the blank one Fill gave it, calling nothing
+            var menu = Child<Button>("MainMenu", screen.transform);
+            menu.onClick.AddPersistentListener(hide);
+            Set(screen, "closeBtn", menu);
+        }
+        var end = (JalroRen.UI.UIPanel)Get(ui, "endChallengeScreen");
+        Set(end, "texts", new[] { Child<TMPro.TextMeshProUGUI>("Description", end.transform) });
     }
 
     static Component Tanker(Component plane, string name)

@@ -205,11 +205,11 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void ChallengeShowsItsScreenItsButtonStartsTheClockAndHardGivesLessTime()
+        public void ChallengeShowsItsScreenItsButtonStartsTheClockHardGivesLessTimeAndRunningOutFailsItBackToTheMenu()
         {
             var file = System.IO.Path.Combine(Application.streamingAssetsPath, "Scenarios", "Keflavik", "Challenge", "Refuel race.txt");
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
-            System.IO.File.WriteAllText(file, "Challenge|True\nChallengeTimeSeconds|600\n" + Resources.Load<TextAsset>("Scenarios/FirstDeparture").text);
+            System.IO.File.WriteAllText(file, "Challenge|True\nChallengeTimeSeconds|20\n" + Resources.Load<TextAsset>("Scenarios/FirstDeparture").text);
             float Limit(string difficulty)
             {
                 Start();
@@ -237,7 +237,17 @@ namespace Game.Tests
                 Assert.True(ScoreSystem.Instance.GetTimeLeft() < limit);
                 return limit;
             }
-            try { Assert.True(Limit("Hard") < Limit("Easy")); }
+            try
+            {
+                Assert.True(Limit("Hard") < Limit("Easy"));
+                // the Easy one's time runs out: the failed screen, whose one button brings the main menu back
+                var failed = (JalroRen.UI.UIPanel)Get(JalroRen.UI.UIManager.Instance, "failedChallengeScreen");
+                Assert.True(Engine.RunUntil(() => failed.IsOpen, 2000));
+                Assert.Equal(new[] { "MainMenu" }, failed.GetComponentsInChildren<Button>().Select(b => b.name));
+                Click(failed.GetCloseButton());
+                Assert.True(Engine.RunUntil(() => GameObject.Find("MainButtons")?.activeInHierarchy == true, 600));
+                Assert.Null(Object.FindObjectOfType<ScoreSystem>());
+            }
             finally { System.IO.File.Delete(file); }
         }
     }
