@@ -47,7 +47,8 @@ public static partial class Scenes
         var main = (MainMenuPanel)Get(mainMenu, "mainButtonsPanel");
         var buttons = new (string name, UnityEngine.Events.UnityAction click)[] { ("TutorialsButton", ((MainMenuPanel)Get(mainMenu, "tutorialsPanel")).Init),
             ("SettingsButton", settings.Init), ("MultiplayerButton", mainMenu.OnMultiplayerClicked), ("ExtrasButton", mainMenu.OnExtrasClicked),
-            ("CreditsButton", mainMenu.OnCreditsClicked), ("HelpButton", mainMenu.OnHelpClicked), ("QuitButton", mainMenu.QuitStandaloneAndEditor) };
+            ("CreditsButton", mainMenu.OnCreditsClicked), ("HelpButton", mainMenu.OnHelpClicked), ("QuitButton", mainMenu.QuitStandaloneAndEditor),
+            ("SteamButton", mainMenu.OpenSteam), ("DiscussionButton", mainMenu.OpenDiscussion), ("DiscordButton", mainMenu.OpenDiscord) };
         foreach (var (name, click) in buttons) Make(name, main.transform).ChildActive().AddComponent<Button>().onClick.AddPersistentListener(click);
 
         // the MenuPanelManager's panels (prefabs under an inactive holder, copied when opened)

@@ -95,6 +95,13 @@ namespace Game.Tests
                 Key("<Keyboard>/escape");
                 Assert.True(main.activeInHierarchy);
             }
+            // the links open their page (the stand-in records the URL) and the menu stays
+            foreach (var (button, url) in new[] { ("SteamButton", "store.steampowered.com/app/"), ("DiscussionButton", "/discussions/"), ("DiscordButton", "discord.com/invite/") })
+            {
+                Click(button);
+                Assert.Contains(url, Application.OpenedUrls.Last());
+                Assert.True(main.activeInHierarchy);
+            }
         }
     
         static Slider Slider(string page, string field) => (Slider)Get(Get(SettingsUI.GetInstance(), page), field);
