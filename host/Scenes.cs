@@ -358,7 +358,7 @@ public static partial class Scenes
         Make("PlayerCameraRoot", player.transform).ChildActive();
         player.AddComponent<CharacterController>();
         var input = player.AddComponent<UnityEngine.InputSystem.PlayerInput>();
-        input.actions = ((dynamic)System.Activator.CreateInstance(Game("PlayerControls"))).asset;
+        input.actions = (UnityEngine.InputSystem.InputActionAsset)Get(InputManager.GetInstance(), "playerControlsAsset"); // the kept asset the controls page rebinds
         input.defaultActionMap = "Player";
         foreach (var type in new[] { "StarterAssets.StarterAssetsInputs", "StarterAssets.FirstPersonController", "Character", "JalroRen.Player.PlayerManager" })
             Fill(player.Add(type));

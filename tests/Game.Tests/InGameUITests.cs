@@ -195,7 +195,8 @@ namespace Game.Tests
             Assert.True(Object.FindObjectOfType<PauseMenu>().GetComponent<UIPanel>().IsOpen && UIManager.Instance.GetGamePaused());
         }
 
-        /// <summary>A door's prompt names the use key, E; rebound on the pause's controls page, the prompt names the new key, which gets in.</summary>
+        /// <summary>A door's prompt names the use key, E; rebound on the pause's controls page, the prompt names the new key, which gets in;
+        /// Jump rebound there to J, J jumps and Space does not.</summary>
         [Fact]
         public void TheDoorsPromptNamesTheUseKeyAndAfterARebindTheNewOne()
         {
@@ -213,8 +214,15 @@ namespace Game.Tests
                 Click(Object.FindObjectsOfType<Toggle>().First(t => t.name == "ControlsSettings"));
                 Click(GameObject.Find("Global_InteractionRebind").GetComponent<Button>());
                 Key("g");
+                Click(GameObject.Find("Player_JumpRebind").GetComponent<Button>());
+                Key("j");
                 Click((Button)Get(Object.FindObjectOfType<SettingsPanel>(), "backButton"));
                 Key("escape");
+                PlayerOnFootTests.Hold("<Keyboard>/space", 10);
+                Assert.Equal(0f, player.transform.position.y);
+                PlayerOnFootTests.Hold("<Keyboard>/j", 10);
+                Assert.True(player.transform.position.y > 0.5f); // off the ground
+                Engine.RunFrames(60);
                 PlayerOnFootTests.LookAt(player, player.transform.TransformPoint(new Vector3(10, 1.65f, 0))); // away, and back at the door
                 PlayerOnFootTests.UseHandle(player, door, "<Keyboard>/g");
                 Assert.Equal("Press G to enter", prompt.text);
