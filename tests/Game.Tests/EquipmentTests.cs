@@ -129,7 +129,8 @@ namespace Game.Tests
         }
 
         /// <summary>With the gamepad, after an Enter in the level: the fuel panel in use shows the virtual cursor, the left stick
-        /// steers it onto the central tank's knob and A turns it, as the mouse does.</summary>
+        /// steers it onto the central tank's knob and A turns it, as the mouse does; the panel stays open for a wing tank's knob,
+        /// and X, which opened it, leaves it.</summary>
         [Fact]
         public void TheGamepadsCursorTurnsATanksKnobOnTheFuelPanel()
         {
@@ -140,13 +141,18 @@ namespace Game.Tests
             var cursorPanel = Object.FindObjectOfType<VirtualCursorPanel>();
             var cursor = (RectTransform)Get(cursorPanel, "cursor");
             Assert.True(cursor.gameObject.activeInHierarchy);
-            var knob = (Component)Get(plane.GetCentralTanker().GetComponent<TriStateSwitch>(), "rightInteraction");
-            var at = (Vector2)Camera.main.WorldToScreenPoint(knob.GetComponent<Collider>().bounds.center);
-            InputSystem.Press("<Gamepad>/leftStick", (at - (Vector2)cursor.position).normalized);
-            Assert.True(Engine.RunUntil(() => Get(cursorPanel, "interactable") == knob, 1000));
-            InputSystem.Release("<Gamepad>/leftStick");
-            Tap("<Gamepad>/buttonSouth");
-            Assert.True(Engine.RunUntil(() => plane.GetCentralTanker().WantedInStorage > 0, 300));
+            foreach (var tank in new[] { plane.GetCentralTanker(), plane.GetWingTankers()[0] })
+            {
+                var knob = (Component)Get(tank.GetComponent<TriStateSwitch>(), "rightInteraction");
+                var at = (Vector2)Camera.main.WorldToScreenPoint(knob.GetComponent<Collider>().bounds.center);
+                InputSystem.Press("<Gamepad>/leftStick", (at - (Vector2)cursor.position).normalized);
+                Assert.True(Engine.RunUntil(() => Get(cursorPanel, "interactable") == knob, 1000));
+                InputSystem.Release("<Gamepad>/leftStick");
+                Tap("<Gamepad>/buttonSouth");
+                Assert.True(Engine.RunUntil(() => tank.WantedInStorage > 0, 300));
+            }
+            Tap("<Gamepad>/buttonWest");
+            Assert.False(cursor.gameObject.activeInHierarchy);
         }
 
         /// <summary>The GPU's panel opened, its battery and engine started, the DC output on, its cable taken to the plane's panel and plugged in.</summary>

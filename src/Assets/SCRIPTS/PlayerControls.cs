@@ -416,7 +416,7 @@ public partial class @PlayerControls: IInputActionCollection2, IDisposable
                     ],
                     ""bindings"": [
                         {""path"": ""<Keyboard>/e"", ""action"": ""Interaction""},
-                        {""path"": ""<Gamepad>/buttonSouth"", ""action"": ""Interaction""},
+                        {""path"": ""<Gamepad>/buttonWest"", ""action"": ""Interaction""},
                         {""path"": ""<Mouse>/leftButton"", ""action"": ""Click""},
                         {""path"": ""<Keyboard>/escape"", ""action"": ""Close""},
                         {""path"": ""<Gamepad>/buttonEast"", ""action"": ""Close""},
