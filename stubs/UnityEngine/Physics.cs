@@ -2,7 +2,7 @@
 // joints (a driven joint takes its drives' targets at once) and Physics queries. No solver: bodies keep the velocity set
 // on them; a body woken by a force (or by its gravity turned on) moves by its velocity, under gravity and its drag, each
 // fixed step until its bounds rest on a collider below, and sleeps there; queries and OnTriggerEnter/Stay/Exit are worked
-// out from the colliders' world bounds (each fixed step, through Engine.FixedStep).
+// out from the colliders' world bounds (each fixed step, through Engine.FixedStep), box casts from their boxes as turned.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -225,7 +225,7 @@ namespace UnityEngine
             else { ignored.Remove((collider1, collider2)); ignored.Remove((collider2, collider1)); }
         }
 
-        // ---- ray queries: a ray (or a ray swept by a sphere or box) against each collider's world bounds ----
+        // ---- ray queries: a ray (or a ray swept by a sphere) against each collider's world bounds ----
         static IEnumerable<RaycastHit> Cast(Vector3 origin, Vector3 direction, Vector3 grow, float maxDistance, int layerMask, QueryTriggerInteraction q)
         {
             var dir = direction.normalized;
@@ -286,9 +286,41 @@ namespace UnityEngine
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => First(Cast(origin, direction, Vector3.one * radius, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => First(Cast(center, direction, BoxBounds(Vector3.zero, halfExtents, orientation).extents, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+            => First(BoxSweep(center, halfExtents, orientation, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => First(Cast(center, direction, BoxBounds(Vector3.zero, halfExtents, orientation).extents, maxDistance, layerMask, queryTriggerInteraction), out _);
+            => First(BoxSweep(center, halfExtents, orientation, direction, maxDistance, layerMask, queryTriggerInteraction), out _);
+
+        // ---- box casts: the box, turned by its orientation, swept against each collider's box turned with its transform ----
+        static IEnumerable<RaycastHit> BoxSweep(Vector3 center, Vector3 halfExtents, Quaternion orientation, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        {
+            var dir = direction.normalized;
+            var a = new[] { orientation * Vector3.right, orientation * Vector3.up, orientation * Vector3.forward };
+            foreach (var c in Candidates(layerMask, q))
+            {
+                var local = c.LocalBounds;
+                var t = c.transform;
+                var b = new[] { t.rotation * Vector3.right, t.rotation * Vector3.up, t.rotation * Vector3.forward };
+                var e = new[] { t.TransformVector(new Vector3(local.extents.x, 0, 0)), t.TransformVector(new Vector3(0, local.extents.y, 0)), t.TransformVector(new Vector3(0, 0, local.extents.z)) };
+                var offset = center - t.TransformPoint(local.center);
+                // on each separating axis (the boxes' faces, their edges crossed) the box overlaps the collider over [lo, hi] of the way
+                float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
+                var normal = -dir;
+                foreach (var axis in a.Concat(b).Concat(a.SelectMany(x => b.Select(y => Vector3.Cross(x, y)))))
+                {
+                    if (axis.sqrMagnitude < 1e-6f) continue;
+                    var n = axis.normalized;
+                    float r = 0, s = Vector3.Dot(offset, n), v = Vector3.Dot(dir, n);
+                    for (int i = 0; i < 3; i++) r += Mathf.Abs(halfExtents[i] * Vector3.Dot(a[i], n)) + Mathf.Abs(Vector3.Dot(e[i], n));
+                    if (Mathf.Abs(v) < 1e-6f) { if (Mathf.Abs(s) > r) exit = float.NegativeInfinity; continue; }
+                    float lo = Mathf.Min((-r - s) / v, (r - s) / v), hi = Mathf.Max((-r - s) / v, (r - s) / v);
+                    if (lo > enter) { enter = lo; normal = v > 0 ? -n : n; }
+                    exit = Mathf.Min(exit, hi);
+                }
+                // as in Unity, a cast does not see a collider its box overlaps at the start
+                if (enter > exit || enter <= 0f || enter > maxDistance) continue;
+                yield return new RaycastHit { collider = c, point = center + dir * enter, distance = enter, normal = normal };
+            }
+        }
 
         // ---- overlap queries ----
         static Bounds BoxBounds(Vector3 center, Vector3 halfExtents, Quaternion orientation)

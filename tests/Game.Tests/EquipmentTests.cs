@@ -30,10 +30,10 @@ namespace Game.Tests
             PlayerOnFootTests.Hold("<Mouse>/leftButton", frames);
         }
 
-        /// <summary>The stairs car driven up to the front left door, facing the fuselage with its platform's front at the door.</summary>
-        internal static void Dock(StairsCar stairs, Plane plane)
+        /// <summary>The stairs car driven up to the front left door, facing the fuselage (or turned the given degrees off it) with its platform's front at the door.</summary>
+        internal static void Dock(StairsCar stairs, Plane plane, float turn = 0)
         {
-            var facing = plane.GetDoor(Enums.DoorPlace.LeftFront).transform.right;
+            var facing = Quaternion.Euler(0, turn, 0) * plane.GetDoor(Enums.DoorPlace.LeftFront).transform.right;
             stairs.transform.SetPositionAndRotation(plane.GetConnectionPoint(Enums.AreaObject.StairsPlaneConnection) - facing * 2.5f, Quaternion.LookRotation(facing));
         }
 
@@ -246,7 +246,7 @@ namespace Game.Tests
             Engine.RunFrames(110);
             Tap("<Keyboard>/t");
             Assert.NotEqual(JalroRen.UI.FlightTask.TaskState.Completed, connect.State);
-            Dock(stairs, plane); // driven to the door
+            Dock(stairs, plane, 5.3f); // driven to the door, a few degrees off square
             Engine.RunFrames(2);
             Tap("<Keyboard>/t");
             Assert.Equal(JalroRen.UI.FlightTask.TaskState.Completed, connect.State);
