@@ -53,7 +53,7 @@ namespace JalroRen.UI
         }
         private string GetSelectedSkin()
         {
-            return SkinManager.instance.GetPlaneSkins(currentGraphics.GetPlaneName())[skinSelectionDropdown.value].skinName;
+            return SkinManager.instance.GetPlaneSkins(GetSelectedAircraft())[skinSelectionDropdown.value].skinName;
         }
 
         private void Start()
@@ -125,6 +125,7 @@ namespace JalroRen.UI
         {
             aircraftSelectionDropdown.SetValueWithoutNotify(value);
             AddSkinOptions();
+            skinSelectionDropdown.SetValueWithoutNotify(0);
             HandleApply();
         }
 
