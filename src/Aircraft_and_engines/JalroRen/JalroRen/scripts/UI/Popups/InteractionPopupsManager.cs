@@ -77,6 +77,9 @@ namespace JalroRen.UI
 
         public void ShowPopup(Enums.PopUpText textKey, float time, Object context, int prio = 0, Enums.InteractionType type = Enums.InteractionType.Generic)
         {
+            if (textKey == Enums.PopUpText.None || prio < currentPrio)
+                return;
+
             ShowPopup(textKey, context, prio, type);
             popupCoroutine = StartCoroutine(HidePopupAfterTime(time));
         }
