@@ -84,7 +84,7 @@ public class PushbackArea
     {
         Debug.Log(Vector3.Dot(area.transform.forward, owner.GetPlane().GetMoving().forward));
 
-        if (Vector3.Dot(area.transform.forward, owner.GetPlane().GetMoving().forward) > 0.6f && owner.GetPlane().GetConnectedTowbar().VehicleIsMoving() == false)
+        if (Vector3.Dot(area.transform.forward, owner.GetPlane().GetMoving().forward) > 0.6f && (owner.GetPlane().GetConnectedTowbar() == null || owner.GetPlane().GetConnectedTowbar().VehicleIsMoving() == false))
             return true;
 
         return false;
