@@ -117,6 +117,8 @@ public class AirportSceneReferences : ScriptableObject
                 tasks.Add(task);
             }
         }
+        if (tasks.Count == 0)
+            return new List<string>();
         return tasks[Random.Range(0, tasks.Count)].GetTasks();
     }
 
