@@ -17,6 +17,7 @@ public class WeatherObstacleDetector : MonoBehaviour
     private const int layerMask = 1;
 
     private bool detected = true;
+    private bool shaderState = true;
     private int frames;
 
     private void Start()
@@ -77,8 +78,10 @@ public class WeatherObstacleDetector : MonoBehaviour
 
     private void SetShaderParams(bool state)
     {
-        if (state == detected)
+        if (state == shaderState)
             return;
+
+        shaderState = state;
 
         if (state)
             Shader.SetGlobalFloat("_SSRAININTENSITY", 0);
