@@ -146,7 +146,7 @@ public class CableBuilder : MonoBehaviour
     }
     private bool SectionBreakCheck()
     {
-        if (sections[^2].Joint.currentForce.magnitude > spawnTorqueThreshold)
+        if (sections[Mathf.Max(0, sections.Count - 2)].Joint.currentForce.magnitude > spawnTorqueThreshold)
         {
             SetupNewSection(sections[^1], true, sectionPrefab);
             
