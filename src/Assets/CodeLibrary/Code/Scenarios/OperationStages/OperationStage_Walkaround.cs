@@ -55,6 +55,7 @@ namespace JalroRen.Scenarios
 		private void ConfirmMakingRandomEvents()
 		{
 			eventsOccured++;
+			missedEvents = Math.Max(0, eventsOccured - eventsManaged);
 		}
 
 		private void UpdateCheckedItemsQuantity()
@@ -183,6 +184,7 @@ namespace JalroRen.Scenarios
 
 		protected override void CalculateScore()
 		{
+			missedItems = Math.Max(0, allItemsToCheckQuantity - checkedItemsQuantity);
 			operationScore.AddActionPoints(Enums.ScoreSystemAction.Walkaround_Point_Identification, checkedItemsQuantity);
 			operationScore.AddActionPoints(Enums.ScoreSystemAction.Walkaround_Point_Missed, allItemsToCheckQuantity - checkedItemsQuantity);
 
