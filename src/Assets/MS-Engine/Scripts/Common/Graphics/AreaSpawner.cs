@@ -61,7 +61,7 @@ namespace JalroRen.Graphics
                 for (int i = 0; i < area.areaPoints.Count; i++)
                 {
                     RaycastHit hit = Hit(area.areaPoints[i]);
-                    area.areaPoints[i] = new Vector3(area.areaPoints[i].x, hit.point.y, area.areaPoints[i].z);
+                    if (hit.collider != null) area.areaPoints[i] = new Vector3(area.areaPoints[i].x, hit.point.y, area.areaPoints[i].z);
                 }
             }
         }
