@@ -64,7 +64,12 @@ namespace JalroRen.Graphics
 
         private void OnDisable()
         {
+            Mesh oldMesh = meshFilter.sharedMesh;
             meshFilter.sharedMesh = null;
+            if (oldMesh != null && oldMesh != mesh)
+            {
+                Destroy(oldMesh);
+            }
         }
         void Update()
         {
@@ -75,7 +80,12 @@ namespace JalroRen.Graphics
             }
             if (frames > refreshRate && update)
             {
+                Mesh oldMesh = meshFilter.sharedMesh;
                 meshFilter.mesh = ConstructMesh();
+                if (oldMesh != null && oldMesh != mesh)
+                {
+                    Destroy(oldMesh);
+                }
                 frames = 0;
 
                 if (fieldSizeMultiplier > 0)
