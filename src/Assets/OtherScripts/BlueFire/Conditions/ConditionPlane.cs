@@ -165,25 +165,25 @@ namespace JalroRen.Conditions
                 case Type.FrontCargoHalfwayOpened:
                     {
                         CargoNeo cargo = plane.GetCargo(CargoPlace.Front) as CargoNeo;
-                        returnVal = cargo.DoorsHalfOpen;
+                        returnVal = cargo != null && cargo.DoorsHalfOpen;
                         break;
                     }
                 case Type.RearCargoHalfwayOpened:
                     {
                         CargoNeo cargo = plane.GetCargo(CargoPlace.Back) as CargoNeo;
-                        returnVal = cargo.DoorsHalfOpen;
+                        returnVal = cargo != null && cargo.DoorsHalfOpen;
                         break;
                     }
                 case Type.BottomFrontCargoFlapOpened:
                     {
                         CargoNeo cargo = plane.GetCargo(CargoPlace.Front) as CargoNeo;
-                        returnVal = cargo.BottomFlapOpened;
+                        returnVal = cargo != null && cargo.BottomFlapOpened;
                         break;
                     }
                 case Type.BottomRearCargoFlapOpened:
                     {
                         CargoNeo cargo = plane.GetCargo(CargoPlace.Back) as CargoNeo;
-                        returnVal = cargo.BottomFlapOpened;
+                        returnVal = cargo != null && cargo.BottomFlapOpened;
                         break;
                     }
 
@@ -204,22 +204,22 @@ namespace JalroRen.Conditions
                     }
                 case Type.FuelPanelBattery:
                     {
-                        returnVal = planeNeo.GetTankerManager().IsOn;
+                        returnVal = planeNeo != null && planeNeo.GetTankerManager().IsOn;
                         break;
                     }
                 case Type.FuelPanelLTSCheck:
                     {
-                        returnVal = planeNeo.GetTankerManager().IsTest1On;
+                        returnVal = planeNeo != null && planeNeo.GetTankerManager().IsTest1On;
                         break;
                     }
                 case Type.FuelPanelHILVLCheck:
                     {
-                        returnVal = planeNeo.GetTankerManager().IsTest2On;
+                        returnVal = planeNeo != null && planeNeo.GetTankerManager().IsTest2On;
                         break;
                     }
                 case Type.FuelPanelModeOn:
                     {
-                        returnVal = planeNeo.GetTankerManager().IsOpen;
+                        returnVal = planeNeo != null && planeNeo.GetTankerManager().IsOpen;
                         break;
                     }
                 case Type.FuelPanelOpened:
