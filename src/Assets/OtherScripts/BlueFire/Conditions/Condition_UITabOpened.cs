@@ -16,7 +16,7 @@ namespace JalroRen.Conditions
             {
                 case TabletTutorialInteractions.TabletInteractionType.TasksTab:
                     {
-                        if ((PlayerManager.GetInstance().GetTablet().GetTabletTutorialInteractions().GetInteraction(tab) as GameObject) is var obj)
+                        if (PlayerManager.GetInstance().GetTablet().GetTabletTutorialInteractions().GetInteraction(tab) is GameObject obj)
                         {
                             if (cachedObject == null)
                             {
@@ -30,7 +30,7 @@ namespace JalroRen.Conditions
                     }
                 case TabletTutorialInteractions.TabletInteractionType.OperationsTab:
                     {
-                        if ((PlayerManager.GetInstance().GetTablet().GetTabletTutorialInteractions().GetInteraction(tab) as GameObject) is var obj)
+                        if (PlayerManager.GetInstance().GetTablet().GetTabletTutorialInteractions().GetInteraction(tab) is GameObject obj)
                         {
                             if (cachedObject == null)
                             {
@@ -44,7 +44,7 @@ namespace JalroRen.Conditions
                     }
                 case TabletTutorialInteractions.TabletInteractionType.MapTab:
                     {
-                        if ((PlayerManager.GetInstance().GetTablet().GetTabletTutorialInteractions().GetInteraction(tab) as GameObject) is var obj)
+                        if (PlayerManager.GetInstance().GetTablet().GetTabletTutorialInteractions().GetInteraction(tab) is GameObject obj)
                         {
                             if (cachedObject == null)
                             {
@@ -58,7 +58,7 @@ namespace JalroRen.Conditions
                     }
                 case TabletTutorialInteractions.TabletInteractionType.WeatherTab:
                     {
-                        if ((PlayerManager.GetInstance().GetTablet().GetTabletTutorialInteractions().GetInteraction(tab) as GameObject) is var obj)
+                        if (PlayerManager.GetInstance().GetTablet().GetTabletTutorialInteractions().GetInteraction(tab) is GameObject obj)
                         {
                             if (cachedObject == null)
                             {
