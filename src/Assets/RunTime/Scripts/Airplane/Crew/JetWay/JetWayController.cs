@@ -357,7 +357,7 @@ namespace JalroRen.Vehicles
         }
         public void ToggleTablet(InputAction.CallbackContext context)
         {
-            if (UI.Tablet.IsMoving || !UI.Tablet.CanToggle) return;
+            if (UI.Tablet.IsMoving || !UI.Tablet.CanToggle || thirdPersonCamera) return;
 
             UI.UIManager.Instance.DestroyRing(true);
             InputManager.GetInstance().EnableInput(Enums.Map.Global, false);
@@ -677,6 +677,7 @@ namespace JalroRen.Vehicles
                     return;
                 }
 
+                isDriverSitOccupied = false;
                 RemoveOwnership();
             }
         }
