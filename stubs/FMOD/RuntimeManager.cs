@@ -18,6 +18,11 @@ namespace FMODUnity
     [AttributeUsage(AttributeTargets.Field)]
     public class EventRefAttribute : PropertyAttribute { }
 
+    public static class RuntimeUtils
+    {
+        public static FMOD.ATTRIBUTES_3D To3DAttributes(Vector3 position) => new FMOD.ATTRIBUTES_3D { position = position };
+    }
+
     public static class RuntimeManager
     {
         static FMOD.Studio.System studioSystem = new FMOD.Studio.System();

@@ -6,6 +6,9 @@ using System.Collections.Generic;
 namespace FMOD
 {
     public enum RESULT { OK, ERR_INVALID_HANDLE, ERR_EVENT_NOTFOUND }
+
+    /// <summary>Where an event sounds in the world.</summary>
+    public struct ATTRIBUTES_3D { public UnityEngine.Vector3 position; }
 }
 
 namespace FMOD.Studio
@@ -35,6 +38,7 @@ namespace FMOD.Studio
         public string path;
         public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
         public bool paused, released;
+        public ATTRIBUTES_3D attributes;
     }
 
     internal class MixerState
@@ -63,6 +67,7 @@ namespace FMOD.Studio
         /// <summary>Frees the instance: here no sound has a length, so a released instance ends at once.</summary>
         public RESULT release() { var s = system; return Do(h => { h.released = true; h.state = PLAYBACK_STATE.STOPPED; s.instances.Remove(h); }); }
         public RESULT setPaused(bool paused) => Do(h => h.paused = paused);
+        public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Do(h => h.attributes = attributes);
         public RESULT getPlaybackState(out PLAYBACK_STATE state) { state = isValid() ? handle.state : PLAYBACK_STATE.STOPPED; return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE; }
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => isValid() ? handle.setParameterByName(name, value) : RESULT.ERR_INVALID_HANDLE;
         public RESULT setParameterByNameWithLabel(string name, string label, bool ignoreseekspeed = false) => Do(h => h.labels[name] = label);

@@ -106,6 +106,7 @@ public class FmodEvent
         if (IsNull())
             return false;
         EventInstance oneShot = RuntimeManager.CreateInstance(eventReference);
+        oneShot.set3DAttributes(RuntimeUtils.To3DAttributes(position));
         foreach ((string name, float value) in parameters)
             oneShot.setParameterByName(name, value);
         oneShot.start();
