@@ -104,12 +104,7 @@ public class ScoreSystem : MonoBehaviour
 
         foreach (OperationScore operationScore in operationScores)
         {
-            score += operationScore.GetGainedPoints();
-        }
-
-        foreach (OperationScore operationScore in operationScores)
-        {
-            score += operationScore.GetLostedPoints();
+            score += operationScore.GetOperationPoints();
         }
 
         return score;
