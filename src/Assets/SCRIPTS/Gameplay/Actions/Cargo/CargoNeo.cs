@@ -165,6 +165,7 @@ public class CargoNeo : Cargo
     {
         TryStopCoroutine(ref lowerCoroutine);
         TryStopCoroutine(ref stoppingHydraulicSoundCoroutine);
+        TryStopCoroutine(ref riseCoroutine);
         riseCoroutine = StartCoroutine(RiseCargo());
         TryStopCoroutine(ref handleCoroutine);
     }
@@ -245,6 +246,7 @@ public class CargoNeo : Cargo
     {
         TryStopCoroutine(ref riseCoroutine);
         TryStopCoroutine(ref stoppingHydraulicSoundCoroutine);
+        TryStopCoroutine(ref lowerCoroutine);
         lowerCoroutine = StartCoroutine(LowerCargo());
         TryStopCoroutine(ref handleCoroutine);
     }
