@@ -22,6 +22,7 @@ public class CinemachineCameraBlendMixerBehaviour : PlayableBehaviour
 
     public override void OnGraphStop(Playable playable)
     {
+        PlayerManager.GetInstance().ToggleDuringPlayerAnimation(false);
         if (transform == null)
         {
             return;
@@ -63,29 +64,33 @@ public class CinemachineCameraBlendMixerBehaviour : PlayableBehaviour
             var multiplier = input.customRotationInfluence.Evaluate(time);
 
             totalWeight += inputWeight;
-            position = Vector3.Lerp(transitionPoints[currentTransition].position, transitionPoints[currentTransition + 1].position, normalTime) * (inputWeight);
-            rotation = Quaternion.Lerp(transitionPoints[currentTransition].rotation, transitionPoints[currentTransition + 1].rotation, accurateTime);
+            position += Vector3.Lerp(transitionPoints[currentTransition].position, transitionPoints[currentTransition + 1].position, normalTime) * (inputWeight);
+            if (inputWeight > 0f)
+                rotation = Quaternion.Lerp(transitionPoints[currentTransition].rotation, transitionPoints[currentTransition + 1].rotation, accurateTime);
 
-            if (customRotator != null)
+            if (customRotator != null && inputWeight > 0f)
             {
                 rotation = Quaternion.Lerp(rotation, customRotator.rotation, multiplier);
             }
 
-            if (transitionPoints.Length > 2)
+            if (transitionPoints.Length > 2 && inputWeight > 0f)
             {
                 if (this.t >= input.perTransitionTime[currentTransition])
                 {
                     currentTransition += 1;
                 }
                 currentTransition = Mathf.Clamp(currentTransition, 0, transitionPoints.Length - 2);
-
-                this.t += info.deltaTime;
             }
 
             if (time >= 0.99f)
             {
                 PlayerManager.GetInstance().ToggleDuringPlayerAnimation(false);
             }
+        }
+
+        if (transitionPoints.Length > 2)
+        {
+            this.t += info.deltaTime;
         }
 
         transform.position = position;
