@@ -319,7 +319,10 @@ public class InputManager : MonoBehaviour
         
         foreach (var dict in controls)
         {
-            dict.Value.Enable();
+            if (notBlocked.Contains(dict.Key))
+            {
+                dict.Value.Enable();
+            }
         }
         
         EnableInput(Map.Global, false);
