@@ -26,12 +26,16 @@ public class MainMenuWeather : MonoBehaviour
             case WeatherType.Rain:
 
                 Shader.DisableKeyword(KEYWORD_WEATHERTYPE + "_NONE");
+                Shader.DisableKeyword(KEYWORD_WEATHERTYPE + "_SNOW");
+                Shader.EnableKeyword(KEYWORD_WEATHERTYPE + "_RAIN");
 
                 break;
 
             case WeatherType.Snow:
 
                 Shader.DisableKeyword(KEYWORD_WEATHERTYPE + "_NONE");
+                Shader.DisableKeyword(KEYWORD_WEATHERTYPE + "_RAIN");
+                Shader.EnableKeyword(KEYWORD_WEATHERTYPE + "_SNOW");
 
                 break;
 
