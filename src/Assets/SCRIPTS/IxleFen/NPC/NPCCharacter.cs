@@ -311,7 +311,7 @@ public class NPCCharacter : NetworkBehaviour, IAnimationReceiver
         Vector3 position = snapToGround ? new Vector3(t.position.x, 0, t.position.z) : t.position;
 
         rotConstraint = animator.transform.rotation.y;
-        animator.SetFloat(NPCCharacterAnimation.turnAnimation, angle);
+        animator.SetFloat(NPCCharacterAnimation.turnAnimation, angle * sign);
         animator.SetBool(NPCCharacterAnimation.turnToggleAnimation, true);
 
         yield return new WaitUntil(
