@@ -108,7 +108,7 @@ namespace JalroRen.Interactions
                 return;
             if (Hold)
                 PlayerManager.GetInstance().StopListenForInteractionHoldUpAction(EndInteraction);
-            else
+            if (listenForEndInteractionKey)
                 PlayerManager.GetInstance().StopListenForInteractionAction(EndInteraction);
             onInteractionEnd.Invoke();
             if (multiInitialized)
@@ -168,7 +168,7 @@ namespace JalroRen.Interactions
         }
         public void TeleportPlayerWithRotation(Transform pos)
         {
-            PlayerManager.GetInstance().TeleportPlayer(pos.position, Quaternion.Euler(Vector3.Scale(pos.forward, Vector3.forward)));
+            PlayerManager.GetInstance().TeleportPlayer(pos.position, pos.rotation);
         }
         public void ToggleCrosshair(bool value)
         {
