@@ -997,7 +997,7 @@ namespace JalroRen.Interactions
             foreach (var conn in ServerManager.Clients.Values)
             {
                 if (conn == callerConn) { continue; }
-                TargetRpcSetPickedUp(callerConn, isPickedUp);
+                TargetRpcSetPickedUp(conn, isPickedUp);
             }
         }
         #endregion
