@@ -407,7 +407,7 @@ namespace JalroRen.Scenarios
             {
                 return;
             }
-            var bagPoints = (Mathf.Floor(bagsPointsAction.points * loadedToTerminalBags.Count)) / ((float)totalBags / bagsPointsAction.points);
+            var bagPoints = (Mathf.Floor(bagsPointsAction.points * loadedToTerminalBags.Count)) / (float)totalBags;
             operationScore.SetActionPoints(Enums.ScoreSystemAction.Luggage_BagsLoaded, (int)bagPoints);
         }
 
