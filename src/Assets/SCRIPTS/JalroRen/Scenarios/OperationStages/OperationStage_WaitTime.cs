@@ -49,7 +49,7 @@ namespace JalroRen.Scenarios
                 waitTime = ScenarioSystem.GetCurrentTime().AddSeconds(seconds);
             }
 
-            if (waitTime.Day - TimeSystem.TimeData.DateTime.Day >= 1)
+            if (seconds == 0 && waitTime.Day - TimeSystem.TimeData.DateTime.Day >= 1)
             {
                 waitTime = waitTime.Subtract(new TimeSpan(waitTime.Day - TimeSystem.TimeData.DateTime.Day,0,0,0));
             }
