@@ -372,12 +372,10 @@ public class LuggageBag : PickupObject
 
         if (LocalNetworkManager.GetInstance().MultiplayerEnabled)
         {
-            if (!IsServer)
+            if (IsServer)
             {
-                return;
+                transform.position = LuggageSystem.Instance.GetWrongSpawn().position;
             }
-
-            transform.position = LuggageSystem.Instance.GetWrongSpawn().position;
         }
         else
         {
@@ -434,11 +432,6 @@ public class LuggageBag : PickupObject
 
     public void Show(System.Action action = null)
     {
-        if (!fadeIn)
-        {
-            return;
-        }
-
         interaction.gameObject.SetActive(true);
 
         if (activeCoroutine != null)
@@ -497,7 +490,10 @@ public class LuggageBag : PickupObject
 
     private void OnEnable()
     {
-        Show();
+        if (fadeIn)
+        {
+            Show();
+        }
     }
 
     #region Damage
