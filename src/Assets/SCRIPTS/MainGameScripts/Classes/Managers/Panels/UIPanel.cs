@@ -65,10 +65,14 @@ namespace JalroRen.UI
                 EventSystem.current.SetSelectedGameObject(selectOnOpen);
             }
 
+            bool wasOpen = IsOpen;
             canvasGroup.alpha = 1;
             canvasGroup.interactable = true;
             canvasGroup.blocksRaycasts = true;
-            UIPanelsManager.RegisterPanelByTag(this);
+            if (!wasOpen)
+            {
+                UIPanelsManager.RegisterPanelByTag(this);
+            }
 
             if (closeBtn != null)
             {
