@@ -353,7 +353,7 @@ namespace JalroRen.UI
 
         public void ToggleCrosshair_ControlledByVehicles(bool show)
         {
-            this.crosshair.alpha = show ? 1 : 0;
+            this.crosshairParentControlledByVehicles.alpha = show ? 1 : 0;
         }
 
         public void ToggleControlsLocked(bool state)
