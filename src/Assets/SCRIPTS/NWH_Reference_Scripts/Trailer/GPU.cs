@@ -649,7 +649,10 @@ public class GPU : MonoBehaviour, IVehicle, IAnimationReceiver, IRopeContainer
 	private void SaveCurrentPanelState()
 	{
 		gpuPanel.VoltLowLamp.Toggle(false);
-		runEngineButton?.gameObject.SetActive(true);
+		if (engineEnabled)
+		{
+			runEngineButton?.gameObject.SetActive(true);
+		}
 	}
 
 	private bool PanelCondition(Character character)
