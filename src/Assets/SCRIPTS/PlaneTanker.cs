@@ -92,9 +92,9 @@ public class PlaneTanker : NetworkBehaviour
     /// </summary>
     public float AddAndReturnRest(float value)
     {
-        if (value - storageSize > 0)
+        if (InStorage + value - storageSize > 0)
         {
-            value = value - storageSize;
+            value = InStorage + value - storageSize;
             InStorage = storageSize;
             return value;
         }
