@@ -187,7 +187,10 @@ namespace JalroRen.Scenarios
                     towbar.FreezeVehicle();
                 }
             }
-            towbar.ToggleLockTowbarInteractions(true);
+            if (towbar != null)
+            {
+                towbar.ToggleLockTowbarInteractions(true);
+            }
 
             if (Operation.Plane.GetPlaneEngineState() != Enums.PlaneEngineState.Start)
             {
