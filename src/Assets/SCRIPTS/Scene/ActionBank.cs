@@ -25,7 +25,7 @@ namespace JalroRen.Universal
 
             foreach (Transform child in parent)
             {
-                child.gameObject.layer = newLayer;
+                ToggleInteractiveRecursive(child, state);
             }
         }
 
@@ -216,7 +216,6 @@ namespace JalroRen.Universal
             if (places.Count >= places[0].Plane.AllBollardPlaces.Length)
             {
                 places[0].Plane.PlacedBollards.RemoveObserver(RemoveIndicatorsFromCones);
-                return;
             }
 
             foreach (var place in places)
