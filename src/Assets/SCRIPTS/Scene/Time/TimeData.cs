@@ -22,7 +22,7 @@ namespace JalroRen.EvleZa
 
                 if (!TimeSystem.GetIsManualChangingEnabled())
                 {
-                    if (PreviewDateTime.TimeOfDay != dateTime.TimeOfDay)
+                    if (PreviewDateTime.TimeOfDay != dateTime.TimeOfDay || PreviewDateTime.Date != dateTime.Date)
                     {
                         PreviewDateTime = CopyDateTime(dateTime);
                     }
@@ -73,7 +73,7 @@ namespace JalroRen.EvleZa
         // This object will be used to calculate sun, moon positions and phases
         public TimeData()
         {
-            dateTime = DateTime.Now;
+            dateTime = DateTime.UtcNow;
             dateTime = DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
 
             // make a copy
@@ -194,7 +194,7 @@ namespace JalroRen.EvleZa
                 return false;
             }
 
-            if (monthDay.day < day && monthDay.day + monthDay.timeSpan > day + timeSpan)
+            if (monthDay.month == month && (monthDay.day + monthDay.timeSpan < day || day + timeSpan < monthDay.day))
             {
                 return false;
             }
