@@ -273,7 +273,10 @@ namespace JalroRen.Vehicles
 
         private void DetachToVehicleAction(NWH.VehiclePhysics2.VehicleController vc)
         {
-            attachedToVehicle.GetComponent<SpeedLimiterModuleWrapper>().module.speedLimit = vehiclePreviousSpeedLimit;
+            if (connectedPlane != null)
+            {
+                attachedToVehicle.GetComponent<SpeedLimiterModuleWrapper>().module.speedLimit = vehiclePreviousSpeedLimit;
+            }
             attachedToVehicle = null;
             TryFreezeRotation();
             TryTurnColliders();
