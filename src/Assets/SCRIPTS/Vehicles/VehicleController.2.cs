@@ -135,7 +135,7 @@ namespace JalroRen.Vehicles
                     return towbar;
                 }
             }
-            else if (trailerHitchModuleBack != null)
+            if (trailerHitchModuleBack != null)
             {
                 TrailerModule module = trailerHitchModuleBack.GetTrailerModule();
                 if (module != null && module.VehicleController.gameObject.TryGetComponent(out Towbar towbar))
