@@ -341,7 +341,7 @@ namespace JalroRen.Vehicles
             rb.isKinematic = !state;
             if (state)
             {
-                rb.AddForce(cachedVelocity, ForceMode.Impulse);
+                rb.AddForce(cachedVelocity, ForceMode.VelocityChange);
             }
         }
         #region Multiplayer
