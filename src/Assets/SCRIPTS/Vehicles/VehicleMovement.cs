@@ -132,9 +132,10 @@ public class VehicleMovement
         followPointMovementEnabled = enabled;
         vehicleMovementEnabled = enabled;
 
-        if (vehicleMovementEnabled && followPointMovementEnabled && stoppingCoroutine != null)
+        if (vehicleMovementEnabled && followPointMovementEnabled)
         {
-            owner.StopCoroutine(stoppingCoroutine);
+            if (stoppingCoroutine != null)
+                owner.StopCoroutine(stoppingCoroutine);
             stoppingCoroutine = null;
             return;
         }
