@@ -202,7 +202,7 @@ public class ScenerioPanel : MainMenuPanel
         SetScenerios(scenarioData);
         UpdateScrollRect(true);
         var first = FindFirstActiveScenario();
-        first.BasicToggle.ForceToggleState(true, true);
+        first?.BasicToggle.ForceToggleState(true, true);
         SelectedScenerio = first;
         UpdateScore();
     }
@@ -321,6 +321,11 @@ public class ScenerioPanel : MainMenuPanel
 
     private void OnChooseClick()
     {
+        if (SelectedScenerio == null)
+        {
+            AddInput();
+            return;
+        }
         LobbyManager.Instance.SetScenarioData(SelectedScenerio.Data.ID, SelectedScenerio.Data.ScenarioName, SelectedScenerio.Data.ScenarioText);
         MenuPanelManager.GetInstance().CloseSubPanelBranch();
     }
@@ -368,7 +373,7 @@ public class ScenerioPanel : MainMenuPanel
     {
         for (int i = 0; i < allScenerioToggles.Count; i++)
         {
-            if (allScenerioToggles[i].enabled)
+            if (allScenerioToggles[i].gameObject.activeSelf)
             {
                 var nav = allScenerioToggles[i].BasicToggle.GetToggle().navigation;
                 if (i != 0)
@@ -376,7 +381,7 @@ public class ScenerioPanel : MainMenuPanel
                     int j = i - 1;
                     while (j >= 0)
                     {
-                        if (allScenerioToggles[j].enabled)
+                        if (allScenerioToggles[j].gameObject.activeSelf)
                         {
                             nav.selectOnUp = allScenerioToggles[j].BasicToggle.GetToggle();
                             break;
@@ -389,7 +394,7 @@ public class ScenerioPanel : MainMenuPanel
                     int j = i + 1;
                     while (j < allScenerioToggles.Count)
                     {
-                        if (allScenerioToggles[j].enabled)
+                        if (allScenerioToggles[j].gameObject.activeSelf)
                         {
                             nav.selectOnDown = allScenerioToggles[j].BasicToggle.GetToggle();
                             break;
@@ -405,7 +410,7 @@ public class ScenerioPanel : MainMenuPanel
     {
         foreach (var item in allScenerioToggles)
         {
-            if (item.enabled)
+            if (item.gameObject.activeSelf)
             {
                 return item;
             }
@@ -431,14 +436,14 @@ public class ScenerioPanel : MainMenuPanel
                 EventSystem.current.SetSelectedGameObject(backButton.gameObject);
                 return;
             }
-            else if (SelectedScenerio != null && !SelectedScenerio.enabled)
+            else if (SelectedScenerio != null && !SelectedScenerio.gameObject.activeSelf)
             {
                 SelectedScenerio.BasicToggle.ForceToggleState(false, false);
                 OnSenerioButtonClicked(workshopScenerios[0]);
                 SelectedScenerio.BasicToggle.ForceToggleState(true, false);
             }
         }
-        else if (SelectedScenerio != null && !SelectedScenerio.enabled)
+        else if (SelectedScenerio != null && !SelectedScenerio.gameObject.activeSelf)
         {
             SelectedScenerio.BasicToggle.ForceToggleState(false, false);
             OnSenerioButtonClicked(standardScenerios[0]);
