@@ -27,7 +27,7 @@ namespace JalroRen.Graphics.Simulation
 			if (density == 0)
 			{
 				Vector2 circlePos = UnityEngine.Random.insideUnitCircle * Radius;
-				positions = new Vector3[] { transform.position + new Vector3(circlePos.x, transform.position.y, circlePos.y) };
+				positions = new Vector3[] { transform.position + new Vector3(circlePos.x, 0, circlePos.y) };
 				directions = new Vector3[] { positions[0] - transform.position };
 				return;
 			}
