@@ -41,7 +41,7 @@ public class CinemachineCameraInputSolver : CinemachineExtension
 			yAxisSpeed = cam.m_YAxis.m_MaxSpeed;
 		}
 
-		mouseSensitivity = PlayerPrefs.GetFloat("SETTINGS_MOUSE_SENSITIVITY") * 2f / 100f;
+		mouseSensitivity = PlayerPrefs.GetFloat("SETTINGS_MOUSE_SENSITIVITY", mouseSensitivity * 100f / 2f) * 2f / 100f;
 	}
 
 	protected override void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime)
