@@ -29,7 +29,7 @@ public class CinemachineCarCamera : CinemachineExtension
 
     protected override void PostPipelineStageCallback(CinemachineVirtualCameraBase vcam, CinemachineCore.Stage stage, ref CameraState state, float deltaTime)
     {
-        var acc = (carMainBody.velocity - prevVel) / t;
+        var acc = t > 0f ? (carMainBody.velocity - prevVel) / t : Vector3.zero;
 
         state.PositionCorrection = -Vector3.ClampMagnitude((carMainBody.velocity + acc * accelerationInfluence * 10f) * velocityMultiplier, maxVelocity);
         prevVel = carMainBody.velocity;
