@@ -325,7 +325,12 @@ public class TankerManagerNeo : NetworkBehaviour
     private void ModeButtonOn(Character character, Interactable.ForceInteractionData forceInteractionData)
     {
         if (inTestMode)
-            TurnOffTest1();
+        {
+            if (test1On)
+                TurnOffTest1();
+            else
+                TurnOffTest2();
+        }
 
         buttonModeVisual.TurnOn();
         IsOpen = true;
@@ -364,7 +369,12 @@ public class TankerManagerNeo : NetworkBehaviour
         }
 
         if (inTestMode)
-            TurnOffTest1();
+        {
+            if (test1On)
+                TurnOffTest1();
+            else
+                TurnOffTest2();
+        }
 
         buttonDecIncIsActive = true;
         StartChangingWantedValue(-StepValue);
@@ -396,7 +406,12 @@ public class TankerManagerNeo : NetworkBehaviour
         }
 
         if (inTestMode)
-            TurnOffTest1();
+        {
+            if (test1On)
+                TurnOffTest1();
+            else
+                TurnOffTest2();
+        }
 
         buttonDecIncIsActive = true;
         StartChangingWantedValue(StepValue);
