@@ -224,15 +224,15 @@ namespace JalroRen.EvleZa
 
         private static SkyStage CaluclateSkyStage()
         {
-            if (TimeData.LocalDateTime.TimeOfDay >= TimeData.Dawn.TimeOfDay)
+            if (TimeData.LocalPreviewDateTime.TimeOfDay >= TimeData.Dawn.TimeOfDay)
                 if (TimeData.LocalPreviewDateTime.TimeOfDay < TimeData.SunriseStart.TimeOfDay)
                     return SkyStage.Dawn_Sunrise;
 
-            if (TimeData.LocalDateTime.TimeOfDay >= TimeData.SunriseStart.TimeOfDay)
+            if (TimeData.LocalPreviewDateTime.TimeOfDay >= TimeData.SunriseStart.TimeOfDay)
                 if (TimeData.LocalPreviewDateTime.TimeOfDay < TimeData.SunsetEnd.TimeOfDay)
                     return SkyStage.Sunrise_DayLight;
 
-            if (TimeData.LocalDateTime.TimeOfDay >= TimeData.SunsetEnd.TimeOfDay)
+            if (TimeData.LocalPreviewDateTime.TimeOfDay >= TimeData.SunsetEnd.TimeOfDay)
                 if (TimeData.LocalPreviewDateTime.TimeOfDay < TimeData.Dusk.TimeOfDay)
                     return SkyStage.Sunset_Dusk;
 
