@@ -38,6 +38,7 @@ namespace JalroRen.Graphics.Common
 
         void OnDestroy()
         {
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded -= OnSceneLoaded;
             if (group != null)
             {
                 group.onStateChanged -= OnStateChanged;
