@@ -10,6 +10,8 @@ namespace UnityEngine
     public enum TextureFormat { Alpha8 = 1, ARGB32 = 5, RGB24 = 3, RGBA32 = 4, DXT1 = 10, DXT5 = 12, DXT1Crunched = 28, DXT5Crunched = 29 }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum RenderTextureFormat { ARGB32 }
+    public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
     public partial class Texture : Object
     {
@@ -49,6 +51,7 @@ namespace UnityEngine
         public void SetPixels(Color[] colors) { if (colors.Length == pixels.Length) colors.CopyTo(pixels, 0); }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
         public void Compress(bool highQuality) { }
+        public void ReadPixels(Rect source, int destX, int destY) { }
         public byte[] GetRawTextureData() => raw ?? new byte[0];
         public void LoadRawTextureData(byte[] data) { raw = data; }
         internal void Reinitialize(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
@@ -97,6 +100,9 @@ namespace UnityEngine
         bool created;
         public bool Create() => created = true;
         public void Release() => created = false;
+        public static RenderTexture active { get; set; }
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) => new RenderTexture(width, height, depthBuffer, default);
+        public static void ReleaseTemporary(RenderTexture temp) => temp.Release();
     }
 
     public partial class Sprite : Object
@@ -410,6 +416,7 @@ namespace UnityEngine
     public static partial class Graphics
     {
         public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip) { }
+        public static void Blit(Texture source, RenderTexture dest) { }
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, List<Matrix4x4> matrices) { }
         public static void SetRenderTarget(RenderTexture rt, int mipLevel) { }
     }

@@ -183,8 +183,15 @@ static void SetPixelsFromTexture(Texture2D tex, ref Texture2DArray array, int la
     }
     else
     {
-        tmp = new Texture2D(tex.width, tex.height, tex.format, tex.mipmapCount > 0, linear);
-        tmp.LoadRawTextureData(tex.GetRawTextureData());
+        tmp = new Texture2D(tex.width, tex.height, TextureFormat.RGBA32, tex.mipmapCount > 1, linear);
+        RenderTexture rt = RenderTexture.GetTemporary(tex.width, tex.height, 0, RenderTextureFormat.ARGB32, linear ? RenderTextureReadWrite.Linear : RenderTextureReadWrite.sRGB);
+        UnityEngine.Graphics.Blit(tex, rt);
+        RenderTexture prevActive = RenderTexture.active;
+        RenderTexture.active = rt;
+        tmp.ReadPixels(new Rect(0, 0, tex.width, tex.height), 0, 0);
+        tmp.Apply(true);
+        RenderTexture.active = prevActive;
+        RenderTexture.ReleaseTemporary(rt);
     }
 
     if (array.width != tmp.width || array.height != tmp.height)
