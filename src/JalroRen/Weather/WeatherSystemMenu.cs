@@ -388,7 +388,7 @@ namespace JalroRen.Weather
         public void UpdateMenuValuesFromData()
         {
             UpdateMinHeightRangeInternal(WeatherSystem.WeatherData.CloudLevelRange[0]);
-            UpdateMaxHeightRangeInternal(WeatherSystem.WeatherData.CloudLevelRange[1]);
+            UpdateMaxHeightRangeInternal(60000 - WeatherSystem.WeatherData.CloudLevelRange[1]);
             UpdateAdvancedSettings();
             SetScenarioInternal(WeatherSystem.WeatherData.WeatherScenario);
         }
