@@ -100,9 +100,9 @@ namespace JalroRen.Scenarios
         private void CheckTime()
         {
             var endTime = Time.realtimeSinceStartup;
-            if (startTime + timeToUnlockAcivement <= endTime)
+            if (endTime <= startTime + timeToUnlockAcivement)
             {
-                PlatformManager.GetInstance().AchievementUnlocked(Enums.Achievement.ACH_CONE_MASTER);
+                PlatformManager.GetInstance().UnlockAchievement(Enums.Achievement.ACH_CONE_MASTER);
             }
         }
 
