@@ -78,6 +78,8 @@ public class MapLoader : MonoBehaviour
                 {
                     if (!InstanceFinder.IsServer)
                     {
+                        if (networkPlayer == null)
+                            networkPlayer = LocalNetworkManager.GetInstance().GetOwnedPlayer();
                         networkPlayer.ServerRpcMultiplayerLoadMaps(new List<string> { "MainMenu" }, ReplaceOption.None);
                     }
                 }
@@ -138,6 +140,8 @@ public class MapLoader : MonoBehaviour
     private void OnDestroy() => InputManager.GetInstance().RemovePerformed(Enums.Input.UISelect, OnPlayButtonClicked);
     private void HandleLogicSceneLoadedEvent(Scene scene, LoadSceneMode loadSceneMode)
     {
+        if (mapsToLoad == null || mapsToLoad.Length < 2)
+            return;
         var sceneLoadIndex = mapsToLoad.Length - 2;
         if (!scene.name.Equals(mapsToLoad[sceneLoadIndex]))
             return;
