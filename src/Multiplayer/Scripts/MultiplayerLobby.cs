@@ -209,7 +209,7 @@ public class MultiplayerLobby : InstantiatedPanel
 
         if (gameMode == Enums.GameMode.Scenario)
         {
-            string[] scenarioLines = LobbyManager.Instance.GetScenarioText().Split("\r\n");
+            string[] scenarioLines = LobbyManager.Instance.GetScenarioText().Replace("\r\n", "\n").Split('\n');
             Dictionary<string, string> scenarioDict = new Dictionary<string, string>();
             foreach (string line in scenarioLines)
             {
@@ -281,7 +281,10 @@ public class MultiplayerLobby : InstantiatedPanel
     }
     private void InitOperationView(Dictionary<string, string> scenarioDict)
     {
-        for (uint i = 0; i < uint.Parse(scenarioDict["PlayerOperationsCount"]); i++)
+        uint operationsCount = 0;
+        if (scenarioDict.TryGetValue("PlayerOperationsCount", out string operationsCountText))
+            uint.TryParse(operationsCountText, out operationsCount);
+        for (uint i = 0; i < operationsCount; i++)
         {
             if (EntityManager.GetInstance().CreateObject(Enums.Prefab.OperationOverview, operationOverviewParent).TryGetComponent<JalroRen.UI.OperationOverview>(out var operationOverview))
             {
