@@ -133,6 +133,7 @@ namespace JalroRen.Scenarios
 
         void ConfirmAPUTurningOnInternal()
         {
+            if (subTask_turnOnAPU == null || subTask_waitTillAPUIsEnabled == null) { CheckComplete(); return; }
             subTask_turnOnAPU.Complete();
             UIAudio.Instance.CompleteSubTask();
             subTask_waitTillAPUIsEnabled.UpdateExtraTextServerCall("0%");
@@ -142,6 +143,7 @@ namespace JalroRen.Scenarios
 
         void UpdateAPUActivationPercent(int percent)
         {
+            if (subTask_waitTillAPUIsEnabled == null) return;
 
 
             subTask_waitTillAPUIsEnabled.UpdateExtraTextServerCall(percent.ToString() + "%");
@@ -161,6 +163,7 @@ namespace JalroRen.Scenarios
 
         void ConfirmAPUEnabledInternal()
         {
+            if (subTask_waitTillAPUIsEnabled == null) return;
 
             subTask_waitTillAPUIsEnabled.Complete();
             UIAudio.Instance.CompleteSubTask();
