@@ -136,7 +136,10 @@ namespace JalroRen.Scenarios
             if (finalPathElement != null && point == finalPathElement.Point)
             {
                 hasReachedDestination = true;
+                Operation.Plane.SetOnFollowMePathPointsPassed(null);
                 Complete();
+                HidePath(lastPath);
+                return;
             }
 
             HidePath(lastPath);
