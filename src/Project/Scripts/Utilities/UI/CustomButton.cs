@@ -246,6 +246,7 @@ namespace JalroRen.UI
       else
       {
         EventSystem.current.SetSelectedGameObject(null);
+        currentInputIndex = 0;
         inputAction(this, stringInput);
       }
     }
