@@ -321,8 +321,8 @@ namespace JalroRen.Graphics.Simulation
 				Node currentNode = openSet[0];
 				for (int i = 1; i < openSet.Count; i++)
 				{
-					// Check if the node has a lower or equal FCost and is closer to the target node
-					if (openSet[i].FCost <= currentNode.FCost && openSet[i].hCost < currentNode.hCost)
+					// Check if the node has a lower FCost, or an equal FCost and is closer to the target node
+					if (openSet[i].FCost < currentNode.FCost || (openSet[i].FCost == currentNode.FCost && openSet[i].hCost < currentNode.hCost))
 					{
 						currentNode = openSet[i];
 					}
