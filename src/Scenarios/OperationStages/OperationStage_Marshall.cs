@@ -296,7 +296,7 @@ namespace JalroRen.Scenarios
 
             operationScore.AddActionPoints(Enums.ScoreSystemAction.Marshall_ParkingPointDistance, distanceScaled);
 
-            float angle = Mathf.Abs(Operation.Plane.GetMoving().eulerAngles.y - parkingSpot.GetFinishLine().transform.eulerAngles.y);
+            float angle = Mathf.Abs(Mathf.DeltaAngle(Operation.Plane.GetMoving().eulerAngles.y, parkingSpot.GetFinishLine().transform.eulerAngles.y));
 
             float minAngle = 0.75f;
             float maxAngle = 3f;
