@@ -127,7 +127,7 @@ public class PopupsManager : MonoBehaviour
         }
 
         AddPopup(data, out popup);
-        return true;
+        return popup != null;
     }
 
     public void AddPopup(PopupData data, out Popup popup, DataOverrides overrides = null)
