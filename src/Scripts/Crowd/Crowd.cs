@@ -81,7 +81,7 @@ public class Crowd : MonoBehaviour
 		moveCrowdHandle.Complete();
 	}
 
-	void OnDisable()
+	void OnDestroy()
 	{
 		if(initialized)
 		{
