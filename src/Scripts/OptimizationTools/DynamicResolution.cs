@@ -41,10 +41,8 @@ public class DynamicResolutionSolver
 	public float SetDynamicResolutionScale()
 	{
 		bool isDipping = (int)(1f / Time.unscaledDeltaTime) < TargetTiming;
-		if(isDipping)
-		{
-        	currentScale += directionOfChange * FractionDeltaStep;
-		}
+		directionOfChange = isDipping ? -1.0f : 1.0f;
+		currentScale = Mathf.Clamp01(currentScale + directionOfChange * FractionDeltaStep);
  
 		if( (currentScale <= 0.0f && !isDipping) || (currentScale >= 1.0f && isDipping) )
 		{
