@@ -64,14 +64,14 @@ public class ScenarioEditorPanel : InstantiatedPanel, ICustomPanel
 
             if (airportButtons.Count != 0)
             {
-                customButton.SetNavigation(Direction.Left, airportButtons[airportButtons.Count - 1]);
+                customButton.SetNavigation(Direction.Up, airportButtons[airportButtons.Count - 1]);
                 airportButtons[airportButtons.Count - 1].SetNavigation(Direction.Down, customButton);
             }
 
             airportButtons.Add(customButton);
         }
 
-        airportButtons[0].SetNavigation(Direction.Left, airportButtons[airportButtons.Count - 1]);
+        airportButtons[0].SetNavigation(Direction.Up, airportButtons[airportButtons.Count - 1]);
 
 
 
@@ -182,7 +182,7 @@ public class ScenarioEditorPanel : InstantiatedPanel, ICustomPanel
 
             if (scenarioButtons.Count != 0)
             {
-                customButton.SetNavigation(Direction.Left, scenarioButtons[scenarioButtons.Count - 1]);
+                customButton.SetNavigation(Direction.Up, scenarioButtons[scenarioButtons.Count - 1]);
                 scenarioButtons[scenarioButtons.Count - 1].SetNavigation(Direction.Down, customButton);
             }
 
@@ -201,7 +201,7 @@ public class ScenarioEditorPanel : InstantiatedPanel, ICustomPanel
 
             if (challengeButtons.Count != 0)
             {
-                customButton.SetNavigation(Direction.Left, challengeButtons[challengeButtons.Count - 1]);
+                customButton.SetNavigation(Direction.Up, challengeButtons[challengeButtons.Count - 1]);
                 challengeButtons[challengeButtons.Count - 1].SetNavigation(Direction.Down, customButton);
             }
 
@@ -213,17 +213,11 @@ public class ScenarioEditorPanel : InstantiatedPanel, ICustomPanel
 
         if (scenarioTab.activeSelf)
         {
-            if (scenarioButtons.Count != 0)
-            {
-                UpdateAirportNavigation(scenarioButtons[0]);
-            }
-            else
-            {
-                if (challengeButtons.Count != 0)
-                {
-                    UpdateAirportNavigation(challengeButtons[0]);
-                }
-            }
+            UpdateAirportNavigation(scenarioButtons.Count != 0 ? scenarioButtons[0] : null);
+        }
+        else
+        {
+            UpdateAirportNavigation(challengeButtons.Count != 0 ? challengeButtons[0] : null);
         }
     }
 
@@ -261,10 +255,7 @@ public class ScenarioEditorPanel : InstantiatedPanel, ICustomPanel
         challengeBoard.SetColor(ToggleState.neutral);
         scenariosBoard.SetColor(ToggleState.selected);
         
-        if (scenarioButtons.Count != 0)
-        {
-            UpdateAirportNavigation(scenarioButtons[0]);
-        }
+        UpdateAirportNavigation(scenarioButtons.Count != 0 ? scenarioButtons[0] : null);
 
         ChangeCurrentSelectedScenario(null);
     }
@@ -276,10 +267,7 @@ public class ScenarioEditorPanel : InstantiatedPanel, ICustomPanel
         challengeBoard.SetColor(ToggleState.selected);
         scenariosBoard.SetColor(ToggleState.neutral);
         
-        if (challengeButtons.Count != 0)
-        {
-            UpdateAirportNavigation(challengeButtons[0]);
-        }
+        UpdateAirportNavigation(challengeButtons.Count != 0 ? challengeButtons[0] : null);
 
         ChangeCurrentSelectedScenario(null);
     }
@@ -375,6 +363,8 @@ public class ScenarioEditorPanel : InstantiatedPanel, ICustomPanel
         MainMenu.GetInstance().InitializeScenarios();
 
         ChangeScenarios(currentAirportSO);
+
+        ChangeCurrentHighlightedObject(currentSelectedAirport);
 
         ChangeCurrentSelectedScenario(null);
     }
