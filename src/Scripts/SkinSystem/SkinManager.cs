@@ -126,7 +126,7 @@ public class SkinManager : MonoBehaviour
 
     private PlaneSkin UpdateSkin(string folderPath, Enums.PlaneSkinType skinType)
     {
-        string[] lines = File.ReadAllText(Path.Combine(folderPath, "TextData.txt")).Split("\r\n");
+        string[] lines = File.ReadAllLines(Path.Combine(folderPath, "TextData.txt"));
 
         Dictionary<string, string> dictionary = new Dictionary<string, string>();
 
@@ -213,7 +213,7 @@ public class SkinManager : MonoBehaviour
                     System.Array.Resize(ref bytesA, bytesA.Length - 1);
 
                     texture = new Texture2D(textureSize, textureSize, TextureFormat.DXT5, false);
-                    texture.LoadRawTextureData(File.ReadAllBytes(aFilePath));
+                    texture.LoadRawTextureData(bytesA);
                 }
                 else
                 {
