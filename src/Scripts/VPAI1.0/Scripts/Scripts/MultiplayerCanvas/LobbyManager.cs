@@ -410,11 +410,11 @@ public partial class LobbyManager : MonoBehaviour
         {
             if (result.m_EChatRoomEnterResponse == (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseDoesntExist)
             {
-                joinCallback(Enums.JoinLobbyResponse.LobbyClosed);
+                joinCallback?.Invoke(Enums.JoinLobbyResponse.LobbyClosed);
             }
             else if (result.m_EChatRoomEnterResponse == (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseNotAllowed)
             {
-                joinCallback(Enums.JoinLobbyResponse.SessionInProgress);
+                joinCallback?.Invoke(Enums.JoinLobbyResponse.SessionInProgress);
             }
             else
             {
@@ -452,14 +452,14 @@ public partial class LobbyManager : MonoBehaviour
 
         if (lobbyVersion != Application.version)
         {
-            joinCallback(Enums.JoinLobbyResponse.VersionInvalid);
+            joinCallback?.Invoke(Enums.JoinLobbyResponse.VersionInvalid);
             return;
         }
 
         //Request Password
         if (passwordHash != null && passwordHash != "")
         {
-            joinCallback(Enums.JoinLobbyResponse.PasswordEntering);
+            joinCallback?.Invoke(Enums.JoinLobbyResponse.PasswordEntering);
             lobbyIdCurrentlyJoiningTo = lobbyId.m_SteamID;
             return;
         }
