@@ -16,6 +16,11 @@ namespace JalroRen.Weather
             Execute(WeatherSystem.WeatherData.WeatherType);
         }
 
+        private void OnDestroy()
+        {
+            SceneGraphicsManager.notifyWeatherDependencies -= Execute;
+        }
+
         private void Execute(WeatherType type)
         {
             if (type == this.type)         
