@@ -66,7 +66,7 @@ namespace JalroRen.Weather
                 catch
                 {
                     Debug.LogError("Wystąpił błąd podczas konwertowania pliku pogody na format xml");
-                    DisableLiveWeather();
+                    UnityAsyncConnector.RegisterAction(DisableLiveWeather);
                 }
                 UnityAsyncConnector.RegisterAction(() =>
                 {
@@ -103,8 +103,8 @@ namespace JalroRen.Weather
                     UnityAsyncConnector.RegisterAction(() =>
                     {
                         weatherSystemMenu.LiveModeToggle_SetInteractable(false);
+                        DisableLiveWeather();
                     });
-                    DisableLiveWeather();
                     return null;
                 }
             }
@@ -138,7 +138,7 @@ namespace JalroRen.Weather
             if (weatherStringList.Count > 0)
             {
                 string value = weatherStringList[0].InnerText;
-                if (value.Contains("BR") || value.Contains("GR") || value.Contains("GS") || value.Contains("PL") || value.Contains("RA"))
+                if (value.Contains("GR") || value.Contains("GS") || value.Contains("PL") || value.Contains("RA"))
                 {
                     WeatherData.RainIntensity = GetAtmosphericPhenomenonIntensity(value);
                     if (value.Contains("TS"))
