@@ -102,15 +102,26 @@ namespace JalroRen.Vehicles
                     particle.Clear();
                     main.maxParticles = 1000;
                     main.startLifetime = psLifetime;
-                    color.color.gradient.alphaKeys[lastKeyIndex].alpha = 0;
+                    SetGradientAlpha(color, lastKeyIndex, 0);
                 }
                 else
                 {
                     main.maxParticles = maxParticles;
                     main.startLifetime = float.PositiveInfinity;
-                    color.color.gradient.alphaKeys[lastKeyIndex].alpha = 1;
+                    SetGradientAlpha(color, lastKeyIndex, 1);
                 }
             }
+        }
+
+        private static void SetGradientAlpha(ParticleSystem.ColorOverLifetimeModule color, int keyIndex, float alpha)
+        {
+            ParticleSystem.MinMaxGradient minMax = color.color;
+            Gradient gradient = minMax.gradient;
+            GradientAlphaKey[] alphaKeys = gradient.alphaKeys;
+            alphaKeys[keyIndex].alpha = alpha;
+            gradient.alphaKeys = alphaKeys;
+            minMax.gradient = gradient;
+            color.color = minMax;
         }
     }
 }
