@@ -776,6 +776,7 @@ namespace JalroRen.Vehicles
                 foreach (var item in colliders)
                 {
                     var bag = item.GetComponentInParent<LuggageBag>();
+                    if (bag == null || vehiclesAttachmentsLuggagesSavedTransform.ContainsKey(bag)) continue;
 
                     var itemLuggage = new SavedTransform
                     {
