@@ -116,11 +116,15 @@ public class Tree<T>
 
     public void AddToNode(T prevValue, T value)
     {
-        List<T> l = GetNext(prevValue);
-
-        var node = new TreeElement<T>(value, elements[l[0]].Prev);
+        var node = new TreeElement<T>(value, new List<TreeElement<T>> { elements[prevValue] });
 
         node.Next = elements[prevValue].Next;
+
+        for (var i = 0; i < node.Next.Count; i++)
+        {
+            var p = node.Next[i].Prev;
+            p[p.IndexOf(elements[prevValue])] = node;
+        }
 
         elements[prevValue].SetNext(node);
 
