@@ -4,15 +4,24 @@ using UnityEngine;
 public class UnityAsyncConnector : MonoBehaviour
 {
     private static Action onNearestUpdate = () => { };
+    private static readonly object syncRoot = new object();
 
     public static void RegisterAction(Action action)
     {
-        onNearestUpdate += action;
+        lock (syncRoot)
+        {
+            onNearestUpdate += action;
+        }
     }
 
     void Update()
     {
-        onNearestUpdate();
-        onNearestUpdate = () => { };
+        Action actions;
+        lock (syncRoot)
+        {
+            actions = onNearestUpdate;
+            onNearestUpdate = () => { };
+        }
+        actions();
     }
 }
