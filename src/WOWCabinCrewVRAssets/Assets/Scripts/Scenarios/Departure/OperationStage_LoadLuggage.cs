@@ -334,7 +334,7 @@ namespace JalroRen.Scenarios
             }
 
             //Reduce the points because not all bags were loaded in
-            float newBagsPoints = Mathf.Floor(bagsScoreData.points * loadedBags.Count) / (bagsToLoadIn / (float)bagsScoreData.points);
+            float newBagsPoints = Mathf.Floor(bagsScoreData.points * loadedBags.Count) / (float)bagsToLoadIn;
             operationScore.SetActionPoints(ScoreSystemAction.Luggage_BagsLoaded, (int)newBagsPoints);
         }
 
