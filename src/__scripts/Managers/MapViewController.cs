@@ -148,7 +148,7 @@ public class MapViewController : MonoBehaviour, IPointerClickHandler
 
     private void LateUpdate()
     {
-        if (!active)
+        if (!spawnedCamera)
             return;
 
         onEveryUpdate?.Invoke();
