@@ -110,6 +110,7 @@ public class CustomDropdowns : CustomButton
                 MonoBehaviour.DestroyImmediate(buttonsHolder.GetChild(i).gameObject);
             }
             options.Clear();
+            customButtons.Clear();
         }
 
         public void ResetTitle()
@@ -181,7 +182,14 @@ public class CustomDropdowns : CustomButton
             }
             CustomDropdowns.CurrentDropdown = owner;
             scrollRect.gameObject.SetActive(true);
-            CustomDropdowns.CurrentDropdown.AddInput();
+            if (currentHighlightedButton == null)
+            {
+                ChangeCurrentHighlightedObject(customButtons[0]);
+            }
+            if (!CustomDropdowns.CurrentDropdown.dropdownActive)
+            {
+                CustomDropdowns.CurrentDropdown.AddInput();
+            }
         }
 
         public void HideDropdown()
