@@ -507,6 +507,7 @@ public class ScenarioCreatorPanel : InstantiatedPanel, ICustomPanel
 
         if (!File.Exists(fullPath))
         {
+            BlockInput();
             SaveConfirm(fullPath);
         }
 
@@ -679,6 +680,12 @@ public class ScenarioCreatorPanel : InstantiatedPanel, ICustomPanel
         ScenarioCreatorPlaneButton tempButton = planeButton as ScenarioCreatorPlaneButton;
         planeButtons.Remove(tempButton);
         Destroy(tempButton.gameObject);
+        if (tempButton == currentPlaneButton)
+        {
+            currentPlaneButton = null;
+            UpdateTasks();
+            UpdateParameters();
+        }
         if (tempButton.ContainsButton(currentHighlightedButton))
         {
             ChangeCurrentHighlightedObject(currentHighlightedButton.GetNavigation(Enums.Direction.Down));
@@ -1319,8 +1326,8 @@ public class ScenarioCreatorPanel : InstantiatedPanel, ICustomPanel
 
     public void UpdateBaggageAmount()
     {
-        int departureCountValue = int.Parse(currentPlaneButton.GetParameter(Enums.ScenarioCreatorTaskParameters.LuggageCountDeparture));
-        int arrivalCountValue = int.Parse(currentPlaneButton.GetParameter(Enums.ScenarioCreatorTaskParameters.LuggageCountArrival));
+        int.TryParse(currentPlaneButton.GetParameter(Enums.ScenarioCreatorTaskParameters.LuggageCountDeparture), out int departureCountValue);
+        int.TryParse(currentPlaneButton.GetParameter(Enums.ScenarioCreatorTaskParameters.LuggageCountArrival), out int arrivalCountValue);
         int maxLuggageValue = MainMenu.GetInstance().GetPlanesList().GetPlaneLuggageMaxCount(currentPlaneButton.GetPlaneString());
         departureCountValue = Mathf.Clamp(departureCountValue, minLuggageCount, maxLuggageValue);
         arrivalCountValue = Mathf.Clamp(arrivalCountValue, minLuggageCount, maxLuggageValue);
