@@ -113,6 +113,11 @@ namespace Game.Tests
 
             Assert.True(bags[0] == null);
             Assert.False(bags[1] == null);
+
+            var departing = Put("TR100", dropZone.transform.position); // a departing bag left at the terminal
+            Engine.RunFrames(150); // faded out, taken to the wrong bags' spot and shown there
+            Assert.Equal(LuggageSystem.Instance.GetWrongSpawn().position.x, departing.transform.position.x, 1);
+            Assert.True(((Component)Get(departing, "interaction")).gameObject.activeSelf); // to be picked up again
         }
 
         [Fact]

@@ -202,6 +202,28 @@ namespace Game.Tests
             Assert.Equal(1, kicked);
         }
 
+        /// <summary>The lobby's scenario list, both filters off and the standard one on again (nothing picked), then Turnaround
+        /// picked: the lobby's briefing shows its one operation.</summary>
+        [Fact]
+        public void ScenarioPickedInTheLobbyShowsItsOperations()
+        {
+            Menu();
+            Host();
+            Click(Get(Open<MultiplayerLobby>(), "gameModeChoiceButton"));
+            Click(Get(Open<GameModePanel>(), "scenarioModeButton"));
+            Click(Get(Open<MultiplayerLobby>(), "airportChoiceButton"));
+            Click(Open<AirportButton>().GetComponent<Button>());
+            Click(Get(Open<MultiplayerLobby>(), "scenarioChoiceButton"));
+            var scenarios = Open<ScenerioPanel>();
+            Click(Get(scenarios, "standarToggle"));
+            Click(Get(scenarios, "standarToggle"));
+            Click(Get(scenarios, "playButton")); // nothing picked: the list stays
+            Assert.Same(scenarios, Open<ScenerioPanel>());
+            Click(scenarios.GetComponentsInChildren<ScenarioToggle>().Single(t => t.Data.ScenarioName == "Turnaround").BasicToggle.GetToggle());
+            Click(Get(scenarios, "playButton"));
+            Assert.Single((System.Collections.IList)Get(Open<MultiplayerLobby>(), "visibleOperations"));
+        }
+
         [Fact]
         public void LocalNetworkManagerFindsTheOwnedPlayerAndLoadsMapsForThePlayers()
         {

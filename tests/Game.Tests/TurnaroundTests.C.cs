@@ -84,6 +84,7 @@ namespace Game.Tests
             foreach (var bag in bags) Carry(player, bag.transform.position, GameObject.FindGameObjectWithTag("LuggageDropZone").transform.position);
             Assert.True(Engine.RunUntil(() => stage.IsCompleted, 300));
             Assert.Equal("4/4", stage.FlightTask.GetSubtask(Enums.SubtaskType.UnloadLuggage).FlightTaskRaw.GetExtraText());
+            Assert.Equal(50, ((OperationScore)SceneWiring.Get(stage, "operationScore")).GetActionScorePoints(Enums.ScoreSystemAction.Luggage_BagsLoaded)); // all the bags: the action's points once
         }
 
         /// <summary>Load luggage: the luggage room's cart drops the departing flight's bags at the slide; the player puts them on
@@ -109,6 +110,7 @@ namespace Game.Tests
             Assert.Equal(FlightTask.TaskState.Completed, Subtask(Enums.SubtaskType.LoadCargoBack).State);
             foreach (var cargo in holds) Door(player, cargo); // its door closed
             Assert.True(stage.IsCompleted);
+            Assert.Equal(50, ((OperationScore)SceneWiring.Get(stage, "operationScore")).GetActionScorePoints(Enums.ScoreSystemAction.Luggage_BagsLoaded)); // all the bags: the action's points once
         }
     }
 }

@@ -142,6 +142,25 @@ namespace Game.Tests
             Assert.False(plane.IsFuelFlapOpened);
             Assert.All(items, i => Assert.False(i.gameObject.activeSelf));
         }
+        /// <summary>A walkaround confirmed with no item identified and nothing found managed is scored without the approval.</summary>
+        [Fact]
+        public void AWalkaroundConfirmedWithNothingIdentifiedLosesTheApproval()
+        {
+            var player = Scenes.OnFoot();
+            var operation = ScenarioSystem.operations[0];
+            var task = Task(operation.Plane, "FLIGHT_TASK_WALKAROUND", Enums.SubtaskType.CheckPlane, Enums.SubtaskType.ManageEvents, Enums.SubtaskType.ConfirmTask);
+            var stage = new OperationStage_Walkaround("Walkaround.", operation, task);
+            operation.SetOperationStages(new Tree<OperationStage>(stage));
+            Engine.RunFrames(2);
+            var item = operation.Plane.GetComponentInChildren<WalkaroundItem>();
+            player.TeleportPlayer(item.transform.position + new Vector3(0, 0, 2.4f)); // walked to the plane, looking at it
+            PlayerOnFootTests.LookAt(player, item.GetComponentInChildren<Collider>().bounds.center);
+            ScenarioAndMenuTests.Ring("Flight deck", "Walkaround", "Confirm walkaround");
+            Assert.True(stage.IsCompleted);
+            var score = (OperationScore)SceneWiring.Get(stage, "operationScore");
+            Assert.Equal(0, score.GetActionScorePoints(Enums.ScoreSystemAction.Walkaround_AllItems_Approval));
+            Assert.Equal(-10, score.GetActionScorePoints(Enums.ScoreSystemAction.Walkaround_Approval_WithOut_AllItems));
+        }
         /// <summary>Turnaround picked in the menu and played as the player, stage by stage, to its end screen: the plane lands,
         /// the follow-me car leads it to stand 1 and the marshall stops it; cones, chocks and the pin, the GPU, the stairs; the bags
         /// out to the terminal and the passengers out by bus; refuelling after the wait for service; catering, the departing bags
