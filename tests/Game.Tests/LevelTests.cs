@@ -7,7 +7,7 @@ namespace Game.Tests
 {
     public class LevelTests
     {
-        /// <summary>Issue 15: the start picks the scenario in the menu as the player would and reaches the level.</summary>
+        /// <summary>The start picks the scenario in the menu as the player would and reaches the level.</summary>
         [Fact]
         public void StartReachesTheLevelWithTheFirstStageStarted()
         {
