@@ -3,7 +3,8 @@
 // says RunLocally): while this side's client (ServerRpc) or server (ObserversRpc/TargetRpc) is not running it is dropped, else
 // it is delivered on the next tick to the server, or to each client observing the object (a TargetRpc to the client holding
 // the connection given first), including the client of another NetworkManager. A delivered call runs with InstanceFinder
-// answering from the receiving NetworkManager, as it would in that process.
+// answering from the receiving NetworkManager, as it would in that process. A ServerRpc's optional last connection
+// parameter arrives as the calling client's connection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +42,9 @@ namespace FishNet.Object
             var observersRpc = __originalMethod.GetCustomAttribute<ObserversRpcAttribute>();
             var targetRpc = __originalMethod.GetCustomAttribute<TargetRpcAttribute>();
             var args = (object[])__args.Clone();
+            var parameters = __originalMethod.GetParameters();
+            if (serverRpc != null && parameters.Length > 0 && parameters[^1].ParameterType == typeof(NetworkConnection) && parameters[^1].IsOptional)
+                args[^1] = InstanceFinder.ClientManager.Connection;
             Action run = () =>
             {
                 delivering = __originalMethod;

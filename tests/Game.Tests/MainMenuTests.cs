@@ -126,6 +126,7 @@ namespace Game.Tests
                 Assert.True(Row("textureQualityElement").transform.Find("Option" + texture).GetComponent<Toggle>().isOn);
             }
             Slider("graphicsSettings", "fovElement").value = 60;
+            Click(Row("ssgiQualityElement").transform.Find("Option1").GetComponent<Toggle>()); // screen-space GI on: the saved file stays valid
             Click("Apply");
             Key("<Keyboard>/escape");
             Assert.True(GameObject.Find("MainButtons").activeInHierarchy);
@@ -134,7 +135,7 @@ namespace Game.Tests
             float Master() { FMODUnity.RuntimeManager.GetVCA("vca:/Master").getVolume(out var v); return v; }
             Assert.Equal(0.4f * 0.7f, Master(), 3); // the sound's master volume from the start, at 40% of its range
             Click("SettingsButton");
-            Assert.Equal((40f, 60f), (Slider("vca", "masterSlider").value, Slider("graphicsSettings", "fovElement").value));
+            Assert.Equal((40f, 60f, 1), (Slider("vca", "masterSlider").value, Slider("graphicsSettings", "fovElement").value, Row("ssgiQualityElement").Value));
             // a change left unsaved: Back asks; leaving without saving puts the saved value back
             Category("VCA");
             Slider("vca", "masterSlider").value = 70;

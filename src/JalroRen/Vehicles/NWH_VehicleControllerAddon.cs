@@ -126,7 +126,7 @@ namespace JalroRen.Vehicles
         }
 
         [ServerRpc(RequireOwnership = false)]
-        public void ServerRpcGrabVehicle(NetworkConnection connection)
+        public void ServerRpcGrabVehicle(NetworkConnection connection = null)
         {
             GiveOwnership(this, connection);
         }

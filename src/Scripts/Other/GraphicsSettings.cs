@@ -164,7 +164,7 @@ namespace JalroRen.Graphics.Common
                 return false;
             }
 
-            if (data.ssgi > 0)
+            if (data.ssgi > 3)
             {
                 return false;
             }

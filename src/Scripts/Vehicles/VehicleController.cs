@@ -380,7 +380,7 @@ namespace JalroRen.Vehicles
         private void EnterVehicleMultiplayer()
         {
             LocalNetworkManager.GetInstance().GetOwnedPlayer().GetNetworkAvatar().ClientToggleAvatar(false);
-            ServerRpcEnterVehicle(ClientManager.Connection, isUsedAsPassenger);
+            ServerRpcEnterVehicle(isUsedAsPassenger);
 
             if (!isUsedAsPassenger)
             {

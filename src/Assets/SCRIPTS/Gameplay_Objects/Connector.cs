@@ -76,7 +76,7 @@ public class Connector : MonoBehaviour, JalroRen.Vehicles.IVehicle
     {
         if(LocalNetworkManager.GetInstance().MultiplayerEnabled)
         {            
-            vehicleControllerAddon.ServerRpcGrabVehicle(InstanceFinder.ClientManager.Connection);
+            vehicleControllerAddon.ServerRpcGrabVehicle();
         }
     }
     void DragFrontDown(Character character, Interactable.ForceInteractionData forceInteractionData)

@@ -284,6 +284,15 @@ namespace JalroRen.Scenarios
             return true;
         }
 
+        /// <summary>
+        /// Forgets the notifications received so far for the checkpoint (server-side), as reaching it with every player does.
+        /// </summary>
+        public bool ResetStageCheckpoint(MultiplayerStageCheckpoint checkpoint)
+        {
+            playersReachedCheckpoint[checkpoint] = 0;
+            return true;
+        }
+
         protected virtual void SetupCheckpointActions()
         {
             if (InstanceFinder.IsServer)

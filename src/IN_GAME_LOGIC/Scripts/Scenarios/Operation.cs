@@ -201,7 +201,7 @@ namespace JalroRen.Scenarios
             {
                 if (stage.ID == ID)
                 {
-                    bool eventReceivedTemp = stage.ReceiveStageCheckpoint(asServer, checkpoint, syncData);
+                    bool eventReceivedTemp = stage.ResetStageCheckpoint(checkpoint);
                     if (!eventReceived)
                     {
                         eventReceived = eventReceivedTemp;

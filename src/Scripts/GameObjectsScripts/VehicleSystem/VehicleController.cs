@@ -27,7 +27,7 @@ namespace JalroRen.Vehicles
         }
 
         [ServerRpc(RequireOwnership =false)]
-        public void ServerRpcEnterVehicle(NetworkConnection connection, bool asPassenger)
+        public void ServerRpcEnterVehicle(bool asPassenger, NetworkConnection connection = null)
         {
             if(asPassenger)
             {

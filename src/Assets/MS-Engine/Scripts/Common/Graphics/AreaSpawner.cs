@@ -106,7 +106,7 @@ namespace JalroRen.Graphics
 
             qualityOptions = new TriangleNet.Meshing.QualityOptions()
             {
-                MinimumAngle = 90,
+                MinimumAngle = 20,
                 MaximumArea = maximumTriangleSize
             };
 

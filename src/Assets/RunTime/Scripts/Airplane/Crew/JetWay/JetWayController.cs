@@ -706,7 +706,7 @@ namespace JalroRen.Vehicles
         #endregion
 
         [ServerRpc(RequireOwnership = false)]
-        private void ServerRpcEnterVehicle(NetworkConnection connection)
+        private void ServerRpcEnterVehicle(NetworkConnection connection = null)
         {
             if (isDriverSitOccupied)
             {
@@ -763,7 +763,7 @@ namespace JalroRen.Vehicles
         [Client]
         private void EnterVehicleMultiplayer()
         {
-            ServerRpcEnterVehicle(InstanceFinder.ClientManager.Connection);
+            ServerRpcEnterVehicle();
         }
 
         [Client]
